@@ -1,0 +1,27 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+using System.Runtime.Serialization;
+
+namespace Studio.BFF.Model {
+    /// <summary>
+    /// StringEnumConverter writes and reads these members as the EnumMember text, so renaming a
+    /// value string changes the wire format even if the C# name stays.
+    /// </summary>
+    [JsonConverter(typeof(StringEnumConverter))]
+    public enum GalleryCategoryDTO {
+        /// <summary>
+        /// Unknown takes 0, so an unset field serializes as "Unknown".
+        /// </summary>
+        [EnumMember(Value = "Unknown")] Unknown = 0,
+        [EnumMember(Value = "Vehicle")] Vehicle = 1,
+        [EnumMember(Value = "Space")] Space = 2,
+        [EnumMember(Value = "Mecha")] Mecha = 3,
+        [EnumMember(Value = "Building")] Building = 4,
+        [EnumMember(Value = "Animal")] Animal = 5,
+        [EnumMember(Value = "Character")] Character = 6,
+        [EnumMember(Value = "Seasonal")] Seasonal = 7,
+        [EnumMember(Value = "Life")] Life = 8,
+        [EnumMember(Value = "Misc")] Misc = 9
+    }
+
+}

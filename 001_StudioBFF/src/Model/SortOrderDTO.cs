@@ -1,0 +1,15 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+using System.Runtime.Serialization;
+
+namespace Studio.BFF.Model {
+    /// <summary>
+    /// Ascending is 0, so an unset direction sorts ascending.
+    /// </summary>
+    [JsonConverter(typeof(StringEnumConverter))]
+    public enum SortOrderDTO {
+        [EnumMember(Value = "Ascending")] Ascending = 0,
+        [EnumMember(Value = "Descending")] Descending = 1
+    }
+
+}

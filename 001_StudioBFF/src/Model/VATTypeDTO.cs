@@ -1,0 +1,17 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+using System.Runtime.Serialization;
+
+namespace Studio.BFF.Model {
+    /// <summary>
+    /// Default is 0, so an unset region is sent as "Default" rather than any named tax region.
+    /// </summary>
+    [JsonConverter(typeof(StringEnumConverter))]
+    public enum VATTypeDTO {
+        [EnumMember(Value = "Default")] Default = 0,
+        [EnumMember(Value = "EU")] EU = 1,
+        [EnumMember(Value = "Norway")] Norway = 2,
+        [EnumMember(Value = "UK")] UK = 3
+    }
+
+}

@@ -1,0 +1,224 @@
+using System;
+
+namespace Studio.Connectivity
+{
+    public enum PhysicsType
+    {
+        Connectivity = 0,
+        Collider,
+        MatrixItem
+    }
+
+    /// <summary>
+    /// The values 9, 10, 13 and 14 are kept for reading old files. They overlap bit patterns, so
+    /// they cannot be combined as flags.
+    /// </summary>
+    [Flags]
+    public enum ColliderType
+    {
+        ReservedV0CT9 = 9,
+        ReservedV0CT10 = 10,
+        ReservedV0CT13 = 13,
+        ReservedV0CT14 = 14,
+
+        /// <summary>
+        /// Any value at or below this is an old-format code.
+        /// </summary>
+        EndOfV0 = ReservedV0CT14,
+
+        // these numbers below are NOT the same as v0
+        AABB = 1 << 8,
+        Box = 1 << 12,
+        OrientedBox = 1 << 13,
+        Sphere = 1 << 16,
+        Cylinder = 1 << 20,
+    }
+
+    /// <summary>
+    /// The old codes 0 to 8 are not single bits. Only the shifted values below can be combined as
+    /// flags.
+    /// </summary>
+    [Flags]
+    public enum ConnectivityType
+    {
+        ReservedV0PT0 = 0,
+        ReservedV0PT1 = 1,
+        ReservedV0PT2 = 2,
+        ReservedV0PT3 = 3,
+        ReservedV0PT4 = 4,
+        ReservedV0PT6 = 6,
+        ReservedV0PT7 = 7,
+        ReservedV0PT8 = 8,
+
+        EndOfV0 = ReservedV0PT8,
+
+        // these numbers below are NOT the same as v0
+        Axle = 1 << 4,
+        Ball = 1 << 7,
+        Hole = 1 << 10,
+        Stud = 1 << 13,
+        Fixed = 1 << 15,
+        Hinge = 1 << 18,
+        Rail = 1 << 21,
+        Slider = 1 << 24
+    }
+
+    /// <summary>
+    /// The old hole codes 0 to 3 match V0PhysicalType.Hole_Brick to Hole_Bar.
+    /// </summary>
+    [Flags]
+    public enum HoleType
+    {
+        ReservedV0HT20 = 0,
+        ReservedV0HT21 = 1,
+        ReservedV0HT22 = 2,
+        ReservedV0HT23 = 3,
+
+        EndOfV0 = ReservedV0HT23,
+
+        // these numbers below are NOT the same as v0
+        Brick = 1 << 6,
+        Plate = 1 << 12,
+        TechPinSocket = 1 << 18,
+        Bar = 1 << 24
+    }
+    
+    /// <summary>
+    /// These are plain codes despite the Flags attribute. For example, Stud40 (40) shares bits with
+    /// Regular (10), so OR-ing them gives a wrong value.
+    /// </summary>
+    [Flags]
+    public enum StudMatrixItemType
+    {
+        Regular = 10,
+        Hollow = 20,
+        Stud3 = 3 * 1,
+        Stud40 = 10 * 4,
+        Stud50 = 10 * 5,
+        Stud60 = 10 * 6
+    }
+
+    /// <summary>
+    /// TubeOuter (25) and the other codes overlap in their bits, so treat them as exact values
+    /// rather than flags.
+    /// </summary>
+    [Flags]
+    public enum HoleMatrixItemType
+    {
+        Regular = 10,
+        Tube = 20,
+        TubeOuter = 25,
+        Anti40 = 10 * 4,
+        Anti50 = 10 * 5,
+        Post = 10 * 3,
+    }
+
+    /// <summary>
+    /// Each shifted value here has the same name as an entry in V0AxleType, which gives the mapping
+    /// from old codes.
+    /// </summary>
+    [Flags]
+    public enum AxleType
+    {
+        ReservedV0AT2 = 2,
+        ReservedV0AT3 = 3,
+        ReservedV0AT5 = 5,
+        ReservedV0AT6 = 6,
+        ReservedV0AT7 = 7,
+        ReservedV0AT9 = 9,
+        ReservedV0AT10 = 10,
+        ReservedV0AT11 = 11,
+        ReservedV0AT12 = 12,
+        ReservedV0AT13 = 13,
+        ReservedV0AT14 = 14,
+        ReservedV0AT15 = 15,
+        ReservedV0AT17 = 17,
+
+        EndOfOld = ReservedV0AT17,
+
+        TechnicPinSocket = 1 << 6,
+        TechnicPin = 1 << 8,
+        TechnicPinWOHole = 1 << 10,
+        AxleSocket = 1 << 12,
+        Axle = 1 << 14,
+        AxleWithGuard = 1 << 16,
+        RoundHole = 1 << 18,
+        BarForRoundHole = 1 << 20,
+        Clip = 1 << (20+2),
+        Bar = 1 << (20+4),
+        PinSocket = 1 << (20+6),
+        BarWithPinSocket = 1 << (20+8),
+        Pin = 1 << (20+10),
+    }
+
+
+    /// <summary>
+    /// These numbers may be stored in files, so do not renumber the entries.
+    /// </summary>
+    public enum GridType
+    {
+        CoarseX15 = 0,
+        CoarseX10 = 1,
+        CoarseX3 = 2,
+        CoarseX2 = 3,
+        Coarse = 4,
+        Medium = 5,
+        MediumPlate = 6,
+        MediumFine = 7,
+        Fine = 8,
+    }
+
+    /// <summary>
+    /// The Hole_* entries reuse 0 to 3 and therefore equal Axle, Ball, Hole and Stud. The right
+    /// meaning depends on which field the value was read from.
+    /// </summary>
+    public enum V0PhysicalType
+    {
+        Axle = 0,
+        Ball = 1,
+        Hole = 2,
+        Stud = 3,
+        Fixed = 4,
+        Hinge = 6,
+        Rail = 7,
+        Slider = 8,
+
+        ColliderBox = 9,
+        BoundingAABB = 10,
+        Comment = 11,
+        Import = 12,
+        ColliderSphere = 13,
+        ColliderCylinder = 14,
+
+        /// <summary>
+        /// These values are category markers, kept above every single-type code.
+        /// </summary>
+        Collider = 100,
+        Connectivity = 200,
+        
+        Hole_Brick = 0,
+        Hole_Plate = 1,
+        Hole_TechPinSocket = 2,
+        Hole_Bar = 3,
+    }
+
+    /// <summary>
+    /// These are the old axle codes, with gaps where codes were never assigned.
+    /// </summary>
+    public enum V0AxleType
+    {
+        TechnicPinSocket = 2,
+        TechnicPin = 3,
+        TechnicPinWOHole = 5,
+        AxleSocket = 6,
+        Axle = 7,
+        AxleWithGuard = 9,
+        RoundHole = 10,
+        BarForRoundHole = 11,
+        Clip = 12,
+        Bar = 13,
+        PinSocket = 14,
+        BarWithPinSocket = 15,
+        Pin = 17,
+    }
+}

@@ -1,0 +1,7 @@
+namespace Studio.Connectivity
+{
+    public interface ICollider : IPhysics
+    {
+        ColliderType ColliderType { get; }
+    }
+}

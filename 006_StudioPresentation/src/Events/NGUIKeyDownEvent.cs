@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Studio.Presentation.Events
+{
+    /// <summary>
+    /// A pooled event that carries the pressed KeyCode.
+    /// </summary>
+    public class NGUIKeyDownEvent : CustomEvent<NGUIKeyDownEvent, KeyCode>
+    {
+    }
+}

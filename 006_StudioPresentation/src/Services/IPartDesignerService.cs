@@ -1,0 +1,7 @@
+namespace Studio.Presentation.Services
+{
+	public interface IPartDesignerService
+	{
+		void OpenPartDesigner();
+	}
+}

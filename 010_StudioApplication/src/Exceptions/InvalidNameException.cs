@@ -1,0 +1,13 @@
+using System;
+
+namespace Studio.Application.Exceptions
+{
+    /// <summary>
+    /// Carries no message; the type alone signals the error.
+    /// </summary>
+    public class InvalidNameException : ApplicationException
+    {
+        public InvalidNameException(){}
+        
+    }
+}

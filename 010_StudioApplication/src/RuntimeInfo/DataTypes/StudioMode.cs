@@ -1,0 +1,12 @@
+namespace Studio.Application.RuntimeInfo.DataTypes
+{
+    /// <summary>
+    /// Initialization is the state before either Build or Instruction mode has been entered.
+    /// </summary>
+    public enum StudioMode
+    {
+        Initialization,
+        Build,
+        Instruction
+    }
+}

@@ -1,0 +1,10 @@
+namespace Studio.UI.Handler
+{
+    public interface ILinkHandler
+    {
+        /// <summary>
+        /// Opens the given link.
+        /// </summary>
+        void OpenLink(string link);
+    }
+}

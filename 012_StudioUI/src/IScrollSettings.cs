@@ -1,0 +1,10 @@
+namespace Studio.UI
+{
+    /// <summary>
+    /// Scroll speed used by scrollable components.
+    /// </summary>
+    public interface IScrollSettings
+    {
+        float ScrollSpeed { get; }
+    }
+}

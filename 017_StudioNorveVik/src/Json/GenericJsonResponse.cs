@@ -1,0 +1,16 @@
+using Newtonsoft.Json;
+
+namespace Studio.NorveVik.Json
+{
+    /// <summary>
+    /// Envelope for responses shaped as {"meta": {...}, "data": ...}.
+    /// </summary>
+    public struct GenericJsonResponse<T>
+    {
+        [JsonProperty("meta")]
+        public JsonResponseMeta Meta { get; set; }
+        
+        [JsonProperty("data")]
+        public T Data { get; set; }
+    }
+}

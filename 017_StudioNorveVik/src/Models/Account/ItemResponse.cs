@@ -1,0 +1,13 @@
+using Studio.NorveVik.Enums.Account;
+using Newtonsoft.Json;
+
+namespace Studio.NorveVik.Models.Account
+{
+    /// <summary>
+    /// ItemId is a string here, unlike the int ids elsewhere.
+    /// </summary>
+    public class ItemResponse : AccountResponse
+    {
+        public string ItemId { get; set; }
+    }
+}

@@ -1,0 +1,34 @@
+using UnityEngine;
+
+public class EmptyPanel : MonoBehaviour {
+
+	static GameObject _prefab = null;
+
+	/// <summary>
+	/// The prefab is loaded once and cached. The copy goes under PanelForOverlay when that object
+	/// exists, and depth sets its draw order.
+	/// </summary>
+	static public GameObject Instantiate(int depth = 0) {
+		if (_prefab == null) {
+			_prefab = Resources.Load("UI Elements/EmptyPanel") as GameObject;
+		}
+
+		GameObject obj = GameObject.Instantiate(_prefab);
+
+
+		//add to the panel for overlay on the canvas.
+		GameObject panel = null;
+		panel = GameObject.Find("PanelForOverlay");
+		if (panel != null) {
+			obj.transform.SetParent(panel.transform);
+		}
+		obj.transform.localScale = Vector3.one;
+		obj.transform.localPosition = Vector3.zero;
+		obj.GetComponent<UIPanel>().depth = depth;
+		return obj;
+	}
+
+
+
+
+}

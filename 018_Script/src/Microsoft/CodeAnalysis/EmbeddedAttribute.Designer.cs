@@ -1,0 +1,11 @@
+using System;
+
+namespace Microsoft.CodeAnalysis
+{
+    internal sealed class EmbeddedAttribute : Attribute
+    {
+        public EmbeddedAttribute() : base()
+        {
+        }
+    }
+}

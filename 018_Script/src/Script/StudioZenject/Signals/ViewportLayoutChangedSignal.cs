@@ -1,0 +1,9 @@
+namespace Script.StudioZenject.Signals
+{
+    /// <summary>
+    /// Indicates the viewport layout has changed
+    /// </summary>
+    public class ViewportLayoutChangedSignal
+    {
+    }
+}

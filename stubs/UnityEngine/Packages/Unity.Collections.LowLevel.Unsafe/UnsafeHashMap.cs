@@ -34,7 +34,9 @@ namespace Unity.Collections.LowLevel.Unsafe
             }
             set
             {
-                m_Data->Values[m_Data->FindOrAdd(key, out _)] = value;
+                // The index is found first: adding may grow the table and move Values.
+                var index = m_Data->FindOrAdd(key, out _);
+                m_Data->Values[index] = value;
             }
         }
 

@@ -68,7 +68,9 @@ namespace Unity.Collections
             set
             {
                 m_Safety.CheckExists();
-                m_Data->Values[m_Data->FindOrAdd(key, out _)] = value;
+                // The index is found first: adding may grow the table and move Values.
+                var index = m_Data->FindOrAdd(key, out _);
+                m_Data->Values[index] = value;
             }
         }
 

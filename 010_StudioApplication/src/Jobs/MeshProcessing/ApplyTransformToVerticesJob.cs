@@ -22,8 +22,9 @@ namespace Studio.Application.Jobs.MeshProcessing
         {
             var vertex = Vertices[index];
             vertex.Position = math.mul(Transform, vertex.Position);
-            // normalizesafe returns zero instead of NaN for degenerate normals.
-            vertex.Normal = math.normalizesafe(math.mul(NormalTransform, vertex.Normal));
+            // normalizesafe returns zero instead of NaN for degenerate normals. Only xyz is
+            // normalized: a translated matrix's inverse transpose gives the normal a non-zero w.
+            vertex.Normal = new float4(math.normalizesafe(math.mul(NormalTransform, vertex.Normal).xyz), 0);
             if (InvertNormals)
             {
                 vertex.Normal = -vertex.Normal;

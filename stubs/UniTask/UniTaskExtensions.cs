@@ -1,7 +1,8 @@
 // Stand-in for UniTask (Cysharp.Threading.Tasks), written from the program's calls: Forget, the
 // bridges from System.Threading.Tasks.Task, external cancellation, ContinueWith and
-// SuppressCancellationThrow.
+// SuppressCancellationThrow, ToCoroutine.
 using System;
+using System.Collections;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -176,6 +177,17 @@ namespace Cysharp.Threading.Tasks
             {
                 return true;
             }
+        }
+
+        /// <summary>A coroutine that waits a frame at a time until the task has ended, then rethrows its fault.</summary>
+        public static IEnumerator ToCoroutine(this UniTask task)
+        {
+            var awaiter = task.GetAwaiter();
+            while (!awaiter.IsCompleted)
+            {
+                yield return null;
+            }
+            awaiter.GetResult();
         }
     }
 }

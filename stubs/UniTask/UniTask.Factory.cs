@@ -92,8 +92,18 @@ namespace Cysharp.Threading.Tasks
             {
                 throw new ArgumentOutOfRangeException(nameof(delayFrameCount), "Delay frame count must not be negative.");
             }
-            var targetFrame = UniTaskPlayerLoop.FrameCount + delayFrameCount;
-            return EveryFrame(delayTiming, cancellationToken, _ => UniTaskPlayerLoop.FrameCount >= targetFrame);
+            var passed = 0;
+            var lastFrame = UniTaskPlayerLoop.FrameCount;
+            return EveryFrame(delayTiming, cancellationToken, _ =>
+            {
+                var frame = UniTaskPlayerLoop.FrameCount;
+                if (frame != lastFrame)
+                {
+                    lastFrame = frame;
+                    passed++;
+                }
+                return passed >= delayFrameCount;
+            });
         }
 
         public static UniTask Delay(int millisecondsDelay, bool ignoreTimeScale = false, PlayerLoopTiming delayTiming = PlayerLoopTiming.Update, CancellationToken cancellationToken = default)

@@ -20,7 +20,7 @@ namespace Cysharp.Threading.Tasks
                 handler(exception);
                 return;
             }
-            Console.Error.WriteLine(exception);
+            UnityEngine.Debug.LogException(exception);
         }
     }
 }

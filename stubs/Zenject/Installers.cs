@@ -75,6 +75,20 @@ namespace Zenject
         }
     }
 
+    public partial class DiContainer
+    {
+        /// <summary>Builds the installer in this container (extra arguments go to its constructor) and runs it.</summary>
+        public void Install<TInstaller>() where TInstaller : InstallerBase
+        {
+            Instantiate<TInstaller>().InstallBindings();
+        }
+
+        public void Install<TInstaller>(object[] extraArgs) where TInstaller : InstallerBase
+        {
+            Instantiate<TInstaller>(extraArgs).InstallBindings();
+        }
+    }
+
     internal static class ObjectCastExtensions
     {
         internal static T As<T>(this object value)

@@ -1,7 +1,7 @@
 using UnityEngine;
 using DataTypes=Studio.DataModel.Preferences.DataTypes;
 using DataModel=Studio.DataModel;
-using StudioConstants=Studio.DataModel.Constants;
+using StudioConstants=Studio.Connectivity.Constants;
 using ServicesBackend=Studio.Application.Services.Backend;
 using Studio.Application.Services;
 using Script.Services;

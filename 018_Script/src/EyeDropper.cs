@@ -1,7 +1,7 @@
 using UnityEngine;
 using StudioDataModel = Studio.DataModel;
 using DataTypes = Studio.DataModel.Preferences.DataTypes;
-using StudioConstants = Studio.DataModel.Constants;
+using StudioConstants = Studio.Connectivity.Constants;
 
 /// <summary>
 /// Eye dropper tool

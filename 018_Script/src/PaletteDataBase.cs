@@ -12,6 +12,7 @@ using Studio.Application.Configuration;
 using Studio.Application.Configuration.Path;
 using Studio.Application.Services;
 using Studio.Application.Services.Backend;
+using Studio.DataModel.Info;
 using Studio.DataModel.LDraw;
 using UnityEngine;
 using Zenject;

@@ -6,6 +6,7 @@ using Studio.Taskforce.Steps.Scripts.Interface.WorkingArea;
 using System;
 using UnityEngine;
 using Zenject;
+using ItemCondition = Studio.NorveVik.Enums.Catalog.ItemCondition;
 
 /// <summary>
 /// Preferences page for currency, price guide, baseplate sizing and editing toggles. Edits write

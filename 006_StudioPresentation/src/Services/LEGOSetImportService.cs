@@ -10,6 +10,7 @@ using Studio.Presentation.UI.Presenters;
 using Studio.Presentation.UI.Presenters.LEGOSetImporter;
 using UnityEngine;
 using Zenject;
+using ItemType = Script.DataModels.ItemType;
 
 namespace Studio.Presentation.Services
 {

@@ -3,6 +3,10 @@ using Studio.BFF.Model;
 using Studio.DataModel.BackendData;
 using Studio.DataModel.Preferences.Data;
 using Studio.PreferencesFramework.PreferenceTypes;
+using ItemType = Script.DataModels.ItemType;
+using MyModelPublishStatus = Script.DataModels.MyModelPublishStatus;
+using MyModelsSortType = Script.DataModels.MyModelsSortType;
+using SortOrder = Studio.NorveVik.Enums.Gallery.SortOrder;
 
 namespace Studio.Application.Mapping
 {

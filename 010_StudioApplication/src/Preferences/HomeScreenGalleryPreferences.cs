@@ -3,6 +3,9 @@ using Studio.DataModel.BackendData;
 using Studio.DataModel.Preferences.Data;
 using Studio.PreferencesFramework;
 using Zenject;
+using MyModelPublishStatus = Script.DataModels.MyModelPublishStatus;
+using MyModelsSortType = Script.DataModels.MyModelsSortType;
+using SortOrder = Studio.NorveVik.Enums.Gallery.SortOrder;
 
 namespace Studio.Application.Preferences
 {

@@ -2,6 +2,9 @@ using System;
 using Studio.DataModel.BackendData;
 using Studio.DataModel.Preferences.Data;
 using Studio.PreferencesFramework;
+using MyModelPublishStatus = Script.DataModels.MyModelPublishStatus;
+using MyModelsSortType = Script.DataModels.MyModelsSortType;
+using SortOrder = Studio.NorveVik.Enums.Gallery.SortOrder;
 
 namespace Studio.Application.Preferences
 {

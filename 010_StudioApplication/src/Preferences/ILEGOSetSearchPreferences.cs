@@ -2,6 +2,7 @@ using System;
 using Studio.DataModel.BackendData;
 using Studio.DataModel.Preferences.Data;
 using Studio.PreferencesFramework;
+using SortOrder = Studio.NorveVik.Enums.Gallery.SortOrder;
 
 namespace Studio.Application.Preferences
 {

@@ -1,6 +1,7 @@
 using Studio.DataModel.BackendData;
 using Studio.DataModel.Preferences.Data;
 using Studio.PreferencesFramework;
+using ItemCondition = Studio.NorveVik.Enums.Catalog.ItemCondition;
 
 namespace Studio.Application.Preferences
 {

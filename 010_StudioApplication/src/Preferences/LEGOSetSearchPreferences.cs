@@ -5,6 +5,7 @@ using Studio.DataModel.Preferences.Data;
 using Studio.PreferencesFramework;
 using UnityEngine;
 using Zenject;
+using SortOrder = Studio.NorveVik.Enums.Gallery.SortOrder;
 
 namespace Studio.Application.Preferences
 {

@@ -5,6 +5,7 @@ using Studio.DataModel.Preferences.Data;
 using Studio.PreferencesFramework;
 using UnityEngine;
 using Zenject;
+using ItemCondition = Studio.NorveVik.Enums.Catalog.ItemCondition;
 
 namespace Studio.Application.Preferences
 {

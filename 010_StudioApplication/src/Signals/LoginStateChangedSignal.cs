@@ -1,4 +1,5 @@
 using Studio.DataModel.BackendData;
+using User = Studio.NorveVik.Models.Gallery.User;
 
 namespace Studio.Application.Signals
 {

@@ -9,6 +9,9 @@ namespace Studio.Startup.PreferenceInstallers
     using PreferencesFramework;
     using UnityEngine;
     using Zenject;
+using MyModelPublishStatus = Script.DataModels.MyModelPublishStatus;
+using MyModelsSortType = Script.DataModels.MyModelsSortType;
+using SortOrder = Studio.NorveVik.Enums.Gallery.SortOrder;
 
     /// <summary>
     /// Asset installer that builds one independent set of gallery preferences per home-screen tab

@@ -10,6 +10,7 @@ namespace Studio.Startup.PreferenceInstallers
     using Newtonsoft.Json;
     using UnityEngine;
     using Zenject;
+using ItemCondition = Studio.NorveVik.Enums.Catalog.ItemCondition;
 
     /// <summary>
     /// Binds price guide preferences with a migrator that reads the legacy JSON config first, then

@@ -1,4 +1,7 @@
 using Studio.DataModel.BackendData;
+using MyModelPublishStatus = Script.DataModels.MyModelPublishStatus;
+using MyModelsSortType = Script.DataModels.MyModelsSortType;
+using SortOrder = Studio.NorveVik.Enums.Gallery.SortOrder;
 
 namespace Studio.Presentation.UI.Configuration
 {

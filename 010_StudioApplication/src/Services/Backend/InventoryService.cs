@@ -9,6 +9,7 @@ using Studio.Application.Mapping;
 using Studio.BFF.API;
 using Studio.BFF.Model;
 using Studio.DataModel.BackendData;
+using ItemType = Script.DataModels.ItemType;
 
 namespace Studio.Application.Services.Backend
 {

@@ -14,6 +14,7 @@ using Studio.Application.Services.Backend;
 using Studio.Common.Client;
 using Studio.DataModel.BackendData;
 using Studio.DataModel.Info;
+using ItemType = Script.DataModels.ItemType;
 
 namespace Studio.Application.Services.LEGOSetImport
 {

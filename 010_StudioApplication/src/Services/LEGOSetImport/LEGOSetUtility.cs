@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Studio.DataModel.BackendData;
 using Studio.DataModel.Info;
+using ItemType = Script.DataModels.ItemType;
 
 namespace Studio.Application.Services.LEGOSetImport
 {

@@ -12,6 +12,7 @@ using Studio.Presentation.Utility;
 using Studio.UI.Components;
 using Studio.View.SubComponents.HomeScreen.Tabs;
 using Zenject;
+using SortOrder = Studio.NorveVik.Enums.Gallery.SortOrder;
 
 namespace Studio.Presentation.UI.Presenters.HomeScreen
 {

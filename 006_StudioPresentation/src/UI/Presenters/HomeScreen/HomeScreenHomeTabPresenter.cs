@@ -19,6 +19,7 @@ using UnityEngine;
 using Zenject;
 using File = System.IO.File;
 using Path = System.IO.Path;
+using SortOrder = Studio.NorveVik.Enums.Gallery.SortOrder;
 
 namespace Studio.Presentation.UI.Presenters.HomeScreen
 {

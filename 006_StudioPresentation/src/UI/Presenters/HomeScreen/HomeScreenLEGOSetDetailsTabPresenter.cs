@@ -14,6 +14,7 @@ using Studio.UI.Handler;
 using Studio.View.SubComponents.HomeScreen.Items;
 using Studio.View.SubComponents.HomeScreen.Tabs;
 using UnityEngine;
+using ItemType = Script.DataModels.ItemType;
 
 namespace Studio.Presentation.UI.Presenters.HomeScreen
 {

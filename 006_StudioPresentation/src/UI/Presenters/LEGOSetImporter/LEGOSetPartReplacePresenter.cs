@@ -15,6 +15,7 @@ using UnityEngine;
 using Zenject;
 using Assert = NUnit.Framework.Assert;
 using Debug = UnityEngine.Debug;
+using ItemType = Script.DataModels.ItemType;
 
 namespace Studio.Presentation.UI.Presenters.LEGOSetImporter
 {

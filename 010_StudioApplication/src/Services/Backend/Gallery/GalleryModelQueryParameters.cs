@@ -1,5 +1,6 @@
 using System;
 using Studio.DataModel.BackendData;
+using SortOrder = Studio.NorveVik.Enums.Gallery.SortOrder;
 
 namespace Studio.Application.Services.Backend.Gallery
 {

@@ -17,6 +17,9 @@ using Studio.BFF.Model;
 using Studio.Common.Client;
 using Studio.DataModel.BackendData;
 using UnityEngine;
+using MyModelPublishStatus = Script.DataModels.MyModelPublishStatus;
+using MyModelsSortType = Script.DataModels.MyModelsSortType;
+using SortOrder = Studio.NorveVik.Enums.Gallery.SortOrder;
 
 namespace Studio.Application.Services.Backend.Gallery
 {

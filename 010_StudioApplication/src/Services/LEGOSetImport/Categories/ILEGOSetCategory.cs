@@ -1,6 +1,7 @@
 using System;
 using Cysharp.Threading.Tasks;
 using Studio.DataModel.BackendData;
+using SortOrder = Studio.NorveVik.Enums.Gallery.SortOrder;
 
 namespace Studio.Application.Services.LEGOSetImport.Categories
 {

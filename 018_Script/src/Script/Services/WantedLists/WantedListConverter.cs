@@ -3,7 +3,7 @@ using Studio.Application.Services;
 using Studio.DataModel.BackendData;
 using Studio.DataModel.Info;
 using UnityEngine;
-using ItemType = Studio.DataModel.BackendData.ItemType;
+using ItemType = Script.DataModels.ItemType;
 
 namespace Script.Services.WantedLists
 {

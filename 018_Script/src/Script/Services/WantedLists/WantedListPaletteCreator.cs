@@ -1,6 +1,7 @@
 using Studio.Application.Services;
 using Studio.DataModel.BackendData;
 using Studio.DataModel.Info;
+using ItemType = Script.DataModels.ItemType;
 
 namespace Script.Services.WantedLists
 {

@@ -1,0 +1,9 @@
+namespace Studio.DataModel.BackendData
+{
+    public enum AddToWantedListMode
+    {
+        AllParts,
+        SelectedParts,
+        PartsNotInASelectedPalette,
+    }
+}

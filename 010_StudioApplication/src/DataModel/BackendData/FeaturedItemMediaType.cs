@@ -1,0 +1,9 @@
+namespace Studio.DataModel.BackendData
+{
+    public enum FeaturedItemMediaType
+    {
+        IMAGE,
+        VIDEO,
+        GIF,
+    }
+}

@@ -1,0 +1,30 @@
+namespace Studio.DataModel.BackendData
+{
+    public enum GalleryCategoryFilter
+    {
+        None,
+        StaffPicks,
+        All,
+        FULL_GALLERY_MINUS_DEFAULT,
+        Vehicles,
+        Playsets,
+        City,
+        Duplo,
+        Animals,
+        Dinosaurs,
+        Monsters,
+        Castle,
+        Pirates,
+        Other,
+        Popular,
+        Vehicle,
+        Space,
+        Mecha,
+        Building,
+        Animal,
+        Character,
+        Seasonal,
+        Life,
+        Misc,
+    }
+}

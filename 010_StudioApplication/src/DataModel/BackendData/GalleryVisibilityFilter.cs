@@ -1,0 +1,14 @@
+namespace Studio.DataModel.BackendData
+{
+    public enum GalleryVisibilityFilter
+    {
+        AllDesigns,
+        ForDisplayOnly,
+        Downloadable,
+        All,
+        PublicOnly,
+        Public,
+        Private,
+        LegallyUsableOnly,
+    }
+}

@@ -1,0 +1,11 @@
+namespace Studio.DataModel.BackendData
+{
+    public enum LEGOSetSortType
+    {
+        Name,
+        ReleaseYear,
+        PartCount,
+        Pieces,
+        Date,
+    }
+}

@@ -1,0 +1,10 @@
+namespace Studio.DataModel.Export
+{
+    /// <summary>
+    /// A snapshot of the values of ModelExportPreferences, saved as one JSON text.
+    /// </summary>
+    public class ModelExportPreferencesData
+    {
+        public LXFMLVersion LXFMLExportVersion { get; set; }
+    }
+}

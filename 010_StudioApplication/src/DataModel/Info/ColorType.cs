@@ -1,0 +1,20 @@
+namespace Studio.DataModel.Info
+{
+    /// <summary>
+    /// Material kind of a color, taken from its category name ("Solid Colors", "Chrome Colors", ...).
+    /// </summary>
+    public enum ColorType
+    {
+        Unknown,
+        Solid,
+        Transparent,
+        Chrome,
+        Metallic,
+        Speckle,
+        Pearl,
+        Glitter,
+        Milky,
+        Rubber,
+        Satin,
+    }
+}

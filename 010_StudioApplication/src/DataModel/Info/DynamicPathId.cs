@@ -1,0 +1,7 @@
+namespace Studio.DataModel.Info
+{
+    public enum DynamicPathId
+    {
+        RepresentativePartsMappingDataFile,
+    }
+}

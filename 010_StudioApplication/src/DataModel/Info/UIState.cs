@@ -1,0 +1,10 @@
+namespace Studio.DataModel.Info
+{
+    public enum UIState
+    {
+        Open,
+        Closed,
+        Extended,
+        Collapsed,
+    }
+}

@@ -1,0 +1,8 @@
+namespace Studio.DataModel.Info
+{
+    public enum UpdateModeT
+    {
+        Popup,
+        Silent,
+    }
+}

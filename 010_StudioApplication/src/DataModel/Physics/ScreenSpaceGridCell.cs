@@ -1,0 +1,6 @@
+namespace Studio.DataModel.Physics
+{
+    public struct ScreenSpaceGridCell
+    {
+    }
+}

@@ -1,0 +1,15 @@
+namespace Studio.DataModel.Physics
+{
+    public enum StudioGridType
+    {
+        None,
+        InverseInstability,
+        Axle,
+        Bar,
+        Technic_Beam,
+        TJunctionBetween,
+        HalfPitchTJunctionBetween,
+        Snot,
+        Obsidian,
+    }
+}

@@ -688,7 +688,7 @@ public class CollaborationManager : MonoBehaviour
     HashSet<LDrawModel> ExtractCustomModels(LDrawModel model)
     {
         HashSet<LDrawModel> result = new HashSet<LDrawModel>();
-        Queue<LDrawModel> q = new Queue<Studio.DataModel.LDraw.LDrawModel>();
+        Queue<LDrawModel> q = new Queue<global::LDrawModel>();
         q.Enqueue(model);
         while (q.Count != 0)
         {
@@ -1159,7 +1159,7 @@ public class CollaborationManager : MonoBehaviour
             return;
         }
 
-        Queue<LDrawModel> q = new Queue<Studio.DataModel.LDraw.LDrawModel>();
+        Queue<LDrawModel> q = new Queue<global::LDrawModel>();
         foreach (var m in TargetFile.SubModels)
         {
             q.Enqueue(m);

@@ -640,7 +640,7 @@ public class Ins_PageDesign_BOMProperties : Base_PageDesign_Property
 			partsList.Add(partQuantity.Part);
 		}
 
-		List<Studio.DataModel.Info.PartInfo> partInfoList = PartInfoService.Instance.GetCustomPreviewAngleListFromLDrawPartsList(partsList);
+		List<global::PartInfo> partInfoList = PartInfoService.Instance.GetCustomPreviewAngleListFromLDrawPartsList(partsList);
 		PartsThumbnailAngleSettingWindow dialog = PartsThumbnailAngleSettingWindow.Instantiate(partInfoList, ModelLibrary.Instance);
 		dialog.onClickSave += () => {
 			PartInfoService.Instance.SetCustomPreviewAngle(partInfoList);

@@ -67,9 +67,9 @@ public class PartInfoService : IPartInfoService, IDisposable
     }
 
     //only from LDrawItemNo
-    public Studio.DataModel.Info.PartInfo GetCustomPreviewAngleFromLDrawItemNo(string ldrawItemNo)
+    public global::PartInfo GetCustomPreviewAngleFromLDrawItemNo(string ldrawItemNo)
     {
-        var partInfo = new Studio.DataModel.Info.PartInfo() { LDrawItemNo = ldrawItemNo };
+        var partInfo = new global::PartInfo() { LDrawItemNo = ldrawItemNo };
         // An LDraw number with no saved angle still reports IsUsingCustomAngle with a zero
         // rotation.
         if (!customPreviewAngleMapFromLDrawID.TryGetValue(ldrawItemNo, out Vector3 rotation))
@@ -82,7 +82,7 @@ public class PartInfoService : IPartInfoService, IDisposable
         return partInfo;
     }
 
-    public void SetCustomPreviewAngle(List<Studio.DataModel.Info.PartInfo> infoList)
+    public void SetCustomPreviewAngle(List<global::PartInfo> infoList)
     {
         // The flag is set before the loop so the save below always writes, even for an empty list.
         _isCustomPreviewAngleModified = true;
@@ -102,11 +102,11 @@ public class PartInfoService : IPartInfoService, IDisposable
         SaveCustomPreviewAngle();
     }
 
-    public List<Studio.DataModel.Info.PartInfo> GetMappingInfoFromLDrawLower(string ldrawItemNo)
+    public List<global::PartInfo> GetMappingInfoFromLDrawLower(string ldrawItemNo)
     {
         // The key is used as given; callers holding mixed-case numbers go through
         // GetMappingInfoFromLDraw, which lowercases first.
-        if (mappingsMapFromLDraw.TryGetValue(ldrawItemNo, out List<Studio.DataModel.Info.PartInfo> infoList))
+        if (mappingsMapFromLDraw.TryGetValue(ldrawItemNo, out List<global::PartInfo> infoList))
         {
             // This hands out the live index list, so changes a caller makes show up in later
             // lookups.
@@ -116,14 +116,14 @@ public class PartInfoService : IPartInfoService, IDisposable
         return null;
     }
 
-    public List<Studio.DataModel.Info.PartInfo> GetMappingInfoFromLDraw(string ldrawItemNo)
+    public List<global::PartInfo> GetMappingInfoFromLDraw(string ldrawItemNo)
     {
         return GetMappingInfoFromLDrawLower(ldrawItemNo.ToLower());
     }
 
-    public Studio.DataModel.Info.PartInfo GetFirstMappingInfoFromLDrawLower(string ldrawItemNo)
+    public global::PartInfo GetFirstMappingInfoFromLDrawLower(string ldrawItemNo)
     {
-        if (mappingsMapFromLDraw.TryGetValue(ldrawItemNo, out List<Studio.DataModel.Info.PartInfo> infoList))
+        if (mappingsMapFromLDraw.TryGetValue(ldrawItemNo, out List<global::PartInfo> infoList))
         {
             if (infoList.Count > 0)
                 return infoList[0];
@@ -132,7 +132,7 @@ public class PartInfoService : IPartInfoService, IDisposable
     }
 
     //only get first one
-    public Studio.DataModel.Info.PartInfo GetBaseInfoFromLDraw(string ldrawFilename)
+    public global::PartInfo GetBaseInfoFromLDraw(string ldrawFilename)
     {
         var partInfo = GetFirstMappingInfoFromLDraw(ldrawFilename);
         if (partInfo != null)
@@ -144,9 +144,9 @@ public class PartInfoService : IPartInfoService, IDisposable
         return null;
     }
 
-    public List<Studio.DataModel.Info.PartInfo> GetCustomPreviewAngleListFromLDrawPartsList(List<LDrawPart> partsList)
+    public List<global::PartInfo> GetCustomPreviewAngleListFromLDrawPartsList(List<LDrawPart> partsList)
     {
-        List<Studio.DataModel.Info.PartInfo> infoList = new List<Studio.DataModel.Info.PartInfo>();
+        List<global::PartInfo> infoList = new List<global::PartInfo>();
         HashSet<string> ldrawItemNoSet = new HashSet<string>();
         foreach (var ldrawPart in partsList)
         {
@@ -177,27 +177,27 @@ public class PartInfoService : IPartInfoService, IDisposable
         return mappingsMapFromBLItemNo.Keys;
     }
 
-    public Studio.DataModel.Info.PartInfo GetFirstMappingInfoFromLDraw(string ldrawItemNo)
+    public global::PartInfo GetFirstMappingInfoFromLDraw(string ldrawItemNo)
     {
         return GetFirstMappingInfoFromLDrawLower(ldrawItemNo.ToLower());
     }
 
-    public List<Studio.DataModel.Info.PartInfo> GetMappingInfoFromBLItemKey(string blItemKey)
+    public List<global::PartInfo> GetMappingInfoFromBLItemKey(string blItemKey)
     {
-        if (mappingsMapFromBLItemKey.TryGetValue(blItemKey.ToLower(), out List<Studio.DataModel.Info.PartInfo> infoList))
+        if (mappingsMapFromBLItemKey.TryGetValue(blItemKey.ToLower(), out List<global::PartInfo> infoList))
             return infoList;
         return null;
     }
 
-    public List<Studio.DataModel.Info.PartInfo> GetMappingInfoFromBLItemNo(string blItemNo)
+    public List<global::PartInfo> GetMappingInfoFromBLItemNo(string blItemNo)
     {
-        if (mappingsMapFromBLItemNo.TryGetValue(blItemNo.ToLower(), out List<Studio.DataModel.Info.PartInfo> infoList))
+        if (mappingsMapFromBLItemNo.TryGetValue(blItemNo.ToLower(), out List<global::PartInfo> infoList))
             return infoList;
         return null;
     }
-    public Studio.DataModel.Info.PartInfo GetFirstMappingInfoFromBLItemNo(string blItemNo)
+    public global::PartInfo GetFirstMappingInfoFromBLItemNo(string blItemNo)
     {
-        if (mappingsMapFromBLItemNo.TryGetValue(blItemNo.ToLower(), out List<Studio.DataModel.Info.PartInfo> infoList))
+        if (mappingsMapFromBLItemNo.TryGetValue(blItemNo.ToLower(), out List<global::PartInfo> infoList))
         {
             if (infoList.Count > 0)
                 return infoList[0];
@@ -207,15 +207,15 @@ public class PartInfoService : IPartInfoService, IDisposable
 
     public string GetLDrawItemNoFromBL(string blItemNo)
     {
-        if (mappingsMapFromBLItemNo.TryGetValue(blItemNo.ToLower(), out List<Studio.DataModel.Info.PartInfo> infoList))
+        if (mappingsMapFromBLItemNo.TryGetValue(blItemNo.ToLower(), out List<global::PartInfo> infoList))
             if (infoList.Count > 0)
                 return infoList[0].LDrawItemNo;
         return null;
     }
 
-    public Studio.DataModel.Info.PartInfo GetMappingInfoFromStudioItemNo(string studioItemNo)
+    public global::PartInfo GetMappingInfoFromStudioItemNo(string studioItemNo)
     {
-        if (mappingMap.TryGetValue(studioItemNo.ToLower(), out Studio.DataModel.Info.PartInfo partInfo))
+        if (mappingMap.TryGetValue(studioItemNo.ToLower(), out global::PartInfo partInfo))
         {
             return partInfo;
         }
@@ -225,7 +225,7 @@ public class PartInfoService : IPartInfoService, IDisposable
 
     public string GetBLItemNoFromLDrawLower(string ldrawItemNo)
     {
-        if (mappingsMapFromLDraw.TryGetValue(ldrawItemNo, out List<Studio.DataModel.Info.PartInfo> infoList))
+        if (mappingsMapFromLDraw.TryGetValue(ldrawItemNo, out List<global::PartInfo> infoList))
         {
 
             if (infoList.Count > 0)
@@ -242,7 +242,7 @@ public class PartInfoService : IPartInfoService, IDisposable
 
     public string GetBLDescriptionFromLDrawItemNo(string ldrawItemNo)
     {
-        if (mappingsMapFromLDraw.TryGetValue(ldrawItemNo.ToLower(), out List<Studio.DataModel.Info.PartInfo> infoList))
+        if (mappingsMapFromLDraw.TryGetValue(ldrawItemNo.ToLower(), out List<global::PartInfo> infoList))
         {
 
             if (infoList.Count > 0)
@@ -274,17 +274,17 @@ public class PartInfoService : IPartInfoService, IDisposable
         }
         if (reset)
         {
-            mappingMap = new Dictionary<string, Studio.DataModel.Info.PartInfo>();
-            mappingsMapFromLDraw = new Dictionary<string, List<Studio.DataModel.Info.PartInfo>>();
-            mappingsMapFromLDD = new Dictionary<string, List<Studio.DataModel.Info.PartInfo>>();
-            mappingsMapFromBLItemKey = new Dictionary<string, List<Studio.DataModel.Info.PartInfo>>();
-            mappingsMapFromBLItemNo = new Dictionary<string, List<Studio.DataModel.Info.PartInfo>>();
+            mappingMap = new Dictionary<string, global::PartInfo>();
+            mappingsMapFromLDraw = new Dictionary<string, List<global::PartInfo>>();
+            mappingsMapFromLDD = new Dictionary<string, List<global::PartInfo>>();
+            mappingsMapFromBLItemKey = new Dictionary<string, List<global::PartInfo>>();
+            mappingsMapFromBLItemNo = new Dictionary<string, List<global::PartInfo>>();
 
-            blCategoryIndexToPartInfo = new Dictionary<string, List<Studio.DataModel.Info.PartInfo>>();
-            xpCategoryIndexToPartInfo = new Dictionary<string, List<Studio.DataModel.Info.PartInfo>>();
-            easyCategoryIndexToPartInfo = new Dictionary<int, List<Studio.DataModel.Info.PartInfo>>();
+            blCategoryIndexToPartInfo = new Dictionary<string, List<global::PartInfo>>();
+            xpCategoryIndexToPartInfo = new Dictionary<string, List<global::PartInfo>>();
+            easyCategoryIndexToPartInfo = new Dictionary<int, List<global::PartInfo>>();
 
-            baseIdToPartInfoList = new Dictionary<string, List<Studio.DataModel.Info.PartInfo>>();
+            baseIdToPartInfoList = new Dictionary<string, List<global::PartInfo>>();
         }
 
 
@@ -356,7 +356,7 @@ public class PartInfoService : IPartInfoService, IDisposable
                 partInfo.CachedBLCategoryKey = categoryKey;
                 if (!blCategoryIndexToPartInfo.TryGetValue(categoryKey, out var infoList))
                 {
-                    infoList = new List<Studio.DataModel.Info.PartInfo>();
+                    infoList = new List<global::PartInfo>();
                     blCategoryIndexToPartInfo.Add(categoryKey, infoList);
                 }
                 else if (infoList.Contains(partInfo)) //to support recurring adding
@@ -370,7 +370,7 @@ public class PartInfoService : IPartInfoService, IDisposable
                 partInfo.CachedXPCategoryKey = categoryKey;
                 if (!xpCategoryIndexToPartInfo.TryGetValue(categoryKey, out infoList))
                 {
-                    infoList = new List<Studio.DataModel.Info.PartInfo>();
+                    infoList = new List<global::PartInfo>();
                     xpCategoryIndexToPartInfo.Add(categoryKey, infoList);
                 }
                 else if (infoList.Contains(partInfo)) //to support recurring adding
@@ -385,7 +385,7 @@ public class PartInfoService : IPartInfoService, IDisposable
                     partInfo.CachedEasyCategoryKey = partInfo.EasyCategoryIndex.ToString();
                     if (!easyCategoryIndexToPartInfo.TryGetValue(partInfo.EasyCategoryIndex, out infoList) )
                     {
-                        infoList = new List<Studio.DataModel.Info.PartInfo>();
+                        infoList = new List<global::PartInfo>();
                         easyCategoryIndexToPartInfo.Add(partInfo.EasyCategoryIndex, infoList);
                     }
                     else if (infoList.Contains(partInfo)) //to support recurring adding
@@ -401,7 +401,7 @@ public class PartInfoService : IPartInfoService, IDisposable
             // while the other indexes hold lists.
             mappingMap[partInfo.StudioItemNo] = partInfo;
 
-            List<Studio.DataModel.Info.PartInfo> innerBLInfoList;
+            List<global::PartInfo> innerBLInfoList;
             // Only "o" rows feed the BL item key, BL item number and base-id indexes; "fromldraw"
             // and "fromldd" rows go into a single lookup list, and any other option is kept only
             // in mappingMap and the category lists.
@@ -412,7 +412,7 @@ public class PartInfoService : IPartInfoService, IDisposable
                 {
                     if (!mappingsMapFromBLItemKey.TryGetValue(partInfo.BLItemKey, out innerBLInfoList))
                     {
-                        innerBLInfoList = new List<Studio.DataModel.Info.PartInfo>();
+                        innerBLInfoList = new List<global::PartInfo>();
                         mappingsMapFromBLItemKey[partInfo.BLItemKey] = innerBLInfoList;
                     }
                     // On a merge (reset false) the new record replaces whatever sat at index 0,
@@ -433,7 +433,7 @@ public class PartInfoService : IPartInfoService, IDisposable
                 {
                     if (!mappingsMapFromBLItemNo.TryGetValue(partInfo.BLItemNo, out innerBLInfoList))
                     {
-                        innerBLInfoList = new List<Studio.DataModel.Info.PartInfo>();
+                        innerBLInfoList = new List<global::PartInfo>();
                         mappingsMapFromBLItemNo[partInfo.BLItemNo] = innerBLInfoList;
                     }
                     if (!reset)
@@ -450,7 +450,7 @@ public class PartInfoService : IPartInfoService, IDisposable
                     // so a merged update can leave the older record in it.
                     if (!baseIdToPartInfoList.TryGetValue(partInfo.BaseStudioItemNo, out var baseInfoList))
                     {
-                        baseInfoList = new List<Studio.DataModel.Info.PartInfo>();
+                        baseInfoList = new List<global::PartInfo>();
                         baseIdToPartInfoList.Add(partInfo.BaseStudioItemNo, baseInfoList);
                     }
                     baseInfoList.Add(partInfo);
@@ -460,7 +460,7 @@ public class PartInfoService : IPartInfoService, IDisposable
                 {
                     if (!mappingsMapFromLDraw.TryGetValue(partInfo.LDrawItemNo, out innerBLInfoList))
                     {
-                        innerBLInfoList = new List<Studio.DataModel.Info.PartInfo>();
+                        innerBLInfoList = new List<global::PartInfo>();
                         mappingsMapFromLDraw[partInfo.LDrawItemNo] = innerBLInfoList;
                     }
                     if (!reset)
@@ -478,7 +478,7 @@ public class PartInfoService : IPartInfoService, IDisposable
                 {
                     if (!mappingsMapFromLDD.TryGetValue(partInfo.LDDItemNo, out innerBLInfoList))
                     {
-                        innerBLInfoList = new List<Studio.DataModel.Info.PartInfo>();
+                        innerBLInfoList = new List<global::PartInfo>();
                         mappingsMapFromLDD[partInfo.LDDItemNo] = innerBLInfoList;
                     }
                     if (!reset)
@@ -498,7 +498,7 @@ public class PartInfoService : IPartInfoService, IDisposable
                 // number becomes a key of its own.
                 if (!mappingsMapFromLDraw.TryGetValue(partInfo.LDrawItemNo, out innerBLInfoList))
                 {
-                    innerBLInfoList = new List<Studio.DataModel.Info.PartInfo>();
+                    innerBLInfoList = new List<global::PartInfo>();
                     mappingsMapFromLDraw[partInfo.LDrawItemNo] = innerBLInfoList;
                 }
                 innerBLInfoList.Add(partInfo);
@@ -507,7 +507,7 @@ public class PartInfoService : IPartInfoService, IDisposable
             {
                 if (!mappingsMapFromLDD.TryGetValue(partInfo.LDDItemNo, out innerBLInfoList))
                 {
-                    innerBLInfoList = new List<Studio.DataModel.Info.PartInfo>();
+                    innerBLInfoList = new List<global::PartInfo>();
                     mappingsMapFromLDD[partInfo.LDDItemNo] = innerBLInfoList;
                 }
                 innerBLInfoList.Add(partInfo);
@@ -763,16 +763,16 @@ public class PartInfoService : IPartInfoService, IDisposable
     private readonly string _customRenderRotationInfoFilePath;
     private Dictionary<string, Vector3> customPreviewAngleMapFromLDrawID = new Dictionary<string, Vector3>();
     private bool _isCustomPreviewAngleModified = false;
-    public Dictionary<string, List<Studio.DataModel.Info.PartInfo>> baseIdToPartInfoList;
-    public Dictionary<string, List<Studio.DataModel.Info.PartInfo>> blCategoryIndexToPartInfo;
+    public Dictionary<string, List<global::PartInfo>> baseIdToPartInfoList;
+    public Dictionary<string, List<global::PartInfo>> blCategoryIndexToPartInfo;
     public Dictionary<string, PartColorInfo> blItemToElementInfoDic;
-    public Dictionary<int, List<Studio.DataModel.Info.PartInfo>> easyCategoryIndexToPartInfo;
+    public Dictionary<int, List<global::PartInfo>> easyCategoryIndexToPartInfo;
     public Dictionary<string, PartColorInfo> elementIDToElementInfoDic;
-    public Dictionary<string, Studio.DataModel.Info.PartInfo> mappingMap;
-    public Dictionary<string, List<Studio.DataModel.Info.PartInfo>> mappingsMapFromBLItemKey;
-    public Dictionary<string, List<Studio.DataModel.Info.PartInfo>> mappingsMapFromBLItemNo;
-    public Dictionary<string, List<Studio.DataModel.Info.PartInfo>> mappingsMapFromLDD;
-    public Dictionary<string, List<Studio.DataModel.Info.PartInfo>> mappingsMapFromLDraw;
-    public Dictionary<string, List<Studio.DataModel.Info.PartInfo>> xpCategoryIndexToPartInfo;
+    public Dictionary<string, global::PartInfo> mappingMap;
+    public Dictionary<string, List<global::PartInfo>> mappingsMapFromBLItemKey;
+    public Dictionary<string, List<global::PartInfo>> mappingsMapFromBLItemNo;
+    public Dictionary<string, List<global::PartInfo>> mappingsMapFromLDD;
+    public Dictionary<string, List<global::PartInfo>> mappingsMapFromLDraw;
+    public Dictionary<string, List<global::PartInfo>> xpCategoryIndexToPartInfo;
     private IFeatureFlags _featureFlags;
 }

@@ -1,4 +1,4 @@
-using Preferences = Studio.DataModel.Preferences.DataTypes.Preferences;
+using Preferences = global::Preferences;
 using Studio.Connectivity;
 using System.Collections.Generic;
 using System.Linq;

@@ -9,7 +9,6 @@ using Studio.DataModel.BackendData;
 using Studio.DataModel.BackendData.Notification;
 using Studio.DataModel.Info;
 using UnityEngine;
-using User = Studio.NorveVik.Models.Gallery.User;
 
 namespace Studio.Application.Mapping
 {

@@ -1,5 +1,4 @@
 using Studio.DataModel.BackendData;
-using User = Studio.NorveVik.Models.Gallery.User;
 
 namespace Studio.Application.Signals
 {

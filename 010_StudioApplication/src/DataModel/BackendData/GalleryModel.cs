@@ -1,6 +1,5 @@
 using System;
 using Studio.DataModel.BackendData.Notification;
-using User = Studio.NorveVik.Models.Gallery.User;
 
 namespace Studio.DataModel.BackendData
 {

@@ -1,6 +1,21 @@
+using Unity.Mathematics;
+
 namespace Studio.DataModel.Physics
 {
+    /// <summary>
+    /// A mass point of a flexible part's simulation, in the form the simulation jobs use.
+    /// </summary>
     public struct NativeFlexibleMass
     {
+        public float3 Pos;
+        public float3 Force;
+        public float3 Vel;
+        public float3 TargetPos;
+        public float MassValue;
+        public bool IsEndNode;
+        public bool IsLocked;
+        public bool IsControllable;
+        public bool IsActiveTargetPos;
+        public bool IsForceToTargetPos;
     }
 }

@@ -10,7 +10,6 @@ using Studio.BFF.Model;
 using Studio.DataModel.BackendData;
 using UnityEngine;
 using Zenject;
-using User = Studio.NorveVik.Models.Gallery.User;
 
 namespace Studio.Application.Services.Backend
 {

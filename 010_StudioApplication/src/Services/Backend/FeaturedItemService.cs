@@ -12,7 +12,6 @@ using Studio.Application.Services.Info;
 using Studio.DataModel.BackendData;
 using Studio.DataModel.Info;
 using UnityEngine;
-using OSType = Studio.NorveVik.Enums.OSType;
 
 namespace Studio.Application.Services.Backend
 {

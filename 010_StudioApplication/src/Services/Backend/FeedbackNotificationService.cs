@@ -12,7 +12,6 @@ using Studio.BFF.Model;
 using Studio.DataModel.BackendData;
 using Studio.DataModel.Info;
 using Zenject;
-using OSType = Studio.NorveVik.Enums.OSType;
 using static Studio.Application.Mapping.BFFModelExtension;
 
 namespace Studio.Application.Services.Backend

@@ -1,6 +1,5 @@
 using Studio.DataModel.BackendData;
 using Studio.DataModel.Info;
-using User = Studio.NorveVik.Models.Gallery.User;
 
 namespace Studio.Application.Services.Backend
 {

@@ -1,7 +1,6 @@
 using System;
 using Studio.DataModel.Info;
 using UnityEngine;
-using OSType = Studio.NorveVik.Enums.OSType;
 
 namespace Studio.Application.Services.Info
 {

@@ -29,7 +29,7 @@ namespace Script.FlexiblePartManipulator
         {
             // Must run before base initialisation, which is expected to call
             // ConfigureManipulatorAsync, where this flag picks the link length.
-            IsShortChain = part.Model.PartInfo.FlexiblePartType == Studio.DataModel.Info.FlexiblePartType.ChainShortLinkType;
+            IsShortChain = part.Model.PartInfo.FlexiblePartType == global::FlexiblePartType.ChainShortLinkType;
 
             return base.InitializeAsync(part, partTransform);
         }

@@ -10,7 +10,6 @@ using Studio.NorveVik.Settings;
 using Studio.DataModel.BackendData;
 using UnityEngine;
 using Zenject;
-using User = Studio.NorveVik.Models.Gallery.User;
 
 namespace Script.Services
 {

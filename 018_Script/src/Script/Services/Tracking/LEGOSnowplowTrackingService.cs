@@ -17,7 +17,6 @@ using Studio.Snowplow.Tracking;
 using UnityEngine;
 using Zenject;
 using StudioEnvironment = Studio.Snowplow.Tracking.Environment;
-using OSType = Studio.NorveVik.Enums.OSType;
 
 namespace Script.Services.Tracking
 {

@@ -12,7 +12,6 @@ using Studio.DataModel.Info;
 using Studio.Snowplow.Tracking;
 using Zenject;
 using StudioEnvironment = Studio.Snowplow.Tracking.Environment;
-using OSType = Studio.NorveVik.Enums.OSType;
 
 namespace Script.Services.Tracking
 {

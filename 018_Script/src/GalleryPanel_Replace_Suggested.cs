@@ -4,6 +4,7 @@ using System.Threading;
 using LXFml;
 using Studio.Application.Services;
 using Studio.DataModel;
+using Studio.DataModel.BackendData;
 using Studio.DataModel.Camera;
 using Studio.Presentation.Utility;
 using UnityEngine;

@@ -1,4 +1,4 @@
-using DataModel.LDraw;
+using Studio.DataModel.LDraw;
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;

@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using Studio.DataModel.Info;
 using UnityEngine;
 
 namespace Script.Supports

@@ -1,4 +1,6 @@
-namespace Studio.DataModel.Export
+using Studio.DataModel.Export;
+
+namespace Studio.DataModel.Preferences.Data
 {
     /// <summary>
     /// A snapshot of the values of ModelExportPreferences, saved as one JSON text.

@@ -1,4 +1,4 @@
-namespace Studio.DataModel.BackendData
+namespace Studio.Application.Services.Backend
 {
     public enum LoginStatus
     {

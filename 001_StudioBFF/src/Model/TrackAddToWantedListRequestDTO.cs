@@ -1,0 +1,12 @@
+using System.Runtime.Serialization;
+
+namespace Studio.BFF.Model
+{
+    /// <summary>
+    /// Body of the AddToWantedList tracking event. No caller fills it yet, so it declares no fields.
+    /// </summary>
+    [DataContract(Name = "TrackAddToWantedListRequest")]
+    public class TrackAddToWantedListRequestDTO
+    {
+    }
+}

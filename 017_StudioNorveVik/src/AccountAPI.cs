@@ -9,6 +9,7 @@ using Studio.NorveVik.Models.Account;
 using Studio.NorveVik.Models.Wanted;
 using Studio.NorveVik.Settings;
 using Studio.NorveVik.Json;
+using WebRequest = Studio.DRAVILIX.Request.WebRequest;
 
 namespace Studio.NorveVik
 {

@@ -9,6 +9,7 @@ using Studio.NorveVik.Json;
 using Studio.NorveVik.Enums;
 using Studio.NorveVik.Models;
 using Studio.NorveVik.Models.Affiliate;
+using WebRequest = Studio.DRAVILIX.Request.WebRequest;
 
 namespace Studio.NorveVik
 {

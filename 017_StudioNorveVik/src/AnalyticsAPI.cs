@@ -5,6 +5,7 @@ using Cysharp.Threading.Tasks;
 using Studio.NorveVik.API;
 using Studio.NorveVik.Models.Analytics;
 using UnityEngine;
+using WebRequest = Studio.DRAVILIX.Request.WebRequest;
 
 namespace Studio.NorveVik
 {

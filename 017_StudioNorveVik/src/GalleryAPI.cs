@@ -11,6 +11,7 @@ using Studio.NorveVik.Models.Gallery;
 using Studio.NorveVik.Settings;
 using Studio.NorveVik.Settings.Interfaces;
 using UnityEngine;
+using WebRequest = Studio.DRAVILIX.Request.WebRequest;
 
 namespace Studio.NorveVik
 {

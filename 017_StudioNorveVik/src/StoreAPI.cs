@@ -6,6 +6,7 @@ using Studio.NorveVik.Models;
 using Studio.NorveVik.Models.Affiliate;
 using Studio.NorveVik.OAuth;
 using UnityEngine;
+using WebRequest = Studio.DRAVILIX.Request.WebRequest;
 
 namespace Studio.NorveVik
 {

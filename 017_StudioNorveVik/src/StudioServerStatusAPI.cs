@@ -2,6 +2,7 @@ using System;
 using System.Net.Http;
 using Cysharp.Threading.Tasks;
 using UnityEngine;
+using WebRequest = Studio.DRAVILIX.Request.WebRequest;
 
 namespace Studio.NorveVik
 {

@@ -10,6 +10,8 @@ using System.Net.Http.Headers;
 using System.Collections.Generic;
 using Cysharp.Threading.Tasks;
 using Debug = UnityEngine.Debug;
+using Studio.NorveVik;
+using Studio.NorveVik.Json;
 
 namespace Studio.DRAVILIX.Request
 {

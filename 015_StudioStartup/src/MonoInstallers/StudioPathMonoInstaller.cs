@@ -20,6 +20,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 
 using Zenject;
+using WebRequest = Studio.DRAVILIX.Request.WebRequest;
 
 namespace Studio.Startup.MonoInstallers
 {

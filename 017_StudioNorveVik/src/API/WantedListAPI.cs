@@ -10,6 +10,7 @@ using Studio.NorveVik.Models.Wanted;
 using Studio.NorveVik.Settings;
 using Studio.NorveVik.Settings.Interfaces;
 using Studio.NorveVik.API.Enums.Wanted;
+using WebRequest = Studio.DRAVILIX.Request.WebRequest;
 
 namespace Studio.NorveVik.API
 {

@@ -5,6 +5,7 @@ using System.Reflection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using UnityEngine;
+using WebRequest = Studio.DRAVILIX.Request.WebRequest;
 
 namespace Studio.NorveVik.Json
 {

@@ -1,6 +1,7 @@
 using System.Net;
 using System.Net.Http;
 using Cysharp.Threading.Tasks;
+using WebResponse = Studio.DRAVILIX.Request.WebResponse;
 
 namespace Studio.NorveVik.Models.Analytics
 {

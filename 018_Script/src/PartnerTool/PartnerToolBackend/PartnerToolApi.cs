@@ -7,7 +7,7 @@ using System.Net.Http;
 using PartnerTool.PartnerToolBackend.Models;
 using Studio.NorveVik;
 using Studio.Common.Client;
-using WebRequest = Studio.NorveVik.WebRequest;
+using WebRequest = Studio.DRAVILIX.Request.WebRequest;
 
 namespace PartnerTool.PartnerToolBackend
 {

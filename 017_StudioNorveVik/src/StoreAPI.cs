@@ -10,6 +10,8 @@ using WebRequest = Studio.DRAVILIX.Request.WebRequest;
 
 namespace Studio.NorveVik
 {
+    using Manager = OAuth.Manager;
+
     public class StoreAPI
     {
         private readonly IStoreAPISettings _apiSettings;

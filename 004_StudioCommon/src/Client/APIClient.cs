@@ -45,7 +45,7 @@ namespace Studio.Common.Client
             // The configuration holds milliseconds, the request whole seconds.
             if (configuration != null && configuration.Timeout > 0)
             {
-                request.Timeout = Math.Max(1, configuration.Timeout / 1000);
+                request.Timeout = System.Math.Max(1, configuration.Timeout / 1000);
             }
 
             var contentType = AddHeaders(request, options, configuration);

@@ -5,7 +5,7 @@ namespace Studio.NorveVik.Json
     /// <summary>
     /// Envelope for responses shaped as {"meta": {...}, "data": ...}.
     /// </summary>
-    public struct GenericJsonResponse<T>
+    public class GenericJsonResponse<T>
     {
         [JsonProperty("meta")]
         public JsonResponseMeta Meta { get; set; }

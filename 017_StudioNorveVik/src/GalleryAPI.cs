@@ -86,6 +86,59 @@ namespace Studio.NorveVik
             return modelList;
         }
 
+        public async UniTask<List<GalleryActivity>> GetCurrentAndPastActivities()
+        {
+            var dataToken = await PostSingleModelRequestAsync("_getActivities", "getCurrentAndPastActivities", new object[0]);
+            return dataToken?.ToObject<List<GalleryActivity>>(Json.Settings.DefaultSerializer);
+        }
+
+        public async UniTask<UserModelList> GetModelsForActivity(int id,
+            PublishedFilter publishedFilter = PublishedFilter.AnyTime,
+            SortType sortType = SortType.Likes, SortOrder sortOrder = SortOrder.Descending, string textFilter = "")
+        {
+            var dataToken = await PostSingleModelRequestAsync("_getModelsForActivity", "getModelsForActivity",
+                new object[] { id, (int)sortType, (int)sortOrder, (int)publishedFilter, textFilter });
+            var modelList = dataToken?.ToObject<UserModelList>(Json.Settings.DefaultSerializer);
+
+            if (modelList != null)
+            {
+                await UpdateModelsLoggedInUserLikedAsync(modelList);
+            }
+
+            return modelList;
+        }
+
+        /// <summary>
+        /// Sends one batched sub-request and returns the data of its answer, or null when there is
+        /// none.
+        /// </summary>
+        private async UniTask<JToken> PostSingleModelRequestAsync(string name, string method, object[] parameters)
+        {
+            var requestArr = new BasicPostRequest[]
+            {
+                new BasicPostRequest
+                {
+                    Name = name,
+                    Controller = "studio.BLCUserModel",
+                    Method = method,
+                    Parameters = parameters
+                }
+            };
+
+            var jsonResult = await PostRequestModelsAsync(JsonHelper.Serialize(new MultiPostRequest
+            {
+                FetchList = JsonHelper.Serialize(requestArr)
+            }));
+
+            if (string.IsNullOrEmpty(jsonResult))
+            {
+                return null;
+            }
+
+            var models = JObject.Parse(jsonResult)["models"] as JArray;
+            return models == null || models.Count == 0 ? null : models[0]["data"];
+        }
+
         // Internal functions
 
         private async UniTask<Dictionary<int, UserModelList>> GetModelListWithMethodAsync(List<int> pageNumList, int pageSize, string method, SortType sortType, SortOrder sortOrder, PublishedFilter publishedFilter, VisibilityFilter visibilityFilter, CategoryFilter categoryFilter, string textFilter, int idUser)

@@ -1,0 +1,171 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Cysharp.Threading.Tasks;
+using Studio.BFF.API;
+using Studio.BFF.Model;
+using Studio.Common.Client;
+using Studio.Common.Client.Default;
+using Xunit;
+
+namespace Studio.Tests
+{
+    // Back-end clients: a BFF API call goes through APIClient and DefaultRequestClient to a local
+    // HTTP listener, and the answer comes back parsed (or as an APIException for an error status).
+    public class BackendClientTests
+    {
+        [Fact]
+        public void InventoryCallSendsPathQueryAndHeadersAndParsesTheAnswer()
+        {
+            const string answer = "{\"items\":[{\"itemNumber\":\"3001 a\",\"name\":\"Brick 2 x 4\",\"itemType\":\"Part\"," +
+                                  "\"entries\":[{\"item\":{\"itemType\":\"Part\",\"itemNumber\":\"3001pr1\",\"name\":\"Printed\"," +
+                                  "\"quantity\":2,\"extraQuantity\":1,\"colorId\":5}}]}]}";
+            using var server = new LocalServer(200, answer);
+            using var requestClient = new DefaultRequestClient();
+            var api = new ItemInfoAPI(new APIClient(requestClient), BffConfiguration.Create(server.BaseUrl, "tok"));
+
+            var response = RunOnPlayerLoop(() => api.GetInventoryAsync(ItemTypeDTO.Part, "3001 a", breakParts: true, includeVariants: false));
+
+            Assert.Equal("GET", server.Method);
+            Assert.Equal("/api/v1/info/Part/3001%20a/inventory?breakParts=true&includeVariants=false", server.RawUrl);
+            Assert.Equal("application/json", server.Headers["Accept"]);
+            Assert.Equal("Bearer tok", server.Headers["Authorization"]);
+
+            Assert.True(response.StatusCodeIsOk);
+            var item = Assert.Single(response.Data.Items);
+            Assert.Equal("3001 a", item.ItemNumber);
+            Assert.Equal(ItemTypeDTO.Part, item.ItemType);
+            var entry = Assert.Single(item.Entries).Item;
+            Assert.Equal("3001pr1", entry.ItemNumber);
+            Assert.Equal(2, entry.Quantity);
+            Assert.Equal(1, entry.ExtraQuantity);
+            Assert.Equal(5, entry.ColorId);
+        }
+
+        [Fact]
+        public void ErrorStatusIsReturnedAndEnsureSuccessThrowsAPIException()
+        {
+            using var server = new LocalServer(503, "{\"message\":\"maintenance\"}");
+            using var requestClient = new DefaultRequestClient();
+            var api = new StatusAPI(new APIClient(requestClient), BffConfiguration.Create(server.BaseUrl, null));
+
+            var response = RunOnPlayerLoop(() => api.GetAPIStatusAsync());
+
+            Assert.Equal("/api/v1/status", server.RawUrl);
+            Assert.Null(server.Headers["Authorization"]);
+            Assert.False(response.StatusCodeIsOk);
+            Assert.Null(response.Data);
+            var exception = Assert.Throws<APIException>(() => response.EnsureSuccessStatusCode());
+            Assert.Equal(503, exception.ErrorCode);
+            Assert.Contains("maintenance", exception.ErrorContent.ToString());
+        }
+
+        /// <summary>
+        /// Runs the call on this thread as the player loop's thread, turning frames until it ends
+        /// (the request client comes back to the main thread after sending).
+        /// </summary>
+        private static T RunOnPlayerLoop<T>(Func<UniTask<T>> call)
+        {
+            var loop = typeof(UniTask).Assembly.GetType("Cysharp.Threading.Tasks.UniTaskPlayerLoop");
+            var run = loop.GetMethod("Run", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static);
+            void Frame() => run.Invoke(null, new object[] { PlayerLoopTiming.Update });
+
+            Frame();
+            var task = call().AsTask();
+            var deadline = DateTime.UtcNow.AddSeconds(10);
+            while (!task.IsCompleted)
+            {
+                Assert.True(DateTime.UtcNow < deadline, "The call did not finish.");
+                Frame();
+                Thread.Sleep(1);
+            }
+
+            return task.GetAwaiter().GetResult();
+        }
+
+        /// <summary>
+        /// One-request HTTP server on 127.0.0.1 that records the request and sends a fixed answer.
+        /// </summary>
+        private sealed class LocalServer : IDisposable
+        {
+            private readonly HttpListener _listener = new HttpListener();
+            private readonly Task _serving;
+
+            public string BaseUrl { get; }
+            public string Method { get; private set; }
+            public string RawUrl { get; private set; }
+            public System.Collections.Specialized.NameValueCollection Headers { get; private set; }
+
+            public LocalServer(int status, string body)
+            {
+                var probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+
+                BaseUrl = $"http://127.0.0.1:{port}";
+                _listener.Prefixes.Add(BaseUrl + "/");
+                _listener.Start();
+                _serving = Task.Run(async () =>
+                {
+                    var context = await _listener.GetContextAsync();
+                    Method = context.Request.HttpMethod;
+                    RawUrl = context.Request.RawUrl;
+                    Headers = context.Request.Headers;
+                    var bytes = Encoding.UTF8.GetBytes(body);
+                    context.Response.StatusCode = status;
+                    context.Response.ContentType = "application/json";
+                    await context.Response.OutputStream.WriteAsync(bytes, 0, bytes.Length);
+                    context.Response.Close();
+                });
+            }
+
+            public void Dispose()
+            {
+                _listener.Stop();
+                _listener.Close();
+            }
+        }
+
+        /// <summary>
+        /// The BFF configuration as the settings asset would give it: URLs under the base path,
+        /// the access token, the timeout in milliseconds.
+        /// </summary>
+        public class BffConfiguration : DispatchProxy
+        {
+            private string _basePath;
+            private string _accessToken;
+
+            public static IStudioBFFAPIConfiguration Create(string basePath, string accessToken)
+            {
+                var configuration = DispatchProxy.Create<IStudioBFFAPIConfiguration, BffConfiguration>();
+                var proxy = (BffConfiguration)(object)configuration;
+                proxy._basePath = basePath;
+                proxy._accessToken = accessToken;
+                return configuration;
+            }
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args)
+            {
+                switch (targetMethod.Name)
+                {
+                    case "get_GetInventoryUrl": return _basePath + "/api/v1/info/{itemType}/{itemNumber}/inventory";
+                    case "get_GetAPIStatusUrl": return _basePath + "/api/v1/status";
+                    case "get_BasePath": return _basePath;
+                    case "get_AccessToken": return _accessToken;
+                    case "get_Timeout": return 5000;
+                    case "get_DefaultHeaders": return new Dictionary<string, string>();
+                    case "PrepareAuthorizationAsync": return UniTask.CompletedTask;
+                    default:
+                        return targetMethod.ReturnType.IsValueType ? Activator.CreateInstance(targetMethod.ReturnType) : null;
+                }
+            }
+        }
+    }
+}

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Studio.Common.Observables;
 
 namespace Studio.UI.Utility
 {
@@ -15,12 +16,15 @@ namespace Studio.UI.Utility
                 if (EqualityComparer<T>.Default.Equals(_value, value)) return;
 
                 var oldValue = _value;
+                // ValueChanging handlers may replace the value by ref before it is stored.
+                ValueChanging?.Invoke(oldValue, ref value);
                 // Stored before invoking, so handlers reading Value already see the new value.
                 _value = value;
                 ValueChanged?.Invoke(oldValue, value);
             }
         }
 
+        public event IObservableValue<T>.ChangingEvent ValueChanging;
         public event IObservableValue<T>.ChangeEvent ValueChanged;
 
         public ObservableValue()

@@ -6,16 +6,6 @@ using Zenject;
 
 namespace Script.InstructionMaker.DataV2
 {
-    public interface IContentItemCollectionData
-    {
-        // Event for content item change
-        event Action<IContentItemData> OnContentItemChanged;
-        ICollection<IContentItemData> AllContentItems { get; }
-        void AddToContentItems(Guid parentGUID, IContentItemData contentItem, bool notify = false);
-        void RemoveContentItem(Guid parentGUID, IContentItemData contentItem, bool notify = false);
-        bool TryGetAllContentItemsForParent(Guid parentGUID, out List<IContentItemData> contentItems);
-    }
-
     /// <summary>
     /// Groups content items by parent GUID. Each item also carries its parent in ParentGUID.
     /// </summary>

@@ -1,3 +1,4 @@
+using Studio.UI.Utility;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;

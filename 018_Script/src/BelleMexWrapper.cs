@@ -13,7 +13,6 @@ using Studio.DataModel.Info;
 using Studio.Application.Configuration.Path;
 using Studio.Event;
 using Studio.PreferencesFramework;
-using Ins_InsData = Script.InstructionMaker.DataV2.InsData;
 using Zenject;
 using Script.Services;
 using Services;

@@ -51,8 +51,8 @@ public class BuildTogetherTabBar_Host : MonoBehaviour
         passwordTextInput.value = "";
         passwordTextInput.defaultText = "";
         // Prefills the last port used for a successful host.
-        portNumberTextInput.value = PriviNex.Preferences.Instance.PriviNexConfig.LastlyUsedPortNumberForBuildTogether.ToString() ?? "";
-        portNumberTextInput.defaultText = PriviNex.Preferences.Instance.PriviNexConfig.LastlyUsedPortNumberForBuildTogether.ToString() ?? "";
+        portNumberTextInput.value = Preferences.Instance.PriviNexConfig.LastlyUsedPortNumberForBuildTogether.ToString() ?? "";
+        portNumberTextInput.defaultText = Preferences.Instance.PriviNexConfig.LastlyUsedPortNumberForBuildTogether.ToString() ?? "";
     }
 
     void initEventListener()
@@ -78,7 +78,7 @@ public class BuildTogetherTabBar_Host : MonoBehaviour
                 Studio.Script.Services.LoadedFileService.Instance.LoadedFile.IsModified = true;
                 Studio.Script.Services.LoadedFileService.Instance.LoadedFile.OnActiveModelChanged?.Invoke();
                 // The port is remembered only after a successful host.
-                PriviNex.Preferences.Instance.PriviNexConfig.LastlyUsedPortNumberForBuildTogether = portNumber;
+                Preferences.Instance.PriviNexConfig.LastlyUsedPortNumberForBuildTogether = portNumber;
 
                 Script.PriviNex.Analytics.EventTrackingHelper.Instance.ReportBuildTogetherHost("Open a Host");
 

@@ -1,3 +1,4 @@
+using IMyCollectionPartsPaletteService = Script.Services.IMyCollectionPartsPaletteService;
 using System;
 using Cysharp.Threading.Tasks;
 using Studio.Application.Services.Backend;

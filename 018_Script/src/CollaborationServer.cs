@@ -1,3 +1,4 @@
+using RelayServiceResponse = Script.Collaboration.RelayServiceResponse;
 using System;
 using System.Net;
 using System.Net.Http;

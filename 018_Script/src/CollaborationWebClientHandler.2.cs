@@ -1,3 +1,4 @@
+using RelayServiceResponse = Script.Collaboration.RelayServiceResponse;
 using System;
 using System.Collections.Generic;
 using System.Linq;

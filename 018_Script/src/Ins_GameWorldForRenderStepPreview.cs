@@ -1,3 +1,5 @@
+using IStepItemDataService = InstructionMaker.IStepItemDataService;
+using ApplicationUtility = Script.Supports.Utils.ApplicationUtility;
 using System;
 using System.Collections;
 using System.Linq;

@@ -8,7 +8,6 @@ using Script.Services;
 using UndoRedo;
 using UnityEngine;
 using Zenject;
-using LDrawFile = Studio.LDrawFile;
 
 
 public class Ins_PageDesign_PageCardList : MonoBehaviour

@@ -52,7 +52,7 @@ public class Ins_PageDesign_Properties_SizeGuide
     public SBButton m_Button_Length;
     public UISprite m_Sprite_Length;
 
-    private DataV2.SizeGuideItemData _currentSizeGuideItemData;
+    private InstructionMaker.DataV2.SizeGuideItemData _currentSizeGuideItemData;
     private bool prevUseGlobal;
     private bool prevUseBorder;
     private int prevBorderThickness;

@@ -1,3 +1,4 @@
+using ContentItemDataBase = Script.InstructionMaker.DataV2.ContentItemDataBase;
 using System;
 using System.Xml;
 using UnityEngine;

@@ -11,7 +11,7 @@ using Studio.Application.Services;
 using Studio.Application.Signals;
 using Studio.Application.Utility;
 using Studio.DataModel.LDraw;
-using StudioUnity.Assets.Scripts.Services.LDraw.Reader;
+using Services.LDraw.Reader;
 using Zenject;
 using Path = System.IO.Path;
 

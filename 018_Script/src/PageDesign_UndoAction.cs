@@ -1,3 +1,4 @@
+using SizeGuideItemData = InstructionMaker.DataV2.SizeGuideItemData;
 using PriviNex.Common.ArmsCache;
 using PriviNex.Common.UITools;
 using PriviNex.DataModel.InstructionMaker;

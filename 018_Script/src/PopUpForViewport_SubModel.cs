@@ -1,3 +1,5 @@
+using ISubmodelService = Services.ISubmodelService;
+using ISubmodelInteractionService = Services.ISubmodelInteractionService;
 using System.Collections.Generic;
 using Studio.Application.Actions;
 using Studio.Application.Services;

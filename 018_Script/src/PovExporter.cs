@@ -7,7 +7,7 @@ using System.Text;
 using System.Xml;
 using System.Linq;
 using Studio.Application.Configuration.Path;
-using Studio.Application.Configuration.Path.StudioPath;
+using static Studio.Application.Configuration.Path.StudioPath;
 using Studio.Application.Services.Info;
 using UnityEngine;
 using Process = System.Diagnostics.Process;

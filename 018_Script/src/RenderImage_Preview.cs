@@ -1,3 +1,4 @@
+using Viewport = Script.UI_Script.Viewport.Viewport;
 using UnityEngine;
 using System;
 using System.IO;

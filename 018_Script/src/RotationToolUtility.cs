@@ -1,3 +1,4 @@
+using RotationTool = Script.UI_Script.RotationTool.RotationTool;
 using UnityEngine;
 using System.Collections.Generic;
 

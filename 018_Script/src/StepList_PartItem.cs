@@ -5,7 +5,6 @@ using UnityEngine;
 using PriviNex.Studio.Common.Runtime;
 
 using Script.Services;
-using Services = Studio.Application.Services;
 
 using Studio.DataModel.Info;
 
@@ -479,8 +478,8 @@ public class StepList_PartItem : MonoBehaviour, IStepList_PartItem
             PartItemMeta.IsShowWarningIcon = false;
 
             // Check color exist
-            if (Part.Model.IsBLItem && Services.Backend.IBrickMetaInfoService.Instance.GetColorInfo(Part.Model.ModelName,
-                Services.IColorLibrary.Instance.GetBLColorIdFromLDrawId(Part.ColorCode)) == null)
+            if (Part.Model.IsBLItem && Studio.Application.Services.Backend.IBrickMetaInfoService.Instance.GetColorInfo(Part.Model.ModelName,
+                Studio.Application.Services.IColorLibrary.Instance.GetBLColorIdFromLDrawId(Part.ColorCode)) == null)
             {
                 PartItemMeta.IsShowWarningIcon = true;
             }

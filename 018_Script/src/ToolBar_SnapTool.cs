@@ -1,4 +1,3 @@
-using Preferences = Studio.DataModel.Preferences.DataTypes.Preferences;
 using Studio.Connectivity;
 using System.Collections.Generic;
 using System.Linq;

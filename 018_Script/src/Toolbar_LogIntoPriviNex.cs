@@ -1,3 +1,4 @@
+using IMyCollectionPartsPaletteService = Script.Services.IMyCollectionPartsPaletteService;
 using Cysharp.Threading.Tasks;
 using Studio.Application.Services.Backend;
 using Studio.DataModel.BackendData;

@@ -1,3 +1,4 @@
+using StudioFeatureTag = Script.Supports.StudioFeatureTag;
 using Studio.DataModel.BackendData;
 
 namespace Studio.Application.Signals

@@ -86,7 +86,7 @@ namespace Studio.Startup.MonoInstallers
             // null-conditional call skips configuring it instead of throwing.
             Container.BindInterfacesToIfNotBound<IGalleryModelService, GalleryModelService>()?.AsSingle();
             Container.BindInterfacesToIfNotBound<IBffAccessTokenService, BffAccessTokenService>()?.AsSingle().NonLazy();
-            Container.BindInterfacesToIfNotBound<IAnalyticsAPI, AnalyticsAPI>()?.AsSingle();
+            Container.BindInterfacesToIfNotBound<Studio.NorveVik.API.IAnalyticsAPI, AnalyticsAPI>()?.AsSingle();
 
             // NonLazy forces creation during container setup even when nothing requests the
             // service.

@@ -9,7 +9,7 @@ using Script.Graphics;
 using Script.PartnerTool.DebugInfo;
 
 using Studio.Application.Configuration.Path;
-using Studio.Application.Configuration.Path.StudioPath;
+using static Studio.Application.Configuration.Path.StudioPath;
 using Studio.Application.Services.Backend;
 using Studio.NorveVik;
 using Studio.Common.Path;

@@ -1,6 +1,6 @@
 using System;
 using System.Text;
-using Studio.Application.Configuration.Path.StudioPath;
+using static Studio.Application.Configuration.Path.StudioPath;
 using Studio.Common.Path;
 using UnityEngine;
 using UnityEngine.SceneManagement;

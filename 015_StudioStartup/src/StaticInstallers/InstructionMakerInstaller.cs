@@ -1,5 +1,9 @@
 namespace Studio.Startup.StaticInstallers
 {
+    using ISubmodelService = global::Services.ISubmodelService;
+    using SubmodelService = global::Services.SubmodelService;
+    using ISubmodelInteractionService = global::Services.ISubmodelInteractionService;
+    using SubmodelInteractionService = global::Services.SubmodelInteractionService;
     using Services;
     using Studio.Application.Services.Backend;
     using Studio.BFF.Utility.Configuration;

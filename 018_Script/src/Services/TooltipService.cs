@@ -3,7 +3,7 @@ using Studio.Application.Services.Backend;
 using Studio.DataModel.Preferences.DataTypes;
 using Studio.View.Data;
 using Studio.View.Overlay;
-using UI_Script.Toolkit.Views.TooltipPanel;
+using UI_Script.Toolkit.Views;
 using Zenject;
 using UnityEngine;
 using System.Globalization;

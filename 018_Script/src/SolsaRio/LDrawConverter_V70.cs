@@ -9,7 +9,7 @@ using System.Text.RegularExpressions;
 using System.Xml;
 using InstructionMaker;
 using Studio.Application.Configuration.Path;
-using Studio.Application.Configuration.Path.StudioPath;
+using static Studio.Application.Configuration.Path.StudioPath;
 using Studio.Application.Services;
 using Studio.Application.ViewportManagement;
 using Studio.Common;

@@ -1,3 +1,4 @@
+using ConnectivityType = Studio.Connectivity.ConnectivityType;
 using Unity.Burst;
 using Unity.Collections;
 using Unity.Jobs;

@@ -1,3 +1,4 @@
+using ApplicationUtility = Script.Supports.Utils.ApplicationUtility;
 using Cysharp.Threading.Tasks;
 using Ionic.Zip;
 using Studio.Application.Configuration;

@@ -1,3 +1,4 @@
+using IBrickMetaInfoService = Studio.Application.Services.Backend.IBrickMetaInfoService;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -58,12 +58,12 @@ namespace Script.FlexiblePartManipulator
                     if ( _headPartTransform == null )
                     {
                         _headPartTransform = child;
-                        HeadPart = child.GetComponent<Studio.View.DrawableElement>().LDrawPart;
+                        HeadPart = child.GetComponent<DrawableElement>().LDrawPart;
                     }
                     else
                     {
                         _tailPartTransform = child;
-                        TailPart = child.GetComponent<Studio.View.DrawableElement>().LDrawPart;
+                        TailPart = child.GetComponent<DrawableElement>().LDrawPart;
                     }
 
                 }
@@ -110,13 +110,13 @@ namespace Script.FlexiblePartManipulator
                 for (int i=0;i<this.gameObject.transform.childCount;i++)
                 {
                     GameObject child = this.gameObject.transform.GetChild(i).gameObject;
-                    if ( child.GetComponent<Studio.View.DrawableElement>() != null )
+                    if ( child.GetComponent<DrawableElement>() != null )
                     {
                         // Any drawable child other than the two tips is taken as the mesh
                         // submodel. If there are several, the last one wins.
                         if ( child.transform != HeadTransform && child.transform != TailTransform )
                         {
-                            FlexiblePart.Model.SubPartForFlexibleMesh = child.GetComponent<Studio.View.DrawableElement>().LDrawPart;
+                            FlexiblePart.Model.SubPartForFlexibleMesh = child.GetComponent<DrawableElement>().LDrawPart;
                         }
                     }
                 }
@@ -203,9 +203,9 @@ namespace Script.FlexiblePartManipulator
                 // Removes any stale mesh submodel before a new one is added, so there is only ever
                 // one.
                 if ( child != HeadTransform.gameObject && child != TailTransform.gameObject
-                                                       && child.GetComponent<Studio.View.DrawableElement>() != null)
+                                                       && child.GetComponent<DrawableElement>() != null)
                 {
-                    child.GetComponent<Studio.View.DrawableElement>().LDrawPart.ParentStep.removeSubPrimitive(child.GetComponent<Studio.View.DrawableElement>().LDrawPart,true);
+                    child.GetComponent<DrawableElement>().LDrawPart.ParentStep.removeSubPrimitive(child.GetComponent<DrawableElement>().LDrawPart,true);
                 }
             }
             var ldrpart = new LDrawPart();

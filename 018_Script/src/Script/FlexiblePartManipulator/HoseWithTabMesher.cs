@@ -1,5 +1,4 @@
 using UnityEngine;
-using LDrawPart = TechnicStudio.LDraw.LDrawPart;
 
 namespace Script.FlexiblePartManipulator
 {

@@ -5,7 +5,6 @@ using Studio.Common;
 using Studio.Connectivity;
 using Studio.Constant;
 using UnityEngine;
-using LDrawPart = Studio.Common.LDrawPart;
 
 namespace Script.FlexiblePartManipulator
 {

@@ -1,3 +1,5 @@
+using IOkayDialog = Studio.View.Dialogs.IOkayDialog;
+using LoginResult = Studio.Application.Services.Backend.LoginResult;
 using System;
 using PriviNex.Studio.DRAVILIX;
 using Cysharp.Threading.Tasks;

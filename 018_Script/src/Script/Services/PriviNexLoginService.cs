@@ -1,3 +1,4 @@
+using LoginResult = Studio.Application.Services.Backend.LoginResult;
 using System;
 using System.Threading;
 using PriviNex.Studio.DRAVILIX;

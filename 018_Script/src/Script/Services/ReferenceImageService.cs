@@ -1,3 +1,4 @@
+using StudioFeatureTag = Script.Supports.StudioFeatureTag;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;

@@ -1,3 +1,4 @@
+using Studio.UI.Utility;
 using System;
 using Studio.Common.Observables;
 using Studio.Presentation.Services;

@@ -1,3 +1,4 @@
+using Environment = System.Environment;
 using System;
 using System.Collections.Generic;
 using Studio.Snowplow.Tracking;

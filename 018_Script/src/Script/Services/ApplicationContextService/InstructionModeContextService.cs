@@ -23,13 +23,13 @@ namespace Script.Services.ApplicationContextService
         private readonly IFPSMonitoringService _fpsMonitoringService;
         private readonly LocalRepository _localRepository;
         private readonly IModelContextService _modelContextService;
-        private readonly RuntimeInfo.DataTypes.StudioMode _mode;
+        private readonly Studio.Application.RuntimeInfo.DataTypes.StudioMode _mode;
         private string _version;
 
         private InstructionModeUIManager _instructionModeUIManager;
 
         public InstructionModeContextService(LocalRepository localRepository, IFPSMonitoringService fpsMonitoringService,
-            IModelContextService modelContextService, RuntimeInfo.DataTypes.StudioMode studioMode)
+            IModelContextService modelContextService, Studio.Application.RuntimeInfo.DataTypes.StudioMode studioMode)
         {
             _localRepository = localRepository;
             _fpsMonitoringService = fpsMonitoringService;

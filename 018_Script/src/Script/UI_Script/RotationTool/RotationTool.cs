@@ -1,3 +1,4 @@
+using StudioFeatureTag = Script.Supports.StudioFeatureTag;
 using Beltarel.Core;
 using Script.StudioZenject.Signals.Model;
 using Studio.Application;

@@ -1439,7 +1439,7 @@ namespace Script.UI_Script.Viewport
             // If it is not exist, we use the camera position info save within recently opened models list file.
             if (modelToCameraControlInfoDic.TryGetValue(loadedFile.ActiveModel, out var newCameraControlInfo) == false && loadedFile.ActiveModel == loadedFile.SubModels[0])
             {
-                Preference.RecentlyOpenedModels pr = Preferences.Instance.RecentlyOpenedModels;
+                global::Preference.RecentlyOpenedModels pr = Preferences.Instance.RecentlyOpenedModels;
                 int idx = pr.RecentlyOpenedModelPathList.IndexOf(loadedFile.FilePath);
                 bool isAlreadyApplied = false; // flag indicating wether the viewport applies recentrly opened cameral position or needs to zoomToFit.
 

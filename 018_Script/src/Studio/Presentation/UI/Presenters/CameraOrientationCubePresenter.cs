@@ -1,7 +1,7 @@
 using System;
 using Studio.View.SubComponents;
 using Studio.Presentation.Camera;
-using Studio.Presentation.Camera.IOrientationCube;
+using static Studio.Presentation.Camera.IOrientationCube;
 using Studio.Presentation.Services;
 using Studio.Presentation.UI.Views;
 using UnityEngine;

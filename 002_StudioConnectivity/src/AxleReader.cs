@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Studio.Common;
-using Studio.Common.SerializationInterfaces;
 using Zenject;
 
 namespace Studio.Connectivity

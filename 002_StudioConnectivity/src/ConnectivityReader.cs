@@ -1,6 +1,5 @@
 using System.IO;
 using Studio.Common;
-using Studio.Common.SerializationInterfaces;
 
 namespace Studio.Connectivity
 {

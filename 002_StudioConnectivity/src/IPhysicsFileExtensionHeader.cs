@@ -1,5 +1,4 @@
 using System.IO;
-using Studio.Common.ByteTools;
 
 
 namespace Studio.Connectivity

@@ -1,6 +1,5 @@
 using System;
 using Studio.Common;
-using Studio.Common.SerializationInterfaces;
 using UnityEngine;
 using Math = System.Math;
 

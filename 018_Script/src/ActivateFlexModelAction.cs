@@ -1,5 +1,4 @@
 using Script.Services;
-using Script.FileConvertingCore.FileLoadCore;
 
 /// <summary>
 /// Switches a part into flexible editing; undo puts back the part's original model and name and

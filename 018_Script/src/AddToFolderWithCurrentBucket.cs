@@ -1,6 +1,4 @@
-using LDraw;
 using UI_Script;
-using UI_Script.MenuNew;
 using UnityEngine;
 
 /// <summary>

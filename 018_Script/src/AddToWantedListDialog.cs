@@ -1,4 +1,3 @@
-using BaCon;
 using Studio.DataModel.BackendData;
 using Studio.View.Overlay;
 using System;

@@ -11,7 +11,6 @@ using Script.LDrawFiles;
 using Studio.DataModel.Export;
 using Studio.DataModel.Info;
 using Studio.Application.Configuration.Path;
-using Studio.Event;
 using Studio.PreferencesFramework;
 using Zenject;
 using Script.Services;
@@ -31,7 +30,6 @@ using Script.FlexibleElement;
 using Script.InstructionMaker.DataV2;
 using Studio.DataModel.Camera;
 using UndoRedo;
-using UI;
 using UnityEngine.Rendering.LookDev;
 using System.Linq;
 

@@ -1,7 +1,6 @@
 using Script;
 using Script.Services;
 using UnityEngine;
-using Script.Data;
 
 public class BrickInfo_StandbyView : MonoBehaviour
 {

@@ -1,8 +1,5 @@
 using Script.PriviNex.Analytics;
 using Script.Supports;
-using Script.UI.Utility;
-using Script.UI_Script.Controls;
-using Script.UI_Script.PartGalleryPopup;
 using Studio.Application.Preferences;
 using Studio.Application.Services;
 using Studio.Application.Services.Backend;

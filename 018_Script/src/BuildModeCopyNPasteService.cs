@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using NUnit.Framework;
 using Script.Services;
-using PartnerTool.LxfmlSupport.License;
 using Services.LDraw;
 using Studio.Presentation.Camera;
 using Studio.Connectivity;

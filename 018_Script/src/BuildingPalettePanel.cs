@@ -1,6 +1,4 @@
 using System;
-using Script.PriviNex.Bucket;
-using Script.Special;
 using Script.UI_Script.ActionPalette;
 using UI_Script;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using Script.UI_Script.Controls;
 using UnityEngine;
 
 /// <summary>

@@ -2,7 +2,6 @@ using Cysharp.Threading.Tasks;
 using Script.Services.WantedLists;
 using Script.Supports;
 using Script.UI_Script.PopUpDialog;
-using Services.Dialog;
 using System.Collections.Generic;
 using System.IO;
 using System.Xml.Serialization;
@@ -17,8 +16,6 @@ using Zenject;
 using Studio.Application;
 using Studio.Application.Services;
 using Studio.Application.Utility;
-using LxfmlReader.Indexer;
-using LxfmlReader.DataModelRecords;
 using Studio.DataModel.BackendData;
 
 /// <summary>

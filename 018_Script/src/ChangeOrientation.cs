@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Script.FileConvertingCore.FileLoadCore;
 using UnityEngine;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using Script.FileConvertingCore.FileLoadCore;
 
 /// <summary>
 /// Moves a single step between two positions in its model; the undo uses fromIndex and the redo

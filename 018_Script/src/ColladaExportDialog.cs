@@ -1,8 +1,6 @@
 using UnityEngine;
 
 
-using Studio.ApplicationEvents;
-using Studio.Constants;
 using Studio.Presentation;
 using Studio.Presentation.UI.Views;
 using Zenject;

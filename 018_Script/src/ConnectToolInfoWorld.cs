@@ -1,9 +1,7 @@
 using System.Collections.Generic;
-using Script.Data;
 using Script.DataModel;
 using Script.Supports;
 using Studio.Application.Services;
-using Studio.Application.Services.Connectivity;
 using Studio.Connectivity;
 using UnityEngine;
 using Zenject;

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using Script.Models;
 using Script.Services;
 using SFB;
 using SFB.Windows;

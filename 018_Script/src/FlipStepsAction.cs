@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Script.FileConvertingCore.FileLoadCore;
 
 /// <summary>
 /// Merges a set of steps into one; undo splits them apart again using each step's index and parts

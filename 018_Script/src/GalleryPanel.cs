@@ -3,8 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
-using PriviNex.Studio.Application.Ecs.World;
-using PriviNex.Studio.Application.Ecs.World.Services.Rendering;
 using Beltarel.Core;
 using Studio.Application;
 using Studio.Application.Services;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Script.FileConvertingCore.FileLoadCore;
 
 /// <summary>
 /// isHide records which way the edit went; undo applies the opposite call to the same parts.

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using PriviNex.Studio.Connectivity.Runtime;
 using Script;
 using Script.PriviNex.Analytics;
 using Script.Services;
@@ -9,7 +8,6 @@ using Script.UI_Script.Viewport;
 using Studio.Application.Preferences;
 using Studio.Application.Services;
 using Studio.Presentation.World;
-using Studio.View.Model.Adjusters;
 using Unity.Collections;
 using Unity.Jobs;
 using UnityEngine;

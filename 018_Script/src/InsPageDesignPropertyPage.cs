@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using System;
-using LEGDOCwrapper;
 
 /// <summary>
 /// Sidebar page for the page-level style: background fill, border, corner radius, column and row

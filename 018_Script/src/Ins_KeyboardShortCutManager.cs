@@ -2,13 +2,11 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using Common.Const;
 using Zenject;
 using Script.InstructionMaker;
 using Studio.Application.Services;
 using Studio.Application.Signals;
 using Studio.Presentation.Events;
-using Studio.Application.ValueTypes;
 using Studio.UI;
 using Studio.DataModel.Preferences.DataTypes;
 

@@ -1,4 +1,3 @@
-using DragPanelScript;
 using Script.Services;
 using Studio.PreferencesFramework;
 using System.Collections.Generic;

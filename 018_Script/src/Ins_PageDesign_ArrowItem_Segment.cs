@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
-using LegoCore;
 
 /// <summary>
 /// One straight piece of an arrow from p1 to p2, with an optional start head and a corner sprite at

@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using Script.InstructionMaker;
 using Studio.BFF;
 using Studio.DataModel.Info;
-using Studio.Model;
-using Studio.Model.Themes;
-using Studio.Presentation.ViewModel.Custom;
 using UnityEngine;
 using Zenject;
 

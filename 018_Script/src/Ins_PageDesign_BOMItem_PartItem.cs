@@ -1,5 +1,4 @@
 using UnityEngine;
-using Studio.PDFLibrary;
 using Ionic.Zip;
 using PriviNex.Studio.UI;
 using Zenject;

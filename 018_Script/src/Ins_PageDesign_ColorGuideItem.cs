@@ -1,8 +1,5 @@
-using DataBond;
 using Script.InstructionMaker;
 using Studio.Application.Services;
-using Studio.BusinessLogic;
-using Studio.Data;
 using Studio.DataModel.Camera;
 using Studio.DataModel.Common;
 using Studio.DataModel.Element;

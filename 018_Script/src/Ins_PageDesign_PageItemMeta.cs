@@ -3,7 +3,6 @@ using UnityEngine;
 using System;
 using Script.InstructionMaker.DataV2;
 using Script.InstructionMaker.PageDesign;
-using GetDataRuntime;
 
 public class Ins_PageDesign_PageItemMeta
 {

@@ -1,14 +1,11 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using Prirefen.Common;
 using Script.InstructionMaker;
 using Script.InstructionMaker.DataV2;
 using Zenject;
 using Script;
 using Script.LDrawFiles;
-using Script.Annotations;
-using Script.API.V2;
 using Script.InstructionMaker.PageDesign;
 using Script.Services;
 using InstructionMaker.PageDesign;

@@ -1,8 +1,5 @@
 using Studio.DataModel;
 using Studio.DataModel.Camera;
-using Studio.DataStructure;
-using Studio.Utilities;
-using UI;
 using UnityEngine;
 using UnityEngine.Serialization;
 using LengthUnit = Ins_StyleHelper.LengthUnit;

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using Studio.DataModel.Camera;
 using NUnit.Framework;
-using Studio.Service;
 using Script.InstructionMaker;
 using Script.Services;
 using Zenject;

@@ -4,7 +4,6 @@ using UnityEngine;
 
 using Zenject;
 using System.Xml;
-using PriviNex.Studio.Common.Runtime.FileFormat;
 
 /// <summary>
 /// Page size, orientation, margins, units and colour-table choice for an instruction document, read

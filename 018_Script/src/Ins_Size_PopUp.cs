@@ -1,8 +1,6 @@
 using System;
 using UnityEngine;
 using PriviNex;
-using PriviNex.Core.Util;
-using PriviNex.Core.Model;
 
 using Studio.Application;
 

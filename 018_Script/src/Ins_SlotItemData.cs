@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Xml;
-using PriviNex.Scripts.BOMStepDesigner;
 using Script.InstructionMaker.DataV2;
 using Studio.View.Runtime;
 using UnityEngine;

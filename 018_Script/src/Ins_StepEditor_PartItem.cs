@@ -2,12 +2,10 @@ using System.Collections.Generic;
 using Modules.OS;
 using Modules.UI;
 using Script;
-using Script.Projects;
 using Script.Services;
 using Script.Supports;
 using Studio.DataModel.Camera;
 using Studio.DataModel.Info;
-using Studio.GA;
 using UnityEngine;
 
 

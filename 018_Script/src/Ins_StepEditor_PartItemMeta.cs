@@ -1,7 +1,6 @@
 using UnityEngine;
 using Modules.UI;
 using Modules.OS;
-using Modules.OpenGL;
 
 /// <summary>
 /// For UI display.

@@ -5,14 +5,11 @@ using UnityEngine;
 using Script;
 using Script.Services;
 using Script.Supports;
-using Script.Projects;
 using Modules.OS;
 using System.Linq;
 using Studio.DataModel.Camera;
 using Studio.DataModel.Info;
 
-using Studio.GA;
-using Studio.GA.Tracking;
 
 public class Ins_StepEditor_StepCardItem : MonoBehaviour
 {

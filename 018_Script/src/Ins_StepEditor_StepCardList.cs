@@ -5,14 +5,8 @@ using System.Linq;
 using Script.StudioZenject.Signals.Model;
 using Script.UI_Script.PopUpDialog;
 using Studio.Application;
-using Studio.Application.LDrawPrimitive;
-using Studio.Application.Menu.MenuItemClass;
-using Studio.Application.Menu.ToolBar;
-using Studio.Application.Multiselection;
 using Studio.Application.Preferences;
-using Studio.Application.Selection;
 using Studio.Application.Signals;
-using Studio.Model;
 using UnityEngine;
 using Zenject;
 

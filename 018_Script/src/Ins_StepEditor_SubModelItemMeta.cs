@@ -1,6 +1,4 @@
 using Script.Services;
-using Studio.Controller;
-using Studio.Datamodel;
 using Studio.View;
 using UnityEngine;
 

@@ -2,12 +2,9 @@ using UnityEngine;
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using Studio.Supports;
 using Studio.DataModel.Info;
 using Edge2d = Studio.DataModel.Math.Edge2d;
 using Studio.Application.Services;
-using Script.Core.Messaging;
-using PriviNex.Studio.Connectivity;
 using Zenject;
 using Script.Supports;
 using Script.Services;
@@ -15,7 +12,6 @@ using Script.StudioZenject.Signals.Model;
 using Studio.Application.Signals.FileState;
 
 using Script.StudioZenject.Signals;
-using Script.MetaContext;
 
 public class Ins_StepEditor_Viewport_BrickControl : MonoBehaviour
 {

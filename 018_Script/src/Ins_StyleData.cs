@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Xml;
 using UnityEngine;
-using Studio.Presentation.Preferences;
 using System.IO;
 
 public class Ins_StyleData

@@ -1,7 +1,6 @@
 using UnityEngine;
 using PriviNex;
 
-using PriviNex.Core.Util;
 using Studio.Application;
 
 public class Ins_StyleList_PopUp : MonoBehaviour

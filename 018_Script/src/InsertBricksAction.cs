@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Script.FileConvertingCore.FileLoadCore;
 
 /// <summary>
 /// Undo removes the inserted parts and redo puts them back at the step and index recorded for each

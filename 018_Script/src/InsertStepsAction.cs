@@ -1,5 +1,4 @@
 using System;
-using Script.FileConvertingCore.FileLoadCore;
 
 using System.Collections.Generic;
 

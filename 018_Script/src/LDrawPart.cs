@@ -1,5 +1,3 @@
-using PriviNex.Studio.Connectivity.Runtime;
-using Script.Scene;
 using Studio.Application.Services;
 using System.Collections.Generic;
 using UnityEngine;

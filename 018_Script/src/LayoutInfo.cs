@@ -2,25 +2,14 @@ using System;
 using Studio.Application;
 using UnityEngine;
 
-using Studio.Creator;
 
-using Studio.Hierarchy;
 
 using Application = UnityEngine.Application;
-using Studio.Application.Controller;
-using Studio.InteractionMode;
-using Studio.Interaction;
 using Studio.Application.Utility;
-using Studio.Application.Input;
 
-using Studio.Hierarchy.Construction;
 
-using Studio.Runtime.Object.Interaction;
 
-using Studio.Application.UI.Themes;
-using Studio.Application.Extensions;
 
-using Gaia.Utility;
 
 
 /// <summary>

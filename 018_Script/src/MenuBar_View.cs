@@ -1,9 +1,7 @@
 using Studio.Application.Preferences;
 using Script.UI_Script.RecentWidget;
-using Script.UI_Script.BuildingPanel;
 using UnityEngine;
 using Zenject;
-using R_ModelPackage;
 
 /// <summary>
 /// Keeps View menu labels and zoom entries in step with layout, ground, widget, fullscreen and

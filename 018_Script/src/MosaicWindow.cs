@@ -16,7 +16,6 @@ using Studio.Application.Services;
 using Studio.Application.Services.Backend;
 using Studio.Application.Utility;
 using UndoRedo;
-using UI.Studio.Common;
 using UnityEngine;
 using Zenject;
 

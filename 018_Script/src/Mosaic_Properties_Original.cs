@@ -1,9 +1,6 @@
 using OpenGLDotNet.DataModel.Features;
 using System.Collections.Generic;
 using UI_Script;
-using UI_Script.UIModules;
-using UI_Script.UIModules.UIElement;
-using UI_Script.UIModules.Utilities;
 using UnityEngine;
 
 /// <summary>

@@ -1,12 +1,6 @@
 using SizeGuideItemData = InstructionMaker.DataV2.SizeGuideItemData;
-using PriviNex.Common.ArmsCache;
-using PriviNex.Common.UITools;
-using PriviNex.DataModel.InstructionMaker;
-using PriviNex.DataModel.InstructionMaker.DataV2;
-using PriviNex.DataModel.LDraw.ThreeDObject;
 using PriviNex.Studio.Common.Runtime;
 using PriviNex.UI;
-using Studio.View.InstructionMaker;
 using UnityEngine;
 
 /// <summary>

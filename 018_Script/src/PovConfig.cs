@@ -1,9 +1,6 @@
 using System;
-using PriviNex.Studio.Common.Model.Loader;
-using LxfmlReader.Property;
 using Newtonsoft.Json.Linq;
 using Studio.Application.Utility;
-using Studio.Application.View;
 using Studio.DataModel.Camera;
 using UnityEngine;
 

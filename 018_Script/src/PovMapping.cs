@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using PriviNex.Studio.Common.Model.Loader;
-using LxfmlReader.Data;
 using UnityEngine;
 
 /// <summary>

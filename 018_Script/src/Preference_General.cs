@@ -2,7 +2,6 @@ using Studio.Application.Preferences;
 using Studio.Application.Services.Backend;
 using Studio.DataModel.BackendData;
 using Studio.PreferencesFramework;
-using Studio.Taskforce.Steps.Scripts.Interface.WorkingArea;
 using System;
 using UnityEngine;
 using Zenject;

@@ -1,12 +1,8 @@
-using CommandPattern;
-using Script.NorveVik;
 using Studio.BFF;
 using Studio.DataModel.Preferences.DataTypes;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using XUi.Common;
-using XUi.Ngui;
 
 public class Preferences_Input : MonoBehaviour
 {

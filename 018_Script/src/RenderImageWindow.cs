@@ -1,28 +1,19 @@
 using PriviNex;
-using IgInternalExternal;
 using Beltarel.Core;
-using LDrawExt;
-using PreferencesFramework;
 using Script.Services;
 using Services.LDraw.Reader;
 using SimpleFileBrowser;
 using Studio.Application;
-using Studio.Application.Utilities.Helper;
-using Studio.Application.Utilities.Util;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using NUnit.Framework;
-using Studio.Application.Interactors;
-using Studio.Application.Repositories.Local;
 using Studio.Application.Services;
 using Studio.Application.Configuration.Path;
 using Studio.Application.Models;
 using Newtonsoft.Json;
 using Ionic.Zip;
-using Studio.Application.Parsers.Service;
-using Studio.Application.Snowplow.Tracking;
 
 public class RenderImageWindow : MonoBehaviour
 {

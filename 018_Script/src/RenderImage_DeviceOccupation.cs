@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using PriviNex.Model;
 
 /// <summary>
 /// Drop-down listing every DeviceOccupationT value by its enum name, with the current one ticked.

@@ -4,7 +4,6 @@ using UnityEngine;
 using PriviNex;
 using System.Linq;
 using Studio.Application;
-using PriviNex.Core.Model;
 
 /// <summary>
 /// This is a UI item that has PopUpList submenu

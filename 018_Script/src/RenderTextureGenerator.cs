@@ -1,9 +1,7 @@
-using Script.Helper;
 using System.Collections.Generic;
 using Studio.DataModel.Camera;
 using System.Linq;
 using System.Threading;
-using Contract;
 using UnityEngine;
 
 public class RenderTextureGenerator

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Studio.Application.Actions;
-using Studio.Application.Extensions;
 using Studio.Application.Preferences;
 using Studio.Application.Signals;
 using Studio.DataModel.Brick;

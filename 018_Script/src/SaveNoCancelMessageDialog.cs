@@ -1,5 +1,4 @@
 using UnityEngine;
-using BricksManager;
 
 /// <summary>
 /// Three-way prompt: Yes and Don't Save both report through onSubmit (true or false), while Cancel

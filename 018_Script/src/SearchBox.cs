@@ -1,7 +1,5 @@
 using PriviNex;
-using Studio.Script.Services.PartPalette;
 using UnityEngine;
-using Util.Misc;
 using Zenject;
 
 /// <summary>

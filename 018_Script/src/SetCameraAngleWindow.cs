@@ -1,5 +1,4 @@
 using UnityEngine;
-using BricksManager;
 using Studio.DataModel.Camera;
 
 /// <summary>

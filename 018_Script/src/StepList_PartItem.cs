@@ -8,7 +8,6 @@ using Script.Services;
 
 using Studio.DataModel.Info;
 
-using RuntimeComponents;
 
 /// <summary>
 /// One row of the step list for a single part. Its state is read from PartItemMeta.

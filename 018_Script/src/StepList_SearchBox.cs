@@ -1,7 +1,6 @@
 using PriviNex;
 using System;
 using UnityEngine;
-using Util.Misc;
 
 /// <summary>
 /// Search box for the step list; the keyword is static so it survives the widget being destroyed

@@ -2,14 +2,8 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Script.Supports;
-using Script.Workspace.LDraw.Parts;
-using Script.Workspace.LDraw.Interfaces;
 using System.Text;
-using Script.Workspace.LDraw.Primitives;
-using Script.Supports.ThirdParty.DolDev;
-using Script.Models.Instruction;
 using Script.Services;
-using Script.BL;
 
 /// <summary>
 /// Row view for one sub-assembly in the step list; it draws state from its

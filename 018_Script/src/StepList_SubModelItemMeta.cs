@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Script.Supports;
-using Script.Workspace.LDraw.Parts;
-using Script.Workspace.LDraw.Models;
-using Script.Workspace.LDraw.Primitives;
 
 /// <summary>
 /// Row data for a sub-model: its step metas, lookups from step and part to meta, and the fold

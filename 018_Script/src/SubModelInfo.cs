@@ -1,5 +1,3 @@
-using Script.Workspace.LDraw.Models;
-using Script.Workspace.LDraw.Primitives;
 using UnityEngine;
 
 /// <summary>

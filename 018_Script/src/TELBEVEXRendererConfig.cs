@@ -1,41 +1,19 @@
 using System;
-using Studio.Application.Input;
 using UnityEngine;
 
-using Studio.Creator;
-
-
-using Studio.Hierarchy;
 
 
 
-using Studio.Runtime.ExtensionsComponents.Decoration;
+
+
 using Studio.Application.Utility;
-using Studio.Legal;
-using Studio.Runtime.ExtensionsComponents.Frames;
 using Direction = Studio.Runtime.Object.Shared.Direction;
-using Studio.Application.Tracking;
-using Beltarel.HyperFlow;
-using Studio.Hierarchy.Construction;
-using Studio.Application.UI.Canvas.Elements;
-using Studio.Myshop;
 using Application = UnityEngine.Application;
 
 using System.Linq;
-using Studio.Application.UI.Extensions;
-using Studio.History;
-using Studio.Runtime.Object.Action;
-using Studio.Runtime.Object.Building.Editable;
-using Studio.Runtime.Object.Building.Editable.Shared;
-using Studio.Runtime.Object.Building.Instance;
-using Studio.Runtime.Object.Building.Instance.Shared;
-using Studio.Runtime.Object.Building.Shared;
 using Studio.Runtime.Object.Shared;
 using BrickRotation = Studio.Runtime.Object.Shared.BrickRotation;
 
-using Studio.Runtime.Object.Interaction;
-using Studio.Application.BFF.Controllers.RenderQue;
-using Gaia.Utility;
 
 
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Script.Services.Core;
 using PartnerTool.LxfmlSupport.SelectionSets;
 using Zenject;
 

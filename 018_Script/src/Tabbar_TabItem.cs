@@ -1,17 +1,12 @@
 using System;
 using System.IO;
 using System.Threading;
-using PriviNex.Studio.Network.Collaboration;
 using Script.DataModel;
 using Services.LDraw.Writer;
 using Studio.Application;
 using Studio.Application.Configuration;
-using Studio.Core.Presentation;
-using Studio.Core.Presentation.MessageDialog;
-using Studio.Model;
 using Studio.Application.Configuration.Path;
 using Studio.Application.Services;
-using Studio.Model.Collaboration;
 using UnityEngine;
 
 public class Tabbar_TabItem : MonoBehaviour

@@ -1,5 +1,4 @@
 using UnityEngine;
-using BricksManager;
 
 public class TextInputDialog : MonoBehaviour
 {

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 
 using Script.UndoRedo.FlexMode;
-using Script.FileConvertingCore.FileLoadCore;
 using Script;
 using FlexiblePartManipulator = Script.FlexiblePartManipulator;
 

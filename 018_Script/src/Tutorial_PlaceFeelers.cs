@@ -3,7 +3,6 @@ using System;
 using Studio.BFF;
 using LxfmlReader;
 using UTJData;
-using Script.Api;
 using Script.Services;
 using Script.UI_Script.Viewport;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Script.Services;
 using Script.UI_Script.Viewport;
-using Script.UI_Script.Viewport.ViewportRendering;
 using Studio.Application.Signals;
 using Studio.Presentation.Camera;
 using UnityEngine;

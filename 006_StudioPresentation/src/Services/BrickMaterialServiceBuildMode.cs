@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Studio.Application.Preferences;
 using Studio.Application.Services;
-using Studio.Domain;
 using Studio.Presentation.Configuration;
 using Studio.Presentation.World;
 using UnityEngine;

@@ -2,7 +2,6 @@ using Studio.Application.Preferences;
 using Studio.Application.Services;
 using Studio.Application.Services.InstructionMaker;
 using Studio.Application.Signals;
-using Studio.Domain;
 using Studio.Presentation.Configuration;
 using Studio.Presentation.World;
 using UnityEngine;

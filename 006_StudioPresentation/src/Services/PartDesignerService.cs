@@ -5,7 +5,6 @@ using System.Threading;
 using Studio.Application.Services;
 using Studio.Application.Services.Backend;
 using Studio.Application.Services.Info;
-using Studio.Presentation.UI.Presenters.PartDesigner;
 using Studio.UI.Handler;
 using Zenject;
 

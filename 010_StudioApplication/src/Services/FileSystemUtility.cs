@@ -1,4 +1,3 @@
-using PriviNex.Studio.NorveVik.Utilities;
 using UnityEngine;
 
 namespace Studio.Application.Services

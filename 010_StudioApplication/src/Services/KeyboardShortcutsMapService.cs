@@ -6,7 +6,6 @@ using Studio.Application.Signals;
 using Studio.DataModel.Preferences.DataTypes;
 using UnityEngine;
 using Zenject;
-using PriviNex.Studio.NorveVik.Utilities;
 
 namespace Studio.Application.Services
 {

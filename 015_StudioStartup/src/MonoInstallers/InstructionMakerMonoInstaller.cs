@@ -18,7 +18,6 @@ using Studio.Startup.StaticInstallers;
 using Studio.Startup.Utility;
 using Studio.UI.Handler;
 using Studio.View.Data;
-using Studio.View.Services;
 using UI_Script.Toolkit;
 using UnityEngine;
 using UnityEngine.Serialization;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Studio.DataModel.Model;
 using Studio.Presentation.World;
-using Studio.View.HUD;
 using UnityEngine;
 using Zenject;
 

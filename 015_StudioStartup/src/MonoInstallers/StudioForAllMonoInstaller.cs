@@ -1,8 +1,6 @@
 using System.Text;
 using Beltarel.Core;
 using Ionic.Zlib;
-using Manager.Backend;
-using Manager.Data;
 using Studio.Application.Configuration;
 using Studio.Application.Preferences;
 using Studio.Application.RuntimeInfo.DataTypes;
@@ -18,7 +16,6 @@ using Studio.Presentation.Configuration;
 using Studio.Presentation.Services;
 using Studio.Presentation.VideoPlayback;
 using Studio.View.Dialogs;
-using Studio.View.Services;
 using Script.Supports;
 using Studio.Startup.StaticInstallers;
 using Studio.Startup.Utility;

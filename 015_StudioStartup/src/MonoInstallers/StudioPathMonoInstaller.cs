@@ -1,11 +1,8 @@
 using System.IO;
 using System.Text;
 
-using KH.Utility;
 using PartnerTool.LxfmlSupport;
-using Script.PriviNex.Brick;
 using Script.DataModel.CustomParts.PartGeometry;
-using Script.Graphics;
 using Script.PartnerTool.DebugInfo;
 
 using Studio.Application.Configuration.Path;

@@ -3,7 +3,6 @@ using Studio.Application.Preferences;
 using Studio.DataModel.Preferences.Data;
 using Studio.PreferencesFramework;
 using Studio.PreferencesFramework.Migration;
-using Studio.Utility.Extensions;
 using Zenject;
 
 namespace Studio.Startup.PreferenceInstallers

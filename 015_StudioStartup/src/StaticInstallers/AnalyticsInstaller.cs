@@ -1,13 +1,11 @@
 namespace Studio.Startup.StaticInstallers
 {
     using Studio.BFF.API;
-    using Studio.Presentation.Interface.Services;
     using Studio.Application.Mapping.StudioSnowplowTracking;
     using Studio.Application.Services.StudioSnowplowTracking;    
     using Studio.Application.Services.StudioSnowplowTracking.Enricher;
     using Studio.Application.Utility;
     using Studio.Snowplow.Tracking;
-    using Configuration;
     using Mapping.Google.Analytics;
     using Script.Services.Analytics;
     using Script.Services.Tracking;

@@ -7,14 +7,12 @@ namespace Studio.Startup.StaticInstallers
     using Services;
     using Studio.Application.Services.Backend;
     using Studio.BFF.Utility.Configuration;
-    using Studio.Presentation.Interface.Services;
     using Studio.Presentation.Services;
     using Studio.Presentation.UI.Presenters;
     using Studio.UI;
     using Studio.View.SubComponents;    
     using Studio.View.Utility;    
     using Script;
-    using Script.Offline;
     using Script.InstructionMaker;
     using Script.InstructionMaker.PageDesign;
     using Script.Supports;

@@ -1,10 +1,6 @@
 namespace Studio.Startup.UIInstallers
 {
     using Beltarel.Core;
-    using PartnerTool.UI.TooltipWizard;
-    using PartnerTool.UI.ViewWizard;
-    using PartnerTool.UI.ViewWizard.Factories;
-    using PartnerTool.UI.ViewWizard.Popup;
     using Studio.Presentation.UI.Presenters;
     using Studio.UI;
     using Studio.UI.Utility;

@@ -1,6 +1,5 @@
 using global::Script.Services;
 using global::Script.Services.Extensions;
-using PartLibrary.Config;
 using UnityEngine;
 
 namespace Ins_StyleHelper

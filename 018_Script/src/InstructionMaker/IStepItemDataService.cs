@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using Cysharp.Threading.Tasks;
-using PageItem;
 using Script.InstructionMaker.PageDesign;
 using Script.LDrawFiles;
 using Script.Services;
-using Script.Services.Extensions;
 using Studio.Application.Signals.FileState;
 using Zenject;
 

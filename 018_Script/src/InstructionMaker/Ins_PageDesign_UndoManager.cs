@@ -1,18 +1,11 @@
-using Studio.Application.LicenseFeature;
-using Studio.ViewModel.Application;
 using System.Collections.Generic;
-using Script.LDrawRenderer;
 using Script.LDrawFiles;
-using Script.Utils;
 using Script.Services;
-using Studio.View.Screens.Ins_PageDesign;
 using Studio.DataModel.Ins_PageDesign;
 using UnityEngine;
 using InstructionMaker;
 using static InstructionMaker.Ins_StyleHelper;
 using Studio.DataModel.Camera;
-using Studio.Application.GA;
-using Studio.ViewModel.Ins_PageDesgin;
 
 namespace InstructionMaker
 {

@@ -5,7 +5,6 @@ using Newtonsoft.Json;
 using Studio.DataModel.Camera;
 using Studio.Application.Preferences;
 using Studio.Application.Configuration.Path;
-using Studio.Infra.IO;
 using UnityEngine;
 
 namespace Preference

@@ -1,7 +1,6 @@
 using System.Linq;
 using Script.Services;
 using Studio.Application.Signals;
-using Studio.Application.Signals.Brick;
 using Zenject;
 
 namespace Services

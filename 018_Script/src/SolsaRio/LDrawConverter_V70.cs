@@ -11,13 +11,11 @@ using InstructionMaker;
 using Studio.Application.Configuration.Path;
 using static Studio.Application.Configuration.Path.StudioPath;
 using Studio.Application.Services;
-using Studio.Application.ViewportManagement;
 using Studio.Common;
 using Studio.DataModel.Camera;
 using Studio.DataModel.Export;
 using Studio.DataModel.Info;
 using Studio.DataModel.Version;
-using Studio.ViewportManagement;
 using UnityEngine;
 
 namespace SolsaRio

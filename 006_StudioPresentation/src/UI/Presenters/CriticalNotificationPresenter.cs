@@ -2,7 +2,6 @@ using Cysharp.Threading.Tasks;
 using Studio.Application.Services.Backend;
 using Studio.DataModel.BackendData;
 using Studio.UI.Handler;
-using Studio.UI.ViewPresenters;
 using Studio.View.Dialogs;
 using System;
 using System.Threading;

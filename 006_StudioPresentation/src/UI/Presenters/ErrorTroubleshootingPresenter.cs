@@ -1,6 +1,5 @@
 using Zenject;
 using Cysharp.Threading.Tasks;
-using Studio.UI.ViewPresenters;
 using System;
 using Studio.View.Dialogs;
 using Studio.Application.Configuration.Path;

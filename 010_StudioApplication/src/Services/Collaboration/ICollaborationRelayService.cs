@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using Cysharp.Threading.Tasks;
-using Studio.Common.Client.Exceptions;
 
 namespace Studio.Application.Services.Collaboration
 {

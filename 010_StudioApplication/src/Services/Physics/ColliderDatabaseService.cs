@@ -1,6 +1,5 @@
 using Studio.Application.Configuration.Path;
 using Studio.Application.Utility;
-using PriviNex.Studio.NorveVik.DataModels.Type;
 using Studio.Connectivity;
 using UnityEngine;
 using Zenject;

@@ -4,7 +4,6 @@ using Script.PriviNex.Analytics;
 using Studio.Application.Services;
 using Studio.Application.Services.DataManagement;
 using Studio.Application.Utility;
-using Studio.Configuration;
 using Studio.DataModel.Version;
 using Studio.Startup.Initialization;
 using Studio.Startup.Services;

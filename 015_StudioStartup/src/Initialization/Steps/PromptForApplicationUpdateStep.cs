@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using Cysharp.Threading.Tasks;
 using Studio.Application.Services.DataManagement;
-using Studio.Configuration;
 using Studio.DataModel.Info;
 using Studio.Startup;
 using Studio.Startup.Initialization;

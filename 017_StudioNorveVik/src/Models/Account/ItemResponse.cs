@@ -1,4 +1,3 @@
-using Studio.NorveVik.Enums.Account;
 using Newtonsoft.Json;
 
 namespace Studio.NorveVik.Models.Account

@@ -1,12 +1,7 @@
 using Newtonsoft.Json;
 
 using Studio.NorveVik.Enums;
-using Studio.NorveVik.Enums.Affiliate;
-using Studio.NorveVik.Enums.Authentication;
-using Studio.NorveVik.Enums.Authorization;
 using Studio.NorveVik.Enums.Catalog;
-using Studio.NorveVik.Enums.Logging;
-using Studio.NorveVik.Enums.Messaging;
 using Studio.NorveVik.Enums.Misc;
 using Studio.NorveVik.Enums.Notifications;
 using Studio.NorveVik.Enums.Timing;

@@ -1,4 +1,3 @@
-using Studio.NorveVik.Enums.Account;
 
 namespace Studio.NorveVik.Models.Gallery
 {

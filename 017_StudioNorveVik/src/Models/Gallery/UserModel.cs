@@ -1,4 +1,3 @@
-using Studio.NorveVik.Enums.Account;
 using Studio.NorveVik.Enums.Gallery;
 using Studio.NorveVik.Models.Account;
 using Studio.NorveVik.Models.Gallery;

@@ -2,15 +2,9 @@ using IBrickMetaInfoService = Studio.Application.Services.Backend.IBrickMetaInfo
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using PriviNex.Studio.Application.ExtensionMethods;
-using PriviNex.Studio.Application.Services.Backend;
-using Script.PriviNexUserInfo;
 using Script.StudioZenject.Signals.Model;
-using Script.StudioZenject.Signals.UI;
 using Studio.Application.Services;
 using Studio.Application.Signals.FileState;
-using Studio.Application.Signals.UI;
-using Studio.Application.Zenject.Signals.Library;
 using Studio.DataModel.BackendData;
 using Studio.DataModel.Info;
 using UnityEngine;

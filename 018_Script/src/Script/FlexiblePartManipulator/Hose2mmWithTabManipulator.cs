@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using PriviNex.Common.EntitiesInterfaces;
 using Cysharp.Threading.Tasks;
 using Script.FlexiblePartManipulator;
 using UnityEngine;

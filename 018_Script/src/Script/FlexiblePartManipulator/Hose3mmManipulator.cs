@@ -1,4 +1,3 @@
-using PriviNex.Studio.Connectivity.Runtime;
 using Cysharp.Threading.Tasks;
 using Studio.Connectivity;
 using Studio.PreferencesFramework;

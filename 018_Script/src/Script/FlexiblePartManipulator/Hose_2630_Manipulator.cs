@@ -1,5 +1,4 @@
 using Cysharp.Threading.Tasks;
-using LdrawConnectivity;
 using Studio.Connectivity;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,9 +1,6 @@
 using Cysharp.Threading.Tasks;
-using Studio.Application.AB.RuleComposer.Impls;
-using Studio.Application.Flexible;
 using Studio.Common;
 using Studio.Connectivity;
-using Studio.Constant;
 using UnityEngine;
 
 namespace Script.FlexiblePartManipulator

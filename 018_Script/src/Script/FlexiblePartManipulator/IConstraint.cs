@@ -1,6 +1,5 @@
 using Script.FlexiblePartManipulator;
 using Studio.DataModel.Physics;
-using Studio.Tools;
 using Unity.Collections;
 using UnityEngine;
 

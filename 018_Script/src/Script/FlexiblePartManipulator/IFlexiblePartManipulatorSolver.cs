@@ -1,6 +1,5 @@
 using System;
 using Studio.DataModel.Physics;
-using Studio.Tools;
 using Unity.Collections;
 
 namespace Script.FlexiblePartManipulator

@@ -1,5 +1,4 @@
 using System.Diagnostics.CodeAnalysis;
-using Script.PartnerTools.Instruction;
 using Studio.Application.Exceptions;
 using Studio.DataModel.Utility;
 

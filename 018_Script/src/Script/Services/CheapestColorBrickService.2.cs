@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using PriviNex.Studio.Common.Runtime.UI.PopUp;
 
 using Newtonsoft.Json;
 

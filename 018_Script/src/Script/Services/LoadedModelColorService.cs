@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Script.StudioZenject.Signals.Model;
-using Script.Utility;
 using Studio.Application.Services;
 using Studio.Application.Signals.FileState;
 

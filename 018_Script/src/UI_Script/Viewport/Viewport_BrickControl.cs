@@ -9,7 +9,6 @@ using Script.FlexibleElement;
 using Script.Services;
 using Script.StudioZenject.Signals.Model;
 using Script.UI_Script.ActionPalette;
-using Script.UI_Script.Popups;
 using Script.Supports;
 using Services;
 using Studio.Application.Services;

@@ -1,6 +1,5 @@
 using Cysharp.Threading.Tasks;
 using Studio.Common.Observables;
-using Studio.UI.Attributes;
 using Studio.UI.Components;
 using Studio.UI.Controls;
 using Studio.UI.Dropdown;

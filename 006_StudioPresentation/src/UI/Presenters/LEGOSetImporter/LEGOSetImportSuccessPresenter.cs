@@ -4,7 +4,6 @@ using Studio.Application.Services.LEGOSetImport;
 using Studio.DataModel.BackendData;
 using Studio.UI.Components;
 using Studio.UI.Handler;
-using Studio.UI.ViewPresenters;
 using Studio.View.Dialogs;
 using System.Threading;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using System;
-using Studio.PreferencesFramework.Formatters;
 
 namespace Script.Preference.PriviNexConfig
 {

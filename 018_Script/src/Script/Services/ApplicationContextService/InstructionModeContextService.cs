@@ -1,13 +1,8 @@
-using PriviNex.Studio.Connectivity.Runtime;
 using Script.Services.ApplicationContextService;
 using Studio.Application;
 using Studio.Application.Analytics;
 using Studio.Application.Analytics.Context;
 using Studio.Application.Analytics.FPSReporting;
-using Studio.Application.Modes;
-using Studio.Application.Modes.BFF;
-using Studio.Application.Modes.Decoration;
-using Studio.Application.Modes.Instruction;
 using Studio.Application.Services;
 using Studio.DataModel;
 using Studio.DataModel.Contexts;

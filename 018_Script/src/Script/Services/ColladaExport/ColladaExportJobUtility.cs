@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using LDraw.Runtime.Utilities;
 using Newtonsoft.Json.Linq;
 using Studio.Application.Utility;
 using UnityEngine;

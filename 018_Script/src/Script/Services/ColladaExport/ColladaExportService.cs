@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using Cysharp.Threading.Tasks;
-using LDraw.Runtime.Utilities;
 using Newtonsoft.Json.Linq;
 using Script.UI_Script.Exporter;
 using Studio.DataModel.Info;

@@ -10,10 +10,8 @@ using Studio.Application.Services;
 using Studio.Application.Utility;
 using Studio.Common;
 using Studio.DataModel.Info;
-using Studio.Presentation.DTO;
 using UnityEngine;
 using Script.Services.ColladaExport;
-using Script.Services.LDrawFlatten;
 using Script.Services.WantedLists;
 using Studio.Presentation;
 

@@ -1,11 +1,9 @@
 #nullable disable warnings
 using System;
-using PriviNex.Studio.Models;
 using Script.DataModel;
 using Script.FlexiblePartManipulator;
 using Script.Services;
 using Script.StudioZenject.Signals.Model;
-using Script.Tool.CustomizedUndo;
 using Script.UI_Script.Viewport;
 using Studio.Presentation.Services;
 using Studio.UI.Handler;

@@ -1,6 +1,3 @@
-using Script.API.Part;
-using Script.Manager.Part;
-using Script.StudioUIBuilder.View;
 using Studio.DataModel.StudioLDrawData;
 using UnityEngine;
 using UnityEngine.UI;

@@ -3,7 +3,6 @@ using Studio.DataModel.Camera;
 using Studio.DataModel.LDraw;
 using System;
 using System.Runtime.CompilerServices;
-using Services.LDraw.Parsing;
 using UnityEngine;
 
 namespace Services.LDraw.Reader

@@ -9,15 +9,13 @@ using System.Text.RegularExpressions;
 using System.Xml;
 using InstructionMaker;
 using Studio.Application.Configuration.Path;
-using Studio.Application.Configuration.Path.StudioPath;
+using static Studio.Application.Configuration.Path.StudioPath;
 using Studio.Application.Services;
-using Studio.Application.ViewportManagement;
 using Studio.Common;
 using Studio.DataModel.Camera;
 using Studio.DataModel.Export;
 using Studio.DataModel.Info;
 using Studio.DataModel.Version;
-using Studio.ViewportManagement;
 using UnityEngine;
 
 namespace SolsaRio

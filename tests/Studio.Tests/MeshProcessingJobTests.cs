@@ -9,8 +9,6 @@ using Xunit;
 namespace Studio.Tests
 {
     // The mesh jobs of 010_StudioApplication, run as LDrawTextureMeshInfo runs them (Schedule/Complete or Run).
-    // Kept in tests/pending until the jobs and Studio.DataModel.Mesh.VertexData compile in the build;
-    // then it moves to tests/Studio.Tests.
     public class MeshProcessingJobTests
     {
         private static VertexData Vertex(float x, float y, float z, int colorCode, float3 normal)

@@ -66,6 +66,13 @@ namespace Unity.Mathematics
 
         public float2 xy => new float2(x, y);
 
+        /// <summary>The vector itself, as the package's swizzle.</summary>
+        public float3 xyz
+        {
+            get => this;
+            set => this = value;
+        }
+
         public bool Equals(float3 other) => x == other.x && y == other.y && z == other.z;
 
         public override bool Equals(object obj) => obj is float3 other && Equals(other);

@@ -24,6 +24,8 @@ namespace Unity.Mathematics
 
         public static int min(int x, int y) => x < y ? x : y;
 
+        public static float floor(float x) => MathF.Floor(x);
+
         /// <summary>Rounds to the nearest integer, halves to even.</summary>
         public static float round(float x) => MathF.Round(x);
 

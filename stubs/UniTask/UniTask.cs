@@ -1,9 +1,7 @@
 // Stand-in for UniTask (Cysharp.Threading.Tasks), written from the program's calls: the awaitable
-// UniTask struct (`async UniTask` methods, completed tasks, Forget).
+// UniTask and UniTask<T> structs (`async UniTask` methods, completed tasks, awaiting).
 using System;
 using System.Runtime.CompilerServices;
-using System.Threading;
-using System.Threading.Tasks;
 using Cysharp.Threading.Tasks.CompilerServices;
 
 namespace Cysharp.Threading.Tasks
@@ -31,38 +29,6 @@ namespace Cysharp.Threading.Tasks
         public static UniTask<T> FromResult<T>(T value)
         {
             return new UniTask<T>(value);
-        }
-
-        public Task AsTask()
-        {
-            var tcs = new TaskCompletionSource<bool>();
-            var source = Source;
-            if (source == null)
-            {
-                return Task.CompletedTask;
-            }
-            source.OnCompleted(() =>
-            {
-                try
-                {
-                    source.ThrowIfNotSucceeded();
-                    tcs.TrySetResult(true);
-                }
-                catch (OperationCanceledException e)
-                {
-                    tcs.TrySetCanceled(e.CancellationToken);
-                }
-                catch (Exception e)
-                {
-                    tcs.TrySetException(e);
-                }
-            });
-            return tcs.Task;
-        }
-
-        public override string ToString()
-        {
-            return "(" + Status + ")";
         }
 
         public readonly struct Awaiter : ICriticalNotifyCompletion
@@ -116,7 +82,7 @@ namespace Cysharp.Threading.Tasks
             _result = default;
         }
 
-        public UniTask(T result)
+        internal UniTask(T result)
         {
             Source = null;
             _result = result;
@@ -132,37 +98,6 @@ namespace Cysharp.Threading.Tasks
         public static implicit operator UniTask(UniTask<T> task)
         {
             return new UniTask(task.Source);
-        }
-
-        public Task<T> AsTask()
-        {
-            var source = Source;
-            if (source == null)
-            {
-                return Task.FromResult(_result);
-            }
-            var tcs = new TaskCompletionSource<T>();
-            source.OnCompleted(() =>
-            {
-                try
-                {
-                    tcs.TrySetResult(source.GetResult());
-                }
-                catch (OperationCanceledException e)
-                {
-                    tcs.TrySetCanceled(e.CancellationToken);
-                }
-                catch (Exception e)
-                {
-                    tcs.TrySetException(e);
-                }
-            });
-            return tcs.Task;
-        }
-
-        public override string ToString()
-        {
-            return Source == null ? _result?.ToString() : "(" + Status + ")";
         }
 
         public readonly struct Awaiter : ICriticalNotifyCompletion

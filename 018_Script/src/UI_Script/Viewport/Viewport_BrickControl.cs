@@ -1,3 +1,4 @@
+using Math = System.Math;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,7 +9,6 @@ using Script.FlexibleElement;
 using Script.Services;
 using Script.StudioZenject.Signals.Model;
 using Script.UI_Script.ActionPalette;
-using Script.UI_Script.Popups;
 using Script.Supports;
 using Services;
 using Studio.Application.Services;

@@ -2,6 +2,7 @@
 // UniTask and UniTask<T> structs (`async UniTask` methods, completed tasks, awaiting).
 using System;
 using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
 using Cysharp.Threading.Tasks.CompilerServices;
 
 namespace Cysharp.Threading.Tasks
@@ -98,6 +99,32 @@ namespace Cysharp.Threading.Tasks
         public static implicit operator UniTask(UniTask<T> task)
         {
             return new UniTask(task.Source);
+        }
+
+        public Task<T> AsTask()
+        {
+            var source = Source;
+            if (source == null)
+            {
+                return Task.FromResult(_result);
+            }
+            var tcs = new TaskCompletionSource<T>();
+            source.OnCompleted(() =>
+            {
+                try
+                {
+                    tcs.TrySetResult(source.GetResult());
+                }
+                catch (OperationCanceledException e)
+                {
+                    tcs.TrySetCanceled(e.CancellationToken);
+                }
+                catch (Exception e)
+                {
+                    tcs.TrySetException(e);
+                }
+            });
+            return tcs.Task;
         }
 
         public readonly struct Awaiter : ICriticalNotifyCompletion

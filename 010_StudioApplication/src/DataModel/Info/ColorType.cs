@@ -2,6 +2,7 @@ namespace Studio.DataModel.Info
 {
     /// <summary>
     /// Material kind of a color, taken from its category name ("Solid Colors", "Chrome Colors", ...).
+    /// Metal names Metallic.
     /// </summary>
     public enum ColorType
     {
@@ -16,5 +17,6 @@ namespace Studio.DataModel.Info
         Milky,
         Rubber,
         Satin,
+        Metal = Metallic,
     }
 }

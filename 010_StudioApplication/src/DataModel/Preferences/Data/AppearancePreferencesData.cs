@@ -1,3 +1,5 @@
+using Newtonsoft.Json;
+using Studio.PreferencesFramework.PreferenceTypes;
 using UnityEngine;
 
 namespace Studio.DataModel.Preferences.Data
@@ -7,6 +9,10 @@ namespace Studio.DataModel.Preferences.Data
     /// </summary>
     public class AppearancePreferencesData
     {
+        /// <summary>
+        /// Saved as one "r:g:b:a" string.
+        /// </summary>
+        [JsonConverter(typeof(JsonColorHandler))]
         public Color BackGroundColor { get; set; }
         public bool OutlineEdge { get; set; }
         public int RenderingQuality { get; set; }

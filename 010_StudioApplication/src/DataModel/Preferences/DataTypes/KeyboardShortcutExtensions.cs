@@ -18,7 +18,6 @@ namespace Studio.DataModel.Preferences.DataTypes
             KeyboardShortcut.Right,
             KeyboardShortcut.Forward,
             KeyboardShortcut.Back,
-            KeyboardShortcut.Backward,
             KeyboardShortcut.FineControlUp,
             KeyboardShortcut.FineControlDown,
             KeyboardShortcut.FineControlLeft,

@@ -5,11 +5,9 @@ using UnityEngine;
 using PriviNex.Studio.Common.Runtime;
 
 using Script.Services;
-using Services = Studio.Application.Services;
 
 using Studio.DataModel.Info;
 
-using RuntimeComponents;
 
 /// <summary>
 /// One row of the step list for a single part. Its state is read from PartItemMeta.
@@ -479,8 +477,8 @@ public class StepList_PartItem : MonoBehaviour, IStepList_PartItem
             PartItemMeta.IsShowWarningIcon = false;
 
             // Check color exist
-            if (Part.Model.IsBLItem && Services.Backend.IBrickMetaInfoService.Instance.GetColorInfo(Part.Model.ModelName,
-                Services.IColorLibrary.Instance.GetBLColorIdFromLDrawId(Part.ColorCode)) == null)
+            if (Part.Model.IsBLItem && Studio.Application.Services.Backend.IBrickMetaInfoService.Instance.GetColorInfo(Part.Model.ModelName,
+                Studio.Application.Services.IColorLibrary.Instance.GetBLColorIdFromLDrawId(Part.ColorCode)) == null)
             {
                 PartItemMeta.IsShowWarningIcon = true;
             }

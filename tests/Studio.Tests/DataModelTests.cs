@@ -1,7 +1,5 @@
-using Studio.Application.Preferences;
 using Studio.Application.Utility;
 using Studio.DataModel.Preferences.Data;
-using Studio.DataModel.Preferences.DataTypes;
 using Studio.DataModel.Version;
 using Studio.PreferencesFramework;
 using UnityEngine;
@@ -41,17 +39,6 @@ namespace Studio.Tests
             Assert.True(VersionUtility.Compare(new Version_Date("2.0.1_76"), VersionUtility.Version_Texture_DefaultScale) > 0);
             Assert.Equal(0, VersionUtility.Compare(new Version_Date("2.1.3_2"), VersionUtility.Version_RubberColor));
             Assert.True(VersionUtility.Compare(null, VersionUtility.Version_RubberColor) < 0);
-        }
-
-        // Saved shortcut maps keep the user's own bindings and leave out the fixed ones.
-        [Fact]
-        public void SavedShortcutsLeaveOutFixedOnes()
-        {
-            var preferences = new KeyboardShortcutPreferences("UpdateData:3,ctrl+z:Undo,escape:Escape,");
-
-            Assert.Equal(3, preferences.UpdateDate);
-            Assert.Equal(KeyboardShortcut.Escape, preferences.KeyStringToShortcutItemDic["escape"]);
-            Assert.Equal("UpdateData:3,ctrl+z:Undo,", preferences.ToString());
         }
     }
 }

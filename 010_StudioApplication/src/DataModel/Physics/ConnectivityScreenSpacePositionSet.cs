@@ -44,7 +44,8 @@ namespace Studio.DataModel.Physics
             {
                 _connectivity = connectivity;
                 _projection = projection;
-                _count = 1 + (int)math.floor(math.max(connectivity.DirVectorAndLength.w, 0f) / k_SampleSpacing);
+                // The length is not negative here, so the cast rounds down.
+                _count = 1 + (int)(math.max(connectivity.DirVectorAndLength.w, 0f) / k_SampleSpacing);
                 _index = -1;
                 Current = default;
             }

@@ -8,6 +8,12 @@ namespace Studio.DataModel.Physics
     public struct NativeFlexibleMass
     {
         public float3 Pos;
+
+        /// <summary>
+        /// Position before the last step.
+        /// </summary>
+        public float3 Last;
+
         public float3 Force;
         public float3 Vel;
         public float3 TargetPos;

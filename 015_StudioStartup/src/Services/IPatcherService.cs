@@ -1,0 +1,7 @@
+namespace Studio.Startup.Services
+{
+    public interface IPatcherService
+    {
+        void LaunchPatcherAndExit();
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Studio.Common.Jobs
+{
+    /// <summary>
+    /// Runs jobs on the main (player loop) thread.
+    /// </summary>
+    public interface IMainThreadJobQueue : IJobQueue<Action>
+    {
+    }
+}

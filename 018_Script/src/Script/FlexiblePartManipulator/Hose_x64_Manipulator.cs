@@ -1,11 +1,7 @@
 using Cysharp.Threading.Tasks;
-using Studio.Application.AB.RuleComposer.Impls;
-using Studio.Application.Flexible;
 using Studio.Common;
 using Studio.Connectivity;
-using Studio.Constant;
 using UnityEngine;
-using LDrawPart = Studio.Common.LDrawPart;
 
 namespace Script.FlexiblePartManipulator
 {

@@ -30,7 +30,7 @@ namespace Studio.Tests
             using var requestClient = new DefaultRequestClient();
             var api = new ItemInfoAPI(new APIClient(requestClient), BffConfiguration.Create(server.BaseUrl, "tok"));
 
-            var response = RunOnPlayerLoop(() => api.GetInventoryAsync(ItemTypeDTO.Part, "3001 a", breakParts: true, includeVariants: false));
+            var response = WaitFor(() => api.GetInventoryAsync(ItemTypeDTO.Part, "3001 a", breakParts: true, includeVariants: false));
 
             Assert.Equal("GET", server.Method);
             Assert.Equal("/api/v1/info/Part/3001%20a/inventory?breakParts=true&includeVariants=false", server.RawUrl);
@@ -55,7 +55,7 @@ namespace Studio.Tests
             using var requestClient = new DefaultRequestClient();
             var api = new StatusAPI(new APIClient(requestClient), BffConfiguration.Create(server.BaseUrl, null));
 
-            var response = RunOnPlayerLoop(() => api.GetAPIStatusAsync());
+            var response = WaitFor(() => api.GetAPIStatusAsync());
 
             Assert.Equal("/api/v1/status", server.RawUrl);
             Assert.Null(server.Headers["Authorization"]);
@@ -67,26 +67,14 @@ namespace Studio.Tests
         }
 
         /// <summary>
-        /// Runs the call on this thread as the player loop's thread, turning frames until it ends
-        /// (the request client comes back to the main thread after sending).
+        /// Waits for the call; the request client comes back to the main thread after sending, which
+        /// the UniTask stand-in runs frames for while no player loop runs.
         /// </summary>
-        private static T RunOnPlayerLoop<T>(Func<UniTask<T>> call)
+        private static T WaitFor<T>(Func<UniTask<T>> call)
         {
-            var loop = typeof(UniTask).Assembly.GetType("Cysharp.Threading.Tasks.UniTaskPlayerLoop");
-            var run = loop.GetMethod("Run", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static);
-            void Frame() => run.Invoke(null, new object[] { PlayerLoopTiming.Update });
-
-            Frame();
             var task = call().AsTask();
-            var deadline = DateTime.UtcNow.AddSeconds(10);
-            while (!task.IsCompleted)
-            {
-                Assert.True(DateTime.UtcNow < deadline, "The call did not finish.");
-                Frame();
-                Thread.Sleep(1);
-            }
-
-            return task.GetAwaiter().GetResult();
+            Assert.True(task.Wait(TimeSpan.FromSeconds(10)), "The call did not finish.");
+            return task.Result;
         }
 
         /// <summary>

@@ -6,9 +6,6 @@ using Newtonsoft.Json;
 
 using Studio.NorveVik.Enums;
 using Studio.NorveVik.Enums.Catalog;
-using Studio.NorveVik.Enums.Misc;
-using Studio.NorveVik.Enums.Notifications;
-using Studio.NorveVik.Enums.Timing;
 using Studio.NorveVik.Models.Account;
 using Studio.NorveVik.Models.Gallery;
 

@@ -22,7 +22,14 @@ namespace Studio.BFF.Model {
         /// Enum Production for value: Production
         /// </summary>
         [EnumMember(Value = "Production")]
-        Production = 1
+        Production = 1,
+        /// <summary>
+        /// Names the mappers of 010/018 use; each goes on the wire as its own name.
+        /// </summary>
+        [EnumMember(Value = "General")] General = 2,
+        [EnumMember(Value = "STUDIO")] STUDIO = 3,
+        [EnumMember(Value = "STUDIOEA")] STUDIOEA = 4,
+        [EnumMember(Value = "Stable")] Stable = 5
     }
 
 }

@@ -28,7 +28,13 @@ namespace Studio.BFF.Model {
         /// Enum ExternalLink for value: ExternalLink
         /// </summary>
         [EnumMember(Value = "ExternalLink")]
-        ExternalLink = 2
+        ExternalLink = 2,
+        /// <summary>
+        /// Names the mappers of 010/018 use; each goes on the wire as its own name.
+        /// </summary>
+        [EnumMember(Value = "Minifig")] Minifig = 3,
+        [EnumMember(Value = "Model")] Model = 4,
+        [EnumMember(Value = "Part")] Part = 5
     }
 
 }

@@ -28,7 +28,13 @@ namespace Studio.BFF.Model {
         /// Enum NPS for value: NPS
         /// </summary>
         [EnumMember(Value = "NPS")]
-        NPS = 2
+        NPS = 2,
+        /// <summary>
+        /// Names the mappers of 010/018 use; each goes on the wire as its own name.
+        /// </summary>
+        [EnumMember(Value = "DESKTOP_AND_MOBILE")] DESKTOP_AND_MOBILE = 3,
+        [EnumMember(Value = "DESKTOP_ONLY")] DESKTOP_ONLY = 4,
+        [EnumMember(Value = "MOBILE_ONLY")] MOBILE_ONLY = 5
     }
 
 }

@@ -21,7 +21,19 @@ namespace Studio.BFF.Model {
         [EnumMember(Value = "Character")] Character = 6,
         [EnumMember(Value = "Seasonal")] Seasonal = 7,
         [EnumMember(Value = "Life")] Life = 8,
-        [EnumMember(Value = "Misc")] Misc = 9
+        [EnumMember(Value = "Misc")] Misc = 9,
+        /// <summary>
+        /// Names the mappers of 010/018 use; each goes on the wire as its own name.
+        /// </summary>
+        [EnumMember(Value = "Animals")] Animals = 10,
+        [EnumMember(Value = "Castle")] Castle = 11,
+        [EnumMember(Value = "City")] City = 12,
+        [EnumMember(Value = "Dinosaurs")] Dinosaurs = 13,
+        [EnumMember(Value = "Duplo")] Duplo = 14,
+        [EnumMember(Value = "Monsters")] Monsters = 15,
+        [EnumMember(Value = "Pirates")] Pirates = 16,
+        [EnumMember(Value = "Playsets")] Playsets = 17,
+        [EnumMember(Value = "Vehicles")] Vehicles = 18
     }
 
 }

@@ -23,7 +23,21 @@ namespace Studio.BFF.Model {
         /// <summary>
         /// StaffPicks exists only as a filter, with no matching category.
         /// </summary>
-        [EnumMember(Value = "StaffPicks")] StaffPicks = 11
+        [EnumMember(Value = "StaffPicks")] StaffPicks = 11,
+        /// <summary>
+        /// Names the mappers of 010/018 use; each goes on the wire as its own name.
+        /// </summary>
+        [EnumMember(Value = "Animals")] Animals = 12,
+        [EnumMember(Value = "Castle")] Castle = 13,
+        [EnumMember(Value = "City")] City = 14,
+        [EnumMember(Value = "Dinosaurs")] Dinosaurs = 15,
+        [EnumMember(Value = "Duplo")] Duplo = 16,
+        [EnumMember(Value = "Monsters")] Monsters = 17,
+        [EnumMember(Value = "None")] None = 18,
+        [EnumMember(Value = "Other")] Other = 19,
+        [EnumMember(Value = "Pirates")] Pirates = 20,
+        [EnumMember(Value = "Playsets")] Playsets = 21,
+        [EnumMember(Value = "Vehicles")] Vehicles = 22
     }
 
 }

@@ -20,7 +20,16 @@ namespace Studio.BFF.Model {
         /// UnsortedLot and OriginalBox keep their compound names as one word on the wire.
         /// </summary>
         [EnumMember(Value = "UnsortedLot")] UnsortedLot = 7,
-        [EnumMember(Value = "OriginalBox")] OriginalBox = 8
+        [EnumMember(Value = "OriginalBox")] OriginalBox = 8,
+        /// <summary>
+        /// Names the mappers of 010/018 use; each goes on the wire as its own name.
+        /// </summary>
+        [EnumMember(Value = "Document")] Document = 9,
+        [EnumMember(Value = "Higher")] Higher = 10,
+        [EnumMember(Value = "Lower")] Lower = 11,
+        [EnumMember(Value = "P")] P = 12,
+        [EnumMember(Value = "SET")] SET = 13,
+        [EnumMember(Value = "Unassigned")] Unassigned = 14
     }
 
 }

@@ -9,7 +9,12 @@ namespace Studio.BFF.Model {
     [JsonConverter(typeof(StringEnumConverter))]
     public enum MediaTypeDTO {
         [EnumMember(Value = "Image")] Image = 0,
-        [EnumMember(Value = "Video")] Video = 1
+        [EnumMember(Value = "Video")] Video = 1,
+        /// <summary>
+        /// Names the mappers of 010/018 use; each goes on the wire as its own name.
+        /// </summary>
+        [EnumMember(Value = "GIF")] GIF = 2,
+        [EnumMember(Value = "IMAGE")] IMAGE = 3
     }
 
 }

@@ -10,7 +10,12 @@ namespace Studio.BFF.Model {
     public enum MyGalleryModelPublishStatusDTO {
         [EnumMember(Value = "All")] All = 0,
         [EnumMember(Value = "Private")] Private = 1,
-        [EnumMember(Value = "Published")] Published = 2
+        [EnumMember(Value = "Published")] Published = 2,
+        /// <summary>
+        /// Names the mappers of 010/018 use; each goes on the wire as its own name.
+        /// </summary>
+        [EnumMember(Value = "NotPublished")] NotPublished = 3,
+        [EnumMember(Value = "Unknown")] Unknown = 4
     }
 
 }

@@ -4,7 +4,6 @@ using System.Linq;
 using PriviNex.Studio.Common.Runtime.Map;
 using PriviNex.Studio.Common.Runtime.Map.Utility;
 using Studio.BFF.Model;
-using Studio.BFF.Model.Threedi;
 using Studio.DataModel.BackendData;
 using Studio.DataModel.BackendData.Notification;
 using Studio.DataModel.Info;

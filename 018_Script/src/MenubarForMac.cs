@@ -12,11 +12,8 @@ using Studio.Application.Preferences;
 using Studio.Application;
 using Script.Services;
 using Script.UI_Script.RecentWidget;
-using Studio.BFF.Exceptions;
 using Studio.View.Dialogs;
 using UndoRedo;
-using Studio.BFF.PriviNex;
-using Studio.BFF.PriviNex.Models;
 
 
 #if UNITY_STANDALONE_OSX

@@ -1,4 +1,3 @@
-using Studio.BFF.LegoSubscription.Model;
 using UnityEngine;
 using System.Collections.Generic;
 using System;

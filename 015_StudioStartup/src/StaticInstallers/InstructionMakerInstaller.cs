@@ -6,7 +6,6 @@ namespace Studio.Startup.StaticInstallers
     using SubmodelInteractionService = global::Services.SubmodelInteractionService;
     using Services;
     using Studio.Application.Services.Backend;
-    using Studio.BFF.Utility.Configuration;
     using Studio.Presentation.Services;
     using Studio.Presentation.UI.Presenters;
     using Studio.UI;

@@ -5,7 +5,6 @@ using Studio.BFF;
 using Object = UnityEngine.Object;
 using Zenject;
 using Entry = System.Collections.Generic.KeyValuePair<System.String, System.Collections.Generic.List<System.ValueTuple<System.String/* blitemno */, System.Int32/* part color */>>>;
-using static Studio.BFF.Utilities.Utilities;
 using PartGroup = System.Collections.Generic.List<System.ValueTuple<string/* blItemNo */, int/* partColor */>>;
 
 public static class Vertex

@@ -6,7 +6,7 @@ namespace Studio.Snowplow.Tracking
     public enum Environment
     {
         Local,
-        Remote
+        Production
     }
 
     public interface IConfiguration

@@ -86,7 +86,7 @@ namespace Studio.Startup.MonoInstallers
             // null-conditional call skips configuring it instead of throwing.
             Container.BindInterfacesToIfNotBound<IGalleryModelService, GalleryModelService>()?.AsSingle();
             Container.BindInterfacesToIfNotBound<IBffAccessTokenService, BffAccessTokenService>()?.AsSingle().NonLazy();
-            Container.BindInterfacesToIfNotBound<Studio.NorveVik.API.IAnalyticsAPI, AnalyticsAPI>()?.AsSingle();
+            Container.BindInterfacesToIfNotBound<Studio.NorveVik.API.IAnalyticsAPI, Studio.NorveVik.AnalyticsAPI>()?.AsSingle();
 
             // NonLazy forces creation during container setup even when nothing requests the
             // service.
@@ -159,7 +159,7 @@ namespace Studio.Startup.MonoInstallers
             // The non-short-circuit | makes every check run, so the message lists all missing
             // settings, not just the first.
             if (hasAny =
-                IsMissingReference(analyticsAPISettings, typeof(AnalyticsAPI), stringBuilder) |
+                IsMissingReference(analyticsAPISettings, typeof(AnalyticsAPISettings), stringBuilder) |
                 IsMissingReference(_sharedSettings, typeof(INorveVikSharedSettings), stringBuilder) |
                 IsMissingReference(cachedBannerInfoPath, typeof(DynamicPathBase), stringBuilder) |
                 IsMissingReference(localVersionInfoPath, typeof(DynamicPathBase), stringBuilder))

@@ -16,7 +16,7 @@ namespace Studio.Common
         private void BindWorkerThreadJobQueueFactory(DiContainer container)
         {
             // WebGL has no threads, so worker queues resolve to the single main-thread queue.
-            if (Application.platform == RuntimePlatform.WebGLPlayer)
+            if (UnityEngine.Application.platform == RuntimePlatform.WebGLPlayer)
             {
                 container.BindFactory<IJobQueue<Action>, AsyncJobQueueFactory>().To<IMainThreadJobQueue>().FromResolve();
                 return;

@@ -66,7 +66,7 @@ namespace Studio.NorveVik
         internal string GetOSType()
         {
             var osType = 0;
-            if (Application.platform == RuntimePlatform.WindowsPlayer || Application.platform == RuntimePlatform.WindowsEditor)
+            if (UnityEngine.Application.platform == RuntimePlatform.WindowsPlayer || UnityEngine.Application.platform == RuntimePlatform.WindowsEditor)
             {
                 var is64BitOperatingSystem = Environment.Is64BitOperatingSystem;
                 osType = is64BitOperatingSystem ? 100 : 200;

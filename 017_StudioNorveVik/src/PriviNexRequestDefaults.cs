@@ -4,7 +4,7 @@ namespace Studio.NorveVik
 {
     public static class PriviNexRequestDefaults
     {
-        private static readonly string s_UserAgentHeader = "LEGO.PriviNex.Studio/" + Application.version;
+        private static readonly string s_UserAgentHeader = "LEGO.PriviNex.Studio/" + UnityEngine.Application.version;
         private static bool s_Initialized = false;
 
         public static void SetupDefaults()

@@ -35,7 +35,7 @@ namespace Studio.NorveVik
         public async UniTask<bool> CheckOnlineStatusAsync()
         {
             // If there is no internet connection, no need to send out a request.
-            if (Application.internetReachability == NetworkReachability.NotReachable)
+            if (UnityEngine.Application.internetReachability == NetworkReachability.NotReachable)
             {
                 Debug.Log("No internet connection detected. Cannot check server status.");
                 return false;

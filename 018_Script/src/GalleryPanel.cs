@@ -829,7 +829,7 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 		}
 		catch (Exception exception)
 		{
-			Debug.LogException(exception);
+			UnityEngine.Debug.LogException(exception);
 		}
 	}
 

@@ -36,7 +36,7 @@ namespace Studio.Common.Path
 
                 // Windows players look up from StreamingAssets by _relativePath. Every other
                 // platform uses the current directory.
-                _completePath = Application.platform == RuntimePlatform.WindowsPlayer ? $"{streamingAssetsPath}/{_relativePath}" : currentDirectoryPath ?? string.Empty;
+                _completePath = UnityEngine.Application.platform == RuntimePlatform.WindowsPlayer ? $"{streamingAssetsPath}/{_relativePath}" : currentDirectoryPath ?? string.Empty;
                 // GetFullPath throws on an empty string, so there must be a valid fallback path.
                 _completePath = System.IO.Path.GetFullPath(_completePath);
                 return _completePath;

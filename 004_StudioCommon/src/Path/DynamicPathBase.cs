@@ -8,7 +8,7 @@ namespace Studio.Common.Path
         {
             get
             {
-                var runtimePlatform = Application.platform;
+                var runtimePlatform = UnityEngine.Application.platform;
                 return runtimePlatform == RuntimePlatform.OSXEditor ||  runtimePlatform == RuntimePlatform.OSXPlayer;
             }
         }

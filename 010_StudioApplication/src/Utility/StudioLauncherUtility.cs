@@ -10,6 +10,7 @@ using File = System.IO.File;
 
 namespace Studio.Application.Utility
 {
+    using Application = UnityEngine.Application;
     public class StudioLauncherUtility
     {
         private static readonly string[] s_ExecutableBinaryPathOnOSX = new string[]

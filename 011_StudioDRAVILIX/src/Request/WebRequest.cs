@@ -32,7 +32,7 @@ namespace Studio.DRAVILIX.Request
         /// Not readonly because OverrideTemporaryCachePath replaces it. The trailing slash matters,
         /// since temp file names are appended by plain concatenation.
         /// </summary>
-        private static string s_TempPath = Application.temporaryCachePath + k_TempPathSubfolder;
+        private static string s_TempPath = UnityEngine.Application.temporaryCachePath + k_TempPathSubfolder;
         private static readonly MediaTypeHeaderValue s_JsonContentTypeHeader = new MediaTypeHeaderValue("application/json");
         private static readonly MediaTypeHeaderValue s_FormUrlEncodedContentTypeHeader = new MediaTypeHeaderValue("application/x-www-form-urlencoded") { CharSet = Encoding.UTF8.WebName };
         private readonly RequestClient _client;

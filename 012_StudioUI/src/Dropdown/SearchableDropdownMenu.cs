@@ -5,6 +5,7 @@ using UnityEngine.UIElements;
 
 namespace Studio.UI.Dropdown
 {
+    using Application = UnityEngine.Application;
     /// <summary>
     /// A custom dropdown with a search field above the items. Typing filters the items by name,
     /// ignoring case.

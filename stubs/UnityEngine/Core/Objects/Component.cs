@@ -109,7 +109,7 @@ namespace UnityEngine
             {
                 if (m_Enabled == value) return;
                 m_Enabled = value;
-                if (m_Destroyed || m_GameObject == null || !m_GameObject.activeInHierarchy || EngineLoop.ActivationDeferred) return;
+                if (m_Destroyed || m_GameObject == null || !m_GameObject.activeInHierarchy || EngineLoop.ActivationDeferred || m_GameObject.IsAsset) return;
                 if (value) OnGameObjectActivated();
                 else DeliverDisable();
             }

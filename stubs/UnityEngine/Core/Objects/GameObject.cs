@@ -88,7 +88,7 @@ namespace UnityEngine
         public Scene scene => new Scene(transform.root.gameObject.m_Scene);
         public ulong sceneCullingMask => 0UL;
 
-        internal bool IsInDontSaveScene => false;
+        internal bool IsAsset => m_Transform != null && m_Transform.root.gameObject.m_Scene?.IsAsset == true;
 
         public int layer { get; set; }
 
@@ -144,7 +144,7 @@ namespace UnityEngine
         /// <summary>Awake/OnEnable for this object and its active children (the object just became active in the hierarchy).</summary>
         internal void ActivateTree()
         {
-            if (EngineLoop.ActivationDeferred) return;
+            if (EngineLoop.ActivationDeferred || IsAsset) return;
             foreach (var comp in m_Components.ToArray())
             {
                 if (m_Destroyed || !activeInHierarchy) return;
@@ -246,7 +246,7 @@ namespace UnityEngine
             }
             var component = (Component)ObjectCloner.CreateInstance(componentType);
             AttachComponent(component);
-            if (component is Behaviour b && activeInHierarchy && !EngineLoop.ActivationDeferred) b.OnGameObjectActivated();
+            if (component is Behaviour b && activeInHierarchy && !EngineLoop.ActivationDeferred && !IsAsset) b.OnGameObjectActivated();
             return component;
         }
 
@@ -487,14 +487,14 @@ namespace UnityEngine
                 var rest = path.Length > first.Length ? path.Substring(first.Length + 1) : string.Empty;
                 foreach (var go in AllSnapshot())
                 {
-                    if (go.m_Destroyed || go.transform.parent != null || go.name != first) continue;
+                    if (go.m_Destroyed || go.IsAsset || go.transform.parent != null || go.name != first) continue;
                     var t = rest.Length == 0 ? go.transform : go.transform.Find(rest);
                     if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
                 }
                 if (absolute) return null;
                 foreach (var go in AllSnapshot())
                 {
-                    if (go.m_Destroyed || !go.activeInHierarchy || go.name != first) continue;
+                    if (go.m_Destroyed || go.IsAsset || !go.activeInHierarchy || go.name != first) continue;
                     var t = rest.Length == 0 ? go.transform : go.transform.Find(rest);
                     if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
                 }
@@ -502,7 +502,7 @@ namespace UnityEngine
             }
             foreach (var go in AllSnapshot())
             {
-                if (!go.m_Destroyed && go.activeInHierarchy && go.name == name) return go;
+                if (!go.m_Destroyed && go.activeInHierarchy && !go.IsAsset && go.name == name) return go;
             }
             return null;
         }
@@ -510,10 +510,10 @@ namespace UnityEngine
         public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
 
         public static GameObject FindGameObjectWithTag(string tag)
-            => AllSnapshot().FirstOrDefault(g => !g.m_Destroyed && g.activeInHierarchy && g.m_Tag == tag);
+            => AllSnapshot().FirstOrDefault(g => !g.m_Destroyed && g.activeInHierarchy && !g.IsAsset && g.m_Tag == tag);
 
         public static GameObject[] FindGameObjectsWithTag(string tag)
-            => AllSnapshot().Where(g => !g.m_Destroyed && g.activeInHierarchy && g.m_Tag == tag).ToArray();
+            => AllSnapshot().Where(g => !g.m_Destroyed && g.activeInHierarchy && !g.IsAsset && g.m_Tag == tag).ToArray();
 
         public static GameObject CreatePrimitive(PrimitiveType type)
         {

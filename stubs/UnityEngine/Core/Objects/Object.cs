@@ -178,8 +178,8 @@ namespace UnityEngine
                     if (o is GameObject go && !go.activeInHierarchy) continue;
                     if (o is Component c && (c.gameObject == null || !c.gameObject.activeInHierarchy)) continue;
                 }
-                if (o is GameObject g && g.IsInDontSaveScene) continue;
-                if (o is Component cc && cc.gameObject != null && cc.gameObject.IsInDontSaveScene) continue;
+                if (o is GameObject g && g.IsAsset) continue;
+                if (o is Component cc && cc.gameObject != null && cc.gameObject.IsAsset) continue;
                 result.Add(o);
             }
             return result.ToArray();

@@ -51,6 +51,7 @@ namespace UnityEngine.SceneManagement
         public string Path;
         public int BuildIndex;
         public bool IsLoaded;
+        public bool IsAsset;
     }
 
     [Serializable]
@@ -121,6 +122,7 @@ namespace UnityEngine.SceneManagement
         private static SceneData s_Active;
         private static SceneData s_DontDestroy;
         private static SceneData s_Building;
+        private static SceneData s_Assets;
         private static int s_NextHandle;
 
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
@@ -144,12 +146,14 @@ namespace UnityEngine.SceneManagement
             s_Active = null;
             s_DontDestroy = null;
             s_Building = null;
+            s_Assets = null;
         }
 
         internal static SceneData DataOf(int handle)
         {
             if (handle == 0) return null;
             if (s_DontDestroy != null && s_DontDestroy.Handle == handle) return s_DontDestroy;
+            if (s_Assets != null && s_Assets.Handle == handle) return s_Assets;
             return s_Loaded.FirstOrDefault(s => s.Handle == handle);
         }
 
@@ -178,6 +182,26 @@ namespace UnityEngine.SceneManagement
             roots.Remove(go);
             index = Mathf.Clamp(index, 0, roots.Count);
             GameObject.MoveInCreationOrder(go, index < roots.Count ? roots[index] : null);
+        }
+
+        /// <summary>Builds an object tree that belongs to no scene (a prefab): no script runs on it.</summary>
+        internal static GameObject BuildAsset(string name, System.Action<GameObject> build)
+        {
+            if (s_Assets == null) s_Assets = new SceneData { Handle = ++s_NextHandle, Name = "Assets", BuildIndex = -1, Path = string.Empty, IsAsset = true };
+            var previousBuilding = s_Building;
+            s_Building = s_Assets;
+            EngineLoop.BeginDeferActivation();
+            try
+            {
+                var root = new GameObject(name);
+                build?.Invoke(root);
+                return root;
+            }
+            finally
+            {
+                EngineLoop.EndDeferActivation();
+                s_Building = previousBuilding;
+            }
         }
 
         internal static void MoveToDontDestroyOnLoad(GameObject root)

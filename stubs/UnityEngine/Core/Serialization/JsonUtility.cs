@@ -24,14 +24,16 @@ namespace UnityEngine
                 var members = new List<MemberInfo>();
                 for (var t = objectType; t != null && t != typeof(object) && t != typeof(Object); t = t.BaseType)
                 {
+                    var declared = new List<MemberInfo>();
                     foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
                         if (f.IsNotSerialized || f.IsInitOnly) continue;
                         if (f.IsPublic || f.IsDefined(typeof(SerializeField), false) || f.IsDefined(typeof(SerializeReference), false))
                         {
-                            members.Insert(0, f);
+                            declared.Add(f);
                         }
                     }
+                    members.InsertRange(0, declared);
                 }
                 return members;
             }

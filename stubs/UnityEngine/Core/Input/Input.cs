@@ -58,8 +58,35 @@ namespace UnityEngine
         public float radius { get; set; }
     }
 
+    /// <summary>One device event of the frame, in the order it was fed (for the IMGUI events OnGUI sees).</summary>
+    internal struct InputEventRecord
+    {
+        public enum Kind
+        {
+            KeyDown,
+            KeyUp,
+            Character,
+            MouseDown,
+            MouseUp,
+            MouseMove,
+            Scroll
+        }
+
+        public Kind type;
+        public KeyCode keyCode;
+        public char character;
+        public int button;
+        public Vector2 mousePosition;
+        public Vector2 delta;
+        public bool shift;
+        public bool control;
+        public bool alt;
+        public bool command;
+    }
+
     public static class Input
     {
+        private static readonly List<InputEventRecord> s_FrameEvents = new List<InputEventRecord>();
         private static readonly ConcurrentQueue<Action> s_Feed = new ConcurrentQueue<Action>();
         private static readonly HashSet<KeyCode> s_Held = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> s_Down = new HashSet<KeyCode>();
@@ -81,25 +108,66 @@ namespace UnityEngine
 
         public static void FeedMouseButtonDown(int button) => FeedKeyDown(KeyCode.Mouse0 + button);
         public static void FeedMouseButtonUp(int button) => FeedKeyUp(KeyCode.Mouse0 + button);
-        public static void FeedMousePosition(Vector3 position) => s_Feed.Enqueue(() => s_MousePosition = position);
-        public static void FeedMouseScroll(Vector2 delta) => s_Feed.Enqueue(() => s_PendingScroll += delta);
-        public static void FeedText(string text) => s_Feed.Enqueue(() => s_PendingText.Append(text));
+        public static void FeedMousePosition(Vector3 position) => s_Feed.Enqueue(() =>
+        {
+            var delta = (Vector2)(position - s_MousePosition);
+            s_MousePosition = position;
+            Record(InputEventRecord.Kind.MouseMove, KeyCode.None, '\0', delta);
+        });
+
+        public static void FeedMouseScroll(Vector2 delta) => s_Feed.Enqueue(() =>
+        {
+            s_PendingScroll += delta;
+            Record(InputEventRecord.Kind.Scroll, KeyCode.None, '\0', delta);
+        });
+
+        public static void FeedText(string text) => s_Feed.Enqueue(() =>
+        {
+            s_PendingText.Append(text);
+            foreach (var c in text ?? string.Empty) Record(InputEventRecord.Kind.Character, KeyCode.None, c, Vector2.zero);
+        });
+
+        /// <summary>The device events applied at the start of this frame, in order.</summary>
+        internal static IReadOnlyList<InputEventRecord> FrameEvents => s_FrameEvents;
+
+        private static void Record(InputEventRecord.Kind kind, KeyCode key, char character, Vector2 delta)
+        {
+            var button = key >= KeyCode.Mouse0 && key <= KeyCode.Mouse6 ? key - KeyCode.Mouse0 : 0;
+            s_FrameEvents.Add(new InputEventRecord
+            {
+                type = kind,
+                keyCode = key,
+                character = character,
+                button = button,
+                mousePosition = s_MousePosition,
+                delta = delta,
+                shift = s_Held.Contains(KeyCode.LeftShift) || s_Held.Contains(KeyCode.RightShift),
+                control = s_Held.Contains(KeyCode.LeftControl) || s_Held.Contains(KeyCode.RightControl),
+                alt = s_Held.Contains(KeyCode.LeftAlt) || s_Held.Contains(KeyCode.RightAlt),
+                command = s_Held.Contains(KeyCode.LeftCommand) || s_Held.Contains(KeyCode.RightCommand),
+            });
+        }
         public static void FeedAxis(string axisName, float value) => s_Feed.Enqueue(() => s_FedAxes[axisName] = value);
+
+        private static bool IsMouse(KeyCode key) => key >= KeyCode.Mouse0 && key <= KeyCode.Mouse6;
 
         private static void Press(KeyCode key)
         {
             if (s_Held.Add(key)) s_Down.Add(key);
+            Record(IsMouse(key) ? InputEventRecord.Kind.MouseDown : InputEventRecord.Kind.KeyDown, key, '\0', Vector2.zero);
         }
 
         private static void Release(KeyCode key)
         {
             if (s_Held.Remove(key)) s_Up.Add(key);
+            Record(IsMouse(key) ? InputEventRecord.Kind.MouseUp : InputEventRecord.Kind.KeyUp, key, '\0', Vector2.zero);
         }
 
         internal static void BeginFrame()
         {
             s_LastMousePosition = s_MousePosition;
             s_PendingText.Clear();
+            s_FrameEvents.Clear();
             while (s_Feed.TryDequeue(out var change)) change();
             s_MouseDelta = s_MousePosition - s_LastMousePosition;
             s_Scroll = s_PendingScroll;
@@ -122,6 +190,7 @@ namespace UnityEngine
             s_Held.Clear();
             s_Down.Clear();
             s_Up.Clear();
+            s_FrameEvents.Clear();
             s_FedAxes.Clear();
             s_MousePosition = Vector3.zero;
             s_LastMousePosition = Vector3.zero;

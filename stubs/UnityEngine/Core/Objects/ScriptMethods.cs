@@ -21,6 +21,7 @@ namespace UnityEngine
         public MethodInfo OnApplicationQuit;
         public MethodInfo OnApplicationFocus;
         public MethodInfo OnApplicationPause;
+        public MethodInfo OnGUI;
 
         public static ScriptMethods For(Type type) => s_Cache.GetOrAdd(type, Build);
 
@@ -39,6 +40,7 @@ namespace UnityEngine
                 OnApplicationQuit = Find(type, "OnApplicationQuit", 0),
                 OnApplicationFocus = Find(type, "OnApplicationFocus", 1),
                 OnApplicationPause = Find(type, "OnApplicationPause", 1),
+                OnGUI = Find(type, "OnGUI", 0),
             };
         }
 

@@ -143,7 +143,7 @@ namespace UnityEngine
             angle %= 360f;
             if (angle < 0f) angle += 360f;
             if (angle >= 360f) angle -= 360f;
-            return angle;
+            return angle == 0f ? 0f : angle;
         }
 
         public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
@@ -155,8 +155,8 @@ namespace UnityEngine
             var r = Vector3.Cross(upwards, f);
             if (r.sqrMagnitude < 1e-12f)
             {
-                // Up parallel to forward: choose any perpendicular right.
-                r = Vector3.Cross(Math.Abs(f.y) < 0.999f ? Vector3.up : Vector3.forward, f);
+                // Up parallel to forward: turn about the x axis only (looking straight up or down keeps right = x).
+                r = Vector3.Cross(Math.Abs(f.y) < 0.999f ? Vector3.up : (f.y > 0f ? Vector3.back : Vector3.forward), f);
             }
             r = r.normalized;
             var u = Vector3.Cross(f, r);

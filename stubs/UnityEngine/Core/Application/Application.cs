@@ -108,11 +108,24 @@ namespace UnityEngine
         [Obsolete("Use logMessageReceived")]
         public static void RegisterLogCallback(LogCallback handler) => logMessageReceived += handler;
 
+        [ThreadStatic]
+        private static bool t_InLogHandler;
+
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
         {
-            logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);
-            if (EngineLoop.IsMainThread) logMessageReceived?.Invoke(condition, stackTrace, type);
-            else EngineLoop.Post(() => logMessageReceived?.Invoke(condition, stackTrace, type));
+            // A log written by a log handler is not sent to the handlers again.
+            if (t_InLogHandler) return;
+            t_InLogHandler = true;
+            try
+            {
+                logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);
+                if (EngineLoop.IsMainThread) logMessageReceived?.Invoke(condition, stackTrace, type);
+                else EngineLoop.Post(() => logMessageReceived?.Invoke(condition, stackTrace, type));
+            }
+            finally
+            {
+                t_InLogHandler = false;
+            }
         }
 
         internal static void RaiseFocusChanged(bool focus) => focusChanged?.Invoke(focus);

@@ -1,9 +1,8 @@
+using StudioFeatureTag = Script.Supports.StudioFeatureTag;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
-using PriviNex.Studio.Application.Ecs.World;
-using PriviNex.Studio.Application.Ecs.World.Services.Rendering;
 using Beltarel.Core;
 using Studio.Application;
 using Studio.Application.Services;

@@ -2,10 +2,10 @@ using Studio.Application.Preferences;
 using Studio.Application.Services.Backend;
 using Studio.DataModel.BackendData;
 using Studio.PreferencesFramework;
-using Studio.Taskforce.Steps.Scripts.Interface.WorkingArea;
 using System;
 using UnityEngine;
 using Zenject;
+using ItemCondition = Studio.NorveVik.Enums.Catalog.ItemCondition;
 
 /// <summary>
 /// Preferences page for currency, price guide, baseplate sizing and editing toggles. Edits write

@@ -1,15 +1,12 @@
 using System.IO;
 using System.Text;
 
-using KH.Utility;
 using PartnerTool.LxfmlSupport;
-using Script.PriviNex.Brick;
 using Script.DataModel.CustomParts.PartGeometry;
-using Script.Graphics;
 using Script.PartnerTool.DebugInfo;
 
 using Studio.Application.Configuration.Path;
-using Studio.Application.Configuration.Path.StudioPath;
+using static Studio.Application.Configuration.Path.StudioPath;
 using Studio.Application.Services.Backend;
 using Studio.NorveVik;
 using Studio.Common.Path;
@@ -20,6 +17,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 
 using Zenject;
+using WebRequest = Studio.DRAVILIX.Request.WebRequest;
 
 namespace Studio.Startup.MonoInstallers
 {

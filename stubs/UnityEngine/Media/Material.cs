@@ -24,6 +24,8 @@ namespace UnityEngine
 
         public int renderQueue { get; internal set; } = 2000;
 
+        public LocalKeywordSpace keywordSpace => new LocalKeywordSpace(this);
+
         // Shaders are known by name; a name asked for the first time gives a new shader of that name.
         public static Shader Find(string name)
         {
@@ -259,6 +261,37 @@ namespace UnityEngine
         public bool IsKeywordEnabled(string keyword)
         {
             return _keywords.Contains(keyword);
+        }
+
+        public void SetKeyword(in LocalKeyword keyword, bool value)
+        {
+            if (!keyword.isValid)
+            {
+                return;
+            }
+            if (value)
+            {
+                _keywords.Add(keyword.name);
+            }
+            else
+            {
+                _keywords.Remove(keyword.name);
+            }
+        }
+
+        public void EnableKeyword(in LocalKeyword keyword)
+        {
+            SetKeyword(keyword, true);
+        }
+
+        public void DisableKeyword(in LocalKeyword keyword)
+        {
+            SetKeyword(keyword, false);
+        }
+
+        public bool IsKeywordEnabled(in LocalKeyword keyword)
+        {
+            return keyword.isValid && _keywords.Contains(keyword.name);
         }
 
         public bool HasProperty(string name) { return HasProperty(Shader.PropertyToID(name)); }

@@ -102,16 +102,19 @@ namespace UnityEngine
         public static QueryParameters Default => new QueryParameters(Physics.DefaultRaycastLayers, false, QueryTriggerInteraction.UseGlobal, false);
     }
 
+    // Kept as an instance id (it lives in native arrays); the collider is looked up from it.
     public struct ColliderHit
     {
+        private readonly int _colliderInstanceID;
+
         internal ColliderHit(Collider collider)
         {
-            this.collider = collider;
+            _colliderInstanceID = collider != null ? collider.GetInstanceID() : 0;
         }
 
-        public int instanceID => collider != null ? collider.GetInstanceID() : 0;
+        public int instanceID => _colliderInstanceID;
 
-        public Collider collider { get; }
+        public Collider collider => Physics.ColliderById(_colliderInstanceID);
     }
 
     public class PhysicMaterial : Object
@@ -580,6 +583,31 @@ namespace UnityEngine
         {
         }
 
+        private static readonly Dictionary<int, Collider> s_byId = new Dictionary<int, Collider>();
+
+        internal static Collider ColliderById(int instanceId)
+        {
+            if (instanceId == 0)
+            {
+                return null;
+            }
+            lock (s_byId)
+            {
+                if (s_byId.TryGetValue(instanceId, out var known) && known != null)
+                {
+                    return known;
+                }
+            }
+            foreach (var c in Object.FindObjectsOfType<Collider>(true))
+            {
+                if (c.GetInstanceID() == instanceId)
+                {
+                    return c;
+                }
+            }
+            return null;
+        }
+
         internal static IEnumerable<Collider> Candidates(int layerMask, QueryTriggerInteraction qti)
         {
             var hitTriggers = qti == QueryTriggerInteraction.Collide || (qti == QueryTriggerInteraction.UseGlobal && queriesHitTriggers);
@@ -588,6 +616,10 @@ namespace UnityEngine
                 if (!c.IsQueryable || (layerMask & (1 << c.gameObject.layer)) == 0 || (c.isTrigger && !hitTriggers))
                 {
                     continue;
+                }
+                lock (s_byId)
+                {
+                    s_byId[c.GetInstanceID()] = c;
                 }
                 yield return c;
             }

@@ -60,6 +60,7 @@ namespace UnityEngine
         private float? _aspect;
         private Matrix4x4? _projection;
         private Matrix4x4? _worldToCamera;
+        [NonSerialized]
         private readonly Dictionary<CameraEvent, List<CommandBuffer>> _commandBuffers = new Dictionary<CameraEvent, List<CommandBuffer>>();
 
         public static Camera current { get; private set; }

@@ -315,7 +315,7 @@ namespace UnityEngine
                     width += info.advance;
                 }
             }
-            return new Vector2(width, f.lineHeight > 0 ? (int)Math.Ceiling(size * 1.15f) : size);
+            return new Vector2(width, (float)Math.Ceiling(size * 1.15f));
         }
 
         public static implicit operator GUIStyle(string str)

@@ -159,10 +159,10 @@ namespace UnityEngine
         private static readonly int s_mainTexId = Shader.PropertyToID("_MainTex");
         private static readonly int s_mainTexStId = Shader.PropertyToID("_MainTex_ST");
 
-        private readonly PropertyStore _properties = new PropertyStore();
-        private readonly HashSet<string> _keywords = new HashSet<string>();
-        private readonly Dictionary<string, string> _tags = new Dictionary<string, string>();
-        private readonly Dictionary<string, bool> _passes = new Dictionary<string, bool>();
+        private PropertyStore _properties = new PropertyStore();
+        private HashSet<string> _keywords = new HashSet<string>();
+        private Dictionary<string, string> _tags = new Dictionary<string, string>();
+        private Dictionary<string, bool> _passes = new Dictionary<string, bool>();
         private int _renderQueue = -1;
 
         public Material(Shader shader)
@@ -187,6 +187,18 @@ namespace UnityEngine
         }
 
         public Shader shader { get; set; }
+
+        // Instantiate gives the copy its own property values.
+        internal override Object CloneObject()
+        {
+            var copy = (Material)base.CloneObject();
+            copy._properties = new PropertyStore();
+            copy._properties.CopyFrom(_properties);
+            copy._keywords = new HashSet<string>(_keywords);
+            copy._tags = new Dictionary<string, string>(_tags);
+            copy._passes = new Dictionary<string, bool>(_passes);
+            return copy;
+        }
 
         public Color color
         {

@@ -37,8 +37,8 @@ namespace UnityEngine
         private Vector3[] _normals = new Vector3[0];
         private Vector4[] _tangents = new Vector4[0];
         private Color[] _colors = new Color[0];
-        private readonly Vector2[][] _uvs = new Vector2[8][];
-        private readonly List<SubMesh> _subMeshes = new List<SubMesh> { new SubMesh() };
+        private Vector2[][] _uvs = new Vector2[8][];
+        private List<SubMesh> _subMeshes = new List<SubMesh> { new SubMesh() };
         private int[] _indexBuffer = new int[0];
         private VertexAttributeDescriptor[] _layout = { new VertexAttributeDescriptor(VertexAttribute.Position, VertexAttributeFormat.Float32, 3) };
         private Bounds _bounds;
@@ -626,6 +626,14 @@ namespace UnityEngine
             return new SubMeshDescriptor(start, s.Indices.Length, s.Topology) { baseVertex = s.BaseVertex, vertexCount = _vertices.Length };
         }
 
+        // Instantiate gives the copy its own data.
+        internal override Object CloneObject()
+        {
+            var copy = (Mesh)base.CloneObject();
+            copy.CopyFrom(this);
+            return copy;
+        }
+
         internal Vector3[] VerticesRaw => _vertices;
 
         internal Vector2[] Uv0Raw => _uvs[0].Length == _vertices.Length ? _uvs[0] : null;
@@ -633,6 +641,8 @@ namespace UnityEngine
         // Copies every attribute and submesh of another mesh (the engine's mesh duplication).
         internal void CopyFrom(Mesh src)
         {
+            _uvs = new Vector2[8][];
+            _subMeshes = new List<SubMesh>();
             _vertices = (Vector3[])src._vertices.Clone();
             _normals = (Vector3[])src._normals.Clone();
             _tangents = (Vector4[])src._tangents.Clone();

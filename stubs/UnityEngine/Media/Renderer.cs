@@ -8,6 +8,9 @@ namespace UnityEngine
     public class Renderer : Component
     {
         private Material[] _sharedMaterials = new Material[0];
+
+        // Which slots hold this renderer's own copy; a copied renderer owns none of them.
+        [NonSerialized]
         private bool[] _instanced = new bool[0];
         private MaterialPropertyBlock _propertyBlock;
 
@@ -44,13 +47,13 @@ namespace UnityEngine
             get { return _sharedMaterials.Length > 0 ? _sharedMaterials[0] : null; }
             set
             {
-                if (_sharedMaterials.Length == 0)
-                {
-                    _sharedMaterials = new Material[1];
-                    _instanced = new bool[1];
-                }
-                _sharedMaterials[0] = value;
-                _instanced[0] = false;
+                var materials = _sharedMaterials.Length == 0 ? new Material[1] : (Material[])_sharedMaterials.Clone();
+                var instanced = new bool[materials.Length];
+                Array.Copy(_instanced, instanced, Math.Min(_instanced.Length, instanced.Length));
+                materials[0] = value;
+                instanced[0] = false;
+                _sharedMaterials = materials;
+                _instanced = instanced;
             }
         }
 
@@ -79,7 +82,10 @@ namespace UnityEngine
             set
             {
                 sharedMaterial = value;
-                _instanced[0] = true;
+                var instanced = new bool[_sharedMaterials.Length];
+                Array.Copy(_instanced, instanced, Math.Min(_instanced.Length, instanced.Length));
+                instanced[0] = true;
+                _instanced = instanced;
             }
         }
 
@@ -96,23 +102,35 @@ namespace UnityEngine
             set
             {
                 sharedMaterials = value;
-                for (var i = 0; i < _instanced.Length; i++)
+                var instanced = new bool[_sharedMaterials.Length];
+                for (var i = 0; i < instanced.Length; i++)
                 {
-                    _instanced[i] = true;
+                    instanced[i] = true;
                 }
+                _instanced = instanced;
             }
         }
 
         private void Instance(int i)
         {
+            if (_instanced.Length != _sharedMaterials.Length)
+            {
+                var resized = new bool[_sharedMaterials.Length];
+                Array.Copy(_instanced, resized, Math.Min(_instanced.Length, resized.Length));
+                _instanced = resized;
+            }
             if (_instanced[i] || _sharedMaterials[i] == null)
             {
                 return;
             }
             var copy = new Material(_sharedMaterials[i]);
             copy.name = _sharedMaterials[i].name + " (Instance)";
-            _sharedMaterials[i] = copy;
-            _instanced[i] = true;
+            var materials = (Material[])_sharedMaterials.Clone();
+            var instanced = (bool[])_instanced.Clone();
+            materials[i] = copy;
+            instanced[i] = true;
+            _sharedMaterials = materials;
+            _instanced = instanced;
         }
 
         public virtual Bounds localBounds
@@ -190,6 +208,9 @@ namespace UnityEngine
     public sealed class MeshFilter : Component
     {
         private Mesh _mesh;
+
+        // Whether the mesh is this filter's own copy; a copied filter owns none.
+        [NonSerialized]
         private bool _instanced;
 
         public Mesh sharedMesh

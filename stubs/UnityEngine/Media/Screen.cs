@@ -54,14 +54,9 @@ namespace UnityEngine
 
     public static class Screen
     {
-        private static int s_width = ReadSize("STUDIO_SCREEN_WIDTH", 1920);
-        private static int s_height = ReadSize("STUDIO_SCREEN_HEIGHT", 1080);
+        private static int s_width = 1920;
+        private static int s_height = 1080;
         private static FullScreenMode s_mode = FullScreenMode.Windowed;
-
-        private static int ReadSize(string variable, int fallback)
-        {
-            return int.TryParse(Environment.GetEnvironmentVariable(variable), out var v) && v > 0 ? v : fallback;
-        }
 
         public static int width
         {

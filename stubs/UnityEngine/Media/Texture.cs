@@ -83,6 +83,14 @@ namespace UnityEngine
         // Pixel store shared by Texture2D and RenderTexture: rows bottom-up, as the engine keeps them.
         internal Color32[] _pixels = new Color32[0];
 
+        // Instantiate gives the copy its own pixels.
+        internal override Object CloneObject()
+        {
+            var copy = (Texture)base.CloneObject();
+            copy._pixels = (Color32[])_pixels.Clone();
+            return copy;
+        }
+
         internal void AllocatePixels(int w, int h)
         {
             _width = Math.Max(0, w);

@@ -120,6 +120,7 @@ namespace UnityEngine.UI
         {
         }
 
+        [field: NonSerialized]
         public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
 
         private void Press()
@@ -156,6 +157,7 @@ namespace UnityEngine.UI
         private bool _isOn;
         private ToggleGroup _group;
 
+        [field: NonSerialized]
         public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
 
         public Graphic graphic { get; set; }
@@ -233,6 +235,7 @@ namespace UnityEngine.UI
 
     public class ToggleGroup : UIBehaviour
     {
+        [NonSerialized]
         private readonly List<Toggle> _toggles = new List<Toggle>();
 
         public bool allowSwitchOff { get; set; }
@@ -344,6 +347,7 @@ namespace UnityEngine.UI
         private float _max = 1f;
         private bool _wholeNumbers;
 
+        [field: NonSerialized]
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
 
         public Direction direction { get; set; }
@@ -464,10 +468,13 @@ namespace UnityEngine.UI
 
         private string _text = string.Empty;
 
+        [field: NonSerialized]
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
 
+        [field: NonSerialized]
         public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
 
+        [field: NonSerialized]
         public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
 
         public Text textComponent { get; set; }
@@ -589,6 +596,7 @@ namespace UnityEngine.UI
 
         public Vector2 velocity { get; set; }
 
+        [field: NonSerialized]
         public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
 
         public Vector2 normalizedPosition

@@ -74,18 +74,25 @@ namespace UnityEngine.Video
         private double _timeAtStart;
         private float _clockAtStart;
 
+        [field: NonSerialized]
         public event EventHandler prepareCompleted;
 
+        [field: NonSerialized]
         public event EventHandler started;
 
+        [field: NonSerialized]
         public event EventHandler loopPointReached;
 
+        [field: NonSerialized]
         public event EventHandler seekCompleted;
 
+        [field: NonSerialized]
         public event ErrorEventHandler errorReceived;
 
+        [field: NonSerialized]
         public event FrameReadyEventHandler frameReady;
 
+        [field: NonSerialized]
         public event TimeEventHandler clockResyncOccurred;
 
         public VideoSource source { get; set; } = VideoSource.VideoClip;

@@ -1,6 +1,6 @@
 // Stand-in for the game engine (UnityEngine): the player loop. start/ registers the scenes (by build index, as code that
 // creates the scene's objects), loads scene 0 and runs frames; each frame runs FixedUpdate, Start, Update, Invoke,
-// coroutines, LateUpdate, end-of-frame coroutines and deferred Destroy calls, and advances Time.
+// coroutines, LateUpdate, OnGUI events, end-of-frame coroutines and deferred Destroy calls, and advances Time.
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -159,6 +159,7 @@ namespace UnityEngine
             RunStarts();
             ForEachBehaviour(m => m.LateUpdate);
             Raise(AfterLateUpdate);
+            GuiEvents.Run(s_Behaviours.ToArray());
             StepCoroutines(endOfFrame: true);
             Raise(EndOfFrame);
             ProcessDestroys();

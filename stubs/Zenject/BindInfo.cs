@@ -22,8 +22,8 @@ namespace Zenject
         internal DiContainer Container;
         internal readonly List<Type> ContractTypes = new List<Type>();
         internal object Identifier;
-        // null: the contract type itself is built.
-        internal Type ConcreteType;
+        // empty: the contract type itself is built; several (To(a, b, ...)): one instance of each.
+        internal readonly List<Type> ConcreteTypes = new List<Type>();
         // null: a new object of the concrete type is built (FromNew).
         internal Func<InjectContext, Type, object> Creator;
         internal bool CreatorIsInstance;
@@ -35,9 +35,8 @@ namespace Zenject
         internal bool CopyIntoDirectSubContainers;
         internal FactoryBindInfo Factory;
 
-        private bool _hasCached;
-        private object _cached;
-        private bool _creating;
+        private readonly Dictionary<Type, object> _cached = new Dictionary<Type, object>();
+        private readonly HashSet<Type> _creating = new HashSet<Type>();
 
         internal BindInfo(DiContainer container)
         {
@@ -53,29 +52,46 @@ namespace Zenject
             return !testCondition || Condition == null || Condition(context);
         }
 
-        internal Type GetConcreteType(Type contractType)
+        internal Type ConcreteType
         {
-            return ConcreteType ?? contractType;
+            get => ConcreteTypes.Count > 0 ? ConcreteTypes[0] : null;
+            set
+            {
+                ConcreteTypes.Clear();
+                if (value != null)
+                {
+                    ConcreteTypes.Add(value);
+                }
+            }
         }
 
-        internal object GetInstance(InjectContext context, Type contractType)
+        /// <summary>The instance sources of the binding: one per concrete type (one for the contract itself when none).</summary>
+        internal IEnumerable<Type> ProviderTypes => ConcreteTypes.Count > 1 ? ConcreteTypes : new[] { ConcreteType };
+
+        internal Type GetConcreteType(Type contractType, Type providerType)
+        {
+            return providerType ?? ConcreteType ?? contractType;
+        }
+
+        internal object GetInstance(InjectContext context, Type contractType, Type providerType)
         {
             lock (Container.SyncRoot)
             {
+                var concreteType = GetConcreteType(contractType, providerType);
+                // With no To type, a custom source (instance, method, ...) gives one cached object for all contracts.
+                var cacheKey = ConcreteTypes.Count == 0 && Creator != null ? typeof(BindInfo) : concreteType;
                 var isCached = Scope == ScopeTypes.Singleton || Scope == ScopeTypes.Cached;
-                if (isCached && _hasCached)
+                if (isCached && _cached.TryGetValue(cacheKey, out var cached))
                 {
-                    return _cached;
+                    return cached;
                 }
 
-                var concreteType = GetConcreteType(contractType);
                 // AsSingle on a new object: every AsSingle binding of the same concrete type in this
                 // container shares one instance.
                 var sharedSingleton = Scope == ScopeTypes.Singleton && Creator == null;
                 if (sharedSingleton && Container.Singletons.TryGetValue(concreteType, out var existing))
                 {
-                    _cached = existing;
-                    _hasCached = true;
+                    _cached[cacheKey] = existing;
                     return existing;
                 }
 
@@ -87,11 +103,10 @@ namespace Zenject
                 }
                 else
                 {
-                    if (_creating)
+                    if (!_creating.Add(cacheKey))
                     {
                         throw new ZenjectException($"Circular dependency found while building '{concreteType}' (asked for '{contractType}')");
                     }
-                    _creating = true;
                     try
                     {
                         instance = Creator != null
@@ -100,14 +115,13 @@ namespace Zenject
                     }
                     finally
                     {
-                        _creating = false;
+                        _creating.Remove(cacheKey);
                     }
                 }
 
                 if (isCached)
                 {
-                    _cached = instance;
-                    _hasCached = true;
+                    _cached[cacheKey] = instance;
                     if (sharedSingleton)
                     {
                         Container.Singletons[concreteType] = instance;
@@ -122,7 +136,6 @@ namespace Zenject
             var copy = new BindInfo(container)
             {
                 Identifier = Identifier,
-                ConcreteType = ConcreteType,
                 Creator = Creator,
                 CreatorIsInstance = CreatorIsInstance,
                 Scope = Scope,
@@ -132,6 +145,7 @@ namespace Zenject
                 Factory = Factory?.Clone(),
             };
             copy.ContractTypes.AddRange(ContractTypes);
+            copy.ConcreteTypes.AddRange(ConcreteTypes);
             copy.Arguments.AddRange(Arguments);
             return copy;
         }

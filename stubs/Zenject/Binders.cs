@@ -350,9 +350,11 @@ namespace Zenject
             return new FromBinderGeneric<TConcrete>(BindInfo);
         }
 
-        public FromBinderNonGeneric To(Type concreteType)
+        /// <summary>Several concrete types: the contract gets one instance of each (ResolveAll / List injection).</summary>
+        public FromBinderNonGeneric To(params Type[] concreteTypes)
         {
-            BindInfo.ConcreteType = concreteType;
+            BindInfo.ConcreteTypes.Clear();
+            BindInfo.ConcreteTypes.AddRange(concreteTypes);
             return new FromBinderNonGeneric(BindInfo);
         }
     }
@@ -381,9 +383,10 @@ namespace Zenject
             return To(typeof(TConcrete));
         }
 
-        public FromBinderNonGeneric To(Type concreteType)
+        public FromBinderNonGeneric To(params Type[] concreteTypes)
         {
-            BindInfo.ConcreteType = concreteType;
+            BindInfo.ConcreteTypes.Clear();
+            BindInfo.ConcreteTypes.AddRange(concreteTypes);
             return this;
         }
     }

@@ -349,8 +349,25 @@ namespace Zenject
             }
         }
 
-        /// <summary>The matching bindings of the nearest container (this one first, then its parents) that has any.</summary>
-        private List<BindInfo> FindMatches(InjectContext context, out DiContainer owner)
+        /// <summary>One source of instances: a binding and, for To(a, b, ...), one of its concrete types.</summary>
+        private struct ProviderRef
+        {
+            public BindInfo Info;
+            public Type ProviderType;
+
+            public object GetInstance(InjectContext context)
+            {
+                return Info.GetInstance(context, context.MemberType, ProviderType);
+            }
+        }
+
+        private static IEnumerable<ProviderRef> Expand(IEnumerable<BindInfo> bindings)
+        {
+            return bindings.SelectMany(b => b.ProviderTypes.Select(t => new ProviderRef { Info = b, ProviderType = t }));
+        }
+
+        /// <summary>The matching sources of the nearest container (this one first, then its parents) that has any.</summary>
+        private List<ProviderRef> FindMatches(InjectContext context, out DiContainer owner)
         {
             lock (SyncRoot)
             {
@@ -358,7 +375,7 @@ namespace Zenject
                 {
                     if (container._bindings.TryGetValue(context.MemberType, out var list))
                     {
-                        var matches = list.Where(b => b.Matches(context, true)).ToList();
+                        var matches = Expand(list.Where(b => b.Matches(context, true)).ToList()).ToList();
                         if (matches.Count > 0)
                         {
                             owner = container;
@@ -367,20 +384,20 @@ namespace Zenject
                     }
                 }
                 owner = null;
-                return new List<BindInfo>();
+                return new List<ProviderRef>();
             }
         }
 
-        private List<BindInfo> FindAllMatches(InjectContext context)
+        private List<ProviderRef> FindAllMatches(InjectContext context)
         {
             lock (SyncRoot)
             {
-                var result = new List<BindInfo>();
+                var result = new List<ProviderRef>();
                 foreach (var container in ContainersFor(context.SourceType))
                 {
                     if (container._bindings.TryGetValue(context.MemberType, out var list))
                     {
-                        result.AddRange(list.Where(b => b.Matches(context, true)));
+                        result.AddRange(Expand(list.Where(b => b.Matches(context, true)).ToList()));
                     }
                 }
                 return result;
@@ -452,7 +469,7 @@ namespace Zenject
                 if (matches.Count > 1)
                 {
                     // Several matches: the one binding with a condition wins over unconditional ones.
-                    var conditional = matches.Where(b => b.Condition != null).ToList();
+                    var conditional = matches.Where(p => p.Info.Condition != null).ToList();
                     if (conditional.Count != 1)
                     {
                         throw new ZenjectException($"Found multiple matches when only one was expected for type '{context.MemberType}'"
@@ -462,7 +479,7 @@ namespace Zenject
                 }
                 if (matches.Count == 1)
                 {
-                    value = matches[0].GetInstance(context, context.MemberType);
+                    value = matches[0].GetInstance(context);
                     return true;
                 }
                 return TryResolveSpecial(context, out value);
@@ -584,7 +601,7 @@ namespace Zenject
         {
             lock (SyncRoot)
             {
-                return FindAllMatches(context).Select(b => b.GetInstance(context, context.MemberType)).ToList();
+                return FindAllMatches(context).Select(p => p.GetInstance(context)).ToList();
             }
         }
 
@@ -601,7 +618,7 @@ namespace Zenject
             {
                 throw new ZenjectException(DescribeMissing(context));
             }
-            return matches[0].GetConcreteType(contractType);
+            return matches[0].Info.GetConcreteType(contractType, matches[0].ProviderType);
         }
 
         #endregion
@@ -829,7 +846,10 @@ namespace Zenject
                     if (bindInfo.NonLazy && bindInfo.ContractTypes.Count > 0)
                     {
                         var contractType = bindInfo.ContractTypes[bindInfo.ContractTypes.Count - 1];
-                        bindInfo.GetInstance(new InjectContext(this, contractType, bindInfo.Identifier, false), contractType);
+                        foreach (var providerType in bindInfo.ProviderTypes)
+                        {
+                            bindInfo.GetInstance(new InjectContext(this, contractType, bindInfo.Identifier, false), contractType, providerType);
+                        }
                     }
                 }
                 FlushInjectQueue();

@@ -6,9 +6,12 @@ using Studio.NorveVik.Models;
 using Studio.NorveVik.Models.Affiliate;
 using Studio.NorveVik.OAuth;
 using UnityEngine;
+using WebRequest = Studio.DRAVILIX.Request.WebRequest;
 
 namespace Studio.NorveVik
 {
+    using Manager = OAuth.Manager;
+
     public class StoreAPI
     {
         private readonly IStoreAPISettings _apiSettings;

@@ -11,9 +11,7 @@ using Script.LDrawFiles;
 using Studio.DataModel.Export;
 using Studio.DataModel.Info;
 using Studio.Application.Configuration.Path;
-using Studio.Event;
 using Studio.PreferencesFramework;
-using Ins_InsData = Script.InstructionMaker.DataV2.InsData;
 using Zenject;
 using Script.Services;
 using Services;
@@ -32,7 +30,6 @@ using Script.FlexibleElement;
 using Script.InstructionMaker.DataV2;
 using Studio.DataModel.Camera;
 using UndoRedo;
-using UI;
 using UnityEngine.Rendering.LookDev;
 using System.Linq;
 

@@ -13,10 +13,6 @@ using UnityEngine;
 using Zenject;
 using Script.PriviNex.Analytics;
 using Script.Services;
-using Script.UI;
-using Script.Utilities;
-using Running;
-using Running.Web;
 using Studio.Application.Services.Backend;
 using Studio.Application.Services.DataManagement;
 using Studio.Application.Services.Physics;
@@ -27,7 +23,6 @@ using Studio.DataModel.BackendData;
 using Studio.DataModel.Info;
 using Studio.DataModel.LDraw;
 using UndoRedo;
-using Util;
 using Services.LDraw;
 using Services.LDraw.Reader;
 using Services.LDraw.Writer;
@@ -688,7 +683,7 @@ public class CollaborationManager : MonoBehaviour
     HashSet<LDrawModel> ExtractCustomModels(LDrawModel model)
     {
         HashSet<LDrawModel> result = new HashSet<LDrawModel>();
-        Queue<LDrawModel> q = new Queue<Studio.DataModel.LDraw.LDrawModel>();
+        Queue<LDrawModel> q = new Queue<global::LDrawModel>();
         q.Enqueue(model);
         while (q.Count != 0)
         {
@@ -1159,7 +1154,7 @@ public class CollaborationManager : MonoBehaviour
             return;
         }
 
-        Queue<LDrawModel> q = new Queue<Studio.DataModel.LDraw.LDrawModel>();
+        Queue<LDrawModel> q = new Queue<global::LDrawModel>();
         foreach (var m in TargetFile.SubModels)
         {
             q.Enqueue(m);

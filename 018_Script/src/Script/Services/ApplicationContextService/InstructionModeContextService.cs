@@ -1,13 +1,8 @@
-using PriviNex.Studio.Connectivity.Runtime;
 using Script.Services.ApplicationContextService;
 using Studio.Application;
 using Studio.Application.Analytics;
 using Studio.Application.Analytics.Context;
 using Studio.Application.Analytics.FPSReporting;
-using Studio.Application.Modes;
-using Studio.Application.Modes.BFF;
-using Studio.Application.Modes.Decoration;
-using Studio.Application.Modes.Instruction;
 using Studio.Application.Services;
 using Studio.DataModel;
 using Studio.DataModel.Contexts;
@@ -23,13 +18,13 @@ namespace Script.Services.ApplicationContextService
         private readonly IFPSMonitoringService _fpsMonitoringService;
         private readonly LocalRepository _localRepository;
         private readonly IModelContextService _modelContextService;
-        private readonly RuntimeInfo.DataTypes.StudioMode _mode;
+        private readonly Studio.Application.RuntimeInfo.DataTypes.StudioMode _mode;
         private string _version;
 
         private InstructionModeUIManager _instructionModeUIManager;
 
         public InstructionModeContextService(LocalRepository localRepository, IFPSMonitoringService fpsMonitoringService,
-            IModelContextService modelContextService, RuntimeInfo.DataTypes.StudioMode studioMode)
+            IModelContextService modelContextService, Studio.Application.RuntimeInfo.DataTypes.StudioMode studioMode)
         {
             _localRepository = localRepository;
             _fpsMonitoringService = fpsMonitoringService;

@@ -99,7 +99,9 @@ namespace Zenject
         /// <summary>Binds the life-cycle managers, runs the installers, injects the given scene scripts and builds the roots.</summary>
         protected void InstallAndResolve(IEnumerable<MonoBehaviour> sceneObjects, MonoKernel kernel)
         {
-            Container.DefaultParent = transform;
+            // Objects the project container makes live under it (and so survive scene changes); a
+            // scene container makes them at the scene root.
+            Container.DefaultParent = this is ProjectContext ? transform : null;
             Container.Bind<Context>().FromInstance(this);
             Container.Bind(GetType()).FromInstance(this);
             Container.Bind<InitializableManager>().AsSingle();

@@ -749,16 +749,14 @@ namespace Zenject
             InjectContext parentContext, out bool found)
         {
             found = true;
-            if (injectable.Identifier == null)
+            // Extra arguments are matched by type alone (an [Inject(Id = ...)] parameter takes one too).
+            for (var i = 0; i < remaining.Count; i++)
             {
-                for (var i = 0; i < remaining.Count; i++)
+                if (remaining[i].Type != null && injectable.MemberType.IsAssignableFrom(remaining[i].Type))
                 {
-                    if (remaining[i].Type != null && injectable.MemberType.IsAssignableFrom(remaining[i].Type))
-                    {
-                        var arg = remaining[i];
-                        remaining.RemoveAt(i);
-                        return arg.Value;
-                    }
+                    var arg = remaining[i];
+                    remaining.RemoveAt(i);
+                    return arg.Value;
                 }
             }
 

@@ -1,8 +1,12 @@
 using System.Collections.Generic;
+using Studio.Application.Configuration;
 using Studio.Application.Preferences;
 using Studio.DataModel.Preferences.Data;
 using Studio.PreferencesFramework;
 using Studio.Startup.PreferenceInstallers;
+using Studio.Startup.ScriptableObjectInstallers;
+using Studio.Startup.Utility;
+using UnityEngine;
 using Xunit;
 using Zenject;
 
@@ -36,6 +40,21 @@ namespace Studio.Tests
             disposables.Initialize();
             disposables.Dispose();
             Assert.Equal("{\"ShowFeedbackBanner\":true}", store.Read(preferences.Key));
+        }
+
+        [Fact]
+        public void WhenFeatureFlag_AnswersWithTheBindingThatMatchesTheFlagsTheInstallerBound()
+        {
+            var container = new DiContainer();
+            var installer = ScriptableObject.CreateInstance<FeatureFlagScriptableObjectInstaller>();
+            installer.FeatureFlagsDefault = new FeatureFlags(OptionalFeature.Mosaic);
+            container.Inject(installer);
+            installer.InstallBindings();
+
+            container.Bind<string>().FromInstance("mosaic on").WhenFeatureFlag(OptionalFeature.Mosaic, true);
+            container.Bind<string>().FromInstance("mosaic off").WhenFeatureFlag(OptionalFeature.Mosaic, false);
+
+            Assert.Equal("mosaic on", container.Resolve<string>());
         }
 
         private sealed class MemoryPreferenceStore : IPreferenceReader, IPreferenceWriter

@@ -1,3 +1,4 @@
+using Debug = UnityEngine.Debug;
 using StudioFeatureTag = Script.Supports.StudioFeatureTag;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using Preferences = global::Preferences;
 using Studio.Connectivity;
 using System.Collections.Generic;
 using System.Linq;

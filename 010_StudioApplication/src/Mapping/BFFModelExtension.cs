@@ -1,3 +1,4 @@
+using StudioFeatureTag = Script.Supports.StudioFeatureTag;
 using System;
 using System.Collections.Generic;
 using System.Linq;

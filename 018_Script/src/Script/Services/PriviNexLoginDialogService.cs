@@ -1,3 +1,4 @@
+using LoginStatus = Studio.Application.Services.Backend.LoginStatus;
 using IOkayDialog = Studio.View.Dialogs.IOkayDialog;
 using LoginResult = Studio.Application.Services.Backend.LoginResult;
 using System;

@@ -1,3 +1,4 @@
+using LoginStatus = Studio.Application.Services.Backend.LoginStatus;
 using LoginResult = Studio.Application.Services.Backend.LoginResult;
 using System;
 using System.Threading;

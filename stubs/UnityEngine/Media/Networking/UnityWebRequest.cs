@@ -43,6 +43,7 @@ namespace UnityEngine.Networking
         private long _expectedBytes = -1;
         private long _receivedBytes;
         private bool _disposed;
+        private volatile bool _aborted;
 
         public UnityWebRequest()
         {
@@ -348,6 +349,7 @@ namespace UnityEngine.Networking
         {
             if (_operation != null && !_isDone)
             {
+                _aborted = true;
                 _cancel?.Cancel();
             }
         }
@@ -463,8 +465,7 @@ namespace UnityEngine.Networking
             }
             catch (OperationCanceledException)
             {
-                var timedOut = timeout > 0 && !_disposed;
-                Finish(Result.ConnectionError, timedOut ? "Request timeout" : "Request aborted", 0);
+                Finish(Result.ConnectionError, _aborted ? "Request aborted" : "Request timeout", 0);
             }
             catch (HttpRequestException e)
             {

@@ -1,3 +1,4 @@
+using Debug = UnityEngine.Debug;
 using StudioFeatureTag = Script.Supports.StudioFeatureTag;
 using System;
 using System.Collections.Generic;
@@ -828,7 +829,7 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 		}
 		catch (Exception exception)
 		{
-			Debug.LogException(exception);
+			UnityEngine.Debug.LogException(exception);
 		}
 	}
 

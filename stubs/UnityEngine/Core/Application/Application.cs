@@ -231,6 +231,8 @@ namespace UnityEngine
         {
             get
             {
+                // The player a build targets can be named (UNITYENGINE_PLATFORM=OSXPlayer), as a build for that platform reports it.
+                if (Enum.TryParse(Env("UNITYENGINE_PLATFORM"), out RuntimePlatform named)) return named;
                 if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows)) return RuntimePlatform.WindowsPlayer;
                 if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX)) return RuntimePlatform.OSXPlayer;
                 return RuntimePlatform.LinuxPlayer;

@@ -1,0 +1,269 @@
+// The program's start: the engine player's part that loads the scenes and runs the player loop.
+// Scene files are engine assets that are not shipped, so each scene's context and installers are
+// made here (SceneBuilder), as the scene would hold them; standard input stands in for the
+// keyboard and mouse.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using UnityEngine;
+using Zenject;
+
+namespace Studio.Start
+{
+    public static class Program
+    {
+        private const string MonoInstallers = "Studio.Startup.MonoInstallers.";
+        private const string ObjectInstallers = "Studio.Startup.ScriptableObjectInstallers.";
+        private const string UIInstallers = "Studio.Startup.UIInstallers.";
+
+        private static DataFolders s_Folders;
+        private static string s_BackendUrl;
+
+        public static int Main(string[] args)
+        {
+            // The program is built for the Windows and Mac players; here it runs as the Mac player,
+            // whose paths and tools are the Unix ones.
+            if (Environment.GetEnvironmentVariable("UNITYENGINE_PLATFORM") == null && !OperatingSystem.IsWindows())
+            {
+                Environment.SetEnvironmentVariable("UNITYENGINE_PLATFORM", "OSXPlayer");
+            }
+            var dataRoot = Environment.GetEnvironmentVariable("STUDIO_DATA") ?? Path.Combine(UnityEngine.Application.persistentDataPath, "Data");
+            s_Folders = new DataFolders(dataRoot);
+            // Every back end the settings name is looked for on this machine.
+            s_BackendUrl = (Environment.GetEnvironmentVariable("STUDIO_BACKEND_URL") ?? "http://127.0.0.1:5080").TrimEnd('/');
+            Debug.Log($"[start] data folder {s_Folders.Root}, back end {s_BackendUrl}, arguments: {string.Join(" ", args)}");
+
+            EngineLoop.RegisterScene(0, "Initialization", BuildInitializationScene);
+            EngineLoop.RegisterScene(1, "BuildMode", BuildBuildModeScene);
+            EngineLoop.RegisterScene(2, "InstructionMode", BuildInstructionModeScene);
+
+            var input = new Thread(ReadInput) { IsBackground = true, Name = "input" };
+            input.Start();
+
+            EngineLoop.Start(0);
+            EngineLoop.Run();
+            Debug.Log("[start] quit");
+            return EngineLoop.ExitCode;
+        }
+
+        private static void BuildProjectContext()
+        {
+            if (ProjectContext.HasInstance)
+            {
+                return;
+            }
+            var gameObject = new GameObject("ProjectContext");
+            gameObject.SetActive(false);
+            var context = gameObject.AddComponent<ProjectContext>();
+            UnityEngine.Object.DontDestroyOnLoad(gameObject);
+            context.ScriptableObjectInstallers = ObjectInstallersOf(
+                ObjectInstallers + "PreferencesScriptableObjectInstaller",
+                ObjectInstallers + "FeatureFlagScriptableObjectInstaller",
+                ObjectInstallers + "LoggerInstaller",
+                ObjectInstallers + "PovRayRendererScriptableObjectInstaller",
+                ObjectInstallers + "PhotorealisticRendererPathScriptableObjectInstaller",
+                ObjectInstallers + "ColladaExporterPathsScriptableObjectInstaller",
+                ObjectInstallers + "CustomColorPathScriptableObjectInstaller",
+                ObjectInstallers + "FPSMonitoringServiceScriptableObjectInstaller",
+                ObjectInstallers + "TrackingOverrideConfigurationScriptableObjectInstaller",
+                UIInstallers + "ToolkitPopupScriptableObjectInstaller");
+            context.Installers = MonoInstallersOn(gameObject,
+                MonoInstallers + "StudioPathMonoInstaller",
+                MonoInstallers + "NetworkingMonoInstaller",
+                MonoInstallers + "RenderManagerMonoInstaller",
+                MonoInstallers + "StudioMonoInstaller");
+            gameObject.SetActive(true);
+        }
+
+        private static void BuildInitializationScene()
+        {
+            BuildProjectContext();
+            BuildSceneContext(
+                new[] { MonoInstallers + "StudioForAllInitializationMonoInstaller" },
+                new[] { UIInstallers + "InitializationModeToolkitPopupInstaller" });
+        }
+
+        private static void BuildBuildModeScene()
+        {
+            BuildProjectContext();
+            BuildSceneContext(
+                new[]
+                {
+                    MonoInstallers + "StudioForAllMonoInstaller",
+                    MonoInstallers + "ReferenceImageMonoInstaller",
+                    UIInstallers + "UIToolkitToNGuiElementInstaller",
+                },
+                new[]
+                {
+                    ObjectInstallers + "BuildModePreferencesScriptableObjectInstaller",
+                    UIInstallers + "BuildModeToolkitPopupScriptableObjectInstaller",
+                    UIInstallers + "HomeScreenPopupScriptableObjectInstaller",
+                    UIInstallers + "HomeScreenHomeTabScriptableObjectInstaller",
+                    UIInstallers + "HomeScreenGalleryTabScriptableObjectInstaller",
+                    UIInstallers + "HomeScreenMyStudioTabScriptableObjectInstaller",
+                    UIInstallers + "HomeScreenLEGOSetsTabScriptableObjectInstaller",
+                    UIInstallers + "HomeScreenLEGOSetDetailsTabScriptableObjectInstaller",
+                    "Studio.Startup.PreferenceInstallers.HomeScreenGalleryPreferencesScriptableObjectInstaller",
+                    UIInstallers + "PartReplacementPopupInstaller",
+                    UIInstallers + "StepListUIScriptableObjectInstaller",
+                    UIInstallers + "TutorialBannerControllerScriptableObjectInstaller",
+                    ObjectInstallers + "LEGOSetImportInstaller",
+                    ObjectInstallers + "ActionPaletteToolsScriptableObjectInstaller",
+                    ObjectInstallers + "OrientationCubeInstaller",
+                    ObjectInstallers + "OriginIndicatorScriptableObjectInstaller",
+                    ObjectInstallers + "PartDesignerScriptableObjectInstaller",
+                    ObjectInstallers + "FeaturedItemServiceScriptableObjectInstaller",
+                },
+                "GameWorld", "Ground", "MenuHandler", "KeyboardShortCutManager");
+        }
+
+        private static void BuildInstructionModeScene()
+        {
+            BuildProjectContext();
+            BuildSceneContext(
+                new[] { MonoInstallers + "InstructionMakerMonoInstaller" },
+                new[] { ObjectInstallers + "StudioInsModeStepEditor_PopUpDialogScriptableObjectInstaller" },
+                "Ins_MenuHandler", "Ins_KeyboardShortCutManager");
+        }
+
+        /// <summary>
+        /// The scene's own scripts come first, then its context, which runs the installers and
+        /// injects the scripts when it wakes.
+        /// </summary>
+        private static void BuildSceneContext(string[] monoInstallers, string[] objectInstallers, params string[] sceneScripts)
+        {
+            foreach (var script in sceneScripts)
+            {
+                var gameObject = new GameObject(script);
+                SceneBuilder.FillSerializedFields(SceneBuilder.AddComponent(gameObject, script), s_Folders);
+            }
+            var contextObject = new GameObject("SceneContext");
+            contextObject.SetActive(false);
+            var context = contextObject.AddComponent<SceneContext>();
+            context.ScriptableObjectInstallers = ObjectInstallersOf(objectInstallers);
+            context.Installers = MonoInstallersOn(contextObject, monoInstallers);
+            contextObject.SetActive(true);
+        }
+
+        private static List<ScriptableObjectInstaller> ObjectInstallersOf(params string[] typeNames)
+        {
+            var installers = new List<ScriptableObjectInstaller>();
+            foreach (var typeName in typeNames)
+            {
+                if (SceneBuilder.CreateAsset(typeName) is ScriptableObjectInstaller installer)
+                {
+                    Configure(installer);
+                    installers.Add(installer);
+                }
+            }
+            return installers;
+        }
+
+        private static List<MonoInstaller> MonoInstallersOn(GameObject gameObject, params string[] typeNames)
+        {
+            var installers = new List<MonoInstaller>();
+            foreach (var typeName in typeNames)
+            {
+                if (SceneBuilder.AddComponent(gameObject, typeName) is MonoInstaller installer)
+                {
+                    Configure(installer);
+                    installers.Add(installer);
+                }
+            }
+            return installers;
+        }
+
+        /// <summary>The settings a scene file would give an installer: URLs of this machine, then every other reference filled.</summary>
+        private static void Configure(object installer)
+        {
+            foreach (var field in installer.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)
+                         .Where(f => f.Name.IndexOf("url", StringComparison.OrdinalIgnoreCase) >= 0 && f.FieldType.FullName == "Studio.Common.Path.DynamicPathBase"))
+            {
+                var setting = SceneBuilder.CreateAsset("Studio.Common.Path.AbsolutePath");
+                SceneBuilder.Set(setting, "FullPath", $"{s_BackendUrl}/{field.Name.TrimStart('_')}");
+                field.SetValue(installer, setting);
+            }
+            SceneBuilder.FillSerializedFields(installer, s_Folders);
+        }
+
+        /// <summary>
+        /// One event a line: "key ctrl+s" presses and releases a key with its modifiers,
+        /// "click UI Root/Menubar/File" clicks the object at that path, "quit" quits. The end of
+        /// the input quits too.
+        /// </summary>
+        private static void ReadInput()
+        {
+            string line;
+            while ((line = Console.In.ReadLine()) != null)
+            {
+                line = line.Trim();
+                if (line.Length == 0)
+                {
+                    continue;
+                }
+                var space = line.IndexOf(' ');
+                var verb = space < 0 ? line : line.Substring(0, space);
+                var argument = space < 0 ? string.Empty : line.Substring(space + 1).Trim();
+                switch (verb)
+                {
+                    case "key":
+                        PressKeys(argument);
+                        break;
+                    case "click":
+                        EngineLoop.Post(() => Click(argument));
+                        break;
+                    case "quit":
+                        EngineLoop.Post(UnityEngine.Application.Quit);
+                        return;
+                    default:
+                        Debug.LogWarning($"[start] unknown input: {line}");
+                        break;
+                }
+                Thread.Sleep(50);
+            }
+            EngineLoop.Post(UnityEngine.Application.Quit);
+        }
+
+        private static void PressKeys(string chord)
+        {
+            var keys = new List<KeyCode>();
+            foreach (var part in chord.Split('+'))
+            {
+                keys.Add(part.ToLowerInvariant() switch
+                {
+                    "ctrl" or "control" => KeyCode.LeftControl,
+                    "shift" => KeyCode.LeftShift,
+                    "alt" => KeyCode.LeftAlt,
+                    "cmd" or "command" => KeyCode.LeftCommand,
+                    var name when name.Length == 1 && char.IsLetter(name[0]) => KeyCode.A + (name[0] - 'a'),
+                    var name when name.Length == 1 && char.IsDigit(name[0]) => KeyCode.Alpha0 + (name[0] - '0'),
+                    var name => Enum.TryParse<KeyCode>(name, true, out var key) ? key : KeyCode.None,
+                });
+            }
+            foreach (var key in keys)
+            {
+                Input.FeedKeyDown(key);
+            }
+            Thread.Sleep(50);
+            for (var i = keys.Count - 1; i >= 0; i--)
+            {
+                Input.FeedKeyUp(keys[i]);
+            }
+        }
+
+        private static void Click(string path)
+        {
+            var target = SceneBuilder.FindByPath(path);
+            if (!target)
+            {
+                Debug.LogWarning($"[start] nothing to click at {path}");
+                return;
+            }
+            target.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+            target.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+            target.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+        }
+    }
+}

@@ -128,16 +128,18 @@ public class UIInput : MonoBehaviour
         UpdateLabel();
     }
 
-    /// <summary>Sets the value; onChange runs when it changed and notify is set.</summary>
-    public void Set(string text, bool notify = true)
+    /// <summary>Sets the value; onChange runs when it changed and doNotify is set. A selected field then has the new
+    /// text selected when selectOnFocus (and selectAllTextOnFocus) are set, else the caret at its end.</summary>
+    public void Set(string text, bool doNotify = true, bool selectOnFocus = true)
     {
         if (text == null) text = "";
         if (characterLimit > 0 && text.Length > characterLimit) text = text.Substring(0, characterLimit);
         if (mValue == text) return;
         mValue = text;
-        mSelectionStart = mSelectionEnd = text.Length;
+        mSelectionStart = selectOnFocus && selectAllTextOnFocus && isSelected ? 0 : text.Length;
+        mSelectionEnd = text.Length;
         UpdateLabel();
-        if (notify) ExecuteOnChange();
+        if (doNotify) ExecuteOnChange();
     }
 
     protected void ExecuteOnChange()
@@ -246,7 +248,7 @@ public class UIInput : MonoBehaviour
         var end = Mathf.Max(mSelectionStart, mSelectionEnd);
         if (start == end && start > 0) start--;
         if (start == end) return;
-        Set(v.Substring(0, start) + v.Substring(end));
+        Set(v.Substring(0, start) + v.Substring(end), true, false);
         mSelectionStart = mSelectionEnd = start;
     }
 
@@ -265,7 +267,7 @@ public class UIInput : MonoBehaviour
         }
         var caret = sb.Length;
         sb.Append(v.Substring(end));
-        Set(sb.ToString());
+        Set(sb.ToString(), true, false);
         mSelectionStart = mSelectionEnd = caret;
     }
 

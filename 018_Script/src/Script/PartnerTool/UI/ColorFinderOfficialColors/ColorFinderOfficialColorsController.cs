@@ -4,7 +4,6 @@ using Studio.Startup.UIInstallers;
 using Studio.Application.Services;
 using Studio.DataModel.Info;
 using UnityEngine;
-using EventDelegate = Studio.Common.EventDelegate;
 
 namespace Script.PartnerTool.UI.ColorFinderOfficialColors
 {

@@ -37,13 +37,12 @@ public static class NGUITools
         while (t.childCount > 0) Destroy(t.GetChild(0).gameObject);
     }
 
-    /// <summary>Tells the widgets under the object that their parent changed: their panel is looked up again.</summary>
+    /// <summary>Tells the widgets under the object that their parent changed.</summary>
     public static void MarkParentAsChanged(GameObject go)
     {
         if (go == null) return;
         foreach (var w in go.GetComponentsInChildren<UIWidget>(true))
         {
-            w.panel = null;
             w.MarkAsChanged();
         }
     }

@@ -126,14 +126,18 @@ public class UIButtonColor : UIWidgetContainer
         ApplyColor(c, instant);
     }
 
+    /// <summary>Tweens the target to the colour, or sets it at once (stopping a running tween).</summary>
     private void ApplyColor(Color c, bool instant)
     {
         if (tweenTarget == null) return;
-        var tc = TweenColor.Begin(tweenTarget, instant ? 0f : duration, c);
-        if (instant && tc != null)
+        if (instant || duration <= 0f)
         {
-            tc.value = tc.to;
-            tc.enabled = false;
+            var running = tweenTarget.GetComponent<TweenColor>();
+            if (running != null) running.enabled = false;
+            var widget = tweenTarget.GetComponent<UIWidget>();
+            if (widget != null) widget.color = c;
+            return;
         }
+        TweenColor.Begin(tweenTarget, duration, c);
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for the NGUI asset's UIRect, written from the program's calls: the base of widgets and panels, with the
 // four side anchors that place a rectangle relative to other objects.
+using System.Collections.Generic;
 using UnityEngine;
 
 public abstract class UIRect : MonoBehaviour
@@ -65,7 +66,21 @@ public abstract class UIRect : MonoBehaviour
     public AnchorPoint rightAnchor = new AnchorPoint(1f);
     public AnchorPoint bottomAnchor = new AnchorPoint();
     public AnchorPoint topAnchor = new AnchorPoint(1f);
-    public AnchorUpdate updateAnchors = AnchorUpdate.OnUpdate;
+    [SerializeField] private AnchorUpdate mUpdateAnchors = AnchorUpdate.OnUpdate;
+
+    /// <summary>The rectangles that follow their parent's anchor updates (OnUpdateParentAnchors).</summary>
+    private static readonly HashSet<UIRect> s_Followers = new HashSet<UIRect>();
+
+    public AnchorUpdate updateAnchors
+    {
+        get => mUpdateAnchors;
+        set
+        {
+            mUpdateAnchors = value;
+            if (value == AnchorUpdate.OnUpdateParentAnchors) s_Followers.Add(this);
+            else s_Followers.Remove(this);
+        }
+    }
 
     /// <summary>Raised after this rectangle updated its anchors; rectangles anchored with OnUpdateParentAnchors follow.</summary>
     public VoidDelegate onUpdateParentAnchors;
@@ -102,6 +117,13 @@ public abstract class UIRect : MonoBehaviour
         }
     }
 
+    protected virtual void Awake()
+    {
+        if (mUpdateAnchors == AnchorUpdate.OnUpdateParentAnchors) s_Followers.Add(this);
+    }
+
+    protected virtual void OnDestroy() => s_Followers.Remove(this);
+
     protected virtual void OnEnable()
     {
         if (mStarted && updateAnchors == AnchorUpdate.OnEnable) UpdateAnchors();
@@ -121,7 +143,7 @@ public abstract class UIRect : MonoBehaviour
     public virtual void Update()
     {
         if (!mStarted) return;
-        if (updateAnchors == AnchorUpdate.OnUpdate || mForceAnchorUpdate)
+        if (mForceAnchorUpdate || (updateAnchors == AnchorUpdate.OnUpdate && isAnchored))
         {
             mForceAnchorUpdate = false;
             UpdateAnchors();
@@ -133,10 +155,14 @@ public abstract class UIRect : MonoBehaviour
     {
         if (isAnchored) OnAnchor();
         onUpdateParentAnchors?.Invoke();
-        foreach (var child in GetComponentsInChildren<UIRect>(true))
+        if (s_Followers.Count == 0) return;
+        var followers = new List<UIRect>();
+        foreach (var f in s_Followers)
         {
-            if (child != this && child.updateAnchors == AnchorUpdate.OnUpdateParentAnchors && child.parent == this) child.UpdateAnchors();
+            if (f == null) continue;
+            if (f != this && f.parent == this) followers.Add(f);
         }
+        foreach (var f in followers) f.UpdateAnchors();
     }
 
     /// <summary>Applies the anchors of the sides that have a target.</summary>

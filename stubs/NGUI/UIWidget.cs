@@ -29,8 +29,6 @@ public class UIWidget : UIRect
 
     public bool autoResizeBoxCollider;
 
-    private UIPanel _panel;
-
     public Color color
     {
         get => mColor;
@@ -142,15 +140,8 @@ public class UIWidget : UIRect
         set { }
     }
 
-    public UIPanel panel
-    {
-        get
-        {
-            if (_panel == null) _panel = GetComponentInParent<UIPanel>();
-            return _panel;
-        }
-        set => _panel = value;
-    }
+    /// <summary>The panel the widget is in: the nearest one above it.</summary>
+    public UIPanel panel => GetComponentInParent<UIPanel>();
 
     /// <summary>The camera of the UI that shows this widget (the first UICamera's), used to map its corners to the screen.</summary>
     public Camera anchorCamera => UICamera.mainCamera;

@@ -1,0 +1,254 @@
+// Stand-in for the game engine's UI Toolkit (UnityEngine.UIElements), written from the program's calls: panels (the
+// root of a live tree, with its focus controller and click tracking), PanelSettings, UIDocument and StyleSheet.
+// Nothing is drawn.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.UIElements
+{
+    public enum ContextType
+    {
+        Player = 0,
+        Editor = 1
+    }
+
+    public enum PanelScaleMode
+    {
+        ConstantPixelSize = 0,
+        ConstantPhysicalSize = 1,
+        ScaleWithScreenSize = 2
+    }
+
+    public enum PanelScreenMatchMode
+    {
+        MatchWidthOrHeight = 0,
+        Shrink = 1,
+        Expand = 2
+    }
+
+    public interface IPanel : IDisposable
+    {
+        VisualElement visualTree { get; }
+        ContextType contextType { get; }
+        FocusController focusController { get; }
+        VisualElement Pick(Vector2 point);
+        VisualElement PickAll(Vector2 point, List<VisualElement> picked);
+    }
+
+    public class FocusController
+    {
+        public FocusController(IPanel panel)
+        {
+            Panel = panel;
+        }
+
+        internal IPanel Panel { get; }
+
+        public Focusable focusedElement { get; private set; }
+
+        /// <summary>Moves focus, sending FocusOut/Blur to the old element and FocusIn/Focus to the new one.</summary>
+        internal void SwitchFocus(Focusable newFocus)
+        {
+            var old = focusedElement;
+            if (old == newFocus) return;
+            if (old != null)
+            {
+                using (var e = FocusOutEvent.GetPooled(old, newFocus, FocusChangeDirection.unspecified)) old.SendEvent(e);
+            }
+            if (newFocus != null)
+            {
+                using (var e = FocusInEvent.GetPooled(newFocus, old, FocusChangeDirection.unspecified)) newFocus.SendEvent(e);
+            }
+            focusedElement = newFocus;
+            if (old != null)
+            {
+                using (var e = BlurEvent.GetPooled(old, newFocus, FocusChangeDirection.unspecified)) old.SendEvent(e);
+            }
+            if (newFocus != null)
+            {
+                using (var e = FocusEvent.GetPooled(newFocus, old, FocusChangeDirection.unspecified)) newFocus.SendEvent(e);
+            }
+        }
+    }
+
+    /// <summary>A live tree: elements added under its visualTree are attached to it and receive AttachToPanelEvent.</summary>
+    public class Panel : IPanel
+    {
+        private readonly VisualElement _root;
+
+        public Panel(ContextType contextType = ContextType.Player)
+        {
+            this.contextType = contextType;
+            focusController = new FocusController(this);
+            _root = new VisualElement { name = "panel-root" };
+            _root.SetPanel(this);
+            Panels.Add(this);
+        }
+
+        internal static readonly List<Panel> Panels = new List<Panel>();
+        internal ClickTracker Clicks { get; } = new ClickTracker();
+
+        public VisualElement visualTree => _root;
+        public ContextType contextType { get; }
+        public FocusController focusController { get; }
+
+        /// <summary>The panel's scale (read by the program through reflection); set from its PanelSettings.</summary>
+        internal float scale { get; set; } = 1f;
+
+        public VisualElement Pick(Vector2 point)
+        {
+            var picked = new List<VisualElement>();
+            PickAll(point, picked);
+            return picked.Count > 0 ? picked[0] : null;
+        }
+
+        /// <summary>Elements under the point, top-most first (by their world rectangles; hidden and ignoring elements are skipped).</summary>
+        public VisualElement PickAll(Vector2 point, List<VisualElement> picked)
+        {
+            picked ??= new List<VisualElement>();
+            Pick(_root, point, picked);
+            return picked.Count > 0 ? picked[0] : null;
+        }
+
+        private static void Pick(VisualElement e, Vector2 point, List<VisualElement> picked)
+        {
+            if (e.resolvedStyle.display == DisplayStyle.None) return;
+            for (var i = e.hierarchy.childCount - 1; i >= 0; i--) Pick(e.hierarchy[i], point, picked);
+            if (e.pickingMode == PickingMode.Position && e.visible && e.worldBound.Contains(point)) picked.Add(e);
+        }
+
+        public void Dispose()
+        {
+            _root.SetPanel(null);
+            Panels.Remove(this);
+        }
+    }
+
+    public class PanelSettings : ScriptableObject
+    {
+        private Panel _panel;
+
+        public PanelScaleMode scaleMode { get; set; } = PanelScaleMode.ConstantPixelSize;
+        public float scale { get; set; } = 1f;
+        public Vector2Int referenceResolution { get; set; } = new Vector2Int(1200, 800);
+        public PanelScreenMatchMode screenMatchMode { get; set; }
+        public float match { get; set; }
+        public float sortingOrder { get; set; }
+        public int targetDisplay { get; set; }
+        public RenderTexture targetTexture { get; set; }
+        public StyleSheet themeStyleSheet { get; set; }
+        public bool clearColor { get; set; }
+        public Color colorClearValue { get; set; }
+
+        /// <summary>The panel all documents using these settings share.</summary>
+        internal Panel Panel
+        {
+            get
+            {
+                if (_panel == null) _panel = new Panel();
+                _panel.scale = scale;
+                return _panel;
+            }
+        }
+    }
+
+    public class StyleSheet : ScriptableObject
+    {
+        public string Path { get; set; }
+    }
+
+    public enum ThemeStyleSheetMarker
+    {
+    }
+
+    /// <summary>
+    /// Shows a VisualTreeAsset: on enable it clones the asset under a root element attached to the panel of its
+    /// PanelSettings; on disable the root leaves the panel.
+    /// </summary>
+    public class UIDocument : MonoBehaviour
+    {
+        private VisualTreeAsset _visualTreeAsset;
+        private PanelSettings _panelSettings;
+        private TemplateContainer _root;
+        private float _sortingOrder;
+
+        public VisualTreeAsset visualTreeAsset
+        {
+            get => _visualTreeAsset;
+            set
+            {
+                _visualTreeAsset = value;
+                if (isActiveAndEnabled) RecreateUI();
+            }
+        }
+
+        public PanelSettings panelSettings
+        {
+            get => _panelSettings;
+            set
+            {
+                if (_panelSettings == value) return;
+                _panelSettings = value;
+                if (_root != null) AttachRoot();
+            }
+        }
+
+        public float sortingOrder
+        {
+            get => _sortingOrder;
+            set
+            {
+                _sortingOrder = value;
+                if (_root != null) AttachRoot();
+            }
+        }
+
+        public UIDocument parentUI => null;
+
+        public VisualElement rootVisualElement
+        {
+            get
+            {
+                if (_root == null && isActiveAndEnabled) RecreateUI();
+                return _root;
+            }
+        }
+
+        private void OnEnable()
+        {
+            RecreateUI();
+        }
+
+        private void OnDisable()
+        {
+            if (_root == null) return;
+            _root.RemoveFromHierarchy();
+            _root = null;
+        }
+
+        private void RecreateUI()
+        {
+            _root?.RemoveFromHierarchy();
+            _root = new TemplateContainer(gameObject != null ? gameObject.name + "-container" : null);
+            _root.style.flexGrow = 1f;
+            _visualTreeAsset?.CloneTree(_root);
+            AttachRoot();
+        }
+
+        /// <summary>Puts the root into the panel, ordered among the other documents by sortingOrder.</summary>
+        private void AttachRoot()
+        {
+            if (_panelSettings == null)
+            {
+                _root.RemoveFromHierarchy();
+                return;
+            }
+            var panelRoot = _panelSettings.Panel.visualTree;
+            _root.RemoveFromHierarchy();
+            _root.userData = this;
+            var index = 0;
+            while (index < panelRoot.hierarchy.childCount && panelRoot.hierarchy[index].userData is UIDocument other && other._sortingOrder <= _sortingOrder) index++;
+            panelRoot.hierarchy.Insert(index, _root);
+        }
+    }
+}

@@ -894,19 +894,19 @@ namespace UnityEngine.UIElements
         Hidden = 2
     }
 
-    public enum NestedInteractionKind
-    {
-        Default = 0,
-        StopScrolling = 1,
-        ForwardScrolling = 2
-    }
-
     /// <summary>
     /// A viewport over a content container. The scroll range is the content's layout size beyond the viewport's;
     /// scrollOffset is kept within it and moves the content.
     /// </summary>
     public class ScrollView : VisualElement
     {
+        public enum NestedInteractionKind
+        {
+            Default = 0,
+            StopScrolling = 1,
+            ForwardScrolling = 2
+        }
+
         public enum TouchScrollBehavior
         {
             Unrestricted = 0,

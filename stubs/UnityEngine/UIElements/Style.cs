@@ -235,6 +235,11 @@ namespace UnityEngine.UIElements
         {
         }
 
+        /// <summary>Lets a whole number of pixels (new StyleLength(0)) pick this over the keyword overload.</summary>
+        public StyleLength(int v) : this(new Length(v))
+        {
+        }
+
         public StyleLength(Length v)
         {
             value = v;

@@ -1,0 +1,117 @@
+using System;
+using System.IO;
+using Studio.UI;
+using Studio.View.Dialogs;
+using Studio.View.Overlay;
+using UnityEngine;
+using UnityEngine.UIElements;
+using Xunit;
+
+namespace Studio.Tests
+{
+    public class ToolkitViewTests
+    {
+        private sealed class TreeViewRoot : IViewRoot
+        {
+            public TreeViewRoot(VisualElement root)
+            {
+                RootVisualElement = root;
+            }
+
+            public event Action VisualTreeReloaded;
+            public event Action ViewDestroyed;
+            public float SortingOrder { get; set; }
+            public VisualElement RootVisualElement { get; }
+            public bool IsDestroyed { get; private set; }
+
+            public void Populate(VisualTreeAsset visualTreeAsset)
+            {
+                visualTreeAsset.CloneTree(RootVisualElement);
+                VisualTreeReloaded?.Invoke();
+            }
+
+            public void Destroy()
+            {
+                IsDestroyed = true;
+                ViewDestroyed?.Invoke();
+            }
+        }
+
+        private sealed class Shadow : IOverlayShadow
+        {
+            public event Action<IOverlayShadow> Clicked;
+            public event Action<IOverlayShadow> Closed;
+            public bool Disposed { get; private set; }
+
+            public void Dispose()
+            {
+                Disposed = true;
+                Closed?.Invoke(this);
+            }
+        }
+
+        private sealed class ShadowRoot : IOverlayShadowRoot
+        {
+            public Shadow Last { get; private set; }
+            public bool HasAtLeastOneOverlayShadowPanel => Last != null && !Last.Disposed;
+
+            public IOverlayShadow Create(int depth = 10000, string tag = null, bool enableShadowColor = false) => Last = new Shadow();
+
+            public void DestroyAll() => Last?.Dispose();
+        }
+
+        private static (YesNoDialog Dialog, TreeViewRoot Root, ShadowRoot Shadows) BuildDialog()
+        {
+            var asset = VisualTreeAsset.LoadFromFile(Path.Combine(AppContext.BaseDirectory, "Uxml", "YesNoDialog.uxml"));
+            var root = new TreeViewRoot(asset.CloneTree());
+            var shadows = new ShadowRoot();
+            var data = new IYesNoDialog.InitializationData { Title = "Delete model", Content = "Delete it for good?", YesButtonText = "Delete" };
+            return (new YesNoDialog(root, shadows, data), root, shadows);
+        }
+
+        private static void Click(VisualElement element)
+        {
+            using (var down = PointerDownEvent.GetPooled(Vector3.zero))
+            {
+                down.target = element;
+                element.SendEvent(down);
+            }
+            using (var up = PointerUpEvent.GetPooled(Vector3.zero))
+            {
+                up.target = element;
+                element.SendEvent(up);
+            }
+        }
+
+        [Fact]
+        public void YesButtonClickSubmitsTrueAndClosesTheDialog()
+        {
+            var (dialog, root, shadows) = BuildDialog();
+            bool? submitted = null;
+            dialog.Submitted += value => submitted = value;
+            var result = dialog.AwaitResultAsync();
+
+            Assert.Equal("Delete", dialog.YesButton.text);
+            Assert.Equal("No", dialog.NoButton.text);
+            Click(dialog.YesButton);
+
+            Assert.True(submitted);
+            Assert.True(result.GetAwaiter().GetResult());
+            Assert.True(root.IsDestroyed);
+            Assert.True(shadows.Last.Disposed);
+        }
+
+        [Fact]
+        public void CloseButtonClickSubmitsFalse()
+        {
+            var (dialog, root, _) = BuildDialog();
+            bool? submitted = null;
+            dialog.Submitted += value => submitted = value;
+
+            Click(root.RootVisualElement.Q<Button>(PopupView.CloseButtonName));
+
+            Assert.False(submitted);
+            Assert.True(root.IsDestroyed);
+        }
+    }
+}

@@ -440,6 +440,54 @@ namespace UnityEngine.UIElements
             get => base.value;
             set => base.value = value ?? string.Empty;
         }
+
+        private string _pendingText;
+
+        /// <summary>
+        /// Typing into the focused field: a character is added at the end, Backspace removes the last one. A delayed
+        /// field keeps the typed text until Return or losing focus, then sets its value.
+        /// </summary>
+        protected override void ExecuteDefaultActionAtTarget(EventBase evt)
+        {
+            base.ExecuteDefaultActionAtTarget(evt);
+            if (evt is FocusOutEvent)
+            {
+                CommitPending();
+                return;
+            }
+            if (!(evt is KeyDownEvent key) || isReadOnly) return;
+            var current = _pendingText ?? value;
+            string edited;
+            if (key.keyCode == KeyCode.Backspace)
+            {
+                if (current.Length == 0) return;
+                edited = current.Substring(0, current.Length - 1);
+            }
+            else if ((key.keyCode == KeyCode.Return || key.keyCode == KeyCode.KeypadEnter) && !multiline)
+            {
+                CommitPending();
+                return;
+            }
+            else if (key.character != '\0' && (!char.IsControl(key.character) || (multiline && key.character == '\n')) && !key.ctrlKey && !key.commandKey)
+            {
+                if (maxLength >= 0 && current.Length >= maxLength) return;
+                edited = current + key.character;
+            }
+            else
+            {
+                return;
+            }
+            if (isDelayed) _pendingText = edited;
+            else value = edited;
+        }
+
+        private void CommitPending()
+        {
+            if (_pendingText == null) return;
+            var text = _pendingText;
+            _pendingText = null;
+            value = text;
+        }
     }
 
     public abstract class BaseBoolField : BaseField<bool>

@@ -83,6 +83,7 @@ namespace UnityEngine.UIElements
             _root = new VisualElement { name = "panel-root" };
             _root.SetPanel(this);
             Panels.Add(this);
+            PanelInput.Hook();
         }
 
         internal static readonly List<Panel> Panels = new List<Panel>();

@@ -571,9 +571,16 @@ namespace UnityEngine.UIElements
 
         private VisualElement _pressed;
 
+        /// <summary>Also moves focus, as the panel does: to the nearest focusable element at or above the target, or away.</summary>
         public void OnPointerDown(VisualElement target, PointerDownEvent evt)
         {
             _pressed = target;
+            var controller = target.focusController;
+            if (controller == null) return;
+            var focus = target;
+            while (focus != null && !focus.canGrabFocus) focus = focus.hierarchy.parent;
+            if (focus != null) focus.Focus();
+            else controller.SwitchFocus(null);
         }
 
         public void OnPointerUp(VisualElement target, PointerUpEvent evt)

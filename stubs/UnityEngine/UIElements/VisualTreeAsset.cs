@@ -1,7 +1,8 @@
 // Stand-in for the game engine's UI Toolkit (UnityEngine.UIElements), written from the program's calls: a
 // VisualTreeAsset read from a .uxml file (plain XML: each tag becomes the control its type name names, built by that
 // control's UXML factory with the tag's attributes; Template/Instance tags clone other .uxml files; Style tags are
-// kept as paths only). CloneTree/Instantiate build a fresh element tree each call.
+// kept as paths only). CloneTree/Instantiate build a fresh element tree each call. Resources.Load reads .uxml files
+// through it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,6 +14,15 @@ namespace UnityEngine.UIElements
 {
     public class VisualTreeAsset : ScriptableObject
     {
+        /// <summary>Lets Resources.Load&lt;VisualTreeAsset&gt; read .uxml files from the resources folder.</summary>
+#pragma warning disable CA2255 // runs when the engine stand-in loads, before any Resources.Load
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void RegisterResourcesLoader()
+        {
+            Resources.RegisterFileLoader(".uxml", LoadFromFile);
+        }
+#pragma warning restore CA2255
+
         private XElement _root;
         private string _sourcePath;
 

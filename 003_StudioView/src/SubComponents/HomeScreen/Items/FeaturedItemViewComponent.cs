@@ -18,7 +18,7 @@ namespace Studio.View.SubComponents.HomeScreen.Items
 		{
 			// Runs after the base constructor, so ButtonLabel stays null if the base calls
 			// UpdateUI during construction.
-			rootElement.GetVisualElementReferences(this);
+			this.GetVisualElementReferences(rootElement);
 		}
 
 		protected override void UpdateUI()

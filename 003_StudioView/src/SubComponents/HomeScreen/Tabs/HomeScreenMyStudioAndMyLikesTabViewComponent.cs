@@ -164,7 +164,7 @@ namespace Studio.View.SubComponents.HomeScreen.Tabs
 			
 			// Must run before anything below, because every [VisualElementReference] property is
 			// filled here and the rest of the constructor uses them.
-			rootElement.GetVisualElementReferences(this);
+			this.GetVisualElementReferences(rootElement);
 			
 			SelectedPublishStatus = new ObservableEnumSelection();
 			SelectedVisibilityFilter = new ObservableEnumSelection();

@@ -30,7 +30,7 @@ namespace Studio.View.SubComponents.HomeScreen.Tabs
 			RootElement = rootElement;
 			_myStudioItemFactory = myStudioItemFactory;
 
-			rootElement.GetVisualElementReferences(this);
+			this.GetVisualElementReferences(rootElement);
 			
 			// The sizing and spacing come from HomeScreenView, so this grid uses the same cell
 			// layout as the other home-screen grids.

@@ -5,6 +5,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace UnityEngine.UIElements
 {
@@ -112,6 +113,38 @@ namespace UnityEngine.UIElements
         }
 
         public Vector2 MeasureTextSize(string textToMeasure, float width, MeasureMode widthMode, float height, MeasureMode heightMode) => Vector2.zero;
+
+        private static readonly Regex s_LinkTag = new Regex("<link=(?:\"(?<id>[^\"]*)\"|(?<id>[^>]*))>(?<text>.*?)</link>", RegexOptions.Singleline);
+        private static readonly Regex s_AnyTag = new Regex("<[^>]*>");
+
+        /// <summary>
+        /// Pointer events on rich text with a link tag raise the matching link-tag event. No text is laid out, so the
+        /// pointer counts as over the link only when the text holds exactly one.
+        /// </summary>
+        protected override void ExecuteDefaultActionAtTarget(EventBase evt)
+        {
+            base.ExecuteDefaultActionAtTarget(evt);
+            if (!enableRichText || !(evt is IPointerEvent pointer)) return;
+            var matches = s_LinkTag.Matches(_text ?? string.Empty);
+            if (matches.Count != 1) return;
+            var id = matches[0].Groups["id"].Value;
+            var linkText = s_AnyTag.Replace(matches[0].Groups["text"].Value, string.Empty);
+            EventBase linkEvent = evt switch
+            {
+                PointerDownEvent _ => Experimental.PointerDownLinkTagEvent.GetPooled(pointer, id, linkText),
+                PointerUpEvent _ => Experimental.PointerUpLinkTagEvent.GetPooled(pointer, id, linkText),
+                PointerMoveEvent _ => Experimental.PointerMoveLinkTagEvent.GetPooled(pointer, id, linkText),
+                PointerEnterEvent _ => Experimental.PointerOverLinkTagEvent.GetPooled(pointer, id, linkText),
+                PointerLeaveEvent _ => Experimental.PointerOutLinkTagEvent.GetPooled(pointer, id, linkText),
+                _ => null
+            };
+            if (linkEvent == null) return;
+            using (linkEvent)
+            {
+                linkEvent.target = this;
+                SendEvent(linkEvent);
+            }
+        }
     }
 
     public enum MeasureMode

@@ -87,6 +87,32 @@ namespace UnityEngine.UIElements
         }
 
         internal static readonly List<Panel> Panels = new List<Panel>();
+        private static bool s_LayoutHooked;
+        private readonly List<VisualElement> _firstLayout = new List<VisualElement>();
+
+        /// <summary>Elements that joined the panel get their first GeometryChangedEvent in the next layout pass.</summary>
+        internal void QueueFirstLayout(IEnumerable<VisualElement> elements)
+        {
+            _firstLayout.AddRange(elements);
+            if (s_LayoutHooked) return;
+            s_LayoutHooked = true;
+            EngineLoop.AfterLateUpdate += LayoutPass;
+        }
+
+        /// <summary>The panels' layout pass, after LateUpdate: nothing is measured, only the first-layout events are sent.</summary>
+        private static void LayoutPass()
+        {
+            foreach (var panel in Panels.ToArray())
+            {
+                if (panel._firstLayout.Count == 0) continue;
+                var pending = panel._firstLayout.ToArray();
+                panel._firstLayout.Clear();
+                foreach (var e in pending)
+                {
+                    if (e.panel == panel) e.RaiseFirstLayout();
+                }
+            }
+        }
         internal ClickTracker Clicks { get; } = new ClickTracker();
 
         public VisualElement visualTree => _root;

@@ -300,6 +300,7 @@ namespace UnityEngine.UIElements
                 }
             }
             foreach (var e in all) e._panel = newPanel;
+            (newPanel as Panel)?.QueueFirstLayout(all);
             if (newPanel != null)
             {
                 foreach (var e in all)
@@ -465,11 +466,24 @@ namespace UnityEngine.UIElements
 
         Matrix4x4 ITransform.matrix => Matrix4x4.TRS(_position, _rotation, _scale);
 
+        /// <summary>The first layout pass after joining a panel: raises GeometryChangedEvent once, even at the same rectangle.</summary>
+        internal void RaiseFirstLayout()
+        {
+            if (_hadFirstLayout || _panel == null) return;
+            _hadFirstLayout = true;
+            using var evt = GeometryChangedEvent.GetPooled(_layout, _layout);
+            evt.target = this;
+            Dispatch(evt);
+        }
+
+        private bool _hadFirstLayout;
+
         private void SetLayout(Rect value)
         {
             if (_layout == value) return;
             var old = _layout;
             _layout = value;
+            if (_panel != null) _hadFirstLayout = true;
             using var evt = GeometryChangedEvent.GetPooled(old, value);
             evt.target = this;
             Dispatch(evt);

@@ -88,9 +88,6 @@ namespace UnityEngine.UIElements
         }
 
         public bool enableRichText { get; set; } = true;
-        public bool parseEscapeSequences { get; set; }
-        public bool displayTooltipWhenElided { get; set; } = true;
-        public bool isElided => false;
 
         string INotifyValueChanged<string>.value
         {
@@ -111,8 +108,6 @@ namespace UnityEngine.UIElements
         {
             _text = newValue ?? string.Empty;
         }
-
-        public Vector2 MeasureTextSize(string textToMeasure, float width, MeasureMode widthMode, float height, MeasureMode heightMode) => Vector2.zero;
 
         private static readonly Regex s_LinkTag = new Regex("<link=(?:\"(?<id>[^\"]*)\"|(?<id>[^>]*))>(?<text>.*?)</link>", RegexOptions.Singleline);
         private static readonly Regex s_AnyTag = new Regex("<[^>]*>");
@@ -145,13 +140,6 @@ namespace UnityEngine.UIElements
                 SendEvent(linkEvent);
             }
         }
-    }
-
-    public enum MeasureMode
-    {
-        Undefined = 0,
-        Exactly = 1,
-        AtMost = 2
     }
 
     public class Label : TextElement
@@ -225,8 +213,6 @@ namespace UnityEngine.UIElements
                 if (_clickable != null) _clickable.clicked -= value;
             }
         }
-
-        public Texture2D iconImage { get; set; }
     }
 
     public class Image : VisualElement
@@ -249,9 +235,6 @@ namespace UnityEngine.UIElements
         public Texture image { get; set; }
         public Sprite sprite { get; set; }
         public ScaleMode scaleMode { get; set; } = ScaleMode.ScaleToFit;
-        public Color tintColor { get; set; } = Color.white;
-        public Rect sourceRect { get; set; }
-        public Rect uv { get; set; } = new Rect(0f, 0f, 1f, 1f);
     }
 
     public class TemplateContainer : BindableElement
@@ -277,7 +260,6 @@ namespace UnityEngine.UIElements
         }
 
         public string templateId { get; }
-        public VisualTreeAsset templateSource { get; internal set; }
         public override VisualElement contentContainer => _contentContainer;
 
         internal void SetContentContainer(VisualElement content) => _contentContainer = content;
@@ -363,7 +345,6 @@ namespace UnityEngine.UIElements
         public new class UxmlTraits : BaseField<TValueType>.UxmlTraits
         {
             private readonly UxmlIntAttributeDescription _maxLength = new UxmlIntAttributeDescription { name = "max-length", defaultValue = -1 };
-            private readonly UxmlBoolAttributeDescription _password = new UxmlBoolAttributeDescription { name = "password" };
             private readonly UxmlBoolAttributeDescription _readOnly = new UxmlBoolAttributeDescription { name = "readonly" };
             private readonly UxmlBoolAttributeDescription _delayed = new UxmlBoolAttributeDescription { name = "is-delayed" };
 
@@ -372,7 +353,6 @@ namespace UnityEngine.UIElements
                 base.Init(ve, bag, cc);
                 var field = (TextInputBaseField<TValueType>)ve;
                 field.maxLength = _maxLength.GetValueFromBag(bag, cc);
-                field.isPasswordField = _password.GetValueFromBag(bag, cc);
                 field.isReadOnly = _readOnly.GetValueFromBag(bag, cc);
                 field.isDelayed = _delayed.GetValueFromBag(bag, cc);
             }
@@ -383,27 +363,9 @@ namespace UnityEngine.UIElements
         }
 
         public int maxLength { get; set; } = -1;
-        public bool isPasswordField { get; set; }
-        public char maskChar { get; set; } = '*';
         public bool isReadOnly { get; set; }
         public bool isDelayed { get; set; }
-        public bool selectAllOnFocus { get; set; } = true;
-        public bool selectAllOnMouseUp { get; set; } = true;
-        public int cursorIndex { get; set; }
-        public int selectIndex { get; set; }
         public abstract string text { get; set; }
-
-        public void SelectAll()
-        {
-            selectIndex = 0;
-            cursorIndex = text?.Length ?? 0;
-        }
-
-        public void SelectRange(int cursorIndex, int selectionIndex)
-        {
-            this.cursorIndex = cursorIndex;
-            selectIndex = selectionIndex;
-        }
     }
 
     public class TextField : TextInputBaseField<string>
@@ -434,21 +396,9 @@ namespace UnityEngine.UIElements
         {
         }
 
-        public TextField(string label) : this(label, -1, false, false, '*')
-        {
-        }
-
-        public TextField(int maxLength, bool multiline, bool isPasswordField, char maskChar) : this(null, maxLength, multiline, isPasswordField, maskChar)
-        {
-        }
-
-        public TextField(string label, int maxLength, bool multiline, bool isPasswordField, char maskChar) : base(label)
+        public TextField(string label) : base(label)
         {
             AddToClassList(ussClassName);
-            this.maxLength = maxLength;
-            this.multiline = multiline;
-            this.isPasswordField = isPasswordField;
-            this.maskChar = maskChar;
             SetValueWithoutNotify(string.Empty);
         }
 
@@ -529,7 +479,7 @@ namespace UnityEngine.UIElements
 
         protected BaseBoolField(string label) : base(label, new VisualElement())
         {
-            _clickable = new Clickable(OnClickEvent);
+            _clickable = new Clickable(ToggleValue);
             this.AddManipulator(_clickable);
         }
 
@@ -539,12 +489,6 @@ namespace UnityEngine.UIElements
         protected virtual void ToggleValue()
         {
             value = !value;
-        }
-
-        private void OnClickEvent(EventBase evt)
-        {
-            if (evt is IPointerEvent pe && pe.button != 0) return;
-            ToggleValue();
         }
     }
 
@@ -856,18 +800,15 @@ namespace UnityEngine.UIElements
         {
         }
 
-        public Slider(string label, float start = 0f, float end = 10f, SliderDirection direction = SliderDirection.Horizontal, float pageSize = 0f) : base(label, null)
+        public Slider(string label, float start = 0f, float end = 10f, SliderDirection direction = SliderDirection.Horizontal) : base(label, null)
         {
             lowValue = start;
             highValue = end;
             this.direction = direction;
-            this.pageSize = pageSize;
         }
 
         public float lowValue { get; set; }
         public float highValue { get; set; }
-        public float range => highValue - lowValue;
-        public float pageSize { get; set; }
         public SliderDirection direction { get; set; }
 
         /// <summary>Keeps the value within the slider's range.</summary>
@@ -950,15 +891,6 @@ namespace UnityEngine.UIElements
             get => slider.value;
             set => slider.value = value;
         }
-
-        public void Adjust(float factor)
-        {
-        }
-
-        public void ScrollPageUp() => ScrollPageUp(1f);
-        public void ScrollPageDown() => ScrollPageDown(1f);
-        public void ScrollPageUp(float factor) => value -= factor * (slider.pageSize * (highValue - lowValue));
-        public void ScrollPageDown(float factor) => value += factor * (slider.pageSize * (highValue - lowValue));
     }
 
     public enum ScrollViewMode
@@ -1099,38 +1031,5 @@ namespace UnityEngine.UIElements
             scrollOffset = offset;
             evt.StopPropagation();
         }
-    }
-
-    public class ProgressBar : BindableElement, INotifyValueChanged<float>
-    {
-        public new class UxmlFactory : UxmlFactory<ProgressBar, UxmlTraits>
-        {
-        }
-
-        public new class UxmlTraits : BindableElement.UxmlTraits
-        {
-        }
-
-        private float _value;
-
-        public float lowValue { get; set; }
-        public float highValue { get; set; } = 100f;
-        public string title { get; set; }
-
-        public float value
-        {
-            get => _value;
-            set
-            {
-                if (_value.Equals(value)) return;
-                var previous = _value;
-                _value = value;
-                using var evt = ChangeEvent<float>.GetPooled(previous, value);
-                evt.target = this;
-                SendEvent(evt);
-            }
-        }
-
-        public void SetValueWithoutNotify(float newValue) => _value = newValue;
     }
 }

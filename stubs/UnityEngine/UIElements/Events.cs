@@ -30,8 +30,6 @@ namespace UnityEngine.UIElements
     {
         void SendEvent(EventBase e);
         void HandleEvent(EventBase evt);
-        bool HasTrickleDownHandlers();
-        bool HasBubbleUpHandlers();
     }
 
     public abstract class EventBase : IDisposable
@@ -58,8 +56,6 @@ namespace UnityEngine.UIElements
         public bool isImmediatePropagationStopped { get; private set; }
         public bool isDefaultPrevented { get; private set; }
         public bool dispatch { get; internal set; }
-        public object imguiEvent => null;
-        public Vector2 originalMousePosition { get; protected set; }
 
         public void StopPropagation() => isPropagationStopped = true;
 
@@ -126,21 +122,12 @@ namespace UnityEngine.UIElements
 
     // ---- panel and layout ----
 
-    public interface IPanelChangedEvent
+    public abstract class PanelChangedEventBase<T> : TargetOnlyEvent<T> where T : PanelChangedEventBase<T>, new()
     {
-    }
-
-    public abstract class PanelChangedEventBase<T> : TargetOnlyEvent<T>, IPanelChangedEvent where T : PanelChangedEventBase<T>, new()
-    {
-        public IPanel originPanel { get; private set; }
-        public IPanel destinationPanel { get; private set; }
 
         public static T GetPooled(IPanel originPanel, IPanel destinationPanel)
         {
-            var evt = GetPooled();
-            evt.originPanel = originPanel;
-            evt.destinationPanel = destinationPanel;
-            return evt;
+            return GetPooled();
         }
     }
 
@@ -168,11 +155,7 @@ namespace UnityEngine.UIElements
 
     // ---- change ----
 
-    public interface IChangeEvent
-    {
-    }
-
-    public class ChangeEvent<T> : EventBase<ChangeEvent<T>>, IChangeEvent
+    public class ChangeEvent<T> : EventBase<ChangeEvent<T>>
     {
         public T previousValue { get; protected set; }
         public T newValue { get; protected set; }
@@ -262,10 +245,6 @@ namespace UnityEngine.UIElements
     {
     }
 
-    public class KeyUpEvent : KeyboardEventBase<KeyUpEvent>
-    {
-    }
-
     // ---- pointer and mouse ----
 
     public interface IPointerEvent
@@ -286,13 +265,10 @@ namespace UnityEngine.UIElements
     public abstract class PointerEventBase<T> : EventBase<T>, IPointerEvent where T : PointerEventBase<T>, new()
     {
         public int pointerId { get; protected set; }
-        public string pointerType { get; protected set; } = "mouse";
-        public bool isPrimary { get; protected set; } = true;
         public int button { get; protected set; }
         public int pressedButtons { get; protected set; }
         public Vector3 position { get; protected set; }
         public Vector3 localPosition { get; internal set; }
-        public Vector3 deltaPosition { get; protected set; }
         public int clickCount { get; protected set; }
         public EventModifiers modifiers { get; protected set; }
         public bool shiftKey => (modifiers & EventModifiers.Shift) != 0;
@@ -310,7 +286,6 @@ namespace UnityEngine.UIElements
             evt.button = button;
             evt.clickCount = clickCount;
             evt.modifiers = modifiers;
-            evt.originalMousePosition = position;
             return evt;
         }
 
@@ -352,18 +327,6 @@ namespace UnityEngine.UIElements
         }
     }
 
-    public class PointerOverEvent : PointerEventBase<PointerOverEvent>
-    {
-    }
-
-    public class PointerOutEvent : PointerEventBase<PointerOutEvent>
-    {
-    }
-
-    public class PointerCancelEvent : PointerEventBase<PointerCancelEvent>
-    {
-    }
-
     /// <summary>Sent by the panel after a pointer went down and up on the same element.</summary>
     public class ClickEvent : PointerEventBase<ClickEvent>
     {
@@ -374,7 +337,6 @@ namespace UnityEngine.UIElements
         public EventModifiers modifiers { get; protected set; }
         public Vector2 mousePosition { get; protected set; }
         public Vector2 localMousePosition { get; internal set; }
-        public Vector2 mouseDelta { get; protected set; }
         public int clickCount { get; protected set; }
         public int button { get; protected set; }
         public int pressedButtons { get; protected set; }
@@ -392,21 +354,8 @@ namespace UnityEngine.UIElements
             evt.button = button;
             evt.clickCount = clickCount;
             evt.modifiers = modifiers;
-            evt.originalMousePosition = mousePosition;
             return evt;
         }
-    }
-
-    public class MouseDownEvent : MouseEventBase<MouseDownEvent>
-    {
-    }
-
-    public class MouseUpEvent : MouseEventBase<MouseUpEvent>
-    {
-    }
-
-    public class MouseMoveEvent : MouseEventBase<MouseMoveEvent>
-    {
     }
 
     public class MouseEnterEvent : MouseEventBase<MouseEnterEvent>
@@ -427,14 +376,6 @@ namespace UnityEngine.UIElements
         }
     }
 
-    public class MouseOverEvent : MouseEventBase<MouseOverEvent>
-    {
-    }
-
-    public class MouseOutEvent : MouseEventBase<MouseOutEvent>
-    {
-    }
-
     public class WheelEvent : MouseEventBase<WheelEvent>
     {
         public Vector3 delta { get; private set; }
@@ -448,20 +389,6 @@ namespace UnityEngine.UIElements
     }
 
     // ---- navigation ----
-
-    public class NavigationSubmitEvent : EventBase<NavigationSubmitEvent>
-    {
-    }
-
-    public class NavigationCancelEvent : EventBase<NavigationCancelEvent>
-    {
-    }
-
-    public class TooltipEvent : EventBase<TooltipEvent>
-    {
-        public string tooltip { get; set; }
-        public Rect rect { get; set; }
-    }
 
     /// <summary>Holds the callbacks one element registered, per event type and phase.</summary>
     internal sealed class EventCallbackRegistry
@@ -568,17 +495,6 @@ namespace UnityEngine.UIElements
             (_callbacks ??= new EventCallbackRegistry()).Register(callback, userArgs, useTrickleDown);
         }
 
-        public void RegisterCallbackOnce<TEventType>(EventCallback<TEventType> callback, TrickleDown useTrickleDown = TrickleDown.NoTrickleDown) where TEventType : EventBase<TEventType>, new()
-        {
-            EventCallback<TEventType> once = null;
-            once = e =>
-            {
-                UnregisterCallback(once, useTrickleDown);
-                callback(e);
-            };
-            RegisterCallback(once, useTrickleDown);
-        }
-
         public void UnregisterCallback<TEventType>(EventCallback<TEventType> callback, TrickleDown useTrickleDown = TrickleDown.NoTrickleDown) where TEventType : EventBase<TEventType>, new()
         {
             _callbacks?.Unregister(typeof(TEventType), callback, useTrickleDown);
@@ -608,9 +524,6 @@ namespace UnityEngine.UIElements
                     break;
             }
         }
-
-        public bool HasTrickleDownHandlers() => _callbacks != null && _callbacks.Has(TrickleDown.TrickleDown);
-        public bool HasBubbleUpHandlers() => _callbacks != null && _callbacks.Has(TrickleDown.NoTrickleDown);
 
         protected virtual void ExecuteDefaultActionAtTarget(EventBase evt)
         {

@@ -1,16 +1,11 @@
 // Stand-in for the game engine's UI Toolkit (UnityEngine.UIElements), written from the program's calls: panels (the
-// root of a live tree, with its focus controller and click tracking), PanelSettings, UIDocument and StyleSheet.
+// root of a live tree, with its focus controller and click tracking), PanelSettings and UIDocument.
 // Nothing is drawn.
 using System;
 using System.Collections.Generic;
 
 namespace UnityEngine.UIElements
 {
-    public enum ContextType
-    {
-        Player = 0,
-        Editor = 1
-    }
 
     public enum PanelScaleMode
     {
@@ -19,20 +14,10 @@ namespace UnityEngine.UIElements
         ScaleWithScreenSize = 2
     }
 
-    public enum PanelScreenMatchMode
-    {
-        MatchWidthOrHeight = 0,
-        Shrink = 1,
-        Expand = 2
-    }
-
     public interface IPanel : IDisposable
     {
         VisualElement visualTree { get; }
-        ContextType contextType { get; }
         FocusController focusController { get; }
-        VisualElement Pick(Vector2 point);
-        VisualElement PickAll(Vector2 point, List<VisualElement> picked);
     }
 
     public class FocusController
@@ -76,9 +61,8 @@ namespace UnityEngine.UIElements
     {
         private readonly VisualElement _root;
 
-        public Panel(ContextType contextType = ContextType.Player)
+        public Panel()
         {
-            this.contextType = contextType;
             focusController = new FocusController(this);
             _root = new VisualElement { name = "panel-root" };
             _root.SetPanel(this);
@@ -116,33 +100,10 @@ namespace UnityEngine.UIElements
         internal ClickTracker Clicks { get; } = new ClickTracker();
 
         public VisualElement visualTree => _root;
-        public ContextType contextType { get; }
         public FocusController focusController { get; }
 
         /// <summary>The panel's scale (read by the program through reflection); set from its PanelSettings.</summary>
         internal float scale { get; set; } = 1f;
-
-        public VisualElement Pick(Vector2 point)
-        {
-            var picked = new List<VisualElement>();
-            PickAll(point, picked);
-            return picked.Count > 0 ? picked[0] : null;
-        }
-
-        /// <summary>Elements under the point, top-most first (by their world rectangles; hidden and ignoring elements are skipped).</summary>
-        public VisualElement PickAll(Vector2 point, List<VisualElement> picked)
-        {
-            picked ??= new List<VisualElement>();
-            Pick(_root, point, picked);
-            return picked.Count > 0 ? picked[0] : null;
-        }
-
-        private static void Pick(VisualElement e, Vector2 point, List<VisualElement> picked)
-        {
-            if (e.resolvedStyle.display == DisplayStyle.None) return;
-            for (var i = e.hierarchy.childCount - 1; i >= 0; i--) Pick(e.hierarchy[i], point, picked);
-            if (e.pickingMode == PickingMode.Position && e.visible && e.worldBound.Contains(point)) picked.Add(e);
-        }
 
         public void Dispose()
         {
@@ -157,15 +118,6 @@ namespace UnityEngine.UIElements
 
         public PanelScaleMode scaleMode { get; set; } = PanelScaleMode.ConstantPixelSize;
         public float scale { get; set; } = 1f;
-        public Vector2Int referenceResolution { get; set; } = new Vector2Int(1200, 800);
-        public PanelScreenMatchMode screenMatchMode { get; set; }
-        public float match { get; set; }
-        public float sortingOrder { get; set; }
-        public int targetDisplay { get; set; }
-        public RenderTexture targetTexture { get; set; }
-        public StyleSheet themeStyleSheet { get; set; }
-        public bool clearColor { get; set; }
-        public Color colorClearValue { get; set; }
 
         /// <summary>The panel all documents using these settings share.</summary>
         internal Panel Panel
@@ -177,15 +129,6 @@ namespace UnityEngine.UIElements
                 return _panel;
             }
         }
-    }
-
-    public class StyleSheet : ScriptableObject
-    {
-        public string Path { get; set; }
-    }
-
-    public enum ThemeStyleSheetMarker
-    {
     }
 
     /// <summary>
@@ -229,8 +172,6 @@ namespace UnityEngine.UIElements
                 if (_root != null) AttachRoot();
             }
         }
-
-        public UIDocument parentUI => null;
 
         public VisualElement rootVisualElement
         {

@@ -1,6 +1,6 @@
 // Stand-in for the game engine's UI Toolkit (UnityEngine.UIElements), written from the program's calls: the per-frame
 // pass that hands the keyboard to the panels, as the engine's UI event system does. Each frame, before scripts update,
-// every key that went down is sent as a KeyDownEvent (and every key that went up as a KeyUpEvent) to the focused element
+// every key that went down is sent as a KeyDownEvent to the focused element
 // of each panel, then each typed character as a KeyDownEvent with that character. Keys come from Input (fed by the
 // start, a stand-in for the device).
 using System;
@@ -44,12 +44,6 @@ namespace UnityEngine.UIElements
                         using var down = KeyDownEvent.GetPooled('\0', key, modifiers);
                         down.target = focused;
                         focused.SendEvent(down);
-                    }
-                    if (Input.GetKeyUp(key))
-                    {
-                        using var up = KeyUpEvent.GetPooled('\0', key, modifiers);
-                        up.target = focused;
-                        focused.SendEvent(up);
                     }
                 }
                 foreach (var c in Input.inputString ?? string.Empty)

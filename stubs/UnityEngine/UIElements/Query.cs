@@ -24,16 +24,6 @@ namespace UnityEngine.UIElements
 
         public UQueryBuilder<T> Class(string classname) => With(e => e.ClassListContains(classname));
         public UQueryBuilder<T> Name(string id) => With(e => e.name == id);
-        public UQueryBuilder<T> Where(Func<T, bool> selectorPredicate) => With(e => e is T t && selectorPredicate(t));
-        public UQueryBuilder<T> Enabled() => With(e => e.enabledInHierarchy);
-        public UQueryBuilder<T> Visible() => With(e => e.visible);
-
-        public UQueryBuilder<T2> OfType<T2>(string name = null, params string[] classes) where T2 : VisualElement
-        {
-            var b = new UQueryBuilder<T2>(_root);
-            b._rules.AddRange(_rules);
-            return UQueryExtensions.AddNameAndClasses(b, name, classes);
-        }
 
         public UQueryBuilder<T> Build() => this;
 
@@ -62,8 +52,6 @@ namespace UnityEngine.UIElements
             return list;
         }
 
-        public void ToList(List<T> results) => results.AddRange(ToList());
-
         public T First()
         {
             var list = new List<T>();
@@ -71,31 +59,10 @@ namespace UnityEngine.UIElements
             return list.Count > 0 ? list[0] : null;
         }
 
-        public T Last()
-        {
-            var list = ToList();
-            return list.Count > 0 ? list[list.Count - 1] : null;
-        }
-
-        public T AtIndex(int index)
-        {
-            var list = ToList();
-            return index >= 0 && index < list.Count ? list[index] : null;
-        }
-
         public void ForEach(Action<T> funcCall)
         {
             foreach (var e in ToList()) funcCall(e);
         }
-
-        public List<T2> ForEach<T2>(Func<T, T2> funcCall)
-        {
-            var result = new List<T2>();
-            foreach (var e in ToList()) result.Add(funcCall(e));
-            return result;
-        }
-
-        public List<T>.Enumerator GetEnumerator() => ToList().GetEnumerator();
 
         public bool Equals(UQueryBuilder<T> other) => _root == other._root && _rules == other._rules;
         public override bool Equals(object obj) => obj is UQueryBuilder<T> other && Equals(other);

@@ -19,11 +19,8 @@ namespace UnityEngine.UIElements
         bool isActive { get; }
         void Resume();
         void Pause();
-        void ExecuteLater(long delayMs);
         IVisualElementScheduledItem StartingIn(long delayMs);
         IVisualElementScheduledItem Every(long intervalMs);
-        IVisualElementScheduledItem Until(Func<bool> stopCondition);
-        IVisualElementScheduledItem ForDuration(long durationMs);
     }
 
     public interface IVisualElementScheduler
@@ -93,13 +90,6 @@ namespace UnityEngine.UIElements
             s_Active.Remove(this);
         }
 
-        public void ExecuteLater(long delayMs)
-        {
-            _startMs = NowMs;
-            _delayMs = delayMs;
-            Resume();
-        }
-
         public IVisualElementScheduledItem StartingIn(long delayMs)
         {
             _delayMs = delayMs;
@@ -109,20 +99,6 @@ namespace UnityEngine.UIElements
         public IVisualElementScheduledItem Every(long intervalMs)
         {
             _intervalMs = intervalMs;
-            return this;
-        }
-
-        public IVisualElementScheduledItem Until(Func<bool> stopCondition)
-        {
-            _until = stopCondition;
-            if (_intervalMs < 0) _intervalMs = 0;
-            return this;
-        }
-
-        public IVisualElementScheduledItem ForDuration(long durationMs)
-        {
-            _endMs = durationMs;
-            if (_intervalMs < 0) _intervalMs = 0;
             return this;
         }
 

@@ -39,47 +39,21 @@ namespace UnityEngine.UIElements
         public override int GetHashCode() => (target?.GetHashCode() ?? 0) ^ (visualTreeAsset?.GetHashCode() ?? 0);
     }
 
-    public struct UxmlChildElementDescription
-    {
-        public UxmlChildElementDescription(Type t)
-        {
-            elementName = t.Name;
-            elementNamespace = t.Namespace;
-        }
-
-        public string elementName { get; }
-        public string elementNamespace { get; }
-    }
-
     public abstract class UxmlAttributeDescription
     {
         public string name { get; set; }
-        public string[] obsoleteNames { get; set; }
-        public bool use { get; set; }
-        public string type { get; protected set; }
-        public string typeNamespace { get; protected set; }
-        public abstract string defaultValueAsString { get; }
 
         protected bool TryGetValueFromBag(IUxmlAttributes bag, CreationContext cc, out string value)
         {
             value = null;
             if (bag == null) return false;
-            if (name != null && bag.TryGetAttributeValue(name, out value)) return true;
-            if (obsoleteNames != null)
-            {
-                foreach (var n in obsoleteNames)
-                {
-                    if (bag.TryGetAttributeValue(n, out value)) return true;
-                }
-            }
-            return false;
+            return name != null && bag.TryGetAttributeValue(name, out value);
         }
     }
 
     public abstract class TypedUxmlAttributeDescription<T> : UxmlAttributeDescription
     {
         public T defaultValue { get; set; }
-        public override string defaultValueAsString => defaultValue?.ToString();
 
         protected abstract bool TryParse(string text, out T value);
 
@@ -87,20 +61,12 @@ namespace UnityEngine.UIElements
         {
             return TryGetValueFromBag(bag, cc, out var text) && TryParse(text, out var value) ? value : defaultValue;
         }
-
-        public bool TryGetValueFromBag(IUxmlAttributes bag, CreationContext cc, ref T value)
-        {
-            if (!TryGetValueFromBag(bag, cc, out var text) || !TryParse(text, out var parsed)) return false;
-            value = parsed;
-            return true;
-        }
     }
 
     public class UxmlStringAttributeDescription : TypedUxmlAttributeDescription<string>
     {
         public UxmlStringAttributeDescription()
         {
-            type = "string";
             defaultValue = "";
         }
 
@@ -113,82 +79,21 @@ namespace UnityEngine.UIElements
 
     public class UxmlFloatAttributeDescription : TypedUxmlAttributeDescription<float>
     {
-        public UxmlFloatAttributeDescription()
-        {
-            type = "float";
-        }
-
         protected override bool TryParse(string text, out float value) => float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
-    }
-
-    public class UxmlDoubleAttributeDescription : TypedUxmlAttributeDescription<double>
-    {
-        public UxmlDoubleAttributeDescription()
-        {
-            type = "double";
-        }
-
-        protected override bool TryParse(string text, out double value) => double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
     }
 
     public class UxmlIntAttributeDescription : TypedUxmlAttributeDescription<int>
     {
-        public UxmlIntAttributeDescription()
-        {
-            type = "int";
-        }
-
         protected override bool TryParse(string text, out int value) => int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out value);
-    }
-
-    public class UxmlLongAttributeDescription : TypedUxmlAttributeDescription<long>
-    {
-        public UxmlLongAttributeDescription()
-        {
-            type = "long";
-        }
-
-        protected override bool TryParse(string text, out long value) => long.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out value);
     }
 
     public class UxmlBoolAttributeDescription : TypedUxmlAttributeDescription<bool>
     {
-        public UxmlBoolAttributeDescription()
-        {
-            type = "boolean";
-        }
-
         protected override bool TryParse(string text, out bool value) => bool.TryParse(text, out value);
-    }
-
-    public class UxmlColorAttributeDescription : TypedUxmlAttributeDescription<Color>
-    {
-        public UxmlColorAttributeDescription()
-        {
-            type = "string";
-        }
-
-        /// <summary>Reads #RGB, #RRGGBB or #RRGGBBAA.</summary>
-        protected override bool TryParse(string text, out Color value)
-        {
-            value = Color.clear;
-            if (string.IsNullOrEmpty(text) || text[0] != '#') return false;
-            var hex = text.Substring(1);
-            if (hex.Length == 3) hex = string.Concat(hex[0], hex[0], hex[1], hex[1], hex[2], hex[2]);
-            if (hex.Length == 6) hex += "FF";
-            if (hex.Length != 8 || !uint.TryParse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out var v)) return false;
-            value = new Color(((v >> 24) & 0xFF) / 255f, ((v >> 16) & 0xFF) / 255f, ((v >> 8) & 0xFF) / 255f, (v & 0xFF) / 255f);
-            return true;
-        }
     }
 
     public class UxmlEnumAttributeDescription<T> : TypedUxmlAttributeDescription<T> where T : struct, IConvertible
     {
-        public UxmlEnumAttributeDescription()
-        {
-            type = "string";
-        }
-
         /// <summary>Accepts the enum name or its UXML spelling ("picking-mode" style: dashes, any case).</summary>
         protected override bool TryParse(string text, out T value)
         {
@@ -198,9 +103,6 @@ namespace UnityEngine.UIElements
 
     public abstract class UxmlTraits
     {
-        public bool canHaveAnyAttribute { get; protected set; }
-        public virtual IEnumerable<UxmlAttributeDescription> uxmlAttributesDescription => Array.Empty<UxmlAttributeDescription>();
-        public virtual IEnumerable<UxmlChildElementDescription> uxmlChildElementsDescription => Array.Empty<UxmlChildElementDescription>();
 
         public virtual void Init(VisualElement ve, IUxmlAttributes bag, CreationContext cc)
         {
@@ -234,18 +136,6 @@ namespace UnityEngine.UIElements
     }
 
     public class UxmlFactory<TCreatedType> : UxmlFactory<TCreatedType, VisualElement.UxmlTraits> where TCreatedType : VisualElement, new()
-    {
-    }
-
-    public class UxmlRootElementFactory : UxmlFactory<VisualElement, UxmlRootElementTraits>
-    {
-        public override string uxmlName => "UXML";
-        public override string uxmlQualifiedName => "UnityEngine.UIElements.UXML";
-
-        public override VisualElement Create(IUxmlAttributes bag, CreationContext cc) => null;
-    }
-
-    public class UxmlRootElementTraits : UxmlTraits
     {
     }
 }

@@ -11,26 +11,12 @@ namespace UnityEngine.UIElements
     {
         public abstract FocusController focusController { get; }
         public bool focusable { get; set; }
-        public int tabIndex { get; set; }
-        public bool delegatesFocus { get; set; }
         public virtual bool canGrabFocus => focusable;
 
         public virtual void Focus()
         {
             if (canGrabFocus) focusController?.SwitchFocus(this);
         }
-
-        public virtual void Blur()
-        {
-            if (focusController != null && focusController.focusedElement == this) focusController.SwitchFocus(null);
-        }
-    }
-
-    public enum UsageHints
-    {
-        None = 0,
-        DynamicTransform = 1,
-        GroupTransform = 2
     }
 
     public interface ITransform
@@ -38,7 +24,6 @@ namespace UnityEngine.UIElements
         Vector3 position { get; set; }
         Quaternion rotation { get; set; }
         Vector3 scale { get; set; }
-        Matrix4x4 matrix { get; }
     }
 
     public partial class VisualElement : Focusable, ITransform
@@ -153,9 +138,7 @@ namespace UnityEngine.UIElements
         public string name { get; set; }
         public object userData { get; set; }
         public string tooltip { get; set; }
-        public string viewDataKey { get; set; }
         public PickingMode pickingMode { get; set; } = PickingMode.Position;
-        public UsageHints usageHints { get; set; }
         public IStyle style => _style ??= new InlineStyle(this);
         public IResolvedStyle resolvedStyle => _resolvedStyle ??= new ResolvedStyle(this);
         public Hierarchy hierarchy => new Hierarchy(this);
@@ -223,27 +206,6 @@ namespace UnityEngine.UIElements
             _parent._children.Add(this);
         }
 
-        public void SendToBack()
-        {
-            if (_parent == null) return;
-            _parent._children.Remove(this);
-            _parent._children.Insert(0, this);
-        }
-
-        public void PlaceBehind(VisualElement sibling)
-        {
-            if (sibling?._parent == null || _parent != sibling._parent) return;
-            _parent._children.Remove(this);
-            _parent._children.Insert(_parent._children.IndexOf(sibling), this);
-        }
-
-        public void PlaceInFront(VisualElement sibling)
-        {
-            if (sibling?._parent == null || _parent != sibling._parent) return;
-            _parent._children.Remove(this);
-            _parent._children.Insert(_parent._children.IndexOf(sibling) + 1, this);
-        }
-
         public bool Contains(VisualElement child)
         {
             for (var e = child; e != null; e = e._parent)
@@ -251,24 +213,6 @@ namespace UnityEngine.UIElements
                 if (e == this) return true;
             }
             return false;
-        }
-
-        public VisualElement FindCommonAncestor(VisualElement other)
-        {
-            for (var e = this; e != null; e = e._parent)
-            {
-                if (e.Contains(other)) return e;
-            }
-            return null;
-        }
-
-        public object FindAncestorUserData()
-        {
-            for (var e = _parent; e != null; e = e._parent)
-            {
-                if (e.userData != null) return e.userData;
-            }
-            return null;
         }
 
         public T GetFirstAncestorOfType<T>() where T : class
@@ -279,8 +223,6 @@ namespace UnityEngine.UIElements
             }
             return null;
         }
-
-        public T GetFirstOfType<T>() where T : class => this as T ?? GetFirstAncestorOfType<T>();
 
         /// <summary>Moves the subtree to another panel (or none), raising Detach/AttachToPanel on each element.</summary>
         internal void SetPanel(IPanel newPanel)
@@ -320,8 +262,6 @@ namespace UnityEngine.UIElements
 
         // ---- classes ----
 
-        public IEnumerable<string> GetClasses() => _classes.ToArray();
-
         public void AddToClassList(string className)
         {
             if (string.IsNullOrEmpty(className) || _classes.Contains(className)) return;
@@ -329,8 +269,6 @@ namespace UnityEngine.UIElements
         }
 
         public void RemoveFromClassList(string className) => _classes.Remove(className);
-
-        public void ClearClassList() => _classes.Clear();
 
         public void ToggleInClassList(string className)
         {
@@ -370,12 +308,6 @@ namespace UnityEngine.UIElements
         {
         }
 
-        public void AddStyleSheet(StyleSheet sheet) => styleSheets.Add(sheet);
-
-        public VisualElementStyleSheetSet styleSheets => new VisualElementStyleSheetSet(this);
-
-        internal readonly List<StyleSheet> StyleSheetList = new List<StyleSheet>();
-
         // ---- geometry ----
 
         /// <summary>The element's rectangle in its parent. Nothing computes layout: it follows fixed pixel sizes set in the style.</summary>
@@ -386,8 +318,6 @@ namespace UnityEngine.UIElements
         }
 
         public Rect contentRect => new Rect(0f, 0f, _layout.width, _layout.height);
-        public Rect paddingRect => contentRect;
-        public Rect localBound => new Rect(_layout.x + _position.x, _layout.y + _position.y, _layout.width * _scale.x, _layout.height * _scale.y);
 
         public Rect worldBound
         {
@@ -407,13 +337,6 @@ namespace UnityEngine.UIElements
                 p = new Vector2(p.x * e._scale.x + e._layout.x + e._position.x + t.x, p.y * e._scale.y + e._layout.y + e._position.y + t.y);
             }
             return p;
-        }
-
-        public Rect LocalToWorld(Rect r)
-        {
-            var min = LocalToWorld(r.min);
-            var max = LocalToWorld(r.max);
-            return Rect.MinMaxRect(min.x, min.y, max.x, max.y);
         }
 
         public Vector2 WorldToLocal(Vector2 p)
@@ -438,14 +361,6 @@ namespace UnityEngine.UIElements
             return Rect.MinMaxRect(min.x, min.y, max.x, max.y);
         }
 
-        public Vector2 ChangeCoordinatesTo(VisualElement dest, Vector2 point) => dest.WorldToLocal(LocalToWorld(point));
-
-        public Rect ChangeCoordinatesTo(VisualElement dest, Rect rect) => dest.WorldToLocal(LocalToWorld(rect));
-
-        public virtual bool ContainsPoint(Vector2 localPoint) => contentRect.Contains(localPoint);
-
-        public virtual bool Overlaps(Rect rectangle) => contentRect.Overlaps(rectangle);
-
         Vector3 ITransform.position
         {
             get => _position;
@@ -463,8 +378,6 @@ namespace UnityEngine.UIElements
             get => _scale;
             set => _scale = value;
         }
-
-        Matrix4x4 ITransform.matrix => Matrix4x4.TRS(_position, _rotation, _scale);
 
         /// <summary>The first layout pass after joining a panel: raises GeometryChangedEvent once, even at the same rectangle.</summary>
         internal void RaiseFirstLayout()
@@ -606,27 +519,5 @@ namespace UnityEngine.UIElements
             click.target = target;
             target.Dispatch(click);
         }
-    }
-
-    public struct VisualElementStyleSheetSet
-    {
-        private readonly VisualElement _owner;
-
-        internal VisualElementStyleSheetSet(VisualElement owner)
-        {
-            _owner = owner;
-        }
-
-        public int count => _owner.StyleSheetList.Count;
-        public StyleSheet this[int index] => _owner.StyleSheetList[index];
-
-        public void Add(StyleSheet styleSheet)
-        {
-            if (styleSheet != null && !_owner.StyleSheetList.Contains(styleSheet)) _owner.StyleSheetList.Add(styleSheet);
-        }
-
-        public bool Remove(StyleSheet styleSheet) => _owner.StyleSheetList.Remove(styleSheet);
-        public bool Contains(StyleSheet styleSheet) => _owner.StyleSheetList.Contains(styleSheet);
-        public void Clear() => _owner.StyleSheetList.Clear();
     }
 }

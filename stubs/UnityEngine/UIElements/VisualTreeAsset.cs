@@ -43,19 +43,7 @@ namespace UnityEngine.UIElements
             return asset;
         }
 
-        public IEnumerable<StyleSheet> stylesheets =>
-            _root == null
-                ? Enumerable.Empty<StyleSheet>()
-                : _root.Descendants().Where(e => e.Name.LocalName == "Style").Select(e => new StyleSheet { Path = (string)e.Attribute("src") ?? (string)e.Attribute("path") });
-
         public TemplateContainer Instantiate() => CloneTree();
-
-        public TemplateContainer Instantiate(string bindingPath)
-        {
-            var container = CloneTree();
-            container.bindingPath = bindingPath;
-            return container;
-        }
 
         public TemplateContainer CloneTree()
         {
@@ -63,8 +51,6 @@ namespace UnityEngine.UIElements
             CloneTree(container);
             return container;
         }
-
-        public TemplateContainer CloneTree(string bindingPath) => Instantiate(bindingPath);
 
         /// <summary>Builds the asset's elements and adds them under <paramref name="target"/>.</summary>
         public void CloneTree(VisualElement target)
@@ -131,7 +117,6 @@ namespace UnityEngine.UIElements
                 var templateName = (string)node.Attribute("template");
                 if (templateName != null && templates.TryGetValue(templateName, out var template))
                 {
-                    container.templateSource = template;
                     template.CloneTree(container);
                 }
                 ApplyOverrides(node, container);

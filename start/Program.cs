@@ -261,9 +261,7 @@ namespace Studio.Start
                 Debug.LogWarning($"[start] nothing to click at {path}");
                 return;
             }
-            target.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
-            target.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
-            target.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+            UICamera.Click(target);
         }
     }
 }

@@ -1,5 +1,3 @@
-using DG.Tweening;
-using Kakera;
 using Script.InstructionMaker;
 using System;
 using System.Collections.Generic;

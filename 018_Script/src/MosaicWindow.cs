@@ -9,7 +9,6 @@ using Beltarel.Core;
 using Script;
 using Script.PriviNex.Analytics;
 using Script.UI_Script.Viewport;
-using Snowplow.Tracking;
 using Studio.Application.Configuration.Path;
 using Studio.Application.Preferences;
 using Studio.Application.Services;

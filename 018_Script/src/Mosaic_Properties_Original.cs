@@ -1,4 +1,3 @@
-using OpenGLDotNet.DataModel.Features;
 using System.Collections.Generic;
 using UI_Script;
 using UnityEngine;

@@ -2,7 +2,6 @@ using PriviNex;
 using Beltarel.Core;
 using Script.Services;
 using Services.LDraw.Reader;
-using SimpleFileBrowser;
 using Studio.Application;
 using System;
 using System.Collections.Generic;

@@ -289,4 +289,38 @@ public class PartInfo
         renderAngleOffset_Custom = Vector3.zero;
         renderAngleOffset_Default = Vector3.zero;
     }
+    // The data-model callers read and write the same values under these names.
+    public string StudioItemNo { get => studioItemNo; set => studioItemNo = value; }
+    public int StudioItemNoInt { get => studioItemNo_Int; set => studioItemNo_Int = value; }
+    public string BaseStudioItemNo { get => baseStudioItemNo; set => baseStudioItemNo = value; }
+    public string BLItemNo { get => blItemNo; set => blItemNo = value; }
+    public string BLItemKey { get => blItemKey; set => blItemKey = value; }
+    public string LDrawItemNo { get => ldrawItemNo; set => ldrawItemNo = value; }
+    public string LDDItemNo { get => lddItemNo; set => lddItemNo = value; }
+    public string Description { get => description; set => description = value; }
+    public string Option { get => option; set => option = value; }
+    public int BLCategoryIndex { get => blCategoryIndex; set => blCategoryIndex = value; }
+    public int BLCategorySubIndex { get => blCategorySubIndex; set => blCategorySubIndex = value; }
+    public int EasyCategoryIndex { get => easyCategoryIndex; set => easyCategoryIndex = value; }
+    public int XPCategoryIndex { get => xpCategoryIndex; set => xpCategoryIndex = value; }
+    public int XPCategorySubIndex { get => xpCategorySubIndex; set => xpCategorySubIndex = value; }
+    public FlexiblePartType FlexiblePartType { get => flexiblePartType; set => flexiblePartType = value; }
+    public bool IsAssembly { get => isAssembly; set => isAssembly = value; }
+    public bool IsFlexible { get => isFlexible; set => isFlexible = value; }
+    public bool IsDecorated { get => isDecorated; set => isDecorated = value; }
+    public float LogoRotation { get => logoRotation; set => logoRotation = value; }
+
+    /// <summary>
+    /// A new PartInfo from one tab-separated line, or false (and null) when initWithLine rejects it.
+    /// </summary>
+    public static bool TryParse(string line, out PartInfo partInfo)
+    {
+        partInfo = new PartInfo();
+        if (partInfo.initWithLine(line))
+        {
+            return true;
+        }
+        partInfo = null;
+        return false;
+    }
 }

@@ -413,7 +413,8 @@ namespace Studio.Application.Services.Backend
                     // Polls the concurrent queue every 100 ms. Writes happen on this long-running
                     // task, away from the caller, with entries handled one at a time in queue
                     // order.
-                    while (!_metaInfoToWriteToDisk.TryDequeue(out var metaInfoDequeued))
+                    MetaInfoQueueItem metaInfoDequeued;
+                    while (!_metaInfoToWriteToDisk.TryDequeue(out metaInfoDequeued))
                         await Task.Delay(100, cancellationToken);
 
                     UpdateCachedLocalFile(metaInfoDequeued.ItemNo, metaInfoDequeued.MetaInfo);

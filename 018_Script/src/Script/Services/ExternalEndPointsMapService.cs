@@ -3,6 +3,7 @@ using Studio.Application.Services;
 using System.Collections.Generic;
 using UnityEngine;
 using System;
+using Studio.Application.Services.Backend;
 
 namespace Script.Services
 {
@@ -23,11 +24,6 @@ namespace Script.Services
         public string OriginalUri;
 
         public string RedirectUri;
-    }
-
-    public interface IExternalEndPointsMapService
-    {
-        bool TryGetRedirectUriString(string originalUriString, out string redirectUri);
     }
 
     /// <summary>

@@ -1,0 +1,15 @@
+using Cysharp.Threading.Tasks;
+using Studio.DataModel.BackendData;
+using Studio.Application.Mapping;
+
+namespace Studio.Application.Services.Backend.Gallery
+{
+    /// <summary>
+    /// A named gallery category that pages through its models.
+    /// </summary>
+    public interface IGalleryCategory
+    {
+        string Name { get; }
+        UniTask<GalleryModelQueryResult> GetModelsAsync(int page, int pageSize, GalleryModelQueryParameters param);
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+
+namespace Studio.Application.Services.InstructionMaker
+{
+    /// <summary>
+    /// State of the instruction mode: whether CMYK colours are used.
+    /// </summary>
+    public interface IInstructionModeStateService
+    {
+        event Action<bool> UseCMYKColorChanged;
+        bool UseCMYKColor { get; }
+        void ForceUpdateCMYK(bool value);
+    }
+}

@@ -60,7 +60,25 @@ namespace Studio.Connectivity
         Fixed = 1 << 15,
         Hinge = 1 << 18,
         Rail = 1 << 21,
-        Slider = 1 << 24
+        Slider = 1 << 24,
+
+        // Kinds the native connectivity pipeline knows (see ConnectivityExtension.MapToDataModel),
+        // on the bits the kinds above leave free.
+        AxleHole = 1 << 5,
+        Bar = 1 << 6,
+        ClutchPin = 1 << 8,
+        Technic_Beam = 1 << 9,
+        BarHoleCircle = 1 << 11,
+        BarHoleRect = 1 << 12,
+        Snot = 1 << 14,
+        Connectivity_Axle = 1 << 16,
+        Connectivity_Hole_Cir = 1 << 17,
+        Connectivity_Bar_Anyway = 1 << 19,
+        Connectivity_ClutchPin = 1 << 20,
+        Connectivity_Technic_Beam = 1 << 22,
+        Connectivity_BarHole_Cir = 1 << 23,
+        Connectivity_BarHole_Rect = 1 << 25,
+        Connectivity_Snot = 1 << 26
     }
 
     /// <summary>

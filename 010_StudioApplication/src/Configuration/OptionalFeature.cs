@@ -22,6 +22,37 @@ namespace Studio.Application.Configuration
         ModelOutliner,
         SelectionSets,
         NPSSurvey,
-        PriviNexIntegration
+        PriviNexIntegration,
+
+        // Names the code also uses for the features above.
+        Mosaics = Mosaic,
+        InstMaker = InstructionMaker,
+        Instructions = InstructionMaker,
+        RedData = RedDataParts,
+        OfficialParts = OfficialBricksPalette,
+        Contests = CommunityContests,
+        BrickDesignContest = CommunityContests,
+        NewPartDownloads = CheckForBrickUpdates,
+        Nps = NPSSurvey,
+        SelectionSetsService = SelectionSets,
+        SelectionSetPanel = SelectionSets,
+
+        // Further features, numbered after the ones above so saved flag lists keep their meaning.
+        Blx4Interop = PriviNexIntegration + 1,
+        ColorPalette_NumericFilter,
+        ColorPalette_ShowLDDColorCodes,
+        Enterprise,
+        FallbackPartResolutionMode,
+        InstructionMakerTest,
+        NewPartsUpdate,
+        OfficialColorChange,
+        OfficialMirroringDefinitions,
+        PartnerTool,
+        PartnerToolOverhaul,
+        PriviNexExport,
+        SAI,
+        StudioPartPackages,
+        USE_OFFICIAL_PALETTE_COLOR_NAMES,
+        UseOfficialBrickDefinitions
     }
 }

@@ -136,7 +136,7 @@ namespace Studio.Startup.StaticInstallers
             Container
                 .BindInterfacesTo<BuildModeFPSReportingService>()
                 .AsSingle()
-                .WithArguments(new FPSReportingServiceConfig(minAverageTime: 6000, minSampleSize: 1000))
+                .WithArguments(new FPSReportingServiceConfig(initializationTimeThreshold: 6000, temporaryContextLifetime: 1000))
                 .NonLazy();
 
             Container

@@ -7,6 +7,10 @@ namespace Studio.Application.RuntimeInfo.DataTypes
     {
         Initialization,
         Build,
-        Instruction
+        Instruction,
+
+        // Names the installers use for the two modes.
+        BuildMode = Build,
+        InstructionMode = Instruction
     }
 }

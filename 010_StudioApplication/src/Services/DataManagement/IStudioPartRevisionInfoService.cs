@@ -13,6 +13,10 @@ namespace Studio.Application.Services.DataManagement
     /// </summary>
     public interface IStudioPartRevisionInfoService
     {
+        /// <summary>
+        /// Reads the part revision history; called once by the start-up sequence.
+        /// </summary>
+        void Initialize();
         Dictionary<string, Matrix4x4> GetTransformDictionary(int partDBVersion);
     }
 }

@@ -8,6 +8,11 @@ namespace Studio.Common
             return result;
         }
 
+        public static bool ParseBool(this string value)
+        {
+            return Parse(value);
+        }
+
         /// <summary>
         /// Checks only the first character, so "false", "0x" and "Full" all parse. The return value
         /// says whether it was recognized, and result holds the parsed value.
@@ -41,7 +46,7 @@ namespace Studio.Common
             return false;
         }
 
-        public static string BoolToIntString(bool value)
+        public static string BoolToIntString(this bool value)
         {
             return value ? "1" : "0";
         }

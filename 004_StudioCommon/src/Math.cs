@@ -125,7 +125,7 @@ namespace Studio.Common
         /// exact. Mathf.Round sends halves to the even neighbour.
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public static float RoundFloat(float value, float precision = k_FloatEpsilon)
+        public static float RoundFloat(this float value, float precision = k_FloatEpsilon)
         {
             return Mathf.Round(value / precision) * precision;
         }

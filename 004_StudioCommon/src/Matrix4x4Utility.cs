@@ -127,7 +127,7 @@ namespace Studio.Common
             return result;
         }
 
-        public static Quaternion GetQuaternionFromTransformMatrix(Matrix4x4 m)
+        public static Quaternion GetQuaternionFromTransformMatrix(this Matrix4x4 m)
         {
             // Takes forward from column 2 and up from column 1. A column with scale or shear is
             // still used as a direction, because LookRotation normalizes it.

@@ -1,7 +1,3 @@
-using System;
-using System.Security.Cryptography;
-using System.Text;
-using Studio.PreferencesFramework;
 using UnityEngine;
 
 namespace Studio.Application.Utility

@@ -1,15 +1,7 @@
-using System;
 using System.Threading;
-using Studio.Application.Mapping;
 using Cysharp.Threading.Tasks;
-using Studio.Application.Signals;
-using Studio.Application.Utility;
-using Studio.BFF.API;
-using Studio.BFF.API.Extension;
-using Studio.BFF.Model;
 using Studio.DataModel.BackendData;
 using UnityEngine;
-using Zenject;
 
 namespace Studio.Application.Services.Backend
 {

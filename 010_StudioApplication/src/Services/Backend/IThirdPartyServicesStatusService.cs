@@ -1,8 +1,4 @@
-using System;
-using System.Threading.Tasks;
-using PriviNex.Studio.BFF;
 using Cysharp.Threading.Tasks;
-using Studio.BFF.API;
 
 namespace Studio.Application.Services.Backend
 {

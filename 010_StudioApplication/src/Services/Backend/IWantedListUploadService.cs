@@ -1,6 +1,3 @@
-using Studio.Application.Mapping;
-using Studio.BFF.API;
-using Studio.BFF.Model;
 using Cysharp.Threading.Tasks;
 using Studio.DataModel.BackendData;
 

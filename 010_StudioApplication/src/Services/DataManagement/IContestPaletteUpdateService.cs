@@ -1,11 +1,5 @@
-using Newtonsoft.Json.Linq;
-using System;
-using System.Collections.Generic;
-using System.IO;
 using System.Threading;
 using Cysharp.Threading.Tasks;
-using Studio.DataModel.BackendData;
-using Studio.Utility;
 using UnityEngine;
 
 namespace Studio.Application.Services.DataManagement

@@ -1,11 +1,5 @@
-using System;
-using System.IO;
-using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
-using Studio.Application.Configuration.Path;
-using Studio.Application.Exceptions;
-using Studio.Common.Client;
 using Studio.DataModel.Version;
 using UnityEngine;
 

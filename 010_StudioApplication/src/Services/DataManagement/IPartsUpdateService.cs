@@ -1,15 +1,6 @@
 using Cysharp.Threading.Tasks;
-using Ionic.Zip;
-using Studio.Application.Configuration.Path;
-using Studio.Application.Utility;
 using Studio.DataModel.Info;
-using Studio.DataModel.Utility;
-using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Linq;
-using System.Threading;
-using Debug = UnityEngine.Debug;
 
 namespace Studio.Application.Services.DataManagement
 {

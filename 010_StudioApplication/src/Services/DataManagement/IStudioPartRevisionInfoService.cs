@@ -1,10 +1,5 @@
-using Studio.Application.Configuration.Path;
-using Studio.DataModel.Info;
-using System;
 using System.Collections.Generic;
-using System.IO;
 using UnityEngine;
-using Debug = UnityEngine.Debug;
 
 namespace Studio.Application.Services.DataManagement
 {

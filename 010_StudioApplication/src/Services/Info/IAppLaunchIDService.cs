@@ -1,5 +1,3 @@
-using UnityEngine.Analytics;
-
 namespace Studio.Application.Services.Info
 {
     /// <summary>

@@ -1,20 +1,7 @@
-using System;
 using System.Collections.Generic;
-using System.Linq;
-using System.Net;
 using System.Threading;
-using System.Threading.Tasks;
 using Cysharp.Threading.Tasks;
-using RestSharp.Contrib;
-using Studio.BFF.API;
-using Studio.BFF.Model;
-using Studio.Application.Exceptions;
-using Studio.Application.Mapping;
-using Studio.Application.Services.Backend;
-using Studio.Common.Client;
 using Studio.DataModel.BackendData;
-using Studio.DataModel.Info;
-using ItemType = Script.DataModels.ItemType;
 
 namespace Studio.Application.Services.LEGOSetImport
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Studio.Common;
 using Studio.Connectivity;
 using UnityEngine;
-using Zenject;
 
 namespace Studio.Application.Services.Physics
 {

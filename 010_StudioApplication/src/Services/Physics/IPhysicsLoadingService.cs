@@ -1,4 +1,3 @@
-using Studio.Application.Configuration.Path;
 using Studio.Connectivity;
 
 namespace Studio.Application.Services.Physics

@@ -1,6 +1,5 @@
 using Cysharp.Threading.Tasks;
 using Studio.DataModel.BackendData;
-using Studio.Application.Mapping;
 
 namespace Studio.Application.Services.Backend.Gallery
 {

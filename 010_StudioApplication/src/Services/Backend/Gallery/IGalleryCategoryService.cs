@@ -1,11 +1,5 @@
-using System;
 using System.Collections.Generic;
-using System.Threading;
-using System.Threading.Tasks;
 using Cysharp.Threading.Tasks;
-using Studio.BFF.API;
-using Studio.DataModel.BackendData;
-using Zenject;
 
 namespace Studio.Application.Services.Backend.Gallery
 {

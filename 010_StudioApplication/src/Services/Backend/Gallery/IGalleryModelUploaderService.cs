@@ -1,14 +1,6 @@
-using Studio.Application.Exceptions;
-using Studio.BFF.API;
-using Studio.BFF.Model;
-using Studio.Common.Client;
 using Studio.DataModel.BackendData;
-using System;
-using System.Net;
-using System.Net.Http;
 using System.Threading;
 using Cysharp.Threading.Tasks;
-using Studio.Application.Mapping;
 using UnityEngine;
 
 namespace Studio.Application.Services.Backend.Gallery

@@ -184,6 +184,25 @@ namespace Studio.Connectivity
         MediumPlate = 6,
         MediumFine = 7,
         Fine = 8,
+
+        // Kinds of connection grid the native connectivity pipeline knows (see
+        // ConnectivityExtension.MapToDataModel), numbered after the grid sizes above.
+        None = 9,
+        InverseInstability = 10,
+        Axle = 11,
+        Bar = 12,
+        Technic_Beam = 13,
+        TJunctionBetween = 14,
+        HalfPitchTJunctionBetween = 15,
+        Snot = 16,
+        Obsidian = 17,
+
+        // Names the toolbar and tools use for the grid sizes above.
+        Grid_Coarse = Coarse,
+        Grid_Medium = Medium,
+        Grid_Medium_Plate = MediumPlate,
+        Grid_Fine = Fine,
+        EDITING = MediumFine,
     }
 
     /// <summary>

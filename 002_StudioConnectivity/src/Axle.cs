@@ -495,7 +495,7 @@ namespace Studio.Connectivity
             Matrix4x4 transTemp = parentCombinedTransform * parentInitialTransform;
             Vector3 screenPosCurrent = camera.WorldToScreenPoint(posCurrent);
             screenPosCurrent.z -= screenDepthDiff;
-            posPointingAt = transTemp.GetColumn(3) + (camera.ScreenToWorldPoint(screenPosCurrent) - posCurrent);
+            posPointingAt = (Vector3)transTemp.GetColumn(3) + (camera.ScreenToWorldPoint(screenPosCurrent) - posCurrent);
             transTemp.SetColumn(3, new Vector4(posPointingAt.x, posPointingAt.y, posPointingAt.z, 1.0f));
 
             transTemp = parentCombinedTransform.inverse * transTemp;

@@ -78,7 +78,11 @@ namespace Studio.Connectivity
         Connectivity_Technic_Beam = 1 << 22,
         Connectivity_BarHole_Cir = 1 << 23,
         Connectivity_BarHole_Rect = 1 << 25,
-        Connectivity_Snot = 1 << 26
+        Connectivity_Snot = 1 << 26,
+
+        // Kinds the coupled-brick service leaves out.
+        Magnet = 1 << 27,
+        Custom = 1 << 28
     }
 
     /// <summary>

@@ -2,8 +2,6 @@ using StudioFeatureTag = Script.Supports.StudioFeatureTag;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using PriviNex.Studio.Common.Runtime.Map;
-using PriviNex.Studio.Common.Runtime.Map.Utility;
 using Studio.BFF.Model;
 using Studio.DataModel.BackendData;
 using Studio.DataModel.BackendData.Notification;

@@ -1,6 +1,5 @@
 using Beltarel.Core;
 using Studio.DataModel.Preferences.Data;
-using Studio.DataModel.Preferences.Interfaces;
 using Studio.PreferencesFramework;
 using Studio.PreferencesFramework.PreferenceTypes;
 using UnityEngine;

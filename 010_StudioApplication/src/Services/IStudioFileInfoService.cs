@@ -1,6 +1,5 @@
 using Studio.DataModel.Info;
 using Cysharp.Threading.Tasks;
-using Studio.DataModel.Jobs;
 
 namespace Studio.Application.Services
 {

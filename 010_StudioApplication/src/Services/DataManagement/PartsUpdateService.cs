@@ -3,7 +3,6 @@ using Ionic.Zip;
 using Studio.Application.Configuration.Path;
 using Studio.Application.Utility;
 using Studio.DataModel.Info;
-using Studio.DataModel.Utility;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -2,7 +2,6 @@ using Cysharp.Threading.Tasks;
 using Ionic.Zip;
 using Studio.Application.Configuration.Path;
 using Studio.Application.Utility;
-using Studio.DataModel.Utility;
 using System;
 using System.IO;
 using System.Threading;

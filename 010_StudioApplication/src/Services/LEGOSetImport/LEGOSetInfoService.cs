@@ -5,7 +5,7 @@ using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using Cysharp.Threading.Tasks;
-using RestSharp.Contrib;
+using HttpEncoder = System.Net.WebUtility;
 using Studio.BFF.API;
 using Studio.BFF.Model;
 using Studio.Application.Exceptions;

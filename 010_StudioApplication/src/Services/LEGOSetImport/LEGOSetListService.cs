@@ -121,7 +121,7 @@ namespace Studio.Application.Services.LEGOSetImport
             var result = await _setsAPI.GetLEGOSetCategoriesAsync(cancellationToken);
             // Any status other than 200 fails the whole initialization, leaving the theme list
             // cleared or unchanged.
-            if (result.StatusCode != 200)
+            if (result.StatusCode != System.Net.HttpStatusCode.OK)
             {
                 throw new StudioWebServiceException("Failed to get LEGO set categories.", result.StatusCode, result.ErrorText);
             }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using PriviNex.Studio.Common.Runtime;
 using Cysharp.Threading.Tasks;
 using Studio.Application.Services.Backend;
 using Studio.Application.Services.Info;

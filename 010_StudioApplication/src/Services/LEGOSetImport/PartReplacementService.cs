@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using PriviNex.Studio.NorveVik;
 using Cysharp.Threading.Tasks;
 using Studio.Application.Exceptions;
 using Studio.Application.Mapping;

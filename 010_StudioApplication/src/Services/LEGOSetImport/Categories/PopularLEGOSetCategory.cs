@@ -32,7 +32,7 @@ namespace Studio.Application.Services.LEGOSetImport.Categories
 
             // Unlike the collection and wanted categories, any non-OK status throws here,
             // including 401.
-            if (request.StatusCode != Common.API.HTTP.HTTPStatusCode.OK)
+            if (request.StatusCode != System.Net.HttpStatusCode.OK)
             {
                 // The status and error text go into the exception so callers can report them.
                 throw new StudioWebServiceException("Failed to get sets.", request.StatusCode, request.ErrorText);

@@ -81,7 +81,7 @@ namespace Studio.Utility
         /// not a path relative to an additional destination folder; the caller
         /// should use the destination unchanged instead of escaping it.
         /// </summary>
-        public static bool RefersToDirectoryItself(string relativePath)
+        public static bool RefersToDirectoryItself(this string relativePath)
         {
             if (string.IsNullOrEmpty(relativePath))
             {

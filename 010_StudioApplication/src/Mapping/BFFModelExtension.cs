@@ -255,7 +255,7 @@ namespace Studio.Application.Mapping
         /// All optional parts may be absent. Missing buttons or toggles leave the matching flags
         /// false and their texts null.
         /// </summary>
-        public static CriticalNotification MapToDataModel(AppNotificationDTO dto) =>
+        public static CriticalNotification MapToDataModel(this AppNotificationDTO dto) =>
             new()
             {
                 Id = dto.Id,

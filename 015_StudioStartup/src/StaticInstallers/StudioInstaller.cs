@@ -14,7 +14,6 @@ using Services.LxfmlSupport;
 using Studio.Application;
 using Studio.Application.Analytics.Context;
 using Studio.Application.Configuration;
-using Studio.Application.Configuration.LDD.Tags;
 using Studio.Application.Configuration.Path;
 using Studio.Application.Services;
 using Studio.Application.Services.Backend;

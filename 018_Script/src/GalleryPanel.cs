@@ -44,7 +44,7 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 
 	private IBuildingPaletteService _buildingPaletteService;
 
-	private Studio.Application.Services.LDraw.IAsyncLDrawModelFlatteningService _flatteningService;
+	private Services.LDraw.IAsyncLDrawModelFlatteningService _flatteningService;
 
 	public MonoBehaviour BuildingPalettePanel_Mono;
 
@@ -1271,7 +1271,7 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 	}
 
 	[Inject]
-	public void Init(IColorLibrary colorLibrary, DiContainer container, SignalBus signalBus, IBuildingPaletteService buildingPaletteService, Studio.Application.Services.LDraw.IAsyncLDrawModelFlatteningService flatteningService)
+	public void Init(IColorLibrary colorLibrary, DiContainer container, SignalBus signalBus, IBuildingPaletteService buildingPaletteService, Services.LDraw.IAsyncLDrawModelFlatteningService flatteningService)
 	{
 		_colorLibrary = colorLibrary;
 		_container = container;

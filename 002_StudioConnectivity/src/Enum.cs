@@ -82,7 +82,10 @@ namespace Studio.Connectivity
 
         // Kinds the coupled-brick service leaves out.
         Magnet = 1 << 27,
-        Custom = 1 << 28
+        Custom = 1 << 28,
+
+        // The hole side of a stud connection in the native pipeline (see CreateMatrixItemTestCasesJob).
+        HoleOrTechnicHole = 1 << 29
     }
 
     /// <summary>

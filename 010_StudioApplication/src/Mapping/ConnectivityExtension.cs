@@ -5,6 +5,8 @@ using Studio.DataModel.Info;
 using Studio.DataModel.Physics;
 using Studio.DataModel.Preferences.DataTypes;
 using Unity.Mathematics;
+using StudioConnectivityType = Studio.Connectivity.ConnectivityType;
+using StudioGridType = Studio.Connectivity.GridType;
 
 namespace Studio.Application.Mapping
 {

@@ -1,3 +1,4 @@
+using StudioGridType = Studio.Connectivity.GridType;
 using System.Collections;
 using System.Collections.Generic;
 using Unity.Mathematics;

@@ -1,3 +1,4 @@
+using StudioConnectivityType = Studio.Connectivity.ConnectivityType;
 using Unity.Mathematics;
 
 namespace Studio.DataModel.Physics

@@ -1,3 +1,4 @@
+using StudioGridType = Studio.Connectivity.GridType;
 using ConnectivityType = Studio.Connectivity.ConnectivityType;
 using Unity.Burst;
 using Unity.Collections;

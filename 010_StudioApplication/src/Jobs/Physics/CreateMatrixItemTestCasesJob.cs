@@ -1,4 +1,5 @@
 using StudioGridType = Studio.Connectivity.GridType;
+using Studio.Connectivity;
 using ConnectivityType = Studio.Connectivity.ConnectivityType;
 using Unity.Burst;
 using Unity.Collections;

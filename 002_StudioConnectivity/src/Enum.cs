@@ -60,7 +60,32 @@ namespace Studio.Connectivity
         Fixed = 1 << 15,
         Hinge = 1 << 18,
         Rail = 1 << 21,
-        Slider = 1 << 24
+        Slider = 1 << 24,
+
+        // Kinds the native connectivity pipeline knows (see ConnectivityExtension.MapToDataModel),
+        // on the bits the kinds above leave free.
+        AxleHole = 1 << 5,
+        Bar = 1 << 6,
+        ClutchPin = 1 << 8,
+        Technic_Beam = 1 << 9,
+        BarHoleCircle = 1 << 11,
+        BarHoleRect = 1 << 12,
+        Snot = 1 << 14,
+        Connectivity_Axle = 1 << 16,
+        Connectivity_Hole_Cir = 1 << 17,
+        Connectivity_Bar_Anyway = 1 << 19,
+        Connectivity_ClutchPin = 1 << 20,
+        Connectivity_Technic_Beam = 1 << 22,
+        Connectivity_BarHole_Cir = 1 << 23,
+        Connectivity_BarHole_Rect = 1 << 25,
+        Connectivity_Snot = 1 << 26,
+
+        // Kinds the coupled-brick service leaves out.
+        Magnet = 1 << 27,
+        Custom = 1 << 28,
+
+        // The hole side of a stud connection in the native pipeline (see CreateMatrixItemTestCasesJob).
+        HoleOrTechnicHole = 1 << 29
     }
 
     /// <summary>
@@ -166,6 +191,25 @@ namespace Studio.Connectivity
         MediumPlate = 6,
         MediumFine = 7,
         Fine = 8,
+
+        // Kinds of connection grid the native connectivity pipeline knows (see
+        // ConnectivityExtension.MapToDataModel), numbered after the grid sizes above.
+        None = 9,
+        InverseInstability = 10,
+        Axle = 11,
+        Bar = 12,
+        Technic_Beam = 13,
+        TJunctionBetween = 14,
+        HalfPitchTJunctionBetween = 15,
+        Snot = 16,
+        Obsidian = 17,
+
+        // Names the toolbar and tools use for the grid sizes above.
+        Grid_Coarse = Coarse,
+        Grid_Medium = Medium,
+        Grid_Medium_Plate = MediumPlate,
+        Grid_Fine = Fine,
+        EDITING = MediumFine,
     }
 
     /// <summary>

@@ -13,7 +13,7 @@ namespace Studio.UI
             get
             {
                 float scrollSpeed;
-                switch (Application.platform)
+                switch (UnityEngine.Application.platform)
                 {
                     case RuntimePlatform.OSXEditor:
                     case RuntimePlatform.OSXPlayer:

@@ -8,6 +8,9 @@ namespace Studio.View.Data
     None,
     NewFile,
     OpenFile,
-    CloseTab
+    CloseTab,
+    Duplicate,
+    Delete,
+    PositionSnaps
   }
 }

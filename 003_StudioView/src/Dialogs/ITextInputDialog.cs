@@ -26,6 +26,6 @@ namespace Studio.View.Dialogs
     }
     
     // Returns a tuple where the first value is whether or not they submitted the dialog, and the second is the text value submitted
-    UniTask<(bool DidSubmit, string Value)> AwaitSubmitAsync();
+    UniTask<(bool confirmed, string inputValue)> AwaitSubmitAsync();
   }
 }

@@ -24,7 +24,7 @@ namespace Studio.View.Dialogs
         /// Stays (false, null) by default if the dialog closes some other way, such as a
         /// programmatic Close.
         /// </summary>
-        private (bool isSubmitted, string input) _result;
+        private (bool confirmed, string inputValue) _result;
 
         private Label _contentLabel;
         private TextFieldWithPlaceholder _inputField;
@@ -75,13 +75,13 @@ namespace Studio.View.Dialogs
 
         protected override void OnClickClose()
         {
-            // Cancel still returns the typed text, but isSubmitted is false, so callers must check
+            // Cancel still returns the typed text, but confirmed is false, so callers must check
             // that flag.
             _result = (false, _inputField.text);
             base.OnClickClose();
         }
 
-        public async UniTask<(bool isSubmitted, string input)> AwaitSubmitAsync()
+        public async UniTask<(bool confirmed, string inputValue)> AwaitSubmitAsync()
         {
             // The result is read only after close, so both confirm and cancel have stored it by
             // then.

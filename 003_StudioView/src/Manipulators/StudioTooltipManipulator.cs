@@ -44,12 +44,12 @@ namespace Studio.View.Manipulators
         /// <summary>
         /// By default the tooltip appears after 0.5 seconds and has no key.
         /// </summary>
-        public StudioTooltipManipulator(ITooltipHandler<TooltipViewData> tooltipHandler, string text = null, TooltipKey tooltipKey = TooltipKey.None, float timeDelay = 0.5f, bool allowClick = false)
+        public StudioTooltipManipulator(ITooltipHandler<TooltipViewData> tooltipHandler, string text = null, TooltipKey tooltipKey = TooltipKey.None, float delaySeconds = 0.5f, bool allowClick = false)
             : base(tooltipHandler, new TooltipViewData
             {
                 Text = text,
                 Key = tooltipKey
-            }, timeDelay, allowClick)
+            }, delaySeconds, allowClick)
         {
         }
     }

@@ -25,10 +25,10 @@ namespace Studio.Presentation.Rendering
         }
 
         [SerializeField]
-        private Camera _sourceCamera;
+        private UnityEngine.Camera _sourceCamera;
 
         [SerializeField]
-        private Camera _edgeCamera;
+        private UnityEngine.Camera _edgeCamera;
 
         [SerializeField]
         private Material _thickEdgeMaterial;

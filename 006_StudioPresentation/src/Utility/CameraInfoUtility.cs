@@ -69,7 +69,7 @@ namespace Studio.Presentation.Utility
             if (!dirFlg)
                 cameraTransform.RotateAround(cameraControl.TargetPos, cameraTransform.forward, 180.0f);
 
-            var cameraComponent = cameraTransform.GetComponent<Camera>();
+            var cameraComponent = cameraTransform.GetComponent<UnityEngine.Camera>();
             if (cameraComponent != null)
             {
                 // Example: zoom 100 with a clipping distance of 10000 gives far 5100 and near

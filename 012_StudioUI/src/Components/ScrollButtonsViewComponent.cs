@@ -15,7 +15,10 @@ namespace Studio.UI.Components
 		public enum ScrollType
 		{
 			Vertical = 0,
-			Horizontal = 1
+			Horizontal = 1,
+			// The home screen tabs name their horizontal strips by these; each still steps one item.
+			Proportional = Horizontal,
+			Percentage = Horizontal
 		}
 
 		public ScrollView ScrollView { get; }
@@ -37,8 +40,8 @@ namespace Studio.UI.Components
 			Button scrollPositiveButton,
 			VisualElement scrollNegativeButtonHideElement,
 			VisualElement scrollPositiveButtonHideElement,
-			float scrollTransitionTime,
-			ScrollType type)
+			float scrollTransitionTime = 0.1f,
+			ScrollType type = ScrollType.Horizontal)
 		{
 			ScrollView = scrollView;
 			ItemContainer = itemContainer;

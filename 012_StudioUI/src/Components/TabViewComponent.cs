@@ -37,7 +37,7 @@ namespace Studio.UI.Components
 
 		private readonly Dictionary<T, TabInfo> _tabs = new Dictionary<T, TabInfo>();
 
-		public TabViewComponent(string tabActiveClass, string tabInactiveClass, string tabButtonActiveClass, string tabButtonInactiveClass)
+		public TabViewComponent(string tabActiveClass, string tabInactiveClass, string tabButtonActiveClass, string tabButtonInactiveClass = null)
 		{
 			TabActiveClass = tabActiveClass;
 			TabInactiveClass = tabInactiveClass;
@@ -45,7 +45,7 @@ namespace Studio.UI.Components
 			TabButtonInactiveClass = tabButtonInactiveClass;
 		}
 
-		public void AddTab(T tab, VisualElement buttonElement, VisualElement tabElement, bool makeActive)
+		public void AddTab(T tab, VisualElement buttonElement, VisualElement tabElement, bool makeActive = false)
 		{
 			if (_tabs.ContainsKey(tab))
 				throw new ArgumentException($"Tab with ID {tab} already exists.");

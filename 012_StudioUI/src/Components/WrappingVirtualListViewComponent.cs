@@ -88,11 +88,11 @@ namespace Studio.UI.Components
         private int _minVisibleIndex = 0;
         private int _totalRowCount = 0;
 
-        public WrappingVirtualListViewComponent(ScrollView scrollView, VisualElement contentContainer, IListViewItemSizing itemSizing, Vector2 spacing, Func<TConcrete> createAction, float extraTrailingSize) : this(new ScrollViewAdapter(scrollView), contentContainer, itemSizing, spacing, createAction, extraTrailingSize)
+        public WrappingVirtualListViewComponent(ScrollView scrollView, VisualElement contentContainer, IListViewItemSizing itemSizing, Vector2 spacing, Func<TConcrete> createAction, float extraTrailingSize = 0f) : this(new ScrollViewAdapter(scrollView), contentContainer, itemSizing, spacing, createAction, extraTrailingSize)
         {
         }
         
-        public WrappingVirtualListViewComponent(IScrollView scrollView, VisualElement contentContainer, IListViewItemSizing itemSizing, Vector2 spacing, Func<TConcrete> createAction, float extraTrailingSize)
+        public WrappingVirtualListViewComponent(IScrollView scrollView, VisualElement contentContainer, IListViewItemSizing itemSizing, Vector2 spacing, Func<TConcrete> createAction, float extraTrailingSize = 0f)
         {
             _createAction = createAction;
             _itemSizing = itemSizing;

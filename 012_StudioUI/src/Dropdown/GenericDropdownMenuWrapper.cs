@@ -66,12 +66,12 @@ namespace Studio.UI.Dropdown
             InnerMenu.AddItem(itemName, isChecked, action, data);
         }
 
-        public void AddDisabledItem(string itemName, bool isChecked)
+        public void AddDisabledItem(string itemName, bool isChecked = false)
         {
             InnerMenu.AddDisabledItem(itemName, isChecked);
         }
 
-        public void AddSeparator(string path)
+        public void AddSeparator(string path = "")
         {
             InnerMenu.AddSeparator(path);
         }

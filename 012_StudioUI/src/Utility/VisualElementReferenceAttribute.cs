@@ -4,10 +4,11 @@ using JetBrains.Annotations;
 namespace Studio.UI.Utility
 {
     /// <summary>
-    /// Marks a property that is set by reflection in GetVisualElementReferences.
+    /// Marks a property (or, written [field: ...], an auto-property's backing field) that is set by
+    /// reflection in GetVisualElementReferences.
     /// </summary>
     [MeansImplicitUse(ImplicitUseKindFlags.Assign)]
-    [AttributeUsage(AttributeTargets.Property)]
+    [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
     public class VisualElementReferenceAttribute : Attribute
     {
         /// <summary>

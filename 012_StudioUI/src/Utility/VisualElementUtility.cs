@@ -111,8 +111,63 @@ namespace Studio.UI.Utility
                     }
                 }
 
+                // [field: VisualElementReference] puts the attribute on an auto-property's backing
+                // field, "<Name>k__BackingField"; the element is looked up by the property's name.
+                var fields = type.GetFields(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
+                foreach (var field in fields)
+                {
+                    var customAttribute = field.GetCustomAttribute<VisualElementReferenceAttribute>();
+                    if (customAttribute == null)
+                    {
+                        continue;
+                    }
+
+                    var name = field.Name;
+                    if (name.StartsWith("<") && name.EndsWith(">k__BackingField"))
+                    {
+                        name = name.Substring(1, name.Length - "<>k__BackingField".Length);
+                    }
+
+                    field.SetValue(obj, FindReferencedElement(root, customAttribute, name));
+                }
+
                 type = type.BaseType;
             }
+        }
+        
+        /// <summary>
+        /// The same as GetVisualElementReferences(obj, root), called on the root.
+        /// </summary>
+        public static void GetVisualElementReferences(this VisualElement root, object obj)
+        {
+            GetVisualElementReferences(obj, root);
+        }
+
+        /// <summary>
+        /// The element a [field: VisualElementReference] names, found as for properties: a broken
+        /// path gives null.
+        /// </summary>
+        private static VisualElement FindReferencedElement(VisualElement root, VisualElementReferenceAttribute customAttribute, string memberName)
+        {
+            var element = root;
+            string[] elementPath = customAttribute.ElementPath;
+            if (elementPath == null || elementPath.Length == 0)
+            {
+                elementPath = new string[] { memberName };
+            }
+
+            foreach (var name in elementPath)
+            {
+                var nextElement = element.Q<VisualElement>(name);
+                if (nextElement == null)
+                {
+                    UnityEngine.Debug.LogError($"Could not find element with name {name} in parent element {element.name}");
+                    return null;
+                }
+                element = nextElement;
+            }
+
+            return element;
         }
         
         public static void DisallowChildScrolling(this ScrollView scrollView)

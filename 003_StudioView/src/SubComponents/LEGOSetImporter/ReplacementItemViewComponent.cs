@@ -20,7 +20,7 @@ namespace Studio.View.SubComponents.LEGOSetImporter
     /// One row of the set importer: the missing part on the left and its chosen replacement on the
     /// right, with a shared dropdown created on demand to change the choice.
     /// </summary>
-    public class ReplacementItemViewComponent : IReplacementItemViewComponent
+    public class ReplacementItemViewComponent : IReplacementItemViewComponent, IToolkitViewComponent
     {
         private readonly IReplacePartsDropdown.Factory _replacePartsDropdownViewFactory;
         private readonly ITooltipHandler<TooltipViewData> _tooltipHandler;

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Cysharp.Threading.Tasks;
 using Studio.Application.Mapping;
 using Studio.Application.Preferences;
@@ -63,12 +64,12 @@ namespace Studio.Presentation.UI.Presenters.HomeScreen
                 loginDialogService: loginDialogService,
                 galleryItemControllerFactory: galleryItemControllerFactory,
                 galleryModelService: galleryModelService,
-                itemContentParent: viewComponent.GalleryItems,
+                listViewComponent: viewComponent.GalleryItems,
                 textureCache: textureCache,
-                setLoadingModels: val => _viewComponent.IsLoadingModels = val,
-                goToModelDetails: homeScreenPresenter.GoToModelDetails, 
-                setTotalCount: val => viewComponent.TotalModelCount = val,
-                requestModels: RequestModels);
+                changeLoadingStateAction: val => _viewComponent.IsLoadingModels = val,
+                openDetailsAction: homeScreenPresenter.GoToModelDetails, 
+                setTotalItemCountAction: val => viewComponent.TotalModelCount = val,
+                getModelsFunc: RequestModels);
 
             viewComponent.SelectedCategoryNameFilter.ValueChanged += HandleSelectedCategoryNameFilterOnValueChanged;
             viewComponent.SelectedVisibilityFilter.ValueChanged += HandleSelectedVisibilityFilterOnValueChanged;

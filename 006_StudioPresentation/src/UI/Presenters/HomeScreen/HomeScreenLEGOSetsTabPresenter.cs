@@ -356,7 +356,7 @@ namespace Studio.Presentation.UI.Presenters.HomeScreen
 
         private void HandleViewComponentSignInRequested()
         {
-            _loginDialogService.LoginInteractively(OnSuccess: null, OnFailure: null);
+            _loginDialogService.LoginInteractively(loginSuccessCallback: null, loginCancelCallback: null);
         }
 
         private void HandleViewComponentRefreshRequested()

@@ -5,6 +5,7 @@ using Studio.Application.Services.Backend;
 using Studio.Application.Services.Backend.Gallery;
 using Studio.DataModel.BackendData;
 using Studio.Presentation.Services;
+using Studio.Presentation.UI.Configuration;
 using Studio.UI.Components;
 using Studio.View.SubComponents.HomeScreen.Items;
 using UnityEngine;
@@ -27,7 +28,8 @@ namespace Studio.Presentation.UI.Presenters.HomeScreen
             System.Action<bool> changeLoadingStateAction,
             System.Action<GalleryModel> openDetailsAction,
             System.Action<int?> setTotalItemCountAction,
-            System.Func<List<int>, int, UniTask<ModelResult<GalleryModel>>> getModelsFunc) : base(null, listViewComponent, changeLoadingStateAction, openDetailsAction, setTotalItemCountAction, getModelsFunc)
+            System.Func<List<int>, int, UniTask<ModelResult<GalleryModel>>> getModelsFunc) : base(null, listViewComponent, changeLoadingStateAction, openDetailsAction, setTotalItemCountAction, getModelsFunc,
+                null, HomeScreenPresentationConfiguration.PageSize, HomeScreenPresentationConfiguration.PagesPerLoad, HomeScreenPresentationConfiguration.PagesPerLoad)
         {
             _galleryItemControllerFactory = galleryItemControllerFactory;
             

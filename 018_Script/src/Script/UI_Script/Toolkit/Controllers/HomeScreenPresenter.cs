@@ -159,7 +159,7 @@ namespace Script.UI_Script.Toolkit.Controllers
                 _homeScreenView.MyStudioAndMyLikesTab,
                 _localTextureCache
             );
-            _homeScreenView.TabView.SetListenerForTab(_myStudioAndMyLikesTabPresenter, HomeScreenTab.MyStudio);
+            _homeScreenView.TabView.SetListenerForTab(_myStudioAndMyLikesTabPresenter, HomeScreenTab.MyStudioAndMyLikes);
 
             _modelDetailsTabPresenter = modelDetailsTabControllerFactory.Create(
                 this,
@@ -208,15 +208,15 @@ namespace Script.UI_Script.Toolkit.Controllers
                 currentTab is HomeScreenTab.ModelDetails or HomeScreenTab.LEGOSetDetails;
             if (isViewingModelOrSetDetails)
             {
-                _homeScreenView.BackButtonMode = HomeScreenBackButtonMode.GoBackToLastTab;
+                _homeScreenView.BackButtonMode = HomeScreenBackButtonMode.LastTab;
             }
             else if (_loadedFileService.LoadedFile != null)
             {
-                _homeScreenView.BackButtonMode = HomeScreenBackButtonMode.CloseDialog;
+                _homeScreenView.BackButtonMode = HomeScreenBackButtonMode.CloseScreen;
             }
             else
             {
-                _homeScreenView.BackButtonMode = HomeScreenBackButtonMode.Disabled;
+                _homeScreenView.BackButtonMode = HomeScreenBackButtonMode.None;
             }
         }
 
@@ -295,7 +295,7 @@ namespace Script.UI_Script.Toolkit.Controllers
             // Only main tabs are remembered; details tabs are reached from them and go back to
             // them.
             if (obj is HomeScreenTab.Home
-                or HomeScreenTab.MyStudio
+                or HomeScreenTab.MyStudioAndMyLikes
                 or HomeScreenTab.Gallery
                 or HomeScreenTab.LEGOSets)
             {
@@ -391,10 +391,10 @@ namespace Script.UI_Script.Toolkit.Controllers
         {
             switch (_homeScreenView.BackButtonMode)
             {
-                case HomeScreenBackButtonMode.CloseDialog:
+                case HomeScreenBackButtonMode.CloseScreen:
                     Close();
                     break;
-                case HomeScreenBackButtonMode.GoBackToLastTab:
+                case HomeScreenBackButtonMode.LastTab:
                     // The item shown must be read before GoToLastMainTab, because that tab change
                     // triggers HandleTabViewCurrentTabChanged, which clears the forward target.
                     GalleryModel lastModelDetailsModel = null;
@@ -420,7 +420,7 @@ namespace Script.UI_Script.Toolkit.Controllers
                     }
 
                     break;
-                case HomeScreenBackButtonMode.Disabled:
+                case HomeScreenBackButtonMode.None:
                     break;
                 default:
                     throw new ArgumentOutOfRangeException();
@@ -510,7 +510,7 @@ namespace Script.UI_Script.Toolkit.Controllers
         public void GoToLikedDesignsTab()
         {
             // The outer tab is switched first, then the inner My Likes sub-tab.
-            _homeScreenView.TabView.CurrentTab = HomeScreenTab.MyStudio;
+            _homeScreenView.TabView.CurrentTab = HomeScreenTab.MyStudioAndMyLikes;
             _homeScreenView.MyStudioAndMyLikesTab.TabView.CurrentTab = HomeScreenMyStudioAndMyLikesTab.MyLikes;
         }
 
@@ -542,7 +542,7 @@ namespace Script.UI_Script.Toolkit.Controllers
             // The tab is switched first; its change handler clears forward targets before the new
             // details start loading.
             _homeScreenView.TabView.CurrentTab = HomeScreenTab.ModelDetails;
-            _modelDetailsTabPresenter.LoadModelDetailsAsync(model, reportView: true).Forget();
+            _modelDetailsTabPresenter.LoadModelDetailsAsync(model, registerView: true).Forget();
         }
 
         public void GoToLEGOSetDetails(LEGOSetInfo set)

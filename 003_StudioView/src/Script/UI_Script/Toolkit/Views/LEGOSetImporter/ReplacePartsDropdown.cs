@@ -209,13 +209,13 @@ namespace Script.UI_Script.Toolkit.Views.LEGOSetImporter
         {
             // The menu is hidden before listeners run, so a handler that opens other UI does not
             // have this dropdown still open.
-            Hide(giveFocus: false);
+            Hide(giveFocusBack: false);
             ReplacementOptionSelected?.Invoke(replacement);
         }
 
         private void OnClickCreateCustomPartsLink(ClickEvent evt)
         {
-            Hide(giveFocus: false);
+            Hide(giveFocusBack: false);
             OpenPartDesigner?.Invoke();
         }
 

@@ -1,0 +1,15 @@
+using UnityEngine;
+
+namespace Beltarel.Core
+{
+    public static class VectorExtensions
+    {
+        /// <summary>
+        /// Drops z: (x, y, z) becomes (x, y), e.g. a screen point or a local hit on a quad.
+        /// </summary>
+        public static Vector2 ToXY(this Vector3 vector)
+        {
+            return new Vector2(vector.x, vector.y);
+        }
+    }
+}

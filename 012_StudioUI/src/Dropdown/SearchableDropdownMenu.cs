@@ -65,10 +65,10 @@ namespace Studio.UI.Dropdown
 
             // Focus is given to the field only in the editor and desktop players, so other
             // platforms do not receive text focus when the menu opens.
-            if (UnityEngine.Application.isEditor ||
-                UnityEngine.Application.platform == RuntimePlatform.WindowsPlayer ||
-                UnityEngine.Application.platform == RuntimePlatform.OSXPlayer ||
-                UnityEngine.Application.platform == RuntimePlatform.LinuxPlayer)
+            if (Application.isEditor ||
+                Application.platform == RuntimePlatform.WindowsPlayer ||
+                Application.platform == RuntimePlatform.OSXPlayer ||
+                Application.platform == RuntimePlatform.LinuxPlayer)
             {
                 SearchField.Focus();
             }

@@ -124,10 +124,10 @@ namespace Studio.Presentation.UI.Presenters
             // the face's own side.
             CameraOrientation orientation = hitFace switch
             {
-                CubeFace.Up => invertOrientation ? CameraOrientation.Top : CameraOrientation.Bottom,
-                CubeFace.Down => invertOrientation ? CameraOrientation.Bottom : CameraOrientation.Top,
-                CubeFace.Front => invertOrientation ? CameraOrientation.Front : CameraOrientation.Rear,
-                CubeFace.Back => invertOrientation ? CameraOrientation.Rear : CameraOrientation.Front,
+                CubeFace.Top => invertOrientation ? CameraOrientation.Top : CameraOrientation.Bottom,
+                CubeFace.Bottom => invertOrientation ? CameraOrientation.Bottom : CameraOrientation.Top,
+                CubeFace.Front => invertOrientation ? CameraOrientation.Front : CameraOrientation.Back,
+                CubeFace.Back => invertOrientation ? CameraOrientation.Back : CameraOrientation.Front,
                 CubeFace.Right => invertOrientation ? CameraOrientation.Right : CameraOrientation.Left,
                 CubeFace.Left => invertOrientation ? CameraOrientation.Left : CameraOrientation.Right,
                 _ => throw new ArgumentOutOfRangeException()

@@ -1,0 +1,191 @@
+using System;
+using System.IO;
+using Cysharp.Threading.Tasks;
+using Studio.Application.Preferences;
+using Studio.Application.Signals;
+using Studio.DataModel.Preferences.Data;
+using Studio.Presentation.UI.Presenters;
+using Studio.PreferencesFramework;
+using Studio.PreferencesFramework.PreferenceTypes;
+using Studio.UI;
+using Studio.UI.Handler;
+using Studio.View.Data;
+using Studio.View.Dialogs;
+using Studio.View.Overlay;
+using UnityEngine;
+using UnityEngine.UIElements;
+using Xunit;
+using Zenject;
+
+namespace Studio.Tests
+{
+    /// <summary>
+    /// The analytics consent presenter driving its real view, built from the view's own .uxml.
+    /// </summary>
+    public class DialogPresenterTests
+    {
+        private sealed class TreeViewRoot : IViewRoot
+        {
+            public TreeViewRoot(VisualElement root)
+            {
+                RootVisualElement = root;
+            }
+
+            public event Action VisualTreeReloaded;
+            public event Action ViewDestroyed;
+            public float SortingOrder { get; set; }
+            public VisualElement RootVisualElement { get; }
+            public bool IsDestroyed { get; private set; }
+
+            public void Populate(VisualTreeAsset visualTreeAsset)
+            {
+                visualTreeAsset.CloneTree(RootVisualElement);
+                VisualTreeReloaded?.Invoke();
+            }
+
+            public void Destroy()
+            {
+                IsDestroyed = true;
+                ViewDestroyed?.Invoke();
+            }
+        }
+
+        private sealed class Shadow : IOverlayShadow
+        {
+            public event Action<IOverlayShadow> Clicked;
+            public event Action<IOverlayShadow> Closed;
+            public bool Disposed { get; private set; }
+
+            public void Dispose()
+            {
+                Disposed = true;
+                Closed?.Invoke(this);
+            }
+        }
+
+        private sealed class ShadowRoot : IOverlayShadowRoot
+        {
+            public Shadow Last { get; private set; }
+            public bool HasAtLeastOneOverlayShadowPanel => Last != null && !Last.Disposed;
+
+            public IOverlayShadow Create(int depth = 10000, string tag = null, bool enableShadowColor = false) => Last = new Shadow();
+
+            public void DestroyAll() => Last?.Dispose();
+        }
+
+        private sealed class NoLinks : ILinkHandler
+        {
+            public void OpenLink(string link)
+            {
+            }
+        }
+
+        private sealed class NoCursor : ICursorHandler<CursorState>
+        {
+            public void SetCursor(CursorState cursor)
+            {
+            }
+
+            public void SetDefaultCursor()
+            {
+            }
+        }
+
+        private sealed class ConsentPreferences : IUnityAnalyticsPreferences
+        {
+            public IPreference<bool> IsOptedIn { get; } = ScriptableObject.CreateInstance<BoolPreference>();
+            public IPreference<bool> HasDisplayedOptInDialog { get; } = ScriptableObject.CreateInstance<BoolPreference>();
+            public IPreference<bool> HasPreviouslyTrackedData { get; } = ScriptableObject.CreateInstance<BoolPreference>();
+
+            public UnityAnalyticsPreferencesData Data { get; set; }
+            public UnityAnalyticsPreferencesData DefaultData => new UnityAnalyticsPreferencesData();
+            public string Key => "UnityAnalyticsPreferences";
+        }
+
+        private static string FindUxml(string fileName)
+        {
+            for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+            {
+                var path = Path.Combine(dir.FullName, "003_StudioView", "src", "Dialogs", fileName);
+                if (File.Exists(path))
+                {
+                    return path;
+                }
+            }
+            throw new FileNotFoundException(fileName);
+        }
+
+        private static void Click(VisualElement element)
+        {
+            using (var down = PointerDownEvent.GetPooled(Vector3.zero))
+            {
+                down.target = element;
+                element.SendEvent(down);
+            }
+            using (var up = PointerUpEvent.GetPooled(Vector3.zero))
+            {
+                up.target = element;
+                element.SendEvent(up);
+            }
+        }
+
+        private static (UnityAnalyticsConsentPresenter Presenter, UnityAnalyticsConsentView View, TreeViewRoot Root, ShadowRoot Shadows, Func<int> DeletionRequests)
+            Open(ConsentPreferences preferences)
+        {
+            var container = new DiContainer();
+            SignalBusInstaller.Install(container);
+            container.DeclareSignal<UnityAnalyticsDataDeletionRequestedSignal>();
+            var signalBus = container.Resolve<SignalBus>();
+            var deletionRequests = 0;
+            signalBus.Subscribe<UnityAnalyticsDataDeletionRequestedSignal>(() => deletionRequests++);
+
+            var asset = VisualTreeAsset.LoadFromFile(FindUxml("UnityAnalyticsConsentView.uxml"));
+            var root = new TreeViewRoot(asset.CloneTree());
+            var shadows = new ShadowRoot();
+            var view = new UnityAnalyticsConsentView(root, shadows, new NoLinks(), new NoCursor());
+            var presenter = new UnityAnalyticsConsentPresenter(view, preferences, signalBus);
+            return (presenter, view, root, shadows, () => deletionRequests);
+        }
+
+        [Fact]
+        public void RevisitOptOutWithDeleteTickedSavesTheChoiceRequestsDeletionAndCloses()
+        {
+            var preferences = new ConsentPreferences();
+            preferences.IsOptedIn.Value = true;
+            preferences.HasDisplayedOptInDialog.Value = true;
+            preferences.HasPreviouslyTrackedData.Value = true;
+            var (presenter, view, root, shadows, deletionRequests) = Open(preferences);
+
+            // A revisit shows the toggle; the delete option appears only once tracking is off.
+            Assert.Equal(DisplayStyle.None, view.FirstLaunchContent.style.display.value);
+            Assert.Equal(DisplayStyle.None, view.DeletePreviousDataElement.style.display.value);
+            Click(view.EnableTrackingToggle);
+            Assert.Equal(DisplayStyle.Flex, view.DeletePreviousDataElement.style.display.value);
+            Click(view.DeletePreviousDataToggle);
+            Click(view.ConfirmButton);
+
+            Assert.False(preferences.IsOptedIn.Value);
+            Assert.True(preferences.HasDisplayedOptInDialog.Value);
+            Assert.Equal(1, deletionRequests());
+            Assert.True(root.IsDestroyed);
+            Assert.True(shadows.Last.Disposed);
+            Assert.Equal(UniTaskStatus.Succeeded, presenter.WaitUntilClosed().Status);
+        }
+
+        [Fact]
+        public void FirstLaunchAcceptOptsInWithoutDeletion()
+        {
+            var preferences = new ConsentPreferences();
+            var (presenter, view, root, _, deletionRequests) = Open(preferences);
+
+            Assert.Equal(DisplayStyle.Flex, view.FirstLaunchContent.style.display.value);
+            Assert.Equal(UnityAnalyticsConsentView.CopyTextInstructionFirstLaunch, view.InstructionLabel.text);
+            Click(view.AcceptButton);
+
+            Assert.True(preferences.IsOptedIn.Value);
+            Assert.True(preferences.HasDisplayedOptInDialog.Value);
+            Assert.Equal(0, deletionRequests());
+            Assert.True(root.IsDestroyed);
+        }
+    }
+}

@@ -1,4 +1,5 @@
 using Script.Services;
+using Studio.Presentation.Services;
 using Studio.DataModel.Model;
 using UnityEngine;
 

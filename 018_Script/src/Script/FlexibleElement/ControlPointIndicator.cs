@@ -1,6 +1,7 @@
 using System;
 using Script.FlexiblePartManipulator;
 using Script.UI_Script.Viewport;
+using Studio.Presentation.Services;
 using UnityEngine;
 
 namespace Script.FlexibleElement

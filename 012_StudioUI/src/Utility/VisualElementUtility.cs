@@ -136,14 +136,6 @@ namespace Studio.UI.Utility
         }
         
         /// <summary>
-        /// The same as GetVisualElementReferences(obj, root), called on the root.
-        /// </summary>
-        public static void GetVisualElementReferences(this VisualElement root, object obj)
-        {
-            GetVisualElementReferences(obj, root);
-        }
-
-        /// <summary>
         /// The element a [field: VisualElementReference] names, found as for properties: a broken
         /// path gives null.
         /// </summary>

@@ -48,15 +48,13 @@ namespace Studio.UI.Dropdown
 
         /// <summary>
         /// Opens the popup below position (a screen rect, usually the world bound of the element
-        /// that opened it), at least as wide as that rect. Geometry changes then keep it inside
-        /// the screen.
+        /// that opened it). Geometry changes then keep it inside the screen.
         /// </summary>
         public void DropDown(Rect position)
         {
             _originalPosition = position;
             DropdownContainer.style.left = position.x;
             DropdownContainer.style.top = position.yMax;
-            DropdownContainer.style.minWidth = position.width;
 
             EnabledState(true);
             RegisterCallbacks();

@@ -1,0 +1,48 @@
+using UnityEngine;
+
+/// <summary>
+/// A table cell showing text that opens its link when clicked.
+/// </summary>
+public class SBTable_Cell_Link : MonoBehaviour, SBTable_ICell
+{
+    private SBTable_CellData _cellData;
+
+    public SBTable_CellData CellData
+    {
+        get => _cellData;
+        set
+        {
+            _cellData = value;
+            if (value == null)
+            {
+                return;
+            }
+
+            var widget = GetComponent<UIWidget>();
+            if (widget != null)
+            {
+                widget.width = value.Width;
+                widget.height = value.Height;
+            }
+            Show(value);
+        }
+    }
+
+    private void Show(SBTable_CellData cellData)
+    {
+        var label = GetComponentInChildren<UILabel>();
+        if (label != null)
+        {
+            label.text = cellData.Text;
+            label.alignment = cellData.Alignment;
+        }
+    }
+
+    void OnClick()
+    {
+        if (_cellData != null && !string.IsNullOrEmpty(_cellData.LinkUrl))
+        {
+            Application.OpenURL(_cellData.LinkUrl);
+        }
+    }
+}

@@ -1216,7 +1216,29 @@ public class MenuHandler : MonoBehaviour
     /// </summary>
     public void ExportModelToSketchfab(string modelName, string description, string tags, bool isDraft)
     {
-        _sketchfabManager.UploadModelAsync(_loadedFileService.LoadedFile, modelName, description, tags, isDraft).Forget();
+        ExportModelToSketchfabAsync(modelName, description, tags, isDraft).Forget();
+    }
+
+    private async UniTask ExportModelToSketchfabAsync(string modelName, string description, string tags, bool isDraft)
+    {
+        if (_loadedFileService.LoadedFile == null)
+        {
+            return;
+        }
+
+        var config = ScriptableObject.CreateInstance<ColladaExportConfig>();
+        config.filePath = _sketchfabManager.ExportFilePath;
+        await _belleMex.ExportModelToLocalFileSystemAsCollada(config);
+
+        var status = await _sketchfabManager.UploadModelAsync(config.filePath, modelName, description, tags, isDraft);
+        if ((int)status >= 200 && (int)status < 300)
+        {
+            OkayWindow.Instantiate("The model was uploaded.", "Upload");
+        }
+        else
+        {
+            OkayWindow.Instantiate("Upload failed. (status code: " + (int)status + ")", "Upload");
+        }
     }
 
     #endregion

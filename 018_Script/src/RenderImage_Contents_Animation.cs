@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Model = LDrawModel;
 
 public class RenderImage_Contents_Animation : MonoBehaviour
 {

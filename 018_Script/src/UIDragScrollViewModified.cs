@@ -1,0 +1,42 @@
+using UnityEngine;
+
+/// <summary>
+/// Lets a press, drag or wheel over this object move the scroll view it belongs to (the given one,
+/// or the nearest in its parents), as NGUI's UIDragScrollView does, for areas that also take drops.
+/// </summary>
+public class UIDragScrollViewModified : MonoBehaviour
+{
+    public UIScrollView scrollView;
+
+    void Start()
+    {
+        if (scrollView == null)
+        {
+            scrollView = NGUITools.FindInParents<UIScrollView>(gameObject);
+        }
+    }
+
+    void OnPress(bool pressed)
+    {
+        if (scrollView != null && enabled && NGUITools.GetActive(gameObject))
+        {
+            scrollView.Press(pressed);
+        }
+    }
+
+    void OnDrag(Vector2 delta)
+    {
+        if (scrollView != null && NGUITools.GetActive(this))
+        {
+            scrollView.Drag();
+        }
+    }
+
+    void OnScroll(float delta)
+    {
+        if (scrollView != null && NGUITools.GetActive(this))
+        {
+            scrollView.Scroll(delta);
+        }
+    }
+}

@@ -556,7 +556,7 @@ public class MenuHandler : MonoBehaviour
         var images = _selectionManager.SelectingListSelectables.OfType<ReferenceImage>().ToList();
         _selectionManager.clearSelection();
 
-        var undoType = parts.Count > 0 && _belleMexWrapper.removeBricks(parts) ? UndoType.MergeToPreviousUndo : UndoType.AddUndo;
+        var undoType = parts.Count > 0 && _belleMexWrapper.removeBricks(parts) ? UndoType.SubAction : UndoType.NewAction;
         if (images.Count > 0)
         {
             _referenceImageService.RemoveReferenceImages(images, undoType);
@@ -931,7 +931,7 @@ public class MenuHandler : MonoBehaviour
     /// </summary>
     public void HandleExpandOrCollapseAllBuckets(bool isExpand)
     {
-        var palette = BuildingPalettePanel.Current?.BrickPaletteInstance;
+        var palette = CurrentBuildingPalette;
         if (palette == null)
         {
             return;
@@ -1292,7 +1292,7 @@ public class MenuHandler : MonoBehaviour
         var dialog = _addToWantedListDialogFactory.Create(new AddToWantedListDialog.InitializationData
         {
             SelectedPartsEnabled = _selectionManager.SelectingCount > 0,
-            PartsNotInSelectedPaletteEnabled = BuildingPalettePanel.Current?.BrickPaletteInstance != null,
+            PartsNotInSelectedPaletteEnabled = CurrentBuildingPalette != null,
         });
         dialog.OnProceed += mode => modeSource.TrySetResult(mode);
         dialog.OnCancel += () => modeSource.TrySetResult(null);
@@ -1322,7 +1322,7 @@ public class MenuHandler : MonoBehaviour
             case AddToWantedListMode.SelectedParts:
                 return _selectionManager.SelectingList.SelectMany(ExpandPart).ToList();
             case AddToWantedListMode.PartsNotInASelectedPalette:
-                var palette = BuildingPalettePanel.Current?.BrickPaletteInstance;
+                var palette = CurrentBuildingPalette;
                 return model.RecursiveSubLDrawPartsList.Where(part => palette == null || !palette.Contains(part)).ToList();
             default:
                 return model.RecursiveSubLDrawPartsList.ToList();
@@ -1439,6 +1439,12 @@ public class MenuHandler : MonoBehaviour
     }
 
     #endregion
+
+    /// <summary>
+    /// The palette the building palette panel shows; null without a panel.
+    /// </summary>
+    private static BrickPalette CurrentBuildingPalette =>
+        BuildingPalettePanel.Current != null ? BuildingPalettePanel.Current.GetComponent<IBuildingPalettePanel>()?.BrickPaletteInstance : null;
 
     /// <summary>
     /// The parts of the scope being edited: an edited assembly, an edited submodel, otherwise the

@@ -1,5 +1,5 @@
 /// <summary>
-/// The kind of row a step list item stands for.
+/// The kind of row a step list item stands for; AddStep is the row that adds a step.
 /// </summary>
 public enum MetaTypeT
 {
@@ -8,4 +8,5 @@ public enum MetaTypeT
     SubModelItem,
     EmptyStep,
     ReferenceImageItem,
+    AddStep,
 }

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Lets a press, drag or wheel over this object move the scroll view it belongs to (the given one,
+/// Lets a drag or wheel over this object move the scroll view it belongs to (the given one,
 /// or the nearest in its parents), as NGUI's UIDragScrollView does, for areas that also take drops.
 /// </summary>
 public class UIDragScrollViewModified : MonoBehaviour
@@ -16,19 +16,11 @@ public class UIDragScrollViewModified : MonoBehaviour
         }
     }
 
-    void OnPress(bool pressed)
-    {
-        if (scrollView != null && enabled && NGUITools.GetActive(gameObject))
-        {
-            scrollView.Press(pressed);
-        }
-    }
-
     void OnDrag(Vector2 delta)
     {
         if (scrollView != null && NGUITools.GetActive(this))
         {
-            scrollView.Drag();
+            scrollView.Drag(delta);
         }
     }
 

@@ -193,7 +193,7 @@ public class UIFlow : UIWidgetContainer
             return new Vector2(widget.width, widget.height);
         }
 
-        var bounds = NGUIMath.CalculateRelativeWidgetBounds(child);
+        var bounds = NGUIMath.CalculateRelativeWidgetBounds(child, child);
         return new Vector2(bounds.size.x, bounds.size.y);
     }
 }

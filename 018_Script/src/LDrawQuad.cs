@@ -6,6 +6,10 @@ using UnityEngine;
 public class LDrawQuad : LDrawPrimitive {
     public Vector2[] UVs { get; set; }
     public bool HasUV { get; set; }
+    /// <summary>
+    /// Cross product of the edges from corner 0, set by the reader when it checks the corner order.
+    /// </summary>
+    public Vector3 LongEdgeDif { get; set; }
 
     public LDrawQuad() {
         vertices = new Vector3[4];

@@ -35,7 +35,7 @@ namespace Script.LDrawFiles
         ///
         /// Returns a Span with the LDraw color string
         /// </summary>
-        public static ReadOnlySpan<char> ParseLDrawColor(ReadOnlySpan<char> line,
+        public static ReadOnlySpan<char> ParseLDrawColor(this ReadOnlySpan<char> line,
             out int lastIndex, char delimiter = ' ')
         {
             if (line.IsEmptyOrNull())
@@ -75,7 +75,7 @@ namespace Script.LDrawFiles
             return remainingLine[..idx];
         }
 
-        public static void ParseVector3(ReadOnlySpan<char> line,
+        public static void ParseVector3(this ReadOnlySpan<char> line,
             int startIndex, out int lastIndex, out Vector3 parsedVector,
             char delimiter = ' ', float precision = float.NaN)
         {
@@ -84,7 +84,7 @@ namespace Script.LDrawFiles
             parsedVector = new Vector3(result[0], result[1], result[2]);
         }
 
-        public static void ParseVector2(ReadOnlySpan<char> line,
+        public static void ParseVector2(this ReadOnlySpan<char> line,
             int startIndex, out int lastIndex, out Vector2 parsedVector,
             char delimiter = ' ',
             float precision = float.NaN)

@@ -1241,6 +1241,15 @@ namespace Script.UI_Script.RotationTool {
 		}
 
 		/// <summary>
+		/// Index of each arrow in rotate_TrList: the Y arrow the target adds first, then Z and X.
+		/// </summary>
+		public enum AxisType {
+			TopArrow,
+			FrontArrow,
+			SideArrow,
+		}
+
+		/// <summary>
 		/// Zenject calls this before Awake, so InitChildComponents fills the child transforms and
 		/// the current viewport that Awake and Start then rely on; moving those lookups into Awake
 		/// or Start would leave them null at first use.

@@ -1,0 +1,180 @@
+using System;
+using System.IO;
+using System.Text;
+using System.Threading;
+using Ionic.Zip;
+using Script.Supports;
+using Services.LDraw.Reader;
+using Services.LxfmlSupport;
+using Studio.Application.Services;
+using Studio.DataModel.Export;
+using Studio.DataModel.Project;
+using UnityEngine;
+
+namespace Services
+{
+    /// <summary>
+    /// Reads the model file named in its initialization data: .ldr/.mpd/.dat through the LDraw MPD
+    /// reader, .io as the project zip (its model, info and thumbnail entries), .lxf/.lxfml through
+    /// the LXFML converters. Part models already in the library are linked before the callback.
+    /// The callback runs on the thread that created the loader when that thread has a
+    /// synchronization context (the main thread), else on the thread that runs DoWork.
+    /// </summary>
+    public class BrickModelFileLoader : IBrickModelFileLoader
+    {
+        /// <summary>
+        /// Model entries of a project zip, most complete first: modelv2.ldr keeps the Studio part
+        /// data, model.ldr does not.
+        /// </summary>
+        private static readonly string[] k_ProjectModelEntries = { "modelv2.ldr", "model.ldr" };
+
+        private readonly IBrickModelFileLoader.InitializationData _data;
+        private readonly ILDrawMpdFileReader _mpdFileReader;
+        private readonly IModelLibrary _modelLibrary;
+        private readonly IStudioFileInfoService _studioFileInfoService;
+        private readonly ILxfmlConverterManagementService _lxfmlConverterManagementService;
+        private readonly SynchronizationContext _callbackContext;
+        private volatile bool _isTerminated;
+
+        public BrickModelFileLoader(
+            IBrickModelFileLoader.InitializationData data,
+            ILDrawMpdFileReader mpdFileReader,
+            [Zenject.InjectOptional] IModelLibrary modelLibrary,
+            [Zenject.InjectOptional] IStudioFileInfoService studioFileInfoService,
+            [Zenject.InjectOptional] ILxfmlConverterManagementService lxfmlConverterManagementService)
+        {
+            _data = data;
+            _mpdFileReader = mpdFileReader;
+            _modelLibrary = modelLibrary;
+            _studioFileInfoService = studioFileInfoService;
+            _lxfmlConverterManagementService = lxfmlConverterManagementService;
+            _callbackContext = SynchronizationContext.Current;
+        }
+
+        public void DoWork()
+        {
+            LDrawFile file = null;
+            try
+            {
+                file = Read(_data.Path);
+                if (file != null && !_isTerminated)
+                {
+                    file.FilePath = _data.Path;
+                    _modelLibrary?.AssignPartModelReferencesFromLibrary(file);
+                }
+            }
+            catch (Exception e)
+            {
+                Debug.LogError($"Failed to load model file \"{_data.Path}\": {e}");
+                file = null;
+            }
+
+            if (_isTerminated)
+            {
+                return;
+            }
+
+            var callback = _data.Callback;
+            if (callback == null)
+            {
+                return;
+            }
+
+            if (_callbackContext != null && SynchronizationContext.Current != _callbackContext)
+            {
+                _callbackContext.Post(_ => callback(file), null);
+            }
+            else
+            {
+                callback(file);
+            }
+        }
+
+        public void Terminate()
+        {
+            _isTerminated = true;
+        }
+
+        private LDrawFile Read(string path)
+        {
+            var extension = Path.GetExtension(path).ToLowerInvariant();
+            switch (extension)
+            {
+                case ".io":
+                    return ReadProject(path);
+                case LDrawConstants.kLxfExtension:
+                case LDrawConstants.kLxfmlExtension:
+                    if (_lxfmlConverterManagementService == null)
+                    {
+                        throw new InvalidOperationException("No LXFML converter is bound.");
+                    }
+                    return _lxfmlConverterManagementService.Convert(path);
+                default:
+                    using (var reader = new StreamReader(path, Encoding.UTF8))
+                    {
+                        return _mpdFileReader.Read(reader, path);
+                    }
+            }
+        }
+
+        private LDrawFile ReadProject(string path)
+        {
+            using (var zipFile = ZipFile.Read(path))
+            {
+                zipFile.Password = StudioIOProject.ArchivePassword;
+
+                LDrawFile file = null;
+                foreach (var entryName in k_ProjectModelEntries)
+                {
+                    var entry = zipFile[entryName];
+                    if (entry == null)
+                    {
+                        continue;
+                    }
+
+                    using (var reader = new StringReader(ExtractText(entry)))
+                    {
+                        file = _mpdFileReader.Read(reader, path);
+                    }
+                    break;
+                }
+
+                if (file == null)
+                {
+                    throw new IOException($"\"{path}\" holds no model.");
+                }
+
+                var infoEntry = zipFile[StudioIOProject.ArchiveInfoName];
+                if (infoEntry != null && _studioFileInfoService != null)
+                {
+                    file.StudioFileInfo = _studioFileInfoService.ParseFileInfo(ExtractText(infoEntry));
+                }
+
+                var thumbnailEntry = zipFile[StudioIOProject.ArchivePreviewName];
+                if (thumbnailEntry != null)
+                {
+                    using (var stream = new MemoryStream())
+                    {
+                        thumbnailEntry.Extract(stream);
+                        file.ThumbnailBytes = stream.ToArray();
+                    }
+                }
+
+                return file;
+            }
+        }
+
+        private static string ExtractText(ZipEntry entry)
+        {
+            using (var stream = new MemoryStream())
+            {
+                entry.Extract(stream);
+                stream.Position = 0;
+                using (var reader = new StreamReader(stream, Encoding.UTF8))
+                {
+                    return reader.ReadToEnd();
+                }
+            }
+        }
+    }
+}

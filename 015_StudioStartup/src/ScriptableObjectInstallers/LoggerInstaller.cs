@@ -88,7 +88,7 @@ namespace Studio.Startup.ScriptableObjectInstallers
                 {
                     // The sub-logger drops every event whose template differs from the FPS
                     // template, so only those events reach the analytics sink.
-                    configuration.Filter.ByExcluding(logEvent => !logEvent.MessageTemplate.Text.Equals(FPSReportingService.FPSLogEvent.Template))
+                    configuration.Filter.ByExcluding(logEvent => !logEvent.MessageTemplate.Text.Equals(Script.Services.FPSReportingService.FPSLogEvent.Template))
                         .WriteTo.FPSPriviNexAnalyticsSink(analyticsAPI, settings);
                 })                
                 .CreateLogger();

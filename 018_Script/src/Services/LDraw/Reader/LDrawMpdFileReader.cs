@@ -62,7 +62,7 @@ namespace Services.LDraw.Reader
                 {
                     foreach (var part in step.SubPrimitives.OfType<LDrawPart>())
                     {
-                        if (!string.IsNullOrEmpty(part.PartName) && file.SubmodelDictionary.TryGetValue(part.PartName, out var ldrawModel))
+                        if (!string.IsNullOrEmpty(part.PartName) && file.SubmodelDictionary.TryGetValue(part.PartName.ToLower(), out var ldrawModel))
                         {
                             part.Model = ldrawModel;
                         }

@@ -4,7 +4,7 @@ using Script.Services;
 using Studio.DataModel.Ins_PageDesign;
 using UnityEngine;
 using InstructionMaker;
-using static InstructionMaker.Ins_StyleHelper;
+using Ins_StyleHelper;
 using Studio.DataModel.Camera;
 
 namespace InstructionMaker

@@ -29,7 +29,7 @@ using Studio.Application.Signals.FileState;
 using Script;
 using Script.LDrawFiles;
 using Script.Services;
-using Script.Services.LDraw;
+using Services.LDraw;
 using Script.StudioZenject.Signals.Model;
 using Script.UI_Script.Viewport;
 using File = System.IO.File;
@@ -71,7 +71,7 @@ public class Ins_GameWorldForRenderStepPreview : MonoBehaviour
     private IInstructionModeStateService _instructionModeStateService;
     private StudioPathInfoManager _studioPathInfoManager;
     private ViewportsManager _viewportsManager;
-    private Script.Services.LDraw.IAsyncLDrawModelFlatteningService _flatteningService;
+    private Services.LDraw.IAsyncLDrawModelFlatteningService _flatteningService;
 
     public bool IsOnOpenOrLoadingModel
     {
@@ -1001,7 +1001,7 @@ public class Ins_GameWorldForRenderStepPreview : MonoBehaviour
         LDrawPathLibrary ldrawPathLibrary,
         IInstructionModeStateService instructionModeStateService,
         ViewportsManager viewportsManager,
-        Script.Services.LDraw.IAsyncLDrawModelFlatteningService flatteningService,
+        Services.LDraw.IAsyncLDrawModelFlatteningService flatteningService,
         StudioPathInfoManager studioPathInfoManager
 
         )

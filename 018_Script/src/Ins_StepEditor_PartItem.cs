@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Modules.OS;
 using Modules.UI;
 using Script;
 using Script.Services;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Modules.UI;
-using Modules.OS;
 
 /// <summary>
 /// For UI display.

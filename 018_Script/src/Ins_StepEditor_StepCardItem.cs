@@ -5,7 +5,6 @@ using UnityEngine;
 using Script;
 using Script.Services;
 using Script.Supports;
-using Modules.OS;
 using System.Linq;
 using Studio.DataModel.Camera;
 using Studio.DataModel.Info;

@@ -2,7 +2,6 @@ using InstructionMaker;
 using PartnerTool.LxfmlSupport;
 using PartnerTool.LxfmlSupport.SelectionSets;
 using Script.InstructionMaker.DataV2;
-using Script.Physics;
 using Script.Services;
 using Script.Services.Mapping;
 using Script.Services.WantedLists;

@@ -1,5 +1,4 @@
 using global::Script.Services;
-using global::Script.Services.Extensions;
 using UnityEngine;
 
 namespace Ins_StyleHelper

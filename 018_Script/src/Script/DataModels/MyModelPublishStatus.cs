@@ -8,5 +8,16 @@ namespace Script.DataModels
         All = 0,
         Private = 1,
         Published = 2,
+
+        /// <summary>
+        /// Names other callers use for the same three filters: no filter, not published, published
+        /// to the gallery.
+        /// </summary>
+        Unknown = All,
+        None = All,
+        NotPublished = Private,
+        Unpublished = Private,
+        Public = Published,
+        StudioGallery = Published,
     }
 }

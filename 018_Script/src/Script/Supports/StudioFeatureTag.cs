@@ -8,6 +8,11 @@ namespace Script.Supports
         RotationGizmo,
         WelcomeScreen,
         ReferenceImage,
-        FlexibleBrick
+        FlexibleBrick,
+        RotationTool,
+        HomeScreen,
+        ReferenceImages,
+        FlexibleElement,
+        PaletteSearch
     }
 }

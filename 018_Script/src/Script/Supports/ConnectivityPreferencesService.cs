@@ -1,6 +1,6 @@
 using Studio.Connectivity;
 
-namespace Script.Physics
+namespace Script.Supports
 {
     /// <summary>
     /// Gives the connectivity code the user's snap-in switches from the editor configuration, read

@@ -6,12 +6,10 @@ namespace Studio.Startup.StaticInstallers
     using Studio.Application.Services.StudioSnowplowTracking.Enricher;
     using Studio.Application.Utility;
     using Studio.Snowplow.Tracking;
-    using Mapping.Google.Analytics;
     using Script.Services.Analytics;
     using Script.Services.Tracking;
     using Script.Services.Tracking.SignalMapper;
     using Services;
-    using Services.Backend;
     using Zenject;
     using Script.Services.Tracking.Enricher;
 

@@ -1,7 +1,6 @@
 using Studio.Connectivity;
 using UnityEngine;
 using Cysharp.Threading.Tasks;
-using TechnicStudio.LDraw;
 
 namespace Script.FlexiblePartManipulator
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Cysharp.Threading.Tasks;
 using Studio.Connectivity;
 using UnityEngine;
-using TechnicStudio.LDraw;
 
 namespace Script.FlexiblePartManipulator
 {

@@ -113,8 +113,8 @@ namespace Script.FlexiblePartManipulator
 
             // Index 0 and the last index are the fixed end masses; control points fill the indices
             // between them.
-            var head = new Mass(_mass, massHeadPosition, isFixed: true);
-            var tail = new Mass(_mass, massTailPosition, isFixed: true);
+            var head = new Mass(_mass, massHeadPosition, isEndNode: true);
+            var tail = new Mass(_mass, massTailPosition, isEndNode: true);
 
             _masses.Clear();
             _masses.Add(head);

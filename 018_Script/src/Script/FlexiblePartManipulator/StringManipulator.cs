@@ -109,8 +109,8 @@ namespace Script.FlexiblePartManipulator
 
             TotalLength = FlexiblePart.Model.ControlPointPositionForFlexiblePart.Count * LinkLength;
 
-            var head = new Mass(_mass, massHeadPosition, isFixed: true);
-            var tail = new Mass(_mass, massTailPosition, isFixed: true);
+            var head = new Mass(_mass, massHeadPosition, isEndNode: true);
+            var tail = new Mass(_mass, massTailPosition, isEndNode: true);
 
             _masses.Clear();
             _masses.Add(head);

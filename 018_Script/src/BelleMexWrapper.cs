@@ -20,7 +20,6 @@ using Newtonsoft.Json;
 using UnityEngine.Rendering;
 using Studio.Snowplow.Tracking.Data;
 using Studio.Snowplow.Tracking;
-using Script.UI_Script.Webview;
 using System.Text;
 using Script.UI_Script.Exporter;
 using Studio.Util;

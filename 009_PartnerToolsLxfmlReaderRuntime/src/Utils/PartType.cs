@@ -8,6 +8,7 @@ namespace PartnerTools.LxfmlReader.Runtime.Utils
         None,
         Rigid,
         Sticker,
-        Flex
+        Flex,
+        Brick
     }
 }

@@ -15,7 +15,18 @@ namespace Script.PriviNex.Analytics
         RenderImage = 10007,
         BuildTogether = 10035,
         Sculpture = 10036,
-        Feature = 10037
+        Feature = 10037,
+
+        // The names the reporting code uses for the codes above.
+        AppLaunched = Studio_Launch,
+        AppCrash = Studio_Fail,
+        AppExceptionLog = Studio_Fail,
+        UserLoggedIn = Login,
+        BLInsUploadAttempt = UploadMoc,
+        EnvironmentRenderImage = RenderImage,
+        StartBuildTogetherSession = BuildTogether,
+        StudioSendSculpture = Sculpture,
+        FeatureUsage = Feature
     }
 
     /// <summary>

@@ -1,0 +1,8 @@
+namespace PartnerTool.RedData
+{
+    public interface IRedDataPartsLoader
+    {
+        bool IsRedDataPartsUpdated();
+        void LoadRedDataParts();
+    }
+}

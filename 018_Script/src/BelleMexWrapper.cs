@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.IO;
 using Cysharp.Threading.Tasks;
 using SolsaRio;
-using LxfmlReader;
 using UnityEngine;
 using Script.LDrawFiles;
 using Studio.DataModel.Export;

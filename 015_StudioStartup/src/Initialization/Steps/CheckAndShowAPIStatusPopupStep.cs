@@ -1,4 +1,3 @@
-using PriviNex.Studio.NorveVik;
 using Cysharp.Threading.Tasks;
 using Studio.Application.Configuration;
 using Studio.BFF.Model;

@@ -7,7 +7,6 @@ using JetBrains.Annotations;
 using PartnerTools.LxfmlReader.Runtime;
 using PartnerTools.LxfmlReader.Runtime.DataModels;
 using PartnerTool.LxfmlSupport.SelectionSets;
-using Studio.DataModel.Bricks;
 using Studio.DataModel.Export;
 using Studio.DataModel.Info;
 using UnityEngine;
@@ -40,7 +39,7 @@ namespace PartnerTool.LxfmlSupport
             // Clear before converting so the missing-parts lists describe only this run.
             _missingParts.Clear();
             
-            if (!LxfmlWriter.TryWrite(ParseLDrawFile(ldrawfile), out var xmlResult, prettyPrint: true))
+            if (!LxfmlWriter.TryWrite(ParseLDrawFile(ldrawfile), out var xmlResult, modelOutlineInConfigurations: true))
             {
                 Debug.LogError("Failed to write LXFML");
                 return null;

@@ -209,7 +209,7 @@ namespace PartnerTool.OfficialBricks
             // archive's own folder layout decides where the parts land.
             await _fileSystemService.UnzipFileAsync(downloadTo, _cachedApplicationDataDirectory.Path, new System.Progress<BasicProgressData>(p =>
                 {
-                    progressCallback?.Invoke(p.ProgressValue, p.Total, "Installing latest official bricks");
+                    progressCallback?.Invoke((int)p.ProgressValue, (int)p.Total, "Installing latest official bricks");
                 }));
             
             // Reached only after a successful unzip; if unzip throws, the archive stays in the

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using SolsaRio;
 using Script;
-using Script.DataModel;
 using Script.Supports;
 using Studio.Application.Services.Backend;
 using Studio.DataModel.BackendData;

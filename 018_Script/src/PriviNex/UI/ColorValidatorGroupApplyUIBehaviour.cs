@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Script.DataModel;
 using Studio.DataModel.Info;
 using UnityEngine;
 
@@ -47,7 +46,7 @@ namespace PriviNex.UI
         private void ColorPickerUIOnColorSelected(ColorTile colorTile)
         {
             _targetColor =
-                Studio.Application.Services.IColorLibrary.Instance.GetStudioColorForLDrawCode(colorTile
+                global::Studio.Application.Services.IColorLibrary.Instance.GetStudioColorForLDrawCode(colorTile
                     .LDrawColorCode);
             colorUI.Color = _targetColor;
             UpdateUI();

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using PriviNex.PartUtils;
-using PriviNex.Studio.UI;
 using Studio.Application.Services;
 using Studio.DataModel.Info;
 using UnityEngine;

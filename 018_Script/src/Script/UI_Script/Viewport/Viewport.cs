@@ -1083,11 +1083,11 @@ namespace Script.UI_Script.Viewport
 		            break;
 
 	            case k_ContextMenuString_Merge:
-		            PriviNex.PartUtils.SplitMergeManager.Instance.Merge();
+		            global::PriviNex.PartUtils.SplitMergeManager.Instance.Merge();
 		            break;
 
 	            case k_ContextMenuString_Split:
-		            PriviNex.PartUtils.SplitMergeManager.Instance.Split();
+		            global::PriviNex.PartUtils.SplitMergeManager.Instance.Split();
 		            break;
 
 	            case k_ContextMenuString_Replace:

@@ -1,0 +1,7 @@
+namespace PriviNex.PartUtils
+{
+    /// <summary>
+    /// A notification without arguments.
+    /// </summary>
+    public delegate void VoidDelegate();
+}

@@ -4,7 +4,6 @@ using System.IO;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Threading.Tasks;
-using PriviNex.Studio.Common.Runtime.MessageSerialization;
 using Cysharp.Threading.Tasks;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Ionic.Zip;
-using PriviNex.Studio.UI;
 using Zenject;
 using Studio.DataModel.Info;
 

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using PriviNex.Studio.Common.Runtime;
-using PriviNex.Studio.UI;
 using Cysharp.Threading.Tasks;
 using Beltarel.Core;
 using Script;

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Collections;
 using System.Collections.Generic;
-using PriviNex.Studio.UI;
 using UnityEngine;
 using Zenject;
 

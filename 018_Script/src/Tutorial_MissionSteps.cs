@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using LxfmlReader;
 using Zenject;
 using Newtonsoft.Json.Linq;
 using Script.StudioZenject.Signals.Model;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using Studio.BFF;
-using LxfmlReader;
 using UTJData;
 using Script.Services;
 using Script.UI_Script.Viewport;

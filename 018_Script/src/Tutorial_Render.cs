@@ -1,6 +1,5 @@
 using UnityEngine;
 using Studio.BFF;
-using LxfmlReader;
 using UTJData;
 using Script.UI_Script.Viewport;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using LxfmlReader;
 using UTJData;
 using Script.UI_Script.Viewport;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Xml;
-using LxfmlReader;
 using Script.InstructionMaker.DataV2;
 using Studio.Application.Utility;
 using Studio.DataModel;

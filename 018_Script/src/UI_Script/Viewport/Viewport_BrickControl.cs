@@ -2,7 +2,6 @@ using Math = System.Math;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using PriviNex.Studio.NorveVik;
 using JetBrains.Annotations;
 using Script;
 using Script.FlexibleElement;

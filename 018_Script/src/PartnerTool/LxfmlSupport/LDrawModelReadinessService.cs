@@ -1,0 +1,9 @@
+namespace PartnerTool.LxfmlSupport
+{
+    /// <summary>
+    /// The bound implementation of <see cref="ILDrawModelReadinessService"/>; see there.
+    /// </summary>
+    public class LDrawModelReadinessService : ILDrawModelReadinessService
+    {
+    }
+}

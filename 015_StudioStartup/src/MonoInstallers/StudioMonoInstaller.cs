@@ -6,6 +6,8 @@ using Beltarel.Core;
 using SolsaRio;
 
 using PartnerTool.LxfmlSupport;
+// LDrawConverter is the older name of the LXFML 9.0 converter, LDrawConverter_V90.
+using LDrawConverter = PartnerTool.LxfmlSupport.LDrawConverter_V90;
 using Script.PriviNex.Analytics;
 using Script.PartnerTool.DebugInfo;
 

@@ -30,6 +30,12 @@ namespace PartnerTools.LxfmlReader.Runtime
                 return false;
             }
 
+            // The refID maps belong to one read; the readers are shared, so the next file starts
+            // from empty maps.
+            _brickByRefId.Clear();
+            _partByRefId.Clear();
+            _partByBoneRefId.Clear();
+
             lxfml = new LxfmlDoc();
             lxfml.Name = lxfmlRootNode.Attributes["name"]?.Value ?? string.Empty;
 
@@ -197,8 +203,8 @@ namespace PartnerTools.LxfmlReader.Runtime
         }
         
         /// <summary>
-        /// The refID maps are instance fields and are never cleared, so a repeated refID, even
-        /// across two reads on one instance, makes Dictionary.Add throw.
+        /// The refID maps are cleared at the start of each read, so a refID repeated within one
+        /// file makes Dictionary.Add throw.
         /// </summary>
         protected virtual LxfmlBrick PopulateBrick(XmlNode brickNode, bool verbose)
         {

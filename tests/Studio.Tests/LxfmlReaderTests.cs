@@ -108,6 +108,25 @@ namespace Studio.Tests
             Assert.Null(doc);
         }
 
+        // Files that number their bricks by refID (as LDD writes them) open one after another:
+        // the second file's outline group finds its own brick by refID.
+        [Fact]
+        public void OpensTwoFilesNumberedByRefId()
+        {
+            const string numbered = @"<LXFML versionMajor=""6"" versionMinor=""0"">
+  <Bricks>
+    <Brick refID=""0"" designID=""3001""><Part refID=""0"" designID=""3001"" materials=""1""><Bone refID=""0"" transformation=""1,0,0,0,1,0,0,0,1,0,0,0"" /></Part></Brick>
+  </Bricks>
+  <Configurations><Configuration type=""design""><Build name=""Base""><Brick brickRef=""0"" /></Build></Configuration></Configurations>
+</LXFML>";
+
+            Assert.True(LxfmlReader.TryRead(WriteAndLoad(numbered), out LxfmlDoc first, verbose: false));
+            Assert.True(LxfmlReader.TryRead(WriteAndLoad(numbered), out LxfmlDoc second, verbose: false));
+
+            Assert.Same(second.Bricks.Single(), second.ModelOutlinerRootGroups.Single().Bricks.Single());
+            Assert.NotSame(first.Bricks.Single(), second.Bricks.Single());
+        }
+
         // What the writer exports reads back as the same bricks, colours and placements.
         [Fact]
         public void WrittenModelReadsBack()

@@ -507,7 +507,7 @@ public class BelleMexWrapper : ILateDisposable
                 // Without undo, steps are always preserved during the release, while the caller's
                 // preserveSteps value is still what collaborators receive.
                 var newStepList = _belleMex.partsOutSubmodel(subPart, true, false, isReleaseRecursively);
-                CollaborationManager.current.partsOutSubModel(subPart, newStepList, preserveSteps, isReleaseRecursively);
+                CollaborationManager.current.partsOutSubModel(subPart, newStepList, preserveSteps, isReleaseRecursively, null);
             }
         }
     }

@@ -1621,8 +1621,8 @@ public class CollaborationManager : MonoBehaviour
             }
             else
             {
-                LDrawPart part = uidToLDrawPartMap[partData.luid];
-                ApplyUid(msg.initiatorId, part, partData);
+                LDrawPart insertedPart = uidToLDrawPartMap[partData.luid];
+                ApplyUid(msg.initiatorId, insertedPart, partData);
             }
             yield break;
         }

@@ -14,7 +14,7 @@ public sealed class CollaborationSerializationBinder : SerializationBinder
         Type type;
         try
         {
-            type = Assembly.Load(assemblyName).GetType(typeName);
+            type = System.Reflection.Assembly.Load(assemblyName).GetType(typeName);
         }
         catch
         {

@@ -6,4 +6,7 @@ public interface Ins_IPageDesign_ContentItemMeta
     Ins_IContentItemData ContentsItemData { get; set; }
 
     Ins_PageDesign_SlotItemMeta ParentSlotMeta { get; set; }
+
+    // Unsubscribes the meta from its data when its slot goes away.
+    void Destroy();
 }

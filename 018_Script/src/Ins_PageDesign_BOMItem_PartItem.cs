@@ -165,7 +165,7 @@ public class Ins_PageDesign_BOMItem_PartItem : MonoBehaviour
 		if (idStyle != Ins_BOMItemData.IdStyleT.DoNotShow) {
 			// Only PriviNex items get an identifier; other parts leave the label empty.
 			if (part.Model.IsBLItem) {
-				if (idStyle == Ins_BOMItemData.IdStyleT.ItemNo_ColorId){ //比如：3001, 12
+				if (idStyle == Ins_BOMItemData.IdStyleT.ItemNo_ColorCode){ //比如：3001, 12
 					label = part.Model.ModelName + ", " + part.LDrawColor.BLColorID;
 				} else if (idStyle == Ins_BOMItemData.IdStyleT.ItemNo_ColorName){ //比如：3001\r\nBright Red
 					label = part.Model.ModelName + "\r\n" + part.LDrawColor.ColorName;

@@ -1267,7 +1267,7 @@ public class Ins_PageItemData : GUIDBasedItemDataBase, IDisposable, IXMLInitiali
         ParentInsData.ContentItemCollectionData.OnContentItemChanged -= HandleContentItemCollectionChanged;
     }
 
-    public void Initialize(Ins_SlotItemData slotData, ICollection<IContentItemData> contentItemDataList)
+    public void Initialize(Ins_SlotItemData slotData, ICollection<IContentItemData> contentItemDataList = null)
     {
         Template = Ins_PageDesign_TemplateT.OneByOne;
         CustomLayoutId = null;
@@ -1276,7 +1276,7 @@ public class Ins_PageItemData : GUIDBasedItemDataBase, IDisposable, IXMLInitiali
 
     public void Initialize(
         Ins_PageDesign_TemplateT template, string customLayoutId,
-        List<Ins_SlotItemData> slotDataList, ICollection<IContentItemData> contentItemDataList)
+        List<Ins_SlotItemData> slotDataList, ICollection<IContentItemData> contentItemDataList = null)
     {
         Template = template;
         CustomLayoutId = customLayoutId;

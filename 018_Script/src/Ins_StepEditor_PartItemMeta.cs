@@ -119,7 +119,7 @@ public class Ins_StepEditor_PartItemMeta : StepList_ItemMeta
 	/// <summary>
 	/// The base is constructed as EmptyStep and MetaType is then changed to PartItem.
 	/// </summary>
-	public Ins_StepEditor_PartItemMeta() : base(StepList_ItemMeta.MetaTypeT.EmptyStep)
+	public Ins_StepEditor_PartItemMeta() : base(MetaTypeT.EmptyStep)
 	{
 		MetaType = MetaTypeT.PartItem;
 	}

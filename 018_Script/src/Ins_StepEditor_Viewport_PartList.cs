@@ -376,7 +376,7 @@ public class Ins_StepEditor_Viewport_PartList : MonoBehaviour
                 }
 
                 int y = m_indexToYPosDic[index];
-                if (meta.MetaType == Ins_StepEditor_StepItemMeta.MetaTypeT.ETypePart)
+                if (meta.MetaType == MetaTypeT.PartItem)
                 {
                     if (obj == null)
                     {

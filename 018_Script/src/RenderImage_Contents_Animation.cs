@@ -847,7 +847,7 @@ public class RenderImage_Contents_Animation : MonoBehaviour
         RenderPref.LightT_Eyesight type = Pref.Eyesight_LightType;
         m_LightType.transform.Find("name").GetComponent<UILabel>().text = type.ToString();
 
-        bool isOn = (type == RenderPref.LightT_Eyesight.Default || type == RenderPref.LightT_Eyesight.Mechanic);
+        bool isOn = (type == RenderPref.LightT_Eyesight.Building || type == RenderPref.LightT_Eyesight.Mechanic);
         m_LightPositionBlocked.gameObject.SetActive(!isOn);
         if (isOn)
         {

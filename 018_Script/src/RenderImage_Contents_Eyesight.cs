@@ -911,7 +911,7 @@ public class RenderImage_Contents_Eyesight : MonoBehaviour
 			m_FloorTransShadowOnOff.IsChecked = RenderPref.Instance.Eyesight_IsFloorTransShadow;
 			// Only the PNG formats keep alpha, so the preview shows a fully transparent floor for
 			// them and grey for formats without alpha.
-			if (RenderPref.Instance.ImageFormat == RenderPref.ImageFormatT.PNG || RenderPref.Instance.ImageFormat == RenderPref.ImageFormatT.PNG_16_BIT_RGBA)
+			if (RenderPref.Instance.ImageFormat == RenderPref.ImageFormatT.PNG_8_BIT_RGBA || RenderPref.Instance.ImageFormat == RenderPref.ImageFormatT.PNG_16_BIT_RGBA)
 			{
 				floorColor = new Color(0f, 0f, 0f, 0f);
 			}
@@ -959,7 +959,7 @@ public class RenderImage_Contents_Eyesight : MonoBehaviour
 		IsNeedUpdateLightPresetLabel = true;
 		RenderPref.LightT_Eyesight eyesight_LightType = RenderPref.Instance.Eyesight_LightType;
 		m_LightType.transform.Find("name").GetComponent<UILabel>().text = eyesight_LightType.ToString();
-		bool hasPosition = eyesight_LightType == RenderPref.LightT_Eyesight.Full3D || eyesight_LightType == RenderPref.LightT_Eyesight.Mechanic;
+		bool hasPosition = eyesight_LightType == RenderPref.LightT_Eyesight.Building || eyesight_LightType == RenderPref.LightT_Eyesight.Mechanic;
 		m_LightPositionBlocked.gameObject.SetActive(!hasPosition);
 		if (hasPosition)
 		{

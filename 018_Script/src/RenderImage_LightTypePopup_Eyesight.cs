@@ -46,7 +46,7 @@ public class RenderImage_LightTypePopup_Eyesight : MonoBehaviour
 
 		// Only Building and Mechanic are offered with the premade-colour gradation background;
 		// every other background offers all enum values.
-		if (RenderPref.Instance.Eyesight_BackgroundType == RenderPref.BackgroundT_Eyesight.Gradation_premade_colors) {
+		if (RenderPref.Instance.Eyesight_BackgroundType == RenderPref.BackgroundT.FloorOnly) {
 			//グラデーションはBuilding,Mechanicのみ選択可
 			lightTypes.Add (RenderPref.LightT_Eyesight.Building);
 			lightTypes.Add (RenderPref.LightT_Eyesight.Mechanic);

@@ -86,9 +86,9 @@ public class RenderImage_Preview : MonoBehaviour {
 				m_orbitControl.ZoomScale = rendererConfig_Camera.zoomScale;
 
 				m_camera.fieldOfView = rendererConfig_Camera.fieldOfView;
-				// Auto keeps the projection copied from the viewport camera.
-				if(rendererConfig_Camera.cameraMode != RenderPref.CameraModeT.Auto){
-					m_camera.orthographic = rendererConfig_Camera.cameraMode == RenderPref.CameraModeT.Orthographic;
+				// Mode 0 (auto) keeps the projection copied from the viewport camera; 2 is orthographic.
+				if(rendererConfig_Camera.cameraMode != 0){
+					m_camera.orthographic = rendererConfig_Camera.cameraMode == 2;
 				}
 
 				UpdateOrthographicSize();

@@ -566,7 +566,7 @@ public class RenderImage_Queue : MonoBehaviour {
 			TELBEVEXRendererConfig conf = queueItem.RenderInfo.config;
 			// An animation rendered to PNG produces a folder of frames, so the folder is opened
 			// instead of a single file.
-			bool isOpenFolder = (conf.ImageFormat == RenderPref.ImageFormatT.PNG || conf.ImageFormat == RenderPref.ImageFormatT.PNG_16_BIT_RGBA );
+			bool isOpenFolder = (conf.ImageFormat == RenderPref.ImageFormatT.PNG_8_BIT_RGBA || conf.ImageFormat == RenderPref.ImageFormatT.PNG_16_BIT_RGBA );
 
 			if ( conf.IsAnim && isOpenFolder ) {
 				string directoryPath = Path.GetDirectoryName(queueItem.RenderInfo.targetFile) ;

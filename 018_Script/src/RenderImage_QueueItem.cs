@@ -217,9 +217,9 @@ public class RenderImage_QueueItem : MonoBehaviour
                 {
                     // For animations, PNG formats write a folder of frames while other formats
                     // write a single file, so the target switches between a folder and a file.
-                    bool isOldFinalFormatAnimation = oldImageFormatT == RenderPref.ImageFormatT.PNG ||
+                    bool isOldFinalFormatAnimation = oldImageFormatT == RenderPref.ImageFormatT.PNG_8_BIT_RGBA ||
                                               oldImageFormatT == RenderPref.ImageFormatT.PNG_16_BIT_RGBA;
-                    bool isNewFinalFormatAnimation = imageFormatT == RenderPref.ImageFormatT.PNG ||
+                    bool isNewFinalFormatAnimation = imageFormatT == RenderPref.ImageFormatT.PNG_8_BIT_RGBA ||
                                               imageFormatT == RenderPref.ImageFormatT.PNG_16_BIT_RGBA;
                     string parentDir = Path.GetDirectoryName(oldTargetFile);
                     // A bare file name has no directory, so the user's home directory is used as
@@ -308,7 +308,7 @@ public class RenderImage_QueueItem : MonoBehaviour
         // PNG animations save to a folder, so a folder browser is shown and a unique anim
         // subfolder is created inside the chosen folder.
         if (m_meta.RenderQueueItem.RenderInfo != null && m_meta.RenderQueueItem.RenderInfo.config.IsAnim &&
-            (m_meta.RenderQueueItem.RenderInfo.config.ImageFormat == RenderPref.ImageFormatT.PNG ||
+            (m_meta.RenderQueueItem.RenderInfo.config.ImageFormat == RenderPref.ImageFormatT.PNG_8_BIT_RGBA ||
              m_meta.RenderQueueItem.RenderInfo.config.ImageFormat == RenderPref.ImageFormatT.PNG_16_BIT_RGBA))
         {
             string imagePath = m_meta.RenderQueueItem.RenderInfo.targetFile;
@@ -410,7 +410,7 @@ public class RenderImage_QueueItem : MonoBehaviour
         }
 
         if (renderInfo != null && renderInfo.config.IsAnim && 
-            (renderInfo.config.ImageFormat == RenderPref.ImageFormatT.PNG || 
+            (renderInfo.config.ImageFormat == RenderPref.ImageFormatT.PNG_8_BIT_RGBA || 
              renderInfo.config.ImageFormat == RenderPref.ImageFormatT.PNG_16_BIT_RGBA))
         {
             if (System.IO.Directory.Exists(renderInfo.targetFile))

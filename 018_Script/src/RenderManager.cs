@@ -247,7 +247,7 @@ public class RenderManager : IInitializable, System.IDisposable {
                 // code is reported as RendererError.
                 if (p.ExitCode == 0) {
                     var config = renderInfo.config;
-                    bool shouldSaveAsSerialImages = (config.ImageFormat == RenderPref.ImageFormatT.PNG
+                    bool shouldSaveAsSerialImages = (config.ImageFormat == RenderPref.ImageFormatT.PNG_8_BIT_RGBA
                                                      || config.ImageFormat == RenderPref.ImageFormatT.PNG_16_BIT_RGBA);
 
                     // PNG animations come out as numbered frames next to the input file, so they
@@ -1121,7 +1121,7 @@ public class RenderManager : IInitializable, System.IDisposable {
                 _viewportsManager.CurrentViewport.ViewportCameraRig.OrbitControl.exportTo(cameraControlInfo);
             }
 
-            var backgroundColor = queueItem.RendererType == RenderQueueItem.RenderTypes.Eyesight
+            var backgroundColor = queueItem.RendererType == RenderPref.RendererT.Eyesight
                 ? queueItem.RenderInfo.config.IsTransBg ? Color.clear : queueItem.RenderInfo.config.GroundColor
                 : !queueItem.PovExporter.conf.m_floor
                     ? Color.clear

@@ -92,7 +92,7 @@ public class RenderPrefAnim : KeyValuePreferences
         m_Eyesight_ScratchesMax = GetPlayerPrefFloat(AnimPrefT.ES_ScratchesMax.ToString(), 0.3f);
 
         // Anim
-        m_Anim_ImageFormat = (RenderPref.ImageFormatT)GetPlayerPrefInt(AnimPrefT.Anim_ImageFormat.ToString(), (int)RenderPref.ImageFormatT.JPG_8_BIT);
+        m_Anim_ImageFormat = (RenderPref.ImageFormatT)GetPlayerPrefInt(AnimPrefT.Anim_ImageFormat.ToString(), (int)RenderPref.ImageFormatT.JPG);
         m_Anim_FPS = GetPlayerPrefFloat(AnimPrefT.Anim_FPS.ToString(), 24.0f);
         m_Anim_Duration = GetPlayerPrefFloat(AnimPrefT.Anim_Duration.ToString(), 4.0f);
         m_Anim_IsShowBuildingSeq = GetPlayerPrefBool(AnimPrefT.Anim_IsShowBuildingSeq.ToString(), true);

@@ -76,10 +76,9 @@ public class RenderQueueItem {
 
 	public RenderPref.RendererT RendererType {
 		get {
-			// Only an item built from a RenderInfo whose config is an animation gets the
-			// multi-thread renderer; an item built from a PovExporter always gets the single
-			// POV-Ray renderer.
-			return (RenderInfo != null) ? ((RenderInfo.config.IsAnim) ? RenderPref.RendererT.POVRay_MultiThread : RenderPref.RendererT.POVRay) : RenderPref.RendererT.POVRay;
+			// An item built from a RenderInfo is rendered by Eyesight (EyesightAnim when its config
+			// is an animation); an item built from a PovExporter always gets POV-Ray.
+			return (RenderInfo != null) ? ((RenderInfo.config.IsAnim) ? RenderPref.RendererT.EyesightAnim : RenderPref.RendererT.Eyesight) : RenderPref.RendererT.POVRay;
 		}
 	}
 };

@@ -3,7 +3,13 @@ using UnityEngine;
 
 public interface IStepList_ItemMeta
 {
+    MetaTypeT MetaType { get; }
 
+    int Index { get; }
+
+    bool IsNeedUpdateState { get; }
+
+    void UpdateState();
 }
 
 /// <summary>

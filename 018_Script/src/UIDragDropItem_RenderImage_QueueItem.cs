@@ -347,7 +347,7 @@ public class UIDragDropItem_RenderImage_QueueItem : MonoBehaviour
             for(int i = 0; i < currentItemList.Count; i++)
             {
                 RenderImage_QueueItem findingTarget = currentItemList[i].GetComponent<RenderImage_QueueItem>();
-                if(findingTarget.ItemMeta.RenderQueueItem.QueueItemStatus == RenderQueueItem.Status.Ready)
+                if(findingTarget.ItemMeta.RenderQueueItem.QueueItemStatus == RenderStatus.Ready)
                 {
                     if (touched_item == null)
                         touched_item = findingTarget;
@@ -385,7 +385,7 @@ public class UIDragDropItem_RenderImage_QueueItem : MonoBehaviour
         if(queueItem != null)
         {
             // Completed, Uploading, Failed 상태의 Item 이라면 넘긴다.
-            if(queueItem.ItemMeta.RenderQueueItem.QueueItemStatus != RenderQueueItem.Status.Ready)
+            if(queueItem.ItemMeta.RenderQueueItem.QueueItemStatus != RenderStatus.Ready)
             {
                 queueItem = null;
                 return false;

@@ -2610,10 +2610,12 @@ public class MosaicWindow : MonoBehaviour
 		// Undo history is cleared on opening and again on closing, so actions inside the window
 		// are kept apart from the model's history.
 		_undoRedoService.Clear();
+#if UNITY_STANDALONE_OSX
 		if (MenubarForMac.Current != null)
 		{
 			MenubarForMac.Current.PassUndoRedoForDialog = true;
 		}
+#endif
 
 		KeyboardShortCutManager.onKey += HandleKey;
 	}
@@ -2663,10 +2665,12 @@ public class MosaicWindow : MonoBehaviour
 
 		_undoRedoService.Clear();
 		KeyboardShortCutManager.onKey -= HandleKey;
+#if UNITY_STANDALONE_OSX
 		if (MenubarForMac.Current != null)
 		{
 			MenubarForMac.Current.PassUndoRedoForDialog = false;
 		}
+#endif
 
 		// The captured viewport picture is only a temporary file and is deleted when the window
 		// goes away.

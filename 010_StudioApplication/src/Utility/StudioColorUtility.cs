@@ -8,7 +8,7 @@ namespace Studio.Application.Utility
     /// </summary>
     public static class StudioColorUtility
     {
-        public static string ColorToString(Color color)
+        public static string ColorToString(this Color color)
         {
             return $"{color.r}:{color.g}:{color.b}:{color.a}";
         }
@@ -29,9 +29,9 @@ namespace Studio.Application.Utility
         }
 
         /// <summary>
-        /// Unlike ParseStringToColor, returns false on any parse failure, with color left as white.
+        /// Unlike ParseStringToColor, returns false on any parse failure, with color set to white.
         /// </summary>
-        public static bool TryParseStringToColor(string colorString, out Color color)
+        public static bool TryParseStringToColor(this string colorString, ref Color color)
         {
             color = Color.white;
             var colorArr = colorString.Split(':');

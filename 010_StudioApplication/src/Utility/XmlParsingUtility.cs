@@ -70,7 +70,8 @@ namespace Studio.Application.Utility
 
 		public static Color GetColorAttribute(this XmlElement element, string name, Color defaultValue)
 		{
-			if(!StudioColorUtility.TryParseStringToColor(element.GetAttribute(name), out Color value))
+			Color value = defaultValue;
+			if(!StudioColorUtility.TryParseStringToColor(element.GetAttribute(name), ref value))
 			{
 				return defaultValue;
 			}

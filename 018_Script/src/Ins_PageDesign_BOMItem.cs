@@ -597,11 +597,11 @@ public class Ins_PageDesign_BOMItem : MonoBehaviour, IDepthSetter
 
 						if (currentDepth > prevDepth)
 						{
-							BelleMexWrapper.Instance.Ins_PageDesign_BOMItem_ChangeDepth(itemMeta: m_ItemMeta.ItemData, undoDepth: prevDepth - 1, redoDepth: currentDepth + 1);
+							BelleMexWrapper.Instance.Ins_PageDesign_BOMItem_ChangeDepth(itemData: m_ItemMeta.ItemData, oldDepth: prevDepth - 1, newDepth: currentDepth + 1);
 						}
 						else
 						{
-							BelleMexWrapper.Instance.Ins_PageDesign_BOMItem_ChangeDepth(itemMeta: m_ItemMeta.ItemData, undoDepth: prevDepth + 1, redoDepth: currentDepth - 1);
+							BelleMexWrapper.Instance.Ins_PageDesign_BOMItem_ChangeDepth(itemData: m_ItemMeta.ItemData, oldDepth: prevDepth + 1, newDepth: currentDepth - 1);
 						}
 					}
 					break;

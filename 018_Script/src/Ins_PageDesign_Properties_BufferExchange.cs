@@ -83,7 +83,7 @@ public class Ins_PageDesign_Properties_BufferExchange : Base_PageDesign_Property
             // a mixed selection the click therefore deactivates every item.
             newDataModel.Add("IsActivated", !m_Button.IsChecked);
 
-            _belleMexWrapper.Ins_PageDesign_ChangeBufferExchanges(CurrentBufferExchangeDataList, newDataModel, true, trackUndo: true);
+            _belleMexWrapper.Ins_PageDesign_ChangeBufferExchanges(CurrentBufferExchangeDataList, newDataModel, true, useUndo: true);
 
             UpdateContents();
 
@@ -110,7 +110,7 @@ public class Ins_PageDesign_Properties_BufferExchange : Base_PageDesign_Property
                     Dictionary<string, object> newDataModel = new Dictionary<string, object>();
                     newDataModel.Add("IsShowArrow", false);
 
-                    _belleMexWrapper.Ins_PageDesign_ChangeBufferExchanges(CurrentBufferExchangeDataList, newDataModel, true, trackUndo: true);
+                    _belleMexWrapper.Ins_PageDesign_ChangeBufferExchanges(CurrentBufferExchangeDataList, newDataModel, true, useUndo: true);
 
                     UpdateContents();
                 });
@@ -121,7 +121,7 @@ public class Ins_PageDesign_Properties_BufferExchange : Base_PageDesign_Property
                     Dictionary<string, object> newDataModel = new Dictionary<string, object>();
                     newDataModel.Add("IsShowArrow", true);
 
-                    _belleMexWrapper.Ins_PageDesign_ChangeBufferExchanges(CurrentBufferExchangeDataList, newDataModel, true, trackUndo: true);
+                    _belleMexWrapper.Ins_PageDesign_ChangeBufferExchanges(CurrentBufferExchangeDataList, newDataModel, true, useUndo: true);
 
                     UpdateContents();
                 });
@@ -356,7 +356,7 @@ public class Ins_PageDesign_Properties_BufferExchange : Base_PageDesign_Property
         // Sends a change only if at least one axis parsed.
         if (isValX | isValY | isValZ)
         {
-            _belleMexWrapper.Ins_PageDesign_ChangeBufferExchanges(CurrentBufferExchangeDataList, newDataModel, true, trackUndo: true);
+            _belleMexWrapper.Ins_PageDesign_ChangeBufferExchanges(CurrentBufferExchangeDataList, newDataModel, true, useUndo: true);
         }
     }
 

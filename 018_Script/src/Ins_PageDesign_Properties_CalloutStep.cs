@@ -50,11 +50,11 @@ public class Ins_PageDesign_Properties_CalloutStep : Base_PageDesign_Property
                 // switches back to the default.
                 if (_currentCalloutStepData.IsUseDefaultCameraControlInfo())
                 {
-                    _belleMexWrapper.Ins_PageDesign_StepItem_ChangeCallOutStepViewCameraControlInfo(_currentCalloutStepData, new Studio.DataModel.Camera.CameraControlInfo(_currentCalloutStepData.ParentCalloutItemData.GetCameraControlInfo(_currentCalloutStepData)), trackUndo: true);
+                    _belleMexWrapper.Ins_PageDesign_StepItem_ChangeCallOutStepViewCameraControlInfo(_currentCalloutStepData, new Studio.DataModel.Camera.CameraControlInfo(_currentCalloutStepData.ParentCalloutItemData.GetCameraControlInfo(_currentCalloutStepData)), useUndo: true);
                 }
                 else
                 {
-                    _belleMexWrapper.Ins_PageDesign_StepItem_ChangeCallOutStepViewCameraControlInfo(_currentCalloutStepData, null, trackUndo: true);
+                    _belleMexWrapper.Ins_PageDesign_StepItem_ChangeCallOutStepViewCameraControlInfo(_currentCalloutStepData, null, useUndo: true);
                 }
 
                 UpdateContents();

@@ -253,7 +253,7 @@ public class Ins_PageDesign_Properties_ColorGuide : Base_PageDesign_Property
                 _currentColorGuideItemData.PartColorGuidePaddingInMili,
                 _currentColorGuideItemData.PartColorGuideAssemblyMarginInMili,
                 _currentColorGuideItemData.PaddingUnit,
-                playAnimation: true
+                useUndo: true
             );
         });
         // Enables the fill immediately so the preview shows the color while the dialog is open.
@@ -306,7 +306,7 @@ public class Ins_PageDesign_Properties_ColorGuide : Base_PageDesign_Property
                     _currentColorGuideItemData.PartColorGuidePaddingInMili,
                     _currentColorGuideItemData.PartColorGuideAssemblyMarginInMili,
                     _currentColorGuideItemData.PaddingUnit,
-                    playAnimation: true
+                    useUndo: true
                 );
             };
         });
@@ -332,7 +332,7 @@ public class Ins_PageDesign_Properties_ColorGuide : Base_PageDesign_Property
                 _currentColorGuideItemData.PartColorGuidePaddingInMili,
                 _currentColorGuideItemData.PartColorGuideAssemblyMarginInMili,
                 _currentColorGuideItemData.PaddingUnit,
-                playAnimation: true
+                useUndo: true
             );
         });
         // Mirrors the fill tile: enable the border for the preview, snapshot it, and restore it on
@@ -374,7 +374,7 @@ public class Ins_PageDesign_Properties_ColorGuide : Base_PageDesign_Property
                     _currentColorGuideItemData.PartColorGuidePaddingInMili,
                     _currentColorGuideItemData.PartColorGuideAssemblyMarginInMili,
                     _currentColorGuideItemData.PaddingUnit,
-                    playAnimation: true
+                    useUndo: true
                 );
             };
         });
@@ -400,7 +400,7 @@ public class Ins_PageDesign_Properties_ColorGuide : Base_PageDesign_Property
                 _currentColorGuideItemData.PartColorGuidePaddingInMili,
                 _currentColorGuideItemData.PartColorGuideAssemblyMarginInMili,
                 _currentColorGuideItemData.PaddingUnit,
-                playAnimation: true
+                useUndo: true
             );
         };
         // Live preview only: writes straight into the item data with no commit. Changes made by
@@ -455,7 +455,7 @@ public class Ins_PageDesign_Properties_ColorGuide : Base_PageDesign_Property
                 _currentColorGuideItemData.PartColorGuidePaddingInMili,
                 _currentColorGuideItemData.PartColorGuideAssemblyMarginInMili,
                 _currentColorGuideItemData.PaddingUnit,
-                playAnimation: true
+                useUndo: true
             );
         });
         m_PopUpRoot_Colors_Border_Radius.onSelectMenuItem += delegate (SBMenuItem item)
@@ -478,7 +478,7 @@ public class Ins_PageDesign_Properties_ColorGuide : Base_PageDesign_Property
                 _currentColorGuideItemData.PartColorGuidePaddingInMili,
                 _currentColorGuideItemData.PartColorGuideAssemblyMarginInMili,
                 _currentColorGuideItemData.PaddingUnit,
-                playAnimation: true
+                useUndo: true
             );
         };
         EventDelegate.Add(m_Input_Border_Radius.onChange, delegate
@@ -524,7 +524,7 @@ public class Ins_PageDesign_Properties_ColorGuide : Base_PageDesign_Property
                 _currentColorGuideItemData.PartColorGuidePaddingInMili,
                 _currentColorGuideItemData.PartColorGuideAssemblyMarginInMili,
                 _currentColorGuideItemData.PaddingUnit,
-                playAnimation: true);
+                useUndo: true);
         });
 
         // Font
@@ -548,7 +548,7 @@ public class Ins_PageDesign_Properties_ColorGuide : Base_PageDesign_Property
                 _currentColorGuideItemData.PartColorGuidePaddingInMili,
                 _currentColorGuideItemData.PartColorGuideAssemblyMarginInMili,
                 _currentColorGuideItemData.PaddingUnit,
-                playAnimation: true
+                useUndo: true
             );
         });
         EventDelegate.Add(m_Button_FontVisibility_Off.onClick, delegate
@@ -571,7 +571,7 @@ public class Ins_PageDesign_Properties_ColorGuide : Base_PageDesign_Property
                 _currentColorGuideItemData.PartColorGuidePaddingInMili,
                 _currentColorGuideItemData.PartColorGuideAssemblyMarginInMili,
                 _currentColorGuideItemData.PaddingUnit,
-                playAnimation: true
+                useUndo: true
             );
         });
         m_PopUpRoot_FontTypeface.onSelectMenuItem += delegate (SBMenuItem item)
@@ -594,7 +594,7 @@ public class Ins_PageDesign_Properties_ColorGuide : Base_PageDesign_Property
                 _currentColorGuideItemData.PartColorGuidePaddingInMili,
                 _currentColorGuideItemData.PartColorGuideAssemblyMarginInMili,
                 _currentColorGuideItemData.PaddingUnit,
-                playAnimation: true
+                useUndo: true
             );
         };
         // The menu text must be a FontStyle name, because Enum.Parse throws on anything else.
@@ -618,7 +618,7 @@ public class Ins_PageDesign_Properties_ColorGuide : Base_PageDesign_Property
                 _currentColorGuideItemData.PartColorGuidePaddingInMili,
                 _currentColorGuideItemData.PartColorGuideAssemblyMarginInMili,
                 _currentColorGuideItemData.PaddingUnit,
-                playAnimation: true
+                useUndo: true
             );
         };
         m_PopUpRoot_FontSize.onSelectMenuItem += delegate (SBMenuItem item)
@@ -641,7 +641,7 @@ public class Ins_PageDesign_Properties_ColorGuide : Base_PageDesign_Property
                 _currentColorGuideItemData.PartColorGuidePaddingInMili,
                 _currentColorGuideItemData.PartColorGuideAssemblyMarginInMili,
                 _currentColorGuideItemData.PaddingUnit,
-                playAnimation: true
+                useUndo: true
             );
         };
         // Live preview of the font size; the isSelected check ignores values written by code.
@@ -682,7 +682,7 @@ public class Ins_PageDesign_Properties_ColorGuide : Base_PageDesign_Property
                 _currentColorGuideItemData.PartColorGuidePaddingInMili,
                 _currentColorGuideItemData.PartColorGuideAssemblyMarginInMili,
                 _currentColorGuideItemData.PaddingUnit,
-                playAnimation: true
+                useUndo: true
             );
         });
         EventDelegate.Add(m_Button_FontColor.onClick, delegate
@@ -720,7 +720,7 @@ public class Ins_PageDesign_Properties_ColorGuide : Base_PageDesign_Property
                     _currentColorGuideItemData.PartColorGuidePaddingInMili,
                     _currentColorGuideItemData.PartColorGuideAssemblyMarginInMili,
                     _currentColorGuideItemData.PaddingUnit,
-                    playAnimation: true
+                    useUndo: true
                 );
             };
         });
@@ -771,7 +771,7 @@ public class Ins_PageDesign_Properties_ColorGuide : Base_PageDesign_Property
                 newPadding,
                 _currentColorGuideItemData.PartColorGuideAssemblyMarginInMili,
                 _currentColorGuideItemData.PaddingUnit,
-                playAnimation: true
+                useUndo: true
             );
         });
         EventDelegate.Add(m_Input_PaddingRight.onChange, delegate
@@ -813,7 +813,7 @@ public class Ins_PageDesign_Properties_ColorGuide : Base_PageDesign_Property
                 newPadding,
                 _currentColorGuideItemData.PartColorGuideAssemblyMarginInMili,
                 _currentColorGuideItemData.PaddingUnit,
-                playAnimation: true
+                useUndo: true
             );
         });
         EventDelegate.Add(m_Input_PaddingBottom.onChange, delegate
@@ -855,7 +855,7 @@ public class Ins_PageDesign_Properties_ColorGuide : Base_PageDesign_Property
                 newPadding,
                 _currentColorGuideItemData.PartColorGuideAssemblyMarginInMili,
                 _currentColorGuideItemData.PaddingUnit,
-                playAnimation: true
+                useUndo: true
             );
         });
         EventDelegate.Add(m_Input_PaddingTop.onChange, delegate
@@ -897,7 +897,7 @@ public class Ins_PageDesign_Properties_ColorGuide : Base_PageDesign_Property
                 newPadding,
                 _currentColorGuideItemData.PartColorGuideAssemblyMarginInMili,
                 _currentColorGuideItemData.PaddingUnit,
-                playAnimation: true
+                useUndo: true
             );
         });
         // After the commit, OnChangeUnit rewrites every length field in the new unit. The stored
@@ -923,7 +923,7 @@ public class Ins_PageDesign_Properties_ColorGuide : Base_PageDesign_Property
                 _currentColorGuideItemData.PartColorGuidePaddingInMili,
                 _currentColorGuideItemData.PartColorGuideAssemblyMarginInMili,
                 (Ins_StyleHelper.LengthUnitT)Enum.Parse(typeof(Ins_StyleHelper.LengthUnitT), item.OriginalText),
-                playAnimation: true
+                useUndo: true
             );
             OnChangeUnit();
         };
@@ -971,7 +971,7 @@ public class Ins_PageDesign_Properties_ColorGuide : Base_PageDesign_Property
                 _currentColorGuideItemData.PartColorGuidePaddingInMili,
                 newAssemblyMargin,
                 _currentColorGuideItemData.PaddingUnit,
-                playAnimation: true
+                useUndo: true
             );
         });
         EventDelegate.Add(m_Input_SpacingY.onChange, delegate
@@ -1013,7 +1013,7 @@ public class Ins_PageDesign_Properties_ColorGuide : Base_PageDesign_Property
                 _currentColorGuideItemData.PartColorGuidePaddingInMili,
                 newAssemblyMargin,
                 _currentColorGuideItemData.PaddingUnit,
-                playAnimation: true
+                useUndo: true
             );
         });
         // Selecting a unit here changes the same PaddingUnit as the padding popup, so both groups
@@ -1038,7 +1038,7 @@ public class Ins_PageDesign_Properties_ColorGuide : Base_PageDesign_Property
                 _currentColorGuideItemData.PartColorGuidePaddingInMili,
                 _currentColorGuideItemData.PartColorGuideAssemblyMarginInMili,
                 (Ins_StyleHelper.LengthUnitT)Enum.Parse(typeof(Ins_StyleHelper.LengthUnitT), item.OriginalText),
-                playAnimation: true
+                useUndo: true
             );
             OnChangeUnit();
         };

@@ -94,12 +94,12 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
         // changes.
         Ins_PageDesign_PageView.OnSelectingComponentChanged += HandleOnSelectingComponentChanged;
 
-        // Sends the current values with updateStyleDataAsNecessary true. Every per-field edit
+        // Sends the current values with newUseGlobalStyle true. Every per-field edit
         // below passes false.
         EventDelegate.Add(m_Button_Revert.onClick, delegate
         {
             _belleMexWrapper.Ins_PageDesign_StepItem_ChangePartsList(_currentStepItemData,
-                updateStyleDataAsNecessary: true,
+                newUseGlobalStyle: true,
                 _currentStepItemData.IsPartsListUseBackground,
                 _currentStepItemData.PartsListBgColor,
                 _currentStepItemData.IsPartsListUseBorder,
@@ -115,7 +115,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
                 _currentStepItemData.PartsListPaddingInMili,
                 _currentStepItemData.PartsListSpacingInMili,
                 _currentStepItemData.PaddingUnit,
-                isApplyingStyleData: true);
+                useUndo: true);
         });
 
         // Writes this step's parts-list settings into the shared style. The step data is passed as
@@ -126,8 +126,8 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
             Ins_StyleData currentStyleData = CurrentStyleData;
             _belleMexWrapper.Ins_PageDesign_Style_PartsList(
                 styleData: currentStyleData,
-                stepItemData: _currentStepItemData,
-                updateStyleDataAsNecessary: true,
+                stepData: _currentStepItemData,
+                newVisible: true,
                 _currentStepItemData.IsPartsListUseBackground,
                 _currentStepItemData.PartsListBgColor,
                 _currentStepItemData.IsPartsListUseBorder,
@@ -143,7 +143,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
                 _currentStepItemData.PartsListPaddingInMili,
                 _currentStepItemData.PartsListSpacingInMili,
                 _currentStepItemData.PaddingUnit,
-                isApplyingStyleData: true);
+                useUndo: true);
         });
 
         // These style events redraw the panel when the shared style changes. CleanUp removes them.
@@ -156,7 +156,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
         EventDelegate.Add(m_Button_Colors_Fill_CheckBox.onClick, delegate
         {
             _belleMexWrapper.Ins_PageDesign_StepItem_ChangePartsList(_currentStepItemData,
-                updateStyleDataAsNecessary: false,
+                newUseGlobalStyle: false,
                 !_currentStepItemData.IsPartsListUseBackground,
                 _currentStepItemData.PartsListBgColor,
                 _currentStepItemData.IsPartsListUseBorder,
@@ -172,7 +172,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
                 _currentStepItemData.PartsListPaddingInMili,
                 _currentStepItemData.PartsListSpacingInMili,
                 _currentStepItemData.PaddingUnit,
-                isApplyingStyleData: true);
+                useUndo: true);
         });
 
         // The color picker edits the data live for preview. On close, the old color, background
@@ -200,7 +200,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
                 _currentStepItemData.IsPartsListUseBackground = prevUseBG;
                 _currentStepItemData.IsPartsListUseGlobalStyle = prevUseGlobalStyle;
                 _belleMexWrapper.Ins_PageDesign_StepItem_ChangePartsList(_currentStepItemData,
-                updateStyleDataAsNecessary: false,
+                newUseGlobalStyle: false,
                 isUseBackground: true,
                 color,
                 _currentStepItemData.IsPartsListUseBorder,
@@ -216,7 +216,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
                 _currentStepItemData.PartsListPaddingInMili,
                 _currentStepItemData.PartsListSpacingInMili,
                 _currentStepItemData.PaddingUnit,
-                isApplyingStyleData: true);
+                useUndo: true);
             };
         });
 
@@ -224,7 +224,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
         EventDelegate.Add(m_Button_Colors_Border_CheckBox.onClick, delegate
         {
             _belleMexWrapper.Ins_PageDesign_StepItem_ChangePartsList(_currentStepItemData,
-                updateStyleDataAsNecessary: false,
+                newUseGlobalStyle: false,
                 _currentStepItemData.IsPartsListUseBackground,
                 _currentStepItemData.PartsListBgColor,
                 !_currentStepItemData.IsPartsListUseBorder,
@@ -240,7 +240,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
                 _currentStepItemData.PartsListPaddingInMili,
                 _currentStepItemData.PartsListSpacingInMili,
                 _currentStepItemData.PaddingUnit,
-                isApplyingStyleData: true);
+                useUndo: true);
         });
 
         // Same preview-then-restore pattern as the fill tile, applied to the border color. Picking
@@ -265,7 +265,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
                 _currentStepItemData.IsPartsListUseBorder = prevUseBorderFlag;
                 _currentStepItemData.IsPartsListUseGlobalStyle = prevUseGlobalStyle;
                 _belleMexWrapper.Ins_PageDesign_StepItem_ChangePartsList(_currentStepItemData,
-                updateStyleDataAsNecessary: false,
+                newUseGlobalStyle: false,
                 _currentStepItemData.IsPartsListUseBackground,
                 _currentStepItemData.PartsListBgColor,
                 isUseBorder: true,
@@ -281,7 +281,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
                 _currentStepItemData.PartsListPaddingInMili,
                 _currentStepItemData.PartsListSpacingInMili,
                 _currentStepItemData.PaddingUnit,
-                isApplyingStyleData: true);
+                useUndo: true);
             };
         });
 
@@ -291,7 +291,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
         {
             _belleMexWrapper.Ins_PageDesign_StepItem_ChangePartsList(
                 _currentStepItemData,
-                updateStyleDataAsNecessary: false,
+                newUseGlobalStyle: false,
                 _currentStepItemData.IsPartsListUseBackground,
                 _currentStepItemData.PartsListBgColor,
                 isUseBorder: true,
@@ -307,7 +307,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
                 _currentStepItemData.PartsListPaddingInMili,
                 _currentStepItemData.PartsListSpacingInMili,
                 _currentStepItemData.PaddingUnit,
-                isApplyingStyleData: true);
+                useUndo: true);
         };
 
         // The isSelected guard ignores changes that do not come from the user typing in this
@@ -347,7 +347,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
             _currentStepItemData.IsPartsListUseBorder = prevUseBorder;
             _currentStepItemData.IsPartsListUseGlobalStyle = prevUseGlobal;
             _belleMexWrapper.Ins_PageDesign_StepItem_ChangePartsList(_currentStepItemData,
-                updateStyleDataAsNecessary: false,
+                newUseGlobalStyle: false,
                 _currentStepItemData.IsPartsListUseBackground,
                 _currentStepItemData.PartsListBgColor,
                 isUseBorder: true,
@@ -363,7 +363,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
                 _currentStepItemData.PartsListPaddingInMili,
                 _currentStepItemData.PartsListSpacingInMili,
                 _currentStepItemData.PaddingUnit,
-                isApplyingStyleData: true);
+                useUndo: true);
         });
 
         // The radius menu keeps the border flag as it is, unlike the thickness menu.
@@ -371,7 +371,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
         {
             _belleMexWrapper.Ins_PageDesign_StepItem_ChangePartsList(
                 _currentStepItemData,
-                updateStyleDataAsNecessary: false,
+                newUseGlobalStyle: false,
                 _currentStepItemData.IsPartsListUseBackground,
                 _currentStepItemData.PartsListBgColor,
                 _currentStepItemData.IsPartsListUseBorder,
@@ -387,7 +387,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
                 _currentStepItemData.PartsListPaddingInMili,
                 _currentStepItemData.PartsListSpacingInMili,
                 _currentStepItemData.PaddingUnit,
-                isApplyingStyleData: true);
+                useUndo: true);
         };
 
         // Same guard and fallback as the thickness field. Text that does not parse stores a radius
@@ -422,7 +422,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
             _currentStepItemData.PartsListBorderRadius = prevBorderRadius;
             _currentStepItemData.IsPartsListUseGlobalStyle = prevUseGlobal;
             _belleMexWrapper.Ins_PageDesign_StepItem_ChangePartsList(_currentStepItemData,
-                updateStyleDataAsNecessary: false,
+                newUseGlobalStyle: false,
                 _currentStepItemData.IsPartsListUseBackground,
                 _currentStepItemData.PartsListBgColor,
                 _currentStepItemData.IsPartsListUseBorder,
@@ -438,7 +438,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
                 _currentStepItemData.PartsListPaddingInMili,
                 _currentStepItemData.PartsListSpacingInMili,
                 _currentStepItemData.PaddingUnit,
-                isApplyingStyleData: true);
+                useUndo: true);
         });
 
         // The slider's 0..1 range maps to a part scale of 0..2. For example, a slider value of 0.5
@@ -456,7 +456,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
             {
                 _belleMexWrapper.Ins_PageDesign_StepItem_ChangePartsList(
                     _currentStepItemData,
-                    updateStyleDataAsNecessary: false,
+                    newUseGlobalStyle: false,
                     _currentStepItemData.IsPartsListUseBackground,
                     _currentStepItemData.PartsListBgColor,
                     _currentStepItemData.IsPartsListUseBorder,
@@ -472,7 +472,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
                     _currentStepItemData.PartsListPaddingInMili,
                     _currentStepItemData.PartsListSpacingInMili,
                     _currentStepItemData.PaddingUnit,
-                    isApplyingStyleData: true);
+                    useUndo: true);
             }
         });
 
@@ -510,7 +510,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
             _currentStepItemData.IsPartsListUseGlobalStyle = prevUseGlobal;
             _belleMexWrapper.Ins_PageDesign_StepItem_ChangePartsList(
                 _currentStepItemData,
-                updateStyleDataAsNecessary: false,
+                newUseGlobalStyle: false,
                 _currentStepItemData.IsPartsListUseBackground,
                 _currentStepItemData.PartsListBgColor,
                 _currentStepItemData.IsPartsListUseBorder,
@@ -526,7 +526,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
                 _currentStepItemData.PartsListPaddingInMili,
                 _currentStepItemData.PartsListSpacingInMili,
                 _currentStepItemData.PaddingUnit,
-                isApplyingStyleData: true);
+                useUndo: true);
         });
 
         // The menu text is used directly as the font family name.
@@ -534,7 +534,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
         {
             _belleMexWrapper.Ins_PageDesign_StepItem_ChangePartsList(
                 _currentStepItemData,
-                updateStyleDataAsNecessary: false,
+                newUseGlobalStyle: false,
                 _currentStepItemData.IsPartsListUseBackground,
                 _currentStepItemData.PartsListBgColor,
                 _currentStepItemData.IsPartsListUseBorder,
@@ -550,7 +550,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
                 _currentStepItemData.PartsListPaddingInMili,
                 _currentStepItemData.PartsListSpacingInMili,
                 _currentStepItemData.PaddingUnit,
-                isApplyingStyleData: true);
+                useUndo: true);
         };
 
         // The menu text must match a FontStyle member name exactly. Otherwise Enum.Parse throws.
@@ -558,7 +558,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
         {
             _belleMexWrapper.Ins_PageDesign_StepItem_ChangePartsList(
                 _currentStepItemData,
-                updateStyleDataAsNecessary: false,
+                newUseGlobalStyle: false,
                 _currentStepItemData.IsPartsListUseBackground,
                 _currentStepItemData.PartsListBgColor,
                 _currentStepItemData.IsPartsListUseBorder,
@@ -574,7 +574,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
                 _currentStepItemData.PartsListPaddingInMili,
                 _currentStepItemData.PartsListSpacingInMili,
                 _currentStepItemData.PaddingUnit,
-                isApplyingStyleData: true);
+                useUndo: true);
         };
 
         // The menu text must be a plain integer. Otherwise int.Parse throws.
@@ -582,7 +582,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
         {
             _belleMexWrapper.Ins_PageDesign_StepItem_ChangePartsList(
                 _currentStepItemData,
-                updateStyleDataAsNecessary: false,
+                newUseGlobalStyle: false,
                 _currentStepItemData.IsPartsListUseBackground,
                 _currentStepItemData.PartsListBgColor,
                 _currentStepItemData.IsPartsListUseBorder,
@@ -598,7 +598,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
                 _currentStepItemData.PartsListPaddingInMili,
                 _currentStepItemData.PartsListSpacingInMili,
                 _currentStepItemData.PaddingUnit,
-                isApplyingStyleData: true);
+                useUndo: true);
         };
 
         // Text that does not parse leaves the font size unchanged, with no fallback to 0. Compare
@@ -630,7 +630,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
             _currentStepItemData.IsPartsListUseGlobalStyle = prevUseGlobal;
             _belleMexWrapper.Ins_PageDesign_StepItem_ChangePartsList(
                 _currentStepItemData,
-                updateStyleDataAsNecessary: false,
+                newUseGlobalStyle: false,
                 _currentStepItemData.IsPartsListUseBackground,
                 _currentStepItemData.PartsListBgColor,
                 _currentStepItemData.IsPartsListUseBorder,
@@ -646,7 +646,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
                 _currentStepItemData.PartsListPaddingInMili,
                 _currentStepItemData.PartsListSpacingInMili,
                 _currentStepItemData.PaddingUnit,
-                isApplyingStyleData: true);
+                useUndo: true);
         });
 
         // The font color follows the same preview-then-restore pattern, but there is no on/off
@@ -667,7 +667,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
                 _currentStepItemData.IsPartsListUseGlobalStyle = prevUseStyleData2;
                 _currentStepItemData.PartsListFontColor = prevFontColor;
                 _belleMexWrapper.Ins_PageDesign_StepItem_ChangePartsList(_currentStepItemData,
-                updateStyleDataAsNecessary: false,
+                newUseGlobalStyle: false,
                 _currentStepItemData.IsPartsListUseBackground,
                 _currentStepItemData.PartsListBgColor,
                 _currentStepItemData.IsPartsListUseBorder,
@@ -683,7 +683,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
                 _currentStepItemData.PartsListPaddingInMili,
                 _currentStepItemData.PartsListSpacingInMili,
                 _currentStepItemData.PaddingUnit,
-                isApplyingStyleData: true);
+                useUndo: true);
             };
         });
 
@@ -720,7 +720,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
             _currentStepItemData.IsPartsListUseGlobalStyle = prevUseGlobal;
             _belleMexWrapper.Ins_PageDesign_StepItem_ChangePartsList(
                 _currentStepItemData,
-                updateStyleDataAsNecessary: false,
+                newUseGlobalStyle: false,
                 _currentStepItemData.IsPartsListUseBackground,
                 _currentStepItemData.PartsListBgColor,
                 _currentStepItemData.IsPartsListUseBorder,
@@ -736,7 +736,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
                 _currentStepItemData.PartsListPaddingInMili,
                 _currentStepItemData.PartsListSpacingInMili,
                 _currentStepItemData.PaddingUnit,
-                isApplyingStyleData: true);
+                useUndo: true);
         });
 
         // Same as the X offset, but only y is replaced.
@@ -768,7 +768,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
             _currentStepItemData.IsPartsListUseGlobalStyle = prevUseGlobal;
             _belleMexWrapper.Ins_PageDesign_StepItem_ChangePartsList(
                 _currentStepItemData,
-                updateStyleDataAsNecessary: false,
+                newUseGlobalStyle: false,
                 _currentStepItemData.IsPartsListUseBackground,
                 _currentStepItemData.PartsListBgColor,
                 _currentStepItemData.IsPartsListUseBorder,
@@ -784,7 +784,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
                 _currentStepItemData.PartsListPaddingInMili,
                 _currentStepItemData.PartsListSpacingInMili,
                 _currentStepItemData.PaddingUnit,
-                isApplyingStyleData: true);
+                useUndo: true);
         });
 
         // This menu sets PaddingUnit, the one unit shared by the offset, padding and spacing
@@ -793,7 +793,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
         {
             _belleMexWrapper.Ins_PageDesign_StepItem_ChangePartsList(
                 _currentStepItemData,
-                updateStyleDataAsNecessary: false,
+                newUseGlobalStyle: false,
                 _currentStepItemData.IsPartsListUseBackground,
                 _currentStepItemData.PartsListBgColor,
                 _currentStepItemData.IsPartsListUseBorder,
@@ -809,7 +809,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
                 _currentStepItemData.PartsListPaddingInMili,
                 _currentStepItemData.PartsListSpacingInMili,
                 (Ins_StyleHelper.LengthUnitT)Enum.Parse(typeof(Ins_StyleHelper.LengthUnitT), item.OriginalText),
-                isApplyingStyleData: true);
+                useUndo: true);
         };
 
         // Padding is stored as a Vector4 ordered x = left, y = right, z = bottom, w = top. Each
@@ -844,7 +844,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
             _currentStepItemData.IsPartsListUseGlobalStyle = prevUseGlobal;
             _belleMexWrapper.Ins_PageDesign_StepItem_ChangePartsList(
                 _currentStepItemData,
-                updateStyleDataAsNecessary: false,
+                newUseGlobalStyle: false,
                 _currentStepItemData.IsPartsListUseBackground,
                 _currentStepItemData.PartsListBgColor,
                 _currentStepItemData.IsPartsListUseBorder,
@@ -860,7 +860,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
                 partsListPaddingInMili,
                 _currentStepItemData.PartsListSpacingInMili,
                 _currentStepItemData.PaddingUnit,
-                isApplyingStyleData: true);
+                useUndo: true);
         });
 
         // The right padding is component y.
@@ -893,7 +893,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
             _currentStepItemData.IsPartsListUseGlobalStyle = prevUseGlobal;
             _belleMexWrapper.Ins_PageDesign_StepItem_ChangePartsList(
                 _currentStepItemData,
-                updateStyleDataAsNecessary: false,
+                newUseGlobalStyle: false,
                 _currentStepItemData.IsPartsListUseBackground,
                 _currentStepItemData.PartsListBgColor,
                 _currentStepItemData.IsPartsListUseBorder,
@@ -909,7 +909,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
                 partsListPaddingInMili,
                 _currentStepItemData.PartsListSpacingInMili,
                 _currentStepItemData.PaddingUnit,
-                isApplyingStyleData: true);
+                useUndo: true);
         });
 
         // The bottom padding is component z.
@@ -941,7 +941,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
             _currentStepItemData.IsPartsListUseGlobalStyle = prevUseGlobal;
             _belleMexWrapper.Ins_PageDesign_StepItem_ChangePartsList(
                 _currentStepItemData,
-                updateStyleDataAsNecessary: false,
+                newUseGlobalStyle: false,
                 _currentStepItemData.IsPartsListUseBackground,
                 _currentStepItemData.PartsListBgColor,
                 _currentStepItemData.IsPartsListUseBorder,
@@ -957,7 +957,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
                 partsListPaddingInMili,
                 _currentStepItemData.PartsListSpacingInMili,
                 _currentStepItemData.PaddingUnit,
-                isApplyingStyleData: true);
+                useUndo: true);
         });
 
         // The top padding is component w.
@@ -990,7 +990,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
             _currentStepItemData.IsPartsListUseGlobalStyle = prevUseGlobal;
             _belleMexWrapper.Ins_PageDesign_StepItem_ChangePartsList(
                 _currentStepItemData,
-                updateStyleDataAsNecessary: false,
+                newUseGlobalStyle: false,
                 _currentStepItemData.IsPartsListUseBackground,
                 _currentStepItemData.PartsListBgColor,
                 _currentStepItemData.IsPartsListUseBorder,
@@ -1006,7 +1006,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
                 partsListPaddingInMili,
                 _currentStepItemData.PartsListSpacingInMili,
                 _currentStepItemData.PaddingUnit,
-                isApplyingStyleData: true);
+                useUndo: true);
         });
 
         // Sets the same shared PaddingUnit as the font-offset and spacing unit menus.
@@ -1014,7 +1014,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
         {
             _belleMexWrapper.Ins_PageDesign_StepItem_ChangePartsList(
                 _currentStepItemData,
-                updateStyleDataAsNecessary: false,
+                newUseGlobalStyle: false,
                 _currentStepItemData.IsPartsListUseBackground,
                 _currentStepItemData.PartsListBgColor,
                 _currentStepItemData.IsPartsListUseBorder,
@@ -1030,7 +1030,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
                 _currentStepItemData.PartsListPaddingInMili,
                 _currentStepItemData.PartsListSpacingInMili,
                 (Ins_StyleHelper.LengthUnitT)Enum.Parse(typeof(Ins_StyleHelper.LengthUnitT), item.OriginalText),
-                isApplyingStyleData: true);
+                useUndo: true);
         };
 
         // Spacing is stored in millimetres as x and y. Each field replaces only its own component.
@@ -1062,7 +1062,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
             _currentStepItemData.IsPartsListUseGlobalStyle = prevUseGlobal;
             _belleMexWrapper.Ins_PageDesign_StepItem_ChangePartsList(
                 _currentStepItemData,
-                updateStyleDataAsNecessary: false,
+                newUseGlobalStyle: false,
                 _currentStepItemData.IsPartsListUseBackground,
                 _currentStepItemData.PartsListBgColor,
                 _currentStepItemData.IsPartsListUseBorder,
@@ -1078,7 +1078,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
                 _currentStepItemData.PartsListPaddingInMili,
                 partsListSpacingInMili,
                 _currentStepItemData.PaddingUnit,
-                isApplyingStyleData: true);
+                useUndo: true);
         });
 
         // Same as SpacingX, but only y is replaced.
@@ -1110,7 +1110,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
             _currentStepItemData.IsPartsListUseGlobalStyle = prevUseGlobal;
             _belleMexWrapper.Ins_PageDesign_StepItem_ChangePartsList(
                 _currentStepItemData,
-                updateStyleDataAsNecessary: false,
+                newUseGlobalStyle: false,
                 _currentStepItemData.IsPartsListUseBackground,
                 _currentStepItemData.PartsListBgColor,
                 _currentStepItemData.IsPartsListUseBorder,
@@ -1126,7 +1126,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
                 _currentStepItemData.PartsListPaddingInMili,
                 partsListSpacingInMili,
                 _currentStepItemData.PaddingUnit,
-                isApplyingStyleData: true);
+                useUndo: true);
         });
 
         // Sets the same shared PaddingUnit again, so all three unit menus always show the same
@@ -1135,7 +1135,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
         {
             _belleMexWrapper.Ins_PageDesign_StepItem_ChangePartsList(
                 _currentStepItemData,
-                updateStyleDataAsNecessary: false,
+                newUseGlobalStyle: false,
                 _currentStepItemData.IsPartsListUseBackground,
                 _currentStepItemData.PartsListBgColor,
                 _currentStepItemData.IsPartsListUseBorder,
@@ -1151,7 +1151,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
                 _currentStepItemData.PartsListPaddingInMili,
                 _currentStepItemData.PartsListSpacingInMili,
                 (Ins_StyleHelper.LengthUnitT)Enum.Parse(typeof(Ins_StyleHelper.LengthUnitT), item.OriginalText),
-                isApplyingStyleData: true);
+                useUndo: true);
         };
 
         EventDelegate.Add(Button_ThumbnailAngle.onClick, HandleOnClickButton_ThumbnailAngle);

@@ -173,7 +173,7 @@ public class Ins_PageDesign_StepItem_Callout : MonoBehaviour, Script.Instruction
 				item.PaddingInMili,
 				item.MarginInMili,
 				item.PaddingUnit,
-				isFinished: true);
+				useUndo: true);
 		};
 
 		m_PopUpListRoot_ContextMenu.onSelectMenuItem += (item) =>
@@ -267,7 +267,7 @@ public class Ins_PageDesign_StepItem_Callout : MonoBehaviour, Script.Instruction
 		BelleMexWrapper.Instance.Ins_PageDesign_ChangeCalloutRect(
 			CallOutItemMeta.ItemData,
 			CalculateSlotRect(),
-			isFinished: true);
+			useUndo: true);
 
 		Ins_PageDesign_PageView.Current.PageItem.DraggingComponents = null;
 	}
@@ -489,7 +489,7 @@ public class Ins_PageDesign_StepItem_Callout : MonoBehaviour, Script.Instruction
 				CallOutItemMeta.ItemData,
 				newMaxPerLineValue,
 				CalculateSlotRect(),
-				isFinished: false);
+				useUndo: false);
 		}
 	}
 
@@ -509,7 +509,7 @@ public class Ins_PageDesign_StepItem_Callout : MonoBehaviour, Script.Instruction
 			CallOutItemMeta.ItemData,
 			maxPerLineValue,
 			CalculateSlotRect(),
-			isFinished: true);
+			useUndo: true);
 	}
 
 	public void UpdateAll()

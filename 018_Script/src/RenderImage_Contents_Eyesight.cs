@@ -544,7 +544,7 @@ public class RenderImage_Contents_Eyesight : MonoBehaviour
 			RenderPref.Instance.Eyesight_CameraPreset = cameraPresetT;
 			// The tab is set again without notifying, so the tab shows the chosen preset without
 			// re-entering this handler.
-			m_CameraPresetTabControl.SetActiveTab((int)cameraPresetT, doNotify: false);
+			m_CameraPresetTabControl.SetActiveTab((int)cameraPresetT, NotifyEvent: false);
 			m_CameraRotBlocked.gameObject.SetActive(cameraPresetT != RenderPref.CameraPresetT.Custom);
 			float fai;
 			float theta;
@@ -845,7 +845,7 @@ public class RenderImage_Contents_Eyesight : MonoBehaviour
 		{
 			m_settings_Device.gameObject.SetActive(value: true);
 			m_DeviceShadow.gameObject.SetActive(value: false);
-			m_Device.SetActiveTab(RenderPref.Instance.Eyesight_IsUseGPU ? 1 : 0, doNotify: false);
+			m_Device.SetActiveTab(RenderPref.Instance.Eyesight_IsUseGPU ? 1 : 0, NotifyEvent: false);
 			// The driver notice is shown at most once, because the shown flag is set before the
 			// notice opens.
 			if (RenderPref.Instance.Eyesight_IsUseGPU && !RenderPref.Instance.Eyesight_IsShownGPUDriverUpdateNoti)
@@ -860,7 +860,7 @@ public class RenderImage_Contents_Eyesight : MonoBehaviour
 			m_settings_Device.gameObject.SetActive(value: false);
 			RenderPref.Instance.Eyesight_IsUseGPU = false;
 			m_DeviceShadow.gameObject.SetActive(value: true);
-			m_Device.SetActiveTab(0, doNotify: false);
+			m_Device.SetActiveTab(0, NotifyEvent: false);
 		}
 	}
 
@@ -883,7 +883,7 @@ public class RenderImage_Contents_Eyesight : MonoBehaviour
 		{
 		case RenderPref.BackgroundT.FloorOnly:
 		{
-			m_BackgroundTabControl.SetActiveTab(0, doNotify: false);
+			m_BackgroundTabControl.SetActiveTab(0, NotifyEvent: false);
 			m_FloorColorTile.color = (floorColor = RenderPref.Instance.Eyesight_FloorColor);
 			// The last child of the flow is the add button, so it is not a slot. Slots beyond the
 			// saved favourites are hidden.
@@ -907,7 +907,7 @@ public class RenderImage_Contents_Eyesight : MonoBehaviour
 			break;
 		}
 		case RenderPref.BackgroundT.Transparent:
-			m_BackgroundTabControl.SetActiveTab(1, doNotify: false);
+			m_BackgroundTabControl.SetActiveTab(1, NotifyEvent: false);
 			m_FloorTransShadowOnOff.IsChecked = RenderPref.Instance.Eyesight_IsFloorTransShadow;
 			// Only the PNG formats keep alpha, so the preview shows a fully transparent floor for
 			// them and grey for formats without alpha.
@@ -939,7 +939,7 @@ public class RenderImage_Contents_Eyesight : MonoBehaviour
 			RenderPref.RenderQualityT.Custom => 3, 
 			_ => 1, 
 		};
-		m_RenderQuality.SetActiveTab(tabIndex, doNotify: false);
+		m_RenderQuality.SetActiveTab(tabIndex, NotifyEvent: false);
 		if (eyesight_RenderQuality == RenderPref.RenderQualityT.Custom)
 		{
 			m_RenderSamplesBlocked.gameObject.SetActive(value: false);
@@ -981,7 +981,7 @@ public class RenderImage_Contents_Eyesight : MonoBehaviour
 			m_LightRotY.Set(RenderPref.Instance.Eyesight_LightRotY.ToString(), doNotify: false);
 		}
 		// This call notifies, unlike the other SetActiveTab calls.
-		m_LightFollowsCameraToggle.SetActiveTab(RenderPref.Instance.Eyesight_LightFollowsCamera ? 0 : 1, doNotify: true);
+		m_LightFollowsCameraToggle.SetActiveTab(RenderPref.Instance.Eyesight_LightFollowsCamera ? 0 : 1, NotifyEvent: true);
 		// The intensity is divided by 3 for the 0..1 slider. Intensities above 3 from the input
 		// box are passed through as a slider value above 1.
 		m_LightIntensitySlider.Set(Mathf.Min(RenderPref.Instance.Eyesight_LightIntensity / 3f, 3f), false);
@@ -995,7 +995,7 @@ public class RenderImage_Contents_Eyesight : MonoBehaviour
 	{
 		IsNeedUpdateCameraPresetLabel = true;
 		RenderPref.CameraPresetT eyesight_CameraPreset = RenderPref.Instance.Eyesight_CameraPreset;
-		m_CameraPresetTabControl.SetActiveTab((int)eyesight_CameraPreset, doNotify: false);
+		m_CameraPresetTabControl.SetActiveTab((int)eyesight_CameraPreset, NotifyEvent: false);
 		m_CameraRotBlocked.gameObject.SetActive(eyesight_CameraPreset != RenderPref.CameraPresetT.Custom);
 		if (!m_CameraRotX.isSelected)
 		{
@@ -1023,7 +1023,7 @@ public class RenderImage_Contents_Eyesight : MonoBehaviour
 			m_CameraFieldOfView.Set($"{Math.Round(m_camera.fieldOfView, 2):0.##}", doNotify: false);
 		}
 		m_CameraFieldOfViewBlocked.gameObject.SetActive(m_preview.m_camera.orthographic);
-		m_CameraMode.SetActiveTab(m_preview.m_camera.orthographic ? 1 : 0, doNotify: false);
+		m_CameraMode.SetActiveTab(m_preview.m_camera.orthographic ? 1 : 0, NotifyEvent: false);
 	}
 
 	private void UpdateMaterialEffects()
@@ -1038,11 +1038,11 @@ public class RenderImage_Contents_Eyesight : MonoBehaviour
 		}
 		m_MaterialEffectsStatus.gameObject.SetActive(value: false);
 		// This call notifies, unlike the other two toggles.
-		m_StudLogoOnOff.SetActiveTab(RenderPref.Instance.Eyesight_IsStudLogo ? 0 : 1, doNotify: true);
-		m_UVDegradationOnOff.SetActiveTab(RenderPref.Instance.Eyesight_IsUVDegradation ? 0 : 1, doNotify: false);
+		m_StudLogoOnOff.SetActiveTab(RenderPref.Instance.Eyesight_IsStudLogo ? 0 : 1, NotifyEvent: true);
+		m_UVDegradationOnOff.SetActiveTab(RenderPref.Instance.Eyesight_IsUVDegradation ? 0 : 1, NotifyEvent: false);
 		m_UVDegradationMin.Set($"{Math.Round(RenderPref.Instance.Eyesight_UVDegradationMin, 2):0.##}", doNotify: false);
 		m_UVDegradationMax.Set($"{Math.Round(RenderPref.Instance.Eyesight_UVDegradationMax, 2):0.##}", doNotify: false);
-		m_ScratchesOnOff.SetActiveTab(RenderPref.Instance.Eyesight_IsScratches ? 0 : 1, doNotify: false);
+		m_ScratchesOnOff.SetActiveTab(RenderPref.Instance.Eyesight_IsScratches ? 0 : 1, NotifyEvent: false);
 		m_ScratchesMin.Set($"{Math.Round(RenderPref.Instance.Eyesight_ScratchesMin, 2):0.##}", doNotify: false);
 		m_ScratchesMax.Set($"{Math.Round(RenderPref.Instance.Eyesight_ScratchesMax, 2):0.##}", doNotify: false);
 	}

@@ -44,7 +44,7 @@ public class InsPageDesignProperty : Base_PageDesign_Property
 			Debug.LogException(exception, this);
 			return;
 		}
-		m_Input_StyleName.Set(currentStyleData.Name, notify: false);
+		m_Input_StyleName.Set(currentStyleData.Name, doNotify: false);
 		m_Label_ModifiedMark.gameObject.SetActive(currentStyleData.IsModified);
 		if (currentStyleData.IsModified)
 		{
@@ -134,7 +134,7 @@ public class InsPageDesignProperty : Base_PageDesign_Property
 		textInputWindow.onSubmit = delegate(string str)
 		{
 			Preferences.Instance.InstructionMakerPref.AddCustomStyle(str, CurrentStyleData);
-			m_Input_StyleName.Set(str, notify: false);
+			m_Input_StyleName.Set(str, doNotify: false);
 		};
 	}
 

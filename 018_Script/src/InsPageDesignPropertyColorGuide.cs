@@ -89,7 +89,7 @@ public class InsPageDesignPropertyColorGuide : Base_PageDesign_Property
 		// arguments, not in CurrentStyleData, so no restore step is needed.
 		EventDelegate.Add(m_Button_Colors_Fill_CheckBox.onClick, delegate
 		{
-			base._belleMexWrapper.Ins_PageDesign_Style_PartColorGuide(CurrentStyleData, null, !CurrentStyleData.IsPartColorGuideUseBgColor, CurrentStyleData.PartColorGuideBgColor, CurrentStyleData.IsPartColorGuideUseBorder, CurrentStyleData.PartColorGuideBorderColor, CurrentStyleData.PartColorGuideBorderThickness, CurrentStyleData.PartColorGuideBorderRadius, CurrentStyleData.PartColorGuideFontFamily, CurrentStyleData.PartColorGuideFontStyle, CurrentStyleData.PartColorGuideFontSize, CurrentStyleData.PartColorGuideFontColor, CurrentStyleData.PartColorGuidePaddingInMili, CurrentStyleData.PartColorGuideAssemblyMarginInMili, CurrentStyleData.PaddingUnit, createTemporary: true);
+			base._belleMexWrapper.Ins_PageDesign_Style_PartColorGuide(CurrentStyleData, null, !CurrentStyleData.IsPartColorGuideUseBgColor, CurrentStyleData.PartColorGuideBgColor, CurrentStyleData.IsPartColorGuideUseBorder, CurrentStyleData.PartColorGuideBorderColor, CurrentStyleData.PartColorGuideBorderThickness, CurrentStyleData.PartColorGuideBorderRadius, CurrentStyleData.PartColorGuideFontFamily, CurrentStyleData.PartColorGuideFontStyle, CurrentStyleData.PartColorGuideFontSize, CurrentStyleData.PartColorGuideFontColor, CurrentStyleData.PartColorGuidePaddingInMili, CurrentStyleData.PartColorGuideAssemblyMarginInMili, CurrentStyleData.PaddingUnit, useUndo: true);
 		});
 		// The fill colour picker previews each change on the live data and commits once, when the
 		// picker closes.
@@ -115,12 +115,12 @@ public class InsPageDesignPropertyColorGuide : Base_PageDesign_Property
 				Color partColorGuideBgColor = CurrentStyleData.PartColorGuideBgColor;
 				CurrentStyleData.PartColorGuideBgColor = prevColor;
 				CurrentStyleData.IsPartColorGuideUseBgColor = prevBoolValue;
-				base._belleMexWrapper.Ins_PageDesign_Style_PartColorGuide(CurrentStyleData, null, true, partColorGuideBgColor, CurrentStyleData.IsPartColorGuideUseBorder, CurrentStyleData.PartColorGuideBorderColor, CurrentStyleData.PartColorGuideBorderThickness, CurrentStyleData.PartColorGuideBorderRadius, CurrentStyleData.PartColorGuideFontFamily, CurrentStyleData.PartColorGuideFontStyle, CurrentStyleData.PartColorGuideFontSize, CurrentStyleData.PartColorGuideFontColor, CurrentStyleData.PartColorGuidePaddingInMili, CurrentStyleData.PartColorGuideAssemblyMarginInMili, CurrentStyleData.PaddingUnit, createTemporary: true);
+				base._belleMexWrapper.Ins_PageDesign_Style_PartColorGuide(CurrentStyleData, null, true, partColorGuideBgColor, CurrentStyleData.IsPartColorGuideUseBorder, CurrentStyleData.PartColorGuideBorderColor, CurrentStyleData.PartColorGuideBorderThickness, CurrentStyleData.PartColorGuideBorderRadius, CurrentStyleData.PartColorGuideFontFamily, CurrentStyleData.PartColorGuideFontStyle, CurrentStyleData.PartColorGuideFontSize, CurrentStyleData.PartColorGuideFontColor, CurrentStyleData.PartColorGuidePaddingInMili, CurrentStyleData.PartColorGuideAssemblyMarginInMili, CurrentStyleData.PaddingUnit, useUndo: true);
 			};
 		});
 		EventDelegate.Add(m_Button_Colors_Border_CheckBox.onClick, delegate
 		{
-			base._belleMexWrapper.Ins_PageDesign_Style_PartColorGuide(CurrentStyleData, null, CurrentStyleData.IsPartColorGuideUseBgColor, CurrentStyleData.PartColorGuideBgColor, !CurrentStyleData.IsPartColorGuideUseBorder, CurrentStyleData.PartColorGuideBorderColor, CurrentStyleData.PartColorGuideBorderThickness, CurrentStyleData.PartColorGuideBorderRadius, CurrentStyleData.PartColorGuideFontFamily, CurrentStyleData.PartColorGuideFontStyle, CurrentStyleData.PartColorGuideFontSize, CurrentStyleData.PartColorGuideFontColor, CurrentStyleData.PartColorGuidePaddingInMili, CurrentStyleData.PartColorGuideAssemblyMarginInMili, CurrentStyleData.PaddingUnit, createTemporary: true);
+			base._belleMexWrapper.Ins_PageDesign_Style_PartColorGuide(CurrentStyleData, null, CurrentStyleData.IsPartColorGuideUseBgColor, CurrentStyleData.PartColorGuideBgColor, !CurrentStyleData.IsPartColorGuideUseBorder, CurrentStyleData.PartColorGuideBorderColor, CurrentStyleData.PartColorGuideBorderThickness, CurrentStyleData.PartColorGuideBorderRadius, CurrentStyleData.PartColorGuideFontFamily, CurrentStyleData.PartColorGuideFontStyle, CurrentStyleData.PartColorGuideFontSize, CurrentStyleData.PartColorGuideFontColor, CurrentStyleData.PartColorGuidePaddingInMili, CurrentStyleData.PartColorGuideAssemblyMarginInMili, CurrentStyleData.PaddingUnit, useUndo: true);
 		});
 		// Border colour picker. It uses the same preview, restore and commit sequence as the fill
 		// picker above.
@@ -139,14 +139,14 @@ public class InsPageDesignPropertyColorGuide : Base_PageDesign_Property
 				Color partColorGuideBorderColor = CurrentStyleData.PartColorGuideBorderColor;
 				CurrentStyleData.PartColorGuideBorderColor = prevColor;
 				CurrentStyleData.IsPartColorGuideUseBorder = prevBoolValue;
-				base._belleMexWrapper.Ins_PageDesign_Style_PartColorGuide(CurrentStyleData, null, CurrentStyleData.IsPartColorGuideUseBgColor, CurrentStyleData.PartColorGuideBgColor, true, partColorGuideBorderColor, CurrentStyleData.PartColorGuideBorderThickness, CurrentStyleData.PartColorGuideBorderRadius, CurrentStyleData.PartColorGuideFontFamily, CurrentStyleData.PartColorGuideFontStyle, CurrentStyleData.PartColorGuideFontSize, CurrentStyleData.PartColorGuideFontColor, CurrentStyleData.PartColorGuidePaddingInMili, CurrentStyleData.PartColorGuideAssemblyMarginInMili, CurrentStyleData.PaddingUnit, createTemporary: true);
+				base._belleMexWrapper.Ins_PageDesign_Style_PartColorGuide(CurrentStyleData, null, CurrentStyleData.IsPartColorGuideUseBgColor, CurrentStyleData.PartColorGuideBgColor, true, partColorGuideBorderColor, CurrentStyleData.PartColorGuideBorderThickness, CurrentStyleData.PartColorGuideBorderRadius, CurrentStyleData.PartColorGuideFontFamily, CurrentStyleData.PartColorGuideFontStyle, CurrentStyleData.PartColorGuideFontSize, CurrentStyleData.PartColorGuideFontColor, CurrentStyleData.PartColorGuidePaddingInMili, CurrentStyleData.PartColorGuideAssemblyMarginInMili, CurrentStyleData.PaddingUnit, useUndo: true);
 			};
 		});
 		// Choosing a preset thickness also turns the border on. The menu item's text must parse as
 		// an integer.
 		m_PopUpRoot_Colors_Border.onSelectMenuItem += (SBPopupListRoot.SBMenuItemDelegate)delegate(SBMenuItem item)
 		{
-			base._belleMexWrapper.Ins_PageDesign_Style_PartColorGuide(CurrentStyleData, null, CurrentStyleData.IsPartColorGuideUseBgColor, CurrentStyleData.PartColorGuideBgColor, true, CurrentStyleData.PartColorGuideBorderColor, int.Parse(item.OriginalText), CurrentStyleData.PartColorGuideBorderRadius, CurrentStyleData.PartColorGuideFontFamily, CurrentStyleData.PartColorGuideFontStyle, CurrentStyleData.PartColorGuideFontSize, CurrentStyleData.PartColorGuideFontColor, CurrentStyleData.PartColorGuidePaddingInMili, CurrentStyleData.PartColorGuideAssemblyMarginInMili, CurrentStyleData.PaddingUnit, createTemporary: true);
+			base._belleMexWrapper.Ins_PageDesign_Style_PartColorGuide(CurrentStyleData, null, CurrentStyleData.IsPartColorGuideUseBgColor, CurrentStyleData.PartColorGuideBgColor, true, CurrentStyleData.PartColorGuideBorderColor, int.Parse(item.OriginalText), CurrentStyleData.PartColorGuideBorderRadius, CurrentStyleData.PartColorGuideFontFamily, CurrentStyleData.PartColorGuideFontStyle, CurrentStyleData.PartColorGuideFontSize, CurrentStyleData.PartColorGuideFontColor, CurrentStyleData.PartColorGuidePaddingInMili, CurrentStyleData.PartColorGuideAssemblyMarginInMili, CurrentStyleData.PaddingUnit, useUndo: true);
 		};
 		// Live preview while typing. Text that does not parse leaves the previous thickness in
 		// place. The border is turned on on every keystroke, including ones that fail to parse.
@@ -175,13 +175,13 @@ public class InsPageDesignPropertyColorGuide : Base_PageDesign_Property
 			int partColorGuideBorderThickness = CurrentStyleData.PartColorGuideBorderThickness;
 			CurrentStyleData.PartColorGuideBorderThickness = prevIntValue;
 			CurrentStyleData.IsPartColorGuideUseBorder = prevBoolValue;
-			base._belleMexWrapper.Ins_PageDesign_Style_PartColorGuide(CurrentStyleData, null, CurrentStyleData.IsPartColorGuideUseBgColor, CurrentStyleData.PartColorGuideBgColor, true, CurrentStyleData.PartColorGuideBorderColor, partColorGuideBorderThickness, CurrentStyleData.PartColorGuideBorderRadius, CurrentStyleData.PartColorGuideFontFamily, CurrentStyleData.PartColorGuideFontStyle, CurrentStyleData.PartColorGuideFontSize, CurrentStyleData.PartColorGuideFontColor, CurrentStyleData.PartColorGuidePaddingInMili, CurrentStyleData.PartColorGuideAssemblyMarginInMili, CurrentStyleData.PaddingUnit, createTemporary: true);
+			base._belleMexWrapper.Ins_PageDesign_Style_PartColorGuide(CurrentStyleData, null, CurrentStyleData.IsPartColorGuideUseBgColor, CurrentStyleData.PartColorGuideBgColor, true, CurrentStyleData.PartColorGuideBorderColor, partColorGuideBorderThickness, CurrentStyleData.PartColorGuideBorderRadius, CurrentStyleData.PartColorGuideFontFamily, CurrentStyleData.PartColorGuideFontStyle, CurrentStyleData.PartColorGuideFontSize, CurrentStyleData.PartColorGuideFontColor, CurrentStyleData.PartColorGuidePaddingInMili, CurrentStyleData.PartColorGuideAssemblyMarginInMili, CurrentStyleData.PaddingUnit, useUndo: true);
 		});
 		// Choosing a preset radius leaves the border flag as it is, unlike a preset thickness. The
 		// item text must parse as an integer.
 		m_PopUpRoot_Colors_Border_Radius.onSelectMenuItem += (SBPopupListRoot.SBMenuItemDelegate)delegate(SBMenuItem item)
 		{
-			base._belleMexWrapper.Ins_PageDesign_Style_PartColorGuide(CurrentStyleData, null, CurrentStyleData.IsPartColorGuideUseBgColor, CurrentStyleData.PartColorGuideBgColor, CurrentStyleData.IsPartColorGuideUseBorder, CurrentStyleData.PartColorGuideBorderColor, CurrentStyleData.PartColorGuideBorderThickness, int.Parse(item.OriginalText), CurrentStyleData.PartColorGuideFontFamily, CurrentStyleData.PartColorGuideFontStyle, CurrentStyleData.PartColorGuideFontSize, CurrentStyleData.PartColorGuideFontColor, CurrentStyleData.PartColorGuidePaddingInMili, CurrentStyleData.PartColorGuideAssemblyMarginInMili, CurrentStyleData.PaddingUnit, createTemporary: true);
+			base._belleMexWrapper.Ins_PageDesign_Style_PartColorGuide(CurrentStyleData, null, CurrentStyleData.IsPartColorGuideUseBgColor, CurrentStyleData.PartColorGuideBgColor, CurrentStyleData.IsPartColorGuideUseBorder, CurrentStyleData.PartColorGuideBorderColor, CurrentStyleData.PartColorGuideBorderThickness, int.Parse(item.OriginalText), CurrentStyleData.PartColorGuideFontFamily, CurrentStyleData.PartColorGuideFontStyle, CurrentStyleData.PartColorGuideFontSize, CurrentStyleData.PartColorGuideFontColor, CurrentStyleData.PartColorGuidePaddingInMili, CurrentStyleData.PartColorGuideAssemblyMarginInMili, CurrentStyleData.PaddingUnit, useUndo: true);
 		};
 		// Unlike the thickness input, text that does not parse sets the radius to 0. This includes
 		// an empty field.
@@ -206,7 +206,7 @@ public class InsPageDesignPropertyColorGuide : Base_PageDesign_Property
 		{
 			int partColorGuideBorderRadius = CurrentStyleData.PartColorGuideBorderRadius;
 			CurrentStyleData.PartColorGuideBorderRadius = prevIntValue;
-			base._belleMexWrapper.Ins_PageDesign_Style_PartColorGuide(CurrentStyleData, null, CurrentStyleData.IsPartColorGuideUseBgColor, CurrentStyleData.PartColorGuideBgColor, CurrentStyleData.IsPartColorGuideUseBorder, CurrentStyleData.PartColorGuideBorderColor, CurrentStyleData.PartColorGuideBorderThickness, partColorGuideBorderRadius, CurrentStyleData.PartColorGuideFontFamily, CurrentStyleData.PartColorGuideFontStyle, CurrentStyleData.PartColorGuideFontSize, CurrentStyleData.PartColorGuideFontColor, CurrentStyleData.PartColorGuidePaddingInMili, CurrentStyleData.PartColorGuideAssemblyMarginInMili, CurrentStyleData.PaddingUnit, createTemporary: true);
+			base._belleMexWrapper.Ins_PageDesign_Style_PartColorGuide(CurrentStyleData, null, CurrentStyleData.IsPartColorGuideUseBgColor, CurrentStyleData.PartColorGuideBgColor, CurrentStyleData.IsPartColorGuideUseBorder, CurrentStyleData.PartColorGuideBorderColor, CurrentStyleData.PartColorGuideBorderThickness, partColorGuideBorderRadius, CurrentStyleData.PartColorGuideFontFamily, CurrentStyleData.PartColorGuideFontStyle, CurrentStyleData.PartColorGuideFontSize, CurrentStyleData.PartColorGuideFontColor, CurrentStyleData.PartColorGuidePaddingInMili, CurrentStyleData.PartColorGuideAssemblyMarginInMili, CurrentStyleData.PaddingUnit, useUndo: true);
 		});
 		// These buttons write the visibility flag directly, without going through
 		// _belleMexWrapper, so this edit is not sent as a style change. InitComponents maps the
@@ -222,18 +222,18 @@ public class InsPageDesignPropertyColorGuide : Base_PageDesign_Property
 		// The item text is passed as the font family unchanged.
 		m_PopUpRoot_FontTypeface.onSelectMenuItem += (SBPopupListRoot.SBMenuItemDelegate)delegate(SBMenuItem item)
 		{
-			base._belleMexWrapper.Ins_PageDesign_Style_PartColorGuide(CurrentStyleData, null, CurrentStyleData.IsPartColorGuideUseBgColor, CurrentStyleData.PartColorGuideBgColor, CurrentStyleData.IsPartColorGuideUseBorder, CurrentStyleData.PartColorGuideBorderColor, CurrentStyleData.PartColorGuideBorderThickness, CurrentStyleData.PartColorGuideBorderRadius, item.OriginalText, CurrentStyleData.PartColorGuideFontStyle, CurrentStyleData.PartColorGuideFontSize, CurrentStyleData.PartColorGuideFontColor, CurrentStyleData.PartColorGuidePaddingInMili, CurrentStyleData.PartColorGuideAssemblyMarginInMili, CurrentStyleData.PaddingUnit, createTemporary: true);
+			base._belleMexWrapper.Ins_PageDesign_Style_PartColorGuide(CurrentStyleData, null, CurrentStyleData.IsPartColorGuideUseBgColor, CurrentStyleData.PartColorGuideBgColor, CurrentStyleData.IsPartColorGuideUseBorder, CurrentStyleData.PartColorGuideBorderColor, CurrentStyleData.PartColorGuideBorderThickness, CurrentStyleData.PartColorGuideBorderRadius, item.OriginalText, CurrentStyleData.PartColorGuideFontStyle, CurrentStyleData.PartColorGuideFontSize, CurrentStyleData.PartColorGuideFontColor, CurrentStyleData.PartColorGuidePaddingInMili, CurrentStyleData.PartColorGuideAssemblyMarginInMili, CurrentStyleData.PaddingUnit, useUndo: true);
 		};
 		// The item text must match a FontStyle member name exactly, because Enum.Parse is case
 		// sensitive here. InitComponents fills the label with FontStyle.ToString(), so the two use
 		// the same names.
 		m_PopUpRoot_FontWeight.onSelectMenuItem += (SBPopupListRoot.SBMenuItemDelegate)delegate(SBMenuItem item)
 		{
-			base._belleMexWrapper.Ins_PageDesign_Style_PartColorGuide(CurrentStyleData, null, CurrentStyleData.IsPartColorGuideUseBgColor, CurrentStyleData.PartColorGuideBgColor, CurrentStyleData.IsPartColorGuideUseBorder, CurrentStyleData.PartColorGuideBorderColor, CurrentStyleData.PartColorGuideBorderThickness, CurrentStyleData.PartColorGuideBorderRadius, CurrentStyleData.PartColorGuideFontFamily, (FontStyle)Enum.Parse(typeof(FontStyle), item.OriginalText), CurrentStyleData.PartColorGuideFontSize, CurrentStyleData.PartColorGuideFontColor, CurrentStyleData.PartColorGuidePaddingInMili, CurrentStyleData.PartColorGuideAssemblyMarginInMili, CurrentStyleData.PaddingUnit, createTemporary: true);
+			base._belleMexWrapper.Ins_PageDesign_Style_PartColorGuide(CurrentStyleData, null, CurrentStyleData.IsPartColorGuideUseBgColor, CurrentStyleData.PartColorGuideBgColor, CurrentStyleData.IsPartColorGuideUseBorder, CurrentStyleData.PartColorGuideBorderColor, CurrentStyleData.PartColorGuideBorderThickness, CurrentStyleData.PartColorGuideBorderRadius, CurrentStyleData.PartColorGuideFontFamily, (FontStyle)Enum.Parse(typeof(FontStyle), item.OriginalText), CurrentStyleData.PartColorGuideFontSize, CurrentStyleData.PartColorGuideFontColor, CurrentStyleData.PartColorGuidePaddingInMili, CurrentStyleData.PartColorGuideAssemblyMarginInMili, CurrentStyleData.PaddingUnit, useUndo: true);
 		};
 		m_PopUpRoot_FontSize.onSelectMenuItem += (SBPopupListRoot.SBMenuItemDelegate)delegate(SBMenuItem item)
 		{
-			base._belleMexWrapper.Ins_PageDesign_Style_PartColorGuide(CurrentStyleData, null, CurrentStyleData.IsPartColorGuideUseBgColor, CurrentStyleData.PartColorGuideBgColor, CurrentStyleData.IsPartColorGuideUseBorder, CurrentStyleData.PartColorGuideBorderColor, CurrentStyleData.PartColorGuideBorderThickness, CurrentStyleData.PartColorGuideBorderRadius, CurrentStyleData.PartColorGuideFontFamily, CurrentStyleData.PartColorGuideFontStyle, int.Parse(item.OriginalText), CurrentStyleData.PartColorGuideFontColor, CurrentStyleData.PartColorGuidePaddingInMili, CurrentStyleData.PartColorGuideAssemblyMarginInMili, CurrentStyleData.PaddingUnit, createTemporary: true);
+			base._belleMexWrapper.Ins_PageDesign_Style_PartColorGuide(CurrentStyleData, null, CurrentStyleData.IsPartColorGuideUseBgColor, CurrentStyleData.PartColorGuideBgColor, CurrentStyleData.IsPartColorGuideUseBorder, CurrentStyleData.PartColorGuideBorderColor, CurrentStyleData.PartColorGuideBorderThickness, CurrentStyleData.PartColorGuideBorderRadius, CurrentStyleData.PartColorGuideFontFamily, CurrentStyleData.PartColorGuideFontStyle, int.Parse(item.OriginalText), CurrentStyleData.PartColorGuideFontColor, CurrentStyleData.PartColorGuidePaddingInMili, CurrentStyleData.PartColorGuideAssemblyMarginInMili, CurrentStyleData.PaddingUnit, useUndo: true);
 		};
 		// Text that does not parse keeps the previous size during preview.
 		EventDelegate.Add(m_Input_FontSize.onChange, delegate
@@ -254,7 +254,7 @@ public class InsPageDesignPropertyColorGuide : Base_PageDesign_Property
 		{
 			int partColorGuideFontSize = CurrentStyleData.PartColorGuideFontSize;
 			CurrentStyleData.PartColorGuideFontSize = prevIntValue;
-			base._belleMexWrapper.Ins_PageDesign_Style_PartColorGuide(CurrentStyleData, null, CurrentStyleData.IsPartColorGuideUseBgColor, CurrentStyleData.PartColorGuideBgColor, CurrentStyleData.IsPartColorGuideUseBorder, CurrentStyleData.PartColorGuideBorderColor, CurrentStyleData.PartColorGuideBorderThickness, CurrentStyleData.PartColorGuideBorderRadius, CurrentStyleData.PartColorGuideFontFamily, CurrentStyleData.PartColorGuideFontStyle, partColorGuideFontSize, CurrentStyleData.PartColorGuideFontColor, CurrentStyleData.PartColorGuidePaddingInMili, CurrentStyleData.PartColorGuideAssemblyMarginInMili, CurrentStyleData.PaddingUnit, createTemporary: true);
+			base._belleMexWrapper.Ins_PageDesign_Style_PartColorGuide(CurrentStyleData, null, CurrentStyleData.IsPartColorGuideUseBgColor, CurrentStyleData.PartColorGuideBgColor, CurrentStyleData.IsPartColorGuideUseBorder, CurrentStyleData.PartColorGuideBorderColor, CurrentStyleData.PartColorGuideBorderThickness, CurrentStyleData.PartColorGuideBorderRadius, CurrentStyleData.PartColorGuideFontFamily, CurrentStyleData.PartColorGuideFontStyle, partColorGuideFontSize, CurrentStyleData.PartColorGuideFontColor, CurrentStyleData.PartColorGuidePaddingInMili, CurrentStyleData.PartColorGuideAssemblyMarginInMili, CurrentStyleData.PaddingUnit, useUndo: true);
 		});
 		// Font colour picker. It uses the same preview, restore and commit pattern as the fill
 		// picker, but there is no on/off flag to capture.
@@ -270,7 +270,7 @@ public class InsPageDesignPropertyColorGuide : Base_PageDesign_Property
 			{
 				Color partColorGuideFontColor = CurrentStyleData.PartColorGuideFontColor;
 				CurrentStyleData.PartColorGuideFontColor = prevColor;
-				base._belleMexWrapper.Ins_PageDesign_Style_PartColorGuide(CurrentStyleData, null, CurrentStyleData.IsPartColorGuideUseBgColor, CurrentStyleData.PartColorGuideBgColor, CurrentStyleData.IsPartColorGuideUseBorder, CurrentStyleData.PartColorGuideBorderColor, CurrentStyleData.PartColorGuideBorderThickness, CurrentStyleData.PartColorGuideBorderRadius, CurrentStyleData.PartColorGuideFontFamily, CurrentStyleData.PartColorGuideFontStyle, CurrentStyleData.PartColorGuideFontSize, partColorGuideFontColor, CurrentStyleData.PartColorGuidePaddingInMili, CurrentStyleData.PartColorGuideAssemblyMarginInMili, CurrentStyleData.PaddingUnit, createTemporary: true);
+				base._belleMexWrapper.Ins_PageDesign_Style_PartColorGuide(CurrentStyleData, null, CurrentStyleData.IsPartColorGuideUseBgColor, CurrentStyleData.PartColorGuideBgColor, CurrentStyleData.IsPartColorGuideUseBorder, CurrentStyleData.PartColorGuideBorderColor, CurrentStyleData.PartColorGuideBorderThickness, CurrentStyleData.PartColorGuideBorderRadius, CurrentStyleData.PartColorGuideFontFamily, CurrentStyleData.PartColorGuideFontStyle, CurrentStyleData.PartColorGuideFontSize, partColorGuideFontColor, CurrentStyleData.PartColorGuidePaddingInMili, CurrentStyleData.PartColorGuideAssemblyMarginInMili, CurrentStyleData.PaddingUnit, useUndo: true);
 			};
 		});
 		// Padding components map as x = left, y = right, z = bottom, w = top. Each padding handler
@@ -300,7 +300,7 @@ public class InsPageDesignPropertyColorGuide : Base_PageDesign_Property
 		{
 			Vector4 partColorGuidePaddingInMili = CurrentStyleData.PartColorGuidePaddingInMili;
 			CurrentStyleData.PartColorGuidePaddingInMili = prevVector4Value;
-			base._belleMexWrapper.Ins_PageDesign_Style_PartColorGuide(CurrentStyleData, null, CurrentStyleData.IsPartColorGuideUseBgColor, CurrentStyleData.PartColorGuideBgColor, CurrentStyleData.IsPartColorGuideUseBorder, CurrentStyleData.PartColorGuideBorderColor, CurrentStyleData.PartColorGuideBorderThickness, CurrentStyleData.PartColorGuideBorderRadius, CurrentStyleData.PartColorGuideFontFamily, CurrentStyleData.PartColorGuideFontStyle, CurrentStyleData.PartColorGuideFontSize, CurrentStyleData.PartColorGuideFontColor, partColorGuidePaddingInMili, CurrentStyleData.PartColorGuideAssemblyMarginInMili, CurrentStyleData.PaddingUnit, createTemporary: true);
+			base._belleMexWrapper.Ins_PageDesign_Style_PartColorGuide(CurrentStyleData, null, CurrentStyleData.IsPartColorGuideUseBgColor, CurrentStyleData.PartColorGuideBgColor, CurrentStyleData.IsPartColorGuideUseBorder, CurrentStyleData.PartColorGuideBorderColor, CurrentStyleData.PartColorGuideBorderThickness, CurrentStyleData.PartColorGuideBorderRadius, CurrentStyleData.PartColorGuideFontFamily, CurrentStyleData.PartColorGuideFontStyle, CurrentStyleData.PartColorGuideFontSize, CurrentStyleData.PartColorGuideFontColor, partColorGuidePaddingInMili, CurrentStyleData.PartColorGuideAssemblyMarginInMili, CurrentStyleData.PaddingUnit, useUndo: true);
 		});
 		EventDelegate.Add(m_Input_PaddingRight.onChange, delegate
 		{
@@ -323,7 +323,7 @@ public class InsPageDesignPropertyColorGuide : Base_PageDesign_Property
 		{
 			Vector4 partColorGuidePaddingInMili = CurrentStyleData.PartColorGuidePaddingInMili;
 			CurrentStyleData.PartColorGuidePaddingInMili = prevVector4Value;
-			base._belleMexWrapper.Ins_PageDesign_Style_PartColorGuide(CurrentStyleData, null, CurrentStyleData.IsPartColorGuideUseBgColor, CurrentStyleData.PartColorGuideBgColor, CurrentStyleData.IsPartColorGuideUseBorder, CurrentStyleData.PartColorGuideBorderColor, CurrentStyleData.PartColorGuideBorderThickness, CurrentStyleData.PartColorGuideBorderRadius, CurrentStyleData.PartColorGuideFontFamily, CurrentStyleData.PartColorGuideFontStyle, CurrentStyleData.PartColorGuideFontSize, CurrentStyleData.PartColorGuideFontColor, partColorGuidePaddingInMili, CurrentStyleData.PartColorGuideAssemblyMarginInMili, CurrentStyleData.PaddingUnit, createTemporary: true);
+			base._belleMexWrapper.Ins_PageDesign_Style_PartColorGuide(CurrentStyleData, null, CurrentStyleData.IsPartColorGuideUseBgColor, CurrentStyleData.PartColorGuideBgColor, CurrentStyleData.IsPartColorGuideUseBorder, CurrentStyleData.PartColorGuideBorderColor, CurrentStyleData.PartColorGuideBorderThickness, CurrentStyleData.PartColorGuideBorderRadius, CurrentStyleData.PartColorGuideFontFamily, CurrentStyleData.PartColorGuideFontStyle, CurrentStyleData.PartColorGuideFontSize, CurrentStyleData.PartColorGuideFontColor, partColorGuidePaddingInMili, CurrentStyleData.PartColorGuideAssemblyMarginInMili, CurrentStyleData.PaddingUnit, useUndo: true);
 		});
 		EventDelegate.Add(m_Input_PaddingBottom.onChange, delegate
 		{
@@ -346,7 +346,7 @@ public class InsPageDesignPropertyColorGuide : Base_PageDesign_Property
 		{
 			Vector4 partColorGuidePaddingInMili = CurrentStyleData.PartColorGuidePaddingInMili;
 			CurrentStyleData.PartColorGuidePaddingInMili = prevVector4Value;
-			base._belleMexWrapper.Ins_PageDesign_Style_PartColorGuide(CurrentStyleData, null, CurrentStyleData.IsPartColorGuideUseBgColor, CurrentStyleData.PartColorGuideBgColor, CurrentStyleData.IsPartColorGuideUseBorder, CurrentStyleData.PartColorGuideBorderColor, CurrentStyleData.PartColorGuideBorderThickness, CurrentStyleData.PartColorGuideBorderRadius, CurrentStyleData.PartColorGuideFontFamily, CurrentStyleData.PartColorGuideFontStyle, CurrentStyleData.PartColorGuideFontSize, CurrentStyleData.PartColorGuideFontColor, partColorGuidePaddingInMili, CurrentStyleData.PartColorGuideAssemblyMarginInMili, CurrentStyleData.PaddingUnit, createTemporary: true);
+			base._belleMexWrapper.Ins_PageDesign_Style_PartColorGuide(CurrentStyleData, null, CurrentStyleData.IsPartColorGuideUseBgColor, CurrentStyleData.PartColorGuideBgColor, CurrentStyleData.IsPartColorGuideUseBorder, CurrentStyleData.PartColorGuideBorderColor, CurrentStyleData.PartColorGuideBorderThickness, CurrentStyleData.PartColorGuideBorderRadius, CurrentStyleData.PartColorGuideFontFamily, CurrentStyleData.PartColorGuideFontStyle, CurrentStyleData.PartColorGuideFontSize, CurrentStyleData.PartColorGuideFontColor, partColorGuidePaddingInMili, CurrentStyleData.PartColorGuideAssemblyMarginInMili, CurrentStyleData.PaddingUnit, useUndo: true);
 		});
 		EventDelegate.Add(m_Input_PaddingTop.onChange, delegate
 		{
@@ -369,14 +369,14 @@ public class InsPageDesignPropertyColorGuide : Base_PageDesign_Property
 		{
 			Vector4 partColorGuidePaddingInMili = CurrentStyleData.PartColorGuidePaddingInMili;
 			CurrentStyleData.PartColorGuidePaddingInMili = prevVector4Value;
-			base._belleMexWrapper.Ins_PageDesign_Style_PartColorGuide(CurrentStyleData, null, CurrentStyleData.IsPartColorGuideUseBgColor, CurrentStyleData.PartColorGuideBgColor, CurrentStyleData.IsPartColorGuideUseBorder, CurrentStyleData.PartColorGuideBorderColor, CurrentStyleData.PartColorGuideBorderThickness, CurrentStyleData.PartColorGuideBorderRadius, CurrentStyleData.PartColorGuideFontFamily, CurrentStyleData.PartColorGuideFontStyle, CurrentStyleData.PartColorGuideFontSize, CurrentStyleData.PartColorGuideFontColor, partColorGuidePaddingInMili, CurrentStyleData.PartColorGuideAssemblyMarginInMili, CurrentStyleData.PaddingUnit, createTemporary: true);
+			base._belleMexWrapper.Ins_PageDesign_Style_PartColorGuide(CurrentStyleData, null, CurrentStyleData.IsPartColorGuideUseBgColor, CurrentStyleData.PartColorGuideBgColor, CurrentStyleData.IsPartColorGuideUseBorder, CurrentStyleData.PartColorGuideBorderColor, CurrentStyleData.PartColorGuideBorderThickness, CurrentStyleData.PartColorGuideBorderRadius, CurrentStyleData.PartColorGuideFontFamily, CurrentStyleData.PartColorGuideFontStyle, CurrentStyleData.PartColorGuideFontSize, CurrentStyleData.PartColorGuideFontColor, partColorGuidePaddingInMili, CurrentStyleData.PartColorGuideAssemblyMarginInMili, CurrentStyleData.PaddingUnit, useUndo: true);
 		});
 		// The unit change is sent first. OnChangeUnit then redraws every length field from the
 		// stored millimetre values in the new unit. The stored values do not change, only their
 		// display does.
 		m_PopUpRoot_PaddingUnit.onSelectMenuItem += (SBPopupListRoot.SBMenuItemDelegate)delegate(SBMenuItem item)
 		{
-			base._belleMexWrapper.Ins_PageDesign_Style_PartColorGuide(CurrentStyleData, null, CurrentStyleData.IsPartColorGuideUseBgColor, CurrentStyleData.PartColorGuideBgColor, CurrentStyleData.IsPartColorGuideUseBorder, CurrentStyleData.PartColorGuideBorderColor, CurrentStyleData.PartColorGuideBorderThickness, CurrentStyleData.PartColorGuideBorderRadius, CurrentStyleData.PartColorGuideFontFamily, CurrentStyleData.PartColorGuideFontStyle, CurrentStyleData.PartColorGuideFontSize, CurrentStyleData.PartColorGuideFontColor, CurrentStyleData.PartColorGuidePaddingInMili, CurrentStyleData.PartColorGuideAssemblyMarginInMili, (Ins_StyleHelper.LengthUnitT)Enum.Parse(typeof(Ins_StyleHelper.LengthUnitT), item.OriginalText), createTemporary: true);
+			base._belleMexWrapper.Ins_PageDesign_Style_PartColorGuide(CurrentStyleData, null, CurrentStyleData.IsPartColorGuideUseBgColor, CurrentStyleData.PartColorGuideBgColor, CurrentStyleData.IsPartColorGuideUseBorder, CurrentStyleData.PartColorGuideBorderColor, CurrentStyleData.PartColorGuideBorderThickness, CurrentStyleData.PartColorGuideBorderRadius, CurrentStyleData.PartColorGuideFontFamily, CurrentStyleData.PartColorGuideFontStyle, CurrentStyleData.PartColorGuideFontSize, CurrentStyleData.PartColorGuideFontColor, CurrentStyleData.PartColorGuidePaddingInMili, CurrentStyleData.PartColorGuideAssemblyMarginInMili, (Ins_StyleHelper.LengthUnitT)Enum.Parse(typeof(Ins_StyleHelper.LengthUnitT), item.OriginalText), useUndo: true);
 			OnChangeUnit();
 		};
 		// Spacing uses the same unit as padding: PaddingUnit converts to millimetres here, and
@@ -405,7 +405,7 @@ public class InsPageDesignPropertyColorGuide : Base_PageDesign_Property
 		{
 			Vector2 partColorGuideAssemblyMarginInMili = CurrentStyleData.PartColorGuideAssemblyMarginInMili;
 			CurrentStyleData.PartColorGuideAssemblyMarginInMili = prevVector2Value;
-			base._belleMexWrapper.Ins_PageDesign_Style_PartColorGuide(CurrentStyleData, null, CurrentStyleData.IsPartColorGuideUseBgColor, CurrentStyleData.PartColorGuideBgColor, CurrentStyleData.IsPartColorGuideUseBorder, CurrentStyleData.PartColorGuideBorderColor, CurrentStyleData.PartColorGuideBorderThickness, CurrentStyleData.PartColorGuideBorderRadius, CurrentStyleData.PartColorGuideFontFamily, CurrentStyleData.PartColorGuideFontStyle, CurrentStyleData.PartColorGuideFontSize, CurrentStyleData.PartColorGuideFontColor, CurrentStyleData.PartColorGuidePaddingInMili, partColorGuideAssemblyMarginInMili, CurrentStyleData.PaddingUnit, createTemporary: true);
+			base._belleMexWrapper.Ins_PageDesign_Style_PartColorGuide(CurrentStyleData, null, CurrentStyleData.IsPartColorGuideUseBgColor, CurrentStyleData.PartColorGuideBgColor, CurrentStyleData.IsPartColorGuideUseBorder, CurrentStyleData.PartColorGuideBorderColor, CurrentStyleData.PartColorGuideBorderThickness, CurrentStyleData.PartColorGuideBorderRadius, CurrentStyleData.PartColorGuideFontFamily, CurrentStyleData.PartColorGuideFontStyle, CurrentStyleData.PartColorGuideFontSize, CurrentStyleData.PartColorGuideFontColor, CurrentStyleData.PartColorGuidePaddingInMili, partColorGuideAssemblyMarginInMili, CurrentStyleData.PaddingUnit, useUndo: true);
 		});
 		EventDelegate.Add(m_Input_SpacingY.onChange, delegate
 		{
@@ -428,13 +428,13 @@ public class InsPageDesignPropertyColorGuide : Base_PageDesign_Property
 		{
 			Vector2 partColorGuideAssemblyMarginInMili = CurrentStyleData.PartColorGuideAssemblyMarginInMili;
 			CurrentStyleData.PartColorGuideAssemblyMarginInMili = prevVector2Value;
-			base._belleMexWrapper.Ins_PageDesign_Style_PartColorGuide(CurrentStyleData, null, CurrentStyleData.IsPartColorGuideUseBgColor, CurrentStyleData.PartColorGuideBgColor, CurrentStyleData.IsPartColorGuideUseBorder, CurrentStyleData.PartColorGuideBorderColor, CurrentStyleData.PartColorGuideBorderThickness, CurrentStyleData.PartColorGuideBorderRadius, CurrentStyleData.PartColorGuideFontFamily, CurrentStyleData.PartColorGuideFontStyle, CurrentStyleData.PartColorGuideFontSize, CurrentStyleData.PartColorGuideFontColor, CurrentStyleData.PartColorGuidePaddingInMili, partColorGuideAssemblyMarginInMili, CurrentStyleData.PaddingUnit, createTemporary: true);
+			base._belleMexWrapper.Ins_PageDesign_Style_PartColorGuide(CurrentStyleData, null, CurrentStyleData.IsPartColorGuideUseBgColor, CurrentStyleData.PartColorGuideBgColor, CurrentStyleData.IsPartColorGuideUseBorder, CurrentStyleData.PartColorGuideBorderColor, CurrentStyleData.PartColorGuideBorderThickness, CurrentStyleData.PartColorGuideBorderRadius, CurrentStyleData.PartColorGuideFontFamily, CurrentStyleData.PartColorGuideFontStyle, CurrentStyleData.PartColorGuideFontSize, CurrentStyleData.PartColorGuideFontColor, CurrentStyleData.PartColorGuidePaddingInMili, partColorGuideAssemblyMarginInMili, CurrentStyleData.PaddingUnit, useUndo: true);
 		});
 		// The spacing unit menu writes the same PaddingUnit as the padding unit menu. Choosing a
 		// unit in either menu changes both groups of fields and both labels.
 		m_PopUpRoot_SpacingUnit.onSelectMenuItem += (SBPopupListRoot.SBMenuItemDelegate)delegate(SBMenuItem item)
 		{
-			base._belleMexWrapper.Ins_PageDesign_Style_PartColorGuide(CurrentStyleData, null, CurrentStyleData.IsPartColorGuideUseBgColor, CurrentStyleData.PartColorGuideBgColor, CurrentStyleData.IsPartColorGuideUseBorder, CurrentStyleData.PartColorGuideBorderColor, CurrentStyleData.PartColorGuideBorderThickness, CurrentStyleData.PartColorGuideBorderRadius, CurrentStyleData.PartColorGuideFontFamily, CurrentStyleData.PartColorGuideFontStyle, CurrentStyleData.PartColorGuideFontSize, CurrentStyleData.PartColorGuideFontColor, CurrentStyleData.PartColorGuidePaddingInMili, CurrentStyleData.PartColorGuideAssemblyMarginInMili, (Ins_StyleHelper.LengthUnitT)Enum.Parse(typeof(Ins_StyleHelper.LengthUnitT), item.OriginalText), createTemporary: true);
+			base._belleMexWrapper.Ins_PageDesign_Style_PartColorGuide(CurrentStyleData, null, CurrentStyleData.IsPartColorGuideUseBgColor, CurrentStyleData.PartColorGuideBgColor, CurrentStyleData.IsPartColorGuideUseBorder, CurrentStyleData.PartColorGuideBorderColor, CurrentStyleData.PartColorGuideBorderThickness, CurrentStyleData.PartColorGuideBorderRadius, CurrentStyleData.PartColorGuideFontFamily, CurrentStyleData.PartColorGuideFontStyle, CurrentStyleData.PartColorGuideFontSize, CurrentStyleData.PartColorGuideFontColor, CurrentStyleData.PartColorGuidePaddingInMili, CurrentStyleData.PartColorGuideAssemblyMarginInMili, (Ins_StyleHelper.LengthUnitT)Enum.Parse(typeof(Ins_StyleHelper.LengthUnitT), item.OriginalText), useUndo: true);
 			OnChangeUnit();
 		};
 	}

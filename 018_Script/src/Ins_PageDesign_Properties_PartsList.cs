@@ -186,7 +186,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
             // Picking a background color turns the background on, both during the preview and in
             // the final call.
             _currentStepItemData.IsPartsListUseBackground = true;
-            Ins_ColorPickerDialog obj = Ins_ColorPickerDialog.Instantiate(m_Button_Colors_Fill_Tile.GetComponent<UIWidget>(), _currentStepItemData.PartsListBgColor, transparent: true);
+            Ins_ColorPickerDialog obj = Ins_ColorPickerDialog.Instantiate(m_Button_Colors_Fill_Tile.GetComponent<UIWidget>(), _currentStepItemData.PartsListBgColor, useAlpha: true);
             obj.onColorChange = delegate (Color newColor)
             {
                 _currentStepItemData.PartsListBgColor = newColor;
@@ -201,7 +201,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
                 _currentStepItemData.IsPartsListUseGlobalStyle = prevUseGlobalStyle;
                 _belleMexWrapper.Ins_PageDesign_StepItem_ChangePartsList(_currentStepItemData,
                 newUseGlobalStyle: false,
-                isUseBackground: true,
+                newUseBGColor: true,
                 color,
                 _currentStepItemData.IsPartsListUseBorder,
                 _currentStepItemData.PartsListBorderColor,
@@ -251,7 +251,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
             bool prevUseBorderFlag = _currentStepItemData.IsPartsListUseBorder;
             bool prevUseGlobalStyle = _currentStepItemData.IsPartsListUseGlobalStyle;
             _currentStepItemData.IsPartsListUseBorder = true;
-            Ins_ColorPickerDialog obj = Ins_ColorPickerDialog.Instantiate(m_Button_Colors_Border_Tile.GetComponent<UIWidget>(), _currentStepItemData.PartsListBorderColor, transparent: true);
+            Ins_ColorPickerDialog obj = Ins_ColorPickerDialog.Instantiate(m_Button_Colors_Border_Tile.GetComponent<UIWidget>(), _currentStepItemData.PartsListBorderColor, useAlpha: true);
             obj.onColorChange = delegate (Color newColor)
             {
                 _currentStepItemData.PartsListBorderColor = newColor;
@@ -268,7 +268,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
                 newUseGlobalStyle: false,
                 _currentStepItemData.IsPartsListUseBackground,
                 _currentStepItemData.PartsListBgColor,
-                isUseBorder: true,
+                newUseBorder: true,
                 color2,
                 _currentStepItemData.PartsListBorderThickness,
                 _currentStepItemData.PartsListBorderRadius,
@@ -294,7 +294,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
                 newUseGlobalStyle: false,
                 _currentStepItemData.IsPartsListUseBackground,
                 _currentStepItemData.PartsListBgColor,
-                isUseBorder: true,
+                newUseBorder: true,
                 _currentStepItemData.PartsListBorderColor,
                 int.Parse(item.OriginalText),
                 _currentStepItemData.PartsListBorderRadius,
@@ -350,7 +350,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
                 newUseGlobalStyle: false,
                 _currentStepItemData.IsPartsListUseBackground,
                 _currentStepItemData.PartsListBgColor,
-                isUseBorder: true,
+                newUseBorder: true,
                 _currentStepItemData.PartsListBorderColor,
                 orgBorderThickness,
                 _currentStepItemData.PartsListBorderRadius,
@@ -655,7 +655,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
         {
             Color prevFontColor = _currentStepItemData.PartsListFontColor;
             bool prevUseStyleData2 = _currentStepItemData.IsPartsListUseGlobalStyle;
-            Ins_ColorPickerDialog obj = Ins_ColorPickerDialog.Instantiate(m_Button_Color.GetComponent<UIWidget>(), _currentStepItemData.PartsListFontColor, transparent: true);
+            Ins_ColorPickerDialog obj = Ins_ColorPickerDialog.Instantiate(m_Button_Color.GetComponent<UIWidget>(), _currentStepItemData.PartsListFontColor, useAlpha: true);
             obj.onColorChange = delegate (Color newColor)
             {
                 _currentStepItemData.PartsListFontColor = newColor;

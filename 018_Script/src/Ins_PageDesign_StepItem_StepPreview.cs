@@ -307,7 +307,7 @@ public class Ins_PageDesign_StepItem_StepPreview : MonoBehaviour, Script.Instruc
                 {
                     targetPosOffset = stepData.TargetPosOffset +
                                       Ins_RenderTextureWorldExtension.Current.GetWorldPosDiffFromScreenPos(
-                                          usedCameraControlInfo,
+                                          usedCameraControlInfo, Vector2.zero,
                                           (Vector2) m_Widget.transform.localPosition *
                                           Screen.height /
                                           StepItemMeta.CachedStepItemData.ParentInsData.PageSetupData
@@ -480,8 +480,8 @@ public class Ins_PageDesign_StepItem_StepPreview : MonoBehaviour, Script.Instruc
                 StepItemMeta.CachedStepItemData.SerializedStep.LDrawStep.ParentModel.Steps.IndexOf(
                     StepItemMeta.CachedStepItemData.SerializedStep.LDrawStep) != 0,
                 (StepItemMeta.ContentsItemData as Ins_StepItemData).IsUseDefaultCameraControlInfo(),
-                ComponentScale: ComponentScale, onlyUiElements: !IsForRendering,
-                isCalculateScreenRectForStepForCurrentStep: !StepItemMeta.CachedStepItemData.IsForcedTargetPosOffset);
+                componentScale: ComponentScale, highlightSelectingBrick: !IsForRendering,
+                adjustCameraToShowAllNewBricks: !StepItemMeta.CachedStepItemData.IsForcedTargetPosOffset);
             SetBufferExchangeDisplacementToPart(false);
             if (newCameraControlInfo != null)
             {
@@ -660,7 +660,7 @@ public class Ins_PageDesign_StepItem_StepPreview : MonoBehaviour, Script.Instruc
             // We assum that, so it makes texture together.(If not, draw texture each group)
             tempTexture = RenderTextureGenerator.makeTexture(defaultStep, (int) SlotWidth,
                 (int) SlotHeight, cameraControlInfo, out newCameraControlInfo,
-                false, prevStepData.IsUseDefaultCameraControlInfo(), false, scale, onlyUiElements: false, isCalculateScreenRectForStepForCurrentStep: false);
+                false, prevStepData.IsUseDefaultCameraControlInfo(), false, scale, highlightSelectingBrick: false, adjustCameraToShowAllNewBricks: false);
         }
 
         m_texturePrevStep.mainTexture = tempTexture;
@@ -1013,7 +1013,7 @@ public class Ins_PageDesign_StepItem_StepPreview : MonoBehaviour, Script.Instruc
         var usedCameraControlInfo = stepData.GetUsedCameraControlInfo();
         var cameraInfo = new Studio.DataModel.Camera.CameraControlInfo(usedCameraControlInfo);
 
-        var diffOrigin = Ins_RenderTextureWorldExtension.Current.GetWorldPosDiffFromScreenPos(cameraInfo,
+        var diffOrigin = Ins_RenderTextureWorldExtension.Current.GetWorldPosDiffFromScreenPos(cameraInfo, Vector2.zero,
             (Vector2) m_Widget.transform.localPosition * pageHeight);
         cameraInfo.TargetPos += stepData.TargetPosOffset + diffOrigin;
 
@@ -1116,7 +1116,7 @@ public class Ins_PageDesign_StepItem_StepPreview : MonoBehaviour, Script.Instruc
 
             
             // 이동 방식을 변경하면서, 초기 시점 위치에서의 차이를 더하도록 수식 변경.
-            newDiffOnWorld = Ins_RenderTextureWorldExtension.Current.GetWorldPosDiffFromScreenPos(usedCameraControlInfo,
+            newDiffOnWorld = Ins_RenderTextureWorldExtension.Current.GetWorldPosDiffFromScreenPos(usedCameraControlInfo, Vector2.zero,
                 diffOnScreen);
             // The snapped offset is the drag offset minus the world-space correction that pulls
             // the widget onto the snap point.

@@ -167,7 +167,7 @@ public class Ins_RenderTextureWorldExtension : MonoBehaviour
     /// Camera framing for a step. Stored camera info wins. Otherwise the framing is built from the
     /// previous step's framing and cached in DefaultCameraControlInfo.
     /// </summary>
-    public static Studio.DataModel.Camera.CameraControlInfo GetCameraControlInfo(Ins_SerializedLDrawStep serializedStep, int canvasWidth, int canvasHeight, int componentScale, bool adjustCameraToShowAllNewBricks, bool useCrop)
+    public static Studio.DataModel.Camera.CameraControlInfo GetCameraControlInfo(Ins_SerializedLDrawStep serializedStep, int canvasWidth, int canvasHeight, int componentScale, bool adjustCameraToShowAllNewBricks, bool useCrop = false)
     {
         Ins_StepItemData data = InstructionMaker.IStepItemDataService.Instance.GetStepItemData(serializedStep, null);
         Studio.DataModel.Camera.CameraControlInfo cameraInfo = data?.GetUsedCameraControlInfo();

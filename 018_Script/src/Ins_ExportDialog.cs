@@ -207,30 +207,29 @@ public class Ins_ExportDialog : MonoBehaviour {
 
             StudioPathInfoManager.FileWriteError error = StudioPathInfoManager.CheckFileCreation(path);
             
-			if (error != StudioPathInfoManager.FileWriteError.NONE)
+			if (error != StudioPathInfoManager.FileWriteError.None)
 			{
 				string errorString = "";
 				string errorTitleString = "";
 
 				switch(error)
                 {
-                    case StudioPathInfoManager.FileWriteError.DIRECTORY_ACCESS_DENIED:
-                    case StudioPathInfoManager.FileWriteError.FILE_ACCESS_DENIED:
+                    case StudioPathInfoManager.FileWriteError.TargetDirNoPermission:
+                    case StudioPathInfoManager.FileWriteError.TargetFileNoPermission:
                     {
                         errorString = "You don't have permission to save in this location. (" + path + ")";
 						errorTitleString = "Access denied";
                         break;
                     }
-                    case StudioPathInfoManager.FileWriteError.DIRECTORY_CREATION_FAILED:
-                    case StudioPathInfoManager.FileWriteError.DIRECTORY_NOT_EXIST:
+                    case StudioPathInfoManager.FileWriteError.TargetFileNameInvalid:
                     {
                         errorString = "Invalid path. Please check again. (" + path + ")";
 						errorTitleString = "Invalid path";
                         break;
                     }
-                    // Unreachable here because the outer check already excludes NONE; it only
+                    // Unreachable here because the outer check already excludes None; it only
                     // keeps the switch complete.
-                    case StudioPathInfoManager.FileWriteError.SUCCESS:
+                    case StudioPathInfoManager.FileWriteError.None:
                         break;
                     default:
                         errorString = "Unknown write error. Please the path check again. (" + path + ")";
@@ -293,28 +292,27 @@ public class Ins_ExportDialog : MonoBehaviour {
             // PNG writability is tested with a temporary .png path inside the target folder, since
             // no single output file is known yet.
             StudioPathInfoManager.FileWriteError error = StudioPathInfoManager.CheckFileCreation(StudioPathInfoManager.GetTempFilePath(path, ".png"));
-            if(error != StudioPathInfoManager.FileWriteError.NONE)
+            if(error != StudioPathInfoManager.FileWriteError.None)
             {
                 string errorString = "";
                 string errorTitleString = "";
 
                 switch(error)
                 {
-                    case StudioPathInfoManager.FileWriteError.DIRECTORY_ACCESS_DENIED:
-                    case StudioPathInfoManager.FileWriteError.FILE_ACCESS_DENIED:
+                    case StudioPathInfoManager.FileWriteError.TargetDirNoPermission:
+                    case StudioPathInfoManager.FileWriteError.TargetFileNoPermission:
                     {
                         errorString = "You don't have permission to save in this location. (" + path + ")";
 						errorTitleString = "Access denied";
                         break;
                     }
-                    case StudioPathInfoManager.FileWriteError.DIRECTORY_CREATION_FAILED:
-                    case StudioPathInfoManager.FileWriteError.DIRECTORY_NOT_EXIST:
+                    case StudioPathInfoManager.FileWriteError.TargetFileNameInvalid:
                     {
                         errorString = "Invalid path. Please check again. (" + path + ")";
 						errorTitleString = "Invalid path";
                         break;
                     }
-                    case StudioPathInfoManager.FileWriteError.SUCCESS:
+                    case StudioPathInfoManager.FileWriteError.None:
                         break;
                     default:
                         errorString = "Unknown write error. Please the path check again. (" + path + ")";
@@ -603,28 +601,27 @@ public class Ins_ExportDialog : MonoBehaviour {
             delegate (string filePath)
             {
                 StudioPathInfoManager.FileWriteError error = StudioPathInfoManager.CheckFileCreation(filePath);
-                if (error != StudioPathInfoManager.FileWriteError.NONE)
+                if (error != StudioPathInfoManager.FileWriteError.None)
                 {
                     string errorString = "";
                     string errorTitleString = "";
 
                     switch (error)
                     {
-                        case StudioPathInfoManager.FileWriteError.DIRECTORY_ACCESS_DENIED:
-                        case StudioPathInfoManager.FileWriteError.FILE_ACCESS_DENIED:
+                        case StudioPathInfoManager.FileWriteError.TargetDirNoPermission:
+                        case StudioPathInfoManager.FileWriteError.TargetFileNoPermission:
                             {
                                 errorString = "You don't have permission to save in this location. (" + filePath + ")";
                                 errorTitleString = "Access denied";
                                 break;
                             }
-                        case StudioPathInfoManager.FileWriteError.DIRECTORY_CREATION_FAILED:
-                        case StudioPathInfoManager.FileWriteError.DIRECTORY_NOT_EXIST:
+                        case StudioPathInfoManager.FileWriteError.TargetFileNameInvalid:
                             {
                                 errorString = "Invalid path. Please check again. (" + filePath + ")";
                                 errorTitleString = "Invalid path";
                                 break;
                             }
-                        case StudioPathInfoManager.FileWriteError.SUCCESS:
+                        case StudioPathInfoManager.FileWriteError.None:
                             break;
                         default:
                             errorString = "Unknown write error. Please the path check again. (" + filePath + ")";

@@ -1489,9 +1489,9 @@ public class Ins_InsData
                     //子供のステップなら、コールアウトに含めて処理を進める
                     if (currSlot.StepItemData.HasCalloutSteps())
                     {
-                        foreach (var calloutData in currSlot.StepItemData.GetCallouts())
+                        foreach (var stepCallout in currSlot.StepItemData.GetCallouts())
                         {
-                            calloutStepList.AddRange(calloutData.GetCalloutSteps());
+                            calloutStepList.AddRange(stepCallout.GetCalloutSteps());
                         }
 
                         currSlot.StepItemData.ClearCallout(true);

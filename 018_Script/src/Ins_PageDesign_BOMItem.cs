@@ -514,7 +514,7 @@ public class Ins_PageDesign_BOMItem : MonoBehaviour, IDepthSetter
 	/// </summary>
 	void HandleUpdateLayout(bool useUndo = true)
 	{
-		Rect rect;
+		Rect rect = default;
 		rect.x = m_MainWidget.transform.localPosition.x;
 		rect.y = m_MainWidget.transform.localPosition.y - m_MainWidget.height;
 		rect.width = m_MainWidget.width;

@@ -1012,7 +1012,7 @@ public class Ins_PageDesign_PageView : MonoBehaviour
     void HandlePressOnOverlayPanelsForPanning(bool isOver)
     {
         MouseCursorManager.Current.UpdateState(
-            isOver ? MouseCursorManager.MouseState.Closedhand : MouseCursorManager.MouseState.Openhand);
+            isOver ? MouseCursorManager.MouseState.Hand_Grab : MouseCursorManager.MouseState.Hand_Default);
     }
 
     /// <summary>

@@ -8,7 +8,7 @@ namespace Studio.Application.Services.InstructionMaker
     public interface IInstructionModeStateService
     {
         event Action<bool> UseCMYKColorChanged;
-        bool UseCMYKColor { get; }
+        bool UseCMYKColor { get; set; }
         void ForceUpdateCMYK(bool value);
     }
 }

@@ -277,7 +277,7 @@ public class StepList_PartItem : MonoBehaviour, IStepList_PartItem
 
                 Script.Services.ReferenceImageService.Instance
                         .RemoveReferenceImages(SelectionManager.Instance.SelectingListSelectables.OfType<Studio.DataModel.Model.ReferenceImage>(),
-                        removed ? Studio.Application.Actions.UndoType.Normal : Studio.Application.Actions.UndoType.Skip);
+                        removed ? Studio.Application.Actions.UndoType.SubAction : Studio.Application.Actions.UndoType.NewAction);
                 break;
             case "Hide":
                 {
@@ -285,7 +285,7 @@ public class StepList_PartItem : MonoBehaviour, IStepList_PartItem
 
                     SelectableHidingService.Instance.SetSelectablesHidden(SelectionManager.Instance.SelectingListSelectables,
                                                                           true,
-                                                                          hidden ? Studio.Application.Actions.UndoType.Normal : Studio.Application.Actions.UndoType.Skip);
+                                                                          hidden ? Studio.Application.Actions.UndoType.SubAction : Studio.Application.Actions.UndoType.NewAction);
                 }
                 break;
             case "Show":
@@ -294,7 +294,7 @@ public class StepList_PartItem : MonoBehaviour, IStepList_PartItem
 
                     SelectableHidingService.Instance.SetSelectablesHidden(SelectionManager.Instance.SelectingListSelectables,
                                                                           false,
-                                                                          showed ? Studio.Application.Actions.UndoType.Normal : Studio.Application.Actions.UndoType.Skip);
+                                                                          showed ? Studio.Application.Actions.UndoType.SubAction : Studio.Application.Actions.UndoType.NewAction);
                 }
                 break;
             case "Move to a new step":

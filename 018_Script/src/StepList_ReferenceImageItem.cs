@@ -168,7 +168,7 @@ public class StepList_ReferenceImageItem : MonoBehaviour
                     var w = TextInputWindow.Instantiate("New name", "Rename Object", renameable.CustomName);
                     w.onSubmit += text =>
                     {
-                        _renameableService.SetCustomName(renameable, text, UndoType.AddUndo);
+                        _renameableService.SetCustomName(renameable, text, UndoType.NewAction);
                     };
                 }
                 break;
@@ -178,19 +178,19 @@ public class StepList_ReferenceImageItem : MonoBehaviour
                 // Each context action applies to the whole selection, bricks included; when the
                 // brick half changed anything, the image change merges into that undo step so one
                 // undo reverts both.
-                var undoType = _belleMexWrapper.removeBricks(SelectionManager.Instance.SelectingList) ? UndoType.MergeToPreviousUndo : UndoType.AddUndo;
+                var undoType = _belleMexWrapper.removeBricks(SelectionManager.Instance.SelectingList) ? UndoType.SubAction : UndoType.NewAction;
                 _referenceImageService.RemoveReferenceImages(SelectionManager.Instance.SelectingListSelectables.OfType<ReferenceImage>(), undoType);
                 break;
             }
             case "Hide":
             {
-                var undoType = _belleMexWrapper.hideBricks(SelectionManager.Instance.SelectingList) ? UndoType.MergeToPreviousUndo : UndoType.AddUndo;
+                var undoType = _belleMexWrapper.hideBricks(SelectionManager.Instance.SelectingList) ? UndoType.SubAction : UndoType.NewAction;
                 _selectableHidingService.SetSelectablesHidden(SelectionManager.Instance.SelectingListSelectables, true, undoType);
                 break;
             }
             case "Show":
             {
-                var undoType = _belleMexWrapper.showBricks(SelectionManager.Instance.SelectingList) ? UndoType.MergeToPreviousUndo : UndoType.AddUndo;
+                var undoType = _belleMexWrapper.showBricks(SelectionManager.Instance.SelectingList) ? UndoType.SubAction : UndoType.NewAction;
                 _selectableHidingService.SetSelectablesHidden(SelectionManager.Instance.SelectingListSelectables, false, undoType);
                 break;
             }
@@ -208,7 +208,7 @@ public class StepList_ReferenceImageItem : MonoBehaviour
                 }
                 else
                 {
-                    _selectableHidingService.SetSelectablesLocked(selectables, lockState);
+                    _selectableHidingService.SetSelectablesLocked(selectables, lockState, UndoType.NewAction);
                 }
                 break;
             }
@@ -217,7 +217,7 @@ public class StepList_ReferenceImageItem : MonoBehaviour
                 var referenceImages = SelectionManager.Instance.SelectingListSelectables.OfType<ReferenceImage>();
                 // Overlay flips to the inverse of the first selected image's state for every
                 // selected image.
-                _referenceImageService.SetReferenceImageOverlay(referenceImages, !referenceImages.First().IsOverlay);
+                _referenceImageService.SetReferenceImageOverlay(referenceImages, !referenceImages.First().IsOverlay, UndoType.NewAction);
                 break;
             }
         }
@@ -237,7 +237,7 @@ public class StepList_ReferenceImageItem : MonoBehaviour
         }
         else
         {
-            _selectableHidingService.SetSelectablesLocked(_referenceImagesEnumerable, lockState);
+            _selectableHidingService.SetSelectablesLocked(_referenceImagesEnumerable, lockState, UndoType.NewAction);
         }
     }
     
@@ -247,17 +247,17 @@ public class StepList_ReferenceImageItem : MonoBehaviour
     private void OnClickDelete()
     {
         SelectionManager.Instance.clearSelection();
-        _referenceImageService.RemoveReferenceImages(_referenceImagesEnumerable);
+        _referenceImageService.RemoveReferenceImages(_referenceImagesEnumerable, UndoType.NewAction);
     }
     
     private void OnToggleHide()
     {
-        _selectableHidingService.SetSelectablesHidden(_referenceImagesEnumerable, !ReferenceImage.IsHidden);
+        _selectableHidingService.SetSelectablesHidden(_referenceImagesEnumerable, !ReferenceImage.IsHidden, UndoType.NewAction);
     }
 
     private void OnToggleOverlay()
     {
-        _referenceImageService.SetReferenceImageOverlay(_referenceImagesEnumerable, !ReferenceImage.IsOverlay);
+        _referenceImageService.SetReferenceImageOverlay(_referenceImagesEnumerable, !ReferenceImage.IsOverlay, UndoType.NewAction);
     }
 
     /// <summary>

@@ -145,7 +145,7 @@ public class RenderTextureWorld : MonoBehaviour
                     var subPart = primitive as LDrawPart;
                     if (subPart != null)
                     {
-                        if (subPart.ColorCode == ColorUtility.ColorCodeInSubModel)
+                        if (subPart.ColorCode == LDrawColor.MainColorCode)
                         {
                             // A child using the sub-model colour code takes the parent's colour.
                             // The code is written into the child itself, so later draws see the
@@ -507,13 +507,13 @@ public class RenderTextureWorld : MonoBehaviour
             }
             Camera.targetTexture = null;
 
-            var prevRenderTexture = RenderTexture.active;
+            var prevActiveTexture = RenderTexture.active;
             RenderTexture.active = renderTempTexture;
 
             resultTexture.ReadPixels(new Rect(0, 0, resultTexture.width, resultTexture.height), 0, 0);
             resultTexture.Apply();
 
-            RenderTexture.active = prevRenderTexture;
+            RenderTexture.active = prevActiveTexture;
             RenderTexture.ReleaseTemporary(renderTempTexture);
 
             return;

@@ -10,7 +10,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Script.LDrawFiles;
 using Studio.Application.Configuration.Path;
-using Studio.Application.Models;
 using Studio.Application.Services;
 using Studio.Application.Services.Info;
 using Studio.Application.Services.Physics;

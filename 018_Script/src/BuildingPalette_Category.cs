@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Studio.Application.Data.ModelParts;
 using UnityEngine;
 using Zenject;
 using IColorLibrary = Studio.Application.Services.IColorLibrary;

@@ -10,7 +10,6 @@ using UnityEngine;
 using NUnit.Framework;
 using Studio.Application.Services;
 using Studio.Application.Configuration.Path;
-using Studio.Application.Models;
 using Newtonsoft.Json;
 using Ionic.Zip;
 

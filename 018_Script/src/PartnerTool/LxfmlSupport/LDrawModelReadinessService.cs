@@ -1,9 +1,0 @@
-namespace PartnerTool.LxfmlSupport
-{
-    /// <summary>
-    /// The bound implementation of <see cref="ILDrawModelReadinessService"/>; see there.
-    /// </summary>
-    public class LDrawModelReadinessService : ILDrawModelReadinessService
-    {
-    }
-}

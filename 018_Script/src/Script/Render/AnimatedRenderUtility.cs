@@ -107,7 +107,7 @@ namespace Script.Render
             // With false here, submodels stay as single parts so the chunking can handle them as
             // units.
             var parts = SerializeParts(model, matrix, false, ldrawCopier);
-            var stepsParts = Script.PartnerTools.Instruction.Ins_StepEditor_Viewport_UI
+            var stepsParts = global::Ins_StepEditor_Viewport_UI
                 .DivideIntoSteps_ChunkByDownwardConnection(true, 5, false, parts);
 
             // A null result from the chunker yields no steps rather than an exception.

@@ -6,4 +6,9 @@ public interface Ins_IPageDesign_ContentItemMeta
     Ins_IContentItemData ContentsItemData { get; set; }
 
     Ins_PageDesign_SlotItemMeta ParentSlotMeta { get; set; }
+
+    /// <summary>
+    /// Drops the meta's event handlers when its slot goes away.
+    /// </summary>
+    void Destroy();
 }

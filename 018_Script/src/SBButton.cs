@@ -119,6 +119,11 @@ public class SBButton : SBButtonColor
         }
     }
 
+    public void SetState(State state)
+    {
+        SetState(state, false);
+    }
+
     public override void SetState(State state, bool instant)
     {
         base.SetState(state, instant);

@@ -119,12 +119,7 @@ public class SBButton : SBButtonColor
         }
     }
 
-    public void SetState(State state)
-    {
-        SetState(state, false);
-    }
-
-    public override void SetState(State state, bool instant)
+    public override void SetState(State state, bool instant = false)
     {
         base.SetState(state, instant);
 

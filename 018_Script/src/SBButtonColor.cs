@@ -330,7 +330,7 @@ public class SBButtonColor : UIWidgetContainer
     /// For radio and check buttons a checked button never rests in Normal: Normal is turned into
     /// Pressed so the checked look persists after hover or release.
     /// </summary>
-    public virtual void SetState(State state, bool instant)
+    public virtual void SetState(State state, bool instant = false)
     {
         if (m_buttonType == Type.RadioButton || m_buttonType == Type.CheckButton)
         {

@@ -15,7 +15,7 @@ namespace Studio.Tests
     /// Opens model files the test writes through the loader and readers as the installers bind
     /// them (LDrawReaderInstaller, and the BrickModelFileLoader factory binding of StudioInstaller).
     /// </summary>
-    public class ModelFileLoadingTests : System.IDisposable
+    public partial class ModelFileLoadingTests : System.IDisposable
     {
         private readonly string _directory = Path.Combine(Path.GetTempPath(), "ModelFileLoadingTests_" + System.Guid.NewGuid().ToString("N"));
 

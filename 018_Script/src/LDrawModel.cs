@@ -1479,7 +1479,7 @@ public class LDrawModel : IDisposable
     /// </summary>
     public Bounds getBounds(Matrix4x4 transformMatrix)
     {
-        if (isValidBounds == false || boundsVertices == null)
+        if (isValidBounds == false || this.boundsVertices == null)
         {
             updateBounds();
         }

@@ -2,8 +2,6 @@ using StudioFeatureTag = Script.Supports.StudioFeatureTag;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using PriviNex.Studio.Common.Runtime.Map;
-using PriviNex.Studio.Common.Runtime.Map.Utility;
 using Studio.BFF.Model;
 using Studio.DataModel.BackendData;
 using Studio.DataModel.BackendData.Notification;
@@ -257,7 +255,7 @@ namespace Studio.Application.Mapping
         /// All optional parts may be absent. Missing buttons or toggles leave the matching flags
         /// false and their texts null.
         /// </summary>
-        public static CriticalNotification MapToDataModel(AppNotificationDTO dto) =>
+        public static CriticalNotification MapToDataModel(this AppNotificationDTO dto) =>
             new()
             {
                 Id = dto.Id,

@@ -1,3 +1,5 @@
+using Studio.Connectivity;
+
 namespace UTJData
 {
     /// <summary>

@@ -7,6 +7,8 @@ public interface Ins_IPageDesign_ContentItemMeta
 
     Ins_PageDesign_SlotItemMeta ParentSlotMeta { get; set; }
 
-    // Unsubscribes the meta from its data when its slot goes away.
+    /// <summary>
+    /// Drops the meta's event handlers when its slot goes away.
+    /// </summary>
     void Destroy();
 }

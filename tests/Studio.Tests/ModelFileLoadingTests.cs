@@ -1,154 +1,59 @@
-using System.Collections.Generic;
+using System;
 using System.IO;
-using System.IO.Compression;
-using System.Linq;
-using Services;
-using Studio.Application.Services;
-using Studio.DataModel.Info;
-using Studio.Startup.StaticInstallers;
+using Script.LDrawFiles;
+using Services.LDraw.Reader;
 using Xunit;
-using Zenject;
 
 namespace Studio.Tests
 {
     /// <summary>
-    /// Opens model files the test writes through the loader and readers as the installers bind
-    /// them (LDrawReaderInstaller, and the BrickModelFileLoader factory binding of StudioInstaller).
+    /// The line rules the LDraw reader builds on: MPD file markers, part transforms and the
+    /// buffered line state that lets the model reader look ahead.
     /// </summary>
-    public class ModelFileLoadingTests : System.IDisposable
+    public partial class ModelFileLoadingTests
     {
-        private readonly string _directory = Path.Combine(Path.GetTempPath(), "ModelFileLoadingTests_" + System.Guid.NewGuid().ToString("N"));
-
-        public ModelFileLoadingTests()
+        [Fact]
+        public void MpdModelStart_KeepsAFileNameWithSpacesWhole()
         {
-            Directory.CreateDirectory(_directory);
-        }
+            var line = "0 FILE my little car.ldr".AsSpan();
 
-        public void Dispose()
-        {
-            Directory.Delete(_directory, true);
+            Assert.True(LDrawLineParsingTool.LineIsMPDModelStart(line, out var nameRange));
+            Assert.Equal("my little car.ldr", line[nameRange].ToString());
+            Assert.False(LDrawLineParsingTool.LineIsMPDModelStart("0 Name: car.ldr".AsSpan(), out _));
         }
 
         [Fact]
-        public void Loader_ReadsTheStepsAndPartsOfAnLdrFile()
+        public void PartLine_MirrorsTheZAxisIntoTheTransform()
         {
-            var path = Write("house.ldr",
-                "0 Little house",
-                "0 Name: house.ldr",
-                "0 Author: tester",
-                "1 4 10 -8 20 1 0 0 0 1 0 0 0 1 3001.dat",
-                "0 STEP",
-                "1 15 0 -32 0 1 0 0 0 1 0 0 0 1 3003.dat",
-                "0 STEP");
+            var line = "1 4 10 -8 20 1 0 2 0 1 0 3 0 1 3001.dat".AsSpan();
+            var color = LDrawLineParsingTool.ParseLDrawColor(line, out var index);
 
-            var file = Load(path);
+            LDrawLineParsingTool.ParseMatrix4x4ForLDrawPart(line, index, out var nameIndex, out var matrix);
 
-            Assert.Equal(path, file.FilePath);
-            var model = file.ActiveModel;
-            Assert.Equal("Little house", model.Description);
-            Assert.Equal("tester", model.Author);
-            Assert.Equal(2, model.Steps.Count);
-
-            var first = Assert.Single(model.Steps[0].SubPrimitives.OfType<LDrawPart>());
-            Assert.Equal("3001.dat", first.PartName);
-            Assert.Equal(4, first.ColorCode);
-            // LDraw's Z axis is mirrored into the engine's.
-            Assert.Equal(10f, first.TransformMatrix.m03);
-            Assert.Equal(-8f, first.TransformMatrix.m13);
-            Assert.Equal(-20f, first.TransformMatrix.m23);
-
-            var second = Assert.Single(model.Steps[1].SubPrimitives.OfType<LDrawPart>());
-            Assert.Equal("3003.dat", second.PartName);
-            Assert.Equal(15, second.ColorCode);
+            Assert.Equal("4", color.ToString());
+            Assert.Equal("3001.dat", line[nameIndex..].Trim().ToString());
+            Assert.Equal(10f, matrix.m03);
+            Assert.Equal(-8f, matrix.m13);
+            Assert.Equal(-20f, matrix.m23);
+            // Entries that pair Z with X or Y change sign; the Z-Z entry keeps it.
+            Assert.Equal(-2f, matrix.m02);
+            Assert.Equal(-3f, matrix.m20);
+            Assert.Equal(1f, matrix.m22);
         }
 
         [Fact]
-        public void Loader_LinksAnMpdSubModelReferencedWithItsMixedCaseName()
+        public void BufferedReadingState_GivesPeekedAndRewoundLinesBackBeforeNewInput()
         {
-            var path = Write("car.mpd",
-                "0 FILE Main.ldr",
-                "0 Car",
-                "0 Name: Main.ldr",
-                "1 16 0 0 0 1 0 0 0 1 0 0 0 1 Wheel.ldr",
-                "0 NOFILE",
-                "0 FILE Wheel.ldr",
-                "0 Wheel",
-                "0 Name: Wheel.ldr",
-                "1 0 0 0 0 1 0 0 0 1 0 0 0 1 3641.dat",
-                "0 NOFILE");
+            var state = new BufferedReadingState(new StringReader("0 STEP\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat"));
 
-            var file = Load(path);
-
-            Assert.Equal(2, file.SubModels.Count);
-            Assert.Same(file.SubModels[0], file.ActiveModel);
-            var wheelPart = Assert.Single(file.ActiveModel.Steps.SelectMany(s => s.SubPrimitives).OfType<LDrawPart>());
-            Assert.Same(file.SubModels[1], wheelPart.ModelWithoutCacheReval);
-        }
-
-        [Fact]
-        public void Loader_ReadsTheModelInsideAProjectArchive()
-        {
-            var ldrPath = Write("model.ldr",
-                "0 Boat",
-                "0 Name: boat.ldr",
-                "1 1 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat");
-            var ioPath = Path.Combine(_directory, "boat.io");
-            using (var archive = ZipFile.Open(ioPath, ZipArchiveMode.Create))
-            {
-                archive.CreateEntryFromFile(ldrPath, "model.ldr");
-            }
-
-            var file = Load(ioPath);
-
-            Assert.Equal(ioPath, file.FilePath);
-            Assert.Equal("Boat", file.ActiveModel.Description);
-            var part = Assert.Single(file.ActiveModel.Steps.SelectMany(s => s.SubPrimitives).OfType<LDrawPart>());
-            Assert.Equal(1, part.ColorCode);
-        }
-
-        private string Write(string name, params string[] lines)
-        {
-            var path = Path.Combine(_directory, name);
-            File.WriteAllLines(path, lines);
-            return path;
-        }
-
-        private static LDrawFile Load(string path)
-        {
-            var container = new DiContainer();
-            LDrawReaderInstaller.Install(container);
-            container.Bind<IPartInfoService>().To<EmptyPartCatalogue>().AsSingle();
-            container.BindFactory<IBrickModelFileLoader.InitializationData, IBrickModelFileLoader, IBrickModelFileLoader.Factory>().To<BrickModelFileLoader>().AsSingle();
-
-            LDrawFile loaded = null;
-            var loader = container.Resolve<IBrickModelFileLoader.Factory>().Create(new IBrickModelFileLoader.InitializationData
-            {
-                Path = path,
-                Callback = file => loaded = file
-            });
-            loader.DoWork();
-
-            Assert.NotNull(loaded);
-            return loaded;
-        }
-
-        /// <summary>
-        /// A part catalogue that knows no parts, so model names stay as the files give them.
-        /// </summary>
-        private sealed class EmptyPartCatalogue : IPartInfoService
-        {
-            public IEnumerable<string> GetKnownBLItemNos() => Enumerable.Empty<string>();
-            public PartInfo GetFirstMappingInfoFromLDraw(string ldrawFileName) => null;
-            public List<PartInfo> GetMappingInfoFromLDraw(string ldrawItemNo) => new List<PartInfo>();
-            public PartInfo GetFirstMappingInfoFromBLItemNo(string blItemNo) => null;
-            public PartInfo GetMappingInfoFromStudioItemNo(string studioId) => null;
-            public void LoadNewPartsUpdates() { }
-            public string GetBLItemNoFromLDraw(string ldrawItemNo) => null;
-            public bool TryGetPartColorInfo(string blItemNo, int blColorId, out PartColorInfo partColorInfo)
-            {
-                partColorInfo = null;
-                return false;
-            }
+            Assert.True(state.TryPeekLine(out var peeked));
+            Assert.True(state.TryReadLine(out var first));
+            Assert.Equal(peeked, first);
+            Assert.True(state.TryReadLine(out var second));
+            state.RewindLine(second);
+            Assert.True(state.TryReadLine(out var again));
+            Assert.Equal(second, again);
+            Assert.False(state.TryReadLine(out _));
         }
     }
 }

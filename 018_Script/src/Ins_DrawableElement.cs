@@ -313,7 +313,7 @@ public class Ins_DrawableElement : DrawableElementBase
         };
 
         materials = default(BrickMaterials);
-        if (!service.TryGetBrickMaterials(ref parameters, ref materials))
+        if (!service.TryGetBrickMaterials(in parameters, out materials))
         {
             return false;
         }

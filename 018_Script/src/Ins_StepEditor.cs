@@ -149,7 +149,7 @@ public class Ins_StepEditor : MonoBehaviour
     {
         // Runs without being awaited. The current selection is passed as it stands at the moment
         // of the call.
-        UniTaskExtensions.Forget(DoMovePartsIntoSubmodel(SelectionManager.Instance.SelectingList, submodel, UndoType.Default));
+        UniTaskExtensions.Forget(DoMovePartsIntoSubmodel(SelectionManager.Instance.SelectingList, submodel, UndoType.NewAction));
     }
             
     private async UniTask DoMovePartsIntoSubmodel(IEnumerable<LDrawPart> parts, LDrawPart submodel, UndoType undoType)

@@ -35,6 +35,7 @@ public class PovExporter {
 		Pov,
 		Image,
 		Unknown,
+		NoError = None,
 	}
 
 	public enum LogType {
@@ -47,6 +48,7 @@ public class PovExporter {
 		PrimSub,
 		PrimSub2,
 		Test,
+		SmoothCalc,
 	}
 
 	public enum ColorType {

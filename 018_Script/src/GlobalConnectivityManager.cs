@@ -143,7 +143,7 @@ public class GlobalConnectivityManager
     /// <summary>
     /// Every part reached from part through joined points, part included.
     /// </summary>
-    public List<LDrawPart> getConnectedParts(LDrawPart part, ICollection<LDrawPart> excludedParts)
+    public List<LDrawPart> getConnectedParts(LDrawPart part, ICollection<LDrawPart> excludedParts = null)
     {
         return Flood(part, (conn, other) => excludedParts == null || excludedParts.Contains(_partByConnectivity[other]) == false);
     }

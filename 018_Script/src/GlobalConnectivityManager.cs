@@ -75,6 +75,8 @@ public class GlobalConnectivityManager
         _parts.Add(part);
         foreach (var conn in GetConnectivities(part))
         {
+            // World positions are cached on the points; the part may have moved since.
+            conn.UpdateConnectivityOrientationInfo();
             _connectivities.Add(conn);
             _partByConnectivity[conn] = part;
             var connected = new List<IConnectivity>();

@@ -23,11 +23,11 @@ public class SnappingTests
     {
         var manager = new GlobalConnectivityManager(new BrickConnectivityService(null, null));
         var stud = new Stud();
-        var placed = PartWith(Vector3.zero, stud, new MatrixItem(stud) { Altitude = 10 }, true);
+        var placed = PartWith(Vector3.zero, stud, new MatrixItem(stud) { Altitude = -2, OccupiedArea = 4 }, true);
         manager.addPart(placed);
 
         IMatrixConnectivity grid = movingHasAntiStud ? new Hole() : new Stud();
-        var item = new MatrixItem((IConnectivity)grid) { Altitude = -2, OccupiedArea = 4 };
+        var item = new MatrixItem((IConnectivity)grid) { Altitude = 10, OccupiedArea = 4 };
         moving = PartWith(new Vector3(3, 5, 2), grid, item, movingHasAntiStud == false);
         return (manager, placed);
     }
@@ -41,6 +41,17 @@ public class SnappingTests
 
         Assert.True(snapped);
         Assert.Equal(Vector3.zero, transform.MultiplyPoint3x4(Vector3.zero));
+    }
+
+    [Fact]
+    public void PartPlacedOnAStudIsConnectedToIt()
+    {
+        var (manager, placed) = PlacedStudAndMovingPart(out var moving, true);
+        moving.TransformMatrix = Matrix4x4.identity;
+
+        manager.addPart(moving);
+
+        Assert.Equal(new[] { placed, moving }, manager.getConnectedParts(placed));
     }
 
     [Fact]

@@ -85,7 +85,37 @@ namespace Studio.Connectivity
         Custom = 1 << 28,
 
         // The hole side of a stud connection in the native pipeline (see CreateMatrixItemTestCasesJob).
-        HoleOrTechnicHole = 1 << 29
+        HoleOrTechnicHole = 1 << 29,
+
+        // Names the 018 scripts use for the kinds above: matrix items take their parent's kind, so
+        // a tube or wafer-stub hole is a Hole and a wafer stub stud a Stud; an axle hole is read as
+        // an Axle.
+        STUD = Stud,
+        TUBE = Hole,
+        WaferStubStud = Stud,
+        WaferStubHole = Hole,
+        AXLE_HOLE = Axle,
+        BAR = Bar,
+        HINGE = Hinge,
+        RAIL = Rail,
+        SLIDE_TRACK = Slider,
+
+        // Kinds the 018 scripts test for that no file reader gives yet; plain codes after the
+        // flags above, never OR-ed.
+        CHILLDINGOSE_STOP = HoleOrTechnicHole + 1,
+        POLE0,
+        POLE1_DOUBLE,
+        PIN_HOLE,
+        FRICTION,
+        HINGE_CONNECTOR,
+        AXLE_PIN,
+        Pin,
+        BrickBrickBodyCentroid,
+        Brick,
+        Slope,
+        Plate,
+        Baseplate,
+        UnjoinableBrick
     }
 
     /// <summary>
@@ -174,6 +204,24 @@ namespace Studio.Connectivity
         PinSocket = 1 << (20+6),
         BarWithPinSocket = 1 << (20+8),
         Pin = 1 << (20+10),
+
+        // Names the 018 scripts use for kinds above: a plain axle, and a pin without hole.
+        AXLE = Axle,
+        AXLE_WITHOUT_STOP = Axle,
+        PinW = TechnicPinWOHole,
+
+        // Kinds the stability check and the hose manipulators name that no V0 code gives; plain
+        // codes after the flags above, never OR-ed.
+        AXLE_END = Pin + 1,
+        PIN_AXLE,
+        BALL,
+        BALL_NAKED,
+        BALL_SMALL,
+        BUSH,
+        BUSH_WHITE,
+        FlexibleSection,
+        Length4Axle,
+        M,
     }
 
 
@@ -210,6 +258,26 @@ namespace Studio.Connectivity
         Grid_Medium_Plate = MediumPlate,
         Grid_Fine = Fine,
         EDITING = MediumFine,
+        EDITING_FINE = Fine,
+
+        // Names the 018 scripts use for the same sizes: one brick module of 20 LDU across and 24 up
+        // (BaseBrick, OneModule, LDraw studs, _20L, PaletteBrick, One, and GridE, the fifth size
+        // from either end), three modules (Three), a plate height (MiniPlate), the default editing
+        // grid (B, the second size from the fine end) and single LDraw units (WorldCoordinate,
+        // Small, Free).
+        BaseBrick = Coarse,
+        OneModule = Coarse,
+        LDraw = Coarse,
+        _20L = Coarse,
+        PaletteBrick = Coarse,
+        One = Coarse,
+        GridE = Coarse,
+        Three = CoarseX3,
+        MiniPlate = MediumPlate,
+        B = MediumFine,
+        WorldCoordinate = Fine,
+        Small = Fine,
+        Free = Fine,
     }
 
     /// <summary>

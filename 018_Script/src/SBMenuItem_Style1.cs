@@ -214,7 +214,7 @@ public class SBMenuItem_Style1 : SBMenuItem
         }
 
         // The shortcut label is filled only when a shortcut event is assigned.
-        if (_shortcut != keyboardShortcutsMapService.EventType.NONE)
+        if (_shortcut != Studio.DataModel.Preferences.DataTypes.KeyboardShortcut.None)
         {
             UpdateShortcutLabel();
         }

@@ -301,7 +301,7 @@ public class SBMenuItem_Style6 : SBMenuItem
         showSubMenuIndicator(hasChild);
         showIcon(false);
 
-        if (_shortcut != keyboardShortcutsMapService.EventType.NONE)
+        if (_shortcut != Studio.DataModel.Preferences.DataTypes.KeyboardShortcut.None)
         {
             UpdateShortcutLabel();
         }

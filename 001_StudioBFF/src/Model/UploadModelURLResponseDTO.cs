@@ -20,6 +20,6 @@ namespace Studio.BFF.Model
         public string FileKey { get; set; }
 
         [DataMember(Name = "uploadSizeLimit", EmitDefaultValue = true)]
-        public long? UploadSizeLimit { get; set; }
+        public int? UploadSizeLimit { get; set; }
     }
 }

@@ -80,10 +80,10 @@ namespace Studio.Application.Services.Backend
                 var response = await _infoAPI.GetInventoryAsync(
                     type.ToBFFItemType(),
                     itemNumber,
-                    revealMinifigSubparts: true,
-                    revealSubSets: true,
-                    revealSubParts: true,
-                    revealMoreOutputCombination: true,
+                    breakMinifigures: true,
+                    breakParts: true,
+                    breakSubsets: true,
+                    includeVariants: true,
                     cancellationToken);
                 response.EnsureSuccessStatusCode();
                 

@@ -7,5 +7,11 @@ namespace Studio.NorveVik.Enums.Gallery
         /// </summary>
         Ascending,
         Descending,
+
+        /// <summary>
+        /// The short names the 010 gallery service and back-end mapping use for the same two orders.
+        /// </summary>
+        Asc = Ascending,
+        Desc = Descending,
     }
 }

@@ -13,6 +13,22 @@ namespace Script.DataModels
         Catalog = 5,
         Instruction = 6,
         UnsortedLot = 7,
-        OriginalBox = 8
+        OriginalBox = 8,
+
+        /// <summary>
+        /// The back end's further item kinds (ItemTypeDTO), which the 010 mapping carries over.
+        /// </summary>
+        Document = 9,
+        Higher = 10,
+        Lower = 11,
+        Unassigned = 12,
+
+        /// <summary>
+        /// Names other callers of the inventory data use for the same kinds: LEGOSet for a set,
+        /// and the catalog's upper-case MINIFIG and PART.
+        /// </summary>
+        LEGOSet = Set,
+        MINIFIG = Minifig,
+        PART = Part,
     }
 }

@@ -119,7 +119,7 @@ public class SBButton : SBButtonColor
         }
     }
 
-    public override void SetState(State state, bool instant)
+    public override void SetState(State state, bool instant = false)
     {
         base.SetState(state, instant);
 

@@ -37,6 +37,10 @@ public class MouseCursorManager : MonoBehaviour, Studio.UI.Handler.ICursorHandle
 		TextEdit,
 		Hand_Default,
 		Hand_Grab,
+
+		// Names the page design view uses for the two hand cursors while panning.
+		Openhand = Hand_Default,
+		Closedhand = Hand_Grab,
 	}
 
 	#region Instance Field Define

@@ -15,7 +15,28 @@ public enum FlexiblePartType
     Hose_8mm_Ribbed,
     Hose_8mm_Ribbed_57539,
     String,
-    SoftAxle
+    SoftAxle,
+
+    // Kinds the manipulator map and the rigidbody rule name that no part-info string gives yet.
+    Chain_6981,
+    Hose4mm,
+    CompleteFlexible,
+    PartiallyDeformable,
+    CompleteDeformableFlex,
+
+    // Names other scripts use for the kinds above (the connectivity service names the 2630 hose
+    // LongHose and the x64 hose Radius, after the manipulators it calls for them).
+    ChainSpecial = Chain_Short,
+    ChainShortLinkType = Chain_Short,
+    Hose_93595 = Hose,
+    Hose3mm = Hose_3mm,
+    HoseWithTab = Hose_Tab,
+    Hose2mmWithDoubleTab = Hose_2mm_Tab,
+    Hose8mmRibbed = Hose_8mm_Ribbed,
+    Hose8mmRibbed57539 = Hose_8mm_Ribbed_57539,
+    StringWithEnds = String,
+    LongHose = Hose_2630,
+    Radius = Hose_x64
 }
 
 /// <summary>

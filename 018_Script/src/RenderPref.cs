@@ -420,7 +420,11 @@ public class RenderPref : KeyValuePreferences
         /// <summary>
         /// The eyesight animation
         /// </summary>
-        EyesightAnim
+        EyesightAnim,
+        /// <summary>
+        /// The P o v ray renderer run on several threads, which queue items of animations use
+        /// </summary>
+        POVRay_MultiThread
     }
 
     /// <summary>
@@ -455,7 +459,12 @@ public class RenderPref : KeyValuePreferences
         /// <summary>
         /// The mov
         /// </summary>
-        MOV
+        MOV,
+        /// <summary>
+        /// The names the render queue and the animation preferences use for the 8 bit PNG and the JPG
+        /// </summary>
+        PNG = PNG_8_BIT_RGBA,
+        JPG_8_BIT = JPG
     }
 
     /// <summary>

@@ -8,6 +8,13 @@ namespace Studio.View.Data
     WaitToInstantiate,
     Show,
     Abort,
-    Completed
+    Completed,
+
+    // Names the 018 progress box uses for the same states: waiting out the show delay
+    // (Initializing), shown and working (Updating, working), done (Complete).
+    Initializing = WaitToInstantiate,
+    Updating = Show,
+    working = Show,
+    Complete = Completed
   }
 }

@@ -464,6 +464,15 @@ namespace Studio.Application.Configuration.Path
             TargetFileNoPermission = 3,
             TargetFileNameInvalid = 4,
             Unknown = 5,
+
+            // Names the 018 export dialogs use for the same results; an invalid name and a failed
+            // check both read as a path that cannot be made.
+            NONE = None,
+            SUCCESS = None,
+            DIRECTORY_ACCESS_DENIED = TargetDirNoPermission,
+            FILE_ACCESS_DENIED = TargetFileNoPermission,
+            DIRECTORY_NOT_EXIST = TargetFileNameInvalid,
+            DIRECTORY_CREATION_FAILED = Unknown,
         }
     }
 }

@@ -7,5 +7,10 @@ namespace Script.UI_Script.PopUpDialog
     {
         PanelForOverlay,
         PanelForOverlayDepth1,
+
+        /// <summary>
+        /// The name dialogs use for the first overlay panel, the one named "PanelForOverlay".
+        /// </summary>
+        ONE = PanelForOverlay,
     }
 }

@@ -378,7 +378,13 @@ public class RenderPref : KeyValuePreferences
         /// <summary>
         /// The piazza
         /// </summary>
-        Piazza
+        Piazza,
+        /// <summary>
+        /// The names the render dialogs use for the building light, which with the mechanic light
+        /// takes a light position (RenderPrefAnim tests Building or Mechanic for the same)
+        /// </summary>
+        Default = Building,
+        Full3D = Building
     }
 
     /// <summary>

@@ -208,7 +208,7 @@ public class StepList_ReferenceImageItem : MonoBehaviour
                 }
                 else
                 {
-                    _selectableHidingService.SetSelectablesLocked(selectables, lockState);
+                    _selectableHidingService.SetSelectablesLocked(selectables, lockState, UndoType.AddUndo);
                 }
                 break;
             }
@@ -217,7 +217,7 @@ public class StepList_ReferenceImageItem : MonoBehaviour
                 var referenceImages = SelectionManager.Instance.SelectingListSelectables.OfType<ReferenceImage>();
                 // Overlay flips to the inverse of the first selected image's state for every
                 // selected image.
-                _referenceImageService.SetReferenceImageOverlay(referenceImages, !referenceImages.First().IsOverlay);
+                _referenceImageService.SetReferenceImageOverlay(referenceImages, !referenceImages.First().IsOverlay, UndoType.AddUndo);
                 break;
             }
         }
@@ -237,7 +237,7 @@ public class StepList_ReferenceImageItem : MonoBehaviour
         }
         else
         {
-            _selectableHidingService.SetSelectablesLocked(_referenceImagesEnumerable, lockState);
+            _selectableHidingService.SetSelectablesLocked(_referenceImagesEnumerable, lockState, UndoType.AddUndo);
         }
     }
     
@@ -247,17 +247,17 @@ public class StepList_ReferenceImageItem : MonoBehaviour
     private void OnClickDelete()
     {
         SelectionManager.Instance.clearSelection();
-        _referenceImageService.RemoveReferenceImages(_referenceImagesEnumerable);
+        _referenceImageService.RemoveReferenceImages(_referenceImagesEnumerable, UndoType.AddUndo);
     }
     
     private void OnToggleHide()
     {
-        _selectableHidingService.SetSelectablesHidden(_referenceImagesEnumerable, !ReferenceImage.IsHidden);
+        _selectableHidingService.SetSelectablesHidden(_referenceImagesEnumerable, !ReferenceImage.IsHidden, UndoType.AddUndo);
     }
 
     private void OnToggleOverlay()
     {
-        _referenceImageService.SetReferenceImageOverlay(_referenceImagesEnumerable, !ReferenceImage.IsOverlay);
+        _referenceImageService.SetReferenceImageOverlay(_referenceImagesEnumerable, !ReferenceImage.IsOverlay, UndoType.AddUndo);
     }
 
     /// <summary>

@@ -514,7 +514,7 @@ public class Ins_PageDesign_BOMItem : MonoBehaviour, IDepthSetter
 	/// </summary>
 	void HandleUpdateLayout(bool useUndo = true)
 	{
-		Rect rect;
+		Rect rect = default;
 		rect.x = m_MainWidget.transform.localPosition.x;
 		rect.y = m_MainWidget.transform.localPosition.y - m_MainWidget.height;
 		rect.width = m_MainWidget.width;
@@ -597,11 +597,11 @@ public class Ins_PageDesign_BOMItem : MonoBehaviour, IDepthSetter
 
 						if (currentDepth > prevDepth)
 						{
-							BelleMexWrapper.Instance.Ins_PageDesign_BOMItem_ChangeDepth(itemMeta: m_ItemMeta.ItemData, undoDepth: prevDepth - 1, redoDepth: currentDepth + 1);
+							BelleMexWrapper.Instance.Ins_PageDesign_BOMItem_ChangeDepth(itemData: m_ItemMeta.ItemData, oldDepth: prevDepth - 1, newDepth: currentDepth + 1);
 						}
 						else
 						{
-							BelleMexWrapper.Instance.Ins_PageDesign_BOMItem_ChangeDepth(itemMeta: m_ItemMeta.ItemData, undoDepth: prevDepth + 1, redoDepth: currentDepth - 1);
+							BelleMexWrapper.Instance.Ins_PageDesign_BOMItem_ChangeDepth(itemData: m_ItemMeta.ItemData, oldDepth: prevDepth + 1, newDepth: currentDepth - 1);
 						}
 					}
 					break;

@@ -14,28 +14,24 @@ namespace Studio.Presentation.World
 		DisableWithoutGhost = 5,
 		StabilityTest = 6,
 
-		// States the 018 drawables set only to force the next state to be applied afresh, and the
-		// first state of a step editor's drawable.
-		Invalid = 7,
-		Selected = 8,
-		InstructionStep = 9,
-
-		// Names the 018 drawables use for the states above: editable (Normal, None, EditableForBG),
-		// greyed or ghosted (Show, WillHide), shown without ghost (WillShow), hidden and deactivated
-		// (IsHided, hidden, Deactivate), colliding (Red, Colliding), out of a collision
-		// (TransparentWhenSelected), and the stability test's colouring (transparent).
+		// The names the build-mode and instruction-maker scripts use for the same states.
 		Normal = Enable,
-		None = Enable,
-		EditableForBG = Enable,
 		Show = Disable,
-		WillHide = Disable,
-		WillShow = DisableWithoutGhost,
-		IsHided = Hide,
-		hidden = Hide,
-		Deactivate = Hide,
-		Red = Collision,
-		Colliding = Collision,
 		TransparentWhenSelected = ExitCollision,
-		transparent = StabilityTest
+		Colliding = Collision,
+		Red = Collision,
+		Invalid = Collision,
+		hidden = Hide,
+		transparent = StabilityTest,
+		Deactivate = Disable,
+		// Instruction steps: None is the current step's part, WillShow an earlier step's part
+		// drawn without ghost, WillHide one drawn as ghost, IsHided a later step's part.
+		None = Enable,
+		WillShow = DisableWithoutGhost,
+		WillHide = Disable,
+		IsHided = Hide,
+		InstructionStep = Enable,
+		EditableForBG = Enable,
+		Selected = Disable
 	}
 }

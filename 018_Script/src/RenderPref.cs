@@ -378,7 +378,13 @@ public class RenderPref : KeyValuePreferences
         /// <summary>
         /// The piazza
         /// </summary>
-        Piazza
+        Piazza,
+        /// <summary>
+        /// The names the render dialogs use for the building light, which with the mechanic light
+        /// takes a light position (RenderPrefAnim tests Building or Mechanic for the same)
+        /// </summary>
+        Default = Building,
+        Full3D = Building
     }
 
     /// <summary>
@@ -420,7 +426,11 @@ public class RenderPref : KeyValuePreferences
         /// <summary>
         /// The eyesight animation
         /// </summary>
-        EyesightAnim
+        EyesightAnim,
+        /// <summary>
+        /// The P o v ray renderer run on several threads, which queue items of animations use
+        /// </summary>
+        POVRay_MultiThread
     }
 
     /// <summary>
@@ -455,7 +465,12 @@ public class RenderPref : KeyValuePreferences
         /// <summary>
         /// The mov
         /// </summary>
-        MOV
+        MOV,
+        /// <summary>
+        /// The names the render queue and the animation preferences use for the 8 bit PNG and the JPG
+        /// </summary>
+        PNG = PNG_8_BIT_RGBA,
+        JPG_8_BIT = JPG
     }
 
     /// <summary>

@@ -10,7 +10,6 @@ using Studio.Application.Profiling;
 using Studio.Application.Services;
 using Studio.Application.Signals;
 using Studio.Application.Utility;
-using Studio.DataModel.Log;
 using Studio.DataModel.LDraw;
 using Unity.Profiling;
 using UnityEngine;

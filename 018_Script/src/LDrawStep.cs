@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Studio.Application.Services;
-using Studio.BFF.Base;
 using Studio.Connectivity;
 using Unity.Profiling;
 using UnityEngine;

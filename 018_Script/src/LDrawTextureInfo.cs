@@ -287,7 +287,7 @@ public partial class LDrawTextureInfo
         Vector3 position = default;
         Quaternion rotation = default;
         Vector3 scale = default;
-        Matrix4x4Utility.GetTRS(meshInfo.ParentCombinedMatrix * _matrix, ref position, ref rotation, ref scale);
+        Matrix4x4Utility.GetTRS(meshInfo.ParentCombinedMatrix * _matrix, out position, out rotation, out scale);
         boxExtents = 0.5f * scale;
 
         // Negative scale is moved into signScale so the extents stay positive while the inverse

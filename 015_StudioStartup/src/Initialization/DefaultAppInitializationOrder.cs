@@ -1,6 +1,5 @@
 using System;
 
-using Script.Model.Assembly;
 
 using Studio.Application.Signals;
 using Studio.Startup.Initialization.Steps;

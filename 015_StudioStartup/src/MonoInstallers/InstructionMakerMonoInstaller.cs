@@ -7,8 +7,6 @@ using Studio.Application.RuntimeInfo.DataTypes;
 using Studio.Application.Services;
 using Studio.Application.Services.InstructionMaker;
 using Studio.Application.Utility;
-using Studio.Common.Logging;
-using Studio.DataModel.Model.Coordinate;
 using Studio.DataModel.Preferences.Data;
 using Studio.PreferencesFramework;
 using Studio.Presentation.Configuration;

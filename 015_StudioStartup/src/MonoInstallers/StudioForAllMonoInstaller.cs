@@ -8,7 +8,6 @@ using Studio.Application.Services;
 using Studio.Application.Services.Backend;
 using Studio.Application.Services.Backend.Gallery;
 using Studio.Application.Utility;
-using Studio.Common.Logging;
 using Studio.Common.Path;
 using Studio.DataModel.Preferences.Data;
 using Studio.PreferencesFramework;
@@ -28,7 +27,6 @@ using Zenject;
 using Application = UnityEngine.Application;
 using ColorPaletteFilterConfig = Script.UI_Script.RightPanel.ColorPalette.ColorPaletteFilterConfig;
 using Debug = UnityEngine.Debug;
-using Logger = Studio.Common.Logging.Logger;
 using StepListFilterConfig = Script.UI_Script.RightPanel.StepList.StepListFilterConfig;
 
 namespace Studio.Startup.MonoInstallers

@@ -2,7 +2,6 @@ using System.IO;
 using System.Text;
 
 using PartnerTool.LxfmlSupport;
-using Script.DataModel.CustomParts.PartGeometry;
 using Script.PartnerTool.DebugInfo;
 
 using Studio.Application.Configuration.Path;
@@ -11,7 +10,6 @@ using Studio.Application.Services.Backend;
 using Studio.NorveVik;
 using Studio.Common.Path;
 using Studio.Startup.Utility;
-using Studio.Utility.FileManagement;
 
 using UnityEngine;
 using UnityEngine.SceneManagement;

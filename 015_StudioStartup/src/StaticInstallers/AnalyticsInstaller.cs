@@ -5,6 +5,7 @@ namespace Studio.Startup.StaticInstallers
     using Studio.Application.Services.StudioSnowplowTracking;    
     using Studio.Application.Services.StudioSnowplowTracking.Enricher;
     using Studio.Application.Utility;
+    using Studio.Startup.Utility;
     using Studio.Snowplow.Tracking;
     using Script.Services.Analytics;
     using Script.Services.Tracking;

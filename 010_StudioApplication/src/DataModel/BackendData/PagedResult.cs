@@ -7,7 +7,7 @@ namespace Studio.DataModel.BackendData
     /// </summary>
     public class PagedResult<T>
     {
-        public IReadOnlyList<T> Items { get; set; }
+        public T[] Items { get; set; }
         public int PageNumber { get; set; }
         public int TotalCount { get; set; }
     }

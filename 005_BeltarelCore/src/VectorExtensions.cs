@@ -11,5 +11,13 @@ namespace Beltarel.Core
         {
             return new Vector2(vector.x, vector.y);
         }
+
+        /// <summary>
+        /// Adds z: (x, y) becomes (x, y, z).
+        /// </summary>
+        public static Vector3 WithZ(this Vector2 vector, float z)
+        {
+            return new Vector3(vector.x, vector.y, z);
+        }
     }
 }

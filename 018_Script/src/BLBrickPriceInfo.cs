@@ -30,7 +30,7 @@ public class BLBrickPriceInfo
     /// is kept so the parameterless GetPrice() can work.
     /// </summary>
     [Inject]
-    public BLBrickPriceInfo(BelleMexConfig belleMexConfig,PriceGuideItemDTO priceGuide) : this(belleMexConfig.DefaultCurrency.code, priceGuide)
+    public BLBrickPriceInfo(BelleMexConfig belleMexConfig,PriceGuideItemDTO priceGuide) : this(belleMexConfig.DefaultCurrency.Code, priceGuide)
     {
         BelleMexConfig = belleMexConfig;
     }

@@ -24,6 +24,12 @@ public class BelleMexConfig
     public Action onChangedSnapIn;
     public Action<ToolModeT> onChangedToolMode;
 
+    // The price guide choices live in the price guide preferences and the currency service.
+    public Studio.DataModel.Info.CurrencyInfo DefaultCurrency => Studio.Application.Services.Backend.ICurrencyInfoService.Instance.DefaultCurrency;
+    public bool PriceGuideIsUsingNew => Studio.Application.Preferences.IPriceGuidePreferences.Instance.ItemCondition.Value != Studio.NorveVik.Enums.Catalog.ItemCondition.Used;
+    public bool PriceGuideIsUsingStock => Studio.Application.Preferences.IPriceGuidePreferences.Instance.DataSource.Value == Studio.DataModel.BackendData.PriceGuideSource.Stock;
+    public bool IsEnabledPriceGuideFallBackOption => Studio.Application.Preferences.IPriceGuidePreferences.Instance.EnableDataSourceFallback.Value;
+
     public BelleMexConfig()
     {
         ConfigData = new BelleMexConfigData

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Studio.DataModel.Model;
-using Studio.DataModel.Brick;
 
 /// <summary>
 /// Current points to the most recently started instance.

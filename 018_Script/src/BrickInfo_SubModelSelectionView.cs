@@ -68,7 +68,7 @@ public class BrickInfo_SubModelSelectionView : MonoBehaviour
 	{
 		LDrawPart submodel = SelectionManager.Instance.SelectingList[0];
 		// The third argument passes whether Shift is held at the time of the click.
-		BelleMexWrapper.Instance.partsOutSubmodel(submodel, isUpdateSubModelPreview: true, KeyboardShortCutManager.IsShift);
+		BelleMexWrapper.Instance.partsOutSubmodel(submodel, preserveSteps: true, KeyboardShortCutManager.IsShift);
 	}
 
 	void OnClickModifyingSubmodel()

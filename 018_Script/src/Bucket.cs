@@ -996,7 +996,7 @@ public class Bucket : IDisposable
         return true;
     }
 
-    public void loadFromLocal(string path = null, bool updateCache = true)
+    public void loadFromLocal(string path = null, bool isLoadFromScratch = true)
     {
         if (path == null)
         {
@@ -1230,13 +1230,13 @@ public class Bucket : IDisposable
             AllBucketItemList.Add(part);
         }
 
-        if (updateCache == true) { getBucketItemList(null); }
+        if (isLoadFromScratch == true) { getBucketItemList(null); }
 
         part = null;
         IsLoaded = true;
         // After a load with cache update the bucket counts as saved; without it, it stays marked
         // changed.
-        IsChanged = !updateCache;
+        IsChanged = !isLoadFromScratch;
         if (this.IgnoreSorting == false)
         {
             this.AllBucketItemList.Sort(BucketItemsCompareMethod);

@@ -65,7 +65,7 @@ public class BuildTogetherTabBar_Join : MonoBehaviour
         // Assumes CollaborationManager.current exists even though the discovery call above checks
         // for null.
         var state = CollaborationManager.current.IsRelayServiceOnline;
-        m_ButtonColor_HostId.SetState(state ? SBButtonColor.State.Normal : SBButtonColor.State.Disable, false);
+        m_ButtonColor_HostId.SetState(state ? SBButtonColor.State.Normal : SBButtonColor.State.Disabled, false);
         // The second tab is clickable only while the relay service is online.
         m_TabControl_Type.m_tabButtonList[1].GetComponent<BoxCollider>().enabled = state;
     }

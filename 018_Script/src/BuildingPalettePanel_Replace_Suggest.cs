@@ -1,5 +1,4 @@
 using UnityEngine;
-using BucketLibrarySystem;
 using Zenject;
 using Studio.PreferencesFramework;
 

@@ -210,7 +210,7 @@ public class ColorPickerWithInputs : MonoBehaviour
 		float black;
 		// CMYK is derived from RGB only; alpha plays no part. Values are shown as whole
 		// percentages 0..100.
-		Studio.Script.Supports.ColorUtils.ConvertRGBToCMYK(this.m_color.r, this.m_color.g, this.m_color.b, out cyan, out magenta, out yellow, out black);
+		Script.Supports.ColorUtils.ConvertRGBToCMYK(this.m_color.r, this.m_color.g, this.m_color.b, out cyan, out magenta, out yellow, out black);
 		this.InputFieldC.Set(this.ConvertColorFloatToInt(cyan, 100).ToString(), false);
 		this.InputFieldM.Set(this.ConvertColorFloatToInt(magenta, 100).ToString(), false);
 		this.InputFieldY.Set(this.ConvertColorFloatToInt(yellow, 100).ToString(), false);
@@ -492,7 +492,7 @@ public class ColorPickerWithInputs : MonoBehaviour
 			float red;
 			float green;
 			float blue;
-			Studio.Script.Supports.ColorUtils.ConvertCMYKToRGB(cyan, magenta, yellow, black, out red, out green, out blue);
+			Script.Supports.ColorUtils.ConvertCMYKToRGB(cyan, magenta, yellow, black, out red, out green, out blue);
 			this.m_color.r = red;
 			this.m_color.g = green;
 			this.m_color.b = blue;
@@ -524,7 +524,7 @@ public class ColorPickerWithInputs : MonoBehaviour
 			float red;
 			float green;
 			float blue;
-			Studio.Script.Supports.ColorUtils.ConvertCMYKToRGB(cyan, magenta, yellow, black, out red, out green, out blue);
+			Script.Supports.ColorUtils.ConvertCMYKToRGB(cyan, magenta, yellow, black, out red, out green, out blue);
 			this.m_color.r = red;
 			this.m_color.g = green;
 			this.m_color.b = blue;

@@ -58,9 +58,9 @@ public class ConnectivityTool
         clear();
 
         //Loop Step 1 - Collect connectivities
-        foreach (var targetBlock in partList)
+        foreach (var part in partList)
         {
-            updateConnectivityPosMapNConnections(targetBlock);
+            updateConnectivityPosMapNConnections(part);
         }
 
         //Loop Step 2

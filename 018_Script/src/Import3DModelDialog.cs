@@ -518,7 +518,7 @@ public class Import3DModelDialog : MonoBehaviour
 				world = Import3DModel.Voxelize(filePath, m_resultSize, m_SkinThickness, m_BaseThickness, true,
 					m_UpDirection);
 				OnClickImport();
-			}, new SFB.ExtensionFilter("3d Model Files", "obj", "stl"));
+			}, new[] { new SFB.ExtensionFilter("3d Model Files", "obj", "stl") });
 
 			return;
 		}
@@ -554,7 +554,7 @@ public class Import3DModelDialog : MonoBehaviour
 				m_UpDirection);
 			UpdatePreview(world);
 			lastOpenedFilePath = filePath;
-		}, new SFB.ExtensionFilter("3d Model Files", "obj", "stl"));
+		}, new[] { new SFB.ExtensionFilter("3d Model Files", "obj", "stl") });
 	}
 
 	private void OnClickCancel()

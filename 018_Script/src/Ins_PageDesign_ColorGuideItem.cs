@@ -1,8 +1,6 @@
 using Script.InstructionMaker;
 using Studio.Application.Services;
 using Studio.DataModel.Camera;
-using Studio.DataModel.Common;
-using Studio.DataModel.Element;
 using UnityEngine;
 using Zenject;
 

@@ -288,7 +288,7 @@ public class Ins_PageDesign_StepPreviewProperties_ModelOrientation : MonoBehavio
 
         if (!isFlipImage)
         {
-            PageView.AddImageFromLibraryToSelectingSlot("ins-img-flip", isCenter:false);
+            PageView.AddImageFromLibraryToSelectingSlot("ins-img-flip", initialPosX: 0f, initialPosY: 0f);
         }
     }
 

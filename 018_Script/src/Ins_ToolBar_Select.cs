@@ -38,7 +38,7 @@ public class Ins_ToolBar_Select : MonoBehaviour
         {
             if (isOver)
             {
-                SetState(SBButtonColor.State.Highlighted, false);
+                SetState(SBButtonColor.State.Hover, false);
             }
             else
             {

@@ -249,7 +249,7 @@ public class ModelInfo_PartsList : MonoBehaviour
     private async UniTask AddToWantedListAsync(string modelName, Dictionary<LDrawPart, int> partQtyDict)
     {
         WantedList wantedList = _wantedListConverter.ConvertToWantedList(partQtyDict, modelName);
-        await _wantedListDialogService.UploadInteractivelyAsync(wantedList);
+        await _wantedListDialogService.UploadInteractivelyAsync(wantedList, AddToWantedListMode.AllParts);
     }
 
     void initEventHandler()

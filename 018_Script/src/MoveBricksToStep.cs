@@ -8,17 +8,17 @@ public class MoveBricksToStep : MonoBehaviour {
     SBMenuItemInfo item;
     if (SubModelEditingManager.Instance.IsEditingPart) {
       for (int i = 0; i < SubModelEditingManager.Instance.EditingPart.Model.Steps.Count; i++) {
-        item = new SBMenuItemInfo ("Step " + (i + 1).ToString ());
+        item = new SBMenuItemInfo ("Step " + (i + 1).ToString (), false, false);
         dropDown.subItems.Add (item);
       }
     } else {
       for (int i = 0; i < Script.Services.LoadedFileService.Instance.LoadedFile.ActiveModel.Steps.Count; i++) {
-        item = new SBMenuItemInfo ("Step " + (i + 1).ToString ());
+        item = new SBMenuItemInfo ("Step " + (i + 1).ToString (), false, false);
         dropDown.subItems.Add (item);
       }
     }
     if (ShowNewStep) {
-      item = new SBMenuItemInfo ("", true);
+      item = new SBMenuItemInfo ("", true, false);
       dropDown.subItems.Add (item);
       item = new SBMenuItemInfo ("New Step", false, true);
       item.Value = "New Step";

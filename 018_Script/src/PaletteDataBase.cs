@@ -868,7 +868,7 @@ public class PaletteDataBase : IDisposable, IPaletteDatabase
         HiddenParts.NotifyChanged();
         // MainPalette is dereferenced here before the null-conditional calls below, so it must be
         // non-null.
-        MainPalette.AddItemToCategories(item, notifyChange: true);
+        MainPalette.AddItemToCategories(item, updateCache: true);
         MainPalette?.UpdateCache();
         MainPalette?.NotifyChanged();
         MainPalette?.NotifyCategoryChanged();
@@ -895,7 +895,7 @@ public class PaletteDataBase : IDisposable, IPaletteDatabase
             _hiddenPartFileNameSet.Remove(item.ModelFileName);
             // notifyChange is false per item. Unlike the single-item overload, Main is not given
             // UpdateCache or notify calls here.
-            MainPalette.AddItemToCategories(item, notifyChange: false);
+            MainPalette.AddItemToCategories(item, updateCache: false);
         }
         HiddenParts.UpdateCache();
         HiddenParts.NotifyChanged();

@@ -137,7 +137,7 @@ public class ProgressBox : MonoBehaviour, Studio.Presentation.UI.Presenters.IPro
     /// </summary>
     /// <param name="progressData"></param>
     public void SetProgressInfo(BasicProgressData progressData) {
-        setProgressInfo(progressData.ProgressValue, progressData.Total, progressData.Text);
+        setProgressInfo((int)progressData.ProgressValue, (int)progressData.Total, progressData.Text);
     }
 
     /// <summary>

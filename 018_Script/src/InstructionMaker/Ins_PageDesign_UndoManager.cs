@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Script.LDrawFiles;
 using Script.Services;
-using Studio.DataModel.Ins_PageDesign;
 using UnityEngine;
 using InstructionMaker;
 using Ins_StyleHelper;

@@ -9,5 +9,6 @@ namespace Studio.DataModel.BackendData
         BucketItem BucketItem { get; set; }
         bool IsNeedReDraw { get; set; }
         bool IsNeedResetPreviewAngle { get; set; }
+        void UpdateSize();
     }
 }

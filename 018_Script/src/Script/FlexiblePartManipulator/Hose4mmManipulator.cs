@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Studio.Connectivity;
-using Studio.DataModel.Connectivity;
 using UnityEngine;
 using Cysharp.Threading.Tasks;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Cysharp.Threading.Tasks;
 using Studio.Connectivity;
-using Studio.DataModel.Build;
 using Studio.DataModel.Model;
 using UnityEngine;
 

@@ -31,7 +31,7 @@ namespace Script.FlexiblePartManipulator
             mass.Vel = Vector3.ProjectOnPlane(mass.Vel, _upVector);
             mass.Force = Vector3.ProjectOnPlane(mass.Force, _upVector);
             // keep the mass point on the plane
-            mass.Pos = _initialPosition + Vector3.ProjectOnPlane(mass.Pos - _initialPosition, _upVector);
+            mass.Pos = _initialPosition + Vector3.ProjectOnPlane((Vector3)mass.Pos - _initialPosition, _upVector);
             buffer[TargetMassIndex] = mass;
         }
     }

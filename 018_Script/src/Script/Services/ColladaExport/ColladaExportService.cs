@@ -159,7 +159,7 @@ namespace Script.Services.ColladaExport
                 return;
             }
             
-            ProgressBox.current.setProgressInfo(progressData.ProgressValue, progressData.Total);
+            ProgressBox.current.setProgressInfo((int)progressData.ProgressValue, (int)progressData.Total);
 
             // Blank text leaves the existing message, such as "Exporting...", in place.
             if (!string.IsNullOrWhiteSpace(progressData.Text))

@@ -181,6 +181,42 @@ namespace Script.PartnerTool.UI.ColorFinderOfficialColors
             _view?.Close();
         }
 
+        /// <summary>
+        /// Fills the filtered lists from the current filter and shows them. Colours hidden from the
+        /// palette count as legacy. The family buttons offered are All plus the families of the
+        /// colours that pass the search and legacy filters, so a family with no match is not shown.
+        /// </summary>
+        private void ApplyFilter()
+        {
+            _filteredColors.Clear();
+            _filteredFamilies.Clear();
+            _filteredFamilies.Add(StudioColorFamily.All);
+            foreach (var color in _colors)
+            {
+                if (!_filterConfig.ShowLegacy && !color.IsShowOnColorPalette)
+                {
+                    continue;
+                }
+                if (!string.IsNullOrEmpty(_filterConfig.Search) && !IsTextSearchHit(color, _filterConfig.Search))
+                {
+                    continue;
+                }
+                foreach (var family in color.ColorFamilyList)
+                {
+                    if (!_filteredFamilies.Contains(family))
+                    {
+                        _filteredFamilies.Add(family);
+                    }
+                }
+                if (_filterConfig.Family != StudioColorFamily.All && !color.IsInColorFamily(_filterConfig.Family))
+                {
+                    continue;
+                }
+                _filteredColors.Add(color);
+            }
+            _view.ShowFiltered(_filteredColors, _filteredFamilies, GetOrderTypeForCurrentFilter());
+        }
+
         private void AddColorsToView()
         {
             foreach (var c in _colors)

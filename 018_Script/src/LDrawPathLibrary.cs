@@ -147,6 +147,15 @@ public class LDrawPathLibrary : IInitializable, IDisposable, ILDrawPathLibrary
 
     public static LDrawPathLibrary Instance { get; private set; }
 
+    /// <summary>
+    /// Named levels of LibraryMode, which holds them as an int. k_Primitive is the top level (4),
+    /// the one that reads the high-resolution files.
+    /// </summary>
+    public static class TLibraryMode
+    {
+        public const int k_Primitive = 4;
+    }
+
     public int LibraryMode
     {
         get => libraryMode;

@@ -82,7 +82,7 @@ public class StablityTestResultIndicator : MonoBehaviour
 		gameObject.SetActive(StabilitySimulator.Instance.IsSimulationOn);
 		if (StabilitySimulator.Instance.IsSimulationOn)
 		{
-            m_TabControl.SetActiveTab (StabilitySimulator.Instance.LastTestIndex, doNotify: false);
+            m_TabControl.SetActiveTab (StabilitySimulator.Instance.LastTestIndex, NotifyEvent: false);
 			m_Label_ClutchPowerInfo.text = StabilitySimulator.Instance.NumOfClutchPowerIssues + " clutch power issues";
 			m_Label_ClutchPowerWarnings.text = StabilitySimulator.Instance.NumOfClutchPowerWarnings + " warnings";
 			m_Label_ClutchPowerCautions.text = StabilitySimulator.Instance.NumOfClutchPowerCautions + " cautions";

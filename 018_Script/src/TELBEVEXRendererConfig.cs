@@ -7,12 +7,9 @@ using UnityEngine;
 
 
 using Studio.Application.Utility;
-using Direction = Studio.Runtime.Object.Shared.Direction;
 using Application = UnityEngine.Application;
 
 using System.Linq;
-using Studio.Runtime.Object.Shared;
-using BrickRotation = Studio.Runtime.Object.Shared.BrickRotation;
 
 
 

@@ -231,7 +231,7 @@ public class ToolBar_SnapTool : MonoBehaviour
 					}
 					this._belleMexWrapper.rotateBricks (list, HingeableConn.DirectionVector,
 					                              -finalAngle,
-					                              HingeableConn.Position);
+					                              HingeableConn.Position, true);
 					
 					// The parts just moved, so the From points' cached orientation and the cached
 					// distance must be refreshed before computing the transform.
@@ -254,7 +254,7 @@ public class ToolBar_SnapTool : MonoBehaviour
 				}
 			}
 			if (connectivityTestResult.IsSuccess) {
-				_belleMexWrapper.translateSelectingBricks (this.FromPart, connectivityTestResult.NewTransform);
+				_belleMexWrapper.translateSelectingBricks (this.FromPart, connectivityTestResult.NewTransform, true);
 				_selectionManager.NotifyonChangeDraggingState ();
 			}
 		}

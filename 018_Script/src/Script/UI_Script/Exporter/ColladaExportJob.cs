@@ -1639,7 +1639,7 @@ namespace Script.UI_Script.Exporter
 			{
 				// Reloaded models are copies. When a face mesh was generated, it is instantiated
 				// so later changes to it do not alter the loaded copy.
-				model = ModelLibrary.Instance.GetModelForFileNameReload(original.FileName);
+				model = ModelLibrary.Instance.GetModelForFileNameReload(original.FileName, false);
 				if (model.CustomMeshForFace)
 				{
 					if( original.IsModelForGeneratedMesh || original.IsModelForGeneratedString )
@@ -1870,8 +1870,8 @@ namespace Script.UI_Script.Exporter
 			{
 				m_writer.WriteLine(prefix + $"\t\t<node id=\"{innerNodeId}\" name=\"{ColladaExportJobUtility.FormatName(part.PartName)}\">");
 				m_writer.WriteLine(prefix + $"\t\t\t<matrix>{ColladaExportJobUtility.MatrixToString(part.TransformMatrix, _isRightHanded)}</matrix>");
-				var nodeId = GetIdForNode(part.Model, studioColor);
-				m_writer.WriteLine(prefix + $"\t\t\t<instance_node url=\"#{nodeId}\"/>");
+				var modelNodeId = GetIdForNode(part.Model, studioColor);
+				m_writer.WriteLine(prefix + $"\t\t\t<instance_node url=\"#{modelNodeId}\"/>");
 				m_writer.WriteLine(prefix + "\t\t</node>");
 			} 
 			else 

@@ -1,6 +1,5 @@
 #nullable disable warnings
 using System;
-using Script.DataModel;
 using Script.FlexiblePartManipulator;
 using Script.Services;
 using Script.StudioZenject.Signals.Model;
@@ -362,7 +361,7 @@ namespace Script.UI_Script.MoveTool
             LDrawPart ldrawPart = _selectionManager.HeaderBrick;
             if (ldrawPart == null) return false;
 
-            _belleMexWrapper.translateSelectingBricks(ldrawPart, ldrawPart.TransformMatrix, register: true, allowUndo: true);
+            _belleMexWrapper.translateSelectingBricks(ldrawPart, ldrawPart.TransformMatrix, useUndo: true);
 
             _selectionManager.updateInitialTransform();
             return true;
@@ -688,7 +687,7 @@ namespace Script.UI_Script.MoveTool
             // Arrows bound to fine or coarse control shortcuts belong to those shortcuts, so this
             // handler skips them.
             if (_keyboardShortcutsMapService.TryGetKeyboardShortcutItem(
-                    out var foundKeyboardShortcut, keyCode))
+                    out var foundKeyboardShortcut, keyCode, KeyboardShortCutManager.IsCommand, KeyboardShortCutManager.IsShift, KeyboardShortCutManager.IsAlt, KeyboardShortCutManager.IsCtrl))
                 switch (foundKeyboardShortcut)
                 {
                     case Studio.DataModel.Preferences.DataTypes.KeyboardShortcut.FineControlLeft:

@@ -4,6 +4,8 @@ namespace System.Runtime.CompilerServices
         | AttributeTargets.Method | AttributeTargets.Struct, AllowMultiple = false, Inherited = false)]
     internal sealed partial class NullableContextAttribute : Attribute
     {
+        public readonly byte Flag;
+
         /// <summary>
         /// Stores one flag for the whole type, delegate or method the attribute marks.
         /// </summary>

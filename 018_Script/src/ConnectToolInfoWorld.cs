@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Script.DataModel;
 using Script.Supports;
 using Studio.Application.Services;
 using Studio.Connectivity;

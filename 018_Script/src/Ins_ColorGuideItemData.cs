@@ -2,7 +2,6 @@ using System.Xml;
 using UnityEngine;
 using System.Collections.Generic;
 using Studio.Application;
-using Studio.DataModel.Util;
 using Studio.Application.Utility;
 
 /// <summary>

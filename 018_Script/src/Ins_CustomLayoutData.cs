@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Studio.DataModel.Util;
 using UnityEngine;
 using System.Xml;
 using System.IO;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Studio.DataModel.PageDesign;
 
 /// <summary>
 /// Properties panel for the selected buffer exchange items: toggles the exchange, edits the shared

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using Script.InstructionMaker.DataV2;
-using Studio.View.Runtime;
 using UnityEngine;
-using Logger = Studio.View.Runtime.Logger;
 using Object = System.Object;
 
 /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Threading;
-using Script.DataModel;
 using Services.LDraw.Writer;
 using Studio.Application;
 using Studio.Application.Configuration;

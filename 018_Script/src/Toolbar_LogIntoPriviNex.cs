@@ -5,7 +5,6 @@ using Studio.DataModel.BackendData;
 using System.Threading;
 using System.Threading.Tasks;
 using Studio.Application.Signals;
-using Studio.DataModel.Preferences.Details;
 using Studio.Presentation.Services;
 using Zenject;
 using Zenject.Internal;

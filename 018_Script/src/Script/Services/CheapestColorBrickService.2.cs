@@ -15,14 +15,12 @@ using Studio.Application.Utility;
 using Studio.DataModel;
 using Studio.DataModel.BackendData;
 using Studio.DataModel.Model;
-using Studio.DotNetExtension;
 using Studio.PreferencesFramework;
 
 using UnityEngine;
 
 using Zenject;
 
-using StudioEnumerableExtensions = Studio.DotNetExtension.EnumerableExtensions;
 
 
 namespace Script.Services

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Serialization;
-using DataModel.Models;
 using Studio.Application.Actions;
 using global::Script.UI_Script.Viewport;
 using Studio.Presentation.Services;

@@ -1,4 +1,3 @@
-using Studio.DataModel.StudioLDrawData;
 using UnityEngine;
 using UnityEngine.UI;
 

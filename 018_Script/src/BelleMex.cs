@@ -1107,7 +1107,7 @@ public class BelleMex : IInitializable, System.IDisposable, ILateDisposable, Scr
 
 							// After the rotation fix, the translation is reset so that subPart1
 							// lands exactly on pivotMainPart.
-							transform = Matrix4x4.TRS(transform.GetColumn(3) + (pivotMainPart.Position - transform.MultiplyPoint3x4(subPart1.Position)), transform.rotation, Vector3.one);
+							transform = Matrix4x4.TRS((Vector3)transform.GetColumn(3) + (pivotMainPart.Position - transform.MultiplyPoint3x4(subPart1.Position)), transform.rotation, Vector3.one);
 
 							foreach (LDrawPart subPart3 in part.Model.SubLDrawPartsList)
 							{

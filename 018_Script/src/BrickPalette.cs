@@ -885,7 +885,7 @@ public class BrickPalette
                 {
                     // updateParent is false here, unlike the shape categories, so color buckets do
                     // not push the item on to a parent.
-                    category.AddItem(item, updateParentCache: updateCache, updateParent: false);
+                    category.AddItem(item, updateCache, updateParent: false);
                 }
             }
         }

@@ -75,8 +75,8 @@ public class BuildTogetherTabBar_Host : MonoBehaviour
             {
                 // Marks the loaded file modified and raises a model change so dependent UI
                 // refreshes for the session.
-                Studio.Script.Services.LoadedFileService.Instance.LoadedFile.IsModified = true;
-                Studio.Script.Services.LoadedFileService.Instance.LoadedFile.OnActiveModelChanged?.Invoke();
+                Script.Services.LoadedFileService.Instance.LoadedFile.IsModified = true;
+                Script.Services.LoadedFileService.Instance.LoadedFile.OnActiveModelChanged?.Invoke();
                 // The port is remembered only after a successful host.
                 Preferences.Instance.PriviNexConfig.LastlyUsedPortNumberForBuildTogether = portNumber;
 

@@ -104,14 +104,14 @@ public class ColorFinderForBuildingPalette : MonoBehaviour
         await UniTask.NextFrame();
 
         BasicProgressData progressData = IBrickMetaInfoService.Instance.LoadAllMetaInfoProgressData;
-        ProgressBox.current.setProgressInfo(0, progressData.Total, progressData.Text);
+        ProgressBox.current.setProgressInfo(0, (int)progressData.Total, progressData.Text);
 
         // Stops when loading ends, or when the box is closed or aborted; in the last two cases the
         // preference is left unchanged.
         while (IBrickMetaInfoService.Instance.IsLoadingAllMetaInfo && ProgressBox.current != null &&
                ProgressBox.current.IsAborted == false)
         {
-            ProgressBox.current.setProgressInfo(progressData.ProgressValue, progressData.Total, progressData.Text);
+            ProgressBox.current.setProgressInfo((int)progressData.ProgressValue, (int)progressData.Total, progressData.Text);
             await UniTask.NextFrame();
         }
 

@@ -271,6 +271,29 @@ public class SelectionManager : ISelectionManager
         }
     }
 
+    public void RemoveFromSelection(IEnumerable<LDrawPart> parts)
+    {
+        if (parts == null)
+        {
+            return;
+        }
+
+        var changed = false;
+        foreach (var part in parts.ToList())
+        {
+            if (part != null && _selectingSet.Contains(part))
+            {
+                removeFromSelection(part, true);
+                changed = true;
+            }
+        }
+
+        if (changed)
+        {
+            NotifyChange();
+        }
+    }
+
     public void AddToSelection(ISelectable selectable)
     {
         if (selectable == null || _selectingListSelectables.Contains(selectable))

@@ -126,6 +126,26 @@ public partial class DrawableElement : DrawableElementBase
             --this.Count;
         }
 
+        private ref CollisionCountEntry GetOrCreateEntry(int instanceId, DrawableElement element, out int index)
+        {
+            for (index = 0; index < this.Count; ++index)
+            {
+                if (this._entries[index].InstanceID == instanceId)
+                {
+                    return ref this._entries[index];
+                }
+            }
+
+            if (this._entries == null || this.Count == this._entries.Length)
+            {
+                Array.Resize(ref this._entries, Math.Max(4, this.Count * 2));
+            }
+
+            index = this.Count++;
+            this._entries[index] = new CollisionCountEntry { InstanceID = instanceId, DrawableElement = element };
+            return ref this._entries[index];
+        }
+
         public bool TryModifyCountInMyMeshCollider(int instanceId, DrawableElement element,
             int increment, out int newCount)
         {
@@ -1214,7 +1234,7 @@ public partial class DrawableElement : DrawableElementBase
                             ColliderBox pcb = (ColliderBox)pc;
 
                             // Each box must first be allowed by the collider count service.
-                            if (ColliderCountMonitoringService.Instance.CanAddCollider(pcb.Volume))
+                            if (ColliderCountMonitoringService.Instance.CanAddCollider((long)pcb.Volume))
                             {
                                 var boxColl = CreateBoxCollider(pcb, newGameObjectForCollider,
                                     ref orientedColliderCount);

@@ -149,7 +149,7 @@ public class Ins_PageDesign_SizeGuideSelectionDialog : MonoBehaviour
         {
             NGUIText.Alignment.Center, NGUIText.Alignment.Center, NGUIText.Alignment.Left, NGUIText.Alignment.Left, NGUIText.Alignment.Center,
         };
-        _table.createTable(titles, cellWidths, types, aligns);
+        _table.createTable(titles, cellWidths, types, aligns, 60, false);
 
         _table.onCompleteDrawContents += ResetScrollPosition;
 

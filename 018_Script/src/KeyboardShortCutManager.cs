@@ -1465,7 +1465,7 @@ public class KeyboardShortCutManager : MonoBehaviour {
                 break;
 
             case KeyboardShortcut.BP_Search:
-                SearchBox.Current.setFocus(_setKeyboardFocus: true);
+                SearchBox.Current.setFocus(true);
                 return;
 
             case KeyboardShortcut.Undo:
@@ -1945,7 +1945,7 @@ public class KeyboardShortCutManager : MonoBehaviour {
                 break;
 
             case KeyboardShortcut.Snap:
-                BelleMexWrapper.Instance.snapInSelectedBricks();
+                BelleMexWrapper.Instance.snapInSelectedBricks(true);
                 break;
 
             case KeyboardShortcut.BP_GoBack:
@@ -2329,11 +2329,11 @@ public class KeyboardShortCutManager : MonoBehaviour {
             // Drag-and-drop bricks are placed first, then the drag is ended. Both branches end the
             // drag.
             DragDropBrick.draggingDragDropBrick.HandlePlaceBrick(null, true);
-            _viewportsManager.CurrentViewport.ViewportBrickControl.DragEndBrickAction(endEdit: true);
+            _viewportsManager.CurrentViewport.ViewportBrickControl.DragEndBrickAction(true);
             return;
         }
 
-        _viewportsManager.CurrentViewport.ViewportBrickControl.DragEndBrickAction(endEdit: true);
+        _viewportsManager.CurrentViewport.ViewportBrickControl.DragEndBrickAction(true);
     }
 
 
@@ -2421,7 +2421,7 @@ public class KeyboardShortCutManager : MonoBehaviour {
             {
                 // Bricks live in submodel space, so the world axis goes through the inverse parent
                 // matrix. The degree value is not changed.
-                BelleMexWrapper.Instance.rotateBricks(_selectionManager.SelectingList, parentCombinedMatrix.inverse.MultiplyVector(rotAxis), degree, pivot);
+                BelleMexWrapper.Instance.rotateBricks(_selectionManager.SelectingList, parentCombinedMatrix.inverse.MultiplyVector(rotAxis), degree, pivot, true);
             }
 
             if (_selectionManager.SelectingListSelectables.Count > 0)
@@ -2472,7 +2472,7 @@ public class KeyboardShortCutManager : MonoBehaviour {
 
             BelleMexWrapper.Instance.rotateBricks(
                 subBricks,
-                transformationForLocal.MultiplyVector(getRelativeAxisForRotation(keyCode, cameraTransform)), degree, controlPointPos);
+                transformationForLocal.MultiplyVector(getRelativeAxisForRotation(keyCode, cameraTransform)), degree, controlPointPos, false);
 
             _flexibleBrickManager.FlexibleBrickUndoHandler.EndTransforming();
 
@@ -2819,7 +2819,7 @@ public class KeyboardShortCutManager : MonoBehaviour {
 
     void HandleMerge()
     {
-        SplitMergeManager.Instance.Merge(lessStepNumOfModelInUpperLayers: false);
+        SplitMergeManager.Instance.Merge();
     }
 
 }

@@ -11,5 +11,13 @@ namespace Beltarel.Core
         {
             return new Vector2(vector.x, vector.y);
         }
+
+        /// <summary>
+        /// Puts (x, y) on the XY plane: (x, y) becomes (x, y, 0).
+        /// </summary>
+        public static Vector3 AsXY(this Vector2 vector)
+        {
+            return new Vector3(vector.x, vector.y, 0f);
+        }
     }
 }

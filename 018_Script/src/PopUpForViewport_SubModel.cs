@@ -104,7 +104,7 @@ public class PopUpForViewport_SubModel : MonoBehaviour {
                 foreach (LDrawPart subpart in step.SubParts) {
                     // submodel item contains movable object with given part as parent should be added.
                     if (_submodelService.CanMovePartsIntoSubmodel(SelectionManager.Instance.SelectingList, subpart)) {
-                        var info = new SBMenuItemInfo(subpart.PartName);
+                        var info = new SBMenuItemInfo(subpart.PartName, false, false);
                         string theKey = subpart.UID;
                         info.Value = theKey;
                         // Keyed by UID; a duplicate UID would make Add throw.

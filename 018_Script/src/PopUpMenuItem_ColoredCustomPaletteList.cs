@@ -12,7 +12,7 @@ public class PopUpMenuItem_ColoredCustomPaletteList : MonoBehaviour {
         {
             if (palette != paletteDataBase.MainPalette && palette != paletteDataBase.Recent && palette != paletteDataBase.NewParts && !palette.IsCategory && !palette.IsAContestPalette && palette.IsHavingColoredBricks && !palette.IsASubmodelPalette && !palette.IsMyCollectionPalette)
             {
-                var info = new SBMenuItemInfo(palette.Name);
+                var info = new SBMenuItemInfo(palette.Name, false, false);
                 menuItemStyle.subItems.Add(info);
             }
         }

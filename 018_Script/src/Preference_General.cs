@@ -141,7 +141,7 @@ public class Preference_General : MonoBehaviour
 
         foreach (SBButtonColor sBButtonColor in this.baseplate_Size_Tr.GetComponents<SBButtonColor>())
         {
-            sBButtonColor.SetState(value ? SBButtonColor.State.disabled : SBButtonColor.State.normal, false);
+            sBButtonColor.SetState(value ? SBButtonColor.State.Disabled : SBButtonColor.State.Normal, false);
         }
 
         this.baseplate_SizeXInput.GetComponent<BoxCollider>().enabled = !value;

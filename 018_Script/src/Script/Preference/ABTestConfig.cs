@@ -49,9 +49,9 @@ namespace Script.Preference
         public void AssignTesterType(RuntimeTestConfig testConfig) {
             var lastAssignedVersion = new Version_Date(testConfig.abTest_VersionDate_Str);
             if (TesterType == TesterTypeT.TBD || _lastAssignedVersion.CompareTo(lastAssignedVersion) < 0) {
-                // With KeepPreviousIfExist, a user already in A or B keeps that group even when a
+                // With ChangeRatio (keep previous if it exists), a user already in A or B keeps that group even when a
                 // newer test version arrives.
-                if (testConfig.abTest_OverwriteMethod == RuntimeTestConfig.OverwriteMethodT.KeepPreviousIfExist) {
+                if (testConfig.abTest_OverwriteMethod == RuntimeTestConfig.ABTestOverwriteMethodT.ChangeRatio) {
                     if (TesterType == TesterTypeT.A || TesterType == TesterTypeT.B) {
                         // keep previous
                         return;

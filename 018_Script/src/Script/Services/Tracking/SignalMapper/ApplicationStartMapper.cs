@@ -13,5 +13,27 @@ namespace Script.Services.Tracking.SignalMapper
     public class ApplicationStartMapper : ISignalToTrackingContextMapper
     {
         public System.Collections.Generic.IEnumerable<Type> MappableSignals { get; } = new[] { typeof(ApplicationStartSignal) };
+
+        /// <summary>
+        /// An application start is reported with the desktop the application runs on.
+        /// </summary>
+        public bool TryMap(object signal, out ITrackingContext trackingContext)
+        {
+            if (!(signal is ApplicationStartSignal))
+            {
+                trackingContext = null;
+                return false;
+            }
+
+            trackingContext = new DesktopContext(
+                UnityEngine.SystemInfo.operatingSystemFamily.ToString(),
+                UnityEngine.SystemInfo.operatingSystem,
+                null,
+                Environment.Is64BitOperatingSystem,
+                null,
+                UnityEngine.SystemInfo.deviceModel,
+                UnityEngine.SystemInfo.processorCount);
+            return true;
+        }
     }
 }

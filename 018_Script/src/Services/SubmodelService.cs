@@ -113,7 +113,7 @@ namespace Services
 
             // Parts always go into the first step of the submodel, which must have at least one
             // step.
-            _belleMexWrapper.addBricks(submodel.Model.Steps[0], parts, drawLine: false, executePinChange: true);
+            _belleMexWrapper.addBricks(submodel.Model.Steps[0], parts, false);
         }
 
         public List<LDrawPart> GetPartsMovableIntoSubmodel(IEnumerable<LDrawPart> parts, LDrawPart submodel)

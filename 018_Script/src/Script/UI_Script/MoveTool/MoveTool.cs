@@ -413,7 +413,7 @@ namespace Script.UI_Script.MoveTool
 
                     // transactionOpen is false because the transaction is opened by
                     // SelectableTransformService at drag start and closed in OnDragEnd.
-                    _belleMexWrapper.translateSelectingBricks(headerBrick, localPosition, transactionOpen: false);
+                    _belleMexWrapper.translateSelectingBricks(headerBrick, localPosition, false);
                 }
             }
 
@@ -469,7 +469,7 @@ namespace Script.UI_Script.MoveTool
                 return false;
             }
 
-            _belleMexWrapper.translateSelectingBricks(targetBrick, targetBrick.TransformMatrix);
+            _belleMexWrapper.translateSelectingBricks(targetBrick, targetBrick.TransformMatrix, true);
             _selectionManager.updateInitialTransform();
 
             return true;

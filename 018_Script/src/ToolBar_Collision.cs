@@ -113,11 +113,11 @@ public class ToolBar_Collision : MonoBehaviour {
         if (isShow) {
             if (Preferences.Instance.BelleMexConfig.UseCollisionCheck) {
                 Services.TooltipService.Instance.ShowTooltip("Turn off collision detection",
-                    _helpLinkKey: _helpLinkKey);
+                    helpLinkKey: _helpLinkKey);
             }
             else {
                 Services.TooltipService.Instance.ShowTooltip("Turn on collision detection",
-                    _helpLinkKey: _helpLinkKey);
+                    helpLinkKey: _helpLinkKey);
             }
         }
     }

@@ -5,6 +5,8 @@ namespace System.Runtime.CompilerServices
                      Inherited = false)]
     internal sealed partial class NullableAttribute : Attribute
     {
+        public readonly byte[] NullableFlags;
+
         public NullableAttribute(byte a)
         {
             // The single-byte form is wrapped in a one-element array, so both constructors set

@@ -17,6 +17,7 @@ using Services;
 using Services.LDraw;
 using Newtonsoft.Json;
 using UnityEngine.Rendering;
+using Studio.Snowplow.Tracking.Data;
 using Studio.Snowplow.Tracking;
 using System.Text;
 using Script.UI_Script.Exporter;

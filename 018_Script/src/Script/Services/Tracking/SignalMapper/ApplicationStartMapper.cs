@@ -29,7 +29,7 @@ namespace Script.Services.Tracking.SignalMapper
                 UnityEngine.SystemInfo.operatingSystemFamily.ToString(),
                 UnityEngine.SystemInfo.operatingSystem,
                 null,
-                Environment.Is64BitOperatingSystem,
+                System.Environment.Is64BitOperatingSystem,
                 null,
                 UnityEngine.SystemInfo.deviceModel,
                 UnityEngine.SystemInfo.processorCount);

@@ -21,7 +21,6 @@ using Studio.Snowplow.Tracking.Data;
 using Studio.Snowplow.Tracking;
 using System.Text;
 using Script.UI_Script.Exporter;
-using Studio.Util;
 using InstructionMaker;
 using InstructionMaker.DataV2;
 using Script.FlexibleElement;

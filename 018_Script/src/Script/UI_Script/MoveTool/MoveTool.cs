@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Serialization;
-using DataModel.Models;
 using Studio.Application.Actions;
 using global::Script.UI_Script.Viewport;
 using Studio.Presentation.Services;
@@ -414,7 +413,7 @@ namespace Script.UI_Script.MoveTool
 
                     // transactionOpen is false because the transaction is opened by
                     // SelectableTransformService at drag start and closed in OnDragEnd.
-                    _belleMexWrapper.translateSelectingBricks(headerBrick, localPosition, transactionOpen: false);
+                    _belleMexWrapper.translateSelectingBricks(headerBrick, localPosition, false);
                 }
             }
 
@@ -470,7 +469,7 @@ namespace Script.UI_Script.MoveTool
                 return false;
             }
 
-            _belleMexWrapper.translateSelectingBricks(targetBrick, targetBrick.TransformMatrix);
+            _belleMexWrapper.translateSelectingBricks(targetBrick, targetBrick.TransformMatrix, true);
             _selectionManager.updateInitialTransform();
 
             return true;

@@ -9,6 +9,9 @@ using Xunit;
 
 namespace Studio.Tests
 {
+    // The build-mode scene has a global YesNoDialog of its own; this is the UI Toolkit one.
+    using YesNoDialog = Studio.View.Dialogs.YesNoDialog;
+
     public class ToolkitViewTests
     {
         private sealed class TreeViewRoot : IViewRoot

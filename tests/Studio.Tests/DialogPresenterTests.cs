@@ -24,55 +24,6 @@ namespace Studio.Tests
     /// </summary>
     public class DialogPresenterTests
     {
-        private sealed class TreeViewRoot : IViewRoot
-        {
-            public TreeViewRoot(VisualElement root)
-            {
-                RootVisualElement = root;
-            }
-
-            public event Action VisualTreeReloaded;
-            public event Action ViewDestroyed;
-            public float SortingOrder { get; set; }
-            public VisualElement RootVisualElement { get; }
-            public bool IsDestroyed { get; private set; }
-
-            public void Populate(VisualTreeAsset visualTreeAsset)
-            {
-                visualTreeAsset.CloneTree(RootVisualElement);
-                VisualTreeReloaded?.Invoke();
-            }
-
-            public void Destroy()
-            {
-                IsDestroyed = true;
-                ViewDestroyed?.Invoke();
-            }
-        }
-
-        private sealed class Shadow : IOverlayShadow
-        {
-            public event Action<IOverlayShadow> Clicked;
-            public event Action<IOverlayShadow> Closed;
-            public bool Disposed { get; private set; }
-
-            public void Dispose()
-            {
-                Disposed = true;
-                Closed?.Invoke(this);
-            }
-        }
-
-        private sealed class ShadowRoot : IOverlayShadowRoot
-        {
-            public Shadow Last { get; private set; }
-            public bool HasAtLeastOneOverlayShadowPanel => Last != null && !Last.Disposed;
-
-            public IOverlayShadow Create(int depth = 10000, string tag = null, bool enableShadowColor = false) => Last = new Shadow();
-
-            public void DestroyAll() => Last?.Dispose();
-        }
-
         private sealed class NoLinks : ILinkHandler
         {
             public void OpenLink(string link)

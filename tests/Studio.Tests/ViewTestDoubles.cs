@@ -6,52 +6,52 @@ using UnityEngine.UIElements;
 namespace Studio.Tests
 {
     // The view root and overlay shadows a view is given by the screen it opens on.
-        internal sealed class TreeViewRoot : IViewRoot
+    internal sealed class TreeViewRoot : IViewRoot
+    {
+        public TreeViewRoot(VisualElement root)
         {
-            public TreeViewRoot(VisualElement root)
-            {
-                RootVisualElement = root;
-            }
-
-            public event Action VisualTreeReloaded;
-            public event Action ViewDestroyed;
-            public float SortingOrder { get; set; }
-            public VisualElement RootVisualElement { get; }
-            public bool IsDestroyed { get; private set; }
-
-            public void Populate(VisualTreeAsset visualTreeAsset)
-            {
-                visualTreeAsset.CloneTree(RootVisualElement);
-                VisualTreeReloaded?.Invoke();
-            }
-
-            public void Destroy()
-            {
-                IsDestroyed = true;
-                ViewDestroyed?.Invoke();
-            }
+            RootVisualElement = root;
         }
 
-        internal sealed class Shadow : IOverlayShadow
-        {
-            public event Action<IOverlayShadow> Clicked;
-            public event Action<IOverlayShadow> Closed;
-            public bool Disposed { get; private set; }
+        public event Action VisualTreeReloaded;
+        public event Action ViewDestroyed;
+        public float SortingOrder { get; set; }
+        public VisualElement RootVisualElement { get; }
+        public bool IsDestroyed { get; private set; }
 
-            public void Dispose()
-            {
-                Disposed = true;
-                Closed?.Invoke(this);
-            }
+        public void Populate(VisualTreeAsset visualTreeAsset)
+        {
+            visualTreeAsset.CloneTree(RootVisualElement);
+            VisualTreeReloaded?.Invoke();
         }
 
-        internal sealed class ShadowRoot : IOverlayShadowRoot
+        public void Destroy()
         {
-            public Shadow Last { get; private set; }
-            public bool HasAtLeastOneOverlayShadowPanel => Last != null && !Last.Disposed;
-
-            public IOverlayShadow Create(int depth = 10000, string tag = null, bool enableShadowColor = false) => Last = new Shadow();
-
-            public void DestroyAll() => Last?.Dispose();
+            IsDestroyed = true;
+            ViewDestroyed?.Invoke();
         }
+    }
+
+    internal sealed class Shadow : IOverlayShadow
+    {
+        public event Action<IOverlayShadow> Clicked;
+        public event Action<IOverlayShadow> Closed;
+        public bool Disposed { get; private set; }
+
+        public void Dispose()
+        {
+            Disposed = true;
+            Closed?.Invoke(this);
+        }
+    }
+
+    internal sealed class ShadowRoot : IOverlayShadowRoot
+    {
+        public Shadow Last { get; private set; }
+        public bool HasAtLeastOneOverlayShadowPanel => Last != null && !Last.Disposed;
+
+        public IOverlayShadow Create(int depth = 10000, string tag = null, bool enableShadowColor = false) => Last = new Shadow();
+
+        public void DestroyAll() => Last?.Dispose();
+    }
 }

@@ -30,11 +30,12 @@ namespace Studio.Start
                 Environment.SetEnvironmentVariable("UNITYENGINE_PLATFORM", "OSXPlayer");
             }
             var dataRoot = Environment.GetEnvironmentVariable("STUDIO_DATA") ?? Path.Combine(UnityEngine.Application.persistentDataPath, "Data");
-            s_Folders = new DataFolders(dataRoot);
             // Every back end the settings name is looked for on this machine.
             s_BackendUrl = (Environment.GetEnvironmentVariable("STUDIO_BACKEND_URL") ?? "http://127.0.0.1:5080").TrimEnd('/');
+            s_Folders = new DataFolders(dataRoot, s_BackendUrl);
             Debug.Log($"[start] data folder {s_Folders.Root}, back end {s_BackendUrl}, arguments: {string.Join(" ", args)}");
 
+            Resources.AssetSource = (path, type) => SceneBuilder.PrefabAsset(path, type, s_Folders);
             EngineLoop.RegisterScene(0, "Initialization", BuildInitializationScene);
             EngineLoop.RegisterScene(1, "BuildMode", BuildBuildModeScene);
             EngineLoop.RegisterScene(2, "InstructionMode", BuildInstructionModeScene);
@@ -45,6 +46,8 @@ namespace Studio.Start
             EngineLoop.Start(0);
             EngineLoop.Run();
             Debug.Log("[start] quit");
+            // The player's quit ends the process, whatever threads the program still runs.
+            Environment.Exit(EngineLoop.ExitCode);
             return EngineLoop.ExitCode;
         }
 

@@ -111,7 +111,17 @@ namespace Zenject
                     {
                         instance = Creator != null
                             ? Creator(context, concreteType)
-                            : Container.InstantiateExplicit(concreteType, Arguments, context);
+                            : Container.InstantiateExplicit(concreteType, Arguments, context, constructed =>
+                            {
+                                if (isCached)
+                                {
+                                    _cached[cacheKey] = constructed;
+                                    if (sharedSingleton)
+                                    {
+                                        Container.Singletons[concreteType] = constructed;
+                                    }
+                                }
+                            });
                     }
                     finally
                     {

@@ -656,7 +656,11 @@ namespace Zenject
             return InstantiateExplicit(concreteType, extraArgs, null);
         }
 
-        internal object InstantiateExplicit(Type concreteType, List<TypeValuePair> extraArgs, InjectContext parentContext)
+        /// <summary>
+        /// Builds the object; <paramref name="constructed"/> sees it before its fields and methods are
+        /// injected, so a singleton can be found by a member it injects (a loop through members, not constructors).
+        /// </summary>
+        internal object InstantiateExplicit(Type concreteType, List<TypeValuePair> extraArgs, InjectContext parentContext, Action<object> constructed = null)
         {
             if (concreteType.IsAbstract || concreteType.IsInterface)
             {
@@ -695,6 +699,7 @@ namespace Zenject
                 {
                     instance = Activator.CreateInstance(concreteType);
                 }
+                constructed?.Invoke(instance);
                 InjectMembers(instance, info, remaining, parentContext);
                 return instance;
             }

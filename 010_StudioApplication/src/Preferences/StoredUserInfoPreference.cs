@@ -10,7 +10,7 @@ namespace Studio.Application.Preferences
     /// Settings asset holding one stored user identifier string.
     /// </summary>
     [CreateAssetMenu(fileName = "StoredUserInfoPreference", menuName = "Studio/Preferences/StoredUserInfoPreference")]
-    public class StoredUserInfoPreference : ScriptableObject, IStoredUserInfoPreference
+    public class StoredUserInfoPreference : ScriptableObject, IStoredUserInfoPreference, IPreferences<StoredUserInfoPreferenceData>
     {
         [SerializeField]
         [Expandable(false, "/Data/Preferences/StoredUserPreference", true, false, new[] { typeof(IPreference<string>) })]

@@ -111,7 +111,7 @@ namespace Zenject
                     {
                         instance = Creator != null
                             ? Creator(context, concreteType)
-                            : Container.InstantiateExplicit(concreteType, Arguments, context);
+                            : Container.InstantiateExplicit(concreteType, Arguments, context, built => Cache(cacheKey, concreteType, built, isCached, sharedSingleton));
                     }
                     finally
                     {
@@ -119,15 +119,20 @@ namespace Zenject
                     }
                 }
 
-                if (isCached)
-                {
-                    _cached[cacheKey] = instance;
-                    if (sharedSingleton)
-                    {
-                        Container.Singletons[concreteType] = instance;
-                    }
-                }
+                Cache(cacheKey, concreteType, instance, isCached, sharedSingleton);
                 return instance;
+            }
+        }
+
+        private void Cache(Type cacheKey, Type concreteType, object instance, bool isCached, bool sharedSingleton)
+        {
+            if (isCached)
+            {
+                _cached[cacheKey] = instance;
+                if (sharedSingleton)
+                {
+                    Container.Singletons[concreteType] = instance;
+                }
             }
         }
 

@@ -656,7 +656,10 @@ namespace Zenject
             return InstantiateExplicit(concreteType, extraArgs, null);
         }
 
-        internal object InstantiateExplicit(Type concreteType, List<TypeValuePair> extraArgs, InjectContext parentContext)
+        /// <param name="constructed">Called with the new object before its members are injected, so a
+        /// cached binding can hand it to a member that asks for it again (a cycle through fields or
+        /// inject methods is allowed; one through constructors is not).</param>
+        internal object InstantiateExplicit(Type concreteType, List<TypeValuePair> extraArgs, InjectContext parentContext, Action<object> constructed = null)
         {
             if (concreteType.IsAbstract || concreteType.IsInterface)
             {
@@ -695,6 +698,7 @@ namespace Zenject
                 {
                     instance = Activator.CreateInstance(concreteType);
                 }
+                constructed?.Invoke(instance);
                 InjectMembers(instance, info, remaining, parentContext);
                 return instance;
             }

@@ -106,14 +106,14 @@ namespace Studio.Tests
             Assert.Equal(1, part.ColorCode);
         }
 
-        private string Write(string name, params string[] lines)
+        internal string Write(string name, params string[] lines)
         {
             var path = Path.Combine(_directory, name);
             File.WriteAllLines(path, lines);
             return path;
         }
 
-        private static LDrawFile Load(string path)
+        internal static LDrawFile Load(string path)
         {
             var container = new DiContainer();
             LDrawReaderInstaller.Install(container);

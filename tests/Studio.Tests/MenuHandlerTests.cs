@@ -1,0 +1,129 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Script.PriviNex.Analytics;
+using Script.Services;
+using Studio.Application.Configuration.Path;
+using Studio.Application.Services;
+using Studio.Application.Services.Backend;
+using Studio.Startup.StaticInstallers;
+using UndoRedo;
+using UnityEngine;
+using Xunit;
+using Zenject;
+
+namespace Studio.Tests
+{
+    /// <summary>
+    /// Build-mode menu items run through MenuHandler.Current, on a model opened through the loader
+    /// chain, with the services the action reaches bound as the installers bind them.
+    /// </summary>
+    [Collection("Engine")]
+    public class MenuHandlerTests : IDisposable
+    {
+        private readonly ModelFileLoadingTests _files = new ModelFileLoadingTests();
+        private readonly string _playerPrefsPath;
+        private readonly DiContainer _container = new DiContainer();
+        private readonly LDrawFile _file;
+
+        public MenuHandlerTests()
+        {
+            // The action history the analytics service keeps goes to a preferences file of the test.
+            _playerPrefsPath = _files.Write("PlayerPrefs.json", "{}");
+            Environment.SetEnvironmentVariable("UNITYENGINE_PLAYERPREFS_PATH", _playerPrefsPath);
+            EngineLoop.Reset();
+            EngineLoop.RegisterScene(0, "Test", () => { });
+            EngineLoop.Start();
+
+            // Two bricks of a block the file itself defines, so no parts library is needed for
+            // their models.
+            _file = ModelFileLoadingTests.Load(_files.Write("house.mpd",
+                "0 FILE house.ldr",
+                "0 Little house",
+                "0 Name: house.ldr",
+                "1 4 0 0 0 1 0 0 0 1 0 0 0 1 block.ldr",
+                "1 15 0 -24 0 1 0 0 0 1 0 0 0 1 block.ldr",
+                "0 NOFILE",
+                "0 FILE block.ldr",
+                "0 Block",
+                "0 Name: block.ldr",
+                "0 NOFILE"));
+
+            // StudioInstaller and StudioMonoInstaller bind these; the services that neither menu
+            // item reaches (renderers, exporters, dialogs, back ends) are left empty.
+            StudioSignalBusInstaller.Install(_container);
+            LoadedFileServiceInstaller.Install(_container);
+            _container.Bind<StudioPath.CachedApplicationDataDirectory>().FromInstance(new StudioPath.CachedApplicationDataDirectory(System.IO.Path.GetDirectoryName(_playerPrefsPath)));
+            _container.BindInterfacesTo<FileSystemService>().AsSingle();
+            _container.BindInterfacesTo<EventTrackingHelper>().AsSingle();
+            _container.BindInterfacesTo<ExternalLinksService>().AsSingle();
+            _container.BindInterfacesAndSelfTo<BelleMex>().AsSingle().NonLazy();
+            _container.BindInterfacesAndSelfTo<SelectionManager>().AsSingle().NonLazy();
+            _container.BindInterfacesAndSelfTo<BelleMexWrapper>().AsSingle().NonLazy();
+            _container.BindInterfacesAndSelfTo<SubModelEditingManager>().AsSingle().NonLazy();
+            _container.BindInterfacesAndSelfTo<AssemblyManager>().AsSingle();
+            _container.BindInterfacesAndSelfTo<TabbarManager>().AsSingle();
+            _container.BindInterfacesAndSelfTo<UndoRedoService>().AsSingle();
+            BindNothingForTheOtherServicesOf(typeof(MenuHandler), typeof(CollaborationManager), typeof(BelleMex), typeof(BelleMexWrapper),
+                typeof(SubModelEditingManager), typeof(AssemblyManager), typeof(TabbarManager), typeof(ExternalLinksService));
+            _container.ResolveRoots();
+            _container.Resolve<UndoRedoService>().Initialize();
+            _container.Resolve<ILoadedFileServiceSetter>().SetLoadedFile(_file);
+
+            // The build-mode scene's scripts, injected by its context and started by the first frame.
+            _container.InstantiateComponentOnNewGameObject<CollaborationManager>("CollaborationManager");
+            _container.InstantiateComponentOnNewGameObject<MenuHandler>("MenuHandler");
+            EngineLoop.RunFrame(0.02f);
+        }
+
+        public void Dispose()
+        {
+            EngineLoop.Reset();
+            Environment.SetEnvironmentVariable("UNITYENGINE_PLAYERPREFS_PATH", null);
+            _files.Dispose();
+        }
+
+        [Fact]
+        public void SelectAllThenDelete_RemovesEveryPartFromTheModelAsOneUndoableAction()
+        {
+            var selection = _container.Resolve<SelectionManager>();
+            var undoRedo = _container.Resolve<IUndoRedoService>();
+            var parts = _file.ActiveModel.SubLDrawPartsList.ToList();
+
+            MenuHandler.Current.handleMenuSelection("Select All");
+
+            Assert.Equal(2, selection.SelectingCount);
+
+            MenuHandler.Current.handleMenuSelection("Delete");
+
+            Assert.Empty(_file.ActiveModel.SubLDrawPartsList);
+            Assert.All(parts, part => Assert.True(part.IsRemoved));
+            Assert.Equal(0, selection.SelectingCount);
+            Assert.False(undoRedo.IsUndoStackEmpty);
+            Assert.True(_file.IsModified);
+        }
+
+        /// <summary>
+        /// Binds an empty value for each service the given classes take that nothing bound yet.
+        /// </summary>
+        private void BindNothingForTheOtherServicesOf(params Type[] types)
+        {
+            const BindingFlags members = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
+            foreach (var type in types)
+            {
+                var parameters = type.GetConstructors().SelectMany(c => c.GetParameters())
+                    .Concat(type.GetMethods(members).Where(m => m.IsDefined(typeof(InjectAttribute))).SelectMany(m => m.GetParameters()))
+                    .Select(p => p.ParameterType);
+                // Lists are filled from the bindings of their items, so none is bound for them.
+                foreach (var service in parameters.Distinct().Where(s => !s.IsGenericType || s.GetGenericTypeDefinition() != typeof(List<>)))
+                {
+                    if (!_container.HasBinding(service))
+                    {
+                        _container.Bind(service).FromInstance(null);
+                    }
+                }
+            }
+        }
+    }
+}

@@ -116,7 +116,7 @@ namespace Studio.Start
                     ObjectInstallers + "PartDesignerScriptableObjectInstaller",
                     ObjectInstallers + "FeaturedItemServiceScriptableObjectInstaller",
                 },
-                "GameWorld", "Ground", "MenuHandler", "KeyboardShortCutManager");
+                "GameWorld", "Ground", "CollaborationManager", "MenuHandler", "KeyboardShortCutManager");
         }
 
         private static void BuildInstructionModeScene()

@@ -85,7 +85,7 @@ namespace Studio.Tests
         }
 
         [Fact]
-        public void SelectAllThenDelete_RemovesEveryPartFromTheModelAsOneUndoableAction()
+        public void SelectAllThenDelete_RemovesEveryPartFromTheModelAndRecordsItForUndo()
         {
             var selection = _container.Resolve<SelectionManager>();
             var undoRedo = _container.Resolve<IUndoRedoService>();
@@ -102,6 +102,29 @@ namespace Studio.Tests
             Assert.Equal(0, selection.SelectingCount);
             Assert.False(undoRedo.IsUndoStackEmpty);
             Assert.True(_file.IsModified);
+        }
+
+        [Fact]
+        public void Undo_PutsTheDeletedPartsBackInTheirStepInTheirOrder()
+        {
+            var parts = _file.ActiveModel.SubLDrawPartsList.ToList();
+            MenuHandler.Current.handleMenuSelection("Select All");
+            MenuHandler.Current.handleMenuSelection("Delete");
+
+            MenuHandler.Current.handleMenuSelection("Undo");
+
+            Assert.Equal(parts, _file.ActiveModel.SubLDrawPartsList);
+            Assert.All(parts, part => Assert.Same(_file.ActiveModel.Steps[0], part.ParentStep));
+            Assert.True(_container.Resolve<IUndoRedoService>().IsUndoStackEmpty);
+        }
+
+        [Fact]
+        public void Delete_WithNothingSelected_LeavesTheModelAndTheUndoStackAlone()
+        {
+            MenuHandler.Current.handleMenuSelection("Delete");
+
+            Assert.Equal(2, _file.ActiveModel.SubLDrawPartsList.Count);
+            Assert.True(_container.Resolve<IUndoRedoService>().IsUndoStackEmpty);
         }
 
         /// <summary>

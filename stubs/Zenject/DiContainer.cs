@@ -656,10 +656,9 @@ namespace Zenject
             return InstantiateExplicit(concreteType, extraArgs, null);
         }
 
-        /// <summary>
-        /// Builds the object; <paramref name="constructed"/> sees it before its fields and methods are
-        /// injected, so a singleton can be found by a member it injects (a loop through members, not constructors).
-        /// </summary>
+        /// <param name="constructed">Called with the new object before its members are injected, so a
+        /// cached binding can hand it to a member that asks for it again (a cycle through fields or
+        /// inject methods is allowed; one through constructors is not).</param>
         internal object InstantiateExplicit(Type concreteType, List<TypeValuePair> extraArgs, InjectContext parentContext, Action<object> constructed = null)
         {
             if (concreteType.IsAbstract || concreteType.IsInterface)

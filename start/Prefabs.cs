@@ -15,11 +15,30 @@ namespace Studio.Start
             { "ProgressBox", ProgressBox },
         };
 
+        /// <summary>Prefabs that scene objects and settings refer to by a field, by the field's setting name.</summary>
+        public static readonly Dictionary<string, Action<GameObject>> ByField = new Dictionary<string, Action<GameObject>>(StringComparer.OrdinalIgnoreCase)
+        {
+            { "ShadowOverlayPanelPrefab", OverlayShadow },
+        };
+
         private static GameObject Child(GameObject parent, string name)
         {
             var child = new GameObject(name);
             child.transform.SetParent(parent.transform, false);
             return child;
+        }
+
+        /// <summary>The shadow behind a dialog: a panel whose sprite catches clicks.</summary>
+        private static void OverlayShadow(GameObject root)
+        {
+            var panel = root.AddComponent<UIPanel>();
+            var shadow = Child(root, "Shadow");
+            var sprite = shadow.AddComponent<UISprite>();
+            var listener = shadow.AddComponent<UIEventListener>();
+            var script = root.AddComponent<UI_Script.OverlayShadow>();
+            SceneBuilder.Set(script, "_uiPanel", panel);
+            SceneBuilder.Set(script, "_shadow", sprite);
+            SceneBuilder.Set(script, "_eventListenerShadow", listener);
         }
 
         /// <summary>The progress dialog: a blocking collider, and a panel with the texts, the bar and the close button.</summary>

@@ -70,8 +70,7 @@ namespace Studio.Start
                 ObjectInstallers + "ColladaExporterPathsScriptableObjectInstaller",
                 ObjectInstallers + "CustomColorPathScriptableObjectInstaller",
                 ObjectInstallers + "FPSMonitoringServiceScriptableObjectInstaller",
-                ObjectInstallers + "TrackingOverrideConfigurationScriptableObjectInstaller",
-                UIInstallers + "ToolkitPopupScriptableObjectInstaller");
+                ObjectInstallers + "TrackingOverrideConfigurationScriptableObjectInstaller");
             context.Installers = MonoInstallersOn(gameObject,
                 MonoInstallers + "StudioPathMonoInstaller",
                 MonoInstallers + "NetworkingMonoInstaller",
@@ -80,12 +79,30 @@ namespace Studio.Start
             gameObject.SetActive(true);
         }
 
+        /// <summary>
+        /// The scene's NGUI root with the overlay panel that dialogs put their shadows in, bound to the
+        /// scene's context as the scene binds it.
+        /// </summary>
+        private static void BuildUIRoot()
+        {
+            var root = new GameObject("UI Root");
+            root.AddComponent<UIRoot>();
+            var overlay = new GameObject("PanelForOverlay");
+            overlay.transform.SetParent(root.transform, false);
+            overlay.AddComponent<UIPanel>();
+            var shadowRoot = SceneBuilder.AddComponent(overlay, "UI_Script.OverlayShadowPanelRoot");
+            SceneBuilder.FillSerializedFields(shadowRoot, s_Folders);
+            var binding = overlay.AddComponent<ZenjectBinding>();
+            binding.Components = new Component[] { shadowRoot };
+            binding.BindType = ZenjectBinding.BindTypes.AllInterfaces;
+        }
+
         private static void BuildInitializationScene()
         {
             BuildProjectContext();
             BuildSceneContext(
                 new[] { MonoInstallers + "StudioForAllInitializationMonoInstaller" },
-                new[] { UIInstallers + "InitializationModeToolkitPopupInstaller" });
+                new[] { UIInstallers + "ToolkitPopupScriptableObjectInstaller", UIInstallers + "InitializationModeToolkitPopupInstaller" });
         }
 
         private static void BuildBuildModeScene()
@@ -100,6 +117,7 @@ namespace Studio.Start
                 },
                 new[]
                 {
+                    UIInstallers + "ToolkitPopupScriptableObjectInstaller",
                     ObjectInstallers + "BuildModePreferencesScriptableObjectInstaller",
                     UIInstallers + "BuildModeToolkitPopupScriptableObjectInstaller",
                     UIInstallers + "HomeScreenPopupScriptableObjectInstaller",
@@ -127,7 +145,7 @@ namespace Studio.Start
             BuildProjectContext();
             BuildSceneContext(
                 new[] { MonoInstallers + "InstructionMakerMonoInstaller" },
-                new[] { ObjectInstallers + "StudioInsModeStepEditor_PopUpDialogScriptableObjectInstaller" },
+                new[] { UIInstallers + "ToolkitPopupScriptableObjectInstaller", ObjectInstallers + "StudioInsModeStepEditor_PopUpDialogScriptableObjectInstaller" },
                 "Ins_MenuHandler", "Ins_KeyboardShortCutManager");
         }
 
@@ -137,6 +155,7 @@ namespace Studio.Start
         /// </summary>
         private static void BuildSceneContext(string[] monoInstallers, string[] objectInstallers, params string[] sceneScripts)
         {
+            BuildUIRoot();
             foreach (var script in sceneScripts)
             {
                 var gameObject = new GameObject(script);

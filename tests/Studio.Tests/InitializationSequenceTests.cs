@@ -5,6 +5,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -15,11 +16,13 @@ using Studio.Application.Services;
 using Studio.Application.Services.Backend;
 using Studio.Application.Services.DataManagement;
 using Studio.Application.Services.Info;
+using Studio.Application.Signals;
 using Studio.BFF.API;
 using Studio.Common.Client;
 using Studio.Common.Client.Default;
 using Studio.Common.Path;
 using Studio.DataModel.Info;
+using Studio.Presentation.Services;
 using Studio.Presentation.UI.Presenters;
 using Studio.Startup.Initialization;
 using Studio.Startup.Initialization.Steps;
@@ -28,9 +31,10 @@ using Studio.Startup.Services;
 using Studio.Startup.StaticInstallers;
 using Studio.Startup.Utility;
 using Studio.UI;
+using Studio.UI.Handler;
 using Studio.UI.Utility;
-using Studio.View.Dialogs;
 using Studio.View.Data;
+using Studio.View.Dialogs;
 using Studio.View.Overlay;
 using UnityEngine;
 using UnityEngine.UIElements;
@@ -50,10 +54,14 @@ namespace Studio.Tests
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "seqtest-" + Guid.NewGuid().ToString("N"));
         private readonly List<string> _log = new List<string>();
         private readonly string _platform = Environment.GetEnvironmentVariable("UNITYENGINE_PLATFORM");
+        private readonly RecordingProgressBox _progressBox = new RecordingProgressBox();
+        private readonly List<TreeViewRoot> _viewRoots = new List<TreeViewRoot>();
+        private readonly string _replaceInfoDirectory;
 
         public InitializationSequenceTests()
         {
             Directory.CreateDirectory(_folder);
+            _replaceInfoDirectory = Path.Combine(_folder, "ReplaceInfo");
             // The Unix build the program ships for, as the start runs it.
             Environment.SetEnvironmentVariable("UNITYENGINE_PLATFORM", "OSXPlayer");
             UnityEngine.Application.SetInternetReachability(NetworkReachability.ReachableViaLocalAreaNetwork);
@@ -95,20 +103,88 @@ namespace Studio.Tests
                 ["/ReplaceInfo/version.txt"] = (200, Encoding.UTF8.GetBytes("// replace info\n7\n")),
                 ["/ReplaceInfo/data.zip"] = (200, zip.ToArray()),
             });
+            var container = Install(server, typeof(LoadCriticalNotificationsStep), typeof(ShowCriticalNotificationsStep), typeof(CheckAndUpdateReplaceInfoStep));
+
+            new InitializableManager(container).Initialize();
+
+            var viewStack = container.Resolve<IViewStack>();
+            IOkayDialog dialog = null;
+            RunFramesUntil(() => viewStack.GetView(out dialog));
+            var okayDialog = Assert.IsType<OkayDialog>(dialog);
+            Assert.Equal("Backend Error", okayDialog.TitleLabel.text);
+            // The third step waits behind the open dialog.
+            Assert.Equal(new[] { "/api/v1/content/notifications/critical" }, server.Paths);
+            Click(okayDialog.OkayButton);
+
+            RunFramesUntil(() => _progressBox.Disposed);
+
+            Assert.Equal(new[]
+            {
+                "Initialization step 1/3: LoadCriticalNotificationsStep",
+                "Initialization step 2/3: ShowCriticalNotificationsStep",
+                "Initialization step 3/3: CheckAndUpdateReplaceInfoStep",
+            }, StepLines());
+            Assert.Equal(new[]
+            {
+                "/api/v1/content/notifications/critical",
+                "/ReplaceInfo/version.txt",
+                "/ReplaceInfo/data.zip",
+                "/ReplaceInfo/version.txt",
+            }, server.Paths);
+            Assert.Equal(new[] { "3/0 ", "3/1 ", "3/2 ", "100/5 Updating replace info...", "3/3 " }, _progressBox.Reports);
+            Assert.True(_progressBox.Completed);
+            // One dialog for the failed online step, and the flag that keeps any later one away.
+            Assert.Single(_viewRoots);
+            Assert.True(container.Resolve<IStartupCriticalNotificationUIService>().HasShownConnectionErrorPopup);
+            Assert.Equal("3001 -> 3001b", File.ReadAllText(Path.Combine(_replaceInfoDirectory, "replace", "3001.txt")));
+            Assert.Equal("// replace info\n7\n", File.ReadAllText(Path.Combine(_replaceInfoDirectory, "version.txt")));
+        }
+
+        [Fact]
+        public void FailedCriticalStepShowsTheTroubleshootingDialogAndQuitsWithoutRunningTheRest()
+        {
+            using var server = new LocalServer(new Dictionary<string, (int, byte[])>());
+            var container = Install(server, typeof(FireSignalStep<ApplicationStartSignal>), typeof(CheckAndUpdateReplaceInfoStep));
+            // A listener of the start signal that fails.
+            container.Resolve<SignalBus>().Subscribe<ApplicationStartSignal>(() => throw new IOException("The disk is full."));
+
+            new InitializableManager(container).Initialize();
+
+            var viewStack = container.Resolve<IViewStack>();
+            IYesNoDialog dialog = null;
+            RunFramesUntil(() => viewStack.GetView(out dialog));
+            var yesNoDialog = Assert.IsType<Studio.View.Dialogs.YesNoDialog>(dialog);
+            Assert.Equal("Critical Startup Error", yesNoDialog.TitleLabel.text);
+            Assert.Contains("The disk is full.", yesNoDialog.ContentLabel.text);
+            // The progress box is gone while the dialog is open.
+            Assert.True(_progressBox.Disposed);
+            Click(yesNoDialog.NoButton);
+
+            RunFramesUntil(() => EngineLoop.HasQuit);
+
+            Assert.Equal(new[] { "Initialization step 1/2: FireSignalStep`1" }, StepLines());
+            Assert.Equal(new[] { "2/0 " }, _progressBox.Reports);
+            Assert.False(_progressBox.Completed);
+            Assert.DoesNotContain(server.Paths, path => path.StartsWith("/ReplaceInfo/"));
+        }
+
+        /// <summary>
+        /// The bindings the start steps and the sequence use, as the installers bind them
+        /// (StudioInstaller, StudioMonoInstaller, StudioPathMonoInstaller, NetworkingMonoInstaller,
+        /// the signal bus, feature flag, preference and popup installers, then
+        /// StudioForAllInitializationMonoInstaller), with the given step order.
+        /// </summary>
+        private DiContainer Install(LocalServer server, params Type[] stepOrder)
+        {
             var appDirectory = Path.Combine(_folder, "app");
-            var replaceInfoDirectory = Path.Combine(_folder, "ReplaceInfo");
             Directory.CreateDirectory(appDirectory);
             // The test-server file the update services read from the app folder.
             File.WriteAllText(Path.Combine(appDirectory, "TestServer2.txt"), server.BaseUrl + "/PartsUpdate");
             var versionFile = Path.Combine(_folder, "version.txt");
             File.WriteAllText(versionFile, "2.3.4_1");
 
-            var progressBox = new RecordingProgressBox();
-            var viewRoots = new List<TreeViewRoot>();
             var container = new DiContainer();
-
-            // Project context: what StudioInstaller, StudioMonoInstaller, StudioPathMonoInstaller,
-            // NetworkingMonoInstaller and the feature flag, preference and popup installers bind.
+            StudioSignalBusInstaller.Install(container);
             var featureFlags = ScriptableObject.CreateInstance<FeatureFlagScriptableObjectInstaller>();
             featureFlags.FeatureFlagsDefault = new FeatureFlags();
             container.Inject(featureFlags);
@@ -124,11 +200,20 @@ namespace Studio.Tests
             var bffConfiguration = ScriptableObject.CreateInstance<StudioBFFAPIConfiguration>();
             bffConfiguration.SetBasePath(server.BaseUrl);
             container.BindInterfacesTo(bffConfiguration.GetType()).FromInstance(bffConfiguration).AsSingle();
-            var localVersionInfoPath = ScriptableObject.CreateInstance<AbsolutePath>();
-            localVersionInfoPath.FullPath = versionFile;
-            container.BindInterfacesAndSelfTo<LocalRepository>().AsSingle().WithArguments((DynamicPathBase)localVersionInfoPath).NonLazy();
+            container.BindInterfacesAndSelfTo<LocalRepository>().AsSingle().WithArguments(PathSetting(versionFile)).NonLazy();
+            container.BindInterfacesAndSelfTo<ExternalEndPointsMapService>().AsSingle().WithArguments(PathSetting(Path.Combine(_folder, "endpoints.json"))).NonLazy();
+            container.BindInterfacesToIfNotBound<IExternalLinksService, ExternalLinksService>()?.AsSingle();
+            container.BindInterfacesToIfNotBound<ILinkHandler, StudioLinkHandler>()?.AsSingle();
+            var povRayPaths = new PovRayApplicationPaths { RootDirectoryPathBase = PathSetting(Path.Combine(_folder, "povray")) };
+            typeof(PovRayApplicationPaths).GetField("_povRayTempRenderDataPath", BindingFlags.NonPublic | BindingFlags.Instance)
+                .SetValue(povRayPaths, PathSetting(Path.Combine(_folder, "povray-temp")));
+            container.Bind<IPovRayApplicationPaths>().FromInstance(povRayPaths).AsSingle();
+            container.BindInterfacesAndSelfTo<StudioPathInfoManager>().AsSingle().NonLazy().IfNotBound();
             container.Bind<StudioPath.AppDirectory>().FromInstance(new StudioPath.AppDirectory(appDirectory));
-            container.Bind<StudioPath.ReplaceInfoDirectory>().FromInstance(new StudioPath.ReplaceInfoDirectory(replaceInfoDirectory));
+            container.Bind<StudioPath.CurrentDirectory>().FromInstance(new StudioPath.CurrentDirectory(appDirectory));
+            container.Bind<StudioPath.CachedApplicationDataDirectory>().FromInstance(new StudioPath.CachedApplicationDataDirectory(Path.Combine(_folder, "cache")));
+            container.Bind<StudioPath.CustomPartsDirectory>().FromInstance(new StudioPath.CustomPartsDirectory(Path.Combine(_folder, "custom")));
+            container.Bind<StudioPath.ReplaceInfoDirectory>().FromInstance(new StudioPath.ReplaceInfoDirectory(_replaceInfoDirectory));
             container.Bind<StudioPath.LDrawHomeDirectory>().FromInstance(new StudioPath.LDrawHomeDirectory(Path.Combine(_folder, "ldraw")));
             container.Bind<StudioPath.NewPartsDirectory>().FromInstance(new StudioPath.NewPartsDirectory(Path.Combine(_folder, "newparts")));
             container.BindInterfacesAndSelfTo<NetworkFileService>().AsSingle().NonLazy();
@@ -139,68 +224,40 @@ namespace Studio.Tests
             container.BindFactory<IViewRoot, IViewRoot.Factory>().FromMethod(_ =>
             {
                 var root = new TreeViewRoot(new VisualElement());
-                viewRoots.Add(root);
+                _viewRoots.Add(root);
                 return root;
             });
             container.BindViewFactoryIfNotBound<IOkayDialog.InitializationData, IOkayDialog, OkayDialog, IOkayDialog.Factory>(
                 VisualTreeAsset.LoadFromFile(FindDialogUxml("OkayDialog.uxml")));
-            container.BindFactory<IProgressBox.InitializationData, IProgressBox, IProgressBox.Factory>().FromMethod((_, _) => progressBox);
+            container.BindViewFactoryIfNotBound<IYesNoDialog.InitializationData, IYesNoDialog, Studio.View.Dialogs.YesNoDialog, IYesNoDialog.Factory>(
+                VisualTreeAsset.LoadFromFile(FindDialogUxml("YesNoDialog.uxml")));
+            container.BindFactory<IProgressBox.InitializationData, IProgressBox, IProgressBox.Factory>().FromMethod((_, _) => _progressBox);
+            container.BindFactory<IErrorTroubleshootingView, IErrorTroubleshootingView.Factory>()
+                .FromMethod(_ => FailedToInitializeTroubleShootWindow.Instantiate());
             container.BindFactory<IErrorTroubleshootingPresenter.InitializationData, IErrorTroubleshootingPresenter, IErrorTroubleshootingPresenter.Factory>()
                 .To<ErrorTroubleshootingPresenter>()
                 .AsSingle();
             container.BindPresenterFactoryIfNotBound<ICriticalNotificationPresenter.InitializationData, ICriticalNotificationPopupView, ICriticalNotificationPresenter,
                 CriticalNotificationPresenter, ICriticalNotificationPopupView.Factory, ICriticalNotificationPresenter.Factory>();
 
-            // Initialization scene: StudioForAllInitializationMonoInstaller, over a short order of
-            // the start steps.
             container.BindInterfacesAndSelfTo<ReplaceInfoUpdateService>().AsSingle().IfNotBound();
             container.BindInterfacesToIfNotBound<ICriticalNotificationService, CriticalNotificationService>()?.AsSingle();
             container.BindInterfacesToIfNotBound<IPatcherService, NoPatcher>()?.AsSingle();
             container.BindInterfacesToIfNotBound<IStartupCriticalNotificationUIService, StartupCriticalNotificationUIService>()?.AsSingle();
             container.BindInterfacesToIfNotBound<IInitializationSequence, InjectingInitializationSequence>()
                 ?.AsSingle()
-                .WithArguments(new[]
-                {
-                    typeof(LoadCriticalNotificationsStep),
-                    typeof(ShowCriticalNotificationsStep),
-                    typeof(CheckAndUpdateReplaceInfoStep),
-                });
+                .WithArguments(stepOrder);
             container.BindInterfacesTo<InitializationSequenceServiceForInitializationMode>().AsSingle().NonLazy();
 
             container.ResolveRoots();
-            new InitializableManager(container).Initialize();
+            return container;
+        }
 
-            var viewStack = container.Resolve<IViewStack>();
-            IOkayDialog dialog = null;
-            RunFramesUntil(() => viewStack.GetView(out dialog));
-            var okayDialog = Assert.IsType<OkayDialog>(dialog);
-            Assert.Equal("Backend Error", okayDialog.TitleLabel.text);
-            // The third step waits behind the open dialog.
-            Assert.Equal(new[] { "/api/v1/content/notifications/critical" }, server.Paths);
-            Click(okayDialog.OkayButton);
-
-            RunFramesUntil(() => progressBox.Disposed);
-
-            Assert.Equal(new[]
-            {
-                "Initialization step 1/3: LoadCriticalNotificationsStep",
-                "Initialization step 2/3: ShowCriticalNotificationsStep",
-                "Initialization step 3/3: CheckAndUpdateReplaceInfoStep",
-            }, StepLines());
-            Assert.Equal(new[]
-            {
-                "/api/v1/content/notifications/critical",
-                "/ReplaceInfo/version.txt",
-                "/ReplaceInfo/data.zip",
-                "/ReplaceInfo/version.txt",
-            }, server.Paths);
-            Assert.Equal(new[] { "3/0 ", "3/1 ", "3/2 ", "100/5 Updating replace info...", "3/3 " }, progressBox.Reports);
-            Assert.True(progressBox.Completed);
-            // One dialog for the failed online step, and the flag that keeps any later one away.
-            Assert.Single(viewRoots);
-            Assert.True(container.Resolve<IStartupCriticalNotificationUIService>().HasShownConnectionErrorPopup);
-            Assert.Equal("3001 -> 3001b", File.ReadAllText(Path.Combine(replaceInfoDirectory, "replace", "3001.txt")));
-            Assert.Equal("// replace info\n7\n", File.ReadAllText(Path.Combine(replaceInfoDirectory, "version.txt")));
+        private static DynamicPathBase PathSetting(string path)
+        {
+            var setting = ScriptableObject.CreateInstance<AbsolutePath>();
+            setting.FullPath = path;
+            return setting;
         }
 
         private string[] StepLines()

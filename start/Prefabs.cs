@@ -19,7 +19,19 @@ namespace Studio.Start
         public static readonly Dictionary<string, Action<GameObject>> ByField = new Dictionary<string, Action<GameObject>>(StringComparer.OrdinalIgnoreCase)
         {
             { "ShadowOverlayPanelPrefab", OverlayShadow },
+            { "ViewRootPrefab", ViewRoot },
         };
+
+        private static readonly UnityEngine.UIElements.PanelSettings s_PanelSettings = ScriptableObject.CreateInstance<UnityEngine.UIElements.PanelSettings>();
+
+        /// <summary>The root of a UI Toolkit view: a document on the screen's panel, with its script.</summary>
+        private static void ViewRoot(GameObject root)
+        {
+            var document = root.AddComponent<UnityEngine.UIElements.UIDocument>();
+            document.panelSettings = s_PanelSettings;
+            var script = root.AddComponent<Studio.UI.ViewRoot>();
+            SceneBuilder.Set(script, "_uiDocument", document);
+        }
 
         private static GameObject Child(GameObject parent, string name)
         {

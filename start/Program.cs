@@ -275,15 +275,34 @@ namespace Studio.Start
             }
         }
 
+        /// <summary>A click on the scene object at that path, else on the element of that name path in an open UI Toolkit view.</summary>
         private static void Click(string path)
         {
             var target = SceneBuilder.FindByPath(path);
-            if (!target)
+            if (target)
+            {
+                UICamera.Click(target);
+                return;
+            }
+            var element = UnityEngine.Object.FindObjectsOfType<UnityEngine.UIElements.UIDocument>()
+                .Select(document => path.Split('/').Aggregate(document.rootVisualElement, (parent, name) => parent == null ? null : UnityEngine.UIElements.UQueryExtensions.Q(parent, name)))
+                .FirstOrDefault(found => found != null);
+            if (element == null)
             {
                 Debug.LogWarning($"[start] nothing to click at {path}");
                 return;
             }
-            UICamera.Click(target);
+            Debug.Log($"[start] click {path}");
+            using (var down = UnityEngine.UIElements.PointerDownEvent.GetPooled(Vector3.zero))
+            {
+                down.target = element;
+                element.SendEvent(down);
+            }
+            using (var up = UnityEngine.UIElements.PointerUpEvent.GetPooled(Vector3.zero))
+            {
+                up.target = element;
+                element.SendEvent(up);
+            }
         }
     }
 }

@@ -18,6 +18,7 @@ namespace Studio.Start
         /// <summary>Prefabs that scene objects and settings refer to by a field, by the field's setting name.</summary>
         public static readonly Dictionary<string, Action<GameObject>> ByField = new Dictionary<string, Action<GameObject>>(StringComparer.OrdinalIgnoreCase)
         {
+            { "ShadowPanelPrefab", OverlayShadowPanelRoot },
             { "ShadowOverlayPanelPrefab", OverlayShadow },
             { "ViewRootPrefab", ViewRoot },
         };
@@ -38,6 +39,13 @@ namespace Studio.Start
             var child = new GameObject(name);
             child.transform.SetParent(parent.transform, false);
             return child;
+        }
+
+        /// <summary>The panel that holds the dialogs' shadows, stretched over the UI root.</summary>
+        private static void OverlayShadowPanelRoot(GameObject root)
+        {
+            root.AddComponent<UIWidget>();
+            SceneBuilder.FillSerializedFields(root.AddComponent<UI_Script.OverlayShadowPanelRoot>(), null);
         }
 
         /// <summary>The shadow behind a dialog: a panel whose sprite catches clicks.</summary>

@@ -79,22 +79,10 @@ namespace Studio.Start
             gameObject.SetActive(true);
         }
 
-        /// <summary>
-        /// The scene's NGUI root with the overlay panel that dialogs put their shadows in, bound to the
-        /// scene's context as the scene binds it.
-        /// </summary>
+        /// <summary>The scene's NGUI root, under which the overlay installer puts the dialogs' shadow panel.</summary>
         private static void BuildUIRoot()
         {
-            var root = new GameObject("UI Root");
-            root.AddComponent<UIRoot>();
-            var overlay = new GameObject("PanelForOverlay");
-            overlay.transform.SetParent(root.transform, false);
-            overlay.AddComponent<UIPanel>();
-            var shadowRoot = SceneBuilder.AddComponent(overlay, "UI_Script.OverlayShadowPanelRoot");
-            SceneBuilder.FillSerializedFields(shadowRoot, s_Folders);
-            var binding = overlay.AddComponent<ZenjectBinding>();
-            binding.Components = new Component[] { shadowRoot };
-            binding.BindType = ZenjectBinding.BindTypes.AllInterfaces;
+            new GameObject("UI Root").AddComponent<UIRoot>();
         }
 
         private static void BuildInitializationScene()
@@ -102,7 +90,7 @@ namespace Studio.Start
             BuildProjectContext();
             BuildSceneContext(
                 new[] { MonoInstallers + "StudioForAllInitializationMonoInstaller" },
-                new[] { UIInstallers + "ToolkitPopupScriptableObjectInstaller", UIInstallers + "InitializationModeToolkitPopupInstaller" });
+                new[] { "OverlayShadowPanelRoot_ScriptableObjectInstaller", UIInstallers + "ToolkitPopupScriptableObjectInstaller", UIInstallers + "InitializationModeToolkitPopupInstaller" });
         }
 
         private static void BuildBuildModeScene()
@@ -117,19 +105,13 @@ namespace Studio.Start
                 },
                 new[]
                 {
+                    "OverlayShadowPanelRoot_ScriptableObjectInstaller",
                     UIInstallers + "ToolkitPopupScriptableObjectInstaller",
                     ObjectInstallers + "BuildModePreferencesScriptableObjectInstaller",
+                    "StudioBuildMode_PopUpDialog_ScriptableObjectInstaller",
                     UIInstallers + "BuildModeToolkitPopupScriptableObjectInstaller",
-                    UIInstallers + "HomeScreenPopupScriptableObjectInstaller",
-                    UIInstallers + "HomeScreenHomeTabScriptableObjectInstaller",
-                    UIInstallers + "HomeScreenGalleryTabScriptableObjectInstaller",
-                    UIInstallers + "HomeScreenMyStudioTabScriptableObjectInstaller",
-                    UIInstallers + "HomeScreenLEGOSetsTabScriptableObjectInstaller",
                     UIInstallers + "HomeScreenLEGOSetDetailsTabScriptableObjectInstaller",
-                    "Studio.Startup.PreferenceInstallers.HomeScreenGalleryPreferencesScriptableObjectInstaller",
-                    UIInstallers + "PartReplacementPopupInstaller",
                     UIInstallers + "StepListUIScriptableObjectInstaller",
-                    UIInstallers + "TutorialBannerControllerScriptableObjectInstaller",
                     ObjectInstallers + "LEGOSetImportInstaller",
                     ObjectInstallers + "ActionPaletteToolsScriptableObjectInstaller",
                     ObjectInstallers + "OrientationCubeInstaller",
@@ -145,24 +127,24 @@ namespace Studio.Start
             BuildProjectContext();
             BuildSceneContext(
                 new[] { MonoInstallers + "InstructionMakerMonoInstaller" },
-                new[] { UIInstallers + "ToolkitPopupScriptableObjectInstaller", ObjectInstallers + "StudioInsModeStepEditor_PopUpDialogScriptableObjectInstaller" },
+                new[] { "OverlayShadowPanelRoot_ScriptableObjectInstaller", UIInstallers + "ToolkitPopupScriptableObjectInstaller", ObjectInstallers + "StudioInsModeStepEditor_PopUpDialogScriptableObjectInstaller", "PageDesign_Dialog_ScriptableObjectInstaller" },
                 "Ins_MenuHandler", "Ins_KeyboardShortCutManager");
         }
 
         /// <summary>
-        /// The scene's own scripts come first, then its context, which runs the installers and
-        /// injects the scripts when it wakes.
+        /// The scene's context comes first, as its execution order puts it first: when it wakes it
+        /// runs the installers and injects the scene's own scripts before they wake.
         /// </summary>
         private static void BuildSceneContext(string[] monoInstallers, string[] objectInstallers, params string[] sceneScripts)
         {
+            var contextObject = new GameObject("SceneContext");
+            contextObject.SetActive(false);
             BuildUIRoot();
             foreach (var script in sceneScripts)
             {
                 var gameObject = new GameObject(script);
                 SceneBuilder.FillSerializedFields(SceneBuilder.AddComponent(gameObject, script), s_Folders);
             }
-            var contextObject = new GameObject("SceneContext");
-            contextObject.SetActive(false);
             var context = contextObject.AddComponent<SceneContext>();
             context.ScriptableObjectInstallers = ObjectInstallersOf(objectInstallers);
             context.Installers = MonoInstallersOn(contextObject, monoInstallers);

@@ -108,13 +108,6 @@ namespace Zenject
             Container.Bind<TickableManager>().AsSingle();
             Container.Bind<DisposableManager>().AsSingle();
 
-            // The scene's own bindings come before its installers.
-            var bindings = this is ProjectContext ? GetComponentsInChildren<ZenjectBinding>(true) : sceneObjects.OfType<ZenjectBinding>();
-            foreach (var binding in bindings)
-            {
-                binding.Bind(Container);
-            }
-
             InstallInstallers();
 
             foreach (var behaviour in sceneObjects)

@@ -8,7 +8,7 @@ namespace Studio.Application.Preferences
     /// <summary>
     /// Dismissed featured items, with an event raised for each item that is newly dismissed.
     /// </summary>
-    public class DismissedFeaturedItemPreferences : IDismissedFeaturedItemPreferences
+    public class DismissedFeaturedItemPreferences : IDismissedFeaturedItemPreferences, IPreferences<string[]>
     {
         HashSet<string> _dismissedItems = new();
 

@@ -7,7 +7,7 @@ namespace Studio.Application.Preferences
 	/// Data may be null until it is assigned or the first SetValue call, so reads go through
 	/// TryGetValue.
 	/// </summary>
-	public class LEGOSetPartReplacementPreferences : ILEGOSetPartReplacementPreferences
+	public class LEGOSetPartReplacementPreferences : ILEGOSetPartReplacementPreferences, IPreferences<Dictionary<string, string>>
 	{
 		public Dictionary<string, string> Data
 		{

@@ -10,7 +10,7 @@ namespace Studio.Application.Preferences
     /// Settings asset for reference-image size units and the lock explanation prompt.
     /// </summary>
     [CreateAssetMenu(fileName = "ReferenceImagePreferences", menuName = "Studio/Preferences/ReferenceImagePreferences")]
-    public class ReferenceImagePreferences : ScriptableObject, IReferenceImagePreferences
+    public class ReferenceImagePreferences : ScriptableObject, IReferenceImagePreferences, IPreferences<ReferenceImagePreferencesData>
     {
         private const string k_AssetSaveLocation = "/Data/Preferences/ReferenceImage";
 

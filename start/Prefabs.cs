@@ -13,6 +13,7 @@ namespace Studio.Start
         public static readonly Dictionary<string, Action<GameObject>> Built = new Dictionary<string, Action<GameObject>>(StringComparer.OrdinalIgnoreCase)
         {
             { "ProgressBox", ProgressBox },
+            { "Part", Part },
         };
 
         /// <summary>Prefabs that scene objects and settings refer to by a field, by the field's setting name.</summary>
@@ -59,6 +60,20 @@ namespace Studio.Start
             SceneBuilder.Set(script, "_uiPanel", panel);
             SceneBuilder.Set(script, "_shadow", sprite);
             SceneBuilder.Set(script, "_eventListenerShadow", listener);
+        }
+
+        /// <summary>A brick in the world: its script, its collider and a mesh (filter and renderer) for each of its faces, low faces and edges.</summary>
+        private static void Part(GameObject root)
+        {
+            var element = root.AddComponent<DrawableElement>();
+            SceneBuilder.Set(element, "_meshCollider", root.AddComponent<MeshCollider>());
+            foreach (var mesh in new[] { "Face", "FaceLow", "Edge", "ColoredFace", "ColoredFaceLow" })
+            {
+                var child = Child(root, mesh);
+                var field = char.ToLowerInvariant(mesh[0]) + mesh.Substring(1);
+                SceneBuilder.Set(element, $"_{field}MeshFilter", child.AddComponent<MeshFilter>());
+                SceneBuilder.Set(element, $"_{field}MeshRenderer", child.AddComponent<MeshRenderer>());
+            }
         }
 
         /// <summary>The progress dialog: a blocking collider, and a panel with the texts, the bar and the close button.</summary>

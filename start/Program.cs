@@ -96,7 +96,7 @@ namespace Studio.Start
         private static void BuildBuildModeScene()
         {
             BuildProjectContext();
-            BuildSceneContext(
+            var context = BuildSceneContext(
                 new[]
                 {
                     MonoInstallers + "StudioForAllMonoInstaller",
@@ -120,6 +120,25 @@ namespace Studio.Start
                     ObjectInstallers + "FeaturedItemServiceScriptableObjectInstaller",
                 },
                 "GameWorld", "Ground", "CollaborationManager", "MenuHandler", "KeyboardShortCutManager");
+            context.PostResolve += () => LogLoadedModel(context);
+        }
+
+        /// <summary>
+        /// The player's log of what the program opened: once build mode is fully loaded, the file and
+        /// the parts of its active model.
+        /// </summary>
+        private static void LogLoadedModel(SceneContext context)
+        {
+            var signalBus = context.Container.Resolve<SignalBus>();
+            signalBus.Subscribe<Studio.Application.Signals.BuildModeFullyLoadedSignal>(() =>
+            {
+                var file = context.Container.Resolve<Script.Services.ILoadedFileService>().LoadedFile;
+                var model = file?.ActiveModel;
+                Debug.Log(model == null
+                    ? "[start] build mode loaded, no model open"
+                    : $"[start] build mode loaded, model open: {file.FilePath} ({model.ModelName}, {model.SubLDrawPartsList.Count} parts: " +
+                      string.Join(", ", model.SubLDrawPartsList.Select(part => $"{part.PartName} colour {part.ColorCode}")) + ")");
+            });
         }
 
         private static void BuildInstructionModeScene()
@@ -135,7 +154,7 @@ namespace Studio.Start
         /// The scene's context comes first, as its execution order puts it first: when it wakes it
         /// runs the installers and injects the scene's own scripts before they wake.
         /// </summary>
-        private static void BuildSceneContext(string[] monoInstallers, string[] objectInstallers, params string[] sceneScripts)
+        private static SceneContext BuildSceneContext(string[] monoInstallers, string[] objectInstallers, params string[] sceneScripts)
         {
             var contextObject = new GameObject("SceneContext");
             contextObject.SetActive(false);
@@ -149,6 +168,7 @@ namespace Studio.Start
             context.ScriptableObjectInstallers = ObjectInstallersOf(objectInstallers);
             context.Installers = MonoInstallersOn(contextObject, monoInstallers);
             contextObject.SetActive(true);
+            return context;
         }
 
         private static List<ScriptableObjectInstaller> ObjectInstallersOf(params string[] typeNames)

@@ -236,7 +236,7 @@ namespace Studio.Start
                         PressKeys(argument);
                         break;
                     case "click":
-                        EngineLoop.Post(() => Click(argument));
+                        ClickWhenShown(argument);
                         break;
                     case "quit":
                         EngineLoop.Post(UnityEngine.Application.Quit);
@@ -277,22 +277,45 @@ namespace Studio.Start
             }
         }
 
+        /// <summary>Waits (up to two minutes) until the object to click is shown, as a user does, then clicks it.</summary>
+        private static void ClickWhenShown(string path)
+        {
+            for (var waited = 0; waited < 120000; waited += 100)
+            {
+                var clicked = false;
+                using (var done = new ManualResetEventSlim())
+                {
+                    EngineLoop.Post(() =>
+                    {
+                        clicked = Click(path);
+                        done.Set();
+                    });
+                    done.Wait();
+                }
+                if (clicked)
+                {
+                    return;
+                }
+                Thread.Sleep(100);
+            }
+            Debug.LogWarning($"[start] nothing to click at {path}");
+        }
+
         /// <summary>A click on the scene object at that path, else on the element of that name path in an open UI Toolkit view.</summary>
-        private static void Click(string path)
+        private static bool Click(string path)
         {
             var target = SceneBuilder.FindByPath(path);
             if (target)
             {
                 UICamera.Click(target);
-                return;
+                return true;
             }
             var element = UnityEngine.Object.FindObjectsOfType<UnityEngine.UIElements.UIDocument>()
                 .Select(document => path.Split('/').Aggregate(document.rootVisualElement, (parent, name) => parent == null ? null : UnityEngine.UIElements.UQueryExtensions.Q(parent, name)))
                 .FirstOrDefault(found => found != null);
             if (element == null)
             {
-                Debug.LogWarning($"[start] nothing to click at {path}");
-                return;
+                return false;
             }
             Debug.Log($"[start] click {path}");
             using (var down = UnityEngine.UIElements.PointerDownEvent.GetPooled(Vector3.zero))
@@ -305,6 +328,7 @@ namespace Studio.Start
                 up.target = element;
                 element.SendEvent(up);
             }
+            return true;
         }
     }
 }

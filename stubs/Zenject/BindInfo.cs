@@ -173,7 +173,8 @@ namespace Zenject
         {
             lock (container.SyncRoot)
             {
-                var isCached = Scope == ScopeTypes.Singleton || Scope == ScopeTypes.Cached;
+                // AsSingle makes one factory that builds a new object on every Create; AsCached keeps the first.
+                var isCached = Scope == ScopeTypes.Cached;
                 if (isCached && _hasCached)
                 {
                     return _cached;

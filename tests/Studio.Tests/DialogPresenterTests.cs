@@ -53,33 +53,6 @@ namespace Studio.Tests
             public string Key => "UnityAnalyticsPreferences";
         }
 
-        private static string FindUxml(string fileName)
-        {
-            for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-            {
-                var path = Path.Combine(dir.FullName, "003_StudioView", "src", "Dialogs", fileName);
-                if (File.Exists(path))
-                {
-                    return path;
-                }
-            }
-            throw new FileNotFoundException(fileName);
-        }
-
-        private static void Click(VisualElement element)
-        {
-            using (var down = PointerDownEvent.GetPooled(Vector3.zero))
-            {
-                down.target = element;
-                element.SendEvent(down);
-            }
-            using (var up = PointerUpEvent.GetPooled(Vector3.zero))
-            {
-                up.target = element;
-                element.SendEvent(up);
-            }
-        }
-
         private static (UnityAnalyticsConsentPresenter Presenter, UnityAnalyticsConsentView View, TreeViewRoot Root, ShadowRoot Shadows, Func<int> DeletionRequests)
             Open(ConsentPreferences preferences)
         {
@@ -90,7 +63,7 @@ namespace Studio.Tests
             var deletionRequests = 0;
             signalBus.Subscribe<UnityAnalyticsDataDeletionRequestedSignal>(() => deletionRequests++);
 
-            var asset = VisualTreeAsset.LoadFromFile(FindUxml("UnityAnalyticsConsentView.uxml"));
+            var asset = VisualTreeAsset.LoadFromFile(ViewInput.FindDialogUxml("UnityAnalyticsConsentView.uxml"));
             var root = new TreeViewRoot(asset.CloneTree());
             var shadows = new ShadowRoot();
             var view = new UnityAnalyticsConsentView(root, shadows, new NoLinks(), new NoCursor());
@@ -110,10 +83,10 @@ namespace Studio.Tests
             // A revisit shows the toggle; the delete option appears only once tracking is off.
             Assert.Equal(DisplayStyle.None, view.FirstLaunchContent.style.display.value);
             Assert.Equal(DisplayStyle.None, view.DeletePreviousDataElement.style.display.value);
-            Click(view.EnableTrackingToggle);
+            ViewInput.Click(view.EnableTrackingToggle);
             Assert.Equal(DisplayStyle.Flex, view.DeletePreviousDataElement.style.display.value);
-            Click(view.DeletePreviousDataToggle);
-            Click(view.ConfirmButton);
+            ViewInput.Click(view.DeletePreviousDataToggle);
+            ViewInput.Click(view.ConfirmButton);
 
             Assert.False(preferences.IsOptedIn.Value);
             Assert.True(preferences.HasDisplayedOptInDialog.Value);
@@ -131,7 +104,7 @@ namespace Studio.Tests
 
             Assert.Equal(DisplayStyle.Flex, view.FirstLaunchContent.style.display.value);
             Assert.Equal(UnityAnalyticsConsentView.CopyTextInstructionFirstLaunch, view.InstructionLabel.text);
-            Click(view.AcceptButton);
+            ViewInput.Click(view.AcceptButton);
 
             Assert.True(preferences.IsOptedIn.Value);
             Assert.True(preferences.HasDisplayedOptInDialog.Value);

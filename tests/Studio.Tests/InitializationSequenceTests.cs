@@ -114,7 +114,7 @@ namespace Studio.Tests
             Assert.Equal("Backend Error", okayDialog.TitleLabel.text);
             // The third step waits behind the open dialog.
             Assert.Equal(new[] { "/api/v1/content/notifications/critical" }, server.Paths);
-            Click(okayDialog.OkayButton);
+            ViewInput.Click(okayDialog.OkayButton);
 
             RunFramesUntil(() => _progressBox.Disposed);
 
@@ -158,7 +158,7 @@ namespace Studio.Tests
             Assert.Contains("The disk is full.", yesNoDialog.ContentLabel.text);
             // The progress box is gone while the dialog is open.
             Assert.True(_progressBox.Disposed);
-            Click(yesNoDialog.NoButton);
+            ViewInput.Click(yesNoDialog.NoButton);
 
             RunFramesUntil(() => EngineLoop.HasQuit);
 
@@ -228,9 +228,9 @@ namespace Studio.Tests
                 return root;
             });
             container.BindViewFactoryIfNotBound<IOkayDialog.InitializationData, IOkayDialog, OkayDialog, IOkayDialog.Factory>(
-                VisualTreeAsset.LoadFromFile(FindDialogUxml("OkayDialog.uxml")));
+                VisualTreeAsset.LoadFromFile(ViewInput.FindDialogUxml("OkayDialog.uxml")));
             container.BindViewFactoryIfNotBound<IYesNoDialog.InitializationData, IYesNoDialog, Studio.View.Dialogs.YesNoDialog, IYesNoDialog.Factory>(
-                VisualTreeAsset.LoadFromFile(FindDialogUxml("YesNoDialog.uxml")));
+                VisualTreeAsset.LoadFromFile(ViewInput.FindDialogUxml("YesNoDialog.uxml")));
             container.BindFactory<IProgressBox.InitializationData, IProgressBox, IProgressBox.Factory>().FromMethod((_, _) => _progressBox);
             container.BindFactory<IErrorTroubleshootingView, IErrorTroubleshootingView.Factory>()
                 .FromMethod(_ => FailedToInitializeTroubleShootWindow.Instantiate());
@@ -276,33 +276,6 @@ namespace Studio.Tests
                 Assert.True(clock.Elapsed < TimeSpan.FromSeconds(10), "The sequence did not get there.");
                 EngineLoop.RunFrame(0.016f);
                 Thread.Sleep(1);
-            }
-        }
-
-        private static string FindDialogUxml(string fileName)
-        {
-            for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-            {
-                var path = Path.Combine(dir.FullName, "003_StudioView", "src", "Dialogs", fileName);
-                if (File.Exists(path))
-                {
-                    return path;
-                }
-            }
-            throw new FileNotFoundException(fileName);
-        }
-
-        private static void Click(VisualElement element)
-        {
-            using (var down = PointerDownEvent.GetPooled(Vector3.zero))
-            {
-                down.target = element;
-                element.SendEvent(down);
-            }
-            using (var up = PointerUpEvent.GetPooled(Vector3.zero))
-            {
-                up.target = element;
-                element.SendEvent(up);
             }
         }
 

@@ -23,20 +23,6 @@ namespace Studio.Tests
             return (new YesNoDialog(root, shadows, data), root, shadows);
         }
 
-        private static void Click(VisualElement element)
-        {
-            using (var down = PointerDownEvent.GetPooled(Vector3.zero))
-            {
-                down.target = element;
-                element.SendEvent(down);
-            }
-            using (var up = PointerUpEvent.GetPooled(Vector3.zero))
-            {
-                up.target = element;
-                element.SendEvent(up);
-            }
-        }
-
         [Fact]
         public void YesButtonClickSubmitsTrueAndClosesTheDialog()
         {
@@ -47,7 +33,7 @@ namespace Studio.Tests
 
             Assert.Equal("Delete", dialog.YesButton.text);
             Assert.Equal("No", dialog.NoButton.text);
-            Click(dialog.YesButton);
+            ViewInput.Click(dialog.YesButton);
 
             Assert.True(submitted);
             Assert.True(result.GetAwaiter().GetResult());
@@ -62,7 +48,7 @@ namespace Studio.Tests
             bool? submitted = null;
             dialog.Submitted += value => submitted = value;
 
-            Click(root.RootVisualElement.Q<Button>(PopupView.CloseButtonName));
+            ViewInput.Click(root.RootVisualElement.Q<Button>(PopupView.CloseButtonName));
 
             Assert.False(submitted);
             Assert.True(root.IsDestroyed);

@@ -1,6 +1,8 @@
 using System;
+using System.IO;
 using Studio.UI;
 using Studio.View.Overlay;
+using UnityEngine;
 using UnityEngine.UIElements;
 
 namespace Studio.Tests
@@ -53,5 +55,35 @@ namespace Studio.Tests
         public IOverlayShadow Create(int depth = 10000, string tag = null, bool enableShadowColor = false) => Last = new Shadow();
 
         public void DestroyAll() => Last?.Dispose();
+    }
+    /// <summary>What a user does to a view: clicks an element; and where the dialogs' layouts are.</summary>
+    internal static class ViewInput
+    {
+        internal static void Click(VisualElement element)
+        {
+            using (var down = PointerDownEvent.GetPooled(Vector3.zero))
+            {
+                down.target = element;
+                element.SendEvent(down);
+            }
+            using (var up = PointerUpEvent.GetPooled(Vector3.zero))
+            {
+                up.target = element;
+                element.SendEvent(up);
+            }
+        }
+
+        internal static string FindDialogUxml(string fileName)
+        {
+            for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+            {
+                var path = Path.Combine(dir.FullName, "003_StudioView", "src", "Dialogs", fileName);
+                if (File.Exists(path))
+                {
+                    return path;
+                }
+            }
+            throw new FileNotFoundException(fileName);
+        }
     }
 }

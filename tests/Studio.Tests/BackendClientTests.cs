@@ -82,7 +82,7 @@ namespace Studio.Tests
         /// </summary>
         private sealed class LocalServer : IDisposable
         {
-            private readonly HttpListener _listener = new HttpListener();
+            private readonly HttpListener _listener;
             private readonly Task _serving;
 
             public string BaseUrl { get; }
@@ -92,14 +92,8 @@ namespace Studio.Tests
 
             public LocalServer(int status, string body)
             {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-
-                BaseUrl = $"http://127.0.0.1:{port}";
-                _listener.Prefixes.Add(BaseUrl + "/");
-                _listener.Start();
+                _listener = Loopback.Listen(out var baseUrl);
+                BaseUrl = baseUrl;
                 _serving = Task.Run(async () =>
                 {
                     var context = await _listener.GetContextAsync();

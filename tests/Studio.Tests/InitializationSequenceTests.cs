@@ -316,7 +316,7 @@ namespace Studio.Tests
         /// <summary>HTTP server on 127.0.0.1 answering fixed paths; records the paths asked for.</summary>
         private sealed class LocalServer : IDisposable
         {
-            private readonly HttpListener _listener = new HttpListener();
+            private readonly HttpListener _listener;
             private readonly List<string> _paths = new List<string>();
 
             public string BaseUrl { get; }
@@ -334,14 +334,8 @@ namespace Studio.Tests
 
             public LocalServer(Dictionary<string, (int Status, byte[] Body)> answers)
             {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-
-                BaseUrl = $"http://127.0.0.1:{port}";
-                _listener.Prefixes.Add(BaseUrl + "/");
-                _listener.Start();
+                _listener = Loopback.Listen(out var baseUrl);
+                BaseUrl = baseUrl;
                 Task.Run(async () =>
                 {
                     while (_listener.IsListening)

@@ -108,20 +108,14 @@ namespace Studio.Tests
 
         private sealed class GifServer : IDisposable
         {
-            private readonly HttpListener _listener = new HttpListener();
+            private readonly HttpListener _listener;
 
             public string BaseUrl { get; }
 
             public GifServer(byte[] body)
             {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-
-                BaseUrl = $"http://127.0.0.1:{port}";
-                _listener.Prefixes.Add(BaseUrl + "/");
-                _listener.Start();
+                _listener = Loopback.Listen(out var baseUrl);
+                BaseUrl = baseUrl;
                 Task.Run(async () =>
                 {
                     var context = await _listener.GetContextAsync();

@@ -22,6 +22,8 @@ namespace Studio.Start
             { "ShadowPanelPrefab", OverlayShadowPanelRoot },
             { "ShadowOverlayPanelPrefab", OverlayShadow },
             { "ViewRootPrefab", ViewRoot },
+            { "ViewportPrefab", Viewport },
+            { "OrientationCubePrefab", OrientationCube },
         };
 
         private static readonly UnityEngine.UIElements.PanelSettings s_PanelSettings = ScriptableObject.CreateInstance<UnityEngine.UIElements.PanelSettings>();
@@ -74,6 +76,113 @@ namespace Studio.Start
                 SceneBuilder.Set(element, $"_{field}MeshFilter", child.AddComponent<MeshFilter>());
                 SceneBuilder.Set(element, $"_{field}MeshRenderer", child.AddComponent<MeshRenderer>());
             }
+        }
+
+        /// <summary>
+        /// A 3D viewport as the viewports panel makes it: the widget (selection toggle, right-click
+        /// menu and brick picking on it), its camera rig (the camera that orbits, fits the widget and
+        /// draws the bounding boxes), the camera of the action palette, the camera menu, the resize
+        /// bars, the border, the lock button, the area selection box, the orientation cube and the
+        /// corners the camera is fitted between.
+        /// </summary>
+        private static void Viewport(GameObject root)
+        {
+            root.AddComponent<UIWidget>();
+            root.AddComponent<UIToggle>();
+            root.AddComponent<SBPopupListRoot>();
+            var brickControl = root.AddComponent<UI_Script.Viewport.Viewport_BrickControl>();
+
+            var rigObject = Child(root, "ViewportCamera");
+            rigObject.AddComponent<Camera>();
+            var uiViewport = rigObject.AddComponent<UIViewport>();
+            uiViewport.topLeft = Corner(root, "TopLeft", 0f, 1f);
+            uiViewport.bottomRight = Corner(root, "BottomRight", 1f, 0f);
+            var orbitControl = rigObject.AddComponent<OrbitControl>();
+            orbitControl.parentGO = root;
+            var rig = rigObject.AddComponent<ViewportCameraRig>();
+            SceneBuilder.Set(rig, "_orbitControl", orbitControl);
+            SceneBuilder.Set(rig, "_uiViewport", uiViewport);
+            SceneBuilder.Set(rig, "_boundingBoxDrawer", BoundingBoxDrawer(rigObject, "BoundingBoxDrawer"));
+            SceneBuilder.Set(rig, "_thickBoundingBoxDrawer", BoundingBoxDrawer(rigObject, "ThickBoundingBoxDrawer"));
+
+            Child(root, "ViewportCameraForActionPalette").AddComponent<Camera>();
+
+            var menu = Child(root, "DropDownMenuForCamera");
+            menu.AddComponent<UIWidget>();
+            menu.AddComponent<UIToggle>();
+            menu.AddComponent<SBPopupListRoot>();
+            menu.AddComponent<DropDownList>();
+            var control = Child(menu, "ViewportControl");
+            control.AddComponent<UIWidget>();
+            Child(control, "add").AddComponent<UIEventListener>();
+            Child(control, "delete").AddComponent<UIEventListener>();
+            control.AddComponent<ViewportControl>();
+
+            foreach (var bar in new[] { "ResizeBar_Horizontal", "ResizeBar_Vertical" })
+            {
+                var resizeBar = Child(root, bar);
+                resizeBar.AddComponent<UIWidget>();
+                resizeBar.AddComponent<UIDragResize>();
+            }
+            Child(root, "Border").AddComponent<UISprite>();
+            var lockButton = Child(root, "CameraLockButton");
+            Child(lockButton, "icon").AddComponent<UISprite>();
+            lockButton.AddComponent<SBButton>();
+            Child(root, "AreaSelectionBox").AddComponent<UISprite>();
+            Child(root, "Rotation Tool Panel");
+
+            var cube = Child(root, "CameraOrientationCube");
+            var cubeTexture = cube.AddComponent<UITexture>();
+            var cubeView = cube.AddComponent<Studio.Presentation.UI.Views.CameraOrientationCubeViewComponent>();
+            SceneBuilder.Set(cubeView, "_textureComponent", cubeTexture);
+
+            var viewport = root.AddComponent<Script.UI_Script.Viewport.Viewport>();
+            SceneBuilder.Set(viewport, "m_viewportBrickControl", brickControl);
+            SceneBuilder.Set(viewport, "_cameraOrientationCubeViewComponent", cubeView);
+        }
+
+        /// <summary>A point of the viewport's rectangle (relative x and y), kept there by its anchors.</summary>
+        private static Transform Corner(GameObject viewport, string name, float x, float y)
+        {
+            var corner = Child(viewport, name).AddComponent<UIWidget>();
+            corner.SetAnchor(viewport, x, 0, y, 0, x, 0, y, 0);
+            return corner.transform;
+        }
+
+        private static BoundBoxes_drawLines BoundingBoxDrawer(GameObject rig, string name)
+        {
+            var drawer = Child(rig, name).AddComponent<BoundBoxes_drawLines>();
+            SceneBuilder.FillSerializedFields(drawer, null);
+            return drawer;
+        }
+
+        /// <summary>
+        /// The orientation cube the viewports show: a cube (collider, mesh and one material a face,
+        /// in the face order of its indices) and the camera in front of it that renders it.
+        /// </summary>
+        private static void OrientationCube(GameObject root)
+        {
+            var camera = Child(root, "Camera");
+            camera.transform.localPosition = new Vector3(0f, 0f, -3f);
+            var cameraComponent = camera.AddComponent<Camera>();
+            var cube = Child(root, "Cube");
+            var collider = cube.AddComponent<BoxCollider>();
+            collider.size = Vector3.one;
+            cube.AddComponent<MeshFilter>();
+            var renderer = cube.AddComponent<MeshRenderer>();
+            var faces = new[] { "Front", "Back", "Left", "Right", "Top", "Bottom" };
+            var materials = new Material[faces.Length];
+            var script = root.AddComponent<Studio.Presentation.Camera.OrientationCube>();
+            for (var i = 0; i < faces.Length; i++)
+            {
+                materials[i] = new Material(Shader.Find("Standard")) { name = faces[i] };
+                SceneBuilder.Set(script, $"_materialIndex{faces[i]}", i);
+            }
+            renderer.sharedMaterials = materials;
+            SceneBuilder.Set(script, "_camera", cameraComponent);
+            SceneBuilder.Set(script, "_cubeCollider", collider);
+            SceneBuilder.Set(script, "_cubeTransform", cube.transform);
+            SceneBuilder.Set(script, "_cubeRenderer", renderer);
         }
 
         /// <summary>The progress dialog: a blocking collider, and a panel with the texts, the bar and the close button.</summary>

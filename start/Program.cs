@@ -80,9 +80,28 @@ namespace Studio.Start
         }
 
         /// <summary>The scene's NGUI root, under which the overlay installer puts the dialogs' shadow panel.</summary>
-        private static void BuildUIRoot()
+        private static GameObject BuildUIRoot()
         {
-            new GameObject("UI Root").AddComponent<UIRoot>();
+            var root = new GameObject("UI Root");
+            root.AddComponent<UIRoot>();
+            return root;
+        }
+
+        /// <summary>
+        /// Build mode's part of the UI root: the camera that sees the NGUI widgets, and beside it the
+        /// panel that makes the 3D viewports from its prefab (stretched over the root; the layout
+        /// moves its sides clear of the side and bottom panels).
+        /// </summary>
+        private static void BuildViewports(GameObject uiRoot)
+        {
+            var uiCamera = new GameObject("Camera_UI");
+            uiCamera.transform.SetParent(uiRoot.transform, false);
+            uiCamera.AddComponent<Camera>();
+            uiCamera.AddComponent<UICamera>();
+            var panel = new GameObject("Viewports");
+            panel.transform.SetParent(uiRoot.transform, false);
+            panel.AddComponent<UIWidget>().SetAnchor(uiRoot);
+            SceneBuilder.FillSerializedFields(SceneBuilder.AddComponent(panel, "ViewportsPanel"), s_Folders);
         }
 
         private static void BuildInitializationScene()
@@ -90,7 +109,8 @@ namespace Studio.Start
             BuildProjectContext();
             BuildSceneContext(
                 new[] { MonoInstallers + "StudioForAllInitializationMonoInstaller" },
-                new[] { "OverlayShadowPanelRoot_ScriptableObjectInstaller", UIInstallers + "ToolkitPopupScriptableObjectInstaller", UIInstallers + "InitializationModeToolkitPopupInstaller" });
+                new[] { "OverlayShadowPanelRoot_ScriptableObjectInstaller", UIInstallers + "ToolkitPopupScriptableObjectInstaller", UIInstallers + "InitializationModeToolkitPopupInstaller" },
+                null);
         }
 
         private static void BuildBuildModeScene()
@@ -119,6 +139,7 @@ namespace Studio.Start
                     ObjectInstallers + "PartDesignerScriptableObjectInstaller",
                     ObjectInstallers + "FeaturedItemServiceScriptableObjectInstaller",
                 },
+                BuildViewports,
                 "GameWorld", "Ground", "CollaborationManager", "MenuHandler", "KeyboardShortCutManager");
             context.PostResolve += () => LogLoadedModel(context);
         }
@@ -147,21 +168,40 @@ namespace Studio.Start
             BuildSceneContext(
                 new[] { MonoInstallers + "InstructionMakerMonoInstaller" },
                 new[] { "OverlayShadowPanelRoot_ScriptableObjectInstaller", UIInstallers + "ToolkitPopupScriptableObjectInstaller", ObjectInstallers + "StudioInsModeStepEditor_PopUpDialogScriptableObjectInstaller", "PageDesign_Dialog_ScriptableObjectInstaller" },
+                null,
                 "Ins_MenuHandler", "Ins_KeyboardShortCutManager");
+        }
+
+        /// <summary>What a scene script's object holds beside it (made first, as its Awake looks it up).</summary>
+        private static readonly Dictionary<string, Action<GameObject>> SceneObjectParts = new Dictionary<string, Action<GameObject>>
+        {
+            { "Ground", GroundPlate },
+        };
+
+        /// <summary>The ground plate: a mesh the script sizes to the model, and its renderer with the plate's material.</summary>
+        private static void GroundPlate(GameObject ground)
+        {
+            ground.AddComponent<MeshFilter>();
+            ground.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { name = "Ground" };
         }
 
         /// <summary>
         /// The scene's context comes first, as its execution order puts it first: when it wakes it
         /// runs the installers and injects the scene's own scripts before they wake.
         /// </summary>
-        private static SceneContext BuildSceneContext(string[] monoInstallers, string[] objectInstallers, params string[] sceneScripts)
+        private static SceneContext BuildSceneContext(string[] monoInstallers, string[] objectInstallers, Action<GameObject> buildUI, params string[] sceneScripts)
         {
             var contextObject = new GameObject("SceneContext");
             contextObject.SetActive(false);
-            BuildUIRoot();
+            var uiRoot = BuildUIRoot();
+            buildUI?.Invoke(uiRoot);
             foreach (var script in sceneScripts)
             {
                 var gameObject = new GameObject(script);
+                if (SceneObjectParts.TryGetValue(script, out var buildParts))
+                {
+                    buildParts(gameObject);
+                }
                 SceneBuilder.FillSerializedFields(SceneBuilder.AddComponent(gameObject, script), s_Folders);
             }
             var context = contextObject.AddComponent<SceneContext>();

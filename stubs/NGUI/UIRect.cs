@@ -16,6 +16,7 @@ public abstract class UIRect : MonoBehaviour
     public delegate void VoidDelegate();
 
     /// <summary>One side's anchor: a point between the target's two edges (relative 0..1) plus pixels.</summary>
+    [System.Serializable]
     public class AnchorPoint
     {
         public Transform target;

@@ -24,6 +24,7 @@ namespace Studio.Start
             { "ViewRootPrefab", ViewRoot },
             { "ViewportPrefab", Viewport },
             { "OrientationCubePrefab", OrientationCube },
+            { "RecentWidget", RecentWidget },
         };
 
         private static readonly UnityEngine.UIElements.PanelSettings s_PanelSettings = ScriptableObject.CreateInstance<UnityEngine.UIElements.PanelSettings>();
@@ -183,6 +184,52 @@ namespace Studio.Start
             SceneBuilder.Set(script, "_cubeCollider", collider);
             SceneBuilder.Set(script, "_cubeTransform", cube.transform);
             SceneBuilder.Set(script, "_cubeRenderer", renderer);
+        }
+
+        /// <summary>
+        /// The window of recently used parts: its widget, the close button, the drag bar, the three
+        /// resize handles (each with its listener), the panel with the grid of tiles, and the tile.
+        /// </summary>
+        private static void RecentWidget(GameObject root)
+        {
+            var widget = root.AddComponent<UIWidget>();
+            var closeListener = Child(root, "Close").AddComponent<UIEventListener>();
+            var dragBar = Child(root, "DragBar");
+            dragBar.AddComponent<UIEventListener>();
+            var dragObject = dragBar.AddComponent<UIDragObject>();
+            var container = Child(root, "Panel");
+            var panel = container.AddComponent<UIPanel>();
+            var grid = Child(container, "Grid").AddComponent<UIGrid>();
+            var script = root.AddComponent<Script.UI_Script.RecentWidget.RecentWidget>();
+            foreach (var handle in new[] { "Corner", "Horizontal", "Vertical" })
+            {
+                var resize = Child(root, "Resize" + handle);
+                resize.AddComponent<UIEventListener>();
+                var dragResize = resize.AddComponent<UIDragResize>();
+                dragResize.target = widget;
+                SceneBuilder.Set(script, "_resize" + handle, dragResize);
+            }
+            SceneBuilder.Set(script, "_mainWidget", widget);
+            SceneBuilder.Set(script, "_closeListener", closeListener);
+            SceneBuilder.Set(script, "_dragObject", dragObject);
+            SceneBuilder.Set(script, "_containerPanel", panel);
+            SceneBuilder.Set(script, "_grid", grid);
+            SceneBuilder.Set(script, "_texturePrefab", Resources.CreatePrefab("BrickTexture_Recent", RecentTile));
+        }
+
+        /// <summary>A tile of the recent parts: the part's picture (dragged into the world), its menu and the pin button.</summary>
+        private static void RecentTile(GameObject root)
+        {
+            root.AddComponent<UITexture>();
+            root.AddComponent<BoxCollider>();
+            var menu = root.AddComponent<SBPopupListRoot>();
+            root.AddComponent<DragDropBrick>();
+            var pin = Child(root, "PinButton");
+            pin.AddComponent<UIEventListener>();
+            var pinButton = pin.AddComponent<SBButton>();
+            var tile = root.AddComponent<BrickTexture_Recent>();
+            tile.m_PinButton = pinButton;
+            SceneBuilder.Set(tile, "_popUpListRoot", menu);
         }
 
         /// <summary>The progress dialog: a blocking collider, and a panel with the texts, the bar and the close button.</summary>

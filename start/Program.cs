@@ -159,6 +159,11 @@ namespace Studio.Start
                     ? "[start] build mode loaded, no model open"
                     : $"[start] build mode loaded, model open: {file.FilePath} ({model.ModelName}, {model.SubLDrawPartsList.Count} parts: " +
                       string.Join(", ", model.SubLDrawPartsList.Select(part => $"{part.PartName} colour {part.ColorCode}")) + ")");
+                var viewports = context.Container.Resolve<ViewportsManager>();
+                var current = viewports.CurrentViewport;
+                Debug.Log(current == null
+                    ? "[start] no viewport"
+                    : $"[start] {viewports.ViewportList.Count} viewport(s), current: {current.name} {current.LocalIndex} ({current.Position}), camera orientation {viewports.CurrentViewportCameraOrientation}");
             });
         }
 

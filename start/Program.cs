@@ -33,6 +33,9 @@ namespace Studio.Start
             // Every back end the settings name is looked for on this machine.
             s_BackendUrl = (Environment.GetEnvironmentVariable("STUDIO_BACKEND_URL") ?? "http://127.0.0.1:5080").TrimEnd('/');
             s_Folders = new DataFolders(dataRoot, s_BackendUrl);
+            // The program's test-server setting, a file in its own folder, points its download and
+            // parts-update servers at this machine too.
+            File.WriteAllText(Path.Combine(DataFolders.AppFolder, "TestServer2.txt"), $"{s_BackendUrl}/Studio2.0");
             Debug.Log($"[start] data folder {s_Folders.Root}, back end {s_BackendUrl}, arguments: {string.Join(" ", args)}");
 
             Resources.AssetSource = (path, type) => SceneBuilder.PrefabAsset(path, type, s_Folders);

@@ -19,7 +19,6 @@ namespace Studio.Start
         private const string UIInstallers = "Studio.Startup.UIInstallers.";
 
         private static DataFolders s_Folders;
-        private static string s_BackendUrl;
 
         public static int Main(string[] args)
         {
@@ -31,12 +30,12 @@ namespace Studio.Start
             }
             var dataRoot = Environment.GetEnvironmentVariable("STUDIO_DATA") ?? Path.Combine(UnityEngine.Application.persistentDataPath, "Data");
             // Every back end the settings name is looked for on this machine.
-            s_BackendUrl = (Environment.GetEnvironmentVariable("STUDIO_BACKEND_URL") ?? "http://127.0.0.1:5080").TrimEnd('/');
-            s_Folders = new DataFolders(dataRoot, s_BackendUrl);
+            var backendUrl = (Environment.GetEnvironmentVariable("STUDIO_BACKEND_URL") ?? "http://127.0.0.1:5080").TrimEnd('/');
+            s_Folders = new DataFolders(dataRoot, backendUrl);
             // The program's test-server setting, a file in its own folder, points its download and
             // parts-update servers at this machine too.
-            File.WriteAllText(Path.Combine(DataFolders.AppFolder, "TestServer2.txt"), $"{s_BackendUrl}/Studio2.0");
-            Debug.Log($"[start] data folder {s_Folders.Root}, back end {s_BackendUrl}, arguments: {string.Join(" ", args)}");
+            File.WriteAllText(Path.Combine(DataFolders.AppFolder, "TestServer2.txt"), $"{backendUrl}/Studio2.0");
+            Debug.Log($"[start] data folder {s_Folders.Root}, back end {backendUrl}, arguments: {string.Join(" ", args)}");
 
             Resources.AssetSource = (path, type) => SceneBuilder.PrefabAsset(path, type, s_Folders);
             EngineLoop.RegisterScene(0, "Initialization", BuildInitializationScene);
@@ -247,16 +246,9 @@ namespace Studio.Start
             return installers;
         }
 
-        /// <summary>The settings a scene file would give an installer: URLs of this machine, then every other reference filled.</summary>
+        /// <summary>The settings a scene file would give an installer.</summary>
         private static void Configure(object installer)
         {
-            foreach (var field in installer.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)
-                         .Where(f => f.Name.IndexOf("url", StringComparison.OrdinalIgnoreCase) >= 0 && f.FieldType.FullName == "Studio.Common.Path.DynamicPathBase"))
-            {
-                var setting = SceneBuilder.CreateAsset("Studio.Common.Path.AbsolutePath");
-                SceneBuilder.Set(setting, "FullPath", $"{s_BackendUrl}/{field.Name.TrimStart('_')}");
-                field.SetValue(installer, setting);
-            }
             SceneBuilder.FillSerializedFields(installer, s_Folders);
         }
 

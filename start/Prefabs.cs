@@ -176,7 +176,7 @@ namespace Studio.Start
             var script = root.AddComponent<Studio.Presentation.Camera.OrientationCube>();
             for (var i = 0; i < faces.Length; i++)
             {
-                materials[i] = new Material(Shader.Find("Standard")) { name = faces[i] };
+                materials[i] = SceneBuilder.PlaceholderMaterial(faces[i]);
                 SceneBuilder.Set(script, $"_materialIndex{faces[i]}", i);
             }
             renderer.sharedMaterials = materials;

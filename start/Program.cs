@@ -189,7 +189,7 @@ namespace Studio.Start
         private static void GroundPlate(GameObject ground)
         {
             ground.AddComponent<MeshFilter>();
-            ground.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { name = "Ground" };
+            ground.AddComponent<MeshRenderer>().sharedMaterial = SceneBuilder.PlaceholderMaterial("Ground");
         }
 
         /// <summary>

@@ -3,34 +3,11 @@ using UnityEngine;
 /// <summary>
 /// A table cell with a text input; edits are stored in the Text of its cell data when the cell is editable.
 /// </summary>
-public class SBTable_Cell_EditibleText : MonoBehaviour, SBTable_ICell
+public class SBTable_Cell_EditibleText : SBTable_Cell
 {
-    private SBTable_CellData _cellData;
-
-    public SBTable_CellData CellData
-    {
-        get => _cellData;
-        set
-        {
-            _cellData = value;
-            if (value == null)
-            {
-                return;
-            }
-
-            var widget = GetComponent<UIWidget>();
-            if (widget != null)
-            {
-                widget.width = value.Width;
-                widget.height = value.Height;
-            }
-            Show(value);
-        }
-    }
-
     private UIInput _input;
 
-    private void Show(SBTable_CellData cellData)
+    protected override void Show(SBTable_CellData cellData)
     {
         if (_input == null)
         {

@@ -14,6 +14,8 @@ namespace Studio.Start
         {
             { "ProgressBox", ProgressBox },
             { "Part", Part },
+            { "InstructionMaker/PartForRenderStep", InstructionModeScene.Part },
+            { "InstructionMaker/PartForRenderStepPreview", InstructionModeScene.Part },
         };
 
         /// <summary>Prefabs that scene objects and settings refer to by a field, by the field's setting name.</summary>

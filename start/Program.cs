@@ -153,8 +153,11 @@ namespace Studio.Start
         private static void LogLoadedModel(SceneContext context)
         {
             var signalBus = context.Container.Resolve<SignalBus>();
-            signalBus.Subscribe<Studio.Application.Signals.BuildModeFullyLoadedSignal>(() =>
+            Action log = null;
+            // The signal bus outlives the scene: each load logs once, when its scripts have started.
+            log = () => EngineLoop.Post(() =>
             {
+                signalBus.TryUnsubscribe<Studio.Application.Signals.BuildModeFullyLoadedSignal>(log);
                 var file = context.Container.Resolve<Script.Services.ILoadedFileService>().LoadedFile;
                 var model = file?.ActiveModel;
                 Debug.Log(model == null
@@ -167,16 +170,25 @@ namespace Studio.Start
                     ? "[start] no viewport"
                     : $"[start] {viewports.ViewportList.Count} viewport(s), current: {current.name} {current.LocalIndex} ({current.Position}), camera orientation {viewports.CurrentViewportCameraOrientation}");
             });
+            signalBus.Subscribe<Studio.Application.Signals.BuildModeFullyLoadedSignal>(log);
         }
 
         private static void BuildInstructionModeScene()
         {
             BuildProjectContext();
-            BuildSceneContext(
+            var context = BuildSceneContext(
                 new[] { MonoInstallers + "InstructionMakerMonoInstaller" },
                 new[] { "OverlayShadowPanelRoot_ScriptableObjectInstaller", UIInstallers + "ToolkitPopupScriptableObjectInstaller", ObjectInstallers + "StudioInsModeStepEditor_PopUpDialogScriptableObjectInstaller", "PageDesign_Dialog_ScriptableObjectInstaller" },
-                null,
-                "Ins_MenuHandler", "Ins_KeyboardShortCutManager");
+                uiRoot => InstructionModeScene.BuildUI(uiRoot, s_Folders),
+                InstructionModeScene.Scripts);
+            // The player's log of what instruction mode opened, once its scripts have started.
+            context.PostResolve += () => EngineLoop.Post(() =>
+            {
+                var model = context.Container.Resolve<Script.Services.ILoadedFileService>().LoadedFile?.ActiveModel;
+                Debug.Log(model == null
+                    ? "[start] instruction mode loaded, no model open"
+                    : $"[start] instruction mode loaded, model open: {model.ModelName} ({model.Steps.Count} steps, {model.SubLDrawPartsList.Count} parts)");
+            });
         }
 
         /// <summary>What a scene script's object holds beside it (made first, as its Awake looks it up).</summary>

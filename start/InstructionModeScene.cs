@@ -44,6 +44,11 @@ namespace Studio.Start
             stepEdit.AddComponent<UIWidget>();
             var stepEditor = stepEdit.AddComponent<Ins_StepEditor>();
             SceneBuilder.Set(stepEditor, "_boxHighlight", Child(stepEdit, "BoxHighlight").AddComponent<UIWidget>());
+            StepEditorViewport(Child(stepEdit, "Viewport"));
+            Parts(Child(stepEdit, "ViewportUI").AddComponent<Ins_StepEditor_Viewport_UI>(),
+                "_mergeIntoSubmodelButton", "m_CreateSubModel", "m_DivideIntoSteps", "m_DivideIntoStepsChunk", "m_InsertToNext", "m_InsertToPrev",
+                "m_LinkSubmodels", "m_MoveToNext", "m_MoveToPrev", "m_PartsOutASubModel", "sortBy");
+            StepCardList(Child(stepEdit, "StepCardList"));
             var pageDesign = Child(uiRoot, "PageDesign");
             pageDesign.AddComponent<UIWidget>();
 
@@ -72,6 +77,102 @@ namespace Studio.Start
             SceneBuilder.Set(extension, "_renderTextureWorld", renderWorld);
             SceneBuilder.Set(extension, "_cameraForInstruction", Child(world, "CameraForInstruction").AddComponent<Camera>());
             SceneBuilder.FillSerializedFields(extension, folders);
+        }
+
+        /// <summary>
+        /// The step editor's 3D view: the widget with its brick picking and right-click menu, its
+        /// camera rig, the camera menu and the buttons back to the main model and for new bricks.
+        /// </summary>
+        private static void StepEditorViewport(GameObject root)
+        {
+            root.AddComponent<UIWidget>();
+            root.AddComponent<SBPopupListRoot>();
+            root.AddComponent<Ins_StepEditor_Viewport_BrickControl>();
+            var rig = Prefabs.CameraRig(root);
+            var menu = Child(root, "DropDownMenuForCamera");
+            menu.AddComponent<UIWidget>();
+            menu.AddComponent<UIToggle>();
+            menu.AddComponent<SBPopupListRoot>();
+            var viewport = root.AddComponent<Ins_StepEditor_Viewport>();
+            viewport.m_dropdownListForCamera = menu.AddComponent<DropDownList>();
+            SceneBuilder.Set(viewport, "viewportCameraRig", rig);
+            Parts(viewport, "m_Button_ReturnToMainModel", "m_HighlightNewBricks");
+        }
+
+        /// <summary>
+        /// The list of step cards: a scroll view with the flow of cards, its highlights and its
+        /// scroll bar, and the card prefab (its preview, buttons, labels and index field).
+        /// </summary>
+        private static void StepCardList(GameObject root)
+        {
+            root.AddComponent<UIWidget>();
+            var scrollView = Child(root, "Scroll View");
+            scrollView.AddComponent<UIPanel>();
+            scrollView.AddComponent<UIScrollView>();
+            Child(scrollView, "Flow").AddComponent<UIFlow>();
+            Child(scrollView, "HighlightBox").AddComponent<UIWidget>();
+            Child(scrollView, "HighlightLinePart").AddComponent<UIWidget>();
+            Child(Child(root, "OverlayPanelForScrollBar"), "Scrollbar").AddComponent<UIScrollBar>();
+            var list = root.AddComponent<Ins_StepEditor_StepCardList>();
+            list.RightPanelTransformRef = root.transform;
+            list.StepEditItemPrefab = Resources.CreatePrefab("StepCard", card =>
+            {
+                card.AddComponent<UIWidget>();
+                card.AddComponent<BoxCollider>();
+                Child(card, "Texture").AddComponent<UITexture>();
+                Parts(card.AddComponent<Ins_StepEditor_StepCardItem>(),
+                    "m_AddStepToNext", "m_AddStepToBefore", "m_EmptyStepLabel", "m_SelectionIndicator", "m_Delete", "m_MovePrev", "m_MoveNext",
+                    "m_MoveTop", "m_MoveBottom", "_generateStepsButton", "m_InputField_Index", "m_Desc", "m_DescBG", "m_GameObject_PageNumberHighlight");
+            });
+        }
+
+        /// <summary>
+        /// Gives a script the parts its fields name: each a child named after its field, holding the
+        /// field's component (a button also catches clicks), or the child itself for an object field.
+        /// </summary>
+        private static void Parts(MonoBehaviour script, params string[] fields)
+        {
+            foreach (var name in fields)
+            {
+                var field = script.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+                var child = Child(script.gameObject, SceneBuilder.SettingName(name.StartsWith("m_") ? name.Substring(2) : name));
+                if (field.FieldType == typeof(GameObject))
+                {
+                    field.SetValue(script, child);
+                    continue;
+                }
+                if (field.FieldType == typeof(SBButton))
+                {
+                    child.AddComponent<BoxCollider>();
+                }
+                field.SetValue(script, child.AddComponent(field.FieldType));
+            }
+        }
+
+        /// <summary>
+        /// The confirmation dialog with a "don't show again" box: its panel, widget and drag handle,
+        /// the title and message, the Yes and No buttons with their labels, the close button and the box.
+        /// </summary>
+        public static void YesNoDialogWithDontShowAgainCheckBox(GameObject root)
+        {
+            var dialog = root.AddComponent<global::YesNoDialogWithDontShowAgainCheckBox>();
+            SceneBuilder.Set(dialog, "_panelMain", root.AddComponent<UIPanel>());
+            SceneBuilder.Set(dialog, "_widgetMain", root.AddComponent<UIWidget>());
+            root.AddComponent<UIDragObject>();
+            SceneBuilder.Set(dialog, "_labelTitle", Child(root, "Title").AddComponent<UILabel>());
+            SceneBuilder.Set(dialog, "_labelMsg", Child(root, "Msg").AddComponent<UILabel>());
+            foreach (var answer in new[] { "Yes", "No" })
+            {
+                var button = Child(root, answer);
+                button.AddComponent<BoxCollider>();
+                SceneBuilder.Set(dialog, $"_widget{answer}", button.AddComponent<UIWidget>());
+                SceneBuilder.Set(dialog, $"_button{answer}", button.AddComponent<UIButton>());
+                SceneBuilder.Set(dialog, $"_label{answer}", Child(button, "Label").AddComponent<UILabel>());
+            }
+            var close = Child(root, "Close");
+            close.AddComponent<BoxCollider>();
+            SceneBuilder.Set(dialog, "_eventListenerClose", close.AddComponent<UIEventListener>());
+            SceneBuilder.Set(dialog, "_buttonDontShowAgain", Button(root, "DontShowAgain"));
         }
 
         /// <summary>Tabs: a button each, in order.</summary>

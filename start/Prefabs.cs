@@ -27,6 +27,7 @@ namespace Studio.Start
             { "ViewportPrefab", Viewport },
             { "OrientationCubePrefab", OrientationCube },
             { "RecentWidget", RecentWidget },
+            { "YesNoDialogWithDontShowAgainCheckBoxPrefab", InstructionModeScene.YesNoDialogWithDontShowAgainCheckBox },
         };
 
         private static readonly UnityEngine.UIElements.PanelSettings s_PanelSettings = ScriptableObject.CreateInstance<UnityEngine.UIElements.PanelSettings>();
@@ -94,19 +95,7 @@ namespace Studio.Start
             root.AddComponent<UIToggle>();
             root.AddComponent<SBPopupListRoot>();
             var brickControl = root.AddComponent<UI_Script.Viewport.Viewport_BrickControl>();
-
-            var rigObject = Child(root, "ViewportCamera");
-            rigObject.AddComponent<Camera>();
-            var uiViewport = rigObject.AddComponent<UIViewport>();
-            uiViewport.topLeft = Corner(root, "TopLeft", 0f, 1f);
-            uiViewport.bottomRight = Corner(root, "BottomRight", 1f, 0f);
-            var orbitControl = rigObject.AddComponent<OrbitControl>();
-            orbitControl.parentGO = root;
-            var rig = rigObject.AddComponent<ViewportCameraRig>();
-            SceneBuilder.Set(rig, "_orbitControl", orbitControl);
-            SceneBuilder.Set(rig, "_uiViewport", uiViewport);
-            SceneBuilder.Set(rig, "_boundingBoxDrawer", BoundingBoxDrawer(rigObject, "BoundingBoxDrawer"));
-            SceneBuilder.Set(rig, "_thickBoundingBoxDrawer", BoundingBoxDrawer(rigObject, "ThickBoundingBoxDrawer"));
+            CameraRig(root);
 
             Child(root, "ViewportCameraForActionPalette").AddComponent<Camera>();
 
@@ -131,7 +120,6 @@ namespace Studio.Start
             var lockButton = Child(root, "CameraLockButton");
             Child(lockButton, "icon").AddComponent<UISprite>();
             lockButton.AddComponent<SBButton>();
-            Child(root, "AreaSelectionBox").AddComponent<UISprite>();
             Child(root, "Rotation Tool Panel");
 
             var cube = Child(root, "CameraOrientationCube");
@@ -142,6 +130,28 @@ namespace Studio.Start
             var viewport = root.AddComponent<Script.UI_Script.Viewport.Viewport>();
             SceneBuilder.Set(viewport, "m_viewportBrickControl", brickControl);
             SceneBuilder.Set(viewport, "_cameraOrientationCubeViewComponent", cubeView);
+        }
+
+        /// <summary>
+        /// A viewport's camera rig (the camera that orbits, fits the widget between its corners and
+        /// draws the bounding boxes) and its area selection box.
+        /// </summary>
+        public static ViewportCameraRig CameraRig(GameObject root)
+        {
+            var rigObject = Child(root, "ViewportCamera");
+            rigObject.AddComponent<Camera>();
+            var uiViewport = rigObject.AddComponent<UIViewport>();
+            uiViewport.topLeft = Corner(root, "TopLeft", 0f, 1f);
+            uiViewport.bottomRight = Corner(root, "BottomRight", 1f, 0f);
+            var orbitControl = rigObject.AddComponent<OrbitControl>();
+            orbitControl.parentGO = root;
+            var rig = rigObject.AddComponent<ViewportCameraRig>();
+            SceneBuilder.Set(rig, "_orbitControl", orbitControl);
+            SceneBuilder.Set(rig, "_uiViewport", uiViewport);
+            SceneBuilder.Set(rig, "_boundingBoxDrawer", BoundingBoxDrawer(rigObject, "BoundingBoxDrawer"));
+            SceneBuilder.Set(rig, "_thickBoundingBoxDrawer", BoundingBoxDrawer(rigObject, "ThickBoundingBoxDrawer"));
+            Child(root, "AreaSelectionBox").AddComponent<UISprite>();
+            return rig;
         }
 
         /// <summary>A point of the viewport's rectangle (relative x and y), kept there by its anchors.</summary>

@@ -162,7 +162,7 @@ namespace Studio.Start
                 var model = file?.ActiveModel;
                 Debug.Log(model == null
                     ? "[start] build mode loaded, no model open"
-                    : $"[start] build mode loaded, model open: {file.FilePath} ({model.ModelName}, {model.SubLDrawPartsList.Count} parts: " +
+                    : $"[start] build mode loaded, model open: {file.FilePath} ({model.ModelName}, {model.SubLDrawPartsList.Count} parts in {model.Steps.Count} steps: " +
                       string.Join(", ", model.SubLDrawPartsList.Select(part => $"{part.PartName} colour {part.ColorCode}")) + ")");
                 var viewports = context.Container.Resolve<ViewportsManager>();
                 var current = viewports.CurrentViewport;

@@ -14,6 +14,7 @@ namespace Studio.Start
         {
             { "ProgressBox", ProgressBox },
             { "Part", Part },
+            { "Part_BoxColliders", root => root.AddComponent<Part_BoxCollider>() },
         };
 
         /// <summary>Prefabs that scene objects and settings refer to by a field, by the field's setting name.</summary>

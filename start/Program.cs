@@ -160,7 +160,7 @@ namespace Studio.Start
                 Debug.Log(model == null
                     ? "[start] build mode loaded, no model open"
                     : $"[start] build mode loaded, model open: {file.FilePath} ({model.ModelName}, {model.SubLDrawPartsList.Count} parts: " +
-                      string.Join(", ", model.SubLDrawPartsList.Select(part => $"{part.PartName} colour {part.ColorCode}")) + ")");
+                      string.Join(", ", model.SubLDrawPartsList.Select(part => $"{part.PartName} colour {part.ColorCode}, {part.Model?.FaceVertices?.Length ?? 0} face vertices")) + ")");
                 var viewports = context.Container.Resolve<ViewportsManager>();
                 var current = viewports.CurrentViewport;
                 Debug.Log(current == null

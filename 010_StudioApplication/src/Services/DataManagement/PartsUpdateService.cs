@@ -251,7 +251,8 @@ namespace Studio.Application.Services.DataManagement
 
         public void RemoveAllCachedUpdates()
         {
-            _fileSystemService.DeleteDirectory(_newPartsDirectory, true);
+            if (_fileSystemService.DirectoryExists(_newPartsUpdatesDirectory))
+                _fileSystemService.DeleteDirectory(_newPartsUpdatesDirectory, true);
         }
 
         public async UniTask RebuildIndexAsync()
@@ -267,6 +268,7 @@ namespace Studio.Application.Services.DataManagement
             // "version<TAB>mode" lines.
             indexServer.RemoveAll(s => s.VersionNo <= LocalDBVersion);
 
+            _fileSystemService.CreateDirectory(_newPartsDirectory);
             _fileSystemService.WriteAllLines(filename, indexServer.Select(i => $"{i.VersionNo}\t{i.Mode}"));
         }
 

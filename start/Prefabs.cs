@@ -16,6 +16,7 @@ namespace Studio.Start
             { "Part", Part },
             { "InstructionMaker/PartForRenderStep", InstructionModeScene.Part },
             { "InstructionMaker/PartForRenderStepPreview", InstructionModeScene.Part },
+            { "Part_BoxColliders", root => root.AddComponent<Part_BoxCollider>() },
         };
 
         /// <summary>Prefabs that scene objects and settings refer to by a field, by the field's setting name.</summary>

@@ -14,6 +14,14 @@ namespace Studio.Start
         {
             { "ProgressBox", ProgressBox },
             { "Part", Part },
+            { "UI Elements/shadow", DialogPrefabs.Shadow },
+            { "UI Elements/OkayWindow", DialogPrefabs.OkayWindow },
+            { "UI Elements/WideButtonOkayWindow", DialogPrefabs.OkayWindow },
+            { "UI Elements/TextInputWindow", DialogPrefabs.TextInputWindow },
+            { "UI Elements/UpdateCancelWindow", DialogPrefabs.UpdateCancelWindow },
+            { "UI Elements/FailedToInitializeTroubleShootWindow", DialogPrefabs.FailedToInitializeTroubleShootWindow },
+            { "UI Elements/SaveNoCancelMessageDialog", DialogPrefabs.SaveNoCancelMessageDialog },
+            { "SwitchingInstructionModeDialog", DialogPrefabs.SwitchingToInstructionMakerDialog },
         };
 
         /// <summary>Prefabs that scene objects and settings refer to by a field, by the field's setting name.</summary>

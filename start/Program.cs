@@ -112,7 +112,7 @@ namespace Studio.Start
             BuildSceneContext(
                 new[] { MonoInstallers + "StudioForAllInitializationMonoInstaller" },
                 new[] { "OverlayShadowPanelRoot_ScriptableObjectInstaller", UIInstallers + "ToolkitPopupScriptableObjectInstaller", UIInstallers + "InitializationModeToolkitPopupInstaller" },
-                null);
+                DialogPrefabs.OverlayPanels);
         }
 
         private static void BuildBuildModeScene()
@@ -132,7 +132,6 @@ namespace Studio.Start
                     ObjectInstallers + "BuildModePreferencesScriptableObjectInstaller",
                     "StudioBuildMode_PopUpDialog_ScriptableObjectInstaller",
                     UIInstallers + "BuildModeToolkitPopupScriptableObjectInstaller",
-                    UIInstallers + "HomeScreenLEGOSetDetailsTabScriptableObjectInstaller",
                     UIInstallers + "StepListUIScriptableObjectInstaller",
                     ObjectInstallers + "LEGOSetImportInstaller",
                     ObjectInstallers + "ActionPaletteToolsScriptableObjectInstaller",

@@ -1,0 +1,136 @@
+// The start's stand-in for the engine's prefab assets of the NGUI dialogs the program loads from its
+// resources or from an installer's prefab field: each holds just the children and components its
+// script looks up (by Find path, GetComponent or serialized field), and its root carries the event
+// tag the dialog lets through while it is open.
+using System;
+using UnityEngine;
+
+namespace Studio.Start
+{
+    public static class DialogPrefabs
+    {
+        /// <summary>The scene object named by the path (made along it as needed), with a new component.</summary>
+        public static T Add<T>(GameObject root, string path) where T : Component
+        {
+            var node = root.transform;
+            foreach (var name in path.Split('/', StringSplitOptions.RemoveEmptyEntries))
+            {
+                var child = node.Find(name);
+                if (child == null)
+                {
+                    child = new GameObject(name).transform;
+                    child.SetParent(node, false);
+                }
+                node = child;
+            }
+            return node.gameObject.AddComponent<T>();
+        }
+
+        /// <summary>A button: its sprite (the widget), the button and its label.</summary>
+        private static T Button<T>(GameObject root, string path) where T : Component
+        {
+            Add<UISprite>(root, path);
+            Add<UILabel>(root, path + "/Label");
+            return root.transform.Find(path).gameObject.AddComponent<T>();
+        }
+
+        /// <summary>A dialog's root: the widget it is dragged by, and the event tag its buttons pass with.</summary>
+        private static void Window(GameObject root, string tag)
+        {
+            root.tag = tag;
+            root.AddComponent<UIWidget>();
+            root.AddComponent<UIDragObject>();
+        }
+
+        /// <summary>The panels the dialogs open on, under the scene's NGUI root.</summary>
+        public static void OverlayPanels(GameObject uiRoot)
+        {
+            Add<UIPanel>(uiRoot, "PanelForOverlay").gameObject.AddComponent<PanelForOverlay>();
+            Add<UIPanel>(uiRoot, "PanelForOverlayDepth1");
+        }
+
+        /// <summary>The shadow an overlay panel puts behind a dialog.</summary>
+        public static void Shadow(GameObject root)
+        {
+            root.AddComponent<UISprite>();
+        }
+
+        /// <summary>A message with one button: title, message, the Okay button and the close button.</summary>
+        public static void OkayWindow(GameObject root)
+        {
+            Window(root, "PopUpMessage");
+            var script = root.AddComponent<OkayWindow>();
+            SceneBuilder.Set(script, "panelMain", Add<UIPanel>(root, "Panel"));
+            SceneBuilder.Set(script, "widgetMain", root.GetComponent<UIWidget>());
+            SceneBuilder.Set(script, "labelTitle", Add<UILabel>(root, "Panel/Title/Label"));
+            SceneBuilder.Set(script, "eventListenerClose", Add<UIEventListener>(root, "Panel/Title/Close"));
+            SceneBuilder.Set(script, "labelMsg", Add<UILabel>(root, "Panel/Msg"));
+            var okay = Button<UIButton>(root, "Panel/Okay");
+            SceneBuilder.Set(script, "buttonOkay", okay);
+            SceneBuilder.Set(script, "widgetOkay", okay.GetComponent<UISprite>());
+            SceneBuilder.Set(script, "labelOkay", okay.GetComponentInChildren<UILabel>());
+        }
+
+        /// <summary>A prompt for a text: title and close button, its label, the input field, Okay and the error message.</summary>
+        public static void TextInputWindow(GameObject root)
+        {
+            Window(root, "PopUpDialog");
+            Add<UIPanel>(root, "Panel");
+            Add<UILabel>(root, "Panel/Title/Label");
+            Add<UIEventListener>(root, "Panel/Title/Close");
+            Add<UILabel>(root, "Panel/Label");
+            Add<UILabel>(root, "Panel/ErrorMsg").enabled = false;
+            Button<UIButton>(root, "Panel/Okay");
+            root.AddComponent<TextInputWindow>().inputText = Add<UIInput>(root, "Panel/textInputField");
+        }
+
+        /// <summary>The offer of an update: title and close button, message, "Not now" and "Update now".</summary>
+        public static void UpdateCancelWindow(GameObject root)
+        {
+            Window(root, "PopUpMessage");
+            Add<UIPanel>(root, "Panel");
+            Add<UILabel>(root, "Panel/Title/Label");
+            Add<UIEventListener>(root, "Panel/Title/Close");
+            Add<UILabel>(root, "Panel/Msg");
+            Button<UIButton>(root, "Panel/Not now");
+            Button<UIButton>(root, "Panel/Update now");
+            root.AddComponent<UpdateCancelWindow>();
+        }
+
+        /// <summary>The offer to repair after a failed start: message, Yes, No, MoreInfo and the close button.</summary>
+        public static void FailedToInitializeTroubleShootWindow(GameObject root)
+        {
+            Window(root, "PopUpMessage");
+            Add<UIPanel>(root, "Panel");
+            Add<UIEventListener>(root, "Panel/Title/Close");
+            Add<UILabel>(root, "Panel/Msg");
+            Button<UIButton>(root, "Panel/Yes");
+            Button<UIButton>(root, "Panel/No");
+            Button<UIButton>(root, "Panel/MoreInfo");
+            root.AddComponent<FailedToInitializeTroubleShootWindow>();
+        }
+
+        /// <summary>Save, Don't Save or Cancel: the question, the three buttons and the close button.</summary>
+        public static void SaveNoCancelMessageDialog(GameObject root)
+        {
+            Window(root, "PopUpMessage");
+            Add<UILabel>(root, "descriptionLabel");
+            Button<UIButton>(root, "Yes");
+            Button<UIButton>(root, "Don't Save");
+            Button<UIButton>(root, "Cancel");
+            Add<UIEventListener>(root, "Title/Close");
+            root.AddComponent<SaveNoCancelMessageDialog>();
+        }
+
+        /// <summary>The question before instruction mode: Okay, Cancel, close and "don't show again".</summary>
+        public static void SwitchingToInstructionMakerDialog(GameObject root)
+        {
+            Window(root, "PopUpMessage");
+            var script = root.AddComponent<SwitchingToInstructionMakerDialog>();
+            script.m_Button_Okay = Button<UIButton>(root, "Okay");
+            script.m_Button_Cancel = Button<UIButton>(root, "Cancel");
+            script.m_Button_Close = Button<SBButton>(root, "Close");
+            script.m_Button_DontShowAgain = Button<SBButton>(root, "DontShowAgain");
+        }
+    }
+}

@@ -349,9 +349,16 @@ namespace Studio.Start
                 UICamera.Click(target);
                 return true;
             }
+            // "NAME#2" is the second element of that name: the items of a list share their names.
+            var hash = path.LastIndexOf('#');
+            var number = 1;
+            var numbered = hash > 0 && int.TryParse(path.Substring(hash + 1), out number);
+            var names = (numbered ? path.Substring(0, hash) : path).Split('/');
             var element = UnityEngine.Object.FindObjectsOfType<UnityEngine.UIElements.UIDocument>()
-                .Select(document => path.Split('/').Aggregate(document.rootVisualElement, (parent, name) => parent == null ? null : UnityEngine.UIElements.UQueryExtensions.Q(parent, name)))
-                .FirstOrDefault(found => found != null);
+                .Select(document => names.SkipLast(1).Aggregate(document.rootVisualElement, (parent, name) => parent == null ? null : UnityEngine.UIElements.UQueryExtensions.Q(parent, name)))
+                .Where(parent => parent != null)
+                .SelectMany(parent => UnityEngine.UIElements.UQueryExtensions.Query(parent, names[^1]).ToList())
+                .ElementAtOrDefault(numbered ? number - 1 : 0);
             if (element == null)
             {
                 return false;

@@ -5,7 +5,7 @@ namespace Studio.DataModel.Info
     /// <summary>
     /// What a model file's info entry and preview say about it.
     /// </summary>
-    public class StudioFileInfo
+    public struct StudioFileInfo
     {
         public VersionInfoForClient Version { get; set; }
         public int PartCount { get; set; }

@@ -17,6 +17,14 @@ namespace Studio.Start
             { "InstructionMaker/PartForRenderStep", InstructionModeScene.Part },
             { "InstructionMaker/PartForRenderStepPreview", InstructionModeScene.Part },
             { "Part_BoxColliders", root => root.AddComponent<Part_BoxCollider>() },
+            { "UI Elements/shadow", DialogPrefabs.Shadow },
+            { "UI Elements/OkayWindow", DialogPrefabs.OkayWindow },
+            { "UI Elements/WideButtonOkayWindow", DialogPrefabs.OkayWindow },
+            { "UI Elements/TextInputWindow", DialogPrefabs.TextInputWindow },
+            { "UI Elements/UpdateCancelWindow", DialogPrefabs.UpdateCancelWindow },
+            { "UI Elements/FailedToInitializeTroubleShootWindow", DialogPrefabs.FailedToInitializeTroubleShootWindow },
+            { "UI Elements/SaveNoCancelMessageDialog", DialogPrefabs.SaveNoCancelMessageDialog },
+            { "SwitchingInstructionModeDialog", DialogPrefabs.SwitchingToInstructionMakerDialog },
         };
 
         /// <summary>Prefabs that scene objects and settings refer to by a field, by the field's setting name.</summary>

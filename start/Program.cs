@@ -141,7 +141,7 @@ namespace Studio.Start
                     ObjectInstallers + "PartDesignerScriptableObjectInstaller",
                     ObjectInstallers + "FeaturedItemServiceScriptableObjectInstaller",
                 },
-                BuildViewports,
+                uiRoot => { BuildViewports(uiRoot); BuildModePalette.Build(uiRoot); },
                 "GameWorld", "Ground", "CollaborationManager", "MenuHandler", "KeyboardShortCutManager");
             context.PostResolve += () => LogLoadedModel(context);
         }

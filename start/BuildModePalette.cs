@@ -1,0 +1,251 @@
+// The start's stand-in for the build-mode scene's building palette, part information and step list:
+// the scene file is not shipped, so the objects are built here, each holding just the children and
+// components the program's scripts look up (by path, GetComponent and serialized fields).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+namespace Studio.Start
+{
+    public static class BuildModePalette
+    {
+        /// <summary>The row prefabs of the step list, by resources path (the dragged row loads one too).</summary>
+        private static readonly Dictionary<string, Action<GameObject>> RowPrefabs = new Dictionary<string, Action<GameObject>>
+        {
+            { "UI Elements/StepList/StepItem", StepItem },
+            { "UI Elements/StepList/BrickItem", BrickItem },
+            { "UI Elements/StepList/SubModelItem", SubModelItem },
+            { "UI Elements/StepList/AddStepItem", AddStepItem },
+            { "UI Elements/StepList/EmptyStepItem", EmptyStepItem },
+            { "UI Elements/PopUpList/PopUpList", PopUpList },
+            { "UI Elements/PopUpList/SubModelPopUpList", root => { PopUpList(root); root.AddComponent<StepList_SubModelPopUpList>(); } },
+            { "UI Elements/PopUpList/MenuItem_Style2", MenuItemStyle2 },
+            { "UI Elements/PopUpList/Separator2", root => root.AddComponent<UIWidget>() },
+            { "UI Elements/PopUpList/Separator", root => root.AddComponent<UIWidget>() },
+        };
+
+        /// <summary>Builds the palette, part information and step list objects under the scene's UI root.</summary>
+        public static void Build(GameObject uiRoot)
+        {
+            foreach (var prefab in RowPrefabs)
+            {
+                Prefabs.Built.TryAdd(prefab.Key, prefab.Value);
+            }
+            BuildStepList(uiRoot);
+            EngineLoop.AfterLateUpdate += LogStepList;
+        }
+
+        private static GameObject Child(GameObject parent, string name, params Type[] components)
+        {
+            var child = new GameObject(name);
+            child.transform.SetParent(parent.transform, false);
+            foreach (var component in components)
+            {
+                child.AddComponent(component);
+            }
+            return child;
+        }
+
+        private static T Add<T>(GameObject parent, string name) where T : Component => Child(parent, name).AddComponent<T>();
+
+        private static GameObject Prefab(string path) => Resources.Load<GameObject>(path);
+
+        // ---------------------------------------------------------------- step list
+
+        /// <summary>
+        /// The step list (its scroll view of pooled rows, the drop highlights and the scroll bar),
+        /// its control panel, its search box and the submodel drop-down.
+        /// </summary>
+        private static void BuildStepList(GameObject uiRoot)
+        {
+            var stepListObject = Child(uiRoot, "StepList");
+            var area = Child(Child(stepListObject, "Container"), "ScrollViewArea");
+            var areaWidget = area.AddComponent<UIWidget>();
+            areaWidget.width = 300;
+            areaWidget.height = 440;
+            var scrollView = Child(area, "Scroll View", typeof(UIPanel), typeof(UIScrollView));
+            Child(scrollView, "Flow", typeof(UIFlow));
+            foreach (var highlight in new[] { "HighlightBox", "HighlightLineItem", "HighlightLineStep" })
+            {
+                Add<UISprite>(scrollView, highlight);
+            }
+            Child(Child(area, "OverlayPanelForScrollBar"), "Scrollbar", typeof(UIScrollBar));
+            var stepList = stepListObject.AddComponent<StepList>();
+            stepList.StepItemPreFab = Prefab("UI Elements/StepList/StepItem");
+            stepList.BrickItemPreFab = Prefab("UI Elements/StepList/BrickItem");
+            stepList.SubModelItemPreFab = Prefab("UI Elements/StepList/SubModelItem");
+            stepList.AddStepItemPreFab = Prefab("UI Elements/StepList/AddStepItem");
+            stepList.EmptyStepItemPreFab = Prefab("UI Elements/StepList/EmptyStepItem");
+
+            // The control panel: its buttons call it by their click events.
+            var panelObject = Child(uiRoot, "StepListControlPanel");
+            var panel = panelObject.AddComponent<StepListControlPanel>();
+            foreach (var button in new[] { "CollapseALL", "ExpandALL", "NewStep", "Hide", "Delete" })
+            {
+                Child(panelObject, button, typeof(BoxCollider)).AddComponent<UIButton>();
+            }
+            panelObject.transform.Find("Delete").GetComponent<UIButton>().onClick.Add(new EventDelegate(panel, "OnClickDelete"));
+            panel.warningPopUpRoot = PopupRoot(panelObject, "Warning", "unavailable color", "not available from selected palette");
+
+            var search = Child(uiRoot, "StepList_SearchBox");
+            Child(search, "text", typeof(UILabel), typeof(UIInput));
+            Child(search, "Delete", typeof(UISprite), typeof(UIEventListener));
+            search.AddComponent<StepList_SearchBox>();
+
+            var dropDown = Child(uiRoot, "SubModelDropDown", typeof(UIWidget), typeof(BoxCollider));
+            Add<UILabel>(dropDown, "name");
+            dropDown.AddComponent<SBPopupListRoot>().popUpListPrefabName = "UI Elements/PopUpList/SubModelPopUpList";
+            dropDown.AddComponent<StepList_SubModelSelectionDropDown>();
+        }
+
+        /// <summary>A button that opens a menu of the given items.</summary>
+        private static SBPopupListRoot PopupRoot(GameObject parent, string name, params string[] items)
+        {
+            var root = Child(parent, name, typeof(UIWidget), typeof(BoxCollider)).AddComponent<SBPopupListRoot>();
+            root.menuItemPrefabName = "UI Elements/PopUpList/MenuItem_Style2";
+            root.subItems.AddRange(items);
+            return root;
+        }
+
+        /// <summary>
+        /// A menu: its border, background and shadow, and the flow that holds the items; tagged so
+        /// that clicks reach it while it is open.
+        /// </summary>
+        private static void PopUpList(GameObject root)
+        {
+            root.tag = "PopUpList";
+            foreach (var sprite in new[] { "border", "background", "shadow" })
+            {
+                Add<UISprite>(root, sprite);
+            }
+            Add<UIFlow>(root, "FlowLayout");
+            root.AddComponent<SBPopUpList>();
+        }
+
+        /// <summary>A menu item: its collider, main text and sub text.</summary>
+        private static void MenuItemStyle2(GameObject root)
+        {
+            root.AddComponent<UIWidget>();
+            root.AddComponent<BoxCollider>();
+            Add<UILabel>(root, "Text");
+            Add<UILabel>(root, "SubText");
+            root.AddComponent<SBMenuItem_Style2>();
+        }
+
+        /// <summary>What every row has: its widget, its collider, the two state colours, its menu and its drag.</summary>
+        private static void Row(GameObject root)
+        {
+            root.AddComponent<UIWidget>();
+            root.AddComponent<BoxCollider>();
+            root.AddComponent<SBButtonColor>();
+            root.AddComponent<SBButtonColor>();
+            root.AddComponent<SBPopupListRoot>();
+            root.AddComponent<UIDragDropItem_StepList_Item>();
+        }
+
+        /// <summary>A button on a row: its sprite, collider and listener.</summary>
+        private static SBButton RowButton(GameObject row, string name)
+        {
+            return Child(row, name, typeof(UISprite), typeof(BoxCollider), typeof(UIEventListener)).AddComponent<SBButton>();
+        }
+
+        private static void StepItem(GameObject root)
+        {
+            Row(root);
+            var title = Child(root, "Title", typeof(UILabel), typeof(BoxCollider), typeof(UIEventListener));
+            var indicator = Child(root, "Indicator", typeof(UISprite), typeof(UIEventListener));
+            var item = root.AddComponent<StepList_StepItem>();
+            item.title_tr = title.transform;
+            item.title_Widget = title.GetComponent<UILabel>();
+            item.uiSpriteIndicator = indicator.GetComponent<UISprite>();
+            item.m_EditBtn = RowButton(root, "Edit");
+            item.m_CameraBtn = RowButton(root, "Camera");
+            item.m_TrashBtn = RowButton(root, "Trash");
+            item.m_EditWidget = item.m_EditBtn.GetComponent<UIWidget>();
+            item.m_CameraWidget = item.m_CameraBtn.GetComponent<UIWidget>();
+            item.m_TrashWidget = item.m_TrashBtn.GetComponent<UIWidget>();
+        }
+
+        private static void BrickItem(GameObject root)
+        {
+            Row(root);
+            Add<UILabel>(root, "Label");
+            Child(root, "WarningIcon", typeof(UISprite), typeof(BrickItem_WarningIcon));
+            var icon = Child(root, "Icon", typeof(UISprite));
+            Add<UISprite>(icon, "Icon");
+            Add<UISprite>(icon, "Material");
+            var item = root.AddComponent<StepList_PartItem>();
+            item.m_HideButton = RowButton(root, "Hide");
+            item.m_TrashButton = RowButton(root, "Trash");
+        }
+
+        private static void SubModelItem(GameObject root)
+        {
+            Row(root);
+            var title = Child(root, "Title", typeof(UILabel), typeof(BoxCollider), typeof(UIEventListener), typeof(StepList_SubModelItem_Title));
+            var item = root.AddComponent<StepList_SubModelItem>();
+            item.title_tr = title.transform;
+            item.m_title_Label = title.GetComponent<UILabel>();
+            item.title_Collider = title.GetComponent<Collider>();
+            item.uiSpriteExpand = Child(root, "Expand", typeof(UISprite), typeof(UIEventListener)).GetComponent<UISprite>();
+            item.uiSpriteExpand_Background = Add<UISprite>(root, "ExpandBackground");
+            item.m_HideButton = RowButton(root, "Hide");
+            item.m_LockButton = RowButton(root, "Lock");
+            item.m_TrashButton = RowButton(root, "Trash");
+        }
+
+        private static void AddStepItem(GameObject root)
+        {
+            root.AddComponent<UIWidget>();
+            Child(root, "Container", typeof(BoxCollider), typeof(UIEventListener));
+            root.AddComponent<StepList_AddStep>();
+        }
+
+        private static void EmptyStepItem(GameObject root)
+        {
+            root.AddComponent<UIWidget>();
+            Add<UILabel>(Child(root, "Container"), "Label");
+            root.AddComponent<StepList_ItemForEmptyStep>();
+        }
+
+        private static string s_LastStepList;
+
+        /// <summary>
+        /// The player's log of the step list: the model it shows and its rows (steps, their parts and
+        /// submodels, selected steps marked *), each time they change.
+        /// </summary>
+        private static void LogStepList()
+        {
+            var stepList = StepList.current;
+            var flow = stepList ? stepList.transform.Find("Container/ScrollViewArea/Scroll View/Flow") : null;
+            if (!flow)
+            {
+                return;
+            }
+            var rows = new List<string>();
+            foreach (var row in flow.Cast<Transform>().OrderByDescending(row => row.localPosition.y))
+            {
+                if (row.GetComponent<StepList_StepItem>() is { StepItemMeta: not null } step)
+                {
+                    rows.Add((step.IsSelected ? "*" : "") + step.Title);
+                }
+                else if (row.GetComponent<StepList_SubModelItem>() is { SubModelItemMeta: not null } subModel)
+                {
+                    rows.Add("  [" + subModel.SubModelItemMeta.Title + "]");
+                }
+                else if (row.GetComponent<StepList_PartItem>() is { PartItemMeta: not null } part)
+                {
+                    rows.Add("  " + part.PartItemMeta.Title);
+                }
+            }
+            var file = Script.Services.LoadedFileService.Instance?.LoadedFile;
+            var text = $"[start] step list of {file?.ActiveModel?.ModelName}: {string.Join(" | ", rows)}";
+            if (text != s_LastStepList)
+            {
+                s_LastStepList = text;
+                Debug.Log(text);
+            }
+        }
+    }
+}

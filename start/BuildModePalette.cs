@@ -23,6 +23,9 @@ namespace Studio.Start
             { "UI Elements/PopUpList/MenuItem_Style2", MenuItemStyle2 },
             { "UI Elements/PopUpList/Separator2", root => root.AddComponent<UIWidget>() },
             { "UI Elements/PopUpList/Separator", root => root.AddComponent<UIWidget>() },
+            { "CategoryTitle", root => { root.AddComponent<UIWidget>(); Add<UILabel>(root, "Label"); } },
+            { "Texture_Collapsable", PartTile },
+            { "PartForRender", PartForRender },
         };
 
         /// <summary>Builds the palette, part information and step list objects under the scene's UI root.</summary>
@@ -33,7 +36,9 @@ namespace Studio.Start
                 Prefabs.Built.TryAdd(prefab.Key, prefab.Value);
             }
             BuildStepList(uiRoot);
+            BuildPalette(uiRoot);
             EngineLoop.AfterLateUpdate += LogStepList;
+            EngineLoop.AfterLateUpdate += LogPalette;
         }
 
         private static GameObject Child(GameObject parent, string name, params Type[] components)
@@ -50,6 +55,124 @@ namespace Studio.Start
         private static T Add<T>(GameObject parent, string name) where T : Component => Child(parent, name).AddComponent<T>();
 
         private static GameObject Prefab(string path) => Resources.Load<GameObject>(path);
+
+        // ---------------------------------------------------------------- building palette
+
+        /// <summary>
+        /// The building palette panel with its insert tab: the gallery of part tiles (its grid,
+        /// category titles, description area and part designer button, in a scroll view with its
+        /// scroll bar), the search box and the palette drop-down; and the world that renders the tiles.
+        /// </summary>
+        private static void BuildPalette(GameObject uiRoot)
+        {
+            var renderWorld = new GameObject("RenderTextureWorld");
+            SceneBuilder.Set(renderWorld.AddComponent<RenderTextureWorld>(), "_camera", Child(renderWorld, "Camera", typeof(Camera)).GetComponent<Camera>());
+
+            var panelObject = Child(uiRoot, "BuildingPalettePanel", typeof(UIWidget));
+            var insertObject = Child(panelObject, "Insert");
+            var insert = insertObject.AddComponent<BuildingPalettePanel_Insert>();
+            var category = Child(insertObject, "Category").AddComponent<UIWidget>();
+            Child(category.gameObject, "CategoryPanel");
+            Child(category.gameObject, "OverlayPanelForScrollBar");
+            insert.category_Widget = category;
+            insert.subTitle_Widget = Add<UIWidget>(insertObject, "SubTitle");
+            insert.m_Button_Filter = Child(insertObject, "Filter", typeof(UISprite), typeof(BoxCollider)).AddComponent<SBButton>();
+            SceneBuilder.Set(insert, "_decoratedBricksTooltip", insert.m_Button_Filter.gameObject.AddComponent<ToolTipText>());
+
+            var galleryView = Child(insertObject, "GalleryView");
+            var galleryWidget = galleryView.AddComponent<UIWidget>();
+            galleryWidget.width = 300;
+            galleryWidget.height = 400;
+            insert.galleryView_Widget = galleryWidget;
+            Child(Child(galleryView, "OverlayPanelForScrollBar"), "Scrollbar", typeof(UIScrollBar));
+            var gallery = Child(galleryView, "Scroll View", typeof(UIPanel), typeof(UIScrollView));
+            // The gallery keeps a tile for each visible cell and hides the unused ones, which keep their place.
+            Child(gallery, "Grid", typeof(UIWidget)).AddComponent<UIGrid>().hideInactive = false;
+            Child(gallery, "CategoryTitleContainer", typeof(UIWidget), typeof(UIGrid));
+            var description = Child(gallery, "DescriptionArea", typeof(UIWidget));
+            Add<UILabel>(description, "Description");
+            Add<UILabel>(description, "Title");
+            Add<UISprite>(description, "Icon");
+            var partDesigner = Child(gallery, "PartDesigner", typeof(UIWidget));
+            Child(partDesigner, "Button", typeof(UISprite), typeof(BoxCollider)).AddComponent<SBButton>();
+            gallery.AddComponent<GalleryPanel>().BuildingPalettePanel_Mono = insert;
+
+            var search = Child(insertObject, "SearchBox");
+            Child(search, "text", typeof(UILabel), typeof(BoxCollider), typeof(UIInput));
+            Child(search, "Delete", typeof(UISprite), typeof(BoxCollider), typeof(UIEventListener));
+            search.AddComponent<SearchBox>().BuildingPalettePanel_Mono = insert;
+
+            var dropDownObject = Child(insertObject, "DropDown", typeof(UIWidget), typeof(BoxCollider));
+            var dropDown = dropDownObject.AddComponent<BuildingPalette_DropDown>();
+            dropDown.BuildingPalettePanelInstance = insert;
+            dropDown.m_Label = Add<UILabel>(dropDownObject, "Label");
+            dropDown.m_popupListRoot = dropDownObject.AddComponent<SBPopupListRoot>();
+            dropDown.m_popupListRoot.menuItemPrefabName = "UI Elements/PopUpList/MenuItem_Style2";
+
+            var panel = panelObject.AddComponent<BuildingPalettePanel>();
+            panel.resizeBarCollider = Child(panelObject, "ResizeBar", typeof(BoxCollider)).GetComponent<Collider>();
+            panel.statusBarTrs = Child(panelObject, "StatusBar").transform;
+            var tabs = panelObject.AddComponent<SBTabControl>();
+            tabs.m_ContentList.Add(insertObject);
+            panel.TabControl = tabs;
+        }
+
+        /// <summary>
+        /// A part's tile: its picture (dragged into the world), collider, menu, frame, description and
+        /// quantity labels and the flexible-part indicator.
+        /// </summary>
+        private static void PartTile(GameObject root)
+        {
+            root.AddComponent<UITexture>();
+            root.AddComponent<BoxCollider>();
+            root.AddComponent<SBPopupListRoot>();
+            Add<UIWidget>(root, "border");
+            Add<UISprite>(root, "background");
+            var tile = root.AddComponent<BrickTexture>();
+            tile.m_labelDesc = Add<UILabel>(Child(root, "Desc", typeof(UIWidget)), "Label");
+            tile.m_Label_Qty = Add<UILabel>(root, "Qty");
+            tile.m_flexibleIndicatorSprite = Add<UISprite>(root, "indicator");
+            tile.blinkSprite = Add<UISprite>(root, "Blink");
+            root.AddComponent<DragDropBrick>();
+        }
+
+        /// <summary>The part the tiles' pictures are rendered from: its collider and a mesh (filter and renderer) for each of its faces, low faces and edges.</summary>
+        private static void PartForRender(GameObject root)
+        {
+            var element = root.AddComponent<Ins_DrawableElement>();
+            SceneBuilder.Set(element, "_meshCollider", root.AddComponent<MeshCollider>());
+            foreach (var mesh in new[] { "Face", "FaceLow", "Edge", "EdgeLow", "ColoredFace", "ColoredFaceLow" })
+            {
+                var child = Child(root, mesh);
+                var field = char.ToLowerInvariant(mesh[0]) + mesh.Substring(1);
+                SceneBuilder.Set(element, $"_{field}MeshFilter", child.AddComponent<MeshFilter>());
+                SceneBuilder.Set(element, $"_{field}MeshRenderer", child.AddComponent<MeshRenderer>());
+            }
+        }
+
+        private static string s_LastPalette;
+
+        /// <summary>The player's log of the building palette: the palette shown, its search keyword, and the parts it lists by category.</summary>
+        private static void LogPalette()
+        {
+            var insert = BuildingPalettePanel_Insert.Current;
+            var gallery = GalleryPanel.current;
+            if (!insert || !gallery || insert.BrickPaletteInstance == null)
+            {
+                return;
+            }
+            var titles = gallery.transform.Find("CategoryTitleContainer").Cast<Transform>().Select(title => title.Find("Label").GetComponent<UILabel>().text);
+            var tiles = gallery.transform.Find("Grid").Cast<Transform>()
+                .Select(tile => tile.GetComponent<Studio.DataModel.BackendData.IBrickTexture>()?.BucketItem)
+                .Where(item => item != null)
+                .Select(item => item.ModelFileName);
+            var text = $"[start] palette {insert.BrickPaletteInstance.Name} (search \"{insert.SearchKeyword}\"): categories {string.Join(", ", titles)}; parts {string.Join(", ", tiles)}";
+            if (text != s_LastPalette)
+            {
+                s_LastPalette = text;
+                Debug.Log(text);
+            }
+        }
 
         // ---------------------------------------------------------------- step list
 

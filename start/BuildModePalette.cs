@@ -37,8 +37,10 @@ namespace Studio.Start
             }
             BuildStepList(uiRoot);
             BuildPalette(uiRoot);
+            BuildPartInfo(uiRoot);
             EngineLoop.AfterLateUpdate += LogStepList;
             EngineLoop.AfterLateUpdate += LogPalette;
+            EngineLoop.AfterLateUpdate += LogPartInfo;
         }
 
         private static GameObject Child(GameObject parent, string name, params Type[] components)
@@ -170,6 +172,62 @@ namespace Studio.Start
             if (text != s_LastPalette)
             {
                 s_LastPalette = text;
+                Debug.Log(text);
+            }
+        }
+
+        // ---------------------------------------------------------------- part information
+
+        /// <summary>
+        /// The part information widget: one view for each kind of selection, each with the labels
+        /// and buttons it refers to and the children it finds by name.
+        /// </summary>
+        private static void BuildPartInfo(GameObject uiRoot)
+        {
+            var widgetObject = Child(uiRoot, "BrickInfoWidget");
+            var widget = widgetObject.AddComponent<BrickInfoWidget>();
+            var standby = Child(widgetObject, "StandbyView");
+            Add<UILabel>(standby, "Bricks Info");
+            Add<UIButton>(standby, "ReturnToMainModel");
+            Add<UIButton>(standby, "ReturnOneLevelUp");
+            widget.biStandbyView = standby.AddComponent<BrickInfo_StandbyView>();
+            var flexible = Child(widgetObject, "FlexibleElementSelectionView");
+            Add<UILabel>(flexible, "BrickInfo");
+            widget.biFlexibleElementSelectionView = flexible.AddComponent<BrickInfo_FlexibleElementSelectionView>();
+            widget.biSingleBrickSelectionView = View<BrickInfo_SingleBrickSelectionView>(widgetObject);
+            widget.biMultipleBricksSelectionView = View<BrickInfo_MultipleBricksSelection>(widgetObject);
+            widget.biSubModelSelectionView = View<BrickInfo_SubModelSelectionView>(widgetObject);
+            widget.biMultipleSubmodelsSelectionView = View<BrickInfo_MultipleSubmodelsSelection>(widgetObject);
+            widget.biAssemblySelectionView = View<BrickInfo_AssemblySelectionView>(widgetObject);
+            widget.biAssemblySelectionView.labelPartNo.gameObject.AddComponent<UIEventListener>();
+            widget.biReferenceImageView = View<BrickInfo_ReferenceImageView>(widgetObject);
+            widget.biReferenceImageView.transform.Find("UIButton").gameObject.AddComponent<UILabel>();
+        }
+
+        /// <summary>A view whose labels and buttons are its own children, one for each field.</summary>
+        private static T View<T>(GameObject parent) where T : MonoBehaviour
+        {
+            var view = Child(parent, typeof(T).Name).AddComponent<T>();
+            SceneBuilder.FillSerializedFields(view, null);
+            return view;
+        }
+
+        private static string s_LastPartInfo;
+
+        /// <summary>The player's log of the part information: the view shown and its texts.</summary>
+        private static void LogPartInfo()
+        {
+            var widget = BrickInfoWidget.Current;
+            var view = widget ? widget.transform.Cast<Transform>().FirstOrDefault(child => child.gameObject.activeSelf) : null;
+            if (!view)
+            {
+                return;
+            }
+            var texts = view.GetComponentsInChildren<UILabel>().Select(label => label.text).Where(text => !string.IsNullOrEmpty(text));
+            var text = $"[start] part info {view.name}: {string.Join(" | ", texts)}";
+            if (text != s_LastPartInfo)
+            {
+                s_LastPartInfo = text;
                 Debug.Log(text);
             }
         }

@@ -25,7 +25,7 @@ namespace Studio.Start
             { "UI Elements/PopUpList/Separator", root => root.AddComponent<UIWidget>() },
             { "CategoryTitle", root => { root.AddComponent<UIWidget>(); Add<UILabel>(root, "Label"); } },
             { "Texture_Collapsable", PartTile },
-            { "PartForRender", PartForRender },
+            { "PartForRender", InstructionModeScene.Part },
         };
 
         /// <summary>Builds the palette, part information and step list objects under the scene's UI root.</summary>
@@ -136,20 +136,6 @@ namespace Studio.Start
             tile.m_flexibleIndicatorSprite = Add<UISprite>(root, "indicator");
             tile.blinkSprite = Add<UISprite>(root, "Blink");
             root.AddComponent<DragDropBrick>();
-        }
-
-        /// <summary>The part the tiles' pictures are rendered from: its collider and a mesh (filter and renderer) for each of its faces, low faces and edges.</summary>
-        private static void PartForRender(GameObject root)
-        {
-            var element = root.AddComponent<Ins_DrawableElement>();
-            SceneBuilder.Set(element, "_meshCollider", root.AddComponent<MeshCollider>());
-            foreach (var mesh in new[] { "Face", "FaceLow", "Edge", "EdgeLow", "ColoredFace", "ColoredFaceLow" })
-            {
-                var child = Child(root, mesh);
-                var field = char.ToLowerInvariant(mesh[0]) + mesh.Substring(1);
-                SceneBuilder.Set(element, $"_{field}MeshFilter", child.AddComponent<MeshFilter>());
-                SceneBuilder.Set(element, $"_{field}MeshRenderer", child.AddComponent<MeshRenderer>());
-            }
         }
 
         private static string s_LastPalette;

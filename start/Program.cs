@@ -22,11 +22,11 @@ namespace Studio.Start
 
         public static int Main(string[] args)
         {
-            // The program is built for the Windows and Mac players; here it runs as the Mac player,
-            // whose paths and tools are the Unix ones.
-            if (Environment.GetEnvironmentVariable("UNITYENGINE_PLATFORM") == null && !OperatingSystem.IsWindows())
+            // The program is built for the Windows and Mac players; here it runs as the Windows player,
+            // whose menu bar is an NGUI object and whose native window functions have stand-ins.
+            if (Environment.GetEnvironmentVariable("UNITYENGINE_PLATFORM") == null)
             {
-                Environment.SetEnvironmentVariable("UNITYENGINE_PLATFORM", "OSXPlayer");
+                Environment.SetEnvironmentVariable("UNITYENGINE_PLATFORM", "WindowsPlayer");
             }
             var dataRoot = Environment.GetEnvironmentVariable("STUDIO_DATA") ?? Path.Combine(UnityEngine.Application.persistentDataPath, "Data");
             // Every back end the settings name is looked for on this machine.
@@ -142,7 +142,7 @@ namespace Studio.Start
                     ObjectInstallers + "FeaturedItemServiceScriptableObjectInstaller",
                 },
                 BuildViewports,
-                "GameWorld", "Ground", "CollaborationManager", "MenuHandler", "KeyboardShortCutManager");
+                "GameWorld", "Ground", "CollaborationManager", "MenuHandler", "KeyboardShortCutManager", "FileBrowserHelper");
             context.PostResolve += () => LogLoadedModel(context);
         }
 
@@ -250,12 +250,14 @@ namespace Studio.Start
         private static void Configure(object installer)
         {
             SceneBuilder.FillSerializedFields(installer, s_Folders);
+            PlayerSettings.Apply(installer);
         }
 
         /// <summary>
         /// One event a line: "key ctrl+s" presses and releases a key with its modifiers,
-        /// "click UI Root/Menubar/File" clicks the object at that path, "quit" quits. The end of
-        /// the input quits too.
+        /// "click UI Root/Menubar/File" clicks the object at that path, "click 640 360" and
+        /// "drag 100 200 640 360" press the left mouse button at screen points, "type Wall" types
+        /// text, "quit" quits. The end of the input quits too.
         /// </summary>
         private static void ReadInput()
         {
@@ -273,10 +275,19 @@ namespace Studio.Start
                 switch (verb)
                 {
                     case "key":
-                        PressKeys(argument);
+                        Devices.PressKeys(argument);
                         break;
                     case "click":
-                        ClickWhenShown(argument);
+                        if (!Devices.TryClickAt(argument))
+                        {
+                            ClickWhenShown(argument);
+                        }
+                        break;
+                    case "drag":
+                        Devices.Drag(argument);
+                        break;
+                    case "type":
+                        Devices.Type(argument);
                         break;
                     case "quit":
                         EngineLoop.Post(UnityEngine.Application.Quit);
@@ -288,33 +299,6 @@ namespace Studio.Start
                 Thread.Sleep(50);
             }
             EngineLoop.Post(UnityEngine.Application.Quit);
-        }
-
-        private static void PressKeys(string chord)
-        {
-            var keys = new List<KeyCode>();
-            foreach (var part in chord.Split('+'))
-            {
-                keys.Add(part.ToLowerInvariant() switch
-                {
-                    "ctrl" or "control" => KeyCode.LeftControl,
-                    "shift" => KeyCode.LeftShift,
-                    "alt" => KeyCode.LeftAlt,
-                    "cmd" or "command" => KeyCode.LeftCommand,
-                    var name when name.Length == 1 && char.IsLetter(name[0]) => KeyCode.A + (name[0] - 'a'),
-                    var name when name.Length == 1 && char.IsDigit(name[0]) => KeyCode.Alpha0 + (name[0] - '0'),
-                    var name => Enum.TryParse<KeyCode>(name, true, out var key) ? key : KeyCode.None,
-                });
-            }
-            foreach (var key in keys)
-            {
-                Input.FeedKeyDown(key);
-            }
-            Thread.Sleep(50);
-            for (var i = keys.Count - 1; i >= 0; i--)
-            {
-                Input.FeedKeyUp(keys[i]);
-            }
         }
 
         /// <summary>Waits (up to two minutes) until the object to click is shown, as a user does, then clicks it.</summary>

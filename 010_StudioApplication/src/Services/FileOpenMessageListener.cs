@@ -123,10 +123,10 @@ namespace Studio.Application.Services
 
             // Convert the raw byte string to a C# string.
             Span<char> chars = stackalloc char[bufferEndIndex];
-            Encoding.UTF8.GetChars(buffer.AsSpan(0, bufferEndIndex), chars);
+            var length = Encoding.UTF8.GetChars(buffer.AsSpan(0, bufferEndIndex), chars);
 
             // Iterate through the characters in the string and split them into separate strings.
-            Span<char> message = chars;
+            Span<char> message = chars[..length];
 
             var start = 0;
             var stopParsing = false;
@@ -143,8 +143,8 @@ namespace Studio.Application.Services
                 }
                 else
                 {
-                    // A message is terminated by the ": look ahead to see if the next character is ,.
-                    if (message[i].Equals('"') && message.Length > i + 1 && message[i + 1].Equals(','))
+                    // A message is terminated by the ": look ahead to see if the next character is , or the end.
+                    if (message[i].Equals('"') && (message.Length == i + 1 || message[i + 1].Equals(',')))
                     {
                         entries.Add(message[(start + 1)..(i)].ToString());
                         stopParsing = false;

@@ -59,7 +59,7 @@ namespace Studio.Application.Services
 
         public Stream GetFileStream(string path)
         {
-            return File.Open(path, FileMode.Open, FileAccess.Read);
+            return File.Open(path, FileMode.Open, FileAccess.Read, FileShare.Read);
         }
 
         public bool DirectoryExists(string path)

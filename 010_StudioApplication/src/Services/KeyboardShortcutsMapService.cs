@@ -13,7 +13,7 @@ namespace Studio.Application.Services
     /// Keeps two lookups in step: shortcut to key string for display, and key string to shortcut
     /// for handling key presses.
     /// </summary>
-    public class KeyboardShortcutsMapService : IKeyboardShortcutsMapService
+    public class KeyboardShortcutsMapService : IKeyboardShortcutsMapService, IInitializable, IDisposable
     {        
         private readonly Dictionary<KeyboardShortcut, string> _shortcutItemToKeyStringDic = new();
         private readonly Dictionary<string, KeyboardShortcut> _keyStringToShortcutItemDic = new();

@@ -48,7 +48,7 @@ namespace Studio.Common.Client.Default
             set => _timeoutHandler.DefaultTimeout = TimeSpan.FromSeconds(value);
         }
 
-        public DefaultRequestClient()
+        public DefaultRequestClient(WebProxy proxy = null)
         {
             _runningCalls = 0;
             _callLimitEvent = new UniTaskAsyncAutoResetEvent();
@@ -57,7 +57,8 @@ namespace Studio.Common.Client.Default
             _clientHandler = new HttpClientHandler
             {
                 AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate,
-                UseCookies = false
+                UseCookies = false,
+                Proxy = proxy
             };
             _timeoutHandler = new TimeoutHandler(_clientHandler);
             // HttpClient's own timeout is infinite so TimeoutHandler alone decides when a request

@@ -9,7 +9,6 @@ namespace Studio.DataModel.Info
         Windows64,
         MacOS,
         Linux,
-        Windows,
         macOS = MacOS,
         Mac = MacOS,
     }

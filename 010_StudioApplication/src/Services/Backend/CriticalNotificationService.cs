@@ -41,7 +41,7 @@ namespace Studio.Application.Services.Backend
 	        // Any OS other than Windows, macOS or Linux throws here, before any request is sent.
 	        var osTypeDTO = _systemInfoService.OSType switch
 	        {
-		        OSType.Windows => OSTypeDTO.Windows,
+		        OSType.Windows32 or OSType.Windows64 => OSTypeDTO.Windows,
 		        OSType.macOS => OSTypeDTO.Mac,
 		        OSType.Linux => OSTypeDTO.Linux,
 		        _ => throw new NotSupportedException("Unsupported OS")

@@ -51,7 +51,7 @@ namespace Studio.Application.Services.Backend
 	        var appVersion = _appVersionService.AppVersion.ToString();
 	        var osTypeDTO = _systemInfoService.OSType switch
 	        {
-		        OSType.Windows => OSTypeDTO.Windows,
+		        OSType.Windows32 or OSType.Windows64 => OSTypeDTO.Windows,
 		        OSType.macOS => OSTypeDTO.Mac,
 		        OSType.Linux => OSTypeDTO.Linux,
 		        _ => null as OSTypeDTO?

@@ -197,7 +197,7 @@ namespace Studio.Application.Services.Backend
             // An unknown OS throws here, which fails initialization through the generic catch.
             OSTypeDTO osType = _systemInfoService.OSType switch
             {
-                OSType.Windows => OSTypeDTO.Windows,
+                OSType.Windows32 or OSType.Windows64 => OSTypeDTO.Windows,
                 OSType.Mac => OSTypeDTO.Mac,
                 OSType.Linux => OSTypeDTO.Linux,
                 _ => throw new NotSupportedException("Unsupported OS")

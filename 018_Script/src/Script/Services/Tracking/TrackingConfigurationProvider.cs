@@ -58,7 +58,7 @@ namespace Script.Services.Tracking
 
             var osType = _systemInfoService.OSType switch
             {
-                OSType.Windows => OSTypeDTO.WINDOWS,
+                OSType.Windows32 or OSType.Windows64 => OSTypeDTO.WINDOWS,
                 OSType.Mac => OSTypeDTO.MACOS,
                 OSType.Linux => OSTypeDTO.LINUX,
                 _ => (OSTypeDTO?)null

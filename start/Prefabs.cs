@@ -88,7 +88,10 @@ namespace Studio.Start
         /// </summary>
         private static void Viewport(GameObject root)
         {
-            root.AddComponent<UIWidget>();
+            // The area that takes the mouse: a collider the widget keeps its size, on NGUI's layer.
+            root.layer = LayerMask.NameToLayer("UI");
+            root.AddComponent<BoxCollider>();
+            root.AddComponent<UIWidget>().autoResizeBoxCollider = true;
             root.AddComponent<UIToggle>();
             root.AddComponent<SBPopupListRoot>();
             var brickControl = root.AddComponent<UI_Script.Viewport.Viewport_BrickControl>();

@@ -86,6 +86,8 @@ namespace Studio.Start
         {
             var root = new GameObject("UI Root");
             root.AddComponent<UIRoot>();
+            // Its panel spans the screen, so what is anchored to the root takes the screen's size.
+            root.AddComponent<UIPanel>();
             return root;
         }
 
@@ -98,8 +100,13 @@ namespace Studio.Start
         {
             var uiCamera = new GameObject("Camera_UI");
             uiCamera.transform.SetParent(uiRoot.transform, false);
-            uiCamera.AddComponent<Camera>();
-            uiCamera.AddComponent<UICamera>();
+            // NGUI's camera: orthographic over the screen's pixels around the root, sending events to the UI layer.
+            var camera = uiCamera.AddComponent<Camera>();
+            camera.orthographic = true;
+            camera.orthographicSize = Screen.height / 2f;
+            camera.nearClipPlane = -10f;
+            camera.farClipPlane = 10f;
+            uiCamera.AddComponent<UICamera>().eventReceiverMask = 1 << LayerMask.NameToLayer("UI");
             var panel = new GameObject("Viewports");
             panel.transform.SetParent(uiRoot.transform, false);
             panel.AddComponent<UIWidget>().SetAnchor(uiRoot);
@@ -161,6 +168,10 @@ namespace Studio.Start
                     ? "[start] build mode loaded, no model open"
                     : $"[start] build mode loaded, model open: {file.FilePath} ({model.ModelName}, {model.SubLDrawPartsList.Count} parts: " +
                       string.Join(", ", model.SubLDrawPartsList.Select(part => $"{part.PartName} colour {part.ColorCode}")) + ")");
+                // What the user's clicks and keys select, as the player shows it.
+                var selection = context.Container.Resolve<SelectionManager>();
+                EventDelegate.Add(selection.onChanged, () => Debug.Log($"[start] selected {selection.SelectingCount} part(s): " +
+                    string.Join(", ", selection.SelectingList.Select(part => $"{part.PartName} colour {part.ColorCode} at {part.Position}"))));
                 var viewports = context.Container.Resolve<ViewportsManager>();
                 var current = viewports.CurrentViewport;
                 Debug.Log(current == null

@@ -104,6 +104,7 @@ namespace Studio.Start
             panel.transform.SetParent(uiRoot.transform, false);
             panel.AddComponent<UIWidget>().SetAnchor(uiRoot);
             SceneBuilder.FillSerializedFields(SceneBuilder.AddComponent(panel, "ViewportsPanel"), s_Folders);
+            BuildModeToolbars.Build(uiRoot);
         }
 
         private static void BuildInitializationScene()

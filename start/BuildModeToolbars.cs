@@ -1,0 +1,183 @@
+// The start's stand-in for the build-mode scene's toolbars, colour panels, part utilities, side
+// panels and validators: the scene file is not shipped, so each object is made here with just the
+// children and components the program's scripts look up in it.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Script.Services;
+using UnityEngine;
+using Zenject;
+
+namespace Studio.Start
+{
+    public static class BuildModeToolbars
+    {
+        /// <summary>The toolbar's buttons: each a sprite with a collider and the button the script drives, and the script.</summary>
+        private static readonly (string Name, Type Script)[] Buttons =
+        {
+            ("Select", typeof(ToolBar_Select)),
+            ("Move", typeof(ToolBar_Move)),
+            ("Hinge", typeof(ToolBar_Hinge)),
+            ("ConnectTool", typeof(ToolBar_SnapTool)),
+            ("Snap", typeof(ToolBar_Snap)),
+            ("Grid", typeof(ToolBar_Grid)),
+            ("Collision", typeof(ToolBar_Collision)),
+            ("StabilityTest", typeof(ToolBar_StabilityTest)),
+            ("InvertSelection", typeof(Toolbar_Select_InvertSelection)),
+            ("Instruction", typeof(ToolBar_Instruction)),
+            ("Admin", typeof(ToolBar_Admin)),
+        };
+
+        /// <summary>The build-mode scene's objects of this area, made under the UI root beside the viewports.</summary>
+        public static void Build(GameObject uiRoot)
+        {
+            var toolbar = Child(uiRoot, "Toolbar");
+            toolbar.AddComponent<UIPanel>();
+            foreach (var (name, script) in Buttons)
+            {
+                Button(toolbar, name, script);
+            }
+            var selectMode = Button(toolbar, "SelectMode", typeof(ToolBar_Select_DropDownButton));
+            SceneBuilder.Set(selectMode.AddComponent<SBPopupListRoot>(), "_popupListPrefab", Resources.CreatePrefab("SelectPopUpList", SelectPopUpList));
+            var gridType = Button(toolbar, "GridType", typeof(ToolBar_GridMedium_DropDownButton));
+            SceneBuilder.Set(gridType.AddComponent<SBPopupListRoot>(), "_popupListPrefab", Resources.CreatePrefab("GridPopUpList", GridPopUpList));
+
+            var partUtils = new GameObject("PartUtils");
+            var splitMerge = Child(partUtils, "SplitMergeManager").AddComponent<global::PriviNex.PartUtils.SplitMergeManager>();
+            var database = ScriptableObject.CreateInstance<global::PriviNex.PartUtils.SplitMergeDatabase>();
+            database.csvPath = "data/SplitMerge.csv";
+            SceneBuilder.Set(splitMerge, "_splitMergeDatabases", new List<global::PriviNex.PartUtils.SplitMergeDatabase> { database });
+            SceneBuilder.Set(partUtils.AddComponent<global::PriviNex.PartUtils.PartUtilsBehaviour>(), "splitMergeManager", splitMerge);
+
+            new GameObject("BuildModeLog").AddComponent<BuildModeLog>();
+        }
+
+        /// <summary>A toolbar button: its sprite, collider and button, then its script, given the button and collider it drives.</summary>
+        private static GameObject Button(GameObject toolbar, string name, Type script)
+        {
+            var button = Child(toolbar, name);
+            button.AddComponent<UISprite>();
+            var collider = button.AddComponent<BoxCollider>();
+            var sbButton = button.AddComponent<SBButton>();
+            if (script == typeof(ToolBar_Grid))
+            {
+                var grid = button.AddComponent<ToolBar_Grid>();
+                grid.m_plateLabelGo = Child(button, "PlateLabel");
+                grid.m_Sprite = Child(button, "Icon").AddComponent<UISprite>();
+                return button;
+            }
+            var component = button.AddComponent(script);
+            foreach (var (field, value) in new (string, object)[] { ("_button", sbButton), ("_boxCollider", collider) })
+            {
+                if (script.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic) != null)
+                {
+                    SceneBuilder.Set(component, field, value);
+                }
+            }
+            return button;
+        }
+
+        /// <summary>The selection modes' drop-down list: its items, the list and the script that marks the current mode.</summary>
+        private static void SelectPopUpList(GameObject list)
+        {
+            var items = PopUpList(list, "Default Select", "By Color", "By Type", "By Type and Color", "By Connected", "Invert Selection", "Rotate");
+            var script = list.AddComponent<ToolBar_SelectPopUpList>();
+            SceneBuilder.Set(script, "_popUpList", list.GetComponent<SBPopUpList>());
+            SceneBuilder.Set(script, "_widget", list.GetComponent<UIWidget>());
+            foreach (var (field, item) in new[] { "_default", "_color", "_type", "_colorNType", "_connected", "_invertSelection", "_rotate" }.Zip(items))
+            {
+                if (field != "_invertSelection")
+                {
+                    SceneBuilder.Set(script, field, item);
+                }
+            }
+        }
+
+        /// <summary>The grid types' drop-down list, which closes on a click outside it.</summary>
+        private static void GridPopUpList(GameObject list)
+        {
+            PopUpList(list, "Grid_Coarse", "Grid_Medium", "Grid_Medium_Plate", "Grid_Fine");
+            list.AddComponent<ToolBar_GridPopUpList>();
+        }
+
+        /// <summary>
+        /// A drop-down list of toolbar items: the list (on its panel) with the frame its script
+        /// sizes and the flow of items, each with its label, icon and indicator.
+        /// </summary>
+        private static SBMenuItem_Style1[] PopUpList(GameObject list, params string[] labels)
+        {
+            list.AddComponent<UIPanel>();
+            list.AddComponent<UIWidget>();
+            list.AddComponent<SBPopUpList>();
+            foreach (var frame in new[] { "border", "background", "shadow" })
+            {
+                Child(list, frame).AddComponent<UISprite>();
+            }
+            var flow = Child(list, "FlowLayout");
+            flow.AddComponent<UIFlow>();
+            return labels.Select(label =>
+            {
+                var item = Child(flow, label);
+                item.AddComponent<UIWidget>().height = 24;
+                item.AddComponent<BoxCollider>();
+                Child(item, "name").AddComponent<UILabel>().text = label;
+                Child(item, "icon").AddComponent<UISprite>();
+                Child(item, "indicator").AddComponent<UISprite>();
+                return item.AddComponent<SBMenuItem_Style1>();
+            }).ToArray();
+        }
+
+        private static GameObject Child(GameObject parent, string name)
+        {
+            var child = new GameObject(name);
+            child.transform.SetParent(parent.transform, false);
+            return child;
+        }
+    }
+
+    /// <summary>
+    /// The player's log of what an edit did: the open model's parts (colour, position, rotation),
+    /// the selection, the tool settings and the viewports, each time one of them changes.
+    /// </summary>
+    public class BuildModeLog : MonoBehaviour
+    {
+        [Inject] private ILoadedFileService _loadedFileService;
+        [Inject] private SelectionManager _selectionManager;
+        [Inject] private Preferences _preferences;
+        [Inject] private ViewportsManager _viewportsManager;
+        [Inject] private Studio.Application.Services.ILoadedModelColorService _loadedModelColorService;
+
+        private string _model;
+        private string _state;
+
+        /// <summary>A matrix entry to two places (no negative zero).</summary>
+        private static string N(float value) => (Math.Round(value, 2) + 0.0).ToString(System.Globalization.CultureInfo.InvariantCulture);
+
+        private void LateUpdate()
+        {
+            var parts = _loadedFileService.LoadedFile?.ActiveModel?.SubLDrawPartsList;
+            if (parts == null)
+            {
+                return;
+            }
+            var model = string.Join("; ", parts.Select(part =>
+            {
+                var m = part.TransformMatrix;
+                return $"{part.PartName} colour {part.ColorCode} at ({N(m.m03)} {N(m.m13)} {N(m.m23)}) rotation ({N(m.m00)} {N(m.m01)} {N(m.m02)} / {N(m.m10)} {N(m.m11)} {N(m.m12)} / {N(m.m20)} {N(m.m21)} {N(m.m22)})";
+            }));
+            var config = _preferences.BelleMexConfig;
+            var state = $"{_selectionManager.SelectingCount} selected, tool {config.ToolMode}, selection mode {config.SelectionMode}, snap {config.UseSnapIn}, grid {config.GridType}, collision check {config.UseCollisionCheck}, {_viewportsManager.ViewportList.Count} viewport(s), colours used in the model: {string.Join(" ", _loadedModelColorService.CurrentColors)}";
+            if (model != _model)
+            {
+                Debug.Log($"[start] model: {parts.Count} parts: {model}");
+                _model = model;
+            }
+            if (state != _state)
+            {
+                Debug.Log($"[start] {state}");
+                _state = state;
+            }
+        }
+    }
+}

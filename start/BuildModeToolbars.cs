@@ -107,6 +107,8 @@ namespace Studio.Start
         /// </summary>
         private static SBMenuItem_Style1[] PopUpList(GameObject list, params string[] labels)
         {
+            // An open list lets clicks through only to objects of its tag.
+            list.tag = "PopUpList";
             list.AddComponent<UIPanel>();
             list.AddComponent<UIWidget>();
             list.AddComponent<SBPopUpList>();
@@ -119,6 +121,7 @@ namespace Studio.Start
             return labels.Select(label =>
             {
                 var item = Child(flow, label);
+                item.tag = list.tag;
                 item.AddComponent<UIWidget>().height = 24;
                 item.AddComponent<BoxCollider>();
                 Child(item, "name").AddComponent<UILabel>().text = label;

@@ -23,6 +23,8 @@ namespace Studio.Start
             ("Snap", typeof(ToolBar_Snap)),
             ("Grid", typeof(ToolBar_Grid)),
             ("Collision", typeof(ToolBar_Collision)),
+            ("PaintBucket", typeof(PaintBucket)),
+            ("EyeDropper", typeof(EyeDropper)),
             ("StabilityTest", typeof(ToolBar_StabilityTest)),
             ("InvertSelection", typeof(Toolbar_Select_InvertSelection)),
             ("Instruction", typeof(ToolBar_Instruction)),
@@ -129,6 +131,64 @@ namespace Studio.Start
                 Child(item, "indicator").AddComponent<UISprite>();
                 return item.AddComponent<SBMenuItem_Style1>();
             }).ToArray();
+        }
+
+        /// <summary>
+        /// The viewport's right-click menu: the list with its frame, the flow of items (object name,
+        /// or "object name=label" where the label the viewport dispatches differs) and its script,
+        /// given the items it enables by the selection.
+        /// </summary>
+        public static void ViewportMenu(SBPopupListRoot root)
+        {
+            // The viewport opens it on a right click itself.
+            root.openOn = SBPopupListRoot.OpenOn.Manual;
+            SceneBuilder.Set(root, "_popupListPrefab", Resources.CreatePrefab("PopUpForViewport", list =>
+            {
+                list.tag = "PopUpList";
+                list.AddComponent<UIPanel>();
+                list.AddComponent<SBPopUpList>();
+                foreach (var frame in new[] { "border", "background", "shadow" })
+                {
+                    Child(list, frame).AddComponent<UISprite>();
+                }
+                var flow = Child(list, "FlowLayout");
+                flow.AddComponent<UIFlow>();
+                var script = list.AddComponent<PopUpForViewport>();
+                foreach (var entry in new[] { "Copy", "Cut", "Paste", "Delete", "Hide", "Split", "Merge", "Replace", "Move", "Pan to cursor", "Reset camera origin", "Add Viewport", "Delete Viewport", "Lock", "Overlay" })
+                {
+                    var item = Child(flow, entry);
+                    item.tag = list.tag;
+                    item.AddComponent<UIWidget>().height = 24;
+                    item.AddComponent<BoxCollider>();
+                    Child(item, "Text").AddComponent<UILabel>().text = entry;
+                    Child(item, "Indicator").AddComponent<UISprite>();
+                    var menuItem = item.AddComponent<SBMenuItem_Style4>();
+                    var field = entry switch { "Move" => "_translateMenuItem", "Lock" => "_lockMenuItem", "Overlay" => "_overlayMenuItem", _ => null };
+                    if (field != null)
+                    {
+                        // A check item shows its state on its button.
+                        if (entry != "Move")
+                        {
+                            item.AddComponent<SBButton>();
+                        }
+                        SceneBuilder.Set(script, field, menuItem);
+                    }
+                }
+            }));
+        }
+
+        /// <summary>A right click on the scene object at that path (the input's "rightclick PATH").</summary>
+        public static void RightClick(string path)
+        {
+            var target = SceneBuilder.FindByPath(path);
+            if (target)
+            {
+                UICamera.Click(target, -2);
+            }
+            else
+            {
+                Debug.LogWarning($"[start] nothing to right-click at {path}");
+            }
         }
 
         private static GameObject Child(GameObject parent, string name)

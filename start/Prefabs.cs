@@ -90,7 +90,7 @@ namespace Studio.Start
         {
             root.AddComponent<UIWidget>();
             root.AddComponent<UIToggle>();
-            root.AddComponent<SBPopupListRoot>();
+            BuildModeToolbars.ViewportMenu(root.AddComponent<SBPopupListRoot>());
             var brickControl = root.AddComponent<UI_Script.Viewport.Viewport_BrickControl>();
 
             var rigObject = Child(root, "ViewportCamera");

@@ -282,6 +282,9 @@ namespace Studio.Start
                     case "quit":
                         EngineLoop.Post(UnityEngine.Application.Quit);
                         return;
+                    case "rightclick":
+                        EngineLoop.Post(() => BuildModeToolbars.RightClick(argument));
+                        break;
                     default:
                         Debug.LogWarning($"[start] unknown input: {line}");
                         break;

@@ -52,7 +52,83 @@ namespace Studio.Start
             SceneBuilder.Set(splitMerge, "_splitMergeDatabases", new List<global::PriviNex.PartUtils.SplitMergeDatabase> { database });
             SceneBuilder.Set(partUtils.AddComponent<global::PriviNex.PartUtils.PartUtilsBehaviour>(), "splitMergeManager", splitMerge);
 
+            ColorPalette(uiRoot);
             new GameObject("BuildModeLog").AddComponent<BuildModeLog>();
+        }
+
+        /// <summary>
+        /// The colour palette of the side panel: the current colour (its indicator opens the colour
+        /// finder), the favourite colours and the colours used in the model, each a titled grid of
+        /// colour tiles; a click on a tile picks its colour (and recolours the selection).
+        /// </summary>
+        private static void ColorPalette(GameObject uiRoot)
+        {
+            Prefabs.Built["ColorTile_Mini"] = root => ColorTile(root);
+            Prefabs.Built["ColorTileAddColor"] = root => root.AddComponent<UIEventListener>();
+            var paletteObject = Child(uiRoot, "ColorPalette(CP)");
+            paletteObject.AddComponent<UIWidget>();
+            var flow = Child(paletteObject, "FlowLayout");
+            Collapsable(paletteObject, flow);
+            var current = Child(flow, "CurrentColor");
+            var indicatorObject = Child(Child(current, "DefaultWidget"), "PrimaryColor");
+            indicatorObject.AddComponent<UISprite>();
+            indicatorObject.AddComponent<BoxCollider>();
+            Child(Child(indicatorObject, "ColorTile"), "Color").AddComponent<UISprite>();
+            Child(indicatorObject.transform.Find("ColorTile").gameObject, "Material").AddComponent<UISprite>();
+            Child(indicatorObject, "Label").AddComponent<UILabel>();
+            var indicator = indicatorObject.AddComponent<CP_ColorIndicator>();
+            var currentColor = current.AddComponent<CP_CurrentColor>();
+            var favorites = ColorGrid(flow, "MyFavoriteColors").AddComponent<ColorPalette_MyFavoriteColors>();
+            var contentObject = ColorGrid(flow, "ContentColors");
+            var contentColors = contentObject.AddComponent<ColorPalette_ContentColors>();
+            SceneBuilder.Set(contentColors, "colorTilePrefab", Resources.CreatePrefab("ColorTile", root => ColorTile(root)).GetComponent<ColorTile>());
+            SceneBuilder.Set(contentColors, "gridLayout", contentObject.transform.Find("Container/Grid").GetComponent<UIGrid>());
+            SceneBuilder.Set(contentColors, "uiSprite_Collapse", contentObject.transform.Find("Title/Icon_Collapse").GetComponent<UISprite>());
+            var palette = paletteObject.AddComponent<global::ColorPalette>();
+            SceneBuilder.Set(palette, "colorIndicator", indicator);
+            SceneBuilder.Set(palette, "flowLayout", flow.AddComponent<UIFlow>());
+            SceneBuilder.Set(palette, "myFavoriteColors", favorites);
+            SceneBuilder.Set(palette, "contentColors", contentColors);
+            SceneBuilder.Set(palette, "currentColor", currentColor);
+        }
+
+        /// <summary>A titled, collapsable grid of colour tiles.</summary>
+        private static GameObject ColorGrid(GameObject parent, string name)
+        {
+            var grid = Child(parent, name);
+            grid.AddComponent<UIWidget>();
+            var collapse = Child(Child(grid, "Title"), "Icon_Collapse");
+            collapse.AddComponent<UISprite>();
+            collapse.AddComponent<UIEventListener>();
+            var container = Child(grid, "Container");
+            Child(container, "Grid").AddComponent<UIGrid>();
+            Collapsable(grid, container);
+            return grid;
+        }
+
+        /// <summary>A widget that collapses to its title (made if missing) and expands to show its container.</summary>
+        private static void Collapsable(GameObject widget, GameObject container)
+        {
+            var collapsable = widget.AddComponent<CollapsableWidget>();
+            var title = widget.transform.Find("Title")?.gameObject ?? Child(widget, "Title");
+            title.AddComponent<UIWidget>();
+            collapsable.goTitle = title;
+            collapsable.goContainer = container;
+        }
+
+        /// <summary>A colour tile: the clickable tile (its menu opens on a right click) with its colour and material sprites.</summary>
+        private static GameObject ColorTile(GameObject root)
+        {
+            root.AddComponent<UIWidget>();
+            var tile = Child(root, "Tile");
+            tile.AddComponent<UISprite>();
+            tile.AddComponent<BoxCollider>();
+            tile.AddComponent<UIEventListener>();
+            tile.AddComponent<SBPopupListRoot>().openOn = SBPopupListRoot.OpenOn.RightClick;
+            Child(tile, "Color").AddComponent<UISprite>();
+            Child(tile, "Material").AddComponent<UISprite>();
+            root.AddComponent<global::ColorTile>();
+            return root;
         }
 
         /// <summary>A toolbar button: its sprite, collider and button, then its script, given the button and collider it drives.</summary>

@@ -105,7 +105,7 @@ namespace Studio.Start
             root.AddComponent<BoxCollider>();
             root.AddComponent<UIWidget>().autoResizeBoxCollider = true;
             root.AddComponent<UIToggle>();
-            root.AddComponent<SBPopupListRoot>();
+            BuildModeToolbars.ViewportMenu(root.AddComponent<SBPopupListRoot>());
             var brickControl = root.AddComponent<UI_Script.Viewport.Viewport_BrickControl>();
             CameraRig(root);
 

@@ -111,6 +111,7 @@ namespace Studio.Start
             panel.transform.SetParent(uiRoot.transform, false);
             panel.AddComponent<UIWidget>().SetAnchor(uiRoot);
             SceneBuilder.FillSerializedFields(SceneBuilder.AddComponent(panel, "ViewportsPanel"), s_Folders);
+            BuildModeToolbars.Build(uiRoot);
         }
 
         private static void BuildInitializationScene()
@@ -314,6 +315,9 @@ namespace Studio.Start
                     case "quit":
                         EngineLoop.Post(UnityEngine.Application.Quit);
                         return;
+                    case "rightclick":
+                        EngineLoop.Post(() => BuildModeToolbars.RightClick(argument));
+                        break;
                     default:
                         Debug.LogWarning($"[start] unknown input: {line}");
                         break;

@@ -79,6 +79,7 @@ namespace Studio.Start
                 MonoInstallers + "RenderManagerMonoInstaller",
                 MonoInstallers + "StudioMonoInstaller");
             gameObject.SetActive(true);
+            OutsidePrograms.Place(ProjectContext.Instance.Container);
         }
 
         /// <summary>The scene's NGUI root, under which the overlay installer puts the dialogs' shadow panel.</summary>

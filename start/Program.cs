@@ -79,7 +79,6 @@ namespace Studio.Start
                 MonoInstallers + "RenderManagerMonoInstaller",
                 MonoInstallers + "StudioMonoInstaller");
             gameObject.SetActive(true);
-            OutsidePrograms.Place(ProjectContext.Instance.Container);
         }
 
         /// <summary>The scene's NGUI root, under which the overlay installer puts the dialogs' shadow panel.</summary>
@@ -113,7 +112,7 @@ namespace Studio.Start
             BuildSceneContext(
                 new[] { MonoInstallers + "StudioForAllInitializationMonoInstaller" },
                 new[] { "OverlayShadowPanelRoot_ScriptableObjectInstaller", UIInstallers + "ToolkitPopupScriptableObjectInstaller", UIInstallers + "InitializationModeToolkitPopupInstaller" },
-                null);
+                null).PostResolve += () => OutsidePrograms.Place(ProjectContext.Instance.Container);
         }
 
         private static void BuildBuildModeScene()
@@ -278,6 +277,9 @@ namespace Studio.Start
                         break;
                     case "click":
                         ClickWhenShown(argument);
+                        break;
+                    case "menu":
+                        EngineLoop.Post(() => MenuHandler.Current.handleMenuSelection(argument));
                         break;
                     case "quit":
                         EngineLoop.Post(UnityEngine.Application.Quit);

@@ -120,7 +120,7 @@ namespace Studio.Start
             BuildSceneContext(
                 new[] { MonoInstallers + "StudioForAllInitializationMonoInstaller" },
                 new[] { "OverlayShadowPanelRoot_ScriptableObjectInstaller", UIInstallers + "ToolkitPopupScriptableObjectInstaller", UIInstallers + "InitializationModeToolkitPopupInstaller" },
-                DialogPrefabs.OverlayPanels);
+                DialogPrefabs.OverlayPanels).PostResolve += () => OutsidePrograms.Place(ProjectContext.Instance.Container);
         }
 
         private static void BuildBuildModeScene()
@@ -311,6 +311,9 @@ namespace Studio.Start
                         break;
                     case "type":
                         Devices.Type(argument);
+                        break;
+                    case "menu":
+                        EngineLoop.Post(() => MenuHandler.Current.handleMenuSelection(argument));
                         break;
                     case "quit":
                         EngineLoop.Post(UnityEngine.Application.Quit);

@@ -39,6 +39,7 @@ namespace Backend
             Gallery.Map(app, store);
             Catalog.Map(app, store);
             Downloads.Map(app, store);
+            Relay.Map(app);
             await app.StartAsync();
             return app;
         }

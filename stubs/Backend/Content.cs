@@ -49,6 +49,16 @@ namespace Backend
             app.MapGet("/images/{name}", (string name) => Results.Bytes(s_Placeholder, "image/png"));
             // The web pages the links name: a page with its name, as the browser would show it.
             app.MapGet("/pages/{name}", (string name) => Results.Content($"<html><body><h1>{System.Net.WebUtility.HtmlEncode(name)}</h1></body></html>", "text/html"));
+            // The older analytics client sends each event as the query of a GET to its settings' address.
+            app.MapGet("/AnalyticsAPISettings", (HttpRequest request) =>
+            {
+                var query = new JsonObject();
+                foreach (var pair in request.Query)
+                {
+                    query[pair.Key] = pair.Value.ToString();
+                }
+                return Record(store, $"legacy/{request.Query["type"]}", query);
+            });
             app.MapPost("/collector/{**path}", async (HttpRequest request, string path) => Record(store, "collector/" + path, await BackendServer.BodyAsync(request)));
         }
 

@@ -1,6 +1,7 @@
 // Stand-in for the download server the program's test-server setting points at (<url>/Studio2.0: the
-// patch version file, ReplaceInfo, NewPartsRepository with its update archives, NPS_Config.txt), the
-// contest list (<url>/ContestInfoServerURL) and the partner API, whose key check refuses every key.
+// patch version file and NPS_Config.txt; beside it ReplaceInfo/, NewPartsRepository/ with its update
+// archives, and Contests/), the contest list (<url>/ContestInfoServerURL, the start's setting) and the
+// partner API, whose key check refuses every key.
 using System.IO;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
@@ -9,27 +10,32 @@ namespace Backend
 {
     public static class Downloads
     {
+        private static readonly string[] s_Folders = { "Studio2.0", "ReplaceInfo", "NewPartsRepository", "Contests" };
+
         public static void Map(WebApplication app, Store store)
         {
-            // A file of Studio2.0/, or an archive ("X.zip") made of its folder X.
-            app.MapGet("/Studio2.0/{**path}", (HttpRequest request, string path) =>
+            foreach (var folder in s_Folders)
             {
-                if (store.File($"Studio2.0/{path}") is string file)
-                {
-                    // Text files name this server's own pages as "~/".
-                    return path.EndsWith(".txt") || path.EndsWith(".json") || path.EndsWith(".lxfml")
-                        ? Results.Text(File.ReadAllText(file).Replace("~/", $"{request.BaseUrl()}/"), "text/plain")
-                        : Results.File(file, "application/octet-stream");
-                }
-                var folder = Path.GetFullPath(Path.Combine(store.Root, "Studio2.0", path.EndsWith(".zip") ? path[..^4] : ""));
-                return path.EndsWith(".zip") && folder.StartsWith(Path.Combine(store.Root, "Studio2.0") + Path.DirectorySeparatorChar) && Directory.Exists(folder)
-                    ? Results.Bytes(BackendServer.ZipFolder(folder), "application/zip")
-                    : Results.NotFound();
-            });
-            app.MapGet("/ContestInfoServerURL", (HttpRequest request) =>
-                Results.Text(File.ReadAllText(store.File("Studio2.0/Contests/ContestInfo.json")).Replace("~/", $"{request.BaseUrl()}/"), "application/json"));
+                app.MapGet($"/{folder}/{{**path}}", (HttpRequest request, string path) => Serve(request, store, $"{folder}/{path}"));
+            }
+            app.MapGet("/ContestInfoServerURL", (HttpRequest request) => Serve(request, store, "Contests/ContestInfo.json"));
             // The partner API: a licence check stays in force, so no key passes.
             app.Map("/partner/{**path}", () => Results.StatusCode(StatusCodes.Status401Unauthorized));
+        }
+
+        /// <summary>A file of the data folder (text names this server's own pages as "~/"), or an archive "X.zip" made of its folder X.</summary>
+        private static IResult Serve(HttpRequest request, Store store, string path)
+        {
+            if (store.File(path) is string file)
+            {
+                return Path.GetExtension(path) is ".txt" or ".json" or ".lxfml"
+                    ? Results.Text(File.ReadAllText(file).Replace("~/", $"{request.BaseUrl()}/"), "text/plain")
+                    : Results.File(file, "application/octet-stream");
+            }
+            var folder = Path.GetFullPath(Path.Combine(store.Root, path.EndsWith(".zip") ? path[..^4] : "-"));
+            return path.EndsWith(".zip") && folder.StartsWith(store.Root + Path.DirectorySeparatorChar) && Directory.Exists(folder)
+                ? Results.Bytes(BackendServer.ZipFolder(folder), "application/zip")
+                : Results.NotFound();
         }
     }
 }

@@ -1,7 +1,8 @@
 namespace Studio.DataModel.Info
 {
     /// <summary>
-    /// The operating system the application runs on. macOS and Mac name MacOS.
+    /// The operating system the application runs on. macOS and Mac name MacOS; Windows names the
+    /// 64-bit Windows the system info reports for the (64-bit) player.
     /// </summary>
     public enum OSType
     {
@@ -9,7 +10,7 @@ namespace Studio.DataModel.Info
         Windows64,
         MacOS,
         Linux,
-        Windows,
+        Windows = Windows64,
         macOS = MacOS,
         Mac = MacOS,
     }

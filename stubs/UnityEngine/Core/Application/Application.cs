@@ -319,8 +319,12 @@ namespace UnityEngine
 
         public static void Unload() => Quit();
 
-        /// <summary>Logs the address only: this stand-in opens no browser.</summary>
-        public static void OpenURL(string url) => Debug.Log("Application.OpenURL: " + url);
+        /// <summary>Logs the address; one on this machine is followed as a browser would (LoopbackBrowser).</summary>
+        public static void OpenURL(string url)
+        {
+            Debug.Log("Application.OpenURL: " + url);
+            LoopbackBrowser.Open(url);
+        }
 
         public static bool CanStreamedLevelBeLoaded(int levelIndex) => levelIndex >= 0 && levelIndex < SceneManagement.SceneManager.sceneCountInBuildSettings;
         public static bool CanStreamedLevelBeLoaded(string levelName) => true;

@@ -7,6 +7,7 @@ using System.Linq;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.WebUtilities;
 
 namespace Backend
 {
@@ -96,15 +97,24 @@ namespace Backend
             }));
             app.MapPost("/storage/upload", async (HttpRequest request) =>
             {
-                var form = await request.ReadFormAsync();
-                var key = (string)form["key"];
-                if (string.IsNullOrEmpty(key) || key.Any(c => !char.IsLetterOrDigit(c)) || form.Files["file"] == null)
+                // The storage's form post: the fields it handed out, then the file (a part that may have no file name).
+                var boundary = Microsoft.Net.Http.Headers.HeaderUtilities.RemoveQuotes(Microsoft.Net.Http.Headers.MediaTypeHeaderValue.Parse(request.ContentType).Boundary).Value;
+                var reader = new Microsoft.AspNetCore.WebUtilities.MultipartReader(boundary, request.Body);
+                string key = null;
+                for (var section = await reader.ReadNextSectionAsync(); section != null; section = await reader.ReadNextSectionAsync())
                 {
-                    return Results.BadRequest();
+                    var name = section.GetContentDispositionHeader()?.Name.Value;
+                    if (name == "key")
+                    {
+                        key = await section.ReadAsStringAsync();
+                    }
+                    else if (name == "file" && !string.IsNullOrEmpty(key) && key.All(char.IsLetterOrDigit))
+                    {
+                        store.SaveFile($"uploads/{key}", section.Body);
+                        return Results.NoContent();
+                    }
                 }
-                using var content = form.Files["file"].OpenReadStream();
-                store.SaveFile($"uploads/{key}", content);
-                return Results.NoContent();
+                return Results.BadRequest();
             }).DisableAntiforgery();
             bff.MapPost("/gallery/models/upload", (HttpRequest request, string key, string modelName) => WithUser(request, store, userId =>
             {

@@ -1,0 +1,141 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Cysharp.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
+using Studio.Application.Services;
+using Studio.Application.Services.Backend;
+using Studio.Application.Services.Backend.Gallery;
+using Studio.Application.Services.DataManagement;
+using Studio.Application.Utility;
+using Studio.BFF.API;
+using Studio.BFF.API.Extension;
+using Studio.Common.Client;
+using Studio.Common.Client.Default;
+using Studio.Common.Path;
+using Studio.DataModel.BackendData;
+using Studio.PreferencesFramework;
+using Studio.Startup.StaticInstallers;
+using UnityEngine;
+using Xunit;
+using Zenject;
+using StudioPath = Studio.Application.Configuration.Path.StudioPath;
+
+namespace Studio.Tests
+{
+    /// <summary>
+    /// The back-end jobs through the program's own services, bound as its installers bind them,
+    /// against the back end's stand-in (stubs/Backend) started in-process over a fresh data folder.
+    /// </summary>
+    public sealed class BackendJobTests : IDisposable
+    {
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "backend-jobs-" + Guid.NewGuid().ToString("N"));
+        private readonly WebApplication _server;
+        private readonly string _url;
+        private readonly DiContainer _container = new DiContainer();
+
+        public BackendJobTests()
+        {
+            _server = Backend.BackendServer.StartAsync("http://127.0.0.1:0", Path.Combine(_folder, "backend")).Result;
+            _url = _server.Urls.First();
+            StudioSignalBusInstaller.Install(_container);
+            var configuration = ScriptableObject.CreateInstance<StudioBFFAPIConfigurationWithToken>();
+            configuration.SetBasePath(_url + "/StudioBFFAPIConfigurationWithToken");
+            _container.BindInterfacesTo<StudioBFFAPIConfigurationWithToken>().FromInstance(configuration).AsSingle();
+            _container.BindInterfacesTo<FileSystemService>().AsSingle();
+            _container.BindInterfacesTo<DefaultRequestClient>().AsSingle();
+            _container.BindInterfacesTo<APIClient>().AsSingle();
+            _container.BindInterfacesTo<AuthorizationAPI>().AsSingle();
+            _container.BindInterfacesTo<GalleryModelAPI>().AsSingle();
+            _container.BindInterfacesTo<PlayerPrefsPreferenceReaderWriter>().AsSingle();
+            _container.BindInterfacesTo<JsonPreferenceSerializer>().AsSingle();
+            _container.BindInterfacesTo<EncryptedPreferenceStorage>().AsSingle();
+            _container.BindInterfacesAndSelfTo<ExternalEndPointsMapService>().AsSingle().WithArguments(PathSetting(Path.Combine(_folder, "endpoints.json")));
+            _container.BindInterfacesAndSelfTo<BffAccessTokenService>().AsSingle();
+            _container.BindInterfacesTo<BffLoginService>().AsSingle();
+            _container.BindInterfacesTo<GalleryModelService>().AsSingle();
+            _container.BindInterfacesTo<GalleryModelUploaderService>().AsSingle();
+            _container.Resolve<BffAccessTokenService>().Initialize();
+        }
+
+        public void Dispose()
+        {
+            _container.Resolve<BffAccessTokenService>().Dispose();
+            _server.StopAsync().Wait();
+            Directory.Delete(_folder, true);
+        }
+
+        [Fact]
+        public void SignInThroughTheBrowserGivesTheStandInUserAndSignOutGoesBackToAGuest()
+        {
+            var tokens = _container.Resolve<IBffAccessTokenService>();
+
+            var result = WaitFor(() => _container.Resolve<IBffLoginService>().LoginAsync(UnityEngine.Application.OpenURL, TimeSpan.FromSeconds(20), CancellationToken.None));
+
+            Assert.Equal(LoginStatus.Success, result.Status);
+            Assert.Equal("builder", tokens.LoggedInUser.Username);
+            WaitFor(async () =>
+            {
+                await tokens.Logout();
+                return 0;
+            });
+            Assert.False(tokens.IsLoggedIn);
+        }
+
+        [Fact]
+        public void UploadedModelIsListedInMyModelsAndDownloadsAsUploaded()
+        {
+            WaitFor(() => _container.Resolve<IBffLoginService>().LoginAsync(UnityEngine.Application.OpenURL, TimeSpan.FromSeconds(20), CancellationToken.None));
+            var gallery = _container.Resolve<IGalleryModelService>();
+            var file = new byte[] { 1, 2, 3, 4 };
+
+            var upload = WaitFor(() => _container.Resolve<IGalleryModelUploaderService>().UploadModelAsync(new MemoryStream(file), "Tiny house", CancellationToken.None));
+            var mine = WaitFor(() => gallery.GetMyModelsAsync(1, 10));
+            var downloaded = Path.Combine(_folder, "cache", "model.io");
+            WaitFor(async () =>
+            {
+                await gallery.DownloadModelAsync(upload.Id, downloaded);
+                return 0;
+            });
+
+            var model = Assert.Single(mine.Items);
+            Assert.Equal((upload.Id, "Tiny house"), (model.ModelId, model.ModelName));
+            Assert.Equal(file, File.ReadAllBytes(downloaded));
+        }
+
+        [Fact]
+        public void NewPartsUpdatesOfTheDownloadServerAreListedAndUnpacked()
+        {
+            var appDirectory = Directory.CreateDirectory(Path.Combine(_folder, "app")).FullName;
+            File.WriteAllText(Path.Combine(appDirectory, PartsUpdateService.TestServerFileName), _url + "/Studio2.0");
+            var fileSystem = _container.Resolve<IFileSystemService>();
+            var updatesDirectory = Path.Combine(_folder, "updates");
+            var service = new PartsUpdateService(new StudioPath.LDrawHomeDirectory(Path.Combine(_folder, "ldraw")), new StudioPath.AppDirectory(appDirectory),
+                new Studio.Application.Configuration.Path.NewPartsUpdatePathList(new StudioPath.NewPartsUpdatesDirectory(updatesDirectory)), fileSystem,
+                new StudioPath.NewPartsDirectory(Path.Combine(_folder, "newparts")), new StudioPath.NewPartsUpdatesDirectory(updatesDirectory),
+                new NetworkFileService(new StudioPath.AppDirectory(appDirectory), _container.Resolve<IRequestClient>(), fileSystem));
+
+            var updates = WaitFor(() => service.PrepareDownloadNewUpdatesAsync());
+            Assert.True(WaitFor(() => service.DownloadNewUpdatesAsync(updates)));
+
+            Assert.Equal(new[] { 2, 3 }, updates.Select(u => u.VersionNo));
+            Assert.True(File.Exists(Path.Combine(updatesDirectory, "2", "parts", "s-panel1x2.dat")));
+            Assert.True(File.Exists(Path.Combine(updatesDirectory, "3", "parts", "s-tile1x1.dat")));
+        }
+
+        private static T WaitFor<T>(Func<UniTask<T>> call)
+        {
+            var task = call().AsTask();
+            Assert.True(task.Wait(TimeSpan.FromSeconds(30)), "The call did not finish.");
+            return task.Result;
+        }
+
+        private static DynamicPathBase PathSetting(string path)
+        {
+            var setting = ScriptableObject.CreateInstance<AbsolutePath>();
+            setting.FullPath = path;
+            return setting;
+        }
+    }
+}

@@ -86,6 +86,9 @@ namespace Backend
                 store.SaveFile($"wanted/{id}.json", new System.IO.MemoryStream(System.Text.Encoding.UTF8.GetBytes(body.ToJsonString())));
                 return BackendServer.Json(request, new JsonObject { ["completeUploadUrl"] = $"~/wanted/{id}" });
             });
+            app.MapGet("/instructions/{setNumber}.pdf", (string setNumber) => FindSet(store, setNumber) is JsonNode set
+                ? Results.Bytes(Pdf($"{set["setNumber"]} {set["setName"]}: " + string.Join(", ", set["inventory"].AsArray().Select(i => $"{i["quantity"]} x {i["itemNumber"]}"))), "application/pdf")
+                : Results.NotFound());
             app.MapGet("/wanted/{id}", (string id) => store.File($"wanted/{id}.json") is string path
                 ? Results.Content($"<html><body><pre>{System.Net.WebUtility.HtmlEncode(System.IO.File.ReadAllText(path))}</pre></body></html>", "text/html")
                 : Results.NotFound());
@@ -158,6 +161,30 @@ namespace Backend
                 ["lotCount"] = s["inventory"].AsArray().Count,
             }), page, int.TryParse(query["pageSize"], out var size) ? size : 20);
             return Results.Json(new JsonObject { ["pageNumber"] = page, ["totalCount"] = total, ["sets"] = items });
+        }
+
+        /// <summary>A one-page PDF that shows one line of text: the set's building instructions in their plainest form.</summary>
+        private static byte[] Pdf(string line)
+        {
+            var text = $"BT /F1 10 Tf 20 50 Td ({line.Replace("\\", "").Replace("(", "").Replace(")", "")}) Tj ET";
+            var objects = new[]
+            {
+                "<</Type/Catalog/Pages 2 0 R>>", "<</Type/Pages/Kids[3 0 R]/Count 1>>",
+                "<</Type/Page/Parent 2 0 R/MediaBox[0 0 600 100]/Contents 4 0 R/Resources<</Font<</F1 5 0 R>>>>>>",
+                $"<</Length {text.Length}>>stream\n{text}\nendstream", "<</Type/Font/Subtype/Type1/BaseFont/Helvetica>>",
+            };
+            var pdf = new System.Text.StringBuilder("%PDF-1.4\n");
+            var offsets = new List<int>();
+            for (var i = 0; i < objects.Length; i++)
+            {
+                offsets.Add(pdf.Length);
+                pdf.Append($"{i + 1} 0 obj{objects[i]}\nendobj\n");
+            }
+            var xref = pdf.Length;
+            pdf.Append($"xref\n0 {objects.Length + 1}\n0000000000 65535 f \n");
+            offsets.ForEach(offset => pdf.Append($"{offset:D10} 00000 n \n"));
+            pdf.Append($"trailer<</Size {objects.Length + 1}/Root 1 0 R>>\nstartxref\n{xref}\n%%EOF\n");
+            return System.Text.Encoding.ASCII.GetBytes(pdf.ToString());
         }
 
         private static float Completeness(JsonNode set, Dictionary<string, int> owned)

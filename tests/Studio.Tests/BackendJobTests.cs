@@ -8,6 +8,8 @@ using Studio.Application.Services;
 using Studio.Application.Services.Backend;
 using Studio.Application.Services.Backend.Gallery;
 using Studio.Application.Services.DataManagement;
+using Studio.Application.Services.LEGOSetImport;
+using Studio.Application.Services.LEGOSetImport.Categories;
 using Studio.Application.Utility;
 using Studio.BFF.API;
 using Studio.BFF.API.Extension;
@@ -56,6 +58,13 @@ namespace Studio.Tests
             _container.BindInterfacesTo<BffLoginService>().AsSingle();
             _container.BindInterfacesTo<GalleryModelService>().AsSingle();
             _container.BindInterfacesTo<GalleryModelUploaderService>().AsSingle();
+            _container.BindInterfacesTo<LEGOSetsAPI>().AsSingle();
+            _container.BindInterfacesTo<LEGOSetSuggestionServiceSettings>().FromInstance(ScriptableObject.CreateInstance<LEGOSetSuggestionServiceSettings>()).AsSingle();
+            _container.BindInterfacesTo<LEGOSetListService>().AsSingle();
+            _container.BindFactory<DefaultLEGOSetCategory.InitializationData, DefaultLEGOSetCategory, DefaultLEGOSetCategory.Factory>().AsSingle();
+            _container.BindFactory<DefaultLEGOSetCategory.InitializationData, MyCollectionLEGOSetCategory, MyCollectionLEGOSetCategory.Factory>().AsSingle();
+            _container.BindFactory<DefaultLEGOSetCategory.InitializationData, WantedListLEGOSetCategory, WantedListLEGOSetCategory.Factory>().AsSingle();
+            _container.BindFactory<DefaultLEGOSetCategory.InitializationData, PopularLEGOSetCategory, PopularLEGOSetCategory.Factory>().AsSingle();
             _container.Resolve<BffAccessTokenService>().Initialize();
         }
 
@@ -102,6 +111,23 @@ namespace Studio.Tests
             var model = Assert.Single(mine.Items);
             Assert.Equal((upload.Id, "Tiny house"), (model.ModelId, model.ModelName));
             Assert.Equal(file, File.ReadAllBytes(downloaded));
+        }
+
+        [Fact]
+        public void SetThemesAndTheSignedInUsersCollectionAreListed()
+        {
+            WaitFor(() => _container.Resolve<IBffLoginService>().LoginAsync(UnityEngine.Application.OpenURL, TimeSpan.FromSeconds(20), CancellationToken.None));
+            var sets = _container.Resolve<ILEGOSetListService>();
+            WaitFor(async () =>
+            {
+                await sets.WaitUntilInitializedAsync();
+                return 0;
+            });
+
+            var collection = WaitFor(() => sets.MyCollectionCategory.GetSetsAsync(1, 10, new LEGOSetQueryParameters()));
+
+            Assert.Equal(new[] { "Town", "Vehicles" }, sets.ThemeCategories.Select(theme => theme.Name));
+            Assert.Equal(new[] { "1001-1" }, collection.Results.Select(set => set.SetNumber));
         }
 
         [Fact]

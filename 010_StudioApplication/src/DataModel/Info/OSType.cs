@@ -1,8 +1,7 @@
 namespace Studio.DataModel.Info
 {
     /// <summary>
-    /// The operating system the application runs on. macOS and Mac name MacOS; Windows names the
-    /// 64-bit Windows the system info reports for the (64-bit) player.
+    /// The operating system the application runs on. macOS and Mac name MacOS.
     /// </summary>
     public enum OSType
     {
@@ -10,7 +9,7 @@ namespace Studio.DataModel.Info
         Windows64,
         MacOS,
         Linux,
-        Windows = Windows64,
+        Windows,
         macOS = MacOS,
         Mac = MacOS,
     }

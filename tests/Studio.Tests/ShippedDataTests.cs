@@ -1,0 +1,310 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Threading;
+using System.Threading.Tasks;
+using Cysharp.Threading.Tasks;
+using PartnerTool.LxfmlSupport;
+using PriviNex.PartUtils;
+using Script.Services;
+using Services;
+using SolsaRio;
+using Studio.Application.Configuration;
+using Studio.Application.Configuration.Path;
+using Studio.Application.Services;
+using Studio.Application.Services.DataManagement;
+using Studio.Common.Client;
+using Studio.Common.Client.Default;
+using Studio.Startup.Initialization.Steps;
+using Studio.Startup.StaticInstallers;
+using UnityEngine;
+using Xunit;
+using Zenject;
+
+namespace Studio.Tests
+{
+    /// <summary>
+    /// The jobs that read the shipped data folder, with the path settings pointing at the repo's
+    /// Data/ and the services bound as the installers bind them.
+    /// </summary>
+    [Collection("Engine")]
+    public class ShippedDataTests : IDisposable
+    {
+        private static readonly string s_Data = FindDataFolder();
+        private readonly string _work = Path.Combine(Path.GetTempPath(), "ShippedDataTests_" + Guid.NewGuid().ToString("N"));
+        private readonly DiContainer _container = new DiContainer();
+
+        public ShippedDataTests()
+        {
+            Directory.CreateDirectory(_work);
+            EngineLoop.Reset();
+            EngineLoop.RegisterScene(0, "Test", () => { });
+            EngineLoop.Start();
+            StudioSignalBusInstaller.Install(_container);
+            LoadedFileServiceInstaller.Install(_container);
+            LDrawReaderInstaller.Install(_container);
+            _container.Bind<StudioPath.AppDirectory>().FromInstance(new StudioPath.AppDirectory(s_Data));
+            _container.Bind<StudioPath.AppDataDirectory>().FromInstance(new StudioPath.AppDataDirectory(Path.Combine(s_Data, "data")));
+            _container.Bind<StudioPath.LDrawHomeDirectory>().FromInstance(new StudioPath.LDrawHomeDirectory(Path.Combine(s_Data, "ldraw")));
+            _container.Bind<StudioPath.NewPartsDirectory>().FromInstance(new StudioPath.NewPartsDirectory(Path.Combine(_work, "NewParts")));
+            _container.Bind<StudioPath.NewPartsUpdatesDirectory>().FromInstance(new StudioPath.NewPartsUpdatesDirectory(Path.Combine(_work, "Updates")));
+            _container.Bind<StudioPath.CachedApplicationDataDirectory>().FromInstance(new StudioPath.CachedApplicationDataDirectory(_work));
+            _container.Bind<StudioPath.CustomPartsDirectory>().FromInstance(new StudioPath.CustomPartsDirectory(Path.Combine(_work, "CustomParts")));
+            _container.Bind<StudioPath.CustomColorDirectory>().FromInstance(new StudioPath.CustomColorDirectory(Path.Combine(_work, "CustomColors")));
+            _container.Bind<IFeatureFlags>().FromInstance(new FeatureFlags());
+            _container.BindInterfacesAndSelfTo<FileSystemService>().AsSingle().NonLazy();
+            _container.BindInterfacesTo<NewPartsUpdatePathList>().AsSingle();
+            _container.BindInterfacesTo<CustomPartPathService>().AsSingle();
+            _container.BindInterfacesTo<StudioColorLibrary>().AsSingle();
+            _container.BindInterfacesAndSelfTo<PartInfoService>().AsSingle();
+            _container.BindInterfacesAndSelfTo<LDrawPathLibrary>().AsSingle();
+            _container.BindInterfacesAndSelfTo<ModelLibrary>().AsSingle();
+            _container.BindFactory<IBrickModelFileLoader.InitializationData, IBrickModelFileLoader, IBrickModelFileLoader.Factory>().To<BrickModelFileLoader>().AsSingle();
+            var versionFile = ScriptableObject.CreateInstance<Studio.Common.Path.AbsolutePath>();
+            versionFile.FullPath = Path.Combine(s_Data, "version.txt");
+            _container.BindInterfacesAndSelfTo<LocalRepository>().AsSingle().WithArguments(versionFile);
+            _container.Bind<StudioPath.CurrentDirectory>().FromInstance(new StudioPath.CurrentDirectory(_work));
+            _container.Bind<IPovRayApplicationPaths>().FromInstance(new TestPovRayPaths(_work));
+            _container.BindInterfacesTo<Studio.Application.Services.Info.SystemInfoService>().AsSingle();
+            _container.BindInterfacesAndSelfTo<StudioPathInfoManager>().AsSingle();
+            _container.Bind<ViewportsManager>().FromInstance(new ViewportsManager(null, null, null));
+            _container.BindInterfacesTo<InstructionMaker.StepItemDataService>().AsSingle();
+            _container.BindInterfacesAndSelfTo<LDrawConverter_V70>().AsSingle();
+            _container.BindInterfacesAndSelfTo<LDDToLDrawConvert.LDDToLDrawConverter_v5>().AsSingle();
+            _container.BindInterfacesTo<CommunityLDrawMappingService>().AsSingle();
+            _container.Resolve<FileSystemService>();
+            _container.Resolve<StudioPathInfoManager>();
+            _container.Resolve<LocalRepository>().Initialize();
+            _container.Resolve<InstructionMaker.IStepItemDataService>();
+            ((StudioColorLibrary)_container.Resolve<IColorLibrary>()).Initialize();
+        }
+
+        public void Dispose()
+        {
+            EngineLoop.Reset();
+            Directory.Delete(_work, true);
+        }
+
+        [Fact]
+        public void OpenModel_GivesTheShippedPartsTheirShapesAndColours()
+        {
+            var file = Open("parts.ldr",
+                "1 4 0 0 0 1 0 0 0 1 0 0 0 1 brick2x2.dat",
+                "1 47 0 -8 0 1 0 0 0 1 0 0 0 1 plate2x4.dat");
+
+            var parts = file.ActiveModel.Steps.SelectMany(s => s.SubPrimitives).OfType<LDrawPart>().ToList();
+            // Each part is read from the library's file: a box of six faces.
+            Assert.Equal("Brick 2 x 2", parts[0].Model.Description);
+            Assert.Equal(6, Faces(parts[0].Model));
+            Assert.Equal(6, Faces(parts[1].Model));
+            Assert.Equal("Red", parts[0].LDrawColor.ColorName);
+            Assert.Equal("Transparent Colors", parts[1].LDrawColor.CategoryName);
+        }
+
+        [Fact]
+        public void SaveAsIo_WritesModelLxfmlWithTheShippedDesignIdsAndVersion()
+        {
+            var file = Open("parts.ldr", "1 4 0 0 0 1 0 0 0 1 0 0 0 1 brick2x2.dat");
+
+            // The entry the .io archive holds as model.lxfml.
+            var document = _container.Resolve<LDrawConverter_V70>().ConvertLDrawToLXFML(file, file.ActiveModel.ModelName);
+
+            var application = (System.Xml.XmlElement)document.GetElementsByTagName("Application")[0];
+            Assert.Equal("1.0.0", application.GetAttribute("versionMajor"));
+            Assert.Equal("1", application.GetAttribute("versionMinor"));
+            var brick = (System.Xml.XmlElement)document.GetElementsByTagName("Brick")[0];
+            Assert.Equal("90001", brick.GetAttribute("designID"));
+        }
+
+        [Fact]
+        public void OpenLxfml_GivesTheShippedPartsBackTheirLDrawNamesAndColours()
+        {
+            var file = Open("parts.ldr", "1 15 0 0 0 1 0 0 0 1 0 0 0 1 plate2x4.dat");
+            var lxfml = Path.Combine(_work, "parts.lxfml");
+            _container.Resolve<LDrawConverter_V70>().ConvertLDrawToLXFML(file, "parts").Save(lxfml);
+
+            var ldr = _container.Resolve<LDDToLDrawConvert.LDDToLDrawConverter_v5>().ConvertLxfToLdr(lxfml, CancellationToken.None);
+
+            var part = ldr.Split('\n').Single(line => line.StartsWith("1 "));
+            Assert.StartsWith("1 15 ", part);
+            Assert.EndsWith("plate2x4.dat", part.Trim());
+        }
+
+        [Fact]
+        public void ExportLxfml_MapsTheShippedPartsAndAssemblyToDesignIds()
+        {
+            var mapping = _container.Resolve<ICommunityLDrawMappingService>();
+
+            Assert.Equal("90001", mapping.LDrawIdToLxfml("brick2x2.dat", 4));
+            Assert.Equal("hingeassy.dat", mapping.LxfmlToLDrawId("90007"));
+        }
+
+        [Fact]
+        public void PartsList_NamesTheShippedPartsWithElementIdsAndColours()
+        {
+            var file = Open("parts.ldr",
+                "1 4 0 0 0 1 0 0 0 1 0 0 0 1 brick2x2.dat",
+                "1 4 40 0 0 1 0 0 0 1 0 0 0 1 brick2x2.dat",
+                "1 15 0 -24 0 1 0 0 0 1 0 0 0 1 brick1x2.dat");
+            _container.BindInterfacesTo<Script.Services.WantedLists.PartOutService>().AsSingle();
+            _container.Bind<Studio.Application.Services.Backend.IBrickMetaInfoService>().FromInstance(null);
+            _container.BindInterfacesTo<PartsListWriter>().AsSingle();
+            var csv = Path.Combine(_work, "parts.csv");
+
+            RunFramesUntilDone(_container.Resolve<IPartsListWriter>().WriteAsync(csv));
+
+            var rows = File.ReadAllLines(csv);
+            Assert.Contains("sbrick2x2,900102,brick2x2.dat,Brick 2 x 2,2,4,Red,Solid Colors,2,2.1", rows);
+            Assert.Contains("sbrick1x2,900204,brick1x2.dat,Brick 1 x 2,4,15,White,Solid Colors,1,1.1", rows);
+        }
+
+        [Fact]
+        public void Split_KnowsThePlateThatSplitsIntoSmallerPlates()
+        {
+            var database = ScriptableObject.CreateInstance<SplitMergeDatabase>();
+
+            database.LoadFromCsv(Path.Combine(s_Data, "data", "SplitMerge.csv"));
+
+            Assert.True(database.CanSplit(new List<LDrawPart> { new LDrawPart("plate2x4.dat") }));
+            Assert.False(database.CanSplit(new List<LDrawPart> { new LDrawPart("plate2x2.dat") }));
+        }
+
+        [Fact]
+        public void PartsUpdate_ADownloadedPartReachesTheLibrary()
+        {
+            using var server = Serve(_work, true);
+            var library = _container.Resolve<LDrawPathLibrary>();
+            library.Initialize();
+
+            RunFramesUntilDone(_container.Resolve<CheckAndDownloadNewPartsUpdateStep>().ExecuteAsync(CancellationToken.None));
+
+            Assert.EndsWith("parts/brick1x1.dat", library.GetPartPath("brick1x1.dat").Replace('\\', '/'));
+            Assert.NotNull(_container.Resolve<IPartInfoService>().GetMappingInfoFromStudioItemNo("9010"));
+        }
+
+        [Fact]
+        public void PartsUpdate_AFailedDownloadFallsBackToTheShippedLibrary()
+        {
+            using var server = Serve(_work, false);
+
+            RunFramesUntilDone(_container.Resolve<CheckAndDownloadNewPartsUpdateStep>().ExecuteAsync(CancellationToken.None));
+
+            Assert.False(Directory.Exists(Path.Combine(_work, "Updates")));
+            Assert.True(File.Exists(Path.Combine(_work, "NewParts", "history.txt")));
+            Assert.NotNull(_container.Resolve<LDrawPathLibrary>().GetPartPath("brick2x2.dat"));
+        }
+
+        /// <summary>
+        /// The parts-update server on this machine: its history names update 2, whose archive
+        /// holds one new brick (or is missing).
+        /// </summary>
+        private HttpListener Serve(string appDirectory, bool withArchive)
+        {
+            var listener = Loopback.Listen(out var baseUrl);
+            File.WriteAllText(Path.Combine(appDirectory, "TestServer2.txt"), baseUrl + "/Studio2.0");
+            var archive = new MemoryStream();
+            using (var zip = new System.IO.Compression.ZipArchive(archive, System.IO.Compression.ZipArchiveMode.Create, true))
+            {
+                using (var writer = new StreamWriter(zip.CreateEntry("2/parts/brick1x1.dat").Open()))
+                {
+                    writer.Write("0 Brick 1 x 1\n0 Name: brick1x1.dat\n1 16 0 0 0 10 0 0 0 24 0 0 0 10 box.dat\n");
+                }
+                using (var writer = new StreamWriter(zip.CreateEntry("2/StudioPartDefinition2.txt").Open()))
+                {
+                    writer.Write("header\n9010\t9010\tsbrick1x1\tsbrick1x1\tbrick1x1.dat\t90010\tBrick 1 x 1\to\t1\t1\t1\n");
+                }
+            }
+            var answers = new Dictionary<string, byte[]>
+            {
+                { "/NewPartsRepository/history.txt", System.Text.Encoding.UTF8.GetBytes("2\tsilent\n") },
+            };
+            if (withArchive)
+            {
+                answers["/NewPartsRepository/Updates/2.zip"] = archive.ToArray();
+            }
+            Task.Run(async () =>
+            {
+                while (listener.IsListening)
+                {
+                    var context = await listener.GetContextAsync();
+                    var found = answers.TryGetValue(context.Request.Url.AbsolutePath, out var body);
+                    context.Response.StatusCode = found ? 200 : 404;
+                    await context.Response.OutputStream.WriteAsync(found ? body : Array.Empty<byte>());
+                    context.Response.Close();
+                }
+            });
+            _container.BindInterfacesTo<DefaultRequestClient>().AsSingle();
+            _container.BindInterfacesTo<NetworkFileService>().AsSingle();
+            _container.BindInterfacesTo<PartsUpdateService>().AsSingle().WithArguments(new StudioPath.AppDirectory(appDirectory));
+            _container.Bind<CheckAndDownloadNewPartsUpdateStep>().AsSingle();
+            return listener;
+        }
+
+        private static int Faces(LDrawModel model)
+        {
+            var primitives = model.Steps.SelectMany(s => s.SubPrimitives).ToList();
+            return primitives.Count(p => !(p is LDrawPart)) + primitives.OfType<LDrawPart>().Sum(part => Faces(part.Model));
+        }
+
+        private static void RunFramesUntilDone(UniTask step)
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(20);
+            while (step.Status == UniTaskStatus.Pending && DateTime.UtcNow < deadline)
+            {
+                EngineLoop.RunFrame(0.016f);
+                Thread.Sleep(1);
+            }
+            Assert.Equal(UniTaskStatus.Succeeded, step.Status);
+        }
+
+        private LDrawFile Open(string name, params string[] lines)
+        {
+            var path = Path.Combine(_work, name);
+            File.WriteAllLines(path, lines);
+            var library = _container.Resolve<ModelLibrary>();
+            LDrawFile loaded = null;
+            _container.Resolve<IBrickModelFileLoader.Factory>().Create(new IBrickModelFileLoader.InitializationData
+            {
+                Path = path,
+                Callback = file => loaded = file
+            }).DoWork();
+            Assert.NotNull(loaded);
+            // The model library's loader thread reads the parts' files; the program polls it each frame.
+            var parts = loaded.ActiveModel.Steps.SelectMany(s => s.SubPrimitives).OfType<LDrawPart>().ToList();
+            var errors = new List<string>();
+            UnityEngine.Application.LogCallback onLog = (message, trace, type) => { if (type == LogType.Exception) lock (errors) errors.Add(message + trace); };
+            UnityEngine.Application.logMessageReceived += onLog;
+            var deadline = DateTime.UtcNow.AddSeconds(20);
+            while (parts.Any(part => part.Model == null || part.Model.isNullModel || part.Model.SubLDrawPartsList.Any(sub => sub.Model == null)) && DateTime.UtcNow < deadline)
+            {
+                EngineLoop.RunFrame(0.016f);
+                Thread.Sleep(20);
+            }
+            UnityEngine.Application.logMessageReceived -= onLog;
+            Assert.True(parts.All(part => !part.Model.isNullModel), string.Join("\n", errors));
+            _container.Resolve<ILoadedFileServiceSetter>().SetLoadedFile(loaded);
+            return loaded;
+        }
+
+        private sealed class TestPovRayPaths : IPovRayApplicationPaths
+        {
+            public TestPovRayPaths(string folder) => RootDirectory = TempRenderDataPath = folder;
+            public string RootDirectory { get; }
+            public string BinaryPath => null;
+            public string IniFilePath => null;
+            public string TempRenderDataPath { get; }
+        }
+
+        private static string FindDataFolder()
+        {
+            var folder = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(folder, "Studio.csproj")))
+            {
+                folder = Path.GetDirectoryName(folder.TrimEnd(Path.DirectorySeparatorChar));
+            }
+            return Path.Combine(folder, "Data");
+        }
+    }
+}

@@ -41,5 +41,43 @@ namespace Studio.Tests
             Assert.False(window);
             Assert.Empty(UICamera.filterEventNotifyByTag);
         }
+
+        /// <summary>
+        /// A failed save's message holds back the shortcuts (its event tag) while it is open; its
+        /// Okay button must pass that tag, or the message stays and no key is handled again.
+        /// </summary>
+        [Fact]
+        public void OkayWindow_OkayClosesTheMessageAndLetsTheKeysThroughAgain()
+        {
+            var window = OkayWindow.Instantiate("Fail to save this model.", "Save");
+            bool? submitted = null;
+            window.OnSubmit += result => submitted = result;
+            EngineLoop.RunFrame(0.02f);
+            Assert.NotEmpty(UICamera.filterEventNotifyByTag);
+
+            UICamera.Click(window.transform.Find("Panel/Okay").gameObject);
+            EngineLoop.RunFrame(0.02f);
+
+            Assert.True(submitted);
+            Assert.False(window);
+            Assert.Empty(UICamera.filterEventNotifyByTag);
+        }
+
+        /// <summary>F6: closing a modified file asks Save, Don't Save or Cancel; Don't Save answers false.</summary>
+        [Fact]
+        public void SaveNoCancelMessageDialog_DontSaveSubmitsFalse()
+        {
+            var dialog = SaveNoCancelMessageDialog.Instantiate();
+            dialog.Text = "Do you want to save changes?";
+            bool? submitted = null;
+            dialog.onSubmit += save => submitted = save;
+            EngineLoop.RunFrame(0.02f);
+
+            UICamera.Click(dialog.transform.Find("Don't Save").gameObject);
+            EngineLoop.RunFrame(0.02f);
+
+            Assert.False(submitted);
+            Assert.False(dialog);
+        }
     }
 }

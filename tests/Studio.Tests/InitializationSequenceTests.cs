@@ -49,7 +49,7 @@ namespace Studio.Tests
     /// dialog that opens.
     /// </summary>
     [Collection("Engine")]
-    public class InitializationSequenceTests : IDisposable
+    public partial class InitializationSequenceTests : IDisposable
     {
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "seqtest-" + Guid.NewGuid().ToString("N"));
         private readonly List<string> _log = new List<string>();

@@ -132,5 +132,20 @@ namespace Studio.Start
             script.m_Button_Close = Button<SBButton>(root, "Close");
             script.m_Button_DontShowAgain = Button<SBButton>(root, "DontShowAgain");
         }
+
+        /// <summary>The tutorial's preparation: its script, which shows the progress of the parts it loads.</summary>
+        public static void PrepareTutorial(GameObject root)
+        {
+            root.AddComponent<Tutorial_PrepareTutorial>();
+        }
+
+        /// <summary>The tutorial's opening: Start, Not now and the close button.</summary>
+        public static void TutorialStart(GameObject root)
+        {
+            var script = root.AddComponent<Tutorial_Start>();
+            script.startButton = Button<SBButton>(root, "Start");
+            script.notNowButton = Button<SBButton>(root, "NotNow");
+            script.closeButton = Button<SBButton>(root, "Close");
+        }
     }
 }

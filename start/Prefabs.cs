@@ -22,6 +22,8 @@ namespace Studio.Start
             { "UI Elements/FailedToInitializeTroubleShootWindow", DialogPrefabs.FailedToInitializeTroubleShootWindow },
             { "UI Elements/SaveNoCancelMessageDialog", DialogPrefabs.SaveNoCancelMessageDialog },
             { "SwitchingInstructionModeDialog", DialogPrefabs.SwitchingToInstructionMakerDialog },
+            { "Tutorial/PrepareTutorial", DialogPrefabs.PrepareTutorial },
+            { "Tutorial/TutorialWidget_Start", DialogPrefabs.TutorialStart },
         };
 
         /// <summary>Prefabs that scene objects and settings refer to by a field, by the field's setting name.</summary>

@@ -26,6 +26,10 @@ namespace Studio.Start
             { "CategoryTitle", root => { root.AddComponent<UIWidget>(); Add<UILabel>(root, "Label"); } },
             { "Texture_Collapsable", PartTile },
             { "PartForRender", InstructionModeScene.Part },
+            { "PreferencesWindowForBuildingPalette", PaletteConfigWindow },
+            { "BuildingPalette_PaletteItem", PaletteItem },
+            { "UI Elements/DeleteCancelMessageDialog", DeleteCancelDialog },
+            { "UI Elements/shadow", root => root.AddComponent<UISprite>() },
         };
 
         /// <summary>Builds the palette, part information and step list objects under the scene's UI root.</summary>
@@ -67,10 +71,15 @@ namespace Studio.Start
         /// </summary>
         private static void BuildPalette(GameObject uiRoot)
         {
+            // The panel the windows open on, unless the dialogs' part of the scene made it.
+            if (!uiRoot.transform.Find("PanelForOverlay"))
+            {
+                Child(uiRoot, "PanelForOverlay", typeof(UIPanel), typeof(PanelForOverlay));
+            }
             var renderWorld = new GameObject("RenderTextureWorld");
             SceneBuilder.Set(renderWorld.AddComponent<RenderTextureWorld>(), "_camera", Child(renderWorld, "Camera", typeof(Camera)).GetComponent<Camera>());
 
-            var panelObject = Child(uiRoot, "BuildingPalettePanel", typeof(UIWidget));
+            var panelObject = Child(uiRoot, "BuildingPalettePanel", typeof(UIPanel), typeof(UIWidget));
             var insertObject = Child(panelObject, "Insert");
             var insert = insertObject.AddComponent<BuildingPalettePanel_Insert>();
             var category = Child(insertObject, "Category").AddComponent<UIWidget>();
@@ -138,6 +147,53 @@ namespace Studio.Start
             root.AddComponent<DragDropBrick>();
         }
 
+        /// <summary>
+        /// The window of custom palettes (it injects itself when made): the title it is dragged by
+        /// with its close button, the button whose menu adds a palette, and the scroll view whose flow
+        /// lists the palettes.
+        /// </summary>
+        private static void PaletteConfigWindow(GameObject root)
+        {
+            root.AddComponent<UIWidget>();
+            root.AddComponent<Zenject.ZenAutoInjecter>();
+            var title = Child(root, "Title", typeof(UIDragObject));
+            Child(title, "CloseButton", typeof(UISprite), typeof(BoxCollider), typeof(UIButton));
+            var config = root.AddComponent<BuildingPalette_Config>();
+            config.m_popupListRoot = PopupRoot(root, "AddButton", "Create an empty palette", "Import a wanted list xml w/o quantity", "Import a wanted list xml w/ quantity");
+            var scrollView = Child(root, "Scroll View", typeof(UIPanel));
+            config.m_scrollView = scrollView.AddComponent<UIScrollView>();
+            config.flowlayout = Add<UIFlow>(scrollView, "FlowLayout");
+        }
+
+        /// <summary>A custom palette in that window: its name field and its rename, delete and export buttons.</summary>
+        private static void PaletteItem(GameObject root)
+        {
+            root.AddComponent<UIWidget>();
+            root.AddComponent<BoxCollider>();
+            root.AddComponent<SBButtonColor>();
+            Child(root, "Label", typeof(UILabel), typeof(BoxCollider), typeof(UIInput));
+            var item = root.AddComponent<BuildingPalette_FolderItem>();
+            item.RenameGo = Child(root, "Rename", typeof(UISprite), typeof(BoxCollider), typeof(UIButton), typeof(UIEventListener));
+            item.DeleteGo = Child(root, "Delete", typeof(UISprite), typeof(BoxCollider), typeof(UIButton), typeof(UIEventListener));
+            item.ExportGo = Child(root, "Export", typeof(UISprite), typeof(BoxCollider), typeof(UIButton), typeof(UIEventListener));
+        }
+
+        /// <summary>The question before a delete: its text, the Delete and Cancel buttons and the close button; its tag lets its clicks through.</summary>
+        private static void DeleteCancelDialog(GameObject root)
+        {
+            root.tag = "MessageDialog";
+            root.AddComponent<UIWidget>();
+            root.AddComponent<UIDragObject>();
+            var panel = Child(root, "Panel");
+            Add<UILabel>(panel, "descriptionLabel");
+            foreach (var button in new[] { "Delete", "Cancel" })
+            {
+                Add<UILabel>(Child(panel, button, typeof(UISprite), typeof(BoxCollider), typeof(UIButton)), "Label");
+            }
+            Child(Child(panel, "Title"), "Close", typeof(BoxCollider), typeof(UIEventListener));
+            root.AddComponent<DeleteCancelMessageDialog>();
+        }
+
         private static string s_LastPalette;
 
         /// <summary>The player's log of the building palette: the palette shown, its search keyword, and the parts it lists by category.</summary>
@@ -154,7 +210,8 @@ namespace Studio.Start
                 .Select(tile => tile.GetComponent<Studio.DataModel.BackendData.IBrickTexture>()?.BucketItem)
                 .Where(item => item != null)
                 .Select(item => item.ModelFileName);
-            var text = $"[start] palette {insert.BrickPaletteInstance.Name} (search \"{insert.SearchKeyword}\"): categories {string.Join(", ", titles)}; parts {string.Join(", ", tiles)}";
+            var palettes = string.Join(", ", PaletteDataBase.Instance.Palettes.Select(palette => palette.IsPaletteReady ? $"{palette.Name} ({palette.AllBucketItemList.Count})" : palette.Name));
+            var text = $"[start] palettes {palettes}; palette {insert.BrickPaletteInstance.Name} (search \"{insert.SearchKeyword}\"): categories {string.Join(", ", titles)}; parts {string.Join(", ", tiles)}";
             if (text != s_LastPalette)
             {
                 s_LastPalette = text;
@@ -226,7 +283,7 @@ namespace Studio.Start
         /// </summary>
         private static void BuildStepList(GameObject uiRoot)
         {
-            var stepListObject = Child(uiRoot, "StepList");
+            var stepListObject = Child(uiRoot, "StepList", typeof(UIPanel));
             var area = Child(Child(stepListObject, "Container"), "ScrollViewArea");
             var areaWidget = area.AddComponent<UIWidget>();
             areaWidget.width = 300;
@@ -246,7 +303,7 @@ namespace Studio.Start
             stepList.EmptyStepItemPreFab = Prefab("UI Elements/StepList/EmptyStepItem");
 
             // The control panel: its buttons call it by their click events.
-            var panelObject = Child(uiRoot, "StepListControlPanel");
+            var panelObject = Child(uiRoot, "StepListControlPanel", typeof(UIPanel));
             var panel = panelObject.AddComponent<StepListControlPanel>();
             foreach (var button in new[] { "CollapseALL", "ExpandALL", "NewStep", "Hide", "Delete" })
             {
@@ -260,7 +317,7 @@ namespace Studio.Start
             Child(search, "Delete", typeof(UISprite), typeof(UIEventListener));
             search.AddComponent<StepList_SearchBox>();
 
-            var dropDown = Child(uiRoot, "SubModelDropDown", typeof(UIWidget), typeof(BoxCollider));
+            var dropDown = Child(uiRoot, "SubModelDropDown", typeof(UIPanel), typeof(UIWidget), typeof(BoxCollider));
             Add<UILabel>(dropDown, "name");
             dropDown.AddComponent<SBPopupListRoot>().popUpListPrefabName = "UI Elements/PopUpList/SubModelPopUpList";
             dropDown.AddComponent<StepList_SubModelSelectionDropDown>();

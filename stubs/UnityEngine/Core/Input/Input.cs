@@ -154,6 +154,9 @@ namespace UnityEngine
         private static void Press(KeyCode key)
         {
             if (s_Held.Add(key)) s_Down.Add(key);
+            // The frame's typed text holds Return and Backspace as the engine's does.
+            if (key == KeyCode.Return || key == KeyCode.KeypadEnter) s_PendingText.Append('\n');
+            else if (key == KeyCode.Backspace) s_PendingText.Append('\b');
             Record(IsMouse(key) ? InputEventRecord.Kind.MouseDown : InputEventRecord.Kind.KeyDown, key, '\0', Vector2.zero);
         }
 

@@ -9,6 +9,7 @@ namespace Studio.DataModel.Info
         Windows64,
         MacOS,
         Linux,
+        Windows,
         macOS = MacOS,
         Mac = MacOS,
     }

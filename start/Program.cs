@@ -111,6 +111,7 @@ namespace Studio.Start
             panel.transform.SetParent(uiRoot.transform, false);
             panel.AddComponent<UIWidget>().SetAnchor(uiRoot);
             SceneBuilder.FillSerializedFields(SceneBuilder.AddComponent(panel, "ViewportsPanel"), s_Folders);
+            BuildModeToolbars.Build(uiRoot);
         }
 
         private static void BuildInitializationScene()
@@ -119,7 +120,7 @@ namespace Studio.Start
             BuildSceneContext(
                 new[] { MonoInstallers + "StudioForAllInitializationMonoInstaller" },
                 new[] { "OverlayShadowPanelRoot_ScriptableObjectInstaller", UIInstallers + "ToolkitPopupScriptableObjectInstaller", UIInstallers + "InitializationModeToolkitPopupInstaller" },
-                null);
+                DialogPrefabs.OverlayPanels).PostResolve += () => OutsidePrograms.Place(ProjectContext.Instance.Container);
         }
 
         private static void BuildBuildModeScene()
@@ -139,7 +140,6 @@ namespace Studio.Start
                     ObjectInstallers + "BuildModePreferencesScriptableObjectInstaller",
                     "StudioBuildMode_PopUpDialog_ScriptableObjectInstaller",
                     UIInstallers + "BuildModeToolkitPopupScriptableObjectInstaller",
-                    UIInstallers + "HomeScreenLEGOSetDetailsTabScriptableObjectInstaller",
                     UIInstallers + "StepListUIScriptableObjectInstaller",
                     ObjectInstallers + "LEGOSetImportInstaller",
                     ObjectInstallers + "ActionPaletteToolsScriptableObjectInstaller",
@@ -148,7 +148,7 @@ namespace Studio.Start
                     ObjectInstallers + "PartDesignerScriptableObjectInstaller",
                     ObjectInstallers + "FeaturedItemServiceScriptableObjectInstaller",
                 },
-                BuildViewports,
+                uiRoot => { BuildViewports(uiRoot); BuildModePalette.Build(uiRoot); },
                 "GameWorld", "Ground", "CollaborationManager", "MenuHandler", "KeyboardShortCutManager", "FileBrowserHelper");
             context.PostResolve += () => LogLoadedModel(context);
         }
@@ -160,14 +160,17 @@ namespace Studio.Start
         private static void LogLoadedModel(SceneContext context)
         {
             var signalBus = context.Container.Resolve<SignalBus>();
-            signalBus.Subscribe<Studio.Application.Signals.BuildModeFullyLoadedSignal>(() =>
+            Action log = null;
+            // The signal bus outlives the scene: each load logs once, when its scripts have started.
+            log = () => EngineLoop.Post(() =>
             {
+                signalBus.TryUnsubscribe<Studio.Application.Signals.BuildModeFullyLoadedSignal>(log);
                 var file = context.Container.Resolve<Script.Services.ILoadedFileService>().LoadedFile;
                 var model = file?.ActiveModel;
                 Debug.Log(model == null
                     ? "[start] build mode loaded, no model open"
-                    : $"[start] build mode loaded, model open: {file.FilePath} ({model.ModelName}, {model.SubLDrawPartsList.Count} parts: " +
-                      string.Join(", ", model.SubLDrawPartsList.Select(part => $"{part.PartName} colour {part.ColorCode}")) + ")");
+                    : $"[start] build mode loaded, model open: {file.FilePath} ({model.ModelName}, {model.SubLDrawPartsList.Count} parts in {model.Steps.Count} steps: " +
+                      string.Join(", ", model.SubLDrawPartsList.Select(part => $"{part.PartName} colour {part.ColorCode}, {part.Model?.FaceVertices?.Length ?? 0} face vertices")) + ")");
                 // What the user's clicks and keys select, as the player shows it.
                 var selection = context.Container.Resolve<SelectionManager>();
                 EventDelegate.Add(selection.onChanged, () => Debug.Log($"[start] selected {selection.SelectingCount} part(s): " +
@@ -178,16 +181,25 @@ namespace Studio.Start
                     ? "[start] no viewport"
                     : $"[start] {viewports.ViewportList.Count} viewport(s), current: {current.name} {current.LocalIndex} ({current.Position}), camera orientation {viewports.CurrentViewportCameraOrientation}");
             });
+            signalBus.Subscribe<Studio.Application.Signals.BuildModeFullyLoadedSignal>(log);
         }
 
         private static void BuildInstructionModeScene()
         {
             BuildProjectContext();
-            BuildSceneContext(
+            var context = BuildSceneContext(
                 new[] { MonoInstallers + "InstructionMakerMonoInstaller" },
                 new[] { "OverlayShadowPanelRoot_ScriptableObjectInstaller", UIInstallers + "ToolkitPopupScriptableObjectInstaller", ObjectInstallers + "StudioInsModeStepEditor_PopUpDialogScriptableObjectInstaller", "PageDesign_Dialog_ScriptableObjectInstaller" },
-                null,
-                "Ins_MenuHandler", "Ins_KeyboardShortCutManager");
+                uiRoot => InstructionModeScene.BuildUI(uiRoot, s_Folders),
+                InstructionModeScene.Scripts);
+            // The player's log of what instruction mode opened, once its scripts have started.
+            context.PostResolve += () => EngineLoop.Post(() =>
+            {
+                var model = context.Container.Resolve<Script.Services.ILoadedFileService>().LoadedFile?.ActiveModel;
+                Debug.Log(model == null
+                    ? "[start] instruction mode loaded, no model open"
+                    : $"[start] instruction mode loaded, model open: {model.ModelName} ({model.Steps.Count} steps, {model.SubLDrawPartsList.Count} parts)");
+            });
         }
 
         /// <summary>What a scene script's object holds beside it (made first, as its Awake looks it up).</summary>
@@ -300,9 +312,15 @@ namespace Studio.Start
                     case "type":
                         Devices.Type(argument);
                         break;
+                    case "menu":
+                        EngineLoop.Post(() => MenuHandler.Current.handleMenuSelection(argument));
+                        break;
                     case "quit":
                         EngineLoop.Post(UnityEngine.Application.Quit);
                         return;
+                    case "rightclick":
+                        EngineLoop.Post(() => BuildModeToolbars.RightClick(argument));
+                        break;
                     default:
                         Debug.LogWarning($"[start] unknown input: {line}");
                         break;
@@ -345,9 +363,16 @@ namespace Studio.Start
                 UICamera.Click(target);
                 return true;
             }
+            // "NAME#2" is the second element of that name: the items of a list share their names.
+            var hash = path.LastIndexOf('#');
+            var number = 1;
+            var numbered = hash > 0 && int.TryParse(path.Substring(hash + 1), out number);
+            var names = (numbered ? path.Substring(0, hash) : path).Split('/');
             var element = UnityEngine.Object.FindObjectsOfType<UnityEngine.UIElements.UIDocument>()
-                .Select(document => path.Split('/').Aggregate(document.rootVisualElement, (parent, name) => parent == null ? null : UnityEngine.UIElements.UQueryExtensions.Q(parent, name)))
-                .FirstOrDefault(found => found != null);
+                .Select(document => names.SkipLast(1).Aggregate(document.rootVisualElement, (parent, name) => parent == null ? null : UnityEngine.UIElements.UQueryExtensions.Q(parent, name)))
+                .Where(parent => parent != null)
+                .SelectMany(parent => UnityEngine.UIElements.UQueryExtensions.Query(parent, names[^1]).ToList())
+                .ElementAtOrDefault(numbered ? number - 1 : 0);
             if (element == null)
             {
                 return false;

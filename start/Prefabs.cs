@@ -3,6 +3,7 @@
 // working form, holding the objects and components the program's scripts look up in it.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace Studio.Start
@@ -14,7 +15,7 @@ namespace Studio.Start
         {
             { "ProgressBox", ProgressBox },
             { "Part", Part },
-        };
+        }.Concat(RenderPrefabs.Built).ToDictionary(entry => entry.Key, entry => entry.Value, StringComparer.OrdinalIgnoreCase);
 
         /// <summary>Prefabs that scene objects and settings refer to by a field, by the field's setting name.</summary>
         public static readonly Dictionary<string, Action<GameObject>> ByField = new Dictionary<string, Action<GameObject>>(StringComparer.OrdinalIgnoreCase)

@@ -142,7 +142,7 @@ namespace Studio.Start
                     ObjectInstallers + "FeaturedItemServiceScriptableObjectInstaller",
                 },
                 BuildViewports,
-                "GameWorld", "Ground", "CollaborationManager", "MenuHandler", "KeyboardShortCutManager");
+                "GameWorld", "Ground", "CollaborationManager", "MenuHandler", "KeyboardShortCutManager", "FileBrowserHelper");
             context.PostResolve += () => LogLoadedModel(context);
         }
 

@@ -1062,7 +1062,11 @@ public class MenuHandler : MonoBehaviour
     public void HandleRenderImage(VoidDelegator callback = null)
     {
         LogAction(nameof(HandleRenderImage));
-        RenderImageWindow.Instantiate();
+        var window = RenderImageWindow.Instantiate();
+        window.onSubmitPov = povConf => StartCoroutine(_belleMex.RenderModelByPov(povConf, true));
+        window.onAddToQueuePov = OnHandleRenderQueueByPov;
+        window.onSubmitEyesight = (path, conf, cameraInformation) => _belleMexWrapper.RenderModelByEyesight(path, conf, cameraInformation, true).Forget();
+        window.onAddToQueueEyesight = OnHandleRenderQueueByEyesight;
     }
 
     public void HandleRenderImage_Eyesight(VoidDelegator callback = null)

@@ -32,6 +32,8 @@ namespace Studio.Start
             // Every back end the settings name is looked for on this machine.
             var backendUrl = (Environment.GetEnvironmentVariable("STUDIO_BACKEND_URL") ?? "http://127.0.0.1:5080").TrimEnd('/');
             s_Folders = new DataFolders(dataRoot, backendUrl);
+            // The Windows machine's shared program-data folder, where the program keeps the photorealistic renderer's files.
+            Environment.SetEnvironmentVariable("ALLUSERSPROFILE", Environment.GetEnvironmentVariable("ALLUSERSPROFILE") ?? Path.Combine(s_Folders.Root, "ProgramData"));
             // The program's test-server setting, a file in its own folder, points its download and
             // parts-update servers at this machine too.
             File.WriteAllText(Path.Combine(DataFolders.AppFolder, "TestServer2.txt"), $"{backendUrl}/Studio2.0");

@@ -11,12 +11,13 @@ namespace Studio.Start
 {
     public static class RenderPrefabs
     {
-        public static readonly Dictionary<string, Action<GameObject>> Built = new Dictionary<string, Action<GameObject>>(StringComparer.OrdinalIgnoreCase)
-        {
-            { "UI Elements/RenderImageWindow", root => Window<RenderImageWindow>(root) },
-            { "RenderAnimAxis", root => root.AddComponent<MeshRenderer>() },
-            { "RenderGround", root => root.AddComponent<MeshRenderer>().sharedMaterial = SceneBuilder.PlaceholderMaterial("RenderGround") },
-        };
+        public static void RenderImageWindow(GameObject root) => Window<RenderImageWindow>(root);
+
+        /// <summary>The axis plate the animation preview shows under the model.</summary>
+        public static void RenderAnimAxis(GameObject root) => root.AddComponent<MeshRenderer>();
+
+        /// <summary>The ground the preview shows under the model, in the floor colour.</summary>
+        public static void RenderGround(GameObject root) => root.AddComponent<MeshRenderer>().sharedMaterial = SceneBuilder.PlaceholderMaterial("RenderGround");
 
         /// <summary>
         /// A window: its script with every part its fields name (SceneBuilder), then what the

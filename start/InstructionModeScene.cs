@@ -1,0 +1,205 @@
+// Instruction mode's scene (2) as the scene file would hold it: the objects its scripts look up
+// (Current objects, their serialized fields, transform.Find paths) and the part prefabs they load.
+// Nothing here is drawn; each object holds just what the program's scripts ask for.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Studio.Start
+{
+    public static class InstructionModeScene
+    {
+        /// <summary>The scene's scripts, each on its own object, in the order the scene wakes them.</summary>
+        public static readonly string[] Scripts =
+        {
+            "Ins_MenuHandler", "Ins_KeyboardShortCutManager",
+        };
+
+        /// <summary>A brick as instruction mode draws it: its script, its collider and a mesh (filter and renderer) for each of its faces, low faces and edges.</summary>
+        public static void Part(GameObject root)
+        {
+            var element = root.AddComponent<Ins_DrawableElement>();
+            SceneBuilder.Set(element, "_meshCollider", root.AddComponent<MeshCollider>());
+            foreach (var mesh in new[] { "Face", "FaceLow", "Edge", "EdgeLow", "ColoredFace", "ColoredFaceLow" })
+            {
+                var child = Child(root, mesh);
+                var field = char.ToLowerInvariant(mesh[0]) + mesh.Substring(1);
+                SceneBuilder.Set(element, $"_{field}MeshFilter", child.AddComponent<MeshFilter>());
+                SceneBuilder.Set(element, $"_{field}MeshRenderer", child.AddComponent<MeshRenderer>());
+            }
+        }
+
+        /// <summary>
+        /// The UI root's part of scene 2: the mode manager with the step editor and page design
+        /// panels, the main menu with its exit button and mode tabs, the worlds of the step editor and
+        /// the step previews, and the render world.
+        /// </summary>
+        public static void BuildUI(GameObject uiRoot, DataFolders folders)
+        {
+            var uiCamera = Child(uiRoot, "Camera_UI");
+            uiCamera.AddComponent<Camera>();
+            uiCamera.AddComponent<UICamera>();
+
+            var stepEdit = Child(uiRoot, "StepEdit");
+            stepEdit.AddComponent<UIWidget>();
+            var stepEditor = stepEdit.AddComponent<Ins_StepEditor>();
+            SceneBuilder.Set(stepEditor, "_boxHighlight", Child(stepEdit, "BoxHighlight").AddComponent<UIWidget>());
+            StepEditorViewport(Child(stepEdit, "Viewport"));
+            Parts(Child(stepEdit, "ViewportUI").AddComponent<Ins_StepEditor_Viewport_UI>(),
+                "_mergeIntoSubmodelButton", "m_CreateSubModel", "m_DivideIntoSteps", "m_DivideIntoStepsChunk", "m_InsertToNext", "m_InsertToPrev",
+                "m_LinkSubmodels", "m_MoveToNext", "m_MoveToPrev", "m_PartsOutASubModel", "sortBy");
+            StepCardList(Child(stepEdit, "StepCardList"));
+            var pageDesign = Child(uiRoot, "PageDesign");
+            pageDesign.AddComponent<UIWidget>();
+
+            var manager = Child(uiRoot, "InstructionModeUIManager").AddComponent<InstructionModeUIManager>();
+            manager.StepEdit = stepEdit;
+            manager.PageDesign = pageDesign;
+            manager.PageDesignTabControl = TabControl(Child(pageDesign, "TabControl"), "Page", "Style");
+
+            var menu = Child(uiRoot, "MainMenu");
+            var mainMenu = menu.AddComponent<Ins_MainMenu>();
+            SceneBuilder.Set(mainMenu, "m_TabControlForMode", TabControl(Child(menu, "Mode"), "Step Editor", "Page Design"));
+            SceneBuilder.Set(mainMenu, "button_Exit", Button(menu, "Exit"));
+            SceneBuilder.Set(mainMenu, "button_Undo", Button(menu, "Undo"));
+            SceneBuilder.Set(mainMenu, "button_Redo", Button(menu, "Redo"));
+            SceneBuilder.FillSerializedFields(mainMenu, folders);
+
+            // The worlds that hold the bricks of the step being edited and of the step previews.
+            new GameObject("GameWorldForStepEditor").AddComponent<Ins_GameWorldForStepEditor>().partPrefab = Resources.Load<GameObject>("InstructionMaker/PartForRenderStep");
+            new GameObject("GameWorldForRenderStepPreview").AddComponent<Ins_GameWorldForRenderStepPreview>().partPrefab = Resources.Load<GameObject>("InstructionMaker/PartForRenderStepPreview");
+
+            var world = new GameObject("RenderTextureWorld");
+            var camera = Child(world, "Camera").AddComponent<Camera>();
+            var renderWorld = world.AddComponent<RenderTextureWorld>();
+            SceneBuilder.Set(renderWorld, "_camera", camera);
+            var extension = world.AddComponent<Ins_RenderTextureWorldExtension>();
+            SceneBuilder.Set(extension, "_renderTextureWorld", renderWorld);
+            SceneBuilder.Set(extension, "_cameraForInstruction", Child(world, "CameraForInstruction").AddComponent<Camera>());
+            SceneBuilder.FillSerializedFields(extension, folders);
+        }
+
+        /// <summary>
+        /// The step editor's 3D view: the widget with its brick picking and right-click menu, its
+        /// camera rig, the camera menu and the buttons back to the main model and for new bricks.
+        /// </summary>
+        private static void StepEditorViewport(GameObject root)
+        {
+            root.AddComponent<UIWidget>();
+            root.AddComponent<SBPopupListRoot>();
+            root.AddComponent<Ins_StepEditor_Viewport_BrickControl>();
+            var rig = Prefabs.CameraRig(root);
+            var menu = Child(root, "DropDownMenuForCamera");
+            menu.AddComponent<UIWidget>();
+            menu.AddComponent<UIToggle>();
+            menu.AddComponent<SBPopupListRoot>();
+            var viewport = root.AddComponent<Ins_StepEditor_Viewport>();
+            viewport.m_dropdownListForCamera = menu.AddComponent<DropDownList>();
+            SceneBuilder.Set(viewport, "viewportCameraRig", rig);
+            Parts(viewport, "m_Button_ReturnToMainModel", "m_HighlightNewBricks");
+        }
+
+        /// <summary>
+        /// The list of step cards: a scroll view with the flow of cards, its highlights and its
+        /// scroll bar, and the card prefab (its preview, buttons, labels and index field).
+        /// </summary>
+        private static void StepCardList(GameObject root)
+        {
+            root.AddComponent<UIWidget>();
+            var scrollView = Child(root, "Scroll View");
+            scrollView.AddComponent<UIPanel>();
+            scrollView.AddComponent<UIScrollView>();
+            Child(scrollView, "Flow").AddComponent<UIFlow>();
+            Child(scrollView, "HighlightBox").AddComponent<UIWidget>();
+            Child(scrollView, "HighlightLinePart").AddComponent<UIWidget>();
+            Child(Child(root, "OverlayPanelForScrollBar"), "Scrollbar").AddComponent<UIScrollBar>();
+            var list = root.AddComponent<Ins_StepEditor_StepCardList>();
+            list.RightPanelTransformRef = root.transform;
+            list.StepEditItemPrefab = Resources.CreatePrefab("StepCard", card =>
+            {
+                card.AddComponent<UIWidget>();
+                card.AddComponent<BoxCollider>();
+                Child(card, "Texture").AddComponent<UITexture>();
+                Parts(card.AddComponent<Ins_StepEditor_StepCardItem>(),
+                    "m_AddStepToNext", "m_AddStepToBefore", "m_EmptyStepLabel", "m_SelectionIndicator", "m_Delete", "m_MovePrev", "m_MoveNext",
+                    "m_MoveTop", "m_MoveBottom", "_generateStepsButton", "m_InputField_Index", "m_Desc", "m_DescBG", "m_GameObject_PageNumberHighlight");
+            });
+        }
+
+        /// <summary>
+        /// Gives a script the parts its fields name: each a child named after its field, holding the
+        /// field's component (a button also catches clicks), or the child itself for an object field.
+        /// </summary>
+        private static void Parts(MonoBehaviour script, params string[] fields)
+        {
+            foreach (var name in fields)
+            {
+                var field = script.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+                var child = Child(script.gameObject, SceneBuilder.SettingName(name.StartsWith("m_") ? name.Substring(2) : name));
+                if (field.FieldType == typeof(GameObject))
+                {
+                    field.SetValue(script, child);
+                    continue;
+                }
+                if (field.FieldType == typeof(SBButton))
+                {
+                    child.AddComponent<BoxCollider>();
+                }
+                field.SetValue(script, child.AddComponent(field.FieldType));
+            }
+        }
+
+        /// <summary>
+        /// The confirmation dialog with a "don't show again" box: its panel, widget and drag handle,
+        /// the title and message, the Yes and No buttons with their labels, the close button and the box.
+        /// </summary>
+        public static void YesNoDialogWithDontShowAgainCheckBox(GameObject root)
+        {
+            var dialog = root.AddComponent<global::YesNoDialogWithDontShowAgainCheckBox>();
+            SceneBuilder.Set(dialog, "_panelMain", root.AddComponent<UIPanel>());
+            SceneBuilder.Set(dialog, "_widgetMain", root.AddComponent<UIWidget>());
+            root.AddComponent<UIDragObject>();
+            SceneBuilder.Set(dialog, "_labelTitle", Child(root, "Title").AddComponent<UILabel>());
+            SceneBuilder.Set(dialog, "_labelMsg", Child(root, "Msg").AddComponent<UILabel>());
+            foreach (var answer in new[] { "Yes", "No" })
+            {
+                var button = Child(root, answer);
+                button.AddComponent<BoxCollider>();
+                SceneBuilder.Set(dialog, $"_widget{answer}", button.AddComponent<UIWidget>());
+                SceneBuilder.Set(dialog, $"_button{answer}", button.AddComponent<UIButton>());
+                SceneBuilder.Set(dialog, $"_label{answer}", Child(button, "Label").AddComponent<UILabel>());
+            }
+            var close = Child(root, "Close");
+            close.AddComponent<BoxCollider>();
+            SceneBuilder.Set(dialog, "_eventListenerClose", close.AddComponent<UIEventListener>());
+            SceneBuilder.Set(dialog, "_buttonDontShowAgain", Button(root, "DontShowAgain"));
+        }
+
+        /// <summary>Tabs: a button each, in order.</summary>
+        private static SBTabControl TabControl(GameObject gameObject, params string[] tabs)
+        {
+            gameObject.SetActive(false);
+            var control = gameObject.AddComponent<SBTabControl>();
+            foreach (var tab in tabs)
+            {
+                control.m_tabButtonList.Add(Button(gameObject, tab));
+            }
+            gameObject.SetActive(true);
+            return control;
+        }
+
+        private static SBButton Button(GameObject parent, string name)
+        {
+            var button = Child(parent, name);
+            button.AddComponent<BoxCollider>();
+            return button.AddComponent<SBButton>();
+        }
+
+        private static GameObject Child(GameObject parent, string name)
+        {
+            var child = new GameObject(name);
+            child.transform.SetParent(parent.transform, false);
+            return child;
+        }
+    }
+}

@@ -11,7 +11,17 @@ namespace Studio.Start
 {
     public static class RenderPrefabs
     {
-        public static void RenderImageWindow(GameObject root) => Window<RenderImageWindow>(root);
+        /// <summary>The render window, with its queue tab (the queue list, sharing the window's preview, and its item prefab).</summary>
+        public static void RenderImageWindow(GameObject root)
+        {
+            var window = root.AddComponent<RenderImageWindow>();
+            SceneBuilder.FillSerializedFields(window, null);
+            var queue = Child(root, "Queue").AddComponent<RenderImage_Queue>();
+            queue.m_preview = window.m_preview;
+            queue.m_ItemPrefab = Resources.CreatePrefab("RenderImage_QueueItem", item => Window<RenderImage_QueueItem>(item));
+            SceneBuilder.FillSerializedFields(queue, null);
+            Window<RenderImageWindow>(root);
+        }
 
         /// <summary>The axis plate the animation preview shows under the model.</summary>
         public static void RenderAnimAxis(GameObject root) => root.AddComponent<MeshRenderer>();
@@ -31,12 +41,23 @@ namespace Studio.Start
         {
             // A dialog's tag: while it is open, clicks reach only objects under it.
             root.tag = "PopUpDialog";
-            root.AddComponent<UIWidget>();
-            SceneBuilder.FillSerializedFields(root.AddComponent<T>(), null);
-            var cameraObject = Child(root, "PreviewCamera");
-            var camera = cameraObject.AddComponent<Camera>();
-            var orbit = cameraObject.AddComponent<OrbitControl>();
-            orbit.parentGO = root;
+            Need<UIWidget>(root);
+            if (!root.GetComponent<T>())
+            {
+                SceneBuilder.FillSerializedFields(root.AddComponent<T>(), null);
+            }
+            Camera camera = null;
+            OrbitControl orbit = null;
+            void PreviewCamera()
+            {
+                if (!camera)
+                {
+                    var cameraObject = Child(root, "PreviewCamera");
+                    camera = cameraObject.AddComponent<Camera>();
+                    orbit = cameraObject.AddComponent<OrbitControl>();
+                    orbit.parentGO = root;
+                }
+            }
             foreach (var component in root.GetComponentsInChildren<MonoBehaviour>(true).ToList())
             {
                 foreach (var field in component.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
@@ -48,10 +69,12 @@ namespace Studio.Start
                     }
                     if (field.FieldType == typeof(Camera))
                     {
+                        PreviewCamera();
                         field.SetValue(component, camera);
                     }
                     else if (field.FieldType == typeof(OrbitControl))
                     {
+                        PreviewCamera();
                         field.SetValue(component, orbit);
                     }
                     else if ((field.FieldType == typeof(GameObject) || field.FieldType == typeof(Transform)) && (field.IsPublic || field.IsDefined(typeof(SerializeField))) &&

@@ -1360,6 +1360,17 @@ public class MenuHandler : MonoBehaviour
 
     #region Render queue
 
+    /// <summary>
+    /// Each frame: renders whose renderer has ended are finished, the queue moves on to its next
+    /// state, and POV-Ray exports that ended are finished.
+    /// </summary>
+    private void Update()
+    {
+        RenderManager.Instance.CheckStatus();
+        RenderManager.Instance.CheckQueue();
+        _belleMex.CheckPovExport(out _, out _, out _);
+    }
+
     public void OnHandleRenderQueueByPov(PovConfig povConf)
     {
         StartCoroutine(_belleMex.RenderModelByPov(povConf, false));

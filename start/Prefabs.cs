@@ -27,6 +27,9 @@ namespace Studio.Start
             { "SwitchingInstructionModeDialog", DialogPrefabs.SwitchingToInstructionMakerDialog },
             { "Tutorial/PrepareTutorial", DialogPrefabs.PrepareTutorial },
             { "Tutorial/TutorialWidget_Start", DialogPrefabs.TutorialStart },
+            { "UI Elements/RenderImageWindow", RenderPrefabs.RenderImageWindow },
+            { "RenderAnimAxis", RenderPrefabs.RenderAnimAxis },
+            { "RenderGround", RenderPrefabs.RenderGround },
         };
 
         /// <summary>Prefabs that scene objects and settings refer to by a field, by the field's setting name.</summary>

@@ -46,7 +46,7 @@ namespace Backend
                     ? BackendServer.Json(request, new JsonObject { ["key"] = key, ["value"] = value.DeepClone() })
                     : Results.NotFound());
             bff.MapPost("/events/{name}", async (HttpRequest request, string name) => Record(store, name, await BackendServer.BodyAsync(request)));
-            app.MapGet("/images/{name}", (string name) => Results.Bytes(s_Placeholder, "image/png"));
+            app.MapGet("/images/{**path}", (string path) => Results.Bytes(s_Placeholder, "image/png"));
             // The web pages the links name: a page with its name, as the browser would show it.
             app.MapGet("/pages/{name}", (string name) => Results.Content($"<html><body><h1>{System.Net.WebUtility.HtmlEncode(name)}</h1></body></html>", "text/html"));
             // The older analytics client sends each event as the query of a GET to its settings' address.

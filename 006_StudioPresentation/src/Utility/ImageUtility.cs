@@ -25,7 +25,7 @@ namespace Studio.Presentation.Utility
 
             var thumbnailUrl = thumbnailFile.Url;
             // Protocol-relative URLs such as //host/path are given the https scheme.
-            if (!thumbnailUrl.StartsWith("https:"))
+            if (thumbnailUrl.StartsWith("//"))
             {
                 thumbnailUrl = "https:" + thumbnailUrl;
             }

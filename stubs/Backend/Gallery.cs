@@ -47,15 +47,15 @@ namespace Backend
             {
                 var images = new JsonArray(new JsonObject { ["mediaFile"] = Image(model, "image"), ["thumbnail"] = Image(model, "thumbnail") });
                 var description = new JsonArray(new JsonObject { ["contentType"] = "HTMLText", ["htmlText"] = model["description"]?.DeepClone() ?? "" });
-                return BackendServer.Json(request, new JsonObject
-                {
-                    ["model"] = new JsonObject
-                    {
-                        ["partCount"] = model["partCount"]?.DeepClone() ?? 0, ["lotCount"] = model["lotCount"]?.DeepClone() ?? 0,
-                        ["colorCount"] = model["colorCount"]?.DeepClone() ?? 0, ["hasCustomParts"] = false,
-                        ["images"] = images, ["descriptionContents"] = description,
-                    },
-                });
+                // The details hold the model's summary too.
+                var details = Dto(model, store).AsObject();
+                details["partCount"] = model["partCount"]?.DeepClone() ?? 0;
+                details["lotCount"] = model["lotCount"]?.DeepClone() ?? 0;
+                details["colorCount"] = model["colorCount"]?.DeepClone() ?? 0;
+                details["hasCustomParts"] = false;
+                details["images"] = images;
+                details["descriptionContents"] = description;
+                return BackendServer.Json(request, new JsonObject { ["model"] = details });
             }));
             bff.MapPost("/gallery/models/{modelId:int}/view", (int modelId) => Change(store, modelId, model => model["viewCount"] = model["viewCount"].GetValue<int>() + 1));
             bff.MapGet("/gallery/models/{modelId:int}/file", (HttpRequest request, int modelId) =>

@@ -46,7 +46,6 @@ namespace Backend
             bff.MapGet("/gallery/models/{modelId:int}", (HttpRequest request, int modelId) => WithModel(store, modelId, model =>
             {
                 var images = new JsonArray(new JsonObject { ["mediaFile"] = Image(model, "image"), ["thumbnail"] = Image(model, "thumbnail") });
-                var description = new JsonArray(new JsonObject { ["contentType"] = "HTMLText", ["htmlText"] = model["description"]?.DeepClone() ?? "" });
                 // The details hold the model's summary too.
                 var details = Dto(model, store).AsObject();
                 details["partCount"] = model["partCount"]?.DeepClone() ?? 0;
@@ -54,7 +53,8 @@ namespace Backend
                 details["colorCount"] = model["colorCount"]?.DeepClone() ?? 0;
                 details["hasCustomParts"] = false;
                 details["images"] = images;
-                details["descriptionContents"] = description;
+                // The program maps only model, part and minifigure items of a description; these models have none.
+                details["descriptionContents"] = new JsonArray();
                 return BackendServer.Json(request, new JsonObject { ["model"] = details });
             }));
             bff.MapPost("/gallery/models/{modelId:int}/view", (int modelId) => Change(store, modelId, model => model["viewCount"] = model["viewCount"].GetValue<int>() + 1));

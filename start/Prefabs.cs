@@ -14,6 +14,9 @@ namespace Studio.Start
         {
             { "ProgressBox", ProgressBox },
             { "Part", Part },
+            { "UI Elements/PopUpList/PopUpList", list => BuildModeMenubar.PopupList(list, null) },
+            { "UI Elements/PopUpList/MenuItem_Style6", BuildModeMenubar.MenuItem },
+            { "UI Elements/PopUpList/Separator", separator => separator.AddComponent<UIWidget>() },
         };
 
         /// <summary>Prefabs that scene objects and settings refer to by a field, by the field's setting name.</summary>

@@ -86,6 +86,7 @@ namespace Studio.Start
         {
             var root = new GameObject("UI Root");
             root.AddComponent<UIRoot>();
+            BuildModeMenubar.OverlayPanels(root);
             return root;
         }
 
@@ -104,6 +105,7 @@ namespace Studio.Start
             panel.transform.SetParent(uiRoot.transform, false);
             panel.AddComponent<UIWidget>().SetAnchor(uiRoot);
             SceneBuilder.FillSerializedFields(SceneBuilder.AddComponent(panel, "ViewportsPanel"), s_Folders);
+            BuildModeMenubar.Build(uiRoot);
         }
 
         private static void BuildInitializationScene()

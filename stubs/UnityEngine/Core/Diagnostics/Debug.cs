@@ -58,7 +58,9 @@ namespace UnityEngine
             Debug.Write(logType, message, null);
         }
 
-        public void LogException(Exception exception, Object context) => Debug.Write(LogType.Exception, exception?.GetType().Name + ": " + exception?.Message, exception?.StackTrace);
+        // As the engine's console, an exception that wraps another shows the inner one first.
+        public void LogException(Exception exception, Object context) => Debug.Write(LogType.Exception, exception?.GetType().Name + ": " + exception?.Message,
+            exception?.InnerException == null ? exception?.StackTrace : exception.InnerException + Environment.NewLine + "Rethrow as " + exception.GetType().Name + Environment.NewLine + exception.StackTrace);
     }
 
     public class Logger : ILogger

@@ -39,6 +39,7 @@ namespace UnityEngine
         private static double s_LastFrameReal = -1;
         private static double s_FixedAccumulator;
         private static bool s_QuitRequested;
+        private static bool s_QuitCancelled;
         private static LoopSynchronizationContext s_Context;
 
         /// <summary>Runs on the loop thread at the start of every frame, before any script (for task continuations).</summary>
@@ -549,16 +550,23 @@ namespace UnityEngine
             ExitCode = exitCode;
         }
 
-        internal static void CancelQuitRequest() => s_QuitRequested = false;
+        /// <summary>Called from OnApplicationQuit, it cancels the quit in progress: the player keeps running.</summary>
+        internal static void CancelQuitRequest()
+        {
+            s_QuitRequested = false;
+            s_QuitCancelled = true;
+        }
 
         private static void DoQuit()
         {
             s_QuitRequested = false;
             if (!Application.AskWantsToQuit()) return;
+            s_QuitCancelled = false;
             foreach (var b in s_Behaviours.ToArray())
             {
                 if (Object.IsAlive(b)) CallScript(b, b.Methods.OnApplicationQuit);
             }
+            if (s_QuitCancelled) return;
             Application.RaiseQuitting();
             HasQuit = true;
             SceneManager.UnloadAllForQuit();

@@ -42,11 +42,11 @@ namespace Studio.Start
             root.AddComponent<UIDragObject>();
         }
 
-        /// <summary>The panels the dialogs open on, under the scene's NGUI root.</summary>
+        /// <summary>The panels every NGUI dialog and drop-down list is put under (by name), under each scene's NGUI root.</summary>
         public static void OverlayPanels(GameObject uiRoot)
         {
             Add<UIPanel>(uiRoot, "PanelForOverlay").gameObject.AddComponent<PanelForOverlay>();
-            Add<UIPanel>(uiRoot, "PanelForOverlayDepth1");
+            Add<UIPanel>(uiRoot, "PanelForOverlayDepth1").depth = 1;
         }
 
         /// <summary>The shadow an overlay panel puts behind a dialog.</summary>

@@ -90,6 +90,7 @@ namespace Studio.Start
             root.AddComponent<UIRoot>();
             // Its panel spans the screen, so what is anchored to the root takes the screen's size.
             root.AddComponent<UIPanel>();
+            DialogPrefabs.OverlayPanels(root);
             return root;
         }
 
@@ -114,6 +115,7 @@ namespace Studio.Start
             panel.AddComponent<UIWidget>().SetAnchor(uiRoot);
             SceneBuilder.FillSerializedFields(SceneBuilder.AddComponent(panel, "ViewportsPanel"), s_Folders);
             BuildModeToolbars.Build(uiRoot);
+            BuildModeMenubar.Build(uiRoot);
         }
 
         private static void BuildInitializationScene()
@@ -122,7 +124,7 @@ namespace Studio.Start
             BuildSceneContext(
                 new[] { MonoInstallers + "StudioForAllInitializationMonoInstaller" },
                 new[] { "OverlayShadowPanelRoot_ScriptableObjectInstaller", UIInstallers + "ToolkitPopupScriptableObjectInstaller", UIInstallers + "InitializationModeToolkitPopupInstaller" },
-                DialogPrefabs.OverlayPanels).PostResolve += () => OutsidePrograms.Place(ProjectContext.Instance.Container);
+                null).PostResolve += () => OutsidePrograms.Place(ProjectContext.Instance.Container);
         }
 
         private static void BuildBuildModeScene()

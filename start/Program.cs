@@ -256,7 +256,7 @@ namespace Studio.Start
 
         /// <summary>
         /// One event a line: "key ctrl+s" presses and releases a key with its modifiers,
-        /// "click UI Root/Menubar/File" clicks the object at that path, "quit" quits. The end of
+        /// "click UI Root/Menubar/File" clicks the object at that path, "hover PATH" moves the mouse over it, "quit" quits. The end of
         /// the input quits too.
         /// </summary>
         private static void ReadInput()
@@ -279,6 +279,9 @@ namespace Studio.Start
                         break;
                     case "click":
                         ClickWhenShown(argument);
+                        break;
+                    case "hover":
+                        ClickWhenShown(argument, true);
                         break;
                     case "quit":
                         EngineLoop.Post(UnityEngine.Application.Quit);
@@ -320,7 +323,7 @@ namespace Studio.Start
         }
 
         /// <summary>Waits (up to two minutes) until the object to click is shown, as a user does, then clicks it.</summary>
-        private static void ClickWhenShown(string path)
+        private static void ClickWhenShown(string path, bool hoverOnly = false)
         {
             for (var waited = 0; waited < 120000; waited += 100)
             {
@@ -329,7 +332,7 @@ namespace Studio.Start
                 {
                     EngineLoop.Post(() =>
                     {
-                        clicked = Click(path);
+                        clicked = Click(path, hoverOnly);
                         done.Set();
                     });
                     done.Wait();
@@ -344,9 +347,15 @@ namespace Studio.Start
         }
 
         /// <summary>A click on the scene object at that path, else on the element of that name path in an open UI Toolkit view.</summary>
-        private static bool Click(string path)
+        private static bool Click(string path, bool hoverOnly)
         {
             var target = SceneBuilder.FindByPath(path);
+            if (target && hoverOnly)
+            {
+                // The mouse moves over the object without pressing (a menu item opens its submenu).
+                UICamera.hoveredObject = target;
+                return true;
+            }
             if (target)
             {
                 UICamera.Click(target);

@@ -80,13 +80,6 @@ namespace Studio.Start
             }
         }
 
-        /// <summary>The panels every NGUI dialog and drop-down list is put under (by name), in every scene.</summary>
-        public static void OverlayPanels(GameObject uiRoot)
-        {
-            Child(uiRoot, "PanelForOverlay").AddComponent<UIPanel>();
-            Child(uiRoot, "PanelForOverlayDepth1").AddComponent<UIPanel>().depth = 1;
-        }
-
         /// <summary>
         /// The menu bar: each menu a child with the listener the bar wires and the drop-down root
         /// whose list (its own prefab, with the menu's script) holds the items.

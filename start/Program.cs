@@ -22,16 +22,18 @@ namespace Studio.Start
 
         public static int Main(string[] args)
         {
-            // The program is built for the Windows and Mac players; here it runs as the Mac player,
-            // whose paths and tools are the Unix ones.
-            if (Environment.GetEnvironmentVariable("UNITYENGINE_PLATFORM") == null && !OperatingSystem.IsWindows())
+            // The program is built for the Windows and Mac players; here it runs as the Windows player,
+            // whose menu bar is an NGUI object and whose native window functions have stand-ins.
+            if (Environment.GetEnvironmentVariable("UNITYENGINE_PLATFORM") == null)
             {
-                Environment.SetEnvironmentVariable("UNITYENGINE_PLATFORM", "OSXPlayer");
+                Environment.SetEnvironmentVariable("UNITYENGINE_PLATFORM", "WindowsPlayer");
             }
             var dataRoot = Environment.GetEnvironmentVariable("STUDIO_DATA") ?? Path.Combine(UnityEngine.Application.persistentDataPath, "Data");
             // Every back end the settings name is looked for on this machine.
             var backendUrl = (Environment.GetEnvironmentVariable("STUDIO_BACKEND_URL") ?? "http://127.0.0.1:5080").TrimEnd('/');
             s_Folders = new DataFolders(dataRoot, backendUrl);
+            // The Windows machine's shared program-data folder, where the program keeps the photorealistic renderer's files.
+            Environment.SetEnvironmentVariable("ALLUSERSPROFILE", Environment.GetEnvironmentVariable("ALLUSERSPROFILE") ?? Path.Combine(s_Folders.Root, "ProgramData"));
             // The program's test-server setting, a file in its own folder, points its download and
             // parts-update servers at this machine too.
             File.WriteAllText(Path.Combine(DataFolders.AppFolder, "TestServer2.txt"), $"{backendUrl}/Studio2.0");
@@ -86,7 +88,9 @@ namespace Studio.Start
         {
             var root = new GameObject("UI Root");
             root.AddComponent<UIRoot>();
-            BuildModeMenubar.OverlayPanels(root);
+            // Its panel spans the screen, so what is anchored to the root takes the screen's size.
+            root.AddComponent<UIPanel>();
+            DialogPrefabs.OverlayPanels(root);
             return root;
         }
 
@@ -99,12 +103,18 @@ namespace Studio.Start
         {
             var uiCamera = new GameObject("Camera_UI");
             uiCamera.transform.SetParent(uiRoot.transform, false);
-            uiCamera.AddComponent<Camera>();
-            uiCamera.AddComponent<UICamera>();
+            // NGUI's camera: orthographic over the screen's pixels around the root, sending events to the UI layer.
+            var camera = uiCamera.AddComponent<Camera>();
+            camera.orthographic = true;
+            camera.orthographicSize = Screen.height / 2f;
+            camera.nearClipPlane = -10f;
+            camera.farClipPlane = 10f;
+            uiCamera.AddComponent<UICamera>().eventReceiverMask = 1 << LayerMask.NameToLayer("UI");
             var panel = new GameObject("Viewports");
             panel.transform.SetParent(uiRoot.transform, false);
             panel.AddComponent<UIWidget>().SetAnchor(uiRoot);
             SceneBuilder.FillSerializedFields(SceneBuilder.AddComponent(panel, "ViewportsPanel"), s_Folders);
+            BuildModeToolbars.Build(uiRoot);
             BuildModeMenubar.Build(uiRoot);
         }
 
@@ -114,7 +124,7 @@ namespace Studio.Start
             BuildSceneContext(
                 new[] { MonoInstallers + "StudioForAllInitializationMonoInstaller" },
                 new[] { "OverlayShadowPanelRoot_ScriptableObjectInstaller", UIInstallers + "ToolkitPopupScriptableObjectInstaller", UIInstallers + "InitializationModeToolkitPopupInstaller" },
-                null);
+                null).PostResolve += () => OutsidePrograms.Place(ProjectContext.Instance.Container);
         }
 
         private static void BuildBuildModeScene()
@@ -134,7 +144,6 @@ namespace Studio.Start
                     ObjectInstallers + "BuildModePreferencesScriptableObjectInstaller",
                     "StudioBuildMode_PopUpDialog_ScriptableObjectInstaller",
                     UIInstallers + "BuildModeToolkitPopupScriptableObjectInstaller",
-                    UIInstallers + "HomeScreenLEGOSetDetailsTabScriptableObjectInstaller",
                     UIInstallers + "StepListUIScriptableObjectInstaller",
                     ObjectInstallers + "LEGOSetImportInstaller",
                     ObjectInstallers + "ActionPaletteToolsScriptableObjectInstaller",
@@ -143,8 +152,8 @@ namespace Studio.Start
                     ObjectInstallers + "PartDesignerScriptableObjectInstaller",
                     ObjectInstallers + "FeaturedItemServiceScriptableObjectInstaller",
                 },
-                BuildViewports,
-                "GameWorld", "Ground", "CollaborationManager", "MenuHandler", "KeyboardShortCutManager");
+                uiRoot => { BuildViewports(uiRoot); BuildModePalette.Build(uiRoot); },
+                "GameWorld", "Ground", "CollaborationManager", "MenuHandler", "KeyboardShortCutManager", "FileBrowserHelper");
             context.PostResolve += () => LogLoadedModel(context);
         }
 
@@ -155,30 +164,46 @@ namespace Studio.Start
         private static void LogLoadedModel(SceneContext context)
         {
             var signalBus = context.Container.Resolve<SignalBus>();
-            signalBus.Subscribe<Studio.Application.Signals.BuildModeFullyLoadedSignal>(() =>
+            Action log = null;
+            // The signal bus outlives the scene: each load logs once, when its scripts have started.
+            log = () => EngineLoop.Post(() =>
             {
+                signalBus.TryUnsubscribe<Studio.Application.Signals.BuildModeFullyLoadedSignal>(log);
                 var file = context.Container.Resolve<Script.Services.ILoadedFileService>().LoadedFile;
                 var model = file?.ActiveModel;
                 Debug.Log(model == null
                     ? "[start] build mode loaded, no model open"
-                    : $"[start] build mode loaded, model open: {file.FilePath} ({model.ModelName}, {model.SubLDrawPartsList.Count} parts: " +
-                      string.Join(", ", model.SubLDrawPartsList.Select(part => $"{part.PartName} colour {part.ColorCode}")) + ")");
+                    : $"[start] build mode loaded, model open: {file.FilePath} ({model.ModelName}, {model.SubLDrawPartsList.Count} parts in {model.Steps.Count} steps: " +
+                      string.Join(", ", model.SubLDrawPartsList.Select(part => $"{part.PartName} colour {part.ColorCode}, {part.Model?.FaceVertices?.Length ?? 0} face vertices")) + ")");
+                // What the user's clicks and keys select, as the player shows it.
+                var selection = context.Container.Resolve<SelectionManager>();
+                EventDelegate.Add(selection.onChanged, () => Debug.Log($"[start] selected {selection.SelectingCount} part(s): " +
+                    string.Join(", ", selection.SelectingList.Select(part => $"{part.PartName} colour {part.ColorCode} at {part.Position}"))));
                 var viewports = context.Container.Resolve<ViewportsManager>();
                 var current = viewports.CurrentViewport;
                 Debug.Log(current == null
                     ? "[start] no viewport"
                     : $"[start] {viewports.ViewportList.Count} viewport(s), current: {current.name} {current.LocalIndex} ({current.Position}), camera orientation {viewports.CurrentViewportCameraOrientation}");
             });
+            signalBus.Subscribe<Studio.Application.Signals.BuildModeFullyLoadedSignal>(log);
         }
 
         private static void BuildInstructionModeScene()
         {
             BuildProjectContext();
-            BuildSceneContext(
+            var context = BuildSceneContext(
                 new[] { MonoInstallers + "InstructionMakerMonoInstaller" },
                 new[] { "OverlayShadowPanelRoot_ScriptableObjectInstaller", UIInstallers + "ToolkitPopupScriptableObjectInstaller", ObjectInstallers + "StudioInsModeStepEditor_PopUpDialogScriptableObjectInstaller", "PageDesign_Dialog_ScriptableObjectInstaller" },
-                null,
-                "Ins_MenuHandler", "Ins_KeyboardShortCutManager");
+                uiRoot => InstructionModeScene.BuildUI(uiRoot, s_Folders),
+                InstructionModeScene.Scripts);
+            // The player's log of what instruction mode opened, once its scripts have started.
+            context.PostResolve += () => EngineLoop.Post(() =>
+            {
+                var model = context.Container.Resolve<Script.Services.ILoadedFileService>().LoadedFile?.ActiveModel;
+                Debug.Log(model == null
+                    ? "[start] instruction mode loaded, no model open"
+                    : $"[start] instruction mode loaded, model open: {model.ModelName} ({model.Steps.Count} steps, {model.SubLDrawPartsList.Count} parts)");
+            });
         }
 
         /// <summary>What a scene script's object holds beside it (made first, as its Awake looks it up).</summary>
@@ -252,12 +277,14 @@ namespace Studio.Start
         private static void Configure(object installer)
         {
             SceneBuilder.FillSerializedFields(installer, s_Folders);
+            PlayerSettings.Apply(installer);
         }
 
         /// <summary>
         /// One event a line: "key ctrl+s" presses and releases a key with its modifiers,
-        /// "click UI Root/Menubar/File" clicks the object at that path, "hover PATH" moves the mouse over it, "quit" quits. The end of
-        /// the input quits too.
+        /// "click UI Root/Menubar/File" clicks the object at that path, "click 640 360" and
+        /// "drag 100 200 640 360" press the left mouse button at screen points, "type Wall" types
+        /// text, "hover PATH" moves the mouse over an object without pressing, "quit" quits. The end of the input quits too.
         /// </summary>
         private static void ReadInput()
         {
@@ -275,10 +302,22 @@ namespace Studio.Start
                 switch (verb)
                 {
                     case "key":
-                        PressKeys(argument);
+                        Devices.PressKeys(argument);
                         break;
                     case "click":
-                        ClickWhenShown(argument);
+                        if (!Devices.TryClickAt(argument))
+                        {
+                            ClickWhenShown(argument);
+                        }
+                        break;
+                    case "drag":
+                        Devices.Drag(argument);
+                        break;
+                    case "type":
+                        Devices.Type(argument);
+                        break;
+                    case "menu":
+                        EngineLoop.Post(() => MenuHandler.Current.handleMenuSelection(argument));
                         break;
                     case "hover":
                         ClickWhenShown(argument, true);
@@ -286,6 +325,9 @@ namespace Studio.Start
                     case "quit":
                         EngineLoop.Post(UnityEngine.Application.Quit);
                         return;
+                    case "rightclick":
+                        EngineLoop.Post(() => BuildModeToolbars.RightClick(argument));
+                        break;
                     default:
                         Debug.LogWarning($"[start] unknown input: {line}");
                         break;
@@ -293,33 +335,6 @@ namespace Studio.Start
                 Thread.Sleep(50);
             }
             EngineLoop.Post(UnityEngine.Application.Quit);
-        }
-
-        private static void PressKeys(string chord)
-        {
-            var keys = new List<KeyCode>();
-            foreach (var part in chord.Split('+'))
-            {
-                keys.Add(part.ToLowerInvariant() switch
-                {
-                    "ctrl" or "control" => KeyCode.LeftControl,
-                    "shift" => KeyCode.LeftShift,
-                    "alt" => KeyCode.LeftAlt,
-                    "cmd" or "command" => KeyCode.LeftCommand,
-                    var name when name.Length == 1 && char.IsLetter(name[0]) => KeyCode.A + (name[0] - 'a'),
-                    var name when name.Length == 1 && char.IsDigit(name[0]) => KeyCode.Alpha0 + (name[0] - '0'),
-                    var name => Enum.TryParse<KeyCode>(name, true, out var key) ? key : KeyCode.None,
-                });
-            }
-            foreach (var key in keys)
-            {
-                Input.FeedKeyDown(key);
-            }
-            Thread.Sleep(50);
-            for (var i = keys.Count - 1; i >= 0; i--)
-            {
-                Input.FeedKeyUp(keys[i]);
-            }
         }
 
         /// <summary>Waits (up to two minutes) until the object to click is shown, as a user does, then clicks it.</summary>
@@ -361,9 +376,16 @@ namespace Studio.Start
                 UICamera.Click(target);
                 return true;
             }
+            // "NAME#2" is the second element of that name: the items of a list share their names.
+            var hash = path.LastIndexOf('#');
+            var number = 1;
+            var numbered = hash > 0 && int.TryParse(path.Substring(hash + 1), out number);
+            var names = (numbered ? path.Substring(0, hash) : path).Split('/');
             var element = UnityEngine.Object.FindObjectsOfType<UnityEngine.UIElements.UIDocument>()
-                .Select(document => path.Split('/').Aggregate(document.rootVisualElement, (parent, name) => parent == null ? null : UnityEngine.UIElements.UQueryExtensions.Q(parent, name)))
-                .FirstOrDefault(found => found != null);
+                .Select(document => names.SkipLast(1).Aggregate(document.rootVisualElement, (parent, name) => parent == null ? null : UnityEngine.UIElements.UQueryExtensions.Q(parent, name)))
+                .Where(parent => parent != null)
+                .SelectMany(parent => UnityEngine.UIElements.UQueryExtensions.Query(parent, names[^1]).ToList())
+                .ElementAtOrDefault(numbered ? number - 1 : 0);
             if (element == null)
             {
                 return false;

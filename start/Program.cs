@@ -284,7 +284,7 @@ namespace Studio.Start
         /// One event a line: "key ctrl+s" presses and releases a key with its modifiers,
         /// "click UI Root/Menubar/File" clicks the object at that path, "click 640 360" and
         /// "drag 100 200 640 360" press the left mouse button at screen points, "type Wall" types
-        /// text, "quit" quits. The end of the input quits too.
+        /// text, "hover PATH" moves the mouse over an object without pressing, "quit" quits. The end of the input quits too.
         /// </summary>
         private static void ReadInput()
         {
@@ -319,6 +319,9 @@ namespace Studio.Start
                     case "menu":
                         EngineLoop.Post(() => MenuHandler.Current.handleMenuSelection(argument));
                         break;
+                    case "hover":
+                        ClickWhenShown(argument, true);
+                        break;
                     case "quit":
                         EngineLoop.Post(UnityEngine.Application.Quit);
                         return;
@@ -335,7 +338,7 @@ namespace Studio.Start
         }
 
         /// <summary>Waits (up to two minutes) until the object to click is shown, as a user does, then clicks it.</summary>
-        private static void ClickWhenShown(string path)
+        private static void ClickWhenShown(string path, bool hoverOnly = false)
         {
             for (var waited = 0; waited < 120000; waited += 100)
             {
@@ -344,7 +347,7 @@ namespace Studio.Start
                 {
                     EngineLoop.Post(() =>
                     {
-                        clicked = Click(path);
+                        clicked = Click(path, hoverOnly);
                         done.Set();
                     });
                     done.Wait();
@@ -359,9 +362,15 @@ namespace Studio.Start
         }
 
         /// <summary>A click on the scene object at that path, else on the element of that name path in an open UI Toolkit view.</summary>
-        private static bool Click(string path)
+        private static bool Click(string path, bool hoverOnly)
         {
             var target = SceneBuilder.FindByPath(path);
+            if (target && hoverOnly)
+            {
+                // The mouse moves over the object without pressing (a menu item opens its submenu).
+                UICamera.hoveredObject = target;
+                return true;
+            }
             if (target)
             {
                 UICamera.Click(target);

@@ -16,6 +16,15 @@ namespace Studio.Start
             { "Part", Part },
             { "InstructionMaker/PartForRenderStep", InstructionModeScene.Part },
             { "InstructionMaker/PartForRenderStepPreview", InstructionModeScene.Part },
+            { "Part_BoxColliders", root => root.AddComponent<Part_BoxCollider>() },
+            { "UI Elements/shadow", DialogPrefabs.Shadow },
+            { "UI Elements/OkayWindow", DialogPrefabs.OkayWindow },
+            { "UI Elements/WideButtonOkayWindow", DialogPrefabs.OkayWindow },
+            { "UI Elements/TextInputWindow", DialogPrefabs.TextInputWindow },
+            { "UI Elements/UpdateCancelWindow", DialogPrefabs.UpdateCancelWindow },
+            { "UI Elements/FailedToInitializeTroubleShootWindow", DialogPrefabs.FailedToInitializeTroubleShootWindow },
+            { "UI Elements/SaveNoCancelMessageDialog", DialogPrefabs.SaveNoCancelMessageDialog },
+            { "SwitchingInstructionModeDialog", DialogPrefabs.SwitchingToInstructionMakerDialog },
         };
 
         /// <summary>Prefabs that scene objects and settings refer to by a field, by the field's setting name.</summary>
@@ -91,9 +100,12 @@ namespace Studio.Start
         /// </summary>
         private static void Viewport(GameObject root)
         {
-            root.AddComponent<UIWidget>();
+            // The area that takes the mouse: a collider the widget keeps its size, on NGUI's layer.
+            root.layer = LayerMask.NameToLayer("UI");
+            root.AddComponent<BoxCollider>();
+            root.AddComponent<UIWidget>().autoResizeBoxCollider = true;
             root.AddComponent<UIToggle>();
-            root.AddComponent<SBPopupListRoot>();
+            BuildModeToolbars.ViewportMenu(root.AddComponent<SBPopupListRoot>());
             var brickControl = root.AddComponent<UI_Script.Viewport.Viewport_BrickControl>();
             CameraRig(root);
 

@@ -1,0 +1,76 @@
+using System;
+using System.IO;
+using System.Runtime.CompilerServices;
+using Studio.Application.Configuration;
+using Studio.Application.Configuration.Path;
+using Studio.Application.Services.Info;
+using Studio.Start;
+using UnityEngine;
+using Xunit;
+
+namespace Studio.Tests
+{
+    /// <summary>Renders through the program's render manager, with the renderer stand-in from stubs/ as the outside program.</summary>
+    [Collection("Engine")]
+    public class RenderJobTests : IDisposable
+    {
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "RenderJobTests_" + Guid.NewGuid().ToString("N"));
+        private readonly string _platform = Environment.GetEnvironmentVariable("UNITYENGINE_PLATFORM");
+        private readonly string _programData = Environment.GetEnvironmentVariable("ALLUSERSPROFILE");
+
+        /// <summary>The Windows player, on a machine whose shared program-data folder is the test's folder.</summary>
+        public RenderJobTests()
+        {
+            Environment.SetEnvironmentVariable("UNITYENGINE_PLATFORM", "WindowsPlayer");
+            Environment.SetEnvironmentVariable("ALLUSERSPROFILE", _folder);
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("UNITYENGINE_PLATFORM", _platform);
+            Environment.SetEnvironmentVariable("ALLUSERSPROFILE", _programData);
+            Directory.Delete(_folder, true);
+        }
+
+        /// <summary>The stand-in's program, built into its own folder in stubs/ (this build's configuration).</summary>
+        private static string StandIn(string name)
+        {
+            var testFolder = new DirectoryInfo(AppContext.BaseDirectory);
+            return Path.Combine(testFolder.Parent.Parent.Parent.Parent.Parent.FullName, "stubs", name, "bin", testFolder.Parent.Name, testFolder.Name, name);
+        }
+
+        [Fact]
+        public void APhotorealisticRenderLeavesATransparentImageOfTheAskedSizeAtItsTarget()
+        {
+            Directory.CreateDirectory(_folder);
+            // The program's preferences, for the render settings alone (the screen part needs the native window).
+            typeof(Preferences).GetProperty(nameof(Preferences.Instance)).SetValue(null, RuntimeHelpers.GetUninitializedObject(typeof(Preferences)));
+            // The renderers' path settings as the start fills them.
+            var pov = new PovRayApplicationPaths();
+            SceneBuilder.FillSerializedFields(pov, new DataFolders(_folder, "http://127.0.0.1:9"));
+            var systemInfo = new SystemInfoService();
+            var paths = new StudioPathInfoManager(new StudioPath.AppDirectory(_folder), new StudioPath.CurrentDirectory(_folder),
+                new StudioPath.CachedApplicationDataDirectory(_folder), new StudioPath.CustomPartsDirectory(_folder), pov, systemInfo);
+            var manager = new RenderManager(_folder, _folder, paths, null, new StudioPath.PhotorealisticRendererDirectory(_folder + "/"),
+                new StudioPath.PhotorealisticRendererBinary(StandIn("PhotorealisticRenderer")), new StudioPath.CustomColorSettings(Path.Combine(_folder, "colors")),
+                pov, null, new FeatureFlags(), systemInfo, null, null);
+            var scene = Path.Combine(_folder, "model.dae");
+            File.WriteAllText(scene, "<COLLADA/>");
+            var render = new RenderInfo
+            {
+                config = new TELBEVEXRendererConfig { ImageWidth = 64, ImageHeight = 48, IsTransBg = true, IsQueueItem = true },
+                CameraInformation = new CameraInformation(),
+                daeFile = scene,
+                targetFile = Path.Combine(_folder, "out", "model.png"),
+            };
+
+            manager.RunThread(render, false);
+
+            Assert.Equal((RenderStatus.Finished, RenderErrorCode.None), (render.status, render.errorCode));
+            var image = new Texture2D(1, 1);
+            Assert.True(image.LoadImage(File.ReadAllBytes(render.targetFile)));
+            Assert.Equal((64, 48), (image.width, image.height));
+            Assert.Equal(0f, image.GetPixel(0, 0).a);
+        }
+    }
+}

@@ -134,6 +134,8 @@ namespace Studio.Tests
             Assert.True(LxfmlReader.TryRead(WriteAndLoad(Model("8")), out LxfmlDoc doc, verbose: false));
 
             Assert.True(LxfmlWriter.TryWrite(doc, out string written, true, verbose: false));
+            // The writer is the version 9 export's: the file says so.
+            Assert.Contains("versionMajor=\"9\"", written);
             Assert.True(LxfmlReader.TryRead(WriteAndLoad(written), out LxfmlDoc again, verbose: false));
 
             Assert.Equal(doc.Bricks.Select(b => b.Uuid), again.Bricks.Select(b => b.Uuid));

@@ -15,7 +15,7 @@ namespace PartnerTools.LxfmlReader.Runtime.ExportableModels
     [XmlRoot("LXFML")]
     public class ExportableLxfmlDoc
     {
-        [XmlAttribute("versionMajor")] public int VersionMajor = 8;
+        [XmlAttribute("versionMajor")] public int VersionMajor = 9;
         [XmlAttribute("versionMinor")] public int VersionMinor = 0;
         [XmlAttribute("name")] public string Name;
 

@@ -28,6 +28,7 @@ namespace Studio.Start
             { "UI Elements/RenderImageWindow", RenderPrefabs.RenderImageWindow },
             { "RenderAnimAxis", RenderPrefabs.RenderAnimAxis },
             { "RenderGround", RenderPrefabs.RenderGround },
+            { "Dialogs/Collada_ExportDialog", RenderPrefabs.ColladaExportDialog },
         };
 
         /// <summary>Prefabs that scene objects and settings refer to by a field, by the field's setting name.</summary>

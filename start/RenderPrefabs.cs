@@ -23,6 +23,13 @@ namespace Studio.Start
             Window<RenderImageWindow>(root);
         }
 
+        /// <summary>The Collada export dialog: its option and export buttons, a drag handle.</summary>
+        public static void ColladaExportDialog(GameObject root)
+        {
+            root.AddComponent<UIDragObject>();
+            Window<ColladaExportDialog>(root);
+        }
+
         /// <summary>The axis plate the animation preview shows under the model.</summary>
         public static void RenderAnimAxis(GameObject root) => root.AddComponent<MeshRenderer>();
 

@@ -1158,7 +1158,17 @@ public class MenuHandler : MonoBehaviour
     public void HandleExportAsCollada(VoidDelegator callback = null)
     {
         LogAction(nameof(HandleExportAsCollada));
-        ColladaExportDialog.Instantiate();
+        ColladaExportDialog.Instantiate().onSubmit = (isExport, config) =>
+        {
+            if (isExport)
+            {
+                FileBrowserHelper.Current.ExportAsCollada(path =>
+                {
+                    config.filePath = path;
+                    _belleMex.ExportModelToLocalFileSystemAsCollada(config).Forget();
+                });
+            }
+        };
     }
 
     public void HandleExportAsPovRay(VoidDelegator callback = null)

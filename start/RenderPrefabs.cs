@@ -16,10 +16,21 @@ namespace Studio.Start
         {
             var window = root.AddComponent<RenderImageWindow>();
             SceneBuilder.FillSerializedFields(window, null);
-            var queue = Child(root, "Queue").AddComponent<RenderImage_Queue>();
+            // The queue wakes with its item prefab set, as the prefab file holds it.
+            var queueObject = Child(root, "Queue");
+            queueObject.SetActive(false);
+            var queue = queueObject.AddComponent<RenderImage_Queue>();
             queue.m_preview = window.m_preview;
-            queue.m_ItemPrefab = Resources.CreatePrefab("RenderImage_QueueItem", item => Window<RenderImage_QueueItem>(item));
+            queue.m_ItemPrefab = Resources.CreatePrefab("RenderImage_QueueItem", item =>
+            {
+                // A row's height, which the queue's scrolling divides by.
+                item.AddComponent<UIWidget>().height = 86;
+                Child(item, "BottomLine").AddComponent<UISprite>();
+                item.AddComponent<RenderImage_QueueItem>().m_queue = queue;
+                Window<RenderImage_QueueItem>(item);
+            });
             SceneBuilder.FillSerializedFields(queue, null);
+            queueObject.SetActive(true);
             Window<RenderImageWindow>(root);
         }
 
@@ -49,10 +60,8 @@ namespace Studio.Start
             // A dialog's tag: while it is open, clicks reach only objects under it.
             root.tag = "PopUpDialog";
             Need<UIWidget>(root);
-            if (!root.GetComponent<T>())
-            {
-                SceneBuilder.FillSerializedFields(root.AddComponent<T>(), null);
-            }
+            var own = root.GetComponent<T>();
+            SceneBuilder.FillSerializedFields(own ? own : root.AddComponent<T>(), null);
             Camera camera = null;
             OrbitControl orbit = null;
             void PreviewCamera()
@@ -135,6 +144,7 @@ namespace Studio.Start
             { "m_LightPositionPopupRoot", new[] { typeof(RenderImage_LightPosition) } },
             { "m_MaterialEffectsStatus", new[] { typeof(UIWidget) } },
             { "m_lightPositionGuide", new[] { typeof(UISprite) } },
+            { "m_saveToPath", new[] { typeof(BoxCollider), typeof(SBButton) } },
         };
 
         private static void Need<TComponent>(GameObject gameObject) where TComponent : Component

@@ -2,8 +2,8 @@
 // Mac). It reads the options the program passes (--daefile, --output, --width, --height,
 // --device, --transparent, --animation, --frame-end, --fps, --anim-format, ...; the settings
 // files after them) and writes the output at the asked size: one image in the output's format
-// (.png, .jpg, .bmp), for an animation the numbered frames beside the output (PNG) or one GIF of
-// all frames. It draws nothing: the images are blank (white, or transparent when asked).
+// (.png, .jpg, .bmp), for an animation the numbered frames beside the output (PNG), one GIF of
+// all frames, or else one image in the output's format. It draws nothing: the images are blank (white, or transparent when asked).
 // Exit codes as the program reads them: 0 done, 2 error (no scene file).
 using System;
 using System.Collections.Generic;
@@ -43,7 +43,7 @@ namespace PhotorealisticRenderer
                 var fps = float.Parse(options.GetValueOrDefault("fps", "10"), CultureInfo.InvariantCulture);
                 File.WriteAllBytes(output, BlankGif(width, height, frames, (int)Math.Round(100 / Math.Max(fps, 1))));
             }
-            else if (frames > 0)
+            else if (frames > 0 && Path.GetExtension(output).Equals(".png", StringComparison.OrdinalIgnoreCase))
             {
                 // The frames are numbered after the output's name: model.png gives model1.png, model2.png, ...
                 for (var frame = 1; frame <= frames; frame++)

@@ -33,6 +33,7 @@ namespace Studio.Start
             { "UI Elements/PopUpList/PopUpList", list => BuildModeMenubar.PopupList(list, null) },
             { "UI Elements/PopUpList/MenuItem_Style6", BuildModeMenubar.MenuItem },
             { "UI Elements/PopUpList/Separator", separator => separator.AddComponent<UIWidget>() },
+            { "Dialogs/Collada_ExportDialog", RenderPrefabs.ColladaExportDialog },
         };
 
         /// <summary>Prefabs that scene objects and settings refer to by a field, by the field's setting name.</summary>

@@ -52,6 +52,7 @@ namespace Studio.Start
             SceneBuilder.Set(splitMerge, "_splitMergeDatabases", new List<global::PriviNex.PartUtils.SplitMergeDatabase> { database });
             SceneBuilder.Set(partUtils.AddComponent<global::PriviNex.PartUtils.PartUtilsBehaviour>(), "splitMergeManager", splitMerge);
 
+            Prefabs.Built["AdminWindow"] = AdminWindow;
             ColorPalette(uiRoot);
             new GameObject("BuildModeLog").AddComponent<BuildModeLog>();
         }
@@ -90,6 +91,17 @@ namespace Studio.Start
             SceneBuilder.Set(palette, "myFavoriteColors", favorites);
             SceneBuilder.Set(palette, "contentColors", contentColors);
             SceneBuilder.Set(palette, "currentColor", currentColor);
+        }
+
+        /// <summary>The admin window: its widget, the title it is dragged by and the button that fetches the parts' meta data.</summary>
+        private static void AdminWindow(GameObject root)
+        {
+            root.AddComponent<UIWidget>();
+            Child(root, "Title").AddComponent<UIDragObject>();
+            var update = Child(Child(root, "Contents"), "UpdateMetaInfo");
+            update.AddComponent<BoxCollider>();
+            update.AddComponent<UIEventListener>();
+            root.AddComponent<global::AdminWindow>();
         }
 
         /// <summary>A titled, collapsable grid of colour tiles.</summary>
@@ -306,7 +318,7 @@ namespace Studio.Start
                 return $"{part.PartName} colour {part.ColorCode} at ({N(m.m03)} {N(m.m13)} {N(m.m23)}) rotation ({N(m.m00)} {N(m.m01)} {N(m.m02)} / {N(m.m10)} {N(m.m11)} {N(m.m12)} / {N(m.m20)} {N(m.m21)} {N(m.m22)})";
             }));
             var config = _preferences.BelleMexConfig;
-            var state = $"{_selectionManager.SelectingCount} selected, tool {config.ToolMode}, selection mode {config.SelectionMode}, snap {config.UseSnapIn}, grid {config.GridType}, collision check {config.UseCollisionCheck}, {_viewportsManager.ViewportList.Count} viewport(s), colours used in the model: {string.Join(" ", _loadedModelColorService.CurrentColors)}";
+            var state = $"{_selectionManager.SelectingCount} selected, tool {config.ToolMode}, selection mode {config.SelectionMode}, snap {config.UseSnapIn}, grid {config.GridType}, collision check {config.UseCollisionCheck}, stability test {(StabilitySimulator.Instance?.IsSimulationOn == true ? "on" : "off")}, {_viewportsManager.ViewportList.Count} viewport(s), colours used in the model: {string.Join(" ", _loadedModelColorService.CurrentColors)}";
             if (model != _model)
             {
                 Debug.Log($"[start] model: {parts.Count} parts: {model}");

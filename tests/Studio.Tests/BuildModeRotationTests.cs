@@ -1,0 +1,114 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Script.PriviNex.Analytics;
+using Script.Services;
+using Studio.Application.Configuration.Path;
+using Studio.Application.Services;
+using Studio.Application.Services.Backend;
+using Studio.Startup.StaticInstallers;
+using UndoRedo;
+using UnityEngine;
+using Xunit;
+using Zenject;
+
+namespace Studio.Tests
+{
+    /// <summary>
+    /// Turning the selection by a rotate key's step, through BelleMexWrapper as the keyboard
+    /// shortcut manager calls it, on a model opened through the loader chain.
+    /// </summary>
+    [Collection("Engine")]
+    public class BuildModeRotationTests : IDisposable
+    {
+        private readonly ModelFileLoadingTests _files = new ModelFileLoadingTests();
+        private readonly DiContainer _container = new DiContainer();
+        private readonly LDrawFile _file;
+
+        public BuildModeRotationTests()
+        {
+            var playerPrefsPath = _files.Write("PlayerPrefs.json", "{}");
+            Environment.SetEnvironmentVariable("UNITYENGINE_PLAYERPREFS_PATH", playerPrefsPath);
+            EngineLoop.Reset();
+            EngineLoop.RegisterScene(0, "Test", () => { });
+            EngineLoop.Start();
+            _file = ModelFileLoadingTests.Load(_files.Write("house.mpd",
+                "0 FILE house.ldr",
+                "1 4 0 0 0 1 0 0 0 1 0 0 0 1 block.ldr",
+                "1 15 0 -24 0 1 0 0 0 1 0 0 0 1 block.ldr",
+                "0 NOFILE",
+                "0 FILE block.ldr",
+                "0 NOFILE"));
+            StudioSignalBusInstaller.Install(_container);
+            LoadedFileServiceInstaller.Install(_container);
+            _container.Bind<StudioPath.CachedApplicationDataDirectory>().FromInstance(new StudioPath.CachedApplicationDataDirectory(System.IO.Path.GetDirectoryName(playerPrefsPath)));
+            _container.BindInterfacesTo<FileSystemService>().AsSingle();
+            _container.BindInterfacesTo<EventTrackingHelper>().AsSingle();
+            _container.BindInterfacesTo<ExternalLinksService>().AsSingle();
+            _container.BindInterfacesAndSelfTo<BelleMex>().AsSingle().NonLazy();
+            _container.BindInterfacesAndSelfTo<SelectionManager>().AsSingle().NonLazy();
+            _container.BindInterfacesAndSelfTo<BelleMexWrapper>().AsSingle().NonLazy();
+            _container.BindInterfacesAndSelfTo<SubModelEditingManager>().AsSingle().NonLazy();
+            _container.BindInterfacesAndSelfTo<AssemblyManager>().AsSingle();
+            _container.BindInterfacesAndSelfTo<TabbarManager>().AsSingle();
+            _container.BindInterfacesAndSelfTo<UndoRedoService>().AsSingle();
+            foreach (var type in new[] { typeof(CollaborationManager), typeof(BelleMex), typeof(BelleMexWrapper), typeof(SubModelEditingManager), typeof(AssemblyManager), typeof(TabbarManager), typeof(ExternalLinksService) })
+            {
+                BindNothingForTheOtherServicesOf(type);
+            }
+            _container.ResolveRoots();
+            _container.Resolve<UndoRedoService>().Initialize();
+            _container.Resolve<ILoadedFileServiceSetter>().SetLoadedFile(_file);
+            _container.InstantiateComponentOnNewGameObject<CollaborationManager>("CollaborationManager");
+            EngineLoop.RunFrame(0.02f);
+        }
+
+        public void Dispose()
+        {
+            EngineLoop.Reset();
+            Environment.SetEnvironmentVariable("UNITYENGINE_PLAYERPREFS_PATH", null);
+            _files.Dispose();
+        }
+
+        [Fact]
+        public void OneQuarterTurnAboutX_TurnsTheSelectionNinetyDegreesAboutThePivotAndUndoTurnsItBack()
+        {
+            var selection = _container.Resolve<SelectionManager>();
+            var parts = _file.ActiveModel.SubLDrawPartsList.ToList();
+            selection.addToSelection(parts);
+
+            // The Forward90 key's step: 90 degrees about the camera-relative axis, here world X.
+            BelleMexWrapper.Instance.rotateBricks(selection.SelectingList, Vector3.right, 90, Vector3.zero, true);
+
+            // Y turns into Z: a quarter turn, not a half turn (which would leave Y as -Y).
+            var turned = parts[1].TransformMatrix;
+            Assert.Equal(1f, turned.m00, 3);
+            Assert.Equal(-1f, turned.m12, 3);
+            Assert.Equal(1f, turned.m21, 3);
+            Assert.Equal(0f, turned.m11, 3);
+            Assert.True((parts[1].Position - new Vector3(0, 0, -24)).magnitude < 1e-3f);
+
+            _container.Resolve<IUndoRedoService>().Undo();
+
+            Assert.Equal(1f, parts[1].TransformMatrix.m11, 3);
+            Assert.True((parts[1].Position - new Vector3(0, -24, 0)).magnitude < 1e-3f);
+        }
+
+        /// <summary>Binds an empty value for each service the given class takes that nothing bound yet.</summary>
+        private void BindNothingForTheOtherServicesOf(Type type)
+        {
+            const BindingFlags members = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
+            var parameters = type.GetConstructors().SelectMany(c => c.GetParameters())
+                .Concat(type.GetMethods(members).Where(m => m.IsDefined(typeof(InjectAttribute))).SelectMany(m => m.GetParameters()))
+                .Select(p => p.ParameterType);
+            foreach (var service in parameters.Distinct().Where(s => !s.IsGenericType || s.GetGenericTypeDefinition() != typeof(List<>)))
+            {
+                if (!_container.HasBinding(service))
+                {
+                    _container.Bind(service).FromInstance(null);
+                }
+            }
+        }
+    }
+}

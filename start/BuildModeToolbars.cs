@@ -53,6 +53,16 @@ namespace Studio.Start
             SceneBuilder.Set(partUtils.AddComponent<global::PriviNex.PartUtils.PartUtilsBehaviour>(), "splitMergeManager", splitMerge);
 
             Prefabs.Built["AdminWindow"] = AdminWindow;
+            Prefabs.Built["UI Elements/PopUpList/PopUpForViewport_SubModel"] = SubmodelMenu;
+            // The UI root's panel (the viewports' widgets draw on it), and the panel menus and windows are put under.
+            if (!uiRoot.GetComponent<UIPanel>())
+            {
+                uiRoot.AddComponent<UIPanel>();
+            }
+            if (!uiRoot.transform.Find("PanelForOverlay"))
+            {
+                Child(uiRoot, "PanelForOverlay").AddComponent<UIPanel>();
+            }
             ColorPalette(uiRoot);
             new GameObject("BuildModeLog").AddComponent<BuildModeLog>();
         }
@@ -242,15 +252,15 @@ namespace Studio.Start
                 var flow = Child(list, "FlowLayout");
                 flow.AddComponent<UIFlow>();
                 var script = list.AddComponent<PopUpForViewport>();
-                foreach (var entry in new[] { "Copy", "Cut", "Paste", "Delete", "Hide", "Split", "Merge", "Replace", "Move", "Pan to cursor", "Reset camera origin", "Add Viewport", "Delete Viewport", "Lock", "Overlay" })
+                foreach (var entry in new[] { "Copy", "Cut", "Paste", "Delete", "Hide", "Split", "Merge", "Replace", "SubModel=Submodel", "Move", "Pan to cursor", "Reset camera origin", "Add Viewport", "Delete Viewport", "Lock", "Overlay" })
                 {
-                    var item = Child(flow, entry);
-                    item.tag = list.tag;
-                    item.AddComponent<UIWidget>().height = 24;
-                    item.AddComponent<BoxCollider>();
-                    Child(item, "Text").AddComponent<UILabel>().text = entry;
-                    Child(item, "Indicator").AddComponent<UISprite>();
-                    var menuItem = item.AddComponent<SBMenuItem_Style4>();
+                    var menuItem = MenuItem(flow, entry);
+                    var item = menuItem.gameObject;
+                    if (entry.StartsWith("SubModel"))
+                    {
+                        // Its items open beside it when the pointer rests on it.
+                        menuItem.subPopUpListPreFabName = "UI Elements/PopUpList/PopUpForViewport_SubModel";
+                    }
                     var field = entry switch { "Move" => "_translateMenuItem", "Lock" => "_lockMenuItem", "Overlay" => "_overlayMenuItem", _ => null };
                     if (field != null)
                     {
@@ -263,6 +273,56 @@ namespace Studio.Start
                     }
                 }
             }));
+        }
+
+        /// <summary>
+        /// The viewport menu's submodel items (view, create, edit, release, unlink, link, move the
+        /// selection into a submodel) and the script that enables them by the selection.
+        /// </summary>
+        private static void SubmodelMenu(GameObject list)
+        {
+            list.tag = "PopUpList";
+            list.AddComponent<UIPanel>();
+            list.AddComponent<SBPopUpList>();
+            var flow = Child(list, "FlowLayout");
+            flow.AddComponent<UIFlow>();
+            foreach (var frame in new[] { "border", "background", "shadow" })
+            {
+                Child(list, frame).AddComponent<UISprite>();
+            }
+            SBMenuItem moveTo = null;
+            foreach (var entry in new[] { "View", "Create", "Edit", "Release", "Unlink", "Link", "Move To" })
+            {
+                moveTo = MenuItem(flow, entry);
+            }
+            SceneBuilder.Set(list.AddComponent<PopUpForViewport_SubModel>(), "_moveToMenu", moveTo);
+        }
+
+        /// <summary>An item of the viewport's menus ("object name" or "object name=label"): its label, indicator and collider.</summary>
+        private static SBMenuItem_Style4 MenuItem(GameObject flow, string entry)
+        {
+            var parts = entry.Split('=');
+            var item = Child(flow, parts[0]);
+            item.tag = "PopUpList";
+            item.AddComponent<UIWidget>().height = 24;
+            item.AddComponent<BoxCollider>();
+            Child(item, "Text").AddComponent<UILabel>().text = parts[parts.Length - 1];
+            Child(item, "Indicator").AddComponent<UISprite>();
+            return item.AddComponent<SBMenuItem_Style4>();
+        }
+
+        /// <summary>The pointer resting on the scene object at that path (the input's "hover PATH"): it opens a menu item's submenu.</summary>
+        public static void Hover(string path)
+        {
+            var target = SceneBuilder.FindByPath(path);
+            if (target)
+            {
+                UICamera.hoveredObject = target;
+            }
+            else
+            {
+                Debug.LogWarning($"[start] nothing to hover at {path}");
+            }
         }
 
         /// <summary>A right click on the scene object at that path (the input's "rightclick PATH").</summary>

@@ -285,6 +285,9 @@ namespace Studio.Start
                     case "rightclick":
                         EngineLoop.Post(() => BuildModeToolbars.RightClick(argument));
                         break;
+                    case "hover":
+                        EngineLoop.Post(() => BuildModeToolbars.Hover(argument));
+                        break;
                     default:
                         Debug.LogWarning($"[start] unknown input: {line}");
                         break;

@@ -54,14 +54,10 @@ namespace Studio.Start
 
             Prefabs.Built["AdminWindow"] = AdminWindow;
             Prefabs.Built["UI Elements/PopUpList/PopUpForViewport_SubModel"] = SubmodelMenu;
-            // The UI root's panel (the viewports' widgets draw on it), and the panel menus and windows are put under.
-            if (!uiRoot.GetComponent<UIPanel>())
-            {
-                uiRoot.AddComponent<UIPanel>();
-            }
+            // The panels menus, submenus and windows open under.
             if (!uiRoot.transform.Find("PanelForOverlay"))
             {
-                Child(uiRoot, "PanelForOverlay").AddComponent<UIPanel>();
+                DialogPrefabs.OverlayPanels(uiRoot);
             }
             ColorPalette(uiRoot);
             new GameObject("BuildModeLog").AddComponent<BuildModeLog>();

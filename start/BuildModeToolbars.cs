@@ -54,11 +54,6 @@ namespace Studio.Start
 
             Prefabs.Built["AdminWindow"] = AdminWindow;
             Prefabs.Built["UI Elements/PopUpList/PopUpForViewport_SubModel"] = SubmodelMenu;
-            // The panels menus, submenus and windows open under.
-            if (!uiRoot.transform.Find("PanelForOverlay"))
-            {
-                DialogPrefabs.OverlayPanels(uiRoot);
-            }
             ColorPalette(uiRoot);
             new GameObject("BuildModeLog").AddComponent<BuildModeLog>();
         }

@@ -42,11 +42,11 @@ namespace Studio.Start
             root.AddComponent<UIDragObject>();
         }
 
-        /// <summary>The panels the dialogs open on, under the scene's NGUI root.</summary>
+        /// <summary>The panels every NGUI dialog and drop-down list is put under (by name), under each scene's NGUI root.</summary>
         public static void OverlayPanels(GameObject uiRoot)
         {
             Add<UIPanel>(uiRoot, "PanelForOverlay").gameObject.AddComponent<PanelForOverlay>();
-            Add<UIPanel>(uiRoot, "PanelForOverlayDepth1");
+            Add<UIPanel>(uiRoot, "PanelForOverlayDepth1").depth = 1;
         }
 
         /// <summary>The shadow an overlay panel puts behind a dialog.</summary>
@@ -131,6 +131,21 @@ namespace Studio.Start
             script.m_Button_Cancel = Button<UIButton>(root, "Cancel");
             script.m_Button_Close = Button<SBButton>(root, "Close");
             script.m_Button_DontShowAgain = Button<SBButton>(root, "DontShowAgain");
+        }
+
+        /// <summary>The tutorial's preparation: its script, which shows the progress of the parts it loads.</summary>
+        public static void PrepareTutorial(GameObject root)
+        {
+            root.AddComponent<Tutorial_PrepareTutorial>();
+        }
+
+        /// <summary>The tutorial's opening: Start, Not now and the close button.</summary>
+        public static void TutorialStart(GameObject root)
+        {
+            var script = root.AddComponent<Tutorial_Start>();
+            script.startButton = Button<SBButton>(root, "Start");
+            script.notNowButton = Button<SBButton>(root, "NotNow");
+            script.closeButton = Button<SBButton>(root, "Close");
         }
     }
 }

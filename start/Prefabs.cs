@@ -25,6 +25,14 @@ namespace Studio.Start
             { "UI Elements/FailedToInitializeTroubleShootWindow", DialogPrefabs.FailedToInitializeTroubleShootWindow },
             { "UI Elements/SaveNoCancelMessageDialog", DialogPrefabs.SaveNoCancelMessageDialog },
             { "SwitchingInstructionModeDialog", DialogPrefabs.SwitchingToInstructionMakerDialog },
+            { "Tutorial/PrepareTutorial", DialogPrefabs.PrepareTutorial },
+            { "Tutorial/TutorialWidget_Start", DialogPrefabs.TutorialStart },
+            { "UI Elements/RenderImageWindow", RenderPrefabs.RenderImageWindow },
+            { "RenderAnimAxis", RenderPrefabs.RenderAnimAxis },
+            { "RenderGround", RenderPrefabs.RenderGround },
+            { "UI Elements/PopUpList/PopUpList", list => BuildModeMenubar.PopupList(list, null) },
+            { "UI Elements/PopUpList/MenuItem_Style6", BuildModeMenubar.MenuItem },
+            { "UI Elements/PopUpList/Separator", separator => separator.AddComponent<UIWidget>() },
         };
 
         /// <summary>Prefabs that scene objects and settings refer to by a field, by the field's setting name.</summary>

@@ -32,6 +32,8 @@ namespace Studio.Start
             // Every back end the settings name is looked for on this machine.
             var backendUrl = (Environment.GetEnvironmentVariable("STUDIO_BACKEND_URL") ?? "http://127.0.0.1:5080").TrimEnd('/');
             s_Folders = new DataFolders(dataRoot, backendUrl);
+            // The Windows machine's shared program-data folder, where the program keeps the photorealistic renderer's files.
+            Environment.SetEnvironmentVariable("ALLUSERSPROFILE", Environment.GetEnvironmentVariable("ALLUSERSPROFILE") ?? Path.Combine(s_Folders.Root, "ProgramData"));
             // The program's test-server setting, a file in its own folder, points its download and
             // parts-update servers at this machine too.
             File.WriteAllText(Path.Combine(DataFolders.AppFolder, "TestServer2.txt"), $"{backendUrl}/Studio2.0");
@@ -88,6 +90,7 @@ namespace Studio.Start
             root.AddComponent<UIRoot>();
             // Its panel spans the screen, so what is anchored to the root takes the screen's size.
             root.AddComponent<UIPanel>();
+            DialogPrefabs.OverlayPanels(root);
             return root;
         }
 
@@ -112,6 +115,7 @@ namespace Studio.Start
             panel.AddComponent<UIWidget>().SetAnchor(uiRoot);
             SceneBuilder.FillSerializedFields(SceneBuilder.AddComponent(panel, "ViewportsPanel"), s_Folders);
             BuildModeToolbars.Build(uiRoot);
+            BuildModeMenubar.Build(uiRoot);
         }
 
         private static void BuildInitializationScene()
@@ -120,7 +124,7 @@ namespace Studio.Start
             BuildSceneContext(
                 new[] { MonoInstallers + "StudioForAllInitializationMonoInstaller" },
                 new[] { "OverlayShadowPanelRoot_ScriptableObjectInstaller", UIInstallers + "ToolkitPopupScriptableObjectInstaller", UIInstallers + "InitializationModeToolkitPopupInstaller" },
-                DialogPrefabs.OverlayPanels).PostResolve += () => OutsidePrograms.Place(ProjectContext.Instance.Container);
+                null).PostResolve += () => OutsidePrograms.Place(ProjectContext.Instance.Container);
         }
 
         private static void BuildBuildModeScene()

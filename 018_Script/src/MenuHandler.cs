@@ -1062,7 +1062,11 @@ public class MenuHandler : MonoBehaviour
     public void HandleRenderImage(VoidDelegator callback = null)
     {
         LogAction(nameof(HandleRenderImage));
-        RenderImageWindow.Instantiate();
+        var window = RenderImageWindow.Instantiate();
+        window.onSubmitPov = povConf => StartCoroutine(_belleMex.RenderModelByPov(povConf, true));
+        window.onAddToQueuePov = OnHandleRenderQueueByPov;
+        window.onSubmitEyesight = (path, conf, cameraInformation) => _belleMexWrapper.RenderModelByEyesight(path, conf, cameraInformation, true).Forget();
+        window.onAddToQueueEyesight = OnHandleRenderQueueByEyesight;
     }
 
     public void HandleRenderImage_Eyesight(VoidDelegator callback = null)
@@ -1355,6 +1359,17 @@ public class MenuHandler : MonoBehaviour
     #endregion
 
     #region Render queue
+
+    /// <summary>
+    /// Each frame: renders whose renderer has ended are finished, the queue moves on to its next
+    /// state, and POV-Ray exports that ended are finished.
+    /// </summary>
+    private void Update()
+    {
+        RenderManager.Instance.CheckStatus();
+        RenderManager.Instance.CheckQueue();
+        _belleMex.CheckPovExport(out _, out _, out _);
+    }
 
     public void OnHandleRenderQueueByPov(PovConfig povConf)
     {

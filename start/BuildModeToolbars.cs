@@ -52,6 +52,8 @@ namespace Studio.Start
             SceneBuilder.Set(splitMerge, "_splitMergeDatabases", new List<global::PriviNex.PartUtils.SplitMergeDatabase> { database });
             SceneBuilder.Set(partUtils.AddComponent<global::PriviNex.PartUtils.PartUtilsBehaviour>(), "splitMergeManager", splitMerge);
 
+            Prefabs.Built["AdminWindow"] = AdminWindow;
+            Prefabs.Built["UI Elements/PopUpList/PopUpForViewport_SubModel"] = SubmodelMenu;
             ColorPalette(uiRoot);
             new GameObject("BuildModeLog").AddComponent<BuildModeLog>();
         }
@@ -90,6 +92,17 @@ namespace Studio.Start
             SceneBuilder.Set(palette, "myFavoriteColors", favorites);
             SceneBuilder.Set(palette, "contentColors", contentColors);
             SceneBuilder.Set(palette, "currentColor", currentColor);
+        }
+
+        /// <summary>The admin window: its widget, the title it is dragged by and the button that fetches the parts' meta data.</summary>
+        private static void AdminWindow(GameObject root)
+        {
+            root.AddComponent<UIWidget>();
+            Child(root, "Title").AddComponent<UIDragObject>();
+            var update = Child(Child(root, "Contents"), "UpdateMetaInfo");
+            update.AddComponent<BoxCollider>();
+            update.AddComponent<UIEventListener>();
+            root.AddComponent<global::AdminWindow>();
         }
 
         /// <summary>A titled, collapsable grid of colour tiles.</summary>
@@ -230,15 +243,15 @@ namespace Studio.Start
                 var flow = Child(list, "FlowLayout");
                 flow.AddComponent<UIFlow>();
                 var script = list.AddComponent<PopUpForViewport>();
-                foreach (var entry in new[] { "Copy", "Cut", "Paste", "Delete", "Hide", "Split", "Merge", "Replace", "Move", "Pan to cursor", "Reset camera origin", "Add Viewport", "Delete Viewport", "Lock", "Overlay" })
+                foreach (var entry in new[] { "Copy", "Cut", "Paste", "Delete", "Hide", "Split", "Merge", "Replace", "SubModel=Submodel", "Move", "Pan to cursor", "Reset camera origin", "Add Viewport", "Delete Viewport", "Lock", "Overlay" })
                 {
-                    var item = Child(flow, entry);
-                    item.tag = list.tag;
-                    item.AddComponent<UIWidget>().height = 24;
-                    item.AddComponent<BoxCollider>();
-                    Child(item, "Text").AddComponent<UILabel>().text = entry;
-                    Child(item, "Indicator").AddComponent<UISprite>();
-                    var menuItem = item.AddComponent<SBMenuItem_Style4>();
+                    var menuItem = MenuItem(flow, entry);
+                    var item = menuItem.gameObject;
+                    if (entry.StartsWith("SubModel"))
+                    {
+                        // Its items open beside it when the pointer rests on it.
+                        menuItem.subPopUpListPreFabName = "UI Elements/PopUpList/PopUpForViewport_SubModel";
+                    }
                     var field = entry switch { "Move" => "_translateMenuItem", "Lock" => "_lockMenuItem", "Overlay" => "_overlayMenuItem", _ => null };
                     if (field != null)
                     {
@@ -251,6 +264,56 @@ namespace Studio.Start
                     }
                 }
             }));
+        }
+
+        /// <summary>
+        /// The viewport menu's submodel items (view, create, edit, release, unlink, link, move the
+        /// selection into a submodel) and the script that enables them by the selection.
+        /// </summary>
+        private static void SubmodelMenu(GameObject list)
+        {
+            list.tag = "PopUpList";
+            list.AddComponent<UIPanel>();
+            list.AddComponent<SBPopUpList>();
+            var flow = Child(list, "FlowLayout");
+            flow.AddComponent<UIFlow>();
+            foreach (var frame in new[] { "border", "background", "shadow" })
+            {
+                Child(list, frame).AddComponent<UISprite>();
+            }
+            SBMenuItem moveTo = null;
+            foreach (var entry in new[] { "View", "Create", "Edit", "Release", "Unlink", "Link", "Move To" })
+            {
+                moveTo = MenuItem(flow, entry);
+            }
+            SceneBuilder.Set(list.AddComponent<PopUpForViewport_SubModel>(), "_moveToMenu", moveTo);
+        }
+
+        /// <summary>An item of the viewport's menus ("object name" or "object name=label"): its label, indicator and collider.</summary>
+        private static SBMenuItem_Style4 MenuItem(GameObject flow, string entry)
+        {
+            var parts = entry.Split('=');
+            var item = Child(flow, parts[0]);
+            item.tag = "PopUpList";
+            item.AddComponent<UIWidget>().height = 24;
+            item.AddComponent<BoxCollider>();
+            Child(item, "Text").AddComponent<UILabel>().text = parts[parts.Length - 1];
+            Child(item, "Indicator").AddComponent<UISprite>();
+            return item.AddComponent<SBMenuItem_Style4>();
+        }
+
+        /// <summary>The pointer resting on the scene object at that path (the input's "hover PATH"): it opens a menu item's submenu.</summary>
+        public static void Hover(string path)
+        {
+            var target = SceneBuilder.FindByPath(path);
+            if (target)
+            {
+                UICamera.hoveredObject = target;
+            }
+            else
+            {
+                Debug.LogWarning($"[start] nothing to hover at {path}");
+            }
         }
 
         /// <summary>A right click on the scene object at that path (the input's "rightclick PATH").</summary>
@@ -306,7 +369,7 @@ namespace Studio.Start
                 return $"{part.PartName} colour {part.ColorCode} at ({N(m.m03)} {N(m.m13)} {N(m.m23)}) rotation ({N(m.m00)} {N(m.m01)} {N(m.m02)} / {N(m.m10)} {N(m.m11)} {N(m.m12)} / {N(m.m20)} {N(m.m21)} {N(m.m22)})";
             }));
             var config = _preferences.BelleMexConfig;
-            var state = $"{_selectionManager.SelectingCount} selected, tool {config.ToolMode}, selection mode {config.SelectionMode}, snap {config.UseSnapIn}, grid {config.GridType}, collision check {config.UseCollisionCheck}, {_viewportsManager.ViewportList.Count} viewport(s), colours used in the model: {string.Join(" ", _loadedModelColorService.CurrentColors)}";
+            var state = $"{_selectionManager.SelectingCount} selected, tool {config.ToolMode}, selection mode {config.SelectionMode}, snap {config.UseSnapIn}, grid {config.GridType}, collision check {config.UseCollisionCheck}, stability test {(StabilitySimulator.Instance?.IsSimulationOn == true ? "on" : "off")}, {_viewportsManager.ViewportList.Count} viewport(s), colours used in the model: {string.Join(" ", _loadedModelColorService.CurrentColors)}";
             if (model != _model)
             {
                 Debug.Log($"[start] model: {parts.Count} parts: {model}");

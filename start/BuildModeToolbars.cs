@@ -302,20 +302,6 @@ namespace Studio.Start
             return item.AddComponent<SBMenuItem_Style4>();
         }
 
-        /// <summary>The pointer resting on the scene object at that path (the input's "hover PATH"): it opens a menu item's submenu.</summary>
-        public static void Hover(string path)
-        {
-            var target = SceneBuilder.FindByPath(path);
-            if (target)
-            {
-                UICamera.hoveredObject = target;
-            }
-            else
-            {
-                Debug.LogWarning($"[start] nothing to hover at {path}");
-            }
-        }
-
         /// <summary>A right click on the scene object at that path (the input's "rightclick PATH").</summary>
         public static void RightClick(string path)
         {

@@ -328,9 +328,6 @@ namespace Studio.Start
                     case "rightclick":
                         EngineLoop.Post(() => BuildModeToolbars.RightClick(argument));
                         break;
-                    case "hover":
-                        EngineLoop.Post(() => BuildModeToolbars.Hover(argument));
-                        break;
                     default:
                         Debug.LogWarning($"[start] unknown input: {line}");
                         break;

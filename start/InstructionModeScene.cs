@@ -77,6 +77,19 @@ namespace Studio.Start
             SceneBuilder.Set(extension, "_renderTextureWorld", renderWorld);
             SceneBuilder.Set(extension, "_cameraForInstruction", Child(world, "CameraForInstruction").AddComponent<Camera>());
             SceneBuilder.FillSerializedFields(extension, folders);
+
+            // The player's log of the step the editor shows, each time it changes (the list outlives the scene: added once).
+            EventDelegate.Add(Ins_StepEditor.onCurrentStepChanged, LogCurrentStep);
+        }
+
+        private static void LogCurrentStep()
+        {
+            var step = Ins_StepEditor.Current?.CurrentStep;
+            if (step != null)
+            {
+                Debug.Log($"[start] current step {step.ParentModel.Steps.IndexOf(step) + 1} of {step.ParentModel.Steps.Count} ({step.ParentModel.ModelName}): " +
+                    string.Join(", ", step.SubParts.ConvertAll(part => $"{part.PartName} colour {part.ColorCode}")));
+            }
         }
 
         /// <summary>

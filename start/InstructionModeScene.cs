@@ -78,9 +78,50 @@ namespace Studio.Start
             SceneBuilder.Set(extension, "_cameraForInstruction", Child(world, "CameraForInstruction").AddComponent<Camera>());
             SceneBuilder.FillSerializedFields(extension, folders);
 
+            // The Windows menu bar of this mode: its Edit menu, whose items the menu handler dispatches.
+            var bar = Child(uiRoot, "Menubar");
+            bar.AddComponent<UIPanel>();
+            var edit = Child(bar, "Edit");
+            edit.AddComponent<UIWidget>();
+            edit.AddComponent<BoxCollider>();
+            edit.AddComponent<UIEventListener>();
+            var editRoot = edit.AddComponent<SBPopupListRoot>();
+            editRoot.openOn = SBPopupListRoot.OpenOn.Manual;
+            SceneBuilder.Set(editRoot, "_popupListPrefab", Resources.CreatePrefab("Ins_EditMenu",
+                list => BuildModeMenubar.PopupList(list, typeof(Ins_Menubar_Edit), "Undo", "Redo", "Cut", "Copy", "Paste", "Delete", "Preferences")));
+            bar.AddComponent<MenubarForWindow>();
+
             // The player's log of the step the editor shows, each time it changes (the list outlives the scene: added once).
             EventDelegate.Add(Ins_StepEditor.onCurrentStepChanged, LogCurrentStep);
         }
+
+        /// <summary>
+        /// The preferences window: its title with the drag handle and close button, its Okay button
+        /// and the general page with the flip-symbol box.
+        /// </summary>
+        public static void PreferencesWindow(GameObject root)
+        {
+            root.AddComponent<UIWidget>();
+            root.AddComponent<Ins_PreferencesWindow>();
+            var title = Child(root, "Title");
+            title.AddComponent<UIDragObject>();
+            Button(title, "CloseButton").gameObject.AddComponent<UIButton>();
+            var contents = Child(root, "Contents");
+            Button(contents, "Okay").gameObject.AddComponent<UIButton>();
+            Child(contents, "General").AddComponent<Ins_Preference_General>().autoFlipSymbol_CheckBox = Button(contents, "AutoFlipSymbol");
+            if (!s_LoggingPreferences)
+            {
+                // The window's callbacks outlive it: the player logs what its answers leave, once per answer.
+                s_LoggingPreferences = true;
+                Ins_PreferencesWindow.onOkay += () => LogPreferences("kept");
+                Ins_PreferencesWindow.onCancel += () => LogPreferences("cancelled");
+            }
+        }
+
+        private static bool s_LoggingPreferences;
+
+        private static void LogPreferences(string answer) => EngineLoop.Post(() =>
+            Debug.Log($"[start] instruction-maker preferences {answer}: add flip symbol upon changing orientation {Preferences.Instance.InstructionMakerPref.IsAddFlipSymbolUponChangingOrientation}"));
 
         private static void LogCurrentStep()
         {

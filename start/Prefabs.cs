@@ -16,6 +16,7 @@ namespace Studio.Start
             { "Part", Part },
             { "InstructionMaker/PartForRenderStep", InstructionModeScene.Part },
             { "InstructionMaker/PartForRenderStepPreview", InstructionModeScene.Part },
+            { "InstructionMaker/Ins_PreferencesWindow", InstructionModeScene.PreferencesWindow },
             { "Part_BoxColliders", root => root.AddComponent<Part_BoxCollider>() },
             { "UI Elements/shadow", DialogPrefabs.Shadow },
             { "UI Elements/OkayWindow", DialogPrefabs.OkayWindow },

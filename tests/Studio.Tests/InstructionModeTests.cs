@@ -1,0 +1,53 @@
+using System;
+using Studio.Start;
+using UnityEngine;
+using Xunit;
+
+namespace Studio.Tests
+{
+    /// <summary>Instruction mode's windows, loaded from the prefabs the start builds, clicked as the mouse would.</summary>
+    [Collection("Engine")]
+    public class InstructionModeTests : IDisposable
+    {
+        public InstructionModeTests()
+        {
+            EngineLoop.Reset();
+            EngineLoop.RegisterScene(0, "Test", () =>
+            {
+                var root = new GameObject("UI Root");
+                root.AddComponent<UIRoot>();
+                new GameObject("PanelForOverlay").transform.SetParent(root.transform, false);
+            });
+            EngineLoop.Start();
+            Resources.AssetSource = (path, type) => SceneBuilder.PrefabAsset(path, type, null);
+            EngineLoop.RunFrame(0.02f);
+        }
+
+        public void Dispose()
+        {
+            EngineLoop.Reset();
+        }
+
+        [Fact]
+        public void PreferencesWindow_TheFlipSymbolBoxTogglesThePreferenceAndOkayKeepsIt()
+        {
+            // The program's preferences, as its installer makes them (their stores are not reached here).
+            if (Studio.Application.Configuration.Path.StudioPath.CachedApplicationDataDirectory.Instance == null)
+            {
+                new Studio.Application.Configuration.Path.StudioPath.CachedApplicationDataDirectory(System.IO.Path.GetTempPath());
+            }
+            var pref = (Preferences.Instance ?? new Preferences(null, null, null, null, null)).InstructionMakerPref;
+            var before = pref.IsAddFlipSymbolUponChangingOrientation;
+            var window = Ins_PreferencesWindow.Instantiate();
+            EngineLoop.RunFrame(0.02f);
+
+            UICamera.Click(window.transform.Find("Contents/AutoFlipSymbol").gameObject);
+            UICamera.Click(window.transform.Find("Contents/Okay").gameObject);
+            EngineLoop.RunFrame(0.02f);
+
+            Assert.Equal(!before, pref.IsAddFlipSymbolUponChangingOrientation);
+            Assert.False(window);
+            pref.IsAddFlipSymbolUponChangingOrientation = before;
+        }
+    }
+}

@@ -1,14 +1,11 @@
 using System;
 using System.IO;
 using System.Linq;
-using Script.PriviNex.Analytics;
 using Script.Services;
-using Studio.Application.Configuration.Path;
 using Studio.Application.Services;
 using Studio.Application.Utility;
 using Script.DataModels;
 using Studio.DataModel.BackendData;
-using Studio.Startup.StaticInstallers;
 using UndoRedo;
 using UnityEngine;
 using Xunit;
@@ -52,35 +49,9 @@ namespace Studio.Tests
                 "0 Name: block.ldr",
                 "0 NOFILE"));
 
-            StudioSignalBusInstaller.Install(_container);
-            LoadedFileServiceInstaller.Install(_container);
-            _container.Bind<StudioPath.CachedApplicationDataDirectory>().FromInstance(new StudioPath.CachedApplicationDataDirectory(Path.GetDirectoryName(_files.Write("unused", ""))));
-            _container.BindInterfacesTo<FileSystemService>().AsSingle();
-            _container.BindInterfacesTo<EventTrackingHelper>().AsSingle();
-            _container.BindInterfacesTo<Studio.Application.Services.Backend.ExternalLinksService>().AsSingle();
-            _container.BindInterfacesAndSelfTo<BelleMex>().AsSingle().NonLazy();
-            _container.BindInterfacesAndSelfTo<SelectionManager>().AsSingle().NonLazy();
-            _container.BindInterfacesAndSelfTo<BelleMexWrapper>().AsSingle().NonLazy();
-            _container.BindInterfacesAndSelfTo<SubModelEditingManager>().AsSingle().NonLazy();
+            // Stepping into a submodel also goes through the submodel view.
             _container.BindInterfacesAndSelfTo<SubModelViewManager>().AsSingle().NonLazy();
-            _container.BindInterfacesAndSelfTo<AssemblyManager>().AsSingle();
-            _container.BindInterfacesAndSelfTo<TabbarManager>().AsSingle();
-            _container.BindInterfacesAndSelfTo<UndoRedoService>().AsSingle();
-            foreach (var service in new[] { typeof(MenuHandler), typeof(CollaborationManager), typeof(BelleMex), typeof(BelleMexWrapper), typeof(SubModelEditingManager), typeof(AssemblyManager), typeof(TabbarManager), typeof(Studio.Application.Services.Backend.ExternalLinksService) }
-                         .SelectMany(type => type.GetConstructors().SelectMany(c => c.GetParameters())
-                             .Concat(type.GetMethods(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                                 .Where(m => m.IsDefined(typeof(InjectAttribute), true)).SelectMany(m => m.GetParameters())))
-                         .Select(p => p.ParameterType).Distinct()
-                         .Where(s => (!s.IsGenericType || s.GetGenericTypeDefinition() != typeof(System.Collections.Generic.List<>)) && !_container.HasBinding(s)))
-            {
-                _container.Bind(service).FromInstance(null);
-            }
-            _container.ResolveRoots();
-            _container.Resolve<UndoRedoService>().Initialize();
-            _container.Resolve<ILoadedFileServiceSetter>().SetLoadedFile(_file);
-            _container.InstantiateComponentOnNewGameObject<CollaborationManager>("CollaborationManager");
-            _container.InstantiateComponentOnNewGameObject<MenuHandler>("MenuHandler");
-            EngineLoop.RunFrame(0.02f);
+            MenuHandlerTests.InstallBuildMode(_container, Path.GetDirectoryName(_files.Write("unused", "")), _file);
         }
 
         public void Dispose()

@@ -1,13 +1,7 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
-using Script.PriviNex.Analytics;
 using Script.Services;
-using Studio.Application.Configuration.Path;
 using Studio.Application.Services;
-using Studio.Application.Services.Backend;
-using Studio.Startup.StaticInstallers;
 using UndoRedo;
 using UnityEngine;
 using Xunit;
@@ -40,28 +34,7 @@ namespace Studio.Tests
                 "0 NOFILE",
                 "0 FILE block.ldr",
                 "0 NOFILE"));
-            StudioSignalBusInstaller.Install(_container);
-            LoadedFileServiceInstaller.Install(_container);
-            _container.Bind<StudioPath.CachedApplicationDataDirectory>().FromInstance(new StudioPath.CachedApplicationDataDirectory(System.IO.Path.GetDirectoryName(playerPrefsPath)));
-            _container.BindInterfacesTo<FileSystemService>().AsSingle();
-            _container.BindInterfacesTo<EventTrackingHelper>().AsSingle();
-            _container.BindInterfacesTo<ExternalLinksService>().AsSingle();
-            _container.BindInterfacesAndSelfTo<BelleMex>().AsSingle().NonLazy();
-            _container.BindInterfacesAndSelfTo<SelectionManager>().AsSingle().NonLazy();
-            _container.BindInterfacesAndSelfTo<BelleMexWrapper>().AsSingle().NonLazy();
-            _container.BindInterfacesAndSelfTo<SubModelEditingManager>().AsSingle().NonLazy();
-            _container.BindInterfacesAndSelfTo<AssemblyManager>().AsSingle();
-            _container.BindInterfacesAndSelfTo<TabbarManager>().AsSingle();
-            _container.BindInterfacesAndSelfTo<UndoRedoService>().AsSingle();
-            foreach (var type in new[] { typeof(CollaborationManager), typeof(BelleMex), typeof(BelleMexWrapper), typeof(SubModelEditingManager), typeof(AssemblyManager), typeof(TabbarManager), typeof(ExternalLinksService) })
-            {
-                BindNothingForTheOtherServicesOf(type);
-            }
-            _container.ResolveRoots();
-            _container.Resolve<UndoRedoService>().Initialize();
-            _container.Resolve<ILoadedFileServiceSetter>().SetLoadedFile(_file);
-            _container.InstantiateComponentOnNewGameObject<CollaborationManager>("CollaborationManager");
-            EngineLoop.RunFrame(0.02f);
+            MenuHandlerTests.InstallBuildMode(_container, System.IO.Path.GetDirectoryName(playerPrefsPath), _file);
         }
 
         public void Dispose()
@@ -93,22 +66,6 @@ namespace Studio.Tests
 
             Assert.Equal(1f, parts[1].TransformMatrix.m11, 3);
             Assert.True((parts[1].Position - new Vector3(0, -24, 0)).magnitude < 1e-3f);
-        }
-
-        /// <summary>Binds an empty value for each service the given class takes that nothing bound yet.</summary>
-        private void BindNothingForTheOtherServicesOf(Type type)
-        {
-            const BindingFlags members = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
-            var parameters = type.GetConstructors().SelectMany(c => c.GetParameters())
-                .Concat(type.GetMethods(members).Where(m => m.IsDefined(typeof(InjectAttribute))).SelectMany(m => m.GetParameters()))
-                .Select(p => p.ParameterType);
-            foreach (var service in parameters.Distinct().Where(s => !s.IsGenericType || s.GetGenericTypeDefinition() != typeof(List<>)))
-            {
-                if (!_container.HasBinding(service))
-                {
-                    _container.Bind(service).FromInstance(null);
-                }
-            }
         }
     }
 }

@@ -50,31 +50,7 @@ namespace Studio.Tests
                 "0 Name: block.ldr",
                 "0 NOFILE"));
 
-            // StudioInstaller and StudioMonoInstaller bind these; the services that neither menu
-            // item reaches (renderers, exporters, dialogs, back ends) are left empty.
-            StudioSignalBusInstaller.Install(_container);
-            LoadedFileServiceInstaller.Install(_container);
-            _container.Bind<StudioPath.CachedApplicationDataDirectory>().FromInstance(new StudioPath.CachedApplicationDataDirectory(System.IO.Path.GetDirectoryName(_playerPrefsPath)));
-            _container.BindInterfacesTo<FileSystemService>().AsSingle();
-            _container.BindInterfacesTo<EventTrackingHelper>().AsSingle();
-            _container.BindInterfacesTo<ExternalLinksService>().AsSingle();
-            _container.BindInterfacesAndSelfTo<BelleMex>().AsSingle().NonLazy();
-            _container.BindInterfacesAndSelfTo<SelectionManager>().AsSingle().NonLazy();
-            _container.BindInterfacesAndSelfTo<BelleMexWrapper>().AsSingle().NonLazy();
-            _container.BindInterfacesAndSelfTo<SubModelEditingManager>().AsSingle().NonLazy();
-            _container.BindInterfacesAndSelfTo<AssemblyManager>().AsSingle();
-            _container.BindInterfacesAndSelfTo<TabbarManager>().AsSingle();
-            _container.BindInterfacesAndSelfTo<UndoRedoService>().AsSingle();
-            BindNothingForTheOtherServicesOf(typeof(MenuHandler), typeof(CollaborationManager), typeof(BelleMex), typeof(BelleMexWrapper),
-                typeof(SubModelEditingManager), typeof(AssemblyManager), typeof(TabbarManager), typeof(ExternalLinksService));
-            _container.ResolveRoots();
-            _container.Resolve<UndoRedoService>().Initialize();
-            _container.Resolve<ILoadedFileServiceSetter>().SetLoadedFile(_file);
-
-            // The build-mode scene's scripts, injected by its context and started by the first frame.
-            _container.InstantiateComponentOnNewGameObject<CollaborationManager>("CollaborationManager");
-            _container.InstantiateComponentOnNewGameObject<MenuHandler>("MenuHandler");
-            EngineLoop.RunFrame(0.02f);
+            InstallBuildMode(_container, System.IO.Path.GetDirectoryName(_playerPrefsPath), _file);
         }
 
         public void Dispose()
@@ -130,7 +106,40 @@ namespace Studio.Tests
         /// <summary>
         /// Binds an empty value for each service the given classes take that nothing bound yet.
         /// </summary>
-        private void BindNothingForTheOtherServicesOf(params Type[] types)
+        /// <summary>
+        /// The build-mode services the menu and key actions reach, bound as the installers bind them
+        /// around the opened file, then the build-mode scene's scripts started by the first frame.
+        /// </summary>
+        internal static void InstallBuildMode(DiContainer container, string dataDirectory, LDrawFile file)
+        {
+            // StudioInstaller and StudioMonoInstaller bind these; the services that none of the
+            // actions reaches (renderers, exporters, dialogs, back ends) are left empty.
+            StudioSignalBusInstaller.Install(container);
+            LoadedFileServiceInstaller.Install(container);
+            container.Bind<StudioPath.CachedApplicationDataDirectory>().FromInstance(new StudioPath.CachedApplicationDataDirectory(dataDirectory));
+            container.BindInterfacesTo<FileSystemService>().AsSingle();
+            container.BindInterfacesTo<EventTrackingHelper>().AsSingle();
+            container.BindInterfacesTo<ExternalLinksService>().AsSingle();
+            container.BindInterfacesAndSelfTo<BelleMex>().AsSingle().NonLazy();
+            container.BindInterfacesAndSelfTo<SelectionManager>().AsSingle().NonLazy();
+            container.BindInterfacesAndSelfTo<BelleMexWrapper>().AsSingle().NonLazy();
+            container.BindInterfacesAndSelfTo<SubModelEditingManager>().AsSingle().NonLazy();
+            container.BindInterfacesAndSelfTo<AssemblyManager>().AsSingle();
+            container.BindInterfacesAndSelfTo<TabbarManager>().AsSingle();
+            container.BindInterfacesAndSelfTo<UndoRedoService>().AsSingle();
+            BindNothingForTheOtherServicesOf(container, typeof(MenuHandler), typeof(CollaborationManager), typeof(BelleMex), typeof(BelleMexWrapper),
+                typeof(SubModelEditingManager), typeof(AssemblyManager), typeof(TabbarManager), typeof(ExternalLinksService));
+            container.ResolveRoots();
+            container.Resolve<UndoRedoService>().Initialize();
+            container.Resolve<ILoadedFileServiceSetter>().SetLoadedFile(file);
+
+            // The build-mode scene's scripts, injected by its context and started by the first frame.
+            container.InstantiateComponentOnNewGameObject<CollaborationManager>("CollaborationManager");
+            container.InstantiateComponentOnNewGameObject<MenuHandler>("MenuHandler");
+            EngineLoop.RunFrame(0.02f);
+        }
+
+        private static void BindNothingForTheOtherServicesOf(DiContainer container, params Type[] types)
         {
             const BindingFlags members = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
             foreach (var type in types)
@@ -141,9 +150,9 @@ namespace Studio.Tests
                 // Lists are filled from the bindings of their items, so none is bound for them.
                 foreach (var service in parameters.Distinct().Where(s => !s.IsGenericType || s.GetGenericTypeDefinition() != typeof(List<>)))
                 {
-                    if (!_container.HasBinding(service))
+                    if (!container.HasBinding(service))
                     {
-                        _container.Bind(service).FromInstance(null);
+                        container.Bind(service).FromInstance(null);
                     }
                 }
             }

@@ -63,6 +63,29 @@ namespace Studio.Tests
         }
 
         [Fact]
+        public void Writer_EndsEachStepWithStep_SoAWrittenModelReadsBackWithItsSteps()
+        {
+            var file = Load(Write("steps.ldr",
+                "0 Steps",
+                "0 Name: steps.ldr",
+                "1 4 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat",
+                "0 STEP",
+                "1 15 0 -24 0 1 0 0 0 1 0 0 0 1 3001.dat",
+                "0 STEP"));
+            var container = new DiContainer();
+            LDrawWriterInstaller.Install(container);
+            // Only ids of the partner's format and colours by value reach these; this file has neither.
+            container.Bind<IColorLibrary>().FromInstance(null);
+            container.Bind<Services.LDraw.ILDrawEmbeddingService>().FromInstance(null);
+            var text = new StringWriter();
+
+            container.Resolve<Services.LDraw.Writer.ILDrawMpdFileWriter>().Write(file, text);
+
+            var model = Load(Write("written.ldr", text.ToString())).ActiveModel;
+            Assert.Equal(new[] { 4, 15 }, model.Steps.Select(step => step.SubPrimitives.OfType<LDrawPart>().Single().ColorCode));
+        }
+
+        [Fact]
         public void Loader_LinksAnMpdSubModelReferencedWithItsMixedCaseName()
         {
             var path = Write("car.mpd",

@@ -53,7 +53,7 @@ namespace Studio.Start
             TabBar(uiRoot);
             new GameObject("FileBrowserHelper").AddComponent<FileBrowserHelper>();
             var world = new GameObject("RenderTextureWorld");
-            var camera = Child(world, "Camera").AddComponent<Camera>();
+            var camera = Prefabs.Child(world, "Camera").AddComponent<Camera>();
             SceneBuilder.Set(world.AddComponent<RenderTextureWorld>(), "_camera", camera);
             if (!s_LoggingTabs)
             {
@@ -86,11 +86,11 @@ namespace Studio.Start
         /// </summary>
         private static void Menubar(GameObject uiRoot)
         {
-            var bar = Child(uiRoot, "Menubar");
+            var bar = Prefabs.Child(uiRoot, "Menubar");
             bar.AddComponent<UIPanel>();
             foreach (var (menu, script, items) in Menus)
             {
-                var menuObject = Child(bar, menu);
+                var menuObject = Prefabs.Child(bar, menu);
                 menuObject.AddComponent<UIWidget>();
                 menuObject.AddComponent<BoxCollider>();
                 menuObject.AddComponent<UIEventListener>();
@@ -107,17 +107,17 @@ namespace Studio.Start
         {
             list.tag = "PopUpList";
             list.AddComponent<SBPopUpList>();
-            var flow = Child(list, "FlowLayout");
+            var flow = Prefabs.Child(list, "FlowLayout");
             flow.AddComponent<UIFlow>();
             foreach (var frame in new[] { "border", "background", "shadow" })
             {
-                Child(list, frame).AddComponent<UISprite>();
+                Prefabs.Child(list, frame).AddComponent<UISprite>();
             }
             SBMenuItem_Style6 fullscreen = null;
             foreach (var entry in items)
             {
                 var parts = entry.Split('=');
-                var item = Child(flow, parts[0]);
+                var item = Prefabs.Child(flow, parts[0]);
                 MenuItem(item);
                 item.transform.Find("Text").GetComponent<UILabel>().text = parts[parts.Length - 1];
                 if (parts[0] == "Open Recent")
@@ -145,10 +145,10 @@ namespace Studio.Start
             item.tag = "PopUpList";
             item.AddComponent<UIWidget>().height = 24;
             item.AddComponent<BoxCollider>();
-            Child(item, "Icon").AddComponent<UISprite>();
-            Child(item, "Text").AddComponent<UILabel>();
-            Child(item, "ShortCutText").AddComponent<UILabel>();
-            Child(item, "SubMenuIndicator").AddComponent<UISprite>();
+            Prefabs.Child(item, "Icon").AddComponent<UISprite>();
+            Prefabs.Child(item, "Text").AddComponent<UILabel>();
+            Prefabs.Child(item, "ShortCutText").AddComponent<UILabel>();
+            Prefabs.Child(item, "SubMenuIndicator").AddComponent<UISprite>();
             item.AddComponent<SBMenuItem_Style6>();
         }
 
@@ -158,15 +158,15 @@ namespace Studio.Start
         /// </summary>
         private static void TabBar(GameObject uiRoot)
         {
-            var bar = Child(uiRoot, "Tabbar");
-            var scrollView = Child(bar, "Scroll View");
+            var bar = Prefabs.Child(uiRoot, "Tabbar");
+            var scrollView = Prefabs.Child(bar, "Scroll View");
             scrollView.AddComponent<UIPanel>();
-            var navigation = Child(bar, "Navigation");
+            var navigation = Prefabs.Child(bar, "Navigation");
             var tabbar = bar.AddComponent<global::Tabbar>();
             SceneBuilder.Set(tabbar, "_homeButton", Button(bar, "HomeButton"));
             SceneBuilder.Set(tabbar, "_newModelButton", Button(bar, "NewModelButton"));
             SceneBuilder.Set(tabbar, "_scrollView", scrollView.AddComponent<UIScrollView>());
-            SceneBuilder.Set(tabbar, "_flowLayout", Child(scrollView, "FlowLayout").AddComponent<UIFlow>());
+            SceneBuilder.Set(tabbar, "_flowLayout", Prefabs.Child(scrollView, "FlowLayout").AddComponent<UIFlow>());
             SceneBuilder.Set(tabbar, "_prevTabButton", NavigationTab(navigation, "PrevTab"));
             SceneBuilder.Set(tabbar, "_nextTabButton", NavigationTab(navigation, "NextTab"));
             SceneBuilder.Set(tabbar, "_tabItemPrefab", Resources.CreatePrefab("TabItem", TabItem));
@@ -178,9 +178,9 @@ namespace Studio.Start
             tab.AddComponent<UIWidget>();
             tab.AddComponent<BoxCollider>();
             tab.AddComponent<UIToggle>();
-            Child(tab, "Label").AddComponent<UILabel>();
-            Child(tab, "Icon").AddComponent<UISprite>();
-            var close = Child(tab, "Close");
+            Prefabs.Child(tab, "Label").AddComponent<UILabel>();
+            Prefabs.Child(tab, "Icon").AddComponent<UISprite>();
+            var close = Prefabs.Child(tab, "Close");
             close.AddComponent<BoxCollider>();
             close.AddComponent<UIEventListener>();
             tab.AddComponent<Tabbar_TabItem>();
@@ -188,7 +188,7 @@ namespace Studio.Start
 
         private static SBButton Button(GameObject parent, string name)
         {
-            var button = Child(parent, name);
+            var button = Prefabs.Child(parent, name);
             button.AddComponent<UISprite>();
             button.AddComponent<BoxCollider>();
             return button.AddComponent<SBButton>();
@@ -196,19 +196,12 @@ namespace Studio.Start
 
         private static TabBar_NavigationTab NavigationTab(GameObject parent, string name)
         {
-            var button = Child(parent, name);
+            var button = Prefabs.Child(parent, name);
             button.AddComponent<UISprite>();
             var tab = button.AddComponent<TabBar_NavigationTab>();
             SceneBuilder.Set(tab, "_boxCollider", button.AddComponent<BoxCollider>());
             SceneBuilder.Set(tab, "_buttonColor", button.AddComponent<SBButtonColor>());
             return tab;
-        }
-
-        private static GameObject Child(GameObject parent, string name)
-        {
-            var child = new GameObject(name);
-            child.transform.SetParent(parent.transform, false);
-            return child;
         }
     }
 }

@@ -49,8 +49,7 @@ namespace Studio.Start
 
         private static GameObject Child(GameObject parent, string name, params Type[] components)
         {
-            var child = new GameObject(name);
-            child.transform.SetParent(parent.transform, false);
+            var child = Prefabs.Child(parent, name);
             foreach (var component in components)
             {
                 child.AddComponent(component);

@@ -34,7 +34,7 @@ namespace Studio.Start
         /// <summary>The build-mode scene's objects of this area, made under the UI root beside the viewports.</summary>
         public static void Build(GameObject uiRoot)
         {
-            var toolbar = Child(uiRoot, "Toolbar");
+            var toolbar = Prefabs.Child(uiRoot, "Toolbar");
             toolbar.AddComponent<UIPanel>();
             foreach (var (name, script) in Buttons)
             {
@@ -46,7 +46,7 @@ namespace Studio.Start
             SceneBuilder.Set(gridType.AddComponent<SBPopupListRoot>(), "_popupListPrefab", Resources.CreatePrefab("GridPopUpList", GridPopUpList));
 
             var partUtils = new GameObject("PartUtils");
-            var splitMerge = Child(partUtils, "SplitMergeManager").AddComponent<global::PriviNex.PartUtils.SplitMergeManager>();
+            var splitMerge = Prefabs.Child(partUtils, "SplitMergeManager").AddComponent<global::PriviNex.PartUtils.SplitMergeManager>();
             var database = ScriptableObject.CreateInstance<global::PriviNex.PartUtils.SplitMergeDatabase>();
             database.csvPath = "data/SplitMerge.csv";
             SceneBuilder.Set(splitMerge, "_splitMergeDatabases", new List<global::PriviNex.PartUtils.SplitMergeDatabase> { database });
@@ -67,17 +67,17 @@ namespace Studio.Start
         {
             Prefabs.Built["ColorTile_Mini"] = root => ColorTile(root);
             Prefabs.Built["ColorTileAddColor"] = root => root.AddComponent<UIEventListener>();
-            var paletteObject = Child(uiRoot, "ColorPalette(CP)");
+            var paletteObject = Prefabs.Child(uiRoot, "ColorPalette(CP)");
             paletteObject.AddComponent<UIWidget>();
-            var flow = Child(paletteObject, "FlowLayout");
+            var flow = Prefabs.Child(paletteObject, "FlowLayout");
             Collapsable(paletteObject, flow);
-            var current = Child(flow, "CurrentColor");
-            var indicatorObject = Child(Child(current, "DefaultWidget"), "PrimaryColor");
+            var current = Prefabs.Child(flow, "CurrentColor");
+            var indicatorObject = Prefabs.Child(Prefabs.Child(current, "DefaultWidget"), "PrimaryColor");
             indicatorObject.AddComponent<UISprite>();
             indicatorObject.AddComponent<BoxCollider>();
-            Child(Child(indicatorObject, "ColorTile"), "Color").AddComponent<UISprite>();
-            Child(indicatorObject.transform.Find("ColorTile").gameObject, "Material").AddComponent<UISprite>();
-            Child(indicatorObject, "Label").AddComponent<UILabel>();
+            Prefabs.Child(Prefabs.Child(indicatorObject, "ColorTile"), "Color").AddComponent<UISprite>();
+            Prefabs.Child(indicatorObject.transform.Find("ColorTile").gameObject, "Material").AddComponent<UISprite>();
+            Prefabs.Child(indicatorObject, "Label").AddComponent<UILabel>();
             var indicator = indicatorObject.AddComponent<CP_ColorIndicator>();
             var currentColor = current.AddComponent<CP_CurrentColor>();
             var favorites = ColorGrid(flow, "MyFavoriteColors").AddComponent<ColorPalette_MyFavoriteColors>();
@@ -98,8 +98,8 @@ namespace Studio.Start
         private static void AdminWindow(GameObject root)
         {
             root.AddComponent<UIWidget>();
-            Child(root, "Title").AddComponent<UIDragObject>();
-            var update = Child(Child(root, "Contents"), "UpdateMetaInfo");
+            Prefabs.Child(root, "Title").AddComponent<UIDragObject>();
+            var update = Prefabs.Child(Prefabs.Child(root, "Contents"), "UpdateMetaInfo");
             update.AddComponent<BoxCollider>();
             update.AddComponent<UIEventListener>();
             root.AddComponent<global::AdminWindow>();
@@ -108,13 +108,13 @@ namespace Studio.Start
         /// <summary>A titled, collapsable grid of colour tiles.</summary>
         private static GameObject ColorGrid(GameObject parent, string name)
         {
-            var grid = Child(parent, name);
+            var grid = Prefabs.Child(parent, name);
             grid.AddComponent<UIWidget>();
-            var collapse = Child(Child(grid, "Title"), "Icon_Collapse");
+            var collapse = Prefabs.Child(Prefabs.Child(grid, "Title"), "Icon_Collapse");
             collapse.AddComponent<UISprite>();
             collapse.AddComponent<UIEventListener>();
-            var container = Child(grid, "Container");
-            Child(container, "Grid").AddComponent<UIGrid>();
+            var container = Prefabs.Child(grid, "Container");
+            Prefabs.Child(container, "Grid").AddComponent<UIGrid>();
             Collapsable(grid, container);
             return grid;
         }
@@ -123,7 +123,7 @@ namespace Studio.Start
         private static void Collapsable(GameObject widget, GameObject container)
         {
             var collapsable = widget.AddComponent<CollapsableWidget>();
-            var title = widget.transform.Find("Title")?.gameObject ?? Child(widget, "Title");
+            var title = widget.transform.Find("Title")?.gameObject ?? Prefabs.Child(widget, "Title");
             title.AddComponent<UIWidget>();
             collapsable.goTitle = title;
             collapsable.goContainer = container;
@@ -133,13 +133,13 @@ namespace Studio.Start
         private static GameObject ColorTile(GameObject root)
         {
             root.AddComponent<UIWidget>();
-            var tile = Child(root, "Tile");
+            var tile = Prefabs.Child(root, "Tile");
             tile.AddComponent<UISprite>();
             tile.AddComponent<BoxCollider>();
             tile.AddComponent<UIEventListener>();
             tile.AddComponent<SBPopupListRoot>().openOn = SBPopupListRoot.OpenOn.RightClick;
-            Child(tile, "Color").AddComponent<UISprite>();
-            Child(tile, "Material").AddComponent<UISprite>();
+            Prefabs.Child(tile, "Color").AddComponent<UISprite>();
+            Prefabs.Child(tile, "Material").AddComponent<UISprite>();
             root.AddComponent<global::ColorTile>();
             return root;
         }
@@ -147,15 +147,15 @@ namespace Studio.Start
         /// <summary>A toolbar button: its sprite, collider and button, then its script, given the button and collider it drives.</summary>
         private static GameObject Button(GameObject toolbar, string name, Type script)
         {
-            var button = Child(toolbar, name);
+            var button = Prefabs.Child(toolbar, name);
             button.AddComponent<UISprite>();
             var collider = button.AddComponent<BoxCollider>();
             var sbButton = button.AddComponent<SBButton>();
             if (script == typeof(ToolBar_Grid))
             {
                 var grid = button.AddComponent<ToolBar_Grid>();
-                grid.m_plateLabelGo = Child(button, "PlateLabel");
-                grid.m_Sprite = Child(button, "Icon").AddComponent<UISprite>();
+                grid.m_plateLabelGo = Prefabs.Child(button, "PlateLabel");
+                grid.m_Sprite = Prefabs.Child(button, "Icon").AddComponent<UISprite>();
                 return button;
             }
             var component = button.AddComponent(script);
@@ -205,19 +205,19 @@ namespace Studio.Start
             list.AddComponent<SBPopUpList>();
             foreach (var frame in new[] { "border", "background", "shadow" })
             {
-                Child(list, frame).AddComponent<UISprite>();
+                Prefabs.Child(list, frame).AddComponent<UISprite>();
             }
-            var flow = Child(list, "FlowLayout");
+            var flow = Prefabs.Child(list, "FlowLayout");
             flow.AddComponent<UIFlow>();
             return labels.Select(label =>
             {
-                var item = Child(flow, label);
+                var item = Prefabs.Child(flow, label);
                 item.tag = list.tag;
                 item.AddComponent<UIWidget>().height = 24;
                 item.AddComponent<BoxCollider>();
-                Child(item, "name").AddComponent<UILabel>().text = label;
-                Child(item, "icon").AddComponent<UISprite>();
-                Child(item, "indicator").AddComponent<UISprite>();
+                Prefabs.Child(item, "name").AddComponent<UILabel>().text = label;
+                Prefabs.Child(item, "icon").AddComponent<UISprite>();
+                Prefabs.Child(item, "indicator").AddComponent<UISprite>();
                 return item.AddComponent<SBMenuItem_Style1>();
             }).ToArray();
         }
@@ -238,9 +238,9 @@ namespace Studio.Start
                 list.AddComponent<SBPopUpList>();
                 foreach (var frame in new[] { "border", "background", "shadow" })
                 {
-                    Child(list, frame).AddComponent<UISprite>();
+                    Prefabs.Child(list, frame).AddComponent<UISprite>();
                 }
-                var flow = Child(list, "FlowLayout");
+                var flow = Prefabs.Child(list, "FlowLayout");
                 flow.AddComponent<UIFlow>();
                 var script = list.AddComponent<PopUpForViewport>();
                 foreach (var entry in new[] { "Copy", "Cut", "Paste", "Delete", "Hide", "Split", "Merge", "Replace", "SubModel=Submodel", "Move", "Pan to cursor", "Reset camera origin", "Add Viewport", "Delete Viewport", "Lock", "Overlay" })
@@ -275,11 +275,11 @@ namespace Studio.Start
             list.tag = "PopUpList";
             list.AddComponent<UIPanel>();
             list.AddComponent<SBPopUpList>();
-            var flow = Child(list, "FlowLayout");
+            var flow = Prefabs.Child(list, "FlowLayout");
             flow.AddComponent<UIFlow>();
             foreach (var frame in new[] { "border", "background", "shadow" })
             {
-                Child(list, frame).AddComponent<UISprite>();
+                Prefabs.Child(list, frame).AddComponent<UISprite>();
             }
             SBMenuItem moveTo = null;
             foreach (var entry in new[] { "View", "Create", "Edit", "Release", "Unlink", "Link", "Move To" })
@@ -293,12 +293,12 @@ namespace Studio.Start
         private static SBMenuItem_Style4 MenuItem(GameObject flow, string entry)
         {
             var parts = entry.Split('=');
-            var item = Child(flow, parts[0]);
+            var item = Prefabs.Child(flow, parts[0]);
             item.tag = "PopUpList";
             item.AddComponent<UIWidget>().height = 24;
             item.AddComponent<BoxCollider>();
-            Child(item, "Text").AddComponent<UILabel>().text = parts[parts.Length - 1];
-            Child(item, "Indicator").AddComponent<UISprite>();
+            Prefabs.Child(item, "Text").AddComponent<UILabel>().text = parts[parts.Length - 1];
+            Prefabs.Child(item, "Indicator").AddComponent<UISprite>();
             return item.AddComponent<SBMenuItem_Style4>();
         }
 
@@ -316,12 +316,6 @@ namespace Studio.Start
             }
         }
 
-        private static GameObject Child(GameObject parent, string name)
-        {
-            var child = new GameObject(name);
-            child.transform.SetParent(parent.transform, false);
-            return child;
-        }
     }
 
     /// <summary>

@@ -22,7 +22,7 @@ namespace Studio.Start
             SceneBuilder.Set(element, "_meshCollider", root.AddComponent<MeshCollider>());
             foreach (var mesh in new[] { "Face", "FaceLow", "Edge", "EdgeLow", "ColoredFace", "ColoredFaceLow" })
             {
-                var child = Child(root, mesh);
+                var child = Prefabs.Child(root, mesh);
                 var field = char.ToLowerInvariant(mesh[0]) + mesh.Substring(1);
                 SceneBuilder.Set(element, $"_{field}MeshFilter", child.AddComponent<MeshFilter>());
                 SceneBuilder.Set(element, $"_{field}MeshRenderer", child.AddComponent<MeshRenderer>());
@@ -36,30 +36,30 @@ namespace Studio.Start
         /// </summary>
         public static void BuildUI(GameObject uiRoot, DataFolders folders)
         {
-            var uiCamera = Child(uiRoot, "Camera_UI");
+            var uiCamera = Prefabs.Child(uiRoot, "Camera_UI");
             uiCamera.AddComponent<Camera>();
             uiCamera.AddComponent<UICamera>();
 
-            var stepEdit = Child(uiRoot, "StepEdit");
+            var stepEdit = Prefabs.Child(uiRoot, "StepEdit");
             stepEdit.AddComponent<UIWidget>();
             var stepEditor = stepEdit.AddComponent<Ins_StepEditor>();
-            SceneBuilder.Set(stepEditor, "_boxHighlight", Child(stepEdit, "BoxHighlight").AddComponent<UIWidget>());
-            StepEditorViewport(Child(stepEdit, "Viewport"));
-            Parts(Child(stepEdit, "ViewportUI").AddComponent<Ins_StepEditor_Viewport_UI>(),
+            SceneBuilder.Set(stepEditor, "_boxHighlight", Prefabs.Child(stepEdit, "BoxHighlight").AddComponent<UIWidget>());
+            StepEditorViewport(Prefabs.Child(stepEdit, "Viewport"));
+            Parts(Prefabs.Child(stepEdit, "ViewportUI").AddComponent<Ins_StepEditor_Viewport_UI>(),
                 "_mergeIntoSubmodelButton", "m_CreateSubModel", "m_DivideIntoSteps", "m_DivideIntoStepsChunk", "m_InsertToNext", "m_InsertToPrev",
                 "m_LinkSubmodels", "m_MoveToNext", "m_MoveToPrev", "m_PartsOutASubModel", "sortBy");
-            StepCardList(Child(stepEdit, "StepCardList"));
-            var pageDesign = Child(uiRoot, "PageDesign");
+            StepCardList(Prefabs.Child(stepEdit, "StepCardList"));
+            var pageDesign = Prefabs.Child(uiRoot, "PageDesign");
             pageDesign.AddComponent<UIWidget>();
 
-            var manager = Child(uiRoot, "InstructionModeUIManager").AddComponent<InstructionModeUIManager>();
+            var manager = Prefabs.Child(uiRoot, "InstructionModeUIManager").AddComponent<InstructionModeUIManager>();
             manager.StepEdit = stepEdit;
             manager.PageDesign = pageDesign;
-            manager.PageDesignTabControl = TabControl(Child(pageDesign, "TabControl"), "Page", "Style");
+            manager.PageDesignTabControl = TabControl(Prefabs.Child(pageDesign, "TabControl"), "Page", "Style");
 
-            var menu = Child(uiRoot, "MainMenu");
+            var menu = Prefabs.Child(uiRoot, "MainMenu");
             var mainMenu = menu.AddComponent<Ins_MainMenu>();
-            SceneBuilder.Set(mainMenu, "m_TabControlForMode", TabControl(Child(menu, "Mode"), "Step Editor", "Page Design"));
+            SceneBuilder.Set(mainMenu, "m_TabControlForMode", TabControl(Prefabs.Child(menu, "Mode"), "Step Editor", "Page Design"));
             SceneBuilder.Set(mainMenu, "button_Exit", Button(menu, "Exit"));
             SceneBuilder.Set(mainMenu, "button_Undo", Button(menu, "Undo"));
             SceneBuilder.Set(mainMenu, "button_Redo", Button(menu, "Redo"));
@@ -70,18 +70,18 @@ namespace Studio.Start
             new GameObject("GameWorldForRenderStepPreview").AddComponent<Ins_GameWorldForRenderStepPreview>().partPrefab = Resources.Load<GameObject>("InstructionMaker/PartForRenderStepPreview");
 
             var world = new GameObject("RenderTextureWorld");
-            var camera = Child(world, "Camera").AddComponent<Camera>();
+            var camera = Prefabs.Child(world, "Camera").AddComponent<Camera>();
             var renderWorld = world.AddComponent<RenderTextureWorld>();
             SceneBuilder.Set(renderWorld, "_camera", camera);
             var extension = world.AddComponent<Ins_RenderTextureWorldExtension>();
             SceneBuilder.Set(extension, "_renderTextureWorld", renderWorld);
-            SceneBuilder.Set(extension, "_cameraForInstruction", Child(world, "CameraForInstruction").AddComponent<Camera>());
+            SceneBuilder.Set(extension, "_cameraForInstruction", Prefabs.Child(world, "CameraForInstruction").AddComponent<Camera>());
             SceneBuilder.FillSerializedFields(extension, folders);
 
             // The Windows menu bar of this mode: its Edit menu, whose items the menu handler dispatches.
-            var bar = Child(uiRoot, "Menubar");
+            var bar = Prefabs.Child(uiRoot, "Menubar");
             bar.AddComponent<UIPanel>();
-            var edit = Child(bar, "Edit");
+            var edit = Prefabs.Child(bar, "Edit");
             edit.AddComponent<UIWidget>();
             edit.AddComponent<BoxCollider>();
             edit.AddComponent<UIEventListener>();
@@ -103,12 +103,12 @@ namespace Studio.Start
         {
             root.AddComponent<UIWidget>();
             root.AddComponent<Ins_PreferencesWindow>();
-            var title = Child(root, "Title");
+            var title = Prefabs.Child(root, "Title");
             title.AddComponent<UIDragObject>();
             Button(title, "CloseButton").gameObject.AddComponent<UIButton>();
-            var contents = Child(root, "Contents");
+            var contents = Prefabs.Child(root, "Contents");
             Button(contents, "Okay").gameObject.AddComponent<UIButton>();
-            Child(contents, "General").AddComponent<Ins_Preference_General>().autoFlipSymbol_CheckBox = Button(contents, "AutoFlipSymbol");
+            Prefabs.Child(contents, "General").AddComponent<Ins_Preference_General>().autoFlipSymbol_CheckBox = Button(contents, "AutoFlipSymbol");
             if (!s_LoggingPreferences)
             {
                 // The window's callbacks outlive it: the player logs what its answers leave, once per answer.
@@ -143,7 +143,7 @@ namespace Studio.Start
             root.AddComponent<SBPopupListRoot>();
             root.AddComponent<Ins_StepEditor_Viewport_BrickControl>();
             var rig = Prefabs.CameraRig(root);
-            var menu = Child(root, "DropDownMenuForCamera");
+            var menu = Prefabs.Child(root, "DropDownMenuForCamera");
             menu.AddComponent<UIWidget>();
             menu.AddComponent<UIToggle>();
             menu.AddComponent<SBPopupListRoot>();
@@ -160,20 +160,20 @@ namespace Studio.Start
         private static void StepCardList(GameObject root)
         {
             root.AddComponent<UIWidget>();
-            var scrollView = Child(root, "Scroll View");
+            var scrollView = Prefabs.Child(root, "Scroll View");
             scrollView.AddComponent<UIPanel>();
             scrollView.AddComponent<UIScrollView>();
-            Child(scrollView, "Flow").AddComponent<UIFlow>();
-            Child(scrollView, "HighlightBox").AddComponent<UIWidget>();
-            Child(scrollView, "HighlightLinePart").AddComponent<UIWidget>();
-            Child(Child(root, "OverlayPanelForScrollBar"), "Scrollbar").AddComponent<UIScrollBar>();
+            Prefabs.Child(scrollView, "Flow").AddComponent<UIFlow>();
+            Prefabs.Child(scrollView, "HighlightBox").AddComponent<UIWidget>();
+            Prefabs.Child(scrollView, "HighlightLinePart").AddComponent<UIWidget>();
+            Prefabs.Child(Prefabs.Child(root, "OverlayPanelForScrollBar"), "Scrollbar").AddComponent<UIScrollBar>();
             var list = root.AddComponent<Ins_StepEditor_StepCardList>();
             list.RightPanelTransformRef = root.transform;
             list.StepEditItemPrefab = Resources.CreatePrefab("StepCard", card =>
             {
                 card.AddComponent<UIWidget>();
                 card.AddComponent<BoxCollider>();
-                Child(card, "Texture").AddComponent<UITexture>();
+                Prefabs.Child(card, "Texture").AddComponent<UITexture>();
                 Parts(card.AddComponent<Ins_StepEditor_StepCardItem>(),
                     "m_AddStepToNext", "m_AddStepToBefore", "m_EmptyStepLabel", "m_SelectionIndicator", "m_Delete", "m_MovePrev", "m_MoveNext",
                     "m_MoveTop", "m_MoveBottom", "_generateStepsButton", "m_InputField_Index", "m_Desc", "m_DescBG", "m_GameObject_PageNumberHighlight");
@@ -189,7 +189,7 @@ namespace Studio.Start
             foreach (var name in fields)
             {
                 var field = script.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
-                var child = Child(script.gameObject, SceneBuilder.SettingName(name.StartsWith("m_") ? name.Substring(2) : name));
+                var child = Prefabs.Child(script.gameObject, SceneBuilder.SettingName(name.StartsWith("m_") ? name.Substring(2) : name));
                 if (field.FieldType == typeof(GameObject))
                 {
                     field.SetValue(script, child);
@@ -213,17 +213,17 @@ namespace Studio.Start
             SceneBuilder.Set(dialog, "_panelMain", root.AddComponent<UIPanel>());
             SceneBuilder.Set(dialog, "_widgetMain", root.AddComponent<UIWidget>());
             root.AddComponent<UIDragObject>();
-            SceneBuilder.Set(dialog, "_labelTitle", Child(root, "Title").AddComponent<UILabel>());
-            SceneBuilder.Set(dialog, "_labelMsg", Child(root, "Msg").AddComponent<UILabel>());
+            SceneBuilder.Set(dialog, "_labelTitle", Prefabs.Child(root, "Title").AddComponent<UILabel>());
+            SceneBuilder.Set(dialog, "_labelMsg", Prefabs.Child(root, "Msg").AddComponent<UILabel>());
             foreach (var answer in new[] { "Yes", "No" })
             {
-                var button = Child(root, answer);
+                var button = Prefabs.Child(root, answer);
                 button.AddComponent<BoxCollider>();
                 SceneBuilder.Set(dialog, $"_widget{answer}", button.AddComponent<UIWidget>());
                 SceneBuilder.Set(dialog, $"_button{answer}", button.AddComponent<UIButton>());
-                SceneBuilder.Set(dialog, $"_label{answer}", Child(button, "Label").AddComponent<UILabel>());
+                SceneBuilder.Set(dialog, $"_label{answer}", Prefabs.Child(button, "Label").AddComponent<UILabel>());
             }
-            var close = Child(root, "Close");
+            var close = Prefabs.Child(root, "Close");
             close.AddComponent<BoxCollider>();
             SceneBuilder.Set(dialog, "_eventListenerClose", close.AddComponent<UIEventListener>());
             SceneBuilder.Set(dialog, "_buttonDontShowAgain", Button(root, "DontShowAgain"));
@@ -244,16 +244,9 @@ namespace Studio.Start
 
         private static SBButton Button(GameObject parent, string name)
         {
-            var button = Child(parent, name);
+            var button = Prefabs.Child(parent, name);
             button.AddComponent<BoxCollider>();
             return button.AddComponent<SBButton>();
-        }
-
-        private static GameObject Child(GameObject parent, string name)
-        {
-            var child = new GameObject(name);
-            child.transform.SetParent(parent.transform, false);
-            return child;
         }
     }
 }

@@ -60,7 +60,8 @@ namespace Studio.Start
             SceneBuilder.Set(script, "_uiDocument", document);
         }
 
-        private static GameObject Child(GameObject parent, string name)
+        /// <summary>A new object of that name under the parent, as the scenes and prefabs hold their parts.</summary>
+        internal static GameObject Child(GameObject parent, string name)
         {
             var child = new GameObject(name);
             child.transform.SetParent(parent.transform, false);

@@ -17,7 +17,7 @@ namespace Studio.Start
             var window = root.AddComponent<RenderImageWindow>();
             SceneBuilder.FillSerializedFields(window, null);
             // The queue wakes with its item prefab set, as the prefab file holds it.
-            var queueObject = Child(root, "Queue");
+            var queueObject = Prefabs.Child(root, "Queue");
             queueObject.SetActive(false);
             var queue = queueObject.AddComponent<RenderImage_Queue>();
             queue.m_preview = window.m_preview;
@@ -25,7 +25,7 @@ namespace Studio.Start
             {
                 // A row's height, which the queue's scrolling divides by.
                 item.AddComponent<UIWidget>().height = 86;
-                Child(item, "BottomLine").AddComponent<UISprite>();
+                Prefabs.Child(item, "BottomLine").AddComponent<UISprite>();
                 item.AddComponent<RenderImage_QueueItem>().m_queue = queue;
                 Window<RenderImage_QueueItem>(item);
             });
@@ -68,7 +68,7 @@ namespace Studio.Start
             {
                 if (!camera)
                 {
-                    var cameraObject = Child(root, "PreviewCamera");
+                    var cameraObject = Prefabs.Child(root, "PreviewCamera");
                     camera = cameraObject.AddComponent<Camera>();
                     orbit = cameraObject.AddComponent<OrbitControl>();
                     orbit.parentGO = root;
@@ -96,7 +96,7 @@ namespace Studio.Start
                     else if ((field.FieldType == typeof(GameObject) || field.FieldType == typeof(Transform)) && (field.IsPublic || field.IsDefined(typeof(SerializeField))) &&
                              field.GetValue(component) is not UnityEngine.Object { } existing)
                     {
-                        var part = Child(component.gameObject, field.Name);
+                        var part = Prefabs.Child(component.gameObject, field.Name);
                         field.SetValue(component, field.FieldType == typeof(GameObject) ? part : part.transform);
                     }
                 }
@@ -116,7 +116,7 @@ namespace Studio.Start
                     case SBTabControl tabs when tabs.m_tabButtonList.Count == 0:
                         for (var i = 0; i < 3; i++)
                         {
-                            var tab = Child(tabs.gameObject, "Tab" + i);
+                            var tab = Prefabs.Child(tabs.gameObject, "Tab" + i);
                             tab.AddComponent<UIWidget>();
                             tabs.m_tabButtonList.Add(tab.AddComponent<SBButton>());
                         }
@@ -125,7 +125,7 @@ namespace Studio.Start
                         widget.gameObject.AddComponent<UIEventListener>();
                         break;
                     case SBPopupListRoot popup when !popup.transform.Find("name"):
-                        Child(popup.gameObject, "name").AddComponent<UILabel>();
+                        Prefabs.Child(popup.gameObject, "name").AddComponent<UILabel>();
                         break;
                     case CollapsableWidget collapsable:
                         Need<UIWidget>(collapsable.gameObject);
@@ -153,13 +153,6 @@ namespace Studio.Start
             {
                 gameObject.AddComponent<TComponent>();
             }
-        }
-
-        private static GameObject Child(GameObject parent, string name)
-        {
-            var child = new GameObject(name);
-            child.transform.SetParent(parent.transform, false);
-            return child;
         }
     }
 }

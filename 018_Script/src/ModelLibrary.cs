@@ -113,7 +113,14 @@ public class ModelLibrary : Script.Supports.IModelLibrary, IInitializable, IDisp
         _isTerminated = true;
 
         loaderThread.terminate();
-        modelLoaderThread.Abort();
+        try
+        {
+            modelLoaderThread.Abort();
+        }
+        catch (PlatformNotSupportedException)
+        {
+            // .NET refuses Thread.Abort; the loader, told to stop above, ends its loop by itself.
+        }
     }
 
     struct ModelLoadRequestData

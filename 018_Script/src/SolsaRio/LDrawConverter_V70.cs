@@ -1216,7 +1216,9 @@ namespace SolsaRio
                 Ins_StepItemData stepItemDataFrom = IStepItemDataService.Instance.GetStepItemData(stepDataFrom);
                 Ins_StepItemData stepItemDataTo = IStepItemDataService.Instance.GetStepItemData(stepDataTo);
 
-                stepItemDataTo.DefaultCameraControlInfo = stepItemDataFrom.GetUsedCameraControlInfo();
+                // Null when the file has no instruction data (made in instruction mode): no camera to copy.
+                if (stepItemDataTo != null)
+                    stepItemDataTo.DefaultCameraControlInfo = stepItemDataFrom.GetUsedCameraControlInfo();
             }
         }
 

@@ -283,9 +283,11 @@ namespace Studio.Start
         private static void BuildStepList(GameObject uiRoot)
         {
             var stepListObject = Child(uiRoot, "StepList", typeof(UIPanel));
+            // In the right side panel, clear of the viewports (whose right side the layout keeps 220 pixels in).
+            stepListObject.transform.localPosition = new Vector3(Screen.width / 2 - 110, 0, 0);
             var area = Child(Child(stepListObject, "Container"), "ScrollViewArea");
             var areaWidget = area.AddComponent<UIWidget>();
-            areaWidget.width = 300;
+            areaWidget.width = 220;
             areaWidget.height = 440;
             var scrollView = Child(area, "Scroll View", typeof(UIPanel), typeof(UIScrollView));
             Child(scrollView, "Flow", typeof(UIFlow));
@@ -356,10 +358,11 @@ namespace Studio.Start
             root.AddComponent<SBMenuItem_Style2>();
         }
 
-        /// <summary>What every row has: its widget, its collider, the two state colours, its menu and its drag.</summary>
+        /// <summary>What every row has: its widget with the collider it sizes (on NGUI's layer, so the mouse finds it), the two state colours, its menu and its drag.</summary>
         private static void Row(GameObject root)
         {
-            root.AddComponent<UIWidget>();
+            root.layer = LayerMask.NameToLayer("UI");
+            root.AddComponent<UIWidget>().autoResizeBoxCollider = true;
             root.AddComponent<BoxCollider>();
             root.AddComponent<SBButtonColor>();
             root.AddComponent<SBButtonColor>();

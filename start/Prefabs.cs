@@ -35,6 +35,10 @@ namespace Studio.Start
             { "UI Elements/PopUpList/MenuItem_Style6", BuildModeMenubar.MenuItem },
             { "UI Elements/PopUpList/Separator", separator => separator.AddComponent<UIWidget>() },
             { "Dialogs/Collada_ExportDialog", RenderPrefabs.ColladaExportDialog },
+            { "UI Elements/PopUpList/MenuItem_Style1", BuildModeDialogs.MenuItemStyle1 },
+            { "UI Elements/KeyboardShortcut/KeyboardShortcutHeaderItem", BuildModeDialogs.KeyboardShortcutHeaderItem },
+            { "UI Elements/KeyboardShortcut/KeyboardShortcutFamilyItem", BuildModeDialogs.KeyboardShortcutFamilyItem },
+            { "UI Elements/KeyboardShortcut/KeyboardShortcutItem", BuildModeDialogs.KeyboardShortcutItem },
         };
 
         /// <summary>Prefabs that scene objects and settings refer to by a field, by the field's setting name.</summary>
@@ -47,6 +51,7 @@ namespace Studio.Start
             { "OrientationCubePrefab", OrientationCube },
             { "RecentWidget", RecentWidget },
             { "YesNoDialogWithDontShowAgainCheckBoxPrefab", InstructionModeScene.YesNoDialogWithDontShowAgainCheckBox },
+            { "PreferencesWindowPrefab", BuildModeDialogs.PreferencesWindow },
         };
 
         private static readonly UnityEngine.UIElements.PanelSettings s_PanelSettings = ScriptableObject.CreateInstance<UnityEngine.UIElements.PanelSettings>();

@@ -2,6 +2,7 @@
 // through the pop-up dialog installer's prefab fields (preferences, model info, wanted list, upload):
 // each holds just the children and components its scripts look up (by Find path, GetComponent or
 // serialized field).
+using System.Linq;
 using Studio.Application.Services.Backend;
 using UnityEngine;
 using static Studio.Start.DialogPrefabs;
@@ -17,12 +18,13 @@ namespace Studio.Start
         }
 
         /// <summary>
-        /// The preferences window: its title's close button, its Okay button, the tab bar and the
+        /// The preferences window (a panel of its own): its title's close button, its Okay button, the tab bar and the
         /// general, appearance and input pages.
         /// </summary>
         public static void PreferencesWindow(GameObject root)
         {
             root.name = "PreferencesWindow";
+            root.AddComponent<UIPanel>();
             root.AddComponent<UIWidget>();
             var window = root.AddComponent<PreferencesWindow>();
             Add<UIButton>(root, "Title/CloseButton");
@@ -177,15 +179,23 @@ namespace Studio.Start
         {
             private void Start() => Log("at opening");
 
-            private void OnDestroy() => Log("at closing");
+            private void OnDestroy()
+            {
+                if (KeyboardShortCutManager.current != null)
+                {
+                    Log("at closing");
+                }
+            }
 
             private static void Log(string when)
             {
                 var config = Preferences.Instance.BelleMexConfig;
                 var appearance = Preferences.Instance.Appearance;
+                var shortcuts = KeyboardShortCutManager.current;
+                var first = shortcuts.FamilyNameToCustomShortcutItemListDic.Values.First().First();
                 Debug.Log($"[start] preferences {when}: auto recovery {config.IsEnableAutoRecovery}, repeat inserting {config.IsRepeatToInsertingBrick}, " +
                           $"auto ground elevation {config.IsEnableAutoGroundElevation}, outline edge {appearance.OutlineEdge.Value}, duplex ground {appearance.DuplexGround.Value}, " +
-                          $"currency {ICurrencyInfoService.Instance.DefaultCurrency?.Name}");
+                          $"currency {ICurrencyInfoService.Instance.DefaultCurrency?.Name}, shortcut {first}: {string.Join(" ", shortcuts.KeyStringToShortcutItemDic.Where(entry => entry.Value == first).Select(entry => entry.Key))}");
             }
         }
     }

@@ -34,6 +34,8 @@ namespace Studio.Start
             s_Folders = new DataFolders(dataRoot, backendUrl);
             // The Windows machine's shared program-data folder, where the program keeps the photorealistic renderer's files.
             Environment.SetEnvironmentVariable("ALLUSERSPROFILE", Environment.GetEnvironmentVariable("ALLUSERSPROFILE") ?? Path.Combine(s_Folders.Root, "ProgramData"));
+            // The Windows user's Documents folder (.NET here reads it from XDG_DOCUMENTS_DIR and gives "" while it is missing).
+            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Directory.CreateDirectory(Environment.GetEnvironmentVariable("XDG_DOCUMENTS_DIR") ?? Path.Combine(s_Folders.Root, "Documents")).FullName);
             // The program's test-server setting, a file in its own folder, points its download and
             // parts-update servers at this machine too.
             File.WriteAllText(Path.Combine(DataFolders.AppFolder, "TestServer2.txt"), $"{backendUrl}/Studio2.0");

@@ -98,10 +98,18 @@ namespace Studio.Start
             }
         }
 
+        /// <summary>
+        /// The mouse arrives at the point as a person's does, over the last pixels in separate frames:
+        /// the viewport sees it hover first, then what it points at, and a press there reads what the
+        /// mouse pointed at before its last move.
+        /// </summary>
         private static void MoveTo(Vector3 point)
         {
-            Input.FeedMousePosition(point);
-            WaitFrames(2);
+            for (var pixels = 2; pixels >= 0; pixels--)
+            {
+                Input.FeedMousePosition(point - new Vector3(pixels, 0f, 0f));
+                WaitFrames(2);
+            }
         }
 
         private static Vector3[] Points(string argument)

@@ -55,6 +55,7 @@ namespace Studio.Start
             Prefabs.Built["AdminWindow"] = AdminWindow;
             Prefabs.Built["UI Elements/PopUpList/PopUpForViewport_SubModel"] = SubmodelMenu;
             ColorPalette(uiRoot);
+            BuildModePanels.Build(uiRoot);
             new GameObject("BuildModeLog").AddComponent<BuildModeLog>();
         }
 

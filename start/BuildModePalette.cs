@@ -21,6 +21,7 @@ namespace Studio.Start
             { "UI Elements/PopUpList/PopUpList", PopUpList },
             { "UI Elements/PopUpList/SubModelPopUpList", root => { PopUpList(root); root.AddComponent<StepList_SubModelPopUpList>(); } },
             { "UI Elements/PopUpList/MenuItem_Style2", MenuItemStyle2 },
+            { "UI Elements/PopUpList/MenuItem_Style4", MenuItemStyle4 },
             { "UI Elements/PopUpList/Separator2", root => root.AddComponent<UIWidget>() },
             { "UI Elements/PopUpList/Separator", root => root.AddComponent<UIWidget>() },
             { "CategoryTitle", root => { root.AddComponent<UIWidget>(); Add<UILabel>(root, "Label"); } },
@@ -356,6 +357,17 @@ namespace Studio.Start
             Add<UILabel>(root, "Text");
             Add<UILabel>(root, "SubText");
             root.AddComponent<SBMenuItem_Style2>();
+        }
+
+        /// <summary>A menu item that may open items of its own: its collider, text and indicator.</summary>
+        private static void MenuItemStyle4(GameObject root)
+        {
+            root.tag = "PopUpList";
+            root.AddComponent<UIWidget>();
+            root.AddComponent<BoxCollider>();
+            Add<UILabel>(root, "Text");
+            Add<UISprite>(root, "Indicator");
+            root.AddComponent<SBMenuItem_Style4>();
         }
 
         /// <summary>What every row has: its widget with the collider it sizes (on NGUI's layer, so the mouse finds it), the two state colours, its menu and its drag.</summary>

@@ -243,7 +243,7 @@ namespace Studio.Start
                 var flow = Prefabs.Child(list, "FlowLayout");
                 flow.AddComponent<UIFlow>();
                 var script = list.AddComponent<PopUpForViewport>();
-                foreach (var entry in new[] { "Copy", "Cut", "Paste", "Delete", "Hide", "Split", "Merge", "Replace", "SubModel=Submodel", "Move", "Pan to cursor", "Reset camera origin", "Add Viewport", "Delete Viewport", "Lock", "Overlay" })
+                foreach (var entry in new[] { "Copy", "Cut", "Paste", "Delete", "Hide", "Split", "Merge", "Replace", "SubModel=Submodel", "Move", "Pan to cursor", "Reset camera origin", "Add Viewport", "Delete Viewport", "Lock", "Overlay", "AddToFolder=Add To Palette" })
                 {
                     var menuItem = MenuItem(flow, entry);
                     var item = menuItem.gameObject;
@@ -251,6 +251,11 @@ namespace Studio.Start
                     {
                         // Its items open beside it when the pointer rests on it.
                         menuItem.subPopUpListPreFabName = "UI Elements/PopUpList/PopUpForViewport_SubModel";
+                    }
+                    if (entry.StartsWith("AddToFolder"))
+                    {
+                        // Its items are the palettes the selection can be added to.
+                        item.AddComponent<AddToFolderWithCurrentBucket>();
                     }
                     var field = entry switch { "Move" => "_translateMenuItem", "Lock" => "_lockMenuItem", "Overlay" => "_overlayMenuItem", _ => null };
                     if (field != null)

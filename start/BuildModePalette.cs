@@ -134,7 +134,8 @@ namespace Studio.Start
         /// </summary>
         private static void PartTile(GameObject root)
         {
-            root.AddComponent<UITexture>();
+            root.layer = LayerMask.NameToLayer("UI");
+            root.AddComponent<UITexture>().autoResizeBoxCollider = true;
             root.AddComponent<BoxCollider>();
             root.AddComponent<SBPopupListRoot>();
             Add<UIWidget>(root, "border");

@@ -174,6 +174,112 @@ namespace Studio.Start
             item.m_LockSprite = Add<UISprite>(root, "Lock");
         }
 
+        /// <summary>
+        /// The model information window: its title (drag handle, close button), background, resize
+        /// corner and the tab bar with the submodel drop-down, the parts list and the physical information.
+        /// </summary>
+        public static void ModelInfoWindow(GameObject root)
+        {
+            root.name = "ModelInfoWindow";
+            root.AddComponent<UIWidget>();
+            Add<UIDragObject>(root, "Title");
+            Add<UIButton>(root, "Title/CloseButton");
+            Add<UISprite>(root, "background");
+            Add<UIDragResize>(root, "ResizeCorner");
+            var tabbar = Add<ModelInfo_Tabbar>(root, "Contents/Tabbar");
+            var dropDown = Add<SBPopupListRoot>(root, "Contents/Tabbar/PanelForDropDown/DropDownMenuForInfoFor");
+            dropDown.gameObject.AddComponent<DropDownList>().targetLabel = Add<UILabel>(dropDown.gameObject, "Label");
+            tabbar.m_Button_Export = Check(root, "Contents/Tabbar/Export");
+            var tabs = Add<SBTabControl>(root, "Contents/Tabbar/Tabs");
+            tabs.m_tabButtonList.Add(Check(root, "Contents/Tabbar/Tabs/PartsList"));
+            tabs.m_tabButtonList.Add(Check(root, "Contents/Tabbar/Tabs/PhysicalInfo"));
+            tabbar.m_TabControl = tabs;
+
+            var partsList = Add<ModelInfo_PartsList>(root, "Contents/PartsList");
+            partsList.buttonAddToWantedList = Add<UIButton>(root, "Contents/PartsList/AddToWantedList");
+            partsList.buttonClose = Add<UIButton>(root, "Contents/PartsList/Close");
+            partsList.labelTotalBricks = Add<UILabel>(root, "Contents/PartsList/TotalBricks");
+            partsList.labelTotalLots = Add<UILabel>(root, "Contents/PartsList/TotalLots");
+            partsList.labelTotalPrice = Add<UILabel>(root, "Contents/PartsList/TotalPrice");
+            partsList.eventListenerTotal = partsList.labelTotalPrice.gameObject.AddComponent<UIEventListener>();
+            partsList.partsListTable = Table(root, "Contents/PartsList/Table").gameObject.AddComponent<ModelInfo_PartsList_Table>();
+            tabbar.modelInfo_PartsList = partsList;
+
+            var physicalInfo = Add<ModelInfo_PhysicalInfo>(root, "Contents/PhysicalInfo");
+            Add<UIButton>(root, "Contents/PhysicalInfo/Okay Button");
+            Table(root, "Contents/PhysicalInfo/ModelInfo_DimensionTable").gameObject.AddComponent<ModelInfo_PhysicalInfo_DimensionTable>();
+            Table(root, "Contents/PhysicalInfo/ModelInfo_WeightTable").gameObject.AddComponent<ModelInfo_PhysicalInfo_WeightTable>();
+            tabbar.modelInfo_PhysicalInfo = physicalInfo;
+            tabs.m_ContentList.Add(partsList.gameObject);
+            tabs.m_ContentList.Add(physicalInfo.gameObject);
+            root.AddComponent<ModelInfoWindow>();
+            root.AddComponent<ModelInfoLog>();
+        }
+
+        /// <summary>A table: its header row, and the scroll view (in its widget) with the flow of rows.</summary>
+        private static SBTable Table(GameObject root, string path)
+        {
+            var table = Add<SBTable>(root, path);
+            table.trsHeader = Add<UITable>(root, path + "/Header").transform;
+            Add<UIWidget>(root, path + "/Body").height = 400;
+            table.trsScrollView = Add<UIPanel>(root, path + "/Body/Scroll View").transform;
+            table.trsScrollView.gameObject.AddComponent<UIScrollView>();
+            table.trsFlowLayout = Add<UIFlow>(root, path + "/Body/Scroll View/FlowLayout").transform;
+            return table;
+        }
+
+        /// <summary>A table's row: its selection sprite and the container of its cells.</summary>
+        public static void TableRow(GameObject root)
+        {
+            root.AddComponent<UIWidget>();
+            root.AddComponent<BoxCollider>();
+            Add<UISprite>(root, "SpriteForSelection");
+            Add<UIWidget>(root, "Container");
+            root.AddComponent<SBTable_Row>();
+        }
+
+        /// <summary>A table's cell of that script: its widget, its label, picture or colour sprite.</summary>
+        public static System.Action<GameObject> TableCell<T>() where T : Component => root =>
+        {
+            root.AddComponent<UIWidget>();
+            if (typeof(T) == typeof(SBTable_Cell_Image))
+            {
+                Add<UITexture>(root, "Texture");
+            }
+            else
+            {
+                Add<UILabel>(root, "Label");
+            }
+            if (typeof(T) == typeof(SBTable_Cell_ForColorInModelInfo))
+            {
+                Add<UISprite>(root, "Color");
+            }
+            if (typeof(T) == typeof(SBTable_CellHeader))
+            {
+                root.AddComponent<BoxCollider>().enabled = false;
+            }
+            root.AddComponent<T>();
+        };
+
+        /// <summary>The player's log of what the model information window shows, each time it changes.</summary>
+        private class ModelInfoLog : MonoBehaviour
+        {
+            private string _shown;
+
+            private void Update()
+            {
+                var partsList = GetComponentInChildren<ModelInfo_PartsList>(true);
+                var rows = GetComponentsInChildren<SBTable_Row>().Select(row =>
+                    string.Join(" | ", row.GetComponentsInChildren<UILabel>().Select(label => label.text).Where(text => !string.IsNullOrEmpty(text))));
+                var shown = $"{partsList.labelTotalBricks.text}, {partsList.labelTotalLots.text}, {partsList.labelTotalPrice.text}; {string.Join("; ", rows)}";
+                if (shown != _shown)
+                {
+                    _shown = shown;
+                    Debug.Log("[start] model info: " + shown);
+                }
+            }
+        }
+
         /// <summary>The player's log of the stored preferences when the window opens and when it closes.</summary>
         private class PreferencesLog : MonoBehaviour
         {

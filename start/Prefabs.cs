@@ -39,6 +39,11 @@ namespace Studio.Start
             { "UI Elements/KeyboardShortcut/KeyboardShortcutHeaderItem", BuildModeDialogs.KeyboardShortcutHeaderItem },
             { "UI Elements/KeyboardShortcut/KeyboardShortcutFamilyItem", BuildModeDialogs.KeyboardShortcutFamilyItem },
             { "UI Elements/KeyboardShortcut/KeyboardShortcutItem", BuildModeDialogs.KeyboardShortcutItem },
+            { "UI Elements/Table/Row", BuildModeDialogs.TableRow },
+            { "UI Elements/Table/Cell_Header", BuildModeDialogs.TableCell<SBTable_CellHeader>() },
+            { "UI Elements/Table/Cell_Text", BuildModeDialogs.TableCell<SBTable_Cell_Text>() },
+            { "UI Elements/Table/Cell_Image", BuildModeDialogs.TableCell<SBTable_Cell_Image>() },
+            { "UI Elements/Table/Cell_ForColorInModelInfo", BuildModeDialogs.TableCell<SBTable_Cell_ForColorInModelInfo>() },
         };
 
         /// <summary>Prefabs that scene objects and settings refer to by a field, by the field's setting name.</summary>
@@ -52,6 +57,7 @@ namespace Studio.Start
             { "RecentWidget", RecentWidget },
             { "YesNoDialogWithDontShowAgainCheckBoxPrefab", InstructionModeScene.YesNoDialogWithDontShowAgainCheckBox },
             { "PreferencesWindowPrefab", BuildModeDialogs.PreferencesWindow },
+            { "ModelInfoWindowPrefab", BuildModeDialogs.ModelInfoWindow },
         };
 
         private static readonly UnityEngine.UIElements.PanelSettings s_PanelSettings = ScriptableObject.CreateInstance<UnityEngine.UIElements.PanelSettings>();

@@ -280,6 +280,46 @@ namespace Studio.Start
             }
         }
 
+        /// <summary>The choice of parts for a wanted list: the three options, Proceed, Cancel and the close button.</summary>
+        public static void AddToWantedListDialog(GameObject root)
+        {
+            root.name = "AddToWantedListDialog";
+            root.tag = "PopUpDialog";
+            var widget = root.AddComponent<UIWidget>();
+            root.AddComponent<UIDragObject>();
+            var dialog = root.AddComponent<AddToWantedListDialog>();
+            SceneBuilder.Set(dialog, "_panelMain", Add<UIPanel>(root, "Panel"));
+            SceneBuilder.Set(dialog, "_widgetMain", widget);
+            foreach (var button in new[] { "Proceed", "Cancel", "AllParts", "SelectedPartsOnly", "PartsNotInSelectedPalette" })
+            {
+                SceneBuilder.Set(dialog, "_button" + button, Check(root, "Panel/" + button));
+            }
+            SceneBuilder.Set(dialog, "_eventListenerClose", Add<UIEventListener>(root, "Panel/Title/Close"));
+        }
+
+        /// <summary>The upload of the model: its name field, Upload, Cancel, the close button and the drag handle.</summary>
+        public static void UploadToMyModelsDialog(GameObject root)
+        {
+            root.name = "UploadToMyModelsDialog";
+            root.tag = "PopUpDialog";
+            var widget = root.AddComponent<UIWidget>();
+            var dialog = root.AddComponent<UploadToMyModelsDialog>();
+            SceneBuilder.Set(dialog, "_widgetMain", widget);
+            SceneBuilder.Set(dialog, "_uidragObject", root.AddComponent<UIDragObject>());
+            SceneBuilder.Set(dialog, "_nameTextInput", Add<UIInput>(root, "Panel/NameInput"));
+            SceneBuilder.Set(dialog, "_uploadButton", Add<UIButton>(root, "Panel/Upload"));
+            SceneBuilder.Set(dialog, "_cancelButton", Add<UIButton>(root, "Panel/Cancel"));
+            SceneBuilder.Set(dialog, "_eventListenerClose", Add<UIEventListener>(root, "Panel/Title/Close"));
+        }
+
+        /// <summary>The turning wheel shown while the program waits: its sprite and its text.</summary>
+        public static void ProgressCircular(GameObject root)
+        {
+            Add<UISprite>(root, "circular");
+            Add<UILabel>(root, "text");
+            root.AddComponent<ProgressCircular>();
+        }
+
         /// <summary>The player's log of the stored preferences when the window opens and when it closes.</summary>
         private class PreferencesLog : MonoBehaviour
         {

@@ -40,6 +40,7 @@ namespace Studio.Start
             { "UI Elements/KeyboardShortcut/KeyboardShortcutFamilyItem", BuildModeDialogs.KeyboardShortcutFamilyItem },
             { "UI Elements/KeyboardShortcut/KeyboardShortcutItem", BuildModeDialogs.KeyboardShortcutItem },
             { "UI Elements/Table/Row", BuildModeDialogs.TableRow },
+            { "ProgressCircular", BuildModeDialogs.ProgressCircular },
             { "UI Elements/Table/Cell_Header", BuildModeDialogs.TableCell<SBTable_CellHeader>() },
             { "UI Elements/Table/Cell_Text", BuildModeDialogs.TableCell<SBTable_Cell_Text>() },
             { "UI Elements/Table/Cell_Image", BuildModeDialogs.TableCell<SBTable_Cell_Image>() },
@@ -58,6 +59,8 @@ namespace Studio.Start
             { "YesNoDialogWithDontShowAgainCheckBoxPrefab", InstructionModeScene.YesNoDialogWithDontShowAgainCheckBox },
             { "PreferencesWindowPrefab", BuildModeDialogs.PreferencesWindow },
             { "ModelInfoWindowPrefab", BuildModeDialogs.ModelInfoWindow },
+            { "AddToWantedListDialogPrefab", BuildModeDialogs.AddToWantedListDialog },
+            { "UploadToMyModelsDialogPrefab", BuildModeDialogs.UploadToMyModelsDialog },
         };
 
         private static readonly UnityEngine.UIElements.PanelSettings s_PanelSettings = ScriptableObject.CreateInstance<UnityEngine.UIElements.PanelSettings>();

@@ -316,9 +316,6 @@ namespace Studio.Start
                     case "type":
                         Devices.Type(argument);
                         break;
-                    case "menu":
-                        EngineLoop.Post(() => MenuHandler.Current.handleMenuSelection(argument));
-                        break;
                     case "hover":
                         ClickWhenShown(argument, true);
                         break;

@@ -30,7 +30,7 @@ namespace Studio.Tests
     /// Data/ and the services bound as the installers bind them.
     /// </summary>
     [Collection("Engine")]
-    public class ShippedDataTests : IDisposable
+    public partial class ShippedDataTests : IDisposable
     {
         private static readonly string s_Data = FindDataFolder();
         private readonly string _work = Path.Combine(Path.GetTempPath(), "ShippedDataTests_" + Guid.NewGuid().ToString("N"));

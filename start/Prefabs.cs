@@ -147,6 +147,11 @@ namespace Studio.Start
 
             var cube = Child(root, "CameraOrientationCube");
             var cubeTexture = cube.AddComponent<UITexture>();
+            // The cube takes clicks in the viewport's top right corner, its collider in front of the viewport's.
+            cube.layer = root.layer;
+            cube.AddComponent<BoxCollider>().size = new Vector3(1f, 1f, 4f);
+            cubeTexture.autoResizeBoxCollider = true;
+            cubeTexture.SetAnchor(root, 1f, -110, 1f, -110, 1f, -10, 1f, -10);
             var cubeView = cube.AddComponent<Studio.Presentation.UI.Views.CameraOrientationCubeViewComponent>();
             SceneBuilder.Set(cubeView, "_textureComponent", cubeTexture);
 

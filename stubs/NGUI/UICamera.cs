@@ -341,7 +341,13 @@ public class UICamera : MonoBehaviour
             currentTouchID = -100;
         }
         var anyHeld = Input.GetMouseButton(0) || Input.GetMouseButton(1) || Input.GetMouseButton(2);
-        if (!anyHeld) hoveredObject = hit;
+        if (!anyHeld)
+        {
+            // As NGUI, the hover messages are sent with the mouse as the current touch.
+            currentTouch = s_Mouse[0];
+            hoveredObject = hit;
+            currentTouch = null;
+        }
         for (var button = 0; button < 3; button++)
         {
             var touch = s_Mouse[button];

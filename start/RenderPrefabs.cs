@@ -55,7 +55,7 @@ namespace Studio.Start
         /// part holds beside its widget, an object for each object field, and the widget of
         /// each collapsable section with its title and container.
         /// </summary>
-        private static void Window<T>(GameObject root) where T : MonoBehaviour
+        internal static void Window<T>(GameObject root) where T : MonoBehaviour
         {
             // A dialog's tag: while it is open, clicks reach only objects under it.
             root.tag = "PopUpDialog";
@@ -123,6 +123,10 @@ namespace Studio.Start
                         break;
                     case UIWidget widget when widget.gameObject != root && !widget.GetComponent<UIEventListener>():
                         widget.gameObject.AddComponent<UIEventListener>();
+                        break;
+                    case DropDownList list when !list.GetComponent<SBPopupListRoot>():
+                        list.gameObject.AddComponent<SBPopupListRoot>();
+                        Prefabs.Child(list.gameObject, "name").AddComponent<UILabel>();
                         break;
                     case SBPopupListRoot popup when !popup.transform.Find("name"):
                         Prefabs.Child(popup.gameObject, "name").AddComponent<UILabel>();

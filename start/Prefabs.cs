@@ -45,6 +45,7 @@ namespace Studio.Start
             { "UI Elements/Table/Cell_Text", BuildModeDialogs.TableCell<SBTable_Cell_Text>() },
             { "UI Elements/Table/Cell_Image", BuildModeDialogs.TableCell<SBTable_Cell_Image>() },
             { "UI Elements/Table/Cell_ForColorInModelInfo", BuildModeDialogs.TableCell<SBTable_Cell_ForColorInModelInfo>() },
+            { "PartForImport", InstructionModeScene.Part },
         };
 
         /// <summary>Prefabs that scene objects and settings refer to by a field, by the field's setting name.</summary>
@@ -61,6 +62,8 @@ namespace Studio.Start
             { "ModelInfoWindowPrefab", BuildModeDialogs.ModelInfoWindow },
             { "AddToWantedListDialogPrefab", BuildModeDialogs.AddToWantedListDialog },
             { "UploadToMyModelsDialogPrefab", BuildModeDialogs.UploadToMyModelsDialog },
+            { "Import3DModelDialogPrefab", ImportPrefabs.Import3DModelDialog },
+            { "MosaicWindowPrefab", ImportPrefabs.MosaicWindow },
         };
 
         private static readonly UnityEngine.UIElements.PanelSettings s_PanelSettings = ScriptableObject.CreateInstance<UnityEngine.UIElements.PanelSettings>();

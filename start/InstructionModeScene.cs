@@ -26,6 +26,11 @@ namespace Studio.Start
                 var field = char.ToLowerInvariant(mesh[0]) + mesh.Substring(1);
                 SceneBuilder.Set(element, $"_{field}MeshFilter", child.AddComponent<MeshFilter>());
                 SceneBuilder.Set(element, $"_{field}MeshRenderer", child.AddComponent<MeshRenderer>());
+                if (mesh == "Face" || mesh == "ColoredFace")
+                {
+                    // The highlight of a step's new parts outlines these faces.
+                    child.AddComponent<cakeslice.Outline>();
+                }
             }
         }
 
@@ -63,6 +68,7 @@ namespace Studio.Start
             SceneBuilder.Set(mainMenu, "button_Exit", Button(menu, "Exit"));
             SceneBuilder.Set(mainMenu, "button_Undo", Button(menu, "Undo"));
             SceneBuilder.Set(mainMenu, "button_Redo", Button(menu, "Redo"));
+            InstructionModePageDesign.Build(pageDesign, mainMenu);
             SceneBuilder.FillSerializedFields(mainMenu, folders);
 
             // The worlds that hold the bricks of the step being edited and of the step previews.
@@ -71,11 +77,13 @@ namespace Studio.Start
 
             var world = new GameObject("RenderTextureWorld");
             var camera = Prefabs.Child(world, "Camera").AddComponent<Camera>();
+            camera.gameObject.AddComponent<cakeslice.OutlineEffect>();
             var renderWorld = world.AddComponent<RenderTextureWorld>();
             SceneBuilder.Set(renderWorld, "_camera", camera);
             var extension = world.AddComponent<Ins_RenderTextureWorldExtension>();
             SceneBuilder.Set(extension, "_renderTextureWorld", renderWorld);
             SceneBuilder.Set(extension, "_cameraForInstruction", Prefabs.Child(world, "CameraForInstruction").AddComponent<Camera>());
+            SceneBuilder.Set(extension, "_pageItemForRenderPrefab", InstructionModePageDesign.Prefab("PageItemForRenderPrefab"));
             SceneBuilder.FillSerializedFields(extension, folders);
 
             // The Windows menu bar of this mode: its Edit menu, whose items the menu handler dispatches.

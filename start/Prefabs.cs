@@ -20,6 +20,7 @@ namespace Studio.Start
             { "Part_BoxColliders", root => root.AddComponent<Part_BoxCollider>() },
             { "UI Elements/shadow", DialogPrefabs.Shadow },
             { "UI Elements/OkayWindow", DialogPrefabs.OkayWindow },
+            { "UI Elements/YesNoWindow", InstructionModePageDesign.YesNoWindow },
             { "UI Elements/WideButtonOkayWindow", DialogPrefabs.OkayWindow },
             { "UI Elements/TextInputWindow", DialogPrefabs.TextInputWindow },
             { "UI Elements/UpdateCancelWindow", DialogPrefabs.UpdateCancelWindow },

@@ -1,0 +1,255 @@
+// Instruction mode's page design (scene 2) as the scene and its prefab files would hold it: the page
+// view, the page card list, the left panel, navigator, properties, floating menu and toolbar, and the
+// page, slot, step and card prefabs they make. Each object holds the parts its script's fields name
+// and the paths it finds; nothing is drawn.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+
+namespace Studio.Start
+{
+    public static class InstructionModePageDesign
+    {
+        /// <summary>The page design panel's parts; the toolbar goes to the main menu's field.</summary>
+        public static void Build(GameObject pageDesign, Ins_MainMenu mainMenu)
+        {
+            Panel<Ins_PageDesign_PageView>(pageDesign, "PageView", 1200, 900);
+            var list = Panel<Ins_PageDesign_PageCardList>(pageDesign, "PageCardList", 300, 900);
+            list.uiPanel = list.scrollView.gameObject.AddComponent<UIPanel>();
+            Button(list.info.gameObject, "Trash");
+            Panel<Ins_PageDesign_LeftPanel_Menu>(pageDesign, "LeftPanelMenu", 300, 40);
+            Panel<Ins_PageDesign_Navigator>(pageDesign, "Navigator", 300, 900);
+            Panel<Ins_PageDesign_Properties>(pageDesign, "Properties", 300, 900);
+            Panel<Ins_PageDesign_PageView_FloatingMenu>(pageDesign, "FloatingMenu", 300, 40);
+            SceneBuilder.Set(mainMenu, "_pageDesignToolBar", Panel<Ins_PageDesign_ToolBar>(pageDesign, "ToolBar", 600, 40));
+            if (!s_Logging)
+            {
+                // The list's events outlive the scene: the player logs the pages each time they or the current page change.
+                s_Logging = true;
+                Ins_PageDesign_PageCardList.onChangedPageCardList += LogPages;
+                Ins_PageDesign_PageCardList.onChangedCurrentPageCard += LogPages;
+                Ins_PageDesign_PageView.OnSelectingComponentChanged += LogPages;
+            }
+        }
+
+        private static bool s_Logging;
+        private static string s_Logged;
+
+        /// <summary>The pages with the steps of their slots (a locked page marked), and the current one.</summary>
+        private static void LogPages()
+        {
+            var list = Ins_PageDesign_PageCardList.Current;
+            if (list == null)
+            {
+                return;
+            }
+            var pages = list.PageItemMetaList.Select(page => "[" + string.Join(" ", page.PageItemData.SlotDataList
+                .Select(slot => slot.StepItemData?.SerializedStep?.LDrawStep is LDrawStep step ? $"step {step.ParentModel.Steps.IndexOf(step) + 1}" : "empty"))
+                + (page.PageItemData.IsLocked ? " locked" : "") + "]");
+            var current = list.CurrentPageCardMeta == null ? 0 : list.GetPageIndex(list.CurrentPageCardMeta.PageItemMeta) + 1;
+            var text = $"[start] pages {list.GetTotalNumPages()}, current {current}, selected {list.SelectedPageCardMetaList.Count}: {string.Join(" ", pages)}";
+            if (text != s_Logged)
+            {
+                s_Logged = text;
+                Debug.Log(text);
+            }
+        }
+
+        /// <summary>Prefabs the page design's fields name, by the field's setting name.</summary>
+        public static readonly Dictionary<string, Action<GameObject>> PrefabsByField = new Dictionary<string, Action<GameObject>>(StringComparer.OrdinalIgnoreCase)
+        {
+            { "PageItemPrefab", PageItem },
+            { "PageItemForRenderPrefab", PageItem },
+            { "PageCardItemPrefab", PageCardItem },
+            { "SlotItemPrefab", root => Item<Ins_PageDesign_SlotItem>(root) },
+            { "StepItemPrefab", StepItem },
+            { "StepItemPartItemPrefab", root => Item<Ins_PageDesign_StepItem_PartItem>(root) },
+            { "ResizeBarPrefab", root => Item<Resizebar>(root).gameObject.AddComponent<UIDragObject>() },
+        };
+
+        /// <summary>The prefab of that setting name.</summary>
+        public static GameObject Prefab(string name) => Resources.CreatePrefab(name, PrefabsByField[name]);
+
+        /// <summary>A panel of the page design: its widget of that size and its script with its parts.</summary>
+        private static T Panel<T>(GameObject parent, string name, int width, int height) where T : MonoBehaviour
+        {
+            var gameObject = Prefabs.Child(parent, name);
+            var widget = gameObject.AddComponent<UIWidget>();
+            widget.width = width;
+            widget.height = height;
+            var script = gameObject.AddComponent<T>();
+            Fill(script);
+            return script;
+        }
+
+        /// <summary>An item prefab: its widget, collider, event listener and depth control, and its script with its parts.</summary>
+        private static T Item<T>(GameObject root) where T : MonoBehaviour
+        {
+            root.AddComponent<UIWidget>();
+            root.AddComponent<BoxCollider>();
+            root.AddComponent<UIEventListener>();
+            root.AddComponent<DepthController>();
+            var script = root.GetComponent<T>() ?? root.AddComponent<T>();
+            Fill(script);
+            return script;
+        }
+
+        /// <summary>The page: the panning overlay on its root, its slot container and content, its widgets and prefabs.</summary>
+        private static void PageItem(GameObject root)
+        {
+            var overlay = root.AddComponent<OverlayPanelForPanning>();
+            var page = Item<Ins_PageDesign_PageItem>(root);
+            SceneBuilder.Set(page, "_uiWidget", root.GetComponent<UIWidget>());
+            SceneBuilder.Set(page, "_collider", root.GetComponent<BoxCollider>());
+            Fill(overlay);
+        }
+
+        /// <summary>A page's card in the list: its parts and the more menus' backgrounds and delete labels.</summary>
+        private static void PageCardItem(GameObject root)
+        {
+            var card = Item<Ins_PageDesign_PageCardItem>(root);
+            foreach (var menu in new[] { card.m_moreMenuWidget, (UIWidget)Field(card, "_moreMenuForMultiplePagesWidget") })
+            {
+                Prefabs.Child(menu.gameObject, "Background").AddComponent<UISprite>();
+            }
+            foreach (var button in new[] { card.m_deleteButton, (SBButton)Field(card, "_deleteMultiplePagesButton") })
+            {
+                Prefabs.Child(button.gameObject, "Label").AddComponent<UILabel>();
+            }
+        }
+
+        /// <summary>A step on a page: its parts, the snap-in guide with its corners and the submodel preview's texture.</summary>
+        private static void StepItem(GameObject root)
+        {
+            // The step number is one label with its listener and depth control.
+            var number = Prefabs.Child(root, "StepNo");
+            var label = number.AddComponent<UILabel>();
+            label.ambigiousFont = new Font("Font");
+            var step = root.AddComponent<Ins_PageDesign_StepItem>();
+            step.m_StepNoWidget = step.m_StepNoLabel = label;
+            step.m_StepNoEventListener = number.AddComponent<UIEventListener>();
+            step.m_StepNoDepthContoller = number.AddComponent<DepthController>();
+            step = Item<Ins_PageDesign_StepItem>(root);
+            step.m_PartList.m_Widget = step.m_PartList.GetComponent<UIWidget>();
+            step.m_SubmodelPreviewWidget = step.m_SubmodelPreview.GetComponent<UIWidget>();
+            // The parts list and the submodel preview wake once the step shows them, its data set.
+            step.m_PartList.gameObject.SetActive(false);
+            step.m_SubmodelPreview.gameObject.SetActive(false);
+            var guide = (GameObject)Field(step, "m_GameObject_OverlayPanelForSnapInGuide");
+            Prefabs.Child(guide, "SnapInGuide").AddComponent<UISprite>();
+            var corners = Prefabs.Child(guide, "Corners");
+            foreach (var corner in new[] { "LeftTop", "LeftBottom", "RightTop", "RightBottom" })
+            {
+                Prefabs.Child(corners, corner).AddComponent<UIWidget>();
+            }
+            Prefabs.Child(step.m_SubmodelPreview.gameObject, "Texture").AddComponent<UITexture>();
+        }
+
+        /// <summary>
+        /// Gives a script the parts its fields name that are still empty: a prefab field its prefab, an
+        /// object field a child named after it, a component field a child with that component (a page
+        /// design script in turn gets its own parts). Public fields of the page design's scripts without
+        /// a field prefix are set by the code, not the scene.
+        /// </summary>
+        private static void Fill(MonoBehaviour script)
+        {
+            for (var type = script.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
+            {
+                foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    var fieldType = field.FieldType;
+                    var serialized = field.IsPublic || field.GetCustomAttribute<SerializeField>() != null;
+                    if (!serialized || !(fieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(fieldType)) ||
+                        field.GetValue(script) is UnityEngine.Object existing && existing)
+                    {
+                        continue;
+                    }
+                    var name = SceneBuilder.SettingName(field.Name.StartsWith("m_") ? field.Name.Substring(2) : field.Name);
+                    var program = fieldType.Assembly == typeof(Ins_MainMenu).Assembly;
+                    if (program && fieldType.Name.StartsWith("Ins_") && field.IsPublic && !field.Name.StartsWith("m_") && !field.Name.StartsWith("_"))
+                    {
+                        continue;
+                    }
+                    if (PrefabsByField.TryGetValue(name, out var build))
+                    {
+                        var prefab = Prefab(name);
+                        field.SetValue(script, fieldType == typeof(GameObject) ? prefab : prefab.GetComponent(fieldType));
+                        continue;
+                    }
+                    if (name.EndsWith("Prefab"))
+                    {
+                        continue;
+                    }
+                    var child = Prefabs.Child(script.gameObject, name);
+                    if (fieldType == typeof(GameObject))
+                    {
+                        field.SetValue(script, child);
+                        continue;
+                    }
+                    if (fieldType == typeof(Transform))
+                    {
+                        field.SetValue(script, child.transform);
+                        continue;
+                    }
+                    if (fieldType == typeof(SBButton) || fieldType == typeof(SBPopupListRoot))
+                    {
+                        child.AddComponent<BoxCollider>();
+                        child.AddComponent<UIWidget>();
+                    }
+                    var part = program && (fieldType.Name.StartsWith("Ins_") || fieldType == typeof(OverlayPanelForPanning));
+                    if (part)
+                    {
+                        // A part of a page item: its widget, its event listener and its depth control beside its script.
+                        child.AddComponent<UIWidget>();
+                        child.AddComponent<UIEventListener>();
+                        child.AddComponent<DepthController>();
+                    }
+                    var component = child.AddComponent(fieldType == typeof(Collider) ? typeof(BoxCollider) : fieldType);
+                    field.SetValue(script, component);
+                    if (component is UILabel label)
+                    {
+                        label.ambigiousFont = new Font("Font");
+                        child.AddComponent<UIEventListener>();
+                    }
+                    if (part)
+                    {
+                        Fill((MonoBehaviour)component);
+                    }
+                }
+            }
+        }
+
+        /// <summary>The older yes/no window: its panel, title with close button, message, and the Yes and No buttons with their labels.</summary>
+        public static void YesNoWindow(GameObject root)
+        {
+            root.tag = "PopUpMessage";
+            var widget = root.AddComponent<UIWidget>();
+            root.AddComponent<UIDragObject>();
+            var window = root.AddComponent<global::YesNoWindow>();
+            SceneBuilder.Set(window, "widgetMain", widget);
+            SceneBuilder.Set(window, "panelMain", DialogPrefabs.Add<UIPanel>(root, "Panel"));
+            SceneBuilder.Set(window, "labelTitle", DialogPrefabs.Add<UILabel>(root, "Panel/Title/Label"));
+            SceneBuilder.Set(window, "eventListenerClose", DialogPrefabs.Add<UIEventListener>(root, "Panel/Title/Close"));
+            SceneBuilder.Set(window, "labelMsg", DialogPrefabs.Add<UILabel>(root, "Panel/Msg"));
+            foreach (var answer in new[] { "Yes", "No" })
+            {
+                DialogPrefabs.Add<BoxCollider>(root, $"Panel/{answer}");
+                SceneBuilder.Set(window, $"widget{answer}", DialogPrefabs.Add<UISprite>(root, $"Panel/{answer}"));
+                SceneBuilder.Set(window, $"button{answer}", DialogPrefabs.Add<UIButton>(root, $"Panel/{answer}"));
+                SceneBuilder.Set(window, $"label{answer}", DialogPrefabs.Add<UILabel>(root, $"Panel/{answer}/Label"));
+            }
+        }
+
+        private static object Field(object target, string name) =>
+            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
+
+        private static SBButton Button(GameObject parent, string name)
+        {
+            var button = Prefabs.Child(parent, name);
+            button.AddComponent<BoxCollider>();
+            return button.AddComponent<SBButton>();
+        }
+    }
+}

@@ -35,6 +35,7 @@ namespace Studio.Start
             { "UI Elements/PopUpList/MenuItem_Style6", BuildModeMenubar.MenuItem },
             { "UI Elements/PopUpList/Separator", separator => separator.AddComponent<UIWidget>() },
             { "Dialogs/Collada_ExportDialog", RenderPrefabs.ColladaExportDialog },
+            { "CenterOfMassPlane", plane => plane.AddComponent<MeshRenderer>().material = SceneBuilder.PlaceholderMaterial("CenterOfMassPlane") },
         };
 
         /// <summary>Prefabs that scene objects and settings refer to by a field, by the field's setting name.</summary>

@@ -88,10 +88,12 @@ namespace Studio.Connectivity
         HoleOrTechnicHole = 1 << 29,
 
         // Names the 018 scripts use for the kinds above: matrix items take their parent's kind, so
-        // a tube or wafer-stub hole is a Hole and a wafer stub stud a Stud; an axle hole is read as
-        // an Axle.
-        STUD = Stud,
-        TUBE = Hole,
+        // a wafer-stub hole is a Hole and a wafer stub stud a Stud; an axle hole is read as an Axle.
+        // The stability test names the joint by its other side: a STUD point is a hole's item (the
+        // place a stud goes in), a TUBE point a stud that a tube holds; either way it reads the
+        // hole's item.
+        STUD = Hole,
+        TUBE = Stud,
         WaferStubStud = Stud,
         WaferStubHole = Hole,
         AXLE_HOLE = Axle,

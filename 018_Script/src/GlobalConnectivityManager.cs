@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Script.Services;
+using Script.StudioZenject.Signals.Model;
 using Studio.Application.Services;
+using Studio.Application.Signals.FileState;
 using Studio.Connectivity;
 using Studio.DataModel.Physics;
 using UnityEngine;
@@ -12,9 +15,10 @@ using StudioGridType = Studio.Connectivity.GridType;
 /// The snapping engine of build mode. It keeps the connection map of the placed parts (which
 /// connection point is joined to which), finds the transform that snaps a moving part's
 /// connection onto a matching free connection of the placed parts, and answers which parts are
-/// joined to a part, as a whole or on the turning side of a hinge.
+/// joined to a part, as a whole or on the turning side of a hinge. In build mode it follows the
+/// loaded model: all its parts once the file is loaded, then each part added, removed or moved.
 /// </summary>
-public class GlobalConnectivityManager
+public class GlobalConnectivityManager : IInitializable, IDisposable
 {
     /// <summary>
     /// Two points farther apart than this (in LDraw units) are not joined and not snapped.
@@ -28,6 +32,12 @@ public class GlobalConnectivityManager
     private readonly List<LDrawPart> _parts = new List<LDrawPart>();
     private readonly List<IConnectivity> _connectivities = new List<IConnectivity>();
     private readonly Dictionary<IConnectivity, LDrawPart> _partByConnectivity = new Dictionary<IConnectivity, LDrawPart>();
+
+    [InjectOptional]
+    private SignalBus _signalBus;
+
+    [InjectOptional]
+    private ILoadedFileService _loadedFileService;
 
     public static GlobalConnectivityManager Instance { get; private set; }
 
@@ -54,6 +64,60 @@ public class GlobalConnectivityManager
     {
         _brickConnectivityService = brickConnectivityService;
         Instance = this;
+    }
+
+    public void Initialize()
+    {
+        _signalBus?.Subscribe<FileFullyLoadedSignal>(HandleFileFullyLoaded);
+        _signalBus?.Subscribe<PartAddedSignal>(HandlePartAdded);
+        _signalBus?.Subscribe<PartRemovedSignal>(HandlePartRemoved);
+        _signalBus?.Subscribe<PrimitivesTransformChangedSignal>(HandlePrimitivesTransformChanged);
+    }
+
+    public void Dispose()
+    {
+        _signalBus?.TryUnsubscribe<FileFullyLoadedSignal>(HandleFileFullyLoaded);
+        _signalBus?.TryUnsubscribe<PartAddedSignal>(HandlePartAdded);
+        _signalBus?.TryUnsubscribe<PartRemovedSignal>(HandlePartRemoved);
+        _signalBus?.TryUnsubscribe<PrimitivesTransformChangedSignal>(HandlePrimitivesTransformChanged);
+    }
+
+    private void HandleFileFullyLoaded()
+    {
+        foreach (var part in _parts.ToList())
+        {
+            removePart(null, part);
+        }
+
+        foreach (var step in _loadedFileService.LoadedFile.ActiveModel.Steps)
+        {
+            foreach (var part in step.SubParts)
+            {
+                addPart(part);
+            }
+        }
+    }
+
+    private void HandlePartAdded(PartAddedSignal signal)
+    {
+        addPart(signal.Part);
+    }
+
+    private void HandlePartRemoved(PartRemovedSignal signal)
+    {
+        removePart(signal.Step, signal.Part);
+    }
+
+    /// <summary>
+    /// A moved part leaves its old joints and joins the points at its new place.
+    /// </summary>
+    private void HandlePrimitivesTransformChanged(PrimitivesTransformChangedSignal signal)
+    {
+        foreach (var part in signal.Items.OfType<LDrawPart>().Where(_parts.Contains).ToList())
+        {
+            removePart(null, part);
+            addPart(part);
+        }
     }
 
     public IConnectivity GetConnectivityAtIndex(int index)

@@ -172,6 +172,39 @@ namespace Studio.Tests
         }
 
         [Fact]
+        public void Connectivity_ABrickOnAnotherIsJoinedAndADraggedPlateSnapsOntoIt()
+        {
+            Studio.Common.StudioCommonInstaller.Install(_container);
+            Studio.Connectivity.ConnectivityInstaller.Install(_container);
+            _container.Bind<StudioPath.CustomConnectivityDirectory>().FromInstance(new StudioPath.CustomConnectivityDirectory(Path.Combine(_work, "Connectivity")));
+            _container.BindInterfacesTo<Studio.Application.Services.Physics.ConnectivityDatabaseService>().AsSingle();
+            _container.BindInterfacesTo<Studio.Application.Services.Physics.ConnectivityCopier>().AsSingle();
+            _container.BindInterfacesTo<BrickConnectivityService>().AsSingle();
+            _container.BindInterfacesAndSelfTo<GlobalConnectivityManager>().AsSingle();
+            var file = Open("stack.ldr",
+                "1 4 0 0 0 1 0 0 0 1 0 0 0 1 brick2x2.dat",
+                "1 1 0 -24 0 1 0 0 0 1 0 0 0 1 brick2x2.dat",
+                "1 2 100 0 0 1 0 0 0 1 0 0 0 1 plate2x2.dat");
+            var parts = file.ActiveModel.Steps.SelectMany(s => s.SubParts).ToList();
+            var database = _container.Resolve<Studio.Application.Services.Physics.IConnectivityDatabaseService>();
+            database.Initialize();
+            var deadline = DateTime.UtcNow.AddSeconds(20);
+            while (parts.Count(part => database.IsPhysicsForModelLoaded(part.PartName)) < 3 && DateTime.UtcNow < deadline)
+            {
+                EngineLoop.RunFrame(0.016f);
+                Thread.Sleep(5);
+            }
+            var manager = _container.Resolve<GlobalConnectivityManager>();
+            manager.Initialize();
+
+            _container.Resolve<SignalBus>().Fire<Studio.Application.Signals.FileState.FileFullyLoadedSignal>();
+
+            Assert.Equal(new[] { parts[0], parts[1] }, manager.getConnectedParts(parts[0]));
+            Assert.True(manager.getTransformToSnapIn(out var snapped, null, true, new Vector3(3, -30, -2), Vector3.zero, parts[2], true));
+            Assert.Equal(new Vector3(0, -32, 0), (Vector3)snapped.GetColumn(3));
+        }
+
+        [Fact]
         public void PartsUpdate_ADownloadedPartReachesTheLibrary()
         {
             using var server = Serve(_work, true);

@@ -47,6 +47,7 @@ namespace Studio.Start
             { "UI Elements/Table/Cell_Image", BuildModeDialogs.TableCell<SBTable_Cell_Image>() },
             { "UI Elements/Table/Cell_ForColorInModelInfo", BuildModeDialogs.TableCell<SBTable_Cell_ForColorInModelInfo>() },
             { "PartForImport", InstructionModeScene.Part },
+            { "CenterOfMassPlane", plane => plane.AddComponent<MeshRenderer>().material = SceneBuilder.PlaceholderMaterial("CenterOfMassPlane") },
         };
 
         /// <summary>Prefabs that scene objects and settings refer to by a field, by the field's setting name.</summary>

@@ -35,6 +35,8 @@ namespace Studio.Start
             { "UI Elements/PopUpList/MenuItem_Style6", BuildModeMenubar.MenuItem },
             { "UI Elements/PopUpList/Separator", separator => separator.AddComponent<UIWidget>() },
             { "Dialogs/Collada_ExportDialog", RenderPrefabs.ColladaExportDialog },
+            { "UI Elements/UploadToMyBaseplateMessage", OnlinePrefabs.UploadToMyBaseplateMessage },
+            { "ProgressCircular", OnlinePrefabs.ProgressCircular },
         };
 
         /// <summary>Prefabs that scene objects and settings refer to by a field, by the field's setting name.</summary>
@@ -47,6 +49,8 @@ namespace Studio.Start
             { "OrientationCubePrefab", OrientationCube },
             { "RecentWidget", RecentWidget },
             { "YesNoDialogWithDontShowAgainCheckBoxPrefab", InstructionModeScene.YesNoDialogWithDontShowAgainCheckBox },
+            { "UploadToMyModelsDialogPrefab", OnlinePrefabs.UploadToMyModelsDialog },
+            { "AddToWantedListDialogPrefab", OnlinePrefabs.AddToWantedListDialog },
         };
 
         private static readonly UnityEngine.UIElements.PanelSettings s_PanelSettings = ScriptableObject.CreateInstance<UnityEngine.UIElements.PanelSettings>();

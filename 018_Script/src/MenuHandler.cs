@@ -1278,7 +1278,8 @@ public class MenuHandler : MonoBehaviour
     }
 
     /// <summary>
-    /// Signs in first when needed, then opens the upload dialog for the loaded model.
+    /// Signs in first when needed, then opens the upload dialog for the loaded model; a successful
+    /// upload shows its message, which offers the model's edit page.
     /// </summary>
     public void HandleUploadToMyBaseplate(VoidDelegator callback = null)
     {
@@ -1287,7 +1288,8 @@ public class MenuHandler : MonoBehaviour
             return;
         }
 
-        _bffLoginDialogService.DoLoggedInAction(() => _uploadToMyModelsDialogFactory.Create());
+        _bffLoginDialogService.DoLoggedInAction(() => _uploadToMyModelsDialogFactory.Create().OnSuccessUpload +=
+            (modelName, editModelUrl) => UploadToMyModelsMessage.Instantiate().Initialize(modelName, editModelUrl));
     }
 
     /// <summary>

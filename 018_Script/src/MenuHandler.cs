@@ -1357,15 +1357,12 @@ public class MenuHandler : MonoBehaviour
         return new[] { part };
     }
 
+    /// <summary>
+    /// Parts of one name and colour are one item: the first stands for them and holds their count.
+    /// </summary>
     private static Dictionary<LDrawPart, int> CountParts(IEnumerable<LDrawPart> parts)
     {
-        var quantities = new Dictionary<LDrawPart, int>();
-        foreach (var part in parts)
-        {
-            quantities.TryGetValue(part, out var count);
-            quantities[part] = count + 1;
-        }
-        return quantities;
+        return parts.GroupBy(part => (part.PartName, part.ColorCode)).ToDictionary(group => group.First(), group => group.Count());
     }
 
     #endregion

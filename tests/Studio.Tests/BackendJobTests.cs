@@ -92,16 +92,32 @@ namespace Studio.Tests
             Assert.False(tokens.IsLoggedIn);
         }
 
+        /// <summary>
+        /// BK4 and BK8: a model the program's own writer put in a project archive is uploaded, listed
+        /// in My Studio, downloaded where the details tab caches it and opened with its parts.
+        /// </summary>
         [Fact]
-        public void UploadedModelIsListedInMyModelsAndDownloadsAsUploaded()
+        public void UploadedModelIsListedInMyModelsAndOpensWhenDownloaded()
         {
             WaitFor(() => _container.Resolve<IBffLoginService>().LoginAsync(UnityEngine.Application.OpenURL, TimeSpan.FromSeconds(20), CancellationToken.None));
             var gallery = _container.Resolve<IGalleryModelService>();
-            var file = new byte[] { 1, 2, 3, 4 };
+            var source = Path.Combine(_folder, "tower.ldr");
+            File.WriteAllLines(source, new[] { "0 Tower", "0 Name: tower.ldr", "1 4 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat", "1 15 0 -24 0 1 0 0 0 1 0 0 0 1 3003.dat" });
+            var writer = new DiContainer();
+            LDrawWriterInstaller.Install(writer);
+            writer.Bind<IColorLibrary>().FromInstance(null);
+            writer.Bind<Services.LDraw.ILDrawEmbeddingService>().FromInstance(null);
+            var archive = new MemoryStream();
+            using (var zip = new System.IO.Compression.ZipArchive(archive, System.IO.Compression.ZipArchiveMode.Create, true))
+            using (var entry = new StreamWriter(zip.CreateEntry("model.ldr").Open()))
+            {
+                writer.Resolve<Services.LDraw.Writer.ILDrawMpdFileWriter>().Write(ModelFileLoadingTests.Load(source), entry);
+            }
+            archive.Position = 0;
 
-            var upload = WaitFor(() => _container.Resolve<IGalleryModelUploaderService>().UploadModelAsync(new MemoryStream(file), "Tiny house", CancellationToken.None));
+            var upload = WaitFor(() => _container.Resolve<IGalleryModelUploaderService>().UploadModelAsync(archive, "Tower", CancellationToken.None));
             var mine = WaitFor(() => gallery.GetMyModelsAsync(1, 10));
-            var downloaded = Path.Combine(_folder, "cache", "model.io");
+            var downloaded = Path.Combine(_folder, "cache", "model", upload.Id.ToString(), $"{upload.Id}.io");
             WaitFor(async () =>
             {
                 await gallery.DownloadModelAsync(upload.Id, downloaded);
@@ -109,8 +125,9 @@ namespace Studio.Tests
             });
 
             var model = Assert.Single(mine.Items);
-            Assert.Equal((upload.Id, "Tiny house"), (model.ModelId, model.ModelName));
-            Assert.Equal(file, File.ReadAllBytes(downloaded));
+            Assert.Equal((upload.Id, "Tower"), (model.ModelId, model.ModelName));
+            var opened = ModelFileLoadingTests.Load(downloaded).ActiveModel;
+            Assert.Equal(new[] { ("3001.dat", 4), ("3003.dat", 15) }, opened.SubLDrawPartsList.Select(part => (part.PartName, part.ColorCode)));
         }
 
         [Fact]

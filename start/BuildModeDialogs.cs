@@ -297,21 +297,6 @@ namespace Studio.Start
             SceneBuilder.Set(dialog, "_eventListenerClose", Add<UIEventListener>(root, "Panel/Title/Close"));
         }
 
-        /// <summary>The upload of the model: its name field, Upload, Cancel, the close button and the drag handle.</summary>
-        public static void UploadToMyModelsDialog(GameObject root)
-        {
-            root.name = "UploadToMyModelsDialog";
-            root.tag = "PopUpDialog";
-            var widget = root.AddComponent<UIWidget>();
-            var dialog = root.AddComponent<UploadToMyModelsDialog>();
-            SceneBuilder.Set(dialog, "_widgetMain", widget);
-            SceneBuilder.Set(dialog, "_uidragObject", root.AddComponent<UIDragObject>());
-            SceneBuilder.Set(dialog, "_nameTextInput", Add<UIInput>(root, "Panel/NameInput"));
-            SceneBuilder.Set(dialog, "_uploadButton", Add<UIButton>(root, "Panel/Upload"));
-            SceneBuilder.Set(dialog, "_cancelButton", Add<UIButton>(root, "Panel/Cancel"));
-            SceneBuilder.Set(dialog, "_eventListenerClose", Add<UIEventListener>(root, "Panel/Title/Close"));
-        }
-
         /// <summary>The turning wheel shown while the program waits: its sprite and its text.</summary>
         public static void ProgressCircular(GameObject root)
         {

@@ -48,6 +48,7 @@ namespace Studio.Start
             { "UI Elements/Table/Cell_ForColorInModelInfo", BuildModeDialogs.TableCell<SBTable_Cell_ForColorInModelInfo>() },
             { "PartForImport", InstructionModeScene.Part },
             { "CenterOfMassPlane", plane => plane.AddComponent<MeshRenderer>().material = SceneBuilder.PlaceholderMaterial("CenterOfMassPlane") },
+            { "UI Elements/UploadToMyBaseplateMessage", OnlinePrefabs.UploadToMyBaseplateMessage },
         };
 
         /// <summary>Prefabs that scene objects and settings refer to by a field, by the field's setting name.</summary>
@@ -63,9 +64,9 @@ namespace Studio.Start
             { "PreferencesWindowPrefab", BuildModeDialogs.PreferencesWindow },
             { "ModelInfoWindowPrefab", BuildModeDialogs.ModelInfoWindow },
             { "AddToWantedListDialogPrefab", BuildModeDialogs.AddToWantedListDialog },
-            { "UploadToMyModelsDialogPrefab", BuildModeDialogs.UploadToMyModelsDialog },
             { "Import3DModelDialogPrefab", ImportPrefabs.Import3DModelDialog },
             { "MosaicWindowPrefab", ImportPrefabs.MosaicWindow },
+            { "UploadToMyModelsDialogPrefab", OnlinePrefabs.UploadToMyModelsDialog },
         };
 
         private static readonly UnityEngine.UIElements.PanelSettings s_PanelSettings = ScriptableObject.CreateInstance<UnityEngine.UIElements.PanelSettings>();

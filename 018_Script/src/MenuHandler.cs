@@ -1278,7 +1278,8 @@ public class MenuHandler : MonoBehaviour
     }
 
     /// <summary>
-    /// Signs in first when needed, then opens the upload dialog for the loaded model.
+    /// Signs in first when needed, then opens the upload dialog for the loaded model; a successful
+    /// upload shows its message, which offers the model's edit page.
     /// </summary>
     public void HandleUploadToMyBaseplate(VoidDelegator callback = null)
     {
@@ -1287,7 +1288,8 @@ public class MenuHandler : MonoBehaviour
             return;
         }
 
-        _bffLoginDialogService.DoLoggedInAction(() => _uploadToMyModelsDialogFactory.Create());
+        _bffLoginDialogService.DoLoggedInAction(() => _uploadToMyModelsDialogFactory.Create().OnSuccessUpload +=
+            (modelName, editModelUrl) => UploadToMyModelsMessage.Instantiate().Initialize(modelName, editModelUrl));
     }
 
     /// <summary>
@@ -1355,15 +1357,12 @@ public class MenuHandler : MonoBehaviour
         return new[] { part };
     }
 
+    /// <summary>
+    /// Parts of one name and colour are one item: the first stands for them and holds their count.
+    /// </summary>
     private static Dictionary<LDrawPart, int> CountParts(IEnumerable<LDrawPart> parts)
     {
-        var quantities = new Dictionary<LDrawPart, int>();
-        foreach (var part in parts)
-        {
-            quantities.TryGetValue(part, out var count);
-            quantities[part] = count + 1;
-        }
-        return quantities;
+        return parts.GroupBy(part => (part.PartName, part.ColorCode)).ToDictionary(group => group.First(), group => group.Count());
     }
 
     #endregion

@@ -15,6 +15,35 @@ namespace Studio.Start
         }
 
         /// <summary>
+        /// The right side panel (made after the colour palette and the step list it holds): its
+        /// widget on the screen's right edge, the bar that resizes it and the flow of the colour
+        /// palette above the step list, which collapses to its title.
+        /// </summary>
+        public static void SidePanels(GameObject uiRoot)
+        {
+            var panel = Prefabs.Child(uiRoot, "RightPanel");
+            var widget = panel.AddComponent<UIWidget>();
+            widget.SetAnchor(uiRoot, 1f, -300, 0f, 0, 1f, 0, 1f, 0);
+            var resizeBar = Prefabs.Child(panel, "resizeBar");
+            resizeBar.AddComponent<UIWidget>();
+            resizeBar.AddComponent<BoxCollider>();
+            resizeBar.AddComponent<UIDragResize>().target = widget;
+            var flow = Prefabs.Child(panel, "FlowLayout");
+            flow.AddComponent<UIFlow>();
+            foreach (var name in new[] { "ColorPalette(CP)", "StepList" })
+            {
+                uiRoot.transform.Find(name).SetParent(flow.transform, false);
+            }
+            var stepList = flow.transform.Find("StepList").gameObject;
+            stepList.AddComponent<UIWidget>();
+            var collapsable = stepList.AddComponent<CollapsableWidget>();
+            collapsable.goTitle = Prefabs.Child(stepList, "Title");
+            collapsable.goTitle.AddComponent<UIWidget>();
+            collapsable.goContainer = stepList.transform.Find("Container").gameObject;
+            panel.AddComponent<RightPanelWidget>();
+        }
+
+        /// <summary>
         /// The move tool of the action palette: its panel over the viewport, the typed coordinate
         /// fields (X, Y, Z), the collision preventer and the gizmo it places in the world.
         /// </summary>

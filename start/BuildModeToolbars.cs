@@ -350,7 +350,7 @@ namespace Studio.Start
                 return $"{part.PartName} colour {part.ColorCode} at ({N(m.m03)} {N(m.m13)} {N(m.m23)}) rotation ({N(m.m00)} {N(m.m01)} {N(m.m02)} / {N(m.m10)} {N(m.m11)} {N(m.m12)} / {N(m.m20)} {N(m.m21)} {N(m.m22)})";
             }));
             var config = _preferences.BelleMexConfig;
-            var state = $"{_selectionManager.SelectingCount} selected, tool {config.ToolMode}, selection mode {config.SelectionMode}, snap {config.UseSnapIn}, grid {config.GridType}, collision check {config.UseCollisionCheck}, stability test {(StabilitySimulator.Instance?.IsSimulationOn == true ? "on" : "off")}, {_viewportsManager.ViewportList.Count} viewport(s), camera {_viewportsManager.CurrentViewportCameraOrientation}, colours used in the model: {string.Join(" ", _loadedModelColorService.CurrentColors)}";
+            var state = $"{_selectionManager.SelectingCount} selected, tool {config.ToolMode}, selection mode {config.SelectionMode}, snap {config.UseSnapIn}, grid {config.GridType}, collision check {config.UseCollisionCheck}, stability test {(StabilitySimulator.Instance?.IsSimulationOn == true ? "on" : "off")}, {_viewportsManager.ViewportList.Count} viewport(s), camera {_viewportsManager.CurrentViewportCameraOrientation}, side panel {(RightPanelWidget.Current?.transform.Find("FlowLayout").gameObject.activeSelf == true ? "shown" : "hidden")}, building palette {(_preferences.LayoutInfo.IsBuildingPalettePanelMinimized ? "hidden" : "shown")}, colours used in the model: {string.Join(" ", _loadedModelColorService.CurrentColors)}";
             if (model != _model)
             {
                 Debug.Log($"[start] model: {parts.Count} parts: {model}");

@@ -152,7 +152,7 @@ namespace Studio.Start
                     ObjectInstallers + "PartDesignerScriptableObjectInstaller",
                     ObjectInstallers + "FeaturedItemServiceScriptableObjectInstaller",
                 },
-                uiRoot => { BuildViewports(uiRoot); BuildModePalette.Build(uiRoot); },
+                uiRoot => { BuildViewports(uiRoot); BuildModePalette.Build(uiRoot); BuildModePanels.SidePanels(uiRoot); },
                 "GameWorld", "Ground", "CollaborationManager", "MenuHandler", "KeyboardShortCutManager", "FileBrowserHelper");
             context.PostResolve += () => LogLoadedModel(context);
         }

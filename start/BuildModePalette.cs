@@ -22,6 +22,7 @@ namespace Studio.Start
             { "UI Elements/PopUpList/SubModelPopUpList", root => { PopUpList(root); root.AddComponent<StepList_SubModelPopUpList>(); } },
             { "UI Elements/PopUpList/MenuItem_Style2", MenuItemStyle2 },
             { "UI Elements/PopUpList/MenuItem_Style4", MenuItemStyle4 },
+            { "UI Elements/PopUpList/PopUpForRecentlyUsedBricksWidget", RecentPartMenu },
             { "UI Elements/PopUpList/Separator2", root => root.AddComponent<UIWidget>() },
             { "UI Elements/PopUpList/Separator", root => root.AddComponent<UIWidget>() },
             { "CategoryTitle", root => { root.AddComponent<UIWidget>(); Add<UILabel>(root, "Label"); } },
@@ -46,6 +47,7 @@ namespace Studio.Start
             EngineLoop.AfterLateUpdate += LogStepList;
             EngineLoop.AfterLateUpdate += LogPalette;
             EngineLoop.AfterLateUpdate += LogPartInfo;
+            EngineLoop.AfterLateUpdate += LogRecentParts;
         }
 
         private static GameObject Child(GameObject parent, string name, params Type[] components)
@@ -216,6 +218,43 @@ namespace Studio.Start
             if (text != s_LastPalette)
             {
                 s_LastPalette = text;
+                Debug.Log(text);
+            }
+        }
+
+        /// <summary>
+        /// A recent part's menu (it injects itself when made): its frame and the flow with the two
+        /// items whose palettes it lists, adding the part or all pinned parts to the one chosen.
+        /// </summary>
+        private static void RecentPartMenu(GameObject root)
+        {
+            PopUpList(root);
+            root.AddComponent<Zenject.ZenAutoInjecter>();
+            var flow = root.transform.Find("FlowLayout").gameObject;
+            var menu = root.AddComponent<PopUpForRecentlyUsedBricksWidget>();
+            foreach (var (name, field) in new[] { ("Add to palette", "_addToPaletteMenuItem"), ("Add all pinned to palette", "_addAllPinnedToPaletteMenuItem") })
+            {
+                var item = Child(flow, name);
+                MenuItemStyle4(item);
+                item.transform.Find("Text").GetComponent<UILabel>().text = name;
+                SceneBuilder.Set(menu, field, item.GetComponent<SBMenuItem_Style4>());
+            }
+        }
+
+        private static string s_LastRecentParts;
+
+        /// <summary>The player's log of the recently used parts: each part and its colour, pinned ones marked.</summary>
+        private static void LogRecentParts()
+        {
+            var recent = Script.UI_Script.RecentWidget.RecentWidget.Current ? PaletteDataBase.Instance?.Recent : null;
+            if (recent == null)
+            {
+                return;
+            }
+            var text = "[start] recent parts: " + string.Join(", ", recent.AllBucketItemList.Select(item => $"{item.ModelFileName} colour {item.ColorCode}{(item.IsPin ? " (pinned)" : "")}"));
+            if (text != s_LastRecentParts)
+            {
+                s_LastRecentParts = text;
                 Debug.Log(text);
             }
         }

@@ -258,6 +258,8 @@ namespace Studio.Start
             root.AddComponent<UITexture>();
             root.AddComponent<BoxCollider>();
             var menu = root.AddComponent<SBPopupListRoot>();
+            menu.openOn = SBPopupListRoot.OpenOn.RightClick;
+            menu.popUpListPrefabName = "UI Elements/PopUpList/PopUpForRecentlyUsedBricksWidget";
             root.AddComponent<DragDropBrick>();
             var pin = Child(root, "PinButton");
             pin.AddComponent<UIEventListener>();

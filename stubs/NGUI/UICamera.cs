@@ -214,6 +214,8 @@ public class UICamera : MonoBehaviour
         var touch = s_Mouse[Mathf.Clamp(-touchId - 1, 0, 2)];
         currentScheme = ControlScheme.Mouse;
         touch.current = go;
+        // The hover moves with the touch current, as NGUI's mouse processing has it.
+        currentTouch = touch;
         hoveredObject = go;
         Press(touch, touchId, true);
         Press(touch, touchId, false);

@@ -4,6 +4,7 @@
 // serialized field).
 using System.Linq;
 using Studio.Application.Services.Backend;
+using UnityEngine.UIElements;
 using UnityEngine;
 using static Studio.Start.DialogPrefabs;
 
@@ -318,6 +319,28 @@ namespace Studio.Start
             Add<UISprite>(root, "circular");
             Add<UILabel>(root, "text");
             root.AddComponent<ProgressCircular>();
+        }
+
+        /// <summary>The player's log of the selection sets a view's panel lists (name and part count), each time they change.</summary>
+        public class SelectionSetsLog : MonoBehaviour
+        {
+            private string _shown;
+
+            private void Update()
+            {
+                var container = GetComponent<UIDocument>()?.rootVisualElement?.Q("SelectionSetsContainer");
+                if (container == null)
+                {
+                    return;
+                }
+                var shown = string.Join(", ", container.Children().Select(set =>
+                    $"{set.Q<Label>().text} ({set.Q<Label>(className: "selectionSetElement__brickCountLabel")?.text} parts)"));
+                if (shown != _shown)
+                {
+                    _shown = shown;
+                    Debug.Log("[start] selection sets: " + shown);
+                }
+            }
         }
 
         /// <summary>The player's log of the stored preferences when the window opens and when it closes.</summary>

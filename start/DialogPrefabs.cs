@@ -147,5 +147,55 @@ namespace Studio.Start
             script.notNowButton = Button<SBButton>(root, "NotNow");
             script.closeButton = Button<SBButton>(root, "Close");
         }
+
+        /// <summary>A mission of the tutorial: its picture, progress bar, title and description, and Close, Previous and Next.</summary>
+        public static void TutorialMission(GameObject root)
+        {
+            root.AddComponent<UIWidget>().width = 400;
+            var script = root.AddComponent<Tutorial_Mission>();
+            script.mainSprite = Add<UISprite>(root, "Image");
+            script.progressSprite = Add<UISprite>(root, "Progress");
+            script.titleLabel = Add<UILabel>(root, "Title");
+            script.descLabel = Add<UILabel>(root, "Description");
+            script.closeButton = Button<SBButton>(root, "Close");
+            script.prevButton = Button<SBButton>(root, "Prev");
+            script.nextButton = Button<SBButton>(root, "Next");
+            script.blinkSprite = Add<UISprite>(root, "Next/Blink");
+            script.blinkSprite.enabled = false;
+        }
+
+        /// <summary>The praise after a mission: its picture, progress bar, text and close button.</summary>
+        public static void TutorialSuccess(GameObject root)
+        {
+            root.AddComponent<UIWidget>().width = 400;
+            var script = root.AddComponent<Tutorial_Success>();
+            script.mainSprite = Add<UISprite>(root, "Image");
+            script.progressSprite = Add<UISprite>(root, "Progress");
+            script.descLabel = Add<UILabel>(root, "Description");
+            script.closeButton = Button<SBButton>(root, "Close");
+        }
+
+        /// <summary>The tutorial's end: Finish and the close button.</summary>
+        public static void TutorialFinish(GameObject root)
+        {
+            var script = root.AddComponent<Tutorial_Finish>();
+            script.finishButton = Button<SBButton>(root, "Finish");
+            script.closeButton = Button<SBButton>(root, "Close");
+        }
+
+        /// <summary>The blinking frame the tutorial puts over the control to use next.</summary>
+        public static void TutorialBlinkSprite(GameObject root)
+        {
+            root.AddComponent<UISprite>();
+            root.AddComponent<Tutorial_BlinkSprite>();
+        }
+
+        /// <summary>The blocker the tutorial puts over an area it keeps closed: a widget that takes the clicks.</summary>
+        public static void TutorialEventGuard(GameObject root)
+        {
+            var guard = Add<UIWidget>(root, "Guard");
+            guard.gameObject.AddComponent<BoxCollider>();
+            guard.gameObject.AddComponent<Tutorial_EventGuard>();
+        }
     }
 }

@@ -28,6 +28,11 @@ namespace Studio.Start
             { "SwitchingInstructionModeDialog", DialogPrefabs.SwitchingToInstructionMakerDialog },
             { "Tutorial/PrepareTutorial", DialogPrefabs.PrepareTutorial },
             { "Tutorial/TutorialWidget_Start", DialogPrefabs.TutorialStart },
+            { "Tutorial/TutorialWidget_Mission", DialogPrefabs.TutorialMission },
+            { "Tutorial/TutorialWidget_Success", DialogPrefabs.TutorialSuccess },
+            { "Tutorial/TutorialWidget_Finish", DialogPrefabs.TutorialFinish },
+            { "Tutorial/Tutorial_BlinkSprite", DialogPrefabs.TutorialBlinkSprite },
+            { "Tutorial/Tutorial_EventGuard", DialogPrefabs.TutorialEventGuard },
             { "UI Elements/RenderImageWindow", RenderPrefabs.RenderImageWindow },
             { "RenderAnimAxis", RenderPrefabs.RenderAnimAxis },
             { "RenderGround", RenderPrefabs.RenderGround },
@@ -72,6 +77,7 @@ namespace Studio.Start
             document.panelSettings = s_PanelSettings;
             var script = root.AddComponent<Studio.UI.ViewRoot>();
             SceneBuilder.Set(script, "_uiDocument", document);
+            root.AddComponent<BuildModeDialogs.SelectionSetsLog>();
         }
 
         /// <summary>A new object of that name under the parent, as the scenes and prefabs hold their parts.</summary>

@@ -1,0 +1,87 @@
+using System;
+using System.IO;
+using Studio.DataModel.BackendData;
+using Studio.Start;
+using Studio.View.Overlay;
+using UnityEngine;
+using Xunit;
+using Zenject;
+
+namespace Studio.Tests
+{
+    /// <summary>
+    /// The build-mode windows the menu bar opens, made by the pop-up dialog installer from the prefabs
+    /// the start builds, clicked as the mouse would.
+    /// </summary>
+    [Collection("Engine")]
+    public class BuildModeDialogTests : IDisposable
+    {
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "buildmodedialogs-" + Guid.NewGuid().ToString("N"));
+        private readonly DiContainer _container = new DiContainer();
+
+        public BuildModeDialogTests()
+        {
+            Directory.CreateDirectory(_folder);
+            Environment.SetEnvironmentVariable("UNITYENGINE_PLAYERPREFS_PATH", Path.Combine(_folder, "PlayerPrefs.json"));
+            EngineLoop.Reset();
+            EngineLoop.RegisterScene(0, "BuildMode", () =>
+            {
+                var root = new GameObject("UI Root");
+                root.AddComponent<UIRoot>();
+                root.AddComponent<UIPanel>();
+                DialogPrefabs.OverlayPanels(root);
+            });
+            EngineLoop.Start();
+            Resources.AssetSource = (path, type) => SceneBuilder.PrefabAsset(path, type, null);
+            EngineLoop.RunFrame(0.02f);
+
+            SignalBusInstaller.Install(_container);
+            _container.Bind<IOverlayShadowRoot>().To<ShadowRoot>().AsSingle();
+            var installer = ScriptableObject.CreateInstance<StudioBuildMode_PopUpDialog_ScriptableObjectInstaller>();
+            SceneBuilder.FillSerializedFields(installer, new DataFolders(_folder, "http://127.0.0.1:1"));
+            _container.Inject(installer);
+            installer.InstallBindings();
+        }
+
+        public void Dispose()
+        {
+            UICamera.filterEventNotifyByTag.Clear();
+            EngineLoop.Reset();
+            Environment.SetEnvironmentVariable("UNITYENGINE_PLAYERPREFS_PATH", null);
+            Directory.Delete(_folder, true);
+        }
+
+        /// <summary>
+        /// BK13: the chosen parts option is handed on and remembered; when it is not on offer the next
+        /// time (nothing selected), the dialog proceeds with all parts.
+        /// </summary>
+        [Fact]
+        public void AddToWantedListDialog_ProceedsWithTheChosenOptionAndFallsBackWhenItIsNotOffered()
+        {
+            AddToWantedListMode? chosen = null;
+            var dialog = Open(selectedParts: true, mode => chosen = mode);
+            UICamera.Click(dialog.transform.Find("Panel/SelectedPartsOnly").gameObject);
+            UICamera.Click(dialog.transform.Find("Panel/Proceed").gameObject);
+            EngineLoop.RunFrame(0.02f);
+            Assert.Equal(AddToWantedListMode.SelectedParts, chosen);
+            Assert.False(dialog);
+
+            dialog = Open(selectedParts: false, mode => chosen = mode);
+            UICamera.Click(dialog.transform.Find("Panel/Proceed").gameObject);
+            EngineLoop.RunFrame(0.02f);
+            Assert.Equal(AddToWantedListMode.AllParts, chosen);
+        }
+
+        private AddToWantedListDialog Open(bool selectedParts, Action<AddToWantedListMode> proceed)
+        {
+            var dialog = _container.Resolve<AddToWantedListDialog.Factory>().Create(new AddToWantedListDialog.InitializationData
+            {
+                SelectedPartsEnabled = selectedParts,
+                PartsNotInSelectedPaletteEnabled = false,
+            });
+            dialog.OnProceed += proceed;
+            EngineLoop.RunFrame(0.02f);
+            return dialog;
+        }
+    }
+}

@@ -348,19 +348,17 @@ namespace Studio.Start
         {
             private void Start() => Log("at opening");
 
-            private void OnDestroy()
-            {
-                if (KeyboardShortCutManager.current != null)
-                {
-                    Log("at closing");
-                }
-            }
+            private void OnDestroy() => Log("at closing");
 
             private static void Log(string when)
             {
+                var shortcuts = KeyboardShortCutManager.current;
+                if (shortcuts == null)
+                {
+                    return;
+                }
                 var config = Preferences.Instance.BelleMexConfig;
                 var appearance = Preferences.Instance.Appearance;
-                var shortcuts = KeyboardShortCutManager.current;
                 var first = shortcuts.FamilyNameToCustomShortcutItemListDic.Values.First().First();
                 Debug.Log($"[start] preferences {when}: auto recovery {config.IsEnableAutoRecovery}, repeat inserting {config.IsRepeatToInsertingBrick}, " +
                           $"auto ground elevation {config.IsEnableAutoGroundElevation}, outline edge {appearance.OutlineEdge.Value}, duplex ground {appearance.DuplexGround.Value}, " +

@@ -1,5 +1,9 @@
 using System;
 using System.IO;
+using Studio.Application.Configuration.Path;
+using Studio.Application.Preferences;
+using Studio.Application.Services;
+using Studio.Application.Services.Backend;
 using Studio.DataModel.BackendData;
 using Studio.Start;
 using Studio.View.Overlay;
@@ -70,6 +74,41 @@ namespace Studio.Tests
             UICamera.Click(dialog.transform.Find("Panel/Proceed").gameObject);
             EngineLoop.RunFrame(0.02f);
             Assert.Equal(AddToWantedListMode.AllParts, chosen);
+        }
+
+        /// <summary>
+        /// PR1: a general preference's box flips the program's setting at once; closing the window and
+        /// answering Don't Save puts the setting back.
+        /// </summary>
+        [Fact]
+        public void PreferencesWindow_TheAutoRecoveryBoxChangesTheSettingAndDontSaveRestoresIt()
+        {
+            var folders = new DataFolders(_folder, "http://127.0.0.1:1");
+            var basePlate = ScriptableObject.CreateInstance<BasePlatePreferences>();
+            var priceGuide = ScriptableObject.CreateInstance<PriceGuidePreferences>();
+            SceneBuilder.FillSerializedFields(basePlate, folders);
+            SceneBuilder.FillSerializedFields(priceGuide, folders);
+            _container.Bind<IBasePlatePreferences>().FromInstance(basePlate);
+            _container.Bind<IPriceGuidePreferences>().FromInstance(priceGuide);
+            // As StudioForAllInstaller binds it for the drop-down lists.
+            _container.BindFactory<GameObject, SBPopUpList, SBPopUpList_Factory>().FromFactory<PrefabFactory<SBPopUpList>>();
+            new CurrencyInfoService(new FileSystemService(), priceGuide, new StudioPath.AppDataDirectory(Path.Combine(DataFolders.AppFolder, "data")));
+            new StudioPath.CachedApplicationDataDirectory(_folder);
+            var config = new Preferences(null, null, null, null, null).BelleMexConfig;
+            var before = config.IsEnableAutoRecovery;
+
+            var window = _container.Resolve<PreferencesWindow_Factory>().Create();
+            EngineLoop.RunFrame(0.02f);
+            UICamera.Click(window.transform.Find("Contents/General/Scroll View/flowLayout/Auto Recovery/CheckBox").gameObject);
+            Assert.Equal(!before, config.IsEnableAutoRecovery);
+
+            UICamera.Click(window.transform.Find("Title/CloseButton").gameObject);
+            EngineLoop.RunFrame(0.02f);
+            UICamera.Click(GameObject.Find("SaveNoCancelMessageDialog(Clone)").transform.Find("Don't Save").gameObject);
+            EngineLoop.RunFrame(0.02f);
+
+            Assert.Equal(before, config.IsEnableAutoRecovery);
+            Assert.False(window);
         }
 
         private AddToWantedListDialog Open(bool selectedParts, Action<AddToWantedListMode> proceed)

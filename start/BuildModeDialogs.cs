@@ -4,6 +4,7 @@
 // serialized field).
 using System.Linq;
 using Studio.Application.Services.Backend;
+using UnityEngine.UIElements;
 using UnityEngine;
 using static Studio.Start.DialogPrefabs;
 
@@ -305,24 +306,44 @@ namespace Studio.Start
             root.AddComponent<ProgressCircular>();
         }
 
+        /// <summary>The player's log of the selection sets a view's panel lists (name and part count), each time they change.</summary>
+        public class SelectionSetsLog : MonoBehaviour
+        {
+            private string _shown;
+
+            private void Update()
+            {
+                var container = GetComponent<UIDocument>()?.rootVisualElement?.Q("SelectionSetsContainer");
+                if (container == null)
+                {
+                    return;
+                }
+                var shown = string.Join(", ", container.Children().Select(set =>
+                    $"{set.Q<Label>().text} ({set.Q<Label>(className: "selectionSetElement__brickCountLabel")?.text} parts)"));
+                if (shown != _shown)
+                {
+                    _shown = shown;
+                    Debug.Log("[start] selection sets: " + shown);
+                }
+            }
+        }
+
         /// <summary>The player's log of the stored preferences when the window opens and when it closes.</summary>
         private class PreferencesLog : MonoBehaviour
         {
             private void Start() => Log("at opening");
 
-            private void OnDestroy()
-            {
-                if (KeyboardShortCutManager.current != null)
-                {
-                    Log("at closing");
-                }
-            }
+            private void OnDestroy() => Log("at closing");
 
             private static void Log(string when)
             {
+                var shortcuts = KeyboardShortCutManager.current;
+                if (shortcuts == null)
+                {
+                    return;
+                }
                 var config = Preferences.Instance.BelleMexConfig;
                 var appearance = Preferences.Instance.Appearance;
-                var shortcuts = KeyboardShortCutManager.current;
                 var first = shortcuts.FamilyNameToCustomShortcutItemListDic.Values.First().First();
                 Debug.Log($"[start] preferences {when}: auto recovery {config.IsEnableAutoRecovery}, repeat inserting {config.IsRepeatToInsertingBrick}, " +
                           $"auto ground elevation {config.IsEnableAutoGroundElevation}, outline edge {appearance.OutlineEdge.Value}, duplex ground {appearance.DuplexGround.Value}, " +

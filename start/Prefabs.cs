@@ -51,6 +51,8 @@ namespace Studio.Start
             { "YesNoDialogWithDontShowAgainCheckBoxPrefab", InstructionModeScene.YesNoDialogWithDontShowAgainCheckBox },
             { "Import3DModelDialogPrefab", ImportPrefabs.Import3DModelDialog },
             { "MosaicWindowPrefab", ImportPrefabs.MosaicWindow },
+            { "SketchfabLoginDialogPrefab", SharingPrefabs.SketchfabLoginDialog },
+            { "SketchfabExporterDialogPrefab", SharingPrefabs.SketchfabExporterDialog },
         };
 
         private static readonly UnityEngine.UIElements.PanelSettings s_PanelSettings = ScriptableObject.CreateInstance<UnityEngine.UIElements.PanelSettings>();

@@ -38,9 +38,9 @@ public class SketchfabManager : IDisposable
     public bool IsLoggedIn => !string.IsNullOrEmpty(_accessToken);
 
     /// <summary>
-    /// Where the model to upload is exported.
+    /// Where the model to upload is exported (its folder is made when missing).
     /// </summary>
-    public string ExportFilePath => System.IO.Path.Combine(_cachedDataDirectory ?? System.IO.Path.GetTempPath(), "upload.dae");
+    public string ExportFilePath => System.IO.Path.Combine(Directory.CreateDirectory(_cachedDataDirectory ?? System.IO.Path.GetTempPath()).FullName, "upload.dae");
 
     /// <summary>
     /// Signs in with user name and password (password grant). The HTTP status of the answer is

@@ -40,6 +40,7 @@ namespace Backend
             Catalog.Map(app, store);
             Downloads.Map(app, store);
             Relay.Map(app);
+            SharingSite.Map(app, store);
             await app.StartAsync();
             return app;
         }

@@ -9,7 +9,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using StbImageWriteSharp;
 
 namespace PhotorealisticRenderer
 {
@@ -31,11 +30,9 @@ namespace PhotorealisticRenderer
                 Console.Error.WriteLine($"renderer stand-in: no scene file or output ({string.Join(" ", args)})");
                 return 2;
             }
-            var width = int.Parse(options.GetValueOrDefault("width", "800"), CultureInfo.InvariantCulture);
-            var height = int.Parse(options.GetValueOrDefault("height", "600"), CultureInfo.InvariantCulture);
+            var (width, height) = BlankImage.Size(options, "width", "height");
             var transparent = options.ContainsKey("transparent");
-            var pixels = new byte[width * height * 4];
-            Array.Fill(pixels, transparent ? (byte)0 : (byte)255);
+            var pixels = BlankImage.Pixels(width, height, transparent);
             var frames = options.ContainsKey("animation") ? int.Parse(options.GetValueOrDefault("frame-end", "1"), CultureInfo.InvariantCulture) : 0;
             Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(output)));
             if (frames > 0 && options.ContainsKey("anim-format"))
@@ -70,20 +67,7 @@ namespace PhotorealisticRenderer
 
         private static void WriteImage(string path, byte[] pixels, int width, int height)
         {
-            using var stream = File.Create(path);
-            var writer = new ImageWriter();
-            switch (Path.GetExtension(path).ToLowerInvariant())
-            {
-                case ".jpg":
-                    writer.WriteJpg(pixels, width, height, ColorComponents.RedGreenBlueAlpha, stream, 90);
-                    break;
-                case ".bmp":
-                    writer.WriteBmp(pixels, width, height, ColorComponents.RedGreenBlueAlpha, stream);
-                    break;
-                default:
-                    writer.WritePng(pixels, width, height, ColorComponents.RedGreenBlueAlpha, stream);
-                    break;
-            }
+            BlankImage.Write(path, pixels, width, height, Path.GetExtension(path).ToLowerInvariant().TrimStart('.'));
         }
 
         /// <summary>

@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using StbImageWriteSharp;
 
 namespace PovRay
 {
@@ -37,31 +36,10 @@ namespace PovRay
                 return 2;
             }
             var output = FilePath(settings, "Output_File_Name") ?? Path.ChangeExtension(input, ".png");
-            var width = int.Parse(settings.GetValueOrDefault("Width", "800"));
-            var height = int.Parse(settings.GetValueOrDefault("Height", "600"));
+            var (width, height) = BlankImage.Size(settings, "Width", "Height");
             var alpha = settings.GetValueOrDefault("Output_Alpha", "false").Equals("true", StringComparison.OrdinalIgnoreCase);
-            var pixels = new byte[width * height * 4];
-            for (var i = 0; i < pixels.Length; i++)
-            {
-                pixels[i] = alpha ? (byte)0 : (byte)255;
-            }
-            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(output)));
-            using (var stream = File.Create(output))
-            {
-                var writer = new ImageWriter();
-                switch (settings.GetValueOrDefault("Output_File_Type", "N8").ToUpperInvariant())
-                {
-                    case "J":
-                        writer.WriteJpg(pixels, width, height, ColorComponents.RedGreenBlueAlpha, stream, 90);
-                        break;
-                    case "B":
-                        writer.WriteBmp(pixels, width, height, ColorComponents.RedGreenBlueAlpha, stream);
-                        break;
-                    default:
-                        writer.WritePng(pixels, width, height, ColorComponents.RedGreenBlueAlpha, stream);
-                        break;
-                }
-            }
+            var format = settings.GetValueOrDefault("Output_File_Type", "N8").ToUpperInvariant() switch { "J" => "jpg", "B" => "bmp", _ => "png" };
+            BlankImage.Write(output, BlankImage.Pixels(width, height, alpha), width, height, format);
             Console.WriteLine($"povray stand-in: {input} -> {output} ({width}x{height}{(alpha ? ", transparent" : "")})");
             return 0;
         }

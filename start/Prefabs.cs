@@ -72,6 +72,8 @@ namespace Studio.Start
             { "Import3DModelDialogPrefab", ImportPrefabs.Import3DModelDialog },
             { "MosaicWindowPrefab", ImportPrefabs.MosaicWindow },
             { "UploadToMyModelsDialogPrefab", OnlinePrefabs.UploadToMyModelsDialog },
+            { "SketchfabLoginDialogPrefab", SharingPrefabs.SketchfabLoginDialog },
+            { "SketchfabExporterDialogPrefab", SharingPrefabs.SketchfabExporterDialog },
         };
 
         private static readonly UnityEngine.UIElements.PanelSettings s_PanelSettings = ScriptableObject.CreateInstance<UnityEngine.UIElements.PanelSettings>();

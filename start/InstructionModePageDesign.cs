@@ -49,7 +49,9 @@ namespace Studio.Start
                 .Select(slot => slot.StepItemData?.SerializedStep?.LDrawStep is LDrawStep step ? $"step {step.ParentModel.Steps.IndexOf(step) + 1}" : "empty"))
                 + (page.PageItemData.IsLocked ? " locked" : "") + "]");
             var current = list.CurrentPageCardMeta == null ? 0 : list.GetPageIndex(list.CurrentPageCardMeta.PageItemMeta) + 1;
-            var text = $"[start] pages {list.GetTotalNumPages()}, current {current}, selected {list.SelectedPageCardMetaList.Count}: {string.Join(" ", pages)}";
+            var setup = Ins_InsData.Current?.PageSetupData;
+            var paper = setup == null ? "" : $" ({setup.PaperType} {(setup.IsPortrait ? "portrait" : "landscape")} {setup.GetPaperSize()} px, margins {setup.GetMargins()} px, unit {setup.LengthUnit})";
+            var text = $"[start] pages {list.GetTotalNumPages()}{paper}, current {current}, selected {list.SelectedPageCardMetaList.Count}: {string.Join(" ", pages)}";
             if (text != s_Logged)
             {
                 s_Logged = text;
@@ -219,6 +221,44 @@ namespace Studio.Start
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// The page setup dialog: its panel with the title's close button, Apply and Cancel, the custom
+        /// size (width, height, switch) and margin fields, the unit and colour table tabs, the paper size
+        /// list with its name and the colour table's edit button.
+        /// </summary>
+        public static void PageSetupDialog(GameObject root)
+        {
+            root.tag = "PopUpDialog";
+            root.AddComponent<UIWidget>();
+            foreach (var button in new[] { "Panel/Apply", "Panel/Cancel", "Panel/Title/Close", "Panel/Container/CustomSize/Switch" })
+            {
+                DialogPrefabs.Add<BoxCollider>(root, button);
+                DialogPrefabs.Add<SBButton>(root, button);
+            }
+            foreach (var input in new[] { "CustomSize/Width", "CustomSize/Height", "Margins/Top", "Margins/Bottom", "Margins/Left", "Margins/Right" })
+            {
+                DialogPrefabs.Add<BoxCollider>(root, $"Panel/Container/{input}/Input");
+                DialogPrefabs.Add<UIInput>(root, $"Panel/Container/{input}/Input").label = DialogPrefabs.Add<UILabel>(root, $"Panel/Container/{input}/Input/Label");
+            }
+            var dialog = root.AddComponent<Ins_PageSetupDialog>();
+            dialog.UnitsTabControl = Tabs(DialogPrefabs.Add<Transform>(root, "Panel/Container/Units").gameObject, Enum.GetNames(typeof(Ins_StyleHelper.LengthUnitT)));
+            dialog.ColorTableTabControl = Tabs(DialogPrefabs.Add<Transform>(root, "Panel/Container/ColorTable").gameObject, "RGB", "CMYK");
+            dialog.m_Button_EditColorTable = Button(DialogPrefabs.Add<Transform>(root, "Panel/Container/ColorTable").gameObject, "Edit");
+            dialog.PaperSizePopupListRoot = DialogPrefabs.Add<SBPopupListRoot>(root, "Panel/Container/PaperSize");
+            DialogPrefabs.Add<UILabel>(root, "Panel/Container/PaperSize/name");
+        }
+
+        /// <summary>Tabs: a button each, in order.</summary>
+        private static SBTabControl Tabs(GameObject gameObject, params string[] tabs)
+        {
+            var control = gameObject.AddComponent<SBTabControl>();
+            foreach (var tab in tabs)
+            {
+                control.m_tabButtonList.Add(Button(gameObject, tab));
+            }
+            return control;
         }
 
         /// <summary>The older yes/no window: its panel, title with close button, message, and the Yes and No buttons with their labels.</summary>

@@ -48,6 +48,7 @@ namespace Studio.Start
             { "OrientationCubePrefab", OrientationCube },
             { "RecentWidget", RecentWidget },
             { "YesNoDialogWithDontShowAgainCheckBoxPrefab", InstructionModeScene.YesNoDialogWithDontShowAgainCheckBox },
+            { "InsPageSetupDialogPrefab", InstructionModePageDesign.PageSetupDialog },
         };
 
         private static readonly UnityEngine.UIElements.PanelSettings s_PanelSettings = ScriptableObject.CreateInstance<UnityEngine.UIElements.PanelSettings>();

@@ -250,6 +250,47 @@ namespace Studio.Start
             DialogPrefabs.Add<UILabel>(root, "Panel/Container/PaperSize/name");
         }
 
+        /// <summary>
+        /// The export dialog: its parts (page range, format and size tabs, transparent-background box,
+        /// save path and folder button, the bill-of-materials button, hidden until the developer mode
+        /// file is there) and the panel's Export, Cancel and close buttons.
+        /// </summary>
+        public static void ExportDialog(GameObject root)
+        {
+            root.tag = "PopUpDialog";
+            root.AddComponent<UIWidget>();
+            root.AddComponent<UIDragObject>();
+            foreach (var button in new[] { "Panel/Export", "Panel/Cancel", "Panel/Title/Close" })
+            {
+                DialogPrefabs.Add<BoxCollider>(root, button);
+                DialogPrefabs.Add<SBButton>(root, button);
+            }
+            var dialog = root.AddComponent<Ins_ExportDialog>();
+            dialog.m_TabControl_Format = Tabs(Prefabs.Child(root, "Format"), "PDF", "PNG");
+            dialog.m_TabControl_Size = Tabs(Prefabs.Child(root, "Size"), "1x", "2x", "4x");
+            Fill(dialog);
+            dialog.m_Input_Pages_Range.label = dialog.m_Input_Pages_Range.gameObject.AddComponent<UILabel>();
+            dialog.m_Input_Save_Path.label = dialog.m_Input_Save_Path.gameObject.AddComponent<UILabel>();
+            dialog.m_Button_ExportBOM.gameObject.SetActive(false);
+        }
+
+        /// <summary>The note that the export is done: its panel, the Yes and No buttons and the close button.</summary>
+        public static void ExportingSuccessWindow(GameObject root)
+        {
+            root.tag = "PopUpMessage";
+            root.AddComponent<UIWidget>();
+            root.AddComponent<UIDragObject>();
+            DialogPrefabs.Add<UIPanel>(root, "Panel");
+            foreach (var button in new[] { "Yes", "No" })
+            {
+                DialogPrefabs.Add<BoxCollider>(root, $"Panel/{button}");
+                DialogPrefabs.Add<UIButton>(root, $"Panel/{button}");
+            }
+            DialogPrefabs.Add<BoxCollider>(root, "Panel/Title/Close");
+            DialogPrefabs.Add<UIEventListener>(root, "Panel/Title/Close");
+            root.AddComponent<Ins_ExportingSuccessWindow>();
+        }
+
         /// <summary>Tabs: a button each, in order.</summary>
         private static SBTabControl Tabs(GameObject gameObject, params string[] tabs)
         {

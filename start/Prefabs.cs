@@ -21,6 +21,8 @@ namespace Studio.Start
             { "UI Elements/shadow", DialogPrefabs.Shadow },
             { "UI Elements/OkayWindow", DialogPrefabs.OkayWindow },
             { "UI Elements/YesNoWindow", InstructionModePageDesign.YesNoWindow },
+            { "InstructionMaker/PageDesign/Ins_ExportDialog", InstructionModePageDesign.ExportDialog },
+            { "UI Elements/InstructionMaker/Ins_ExportingSuccessWindow", InstructionModePageDesign.ExportingSuccessWindow },
             { "UI Elements/WideButtonOkayWindow", DialogPrefabs.OkayWindow },
             { "UI Elements/TextInputWindow", DialogPrefabs.TextInputWindow },
             { "UI Elements/UpdateCancelWindow", DialogPrefabs.UpdateCancelWindow },

@@ -12,7 +12,7 @@ namespace Studio.Start
         /// <summary>The scene's scripts, each on its own object, in the order the scene wakes them.</summary>
         public static readonly string[] Scripts =
         {
-            "Ins_MenuHandler", "Ins_KeyboardShortCutManager",
+            "Ins_MenuHandler", "Ins_KeyboardShortCutManager", "FileBrowserHelper",
         };
 
         /// <summary>A brick as instruction mode draws it: its script, its collider and a mesh (filter and renderer) for each of its faces, low faces and edges.</summary>

@@ -21,6 +21,8 @@ namespace Studio.Start
             { "UI Elements/shadow", DialogPrefabs.Shadow },
             { "UI Elements/OkayWindow", DialogPrefabs.OkayWindow },
             { "UI Elements/YesNoWindow", InstructionModePageDesign.YesNoWindow },
+            { "InstructionMaker/PageDesign/Ins_ExportDialog", InstructionModePageDesign.ExportDialog },
+            { "UI Elements/InstructionMaker/Ins_ExportingSuccessWindow", InstructionModePageDesign.ExportingSuccessWindow },
             { "UI Elements/WideButtonOkayWindow", DialogPrefabs.OkayWindow },
             { "UI Elements/TextInputWindow", DialogPrefabs.TextInputWindow },
             { "UI Elements/UpdateCancelWindow", DialogPrefabs.UpdateCancelWindow },
@@ -74,6 +76,7 @@ namespace Studio.Start
             { "UploadToMyModelsDialogPrefab", OnlinePrefabs.UploadToMyModelsDialog },
             { "SketchfabLoginDialogPrefab", SharingPrefabs.SketchfabLoginDialog },
             { "SketchfabExporterDialogPrefab", SharingPrefabs.SketchfabExporterDialog },
+            { "InsPageSetupDialogPrefab", InstructionModePageDesign.PageSetupDialog },
         };
 
         private static readonly UnityEngine.UIElements.PanelSettings s_PanelSettings = ScriptableObject.CreateInstance<UnityEngine.UIElements.PanelSettings>();

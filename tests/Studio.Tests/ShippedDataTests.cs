@@ -205,6 +205,19 @@ namespace Studio.Tests
         }
 
         [Fact]
+        public void OutdatedPartNames_TheOldBrickNameIsReplacedByTheCurrentOne()
+        {
+            var file = Open("old.ldr", "1 4 0 0 0 1 0 0 0 1 0 0 0 1 brick1x2old.dat", "1 1 0 -24 0 1 0 0 0 1 0 0 0 1 brick2x2.dat");
+            var service = new Script.Services.Mapping.OutdatedLDrawPartsUpdateService(_container.Resolve<IPartInfoService>());
+
+            Assert.True(service.ContainsOutdatedParts(file, out var outdated));
+            service.ReplaceOutdatedParts(file, outdated);
+
+            Assert.Equal("brick1x2.dat", Assert.Single(outdated).Value);
+            Assert.Equal(new[] { "brick1x2.dat", "brick2x2.dat" }, file.ActiveModel.SubLDrawPartsList.Select(part => part.PartName));
+        }
+
+        [Fact]
         public void PartsUpdate_ADownloadedPartReachesTheLibrary()
         {
             using var server = Serve(_work, true);

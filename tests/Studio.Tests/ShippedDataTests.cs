@@ -172,7 +172,7 @@ namespace Studio.Tests
         }
 
         [Fact]
-        public void Connectivity_ABrickOnAnotherIsJoinedAndADraggedPlateSnapsOntoIt()
+        public void Connectivity_StackedPartsAreJoinedAndADraggedPlateSnapsOntoThem()
         {
             Studio.Common.StudioCommonInstaller.Install(_container);
             Studio.Connectivity.ConnectivityInstaller.Install(_container);
@@ -184,12 +184,14 @@ namespace Studio.Tests
             var file = Open("stack.ldr",
                 "1 4 0 0 0 1 0 0 0 1 0 0 0 1 brick2x2.dat",
                 "1 1 0 -24 0 1 0 0 0 1 0 0 0 1 brick2x2.dat",
-                "1 2 100 0 0 1 0 0 0 1 0 0 0 1 plate2x2.dat");
+                "1 2 100 0 0 1 0 0 0 1 0 0 0 1 plate2x2.dat",
+                "1 14 0 0 100 1 0 0 0 1 0 0 0 1 hingebase.dat",
+                "1 14 0 -8 100 1 0 0 0 1 0 0 0 1 hingetop.dat");
             var parts = file.ActiveModel.Steps.SelectMany(s => s.SubParts).ToList();
             var database = _container.Resolve<Studio.Application.Services.Physics.IConnectivityDatabaseService>();
             database.Initialize();
             var deadline = DateTime.UtcNow.AddSeconds(20);
-            while (parts.Count(part => database.IsPhysicsForModelLoaded(part.PartName)) < 3 && DateTime.UtcNow < deadline)
+            while (parts.Count(part => database.IsPhysicsForModelLoaded(part.PartName)) < parts.Count && DateTime.UtcNow < deadline)
             {
                 EngineLoop.RunFrame(0.016f);
                 Thread.Sleep(5);
@@ -202,6 +204,10 @@ namespace Studio.Tests
             Assert.Equal(new[] { parts[0], parts[1] }, manager.getConnectedParts(parts[0]));
             Assert.True(manager.getTransformToSnapIn(out var snapped, null, true, new Vector3(3, -30, -2), Vector3.zero, parts[2], true));
             Assert.Equal(new Vector3(0, -32, 0), (Vector3)snapped.GetColumn(3));
+            // The hinge top turns on the base's hinge, alone.
+            var hinge = parts[4].CachedConnectivityList.OfType<Studio.Connectivity.Hinge>().Single();
+            Assert.Single(manager.getDirectlyConnectedConnectivitiesWithRotatible(hinge));
+            Assert.Equal(new[] { parts[4] }, manager.getConnectedPartsForRotation(hinge));
         }
 
         [Fact]

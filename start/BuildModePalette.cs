@@ -21,6 +21,7 @@ namespace Studio.Start
             { "UI Elements/PopUpList/PopUpList", PopUpList },
             { "UI Elements/PopUpList/SubModelPopUpList", root => { PopUpList(root); root.AddComponent<StepList_SubModelPopUpList>(); } },
             { "UI Elements/PopUpList/MenuItem_Style2", MenuItemStyle2 },
+            { "UI Elements/PopUpList/MenuItem_Style4", MenuItemStyle4 },
             { "UI Elements/PopUpList/Separator2", root => root.AddComponent<UIWidget>() },
             { "UI Elements/PopUpList/Separator", root => root.AddComponent<UIWidget>() },
             { "CategoryTitle", root => { root.AddComponent<UIWidget>(); Add<UILabel>(root, "Label"); } },
@@ -133,7 +134,8 @@ namespace Studio.Start
         /// </summary>
         private static void PartTile(GameObject root)
         {
-            root.AddComponent<UITexture>();
+            root.layer = LayerMask.NameToLayer("UI");
+            root.AddComponent<UITexture>().autoResizeBoxCollider = true;
             root.AddComponent<BoxCollider>();
             root.AddComponent<SBPopupListRoot>();
             Add<UIWidget>(root, "border");
@@ -283,9 +285,11 @@ namespace Studio.Start
         private static void BuildStepList(GameObject uiRoot)
         {
             var stepListObject = Child(uiRoot, "StepList", typeof(UIPanel));
+            // In the right side panel, clear of the viewports (whose right side the layout keeps 220 pixels in).
+            stepListObject.transform.localPosition = new Vector3(Screen.width / 2 - 110, 0, 0);
             var area = Child(Child(stepListObject, "Container"), "ScrollViewArea");
             var areaWidget = area.AddComponent<UIWidget>();
-            areaWidget.width = 300;
+            areaWidget.width = 220;
             areaWidget.height = 440;
             var scrollView = Child(area, "Scroll View", typeof(UIPanel), typeof(UIScrollView));
             Child(scrollView, "Flow", typeof(UIFlow));
@@ -356,10 +360,22 @@ namespace Studio.Start
             root.AddComponent<SBMenuItem_Style2>();
         }
 
-        /// <summary>What every row has: its widget, its collider, the two state colours, its menu and its drag.</summary>
+        /// <summary>A menu item that may open items of its own: its collider, text and indicator.</summary>
+        private static void MenuItemStyle4(GameObject root)
+        {
+            root.tag = "PopUpList";
+            root.AddComponent<UIWidget>();
+            root.AddComponent<BoxCollider>();
+            Add<UILabel>(root, "Text");
+            Add<UISprite>(root, "Indicator");
+            root.AddComponent<SBMenuItem_Style4>();
+        }
+
+        /// <summary>What every row has: its widget with the collider it sizes (on NGUI's layer, so the mouse finds it), the two state colours, its menu and its drag.</summary>
         private static void Row(GameObject root)
         {
-            root.AddComponent<UIWidget>();
+            root.layer = LayerMask.NameToLayer("UI");
+            root.AddComponent<UIWidget>().autoResizeBoxCollider = true;
             root.AddComponent<BoxCollider>();
             root.AddComponent<SBButtonColor>();
             root.AddComponent<SBButtonColor>();

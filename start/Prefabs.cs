@@ -35,8 +35,17 @@ namespace Studio.Start
             { "UI Elements/PopUpList/MenuItem_Style6", BuildModeMenubar.MenuItem },
             { "UI Elements/PopUpList/Separator", separator => separator.AddComponent<UIWidget>() },
             { "Dialogs/Collada_ExportDialog", RenderPrefabs.ColladaExportDialog },
+            { "UI Elements/PopUpList/MenuItem_Style1", BuildModeDialogs.MenuItemStyle1 },
+            { "UI Elements/KeyboardShortcut/KeyboardShortcutHeaderItem", BuildModeDialogs.KeyboardShortcutHeaderItem },
+            { "UI Elements/KeyboardShortcut/KeyboardShortcutFamilyItem", BuildModeDialogs.KeyboardShortcutFamilyItem },
+            { "UI Elements/KeyboardShortcut/KeyboardShortcutItem", BuildModeDialogs.KeyboardShortcutItem },
+            { "UI Elements/Table/Row", BuildModeDialogs.TableRow },
+            { "ProgressCircular", BuildModeDialogs.ProgressCircular },
+            { "UI Elements/Table/Cell_Header", BuildModeDialogs.TableCell<SBTable_CellHeader>() },
+            { "UI Elements/Table/Cell_Text", BuildModeDialogs.TableCell<SBTable_Cell_Text>() },
+            { "UI Elements/Table/Cell_Image", BuildModeDialogs.TableCell<SBTable_Cell_Image>() },
+            { "UI Elements/Table/Cell_ForColorInModelInfo", BuildModeDialogs.TableCell<SBTable_Cell_ForColorInModelInfo>() },
             { "UI Elements/UploadToMyBaseplateMessage", OnlinePrefabs.UploadToMyBaseplateMessage },
-            { "ProgressCircular", OnlinePrefabs.ProgressCircular },
         };
 
         /// <summary>Prefabs that scene objects and settings refer to by a field, by the field's setting name.</summary>
@@ -49,8 +58,10 @@ namespace Studio.Start
             { "OrientationCubePrefab", OrientationCube },
             { "RecentWidget", RecentWidget },
             { "YesNoDialogWithDontShowAgainCheckBoxPrefab", InstructionModeScene.YesNoDialogWithDontShowAgainCheckBox },
-            { "UploadToMyModelsDialogPrefab", OnlinePrefabs.UploadToMyModelsDialog },
-            { "AddToWantedListDialogPrefab", OnlinePrefabs.AddToWantedListDialog },
+            { "PreferencesWindowPrefab", BuildModeDialogs.PreferencesWindow },
+            { "ModelInfoWindowPrefab", BuildModeDialogs.ModelInfoWindow },
+            { "AddToWantedListDialogPrefab", BuildModeDialogs.AddToWantedListDialog },
+            { "UploadToMyModelsDialogPrefab", BuildModeDialogs.UploadToMyModelsDialog },
         };
 
         private static readonly UnityEngine.UIElements.PanelSettings s_PanelSettings = ScriptableObject.CreateInstance<UnityEngine.UIElements.PanelSettings>();

@@ -20,6 +20,7 @@ namespace Studio.Start
             { "Part_BoxColliders", root => root.AddComponent<Part_BoxCollider>() },
             { "UI Elements/shadow", DialogPrefabs.Shadow },
             { "UI Elements/OkayWindow", DialogPrefabs.OkayWindow },
+            { "UI Elements/YesNoWindow", InstructionModePageDesign.YesNoWindow },
             { "UI Elements/WideButtonOkayWindow", DialogPrefabs.OkayWindow },
             { "UI Elements/TextInputWindow", DialogPrefabs.TextInputWindow },
             { "UI Elements/UpdateCancelWindow", DialogPrefabs.UpdateCancelWindow },
@@ -45,6 +46,8 @@ namespace Studio.Start
             { "UI Elements/Table/Cell_Text", BuildModeDialogs.TableCell<SBTable_Cell_Text>() },
             { "UI Elements/Table/Cell_Image", BuildModeDialogs.TableCell<SBTable_Cell_Image>() },
             { "UI Elements/Table/Cell_ForColorInModelInfo", BuildModeDialogs.TableCell<SBTable_Cell_ForColorInModelInfo>() },
+            { "PartForImport", InstructionModeScene.Part },
+            { "CenterOfMassPlane", plane => plane.AddComponent<MeshRenderer>().material = SceneBuilder.PlaceholderMaterial("CenterOfMassPlane") },
             { "UI Elements/UploadToMyBaseplateMessage", OnlinePrefabs.UploadToMyBaseplateMessage },
         };
 
@@ -61,7 +64,9 @@ namespace Studio.Start
             { "PreferencesWindowPrefab", BuildModeDialogs.PreferencesWindow },
             { "ModelInfoWindowPrefab", BuildModeDialogs.ModelInfoWindow },
             { "AddToWantedListDialogPrefab", BuildModeDialogs.AddToWantedListDialog },
-            { "UploadToMyModelsDialogPrefab", BuildModeDialogs.UploadToMyModelsDialog },
+            { "Import3DModelDialogPrefab", ImportPrefabs.Import3DModelDialog },
+            { "MosaicWindowPrefab", ImportPrefabs.MosaicWindow },
+            { "UploadToMyModelsDialogPrefab", OnlinePrefabs.UploadToMyModelsDialog },
         };
 
         private static readonly UnityEngine.UIElements.PanelSettings s_PanelSettings = ScriptableObject.CreateInstance<UnityEngine.UIElements.PanelSettings>();
@@ -162,6 +167,11 @@ namespace Studio.Start
 
             var cube = Child(root, "CameraOrientationCube");
             var cubeTexture = cube.AddComponent<UITexture>();
+            // The cube takes clicks in the viewport's top right corner, its collider in front of the viewport's.
+            cube.layer = root.layer;
+            cube.AddComponent<BoxCollider>().size = new Vector3(1f, 1f, 4f);
+            cubeTexture.autoResizeBoxCollider = true;
+            cubeTexture.SetAnchor(root, 1f, -110, 1f, -110, 1f, -10, 1f, -10);
             var cubeView = cube.AddComponent<Studio.Presentation.UI.Views.CameraOrientationCubeViewComponent>();
             SceneBuilder.Set(cubeView, "_textureComponent", cubeTexture);
 

@@ -318,9 +318,6 @@ namespace Studio.Start
                     case "type":
                         Devices.Type(argument);
                         break;
-                    case "menu":
-                        EngineLoop.Post(() => MenuHandler.Current.handleMenuSelection(argument));
-                        break;
                     case "hover":
                         ClickWhenShown(argument, true);
                         break;

@@ -12,6 +12,35 @@ namespace Studio.Start
         public static void Build(GameObject uiRoot)
         {
             Prefabs.ByField["TranslationToolPrefab"] = MoveTool;
+            Prefabs.Built["UI Elements/LinkSubModelsWindow"] = LinkSubModelsWindow;
+        }
+
+        /// <summary>
+        /// The window that asks which of the selected submodels the others are linked to: the
+        /// drop-down of the submodels, Okay, Cancel and the title's close button; it is dragged by
+        /// its widget.
+        /// </summary>
+        private static void LinkSubModelsWindow(GameObject root)
+        {
+            // While it is open, clicks pass only to objects of its tag.
+            root.tag = "PopUpMessage";
+            root.AddComponent<UIWidget>();
+            root.AddComponent<UIDragObject>();
+            var panel = Prefabs.Child(root, "Panel");
+            foreach (var name in new[] { "Okay", "Cancel" })
+            {
+                var button = Prefabs.Child(panel, name);
+                button.AddComponent<BoxCollider>();
+                button.AddComponent<UIButton>();
+            }
+            var close = Prefabs.Child(Prefabs.Child(panel, "Title"), "Close");
+            close.AddComponent<BoxCollider>();
+            close.AddComponent<UIEventListener>();
+            var dropDown = Prefabs.Child(panel, "DropDownMenu");
+            dropDown.AddComponent<BoxCollider>();
+            dropDown.AddComponent<SBPopupListRoot>();
+            dropDown.AddComponent<DropDownList>().targetLabel = Prefabs.Child(dropDown, "name").AddComponent<UILabel>();
+            root.AddComponent<LinkSubModelWindow>();
         }
 
         /// <summary>
@@ -41,6 +70,13 @@ namespace Studio.Start
             collapsable.goTitle.AddComponent<UIWidget>();
             collapsable.goContainer = stepList.transform.Find("Container").gameObject;
             panel.AddComponent<RightPanelWidget>();
+
+            // The several-submodels view's buttons, named for their clicks (release, link, ...).
+            var submodels = uiRoot.GetComponentInChildren<BrickInfo_MultipleSubmodelsSelection>(true);
+            submodels.btnCreateIntoSubmodel.name = "Create";
+            submodels.btnReleaseSubmodels.name = "Release";
+            submodels.btnLinkSubmodels.name = "Link";
+            submodels.btnMirroredCopy.name = "MirroredCopy";
         }
 
         /// <summary>

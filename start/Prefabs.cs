@@ -37,6 +37,7 @@ namespace Studio.Start
             { "Dialogs/Collada_ExportDialog", RenderPrefabs.ColladaExportDialog },
             { "PartForImport", InstructionModeScene.Part },
             { "ProgressCircular", ImportPrefabs.ProgressCircular },
+            { "UI Elements/BuildTogetherDialog", BuildTogetherPrefabs.BuildTogetherDialog },
         };
 
         /// <summary>Prefabs that scene objects and settings refer to by a field, by the field's setting name.</summary>

@@ -56,6 +56,7 @@ namespace Studio.Start
             { "PartForImport", InstructionModeScene.Part },
             { "CenterOfMassPlane", plane => plane.AddComponent<MeshRenderer>().material = SceneBuilder.PlaceholderMaterial("CenterOfMassPlane") },
             { "UI Elements/UploadToMyBaseplateMessage", OnlinePrefabs.UploadToMyBaseplateMessage },
+            { "UI Elements/BuildTogetherDialog", BuildTogetherPrefabs.BuildTogetherDialog },
         };
 
         /// <summary>Prefabs that scene objects and settings refer to by a field, by the field's setting name.</summary>

@@ -66,6 +66,7 @@ public class MenuHandler : MonoBehaviour
     private IPartDesignerService _partDesignerService;
     private IWantedListUploadDialogService _wantedListUploadDialogService;
     private IWantedListConverter _wantedListConverter;
+    private IPartOutService _partOutService;
     private IPartsListWriter _partsListWriter;
     private ILDrawFileExporter _ldrawFileExporter;
     private IBasePlatePreferences _basePlatePreferences;
@@ -1195,7 +1196,7 @@ public class MenuHandler : MonoBehaviour
     private async UniTask WriteWantedListXmlAsync(string path)
     {
         var model = _loadedFileService.LoadedFile.ActiveModel;
-        var wantedList = _wantedListConverter.ConvertToWantedList(CountParts(model.RecursiveSubLDrawPartsList), model.ModelName);
+        var wantedList = _wantedListConverter.ConvertToWantedList(CountParts(FlattenedParts(model)), model.ModelName);
         using (var textWriter = new StreamWriter(path))
         using (var writer = new WantedListXmlWriter(textWriter))
         {
@@ -1339,9 +1340,9 @@ public class MenuHandler : MonoBehaviour
                 return _selectionManager.SelectingList.SelectMany(ExpandPart).ToList();
             case AddToWantedListMode.PartsNotInASelectedPalette:
                 var palette = CurrentBuildingPalette;
-                return model.RecursiveSubLDrawPartsList.Where(part => palette == null || !palette.Contains(part)).ToList();
+                return FlattenedParts(model).Where(part => palette == null || !palette.Contains(part)).ToList();
             default:
-                return model.RecursiveSubLDrawPartsList.ToList();
+                return FlattenedParts(model);
         }
     }
 
@@ -1358,11 +1359,24 @@ public class MenuHandler : MonoBehaviour
     }
 
     /// <summary>
-    /// Parts of one name and colour are one item: the first stands for them and holds their count.
+    /// The model's parts as the parts list counts them: user-level submodels opened up, a part made of
+    /// parts (a hinge assembly) kept whole.
     /// </summary>
-    private static Dictionary<LDrawPart, int> CountParts(IEnumerable<LDrawPart> parts)
+    private List<LDrawPart> FlattenedParts(LDrawModel model)
     {
-        return parts.GroupBy(part => (part.PartName, part.ColorCode)).ToDictionary(group => group.First(), group => group.Count());
+        var parts = new List<LDrawPart>();
+        _partOutService.FlattenModel(model, parts);
+        return parts;
+    }
+
+    /// <summary>
+    /// Parts of one item and colour are one item: the first stands for them and holds their count.
+    /// </summary>
+    private Dictionary<LDrawPart, int> CountParts(IEnumerable<LDrawPart> parts)
+    {
+        var quantities = new Dictionary<LDrawPart, int>();
+        _partOutService.ConvertToPartQtyDictionary(parts.ToList(), quantities);
+        return quantities;
     }
 
     #endregion
@@ -1540,6 +1554,7 @@ public class MenuHandler : MonoBehaviour
         IPartDesignerService partDesignerService,
         IWantedListUploadDialogService wantedListUploadDialogService,
         IWantedListConverter wantedListConverter,
+        IPartOutService partOutService,
         IPartsListWriter partsListWriter,
         ILDrawFileExporter ldrawFileExporter,
         IBasePlatePreferences basePlatePreferences,
@@ -1578,6 +1593,7 @@ public class MenuHandler : MonoBehaviour
         _partDesignerService = partDesignerService;
         _wantedListUploadDialogService = wantedListUploadDialogService;
         _wantedListConverter = wantedListConverter;
+        _partOutService = partOutService;
         _partsListWriter = partsListWriter;
         _ldrawFileExporter = ldrawFileExporter;
         _basePlatePreferences = basePlatePreferences;

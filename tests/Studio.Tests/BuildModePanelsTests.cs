@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Studio.Presentation.Camera;
 using Studio.Presentation.UI.Presenters;
 using Studio.Presentation.UI.Views;
@@ -75,6 +76,54 @@ namespace Studio.Tests
             EngineLoop.RunFrame(0.02f);
 
             Assert.Equal(CameraOrientation.Front, selected);
+        }
+
+        /// <summary>
+        /// E21: two submodels whose parts stand apart differently are linked only after the link
+        /// window (the start's prefab) is answered with Okay; both parts then name the kept model.
+        /// </summary>
+        [Fact]
+        public void LinkingSubmodelsThatDifferAsksFirstAndOkayLinksThem()
+        {
+            using var files = new ModelFileLoadingTests();
+            var playerPrefs = files.Write("PlayerPrefs.json", "{}");
+            Environment.SetEnvironmentVariable("UNITYENGINE_PLAYERPREFS_PATH", playerPrefs);
+            try
+            {
+                var uiRoot = new GameObject("UI Root");
+                uiRoot.AddComponent<UIRoot>();
+                uiRoot.AddComponent<UIPanel>();
+                BuildModePanels.Build(uiRoot);
+                Resources.AssetSource = (path, type) => SceneBuilder.PrefabAsset(path, type, null);
+                var file = ModelFileLoadingTests.Load(files.Write("twins.mpd",
+                    "0 FILE twins.ldr", "0 Name: twins.ldr",
+                    "1 4 0 0 0 1 0 0 0 1 0 0 0 1 left.ldr", "1 2 120 0 0 1 0 0 0 1 0 0 0 1 right.ldr", "0 NOFILE",
+                    "0 FILE left.ldr", "0 Name: left.ldr",
+                    "1 16 0 0 0 1 0 0 0 1 0 0 0 1 block.ldr", "1 16 40 0 0 1 0 0 0 1 0 0 0 1 block.ldr", "0 NOFILE",
+                    "0 FILE right.ldr", "0 Name: right.ldr",
+                    "1 16 0 0 0 1 0 0 0 1 0 0 0 1 block.ldr", "1 16 60 0 0 1 0 0 0 1 0 0 0 1 block.ldr", "0 NOFILE",
+                    "0 FILE block.ldr", "0 Name: block.ldr", "0 NOFILE"));
+                var container = new DiContainer();
+                // StudioInstaller binds the copier the link copies the parts with.
+                container.BindInterfacesTo<Services.LDraw.LDrawCopier>().AsSingle();
+                MenuHandlerTests.InstallBuildMode(container, System.IO.Path.GetDirectoryName(playerPrefs), file);
+                var parts = file.ActiveModel.SubLDrawPartsList;
+                container.Resolve<SelectionManager>().addToSelection(parts.ToList());
+
+                Assert.True(BelleMexWrapper.Instance.linkSelectingSubModels(true));
+                EngineLoop.RunFrame(0.02f);
+                Assert.Equal("right.ldr", parts[1].PartName);
+
+                UICamera.Click(UnityEngine.Object.FindObjectOfType<LinkSubModelWindow>().transform.Find("Panel/Okay").gameObject);
+                EngineLoop.RunFrame(0.02f);
+
+                Assert.Equal("left.ldr", parts[1].PartName);
+            }
+            finally
+            {
+                UICamera.filterEventNotifyByTag.Clear();
+                Environment.SetEnvironmentVariable("UNITYENGINE_PLAYERPREFS_PATH", null);
+            }
         }
     }
 }

@@ -68,7 +68,7 @@ namespace Studio.Start
             { "SlotItemPrefab", root => Item<Ins_PageDesign_SlotItem>(root) },
             { "StepItemPrefab", StepItem },
             { "StepItemPartItemPrefab", root => Item<Ins_PageDesign_StepItem_PartItem>(root) },
-            { "ResizeBarPrefab", root => Item<Resizebar>(root).gameObject.AddComponent<UIDragObject>() },
+            { "ResizeBarPrefab", ResizeBar },
         };
 
         /// <summary>The prefab of that setting name.</summary>
@@ -106,6 +106,16 @@ namespace Studio.Start
             SceneBuilder.Set(page, "_uiWidget", root.GetComponent<UIWidget>());
             SceneBuilder.Set(page, "_collider", root.GetComponent<BoxCollider>());
             Fill(overlay);
+        }
+
+        /// <summary>The bar between a page's slots: dragged to resize them, with its horizontal and vertical sprites.</summary>
+        private static void ResizeBar(GameObject root)
+        {
+            var bar = Item<Resizebar>(root);
+            root.AddComponent<UIDragObject>();
+            root.AddComponent<SBButtonColor>();
+            bar.m_GameObject_HorizontalSprite.AddComponent<UISprite>();
+            bar.m_GameObject_VerticalSprite.AddComponent<UISprite>();
         }
 
         /// <summary>A page's card in the list: its parts and the more menus' backgrounds and delete labels.</summary>
@@ -272,6 +282,35 @@ namespace Studio.Start
             dialog.m_Input_Pages_Range.label = dialog.m_Input_Pages_Range.gameObject.AddComponent<UILabel>();
             dialog.m_Input_Save_Path.label = dialog.m_Input_Save_Path.gameObject.AddComponent<UILabel>();
             dialog.m_Button_ExportBOM.gameObject.SetActive(false);
+        }
+
+        /// <summary>
+        /// The page layout dialog: its close button, Apply, Apply to following pages, Cancel, the
+        /// keep-empty box and the grid of templates (each clicked to choose it) with the custom layouts' grid.
+        /// </summary>
+        public static void PageLayoutDialog(GameObject root)
+        {
+            root.tag = "PopUpDialog";
+            root.AddComponent<UIWidget>();
+            root.AddComponent<UIDragObject>();
+            const string contents = "Container/Contents_Default";
+            foreach (var button in new[] { "Title/Close", $"{contents}/Apply", $"{contents}/ApplyToFollowings", $"{contents}/Cancel", $"{contents}/CheckBox" })
+            {
+                DialogPrefabs.Add<BoxCollider>(root, button);
+                DialogPrefabs.Add<SBButton>(root, button);
+            }
+            DialogPrefabs.Add<UIScrollView>(root, $"{contents}/Scroll View");
+            DialogPrefabs.Add<UIGrid>(root, $"{contents}/Scroll View/Grid");
+            DialogPrefabs.Add<UIGrid>(root, $"{contents}/Scroll View/Grid/GridCustom");
+            foreach (var template in new[] { "1x1", "1x2", "1x3", "2x1", "3x1", "2x2", "2x2_Col", "2x3", "3x2" })
+            {
+                var option = $"{contents}/Scroll View/Grid/{template}";
+                DialogPrefabs.Add<BoxCollider>(root, option);
+                DialogPrefabs.Add<UIWidget>(root, option);
+                DialogPrefabs.Add<UIEventListener>(root, option);
+                DialogPrefabs.Add<SBButton>(root, option);
+            }
+            Fill(root.AddComponent<Ins_PageDesign_PageLayoutDialog>());
         }
 
         /// <summary>The note that the export is done: its panel, the Yes and No buttons and the close button.</summary>

@@ -22,6 +22,7 @@ namespace Studio.Start
             { "UI Elements/OkayWindow", DialogPrefabs.OkayWindow },
             { "UI Elements/YesNoWindow", InstructionModePageDesign.YesNoWindow },
             { "InstructionMaker/PageDesign/Ins_ExportDialog", InstructionModePageDesign.ExportDialog },
+            { "InstructionMaker/PageDesign/Ins_PageDesign_PageLayoutDialog", InstructionModePageDesign.PageLayoutDialog },
             { "UI Elements/InstructionMaker/Ins_ExportingSuccessWindow", InstructionModePageDesign.ExportingSuccessWindow },
             { "UI Elements/WideButtonOkayWindow", DialogPrefabs.OkayWindow },
             { "UI Elements/TextInputWindow", DialogPrefabs.TextInputWindow },

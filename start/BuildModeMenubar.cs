@@ -159,6 +159,8 @@ namespace Studio.Start
         private static void TabBar(GameObject uiRoot)
         {
             var bar = Prefabs.Child(uiRoot, "Tabbar");
+            // Its area, which the tutorial covers with its event guard.
+            bar.AddComponent<UIWidget>();
             var scrollView = Prefabs.Child(bar, "Scroll View");
             scrollView.AddComponent<UIPanel>();
             var navigation = Prefabs.Child(bar, "Navigation");

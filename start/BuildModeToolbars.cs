@@ -36,6 +36,8 @@ namespace Studio.Start
         {
             var toolbar = Prefabs.Child(uiRoot, "Toolbar");
             toolbar.AddComponent<UIPanel>();
+            // Its area, which the tutorial covers with its event guard.
+            toolbar.AddComponent<UIWidget>();
             foreach (var (name, script) in Buttons)
             {
                 Button(toolbar, name, script);

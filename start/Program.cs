@@ -173,6 +173,13 @@ namespace Studio.Start
             log = () => EngineLoop.Post(() =>
             {
                 signalBus.TryUnsubscribe<Studio.Application.Signals.BuildModeFullyLoadedSignal>(log);
+                signalBus.TryUnsubscribe<Studio.Application.Signals.FileState.FileFullyLoadedSignal>(log);
+                // Back from instruction mode the world rebuilds the open model after the signal: log once it is built.
+                if (GameWorld.Current.IsOnOpenOrLoadingModel)
+                {
+                    signalBus.Subscribe<Studio.Application.Signals.FileState.FileFullyLoadedSignal>(log);
+                    return;
+                }
                 var file = context.Container.Resolve<Script.Services.ILoadedFileService>().LoadedFile;
                 var model = file?.ActiveModel;
                 Debug.Log(model == null

@@ -76,10 +76,20 @@ namespace UnityEngine
                 Debug.LogError("Can't destroy Transform component of '" + name + "'.");
                 return;
             }
-            OnComponentDestroying();
+            SendDestroying();
             m_Destroyed = true;
             Unregister();
             if (!gameObjectIsDying) m_GameObject?.DetachComponent(this);
+        }
+
+        private bool m_Destroying;
+
+        /// <summary>OnDestroy once: a dying hierarchy sends it to all its scripts before any of them is gone.</summary>
+        internal void SendDestroying()
+        {
+            if (m_Destroying) return;
+            m_Destroying = true;
+            OnComponentDestroying();
         }
 
         internal virtual void OnComponentDestroying()

@@ -174,6 +174,7 @@ namespace UnityEngine
         {
             if (m_Destroyed) return;
             if (activeInHierarchy) DeactivateTree();
+            SendDestroyingTree();
             foreach (var child in m_Transform.ChildrenSnapshot())
             {
                 child.gameObject.DestroyNow();
@@ -189,6 +190,12 @@ namespace UnityEngine
             {
                 s_All.Remove(this);
             }
+        }
+
+        private void SendDestroyingTree()
+        {
+            foreach (var comp in m_Components.ToArray()) comp.SendDestroying();
+            foreach (var child in m_Transform.ChildrenSnapshot()) child.gameObject.SendDestroyingTree();
         }
 
         // ---- components ----

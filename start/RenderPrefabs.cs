@@ -32,6 +32,12 @@ namespace Studio.Start
             SceneBuilder.FillSerializedFields(queue, null);
             queueObject.SetActive(true);
             Window<RenderImageWindow>(root);
+            // The format drop-down's items, as the prefab holds them (the animation tab's GIF and frame formats among them).
+            var format = window.m_format_DropDownMenu_Tr.GetComponent<SBPopupListRoot>();
+            format.gameObject.AddComponent<UIWidget>();
+            format.popUpListPrefabName = "";
+            format.menuItemPrefabName = "UI Elements/PopUpList/MenuItem_Style2";
+            format.subItems.AddRange(new[] { ".png (8bit)", ".jpg", ".gif", ".png (8bit) transparent background" });
         }
 
         /// <summary>The Collada export dialog: its option and export buttons, a drag handle.</summary>

@@ -245,11 +245,12 @@ public class GlobalConnectivityManager : IInitializable, IDisposable
     }
 
     /// <summary>
-    /// Snaps the dragged part: its origin is meant to go to endPointPos + worldAdditionalOffset;
-    /// the nearest free matching point of the placed parts within the snap distance decides the
-    /// transform. Returns false when no point matches.
+    /// Snaps the dragged part: its origin is meant to go to worldAdditionalOffset (on the ground or
+    /// plane) when the mouse ray hit no part, else to endPointPos (at the hit); the nearest free
+    /// matching point of the placed parts within the snap distance decides the transform. Returns
+    /// false when no point matches.
     /// </summary>
-    public bool getTransformToSnapIn(out Matrix4x4 newTransform, ViewportCameraRig cameraRig, bool checkCollision, Vector3 endPointPos, Vector3 worldAdditionalOffset, LDrawPart draggingBrick, bool useNearestPoint)
+    public bool getTransformToSnapIn(out Matrix4x4 newTransform, ViewportCameraRig cameraRig, bool notCollided, Vector3 endPointPos, Vector3 worldAdditionalOffset, LDrawPart draggingBrick, bool useNearestPoint)
     {
         newTransform = Matrix4x4.identity;
         if (draggingBrick == null)
@@ -258,7 +259,7 @@ public class GlobalConnectivityManager : IInitializable, IDisposable
         }
 
         var intended = draggingBrick.TransformMatrix;
-        intended.SetColumn(3, endPointPos + worldAdditionalOffset);
+        intended.SetColumn(3, notCollided ? worldAdditionalOffset : endPointPos);
         intended.m33 = 1;
         return FindSnap(GetConnectivities(draggingBrick), intended, draggingBrick, out newTransform);
     }

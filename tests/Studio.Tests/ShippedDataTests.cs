@@ -202,7 +202,7 @@ namespace Studio.Tests
             _container.Resolve<SignalBus>().Fire<Studio.Application.Signals.FileState.FileFullyLoadedSignal>();
 
             Assert.Equal(new[] { parts[0], parts[1] }, manager.getConnectedParts(parts[0]));
-            Assert.True(manager.getTransformToSnapIn(out var snapped, null, true, new Vector3(3, -30, -2), Vector3.zero, parts[2], true));
+            Assert.True(manager.getTransformToSnapIn(out var snapped, null, false, new Vector3(3, -30, -2), Vector3.zero, parts[2], true));
             Assert.Equal(new Vector3(0, -32, 0), (Vector3)snapped.GetColumn(3));
             // The hinge top turns on the base's hinge, alone.
             var hinge = parts[4].CachedConnectivityList.OfType<Studio.Connectivity.Hinge>().Single();

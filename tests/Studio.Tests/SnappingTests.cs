@@ -37,7 +37,7 @@ public class SnappingTests
     {
         var (manager, _) = PlacedStudAndMovingPart(out var moving, true);
 
-        bool snapped = manager.getTransformToSnapIn(out var transform, null, true, new Vector3(3, 5, 2), Vector3.zero, moving, true);
+        bool snapped = manager.getTransformToSnapIn(out var transform, null, false, new Vector3(3, 5, 2), Vector3.zero, moving, true);
 
         Assert.True(snapped);
         Assert.Equal(Vector3.zero, transform.MultiplyPoint3x4(Vector3.zero));
@@ -59,6 +59,6 @@ public class SnappingTests
     {
         var (manager, _) = PlacedStudAndMovingPart(out var moving, false);
 
-        Assert.False(manager.getTransformToSnapIn(out _, null, true, new Vector3(3, 5, 2), Vector3.zero, moving, true));
+        Assert.False(manager.getTransformToSnapIn(out _, null, false, new Vector3(3, 5, 2), Vector3.zero, moving, true));
     }
 }

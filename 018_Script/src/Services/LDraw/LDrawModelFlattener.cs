@@ -61,6 +61,27 @@ namespace Services.LDraw
             model.EdgeVertices = buffers.EdgeVertices.ToArray();
             model.EdgeIndices = buffers.EdgeIndices.ToArray();
 
+            // A flattened model keeps the bounds given here (updateBounds reads no geometry for it).
+            var all = new List<Vector3>(buffers.FaceVertices);
+            all.AddRange(buffers.ColoredFaceVertices);
+            all.AddRange(buffers.EdgeVertices);
+            if (all.Count > 0)
+            {
+                var bounds = new Bounds(all[0], Vector3.zero);
+                foreach (var v in all)
+                {
+                    bounds.Encapsulate(v);
+                }
+                var corners = new Vector3[8];
+                for (int i = 0; i < 8; i++)
+                {
+                    // The corners in updateBounds' order: bottom (0 to 3) then top (4 to 7).
+                    var x = i % 4 == 2 || i % 4 == 3 ? bounds.max.x : bounds.min.x;
+                    corners[i] = new Vector3(x, i < 4 ? bounds.min.y : bounds.max.y, i % 4 == 1 || i % 4 == 2 ? bounds.max.z : bounds.min.z);
+                }
+                model.SetBounds(bounds, corners);
+            }
+
             model.IsFlattened = true;
         }
 

@@ -58,6 +58,12 @@ namespace Studio.Start
             { "CenterOfMassPlane", plane => plane.AddComponent<MeshRenderer>().material = SceneBuilder.PlaceholderMaterial("CenterOfMassPlane") },
             { "UI Elements/UploadToMyBaseplateMessage", OnlinePrefabs.UploadToMyBaseplateMessage },
             { "UI Elements/BuildTogetherDialog", BuildTogetherPrefabs.BuildTogetherDialog },
+            { "UI Elements/ChatIcon", BuildTogetherPrefabs.ChatIcon },
+            { "UI Elements/ChatWindow", BuildTogetherPrefabs.ChatWindow },
+            { "UI Elements/ChatMsg", BuildTogetherPrefabs.ChatMsg },
+            { "UI Elements/Builder", BuildTogetherPrefabs.Builder },
+            { "UI Elements/BuildTogetherDisconnectDialog", BuildTogetherPrefabs.DisconnectDialog },
+            { "UI Elements/BuildTogetherDisconnectConfirmDialog", BuildTogetherPrefabs.DisconnectConfirmDialog },
         };
 
         /// <summary>Prefabs that scene objects and settings refer to by a field, by the field's setting name.</summary>

@@ -48,6 +48,7 @@ namespace Studio.Start
             EngineLoop.RegisterScene(1, "BuildMode", BuildBuildModeScene);
             EngineLoop.RegisterScene(2, "InstructionMode", BuildInstructionModeScene);
 
+            PlayerThreads.Install();
             var input = new Thread(ReadInput) { IsBackground = true, Name = "input" };
             input.Start();
 

@@ -1112,6 +1112,12 @@ public class MenuHandler : MonoBehaviour
 
     public void HandleBuildTogether(VoidDelegator callback = null)
     {
+        // In a session, the entry shows the session's address and leaves it.
+        if (CollaborationManager.current != null && !CollaborationManager.current.isClosed)
+        {
+            BuildTogetherDisconnectDialog.Instantiate();
+            return;
+        }
         BuildTogetherDialog.Instantiate();
     }
 

@@ -27,8 +27,8 @@ namespace Backend
                 Info(s_Sessions[hostName] = new Session(Guid.NewGuid(), hostName, ipAddress, portNo, pwd)));
             relay.MapGet("/GetSessionInfo", (string hostName, string pwd) =>
                 s_Sessions.TryGetValue(hostName ?? "", out var session) && session.Password == pwd ? Info(session) : Results.NotFound());
-            relay.MapGet("/TerminateSession", (string hostName, string pwd) =>
-                s_Sessions.TryGetValue(hostName ?? "", out var session) && session.Password == pwd && s_Sessions.TryRemove(hostName, out _) ? Info(session) : Results.NotFound());
+            relay.MapGet("/TerminateSession", (string hostName) =>
+                s_Sessions.TryRemove(hostName ?? "", out var session) ? Info(session) : Results.NotFound());
             relay.MapPost("/PutHostAction", (HttpRequest request, Guid hostId) => Put(request, hostId, true)).DisableAntiforgery();
             relay.MapPost("/PutClientAction", (HttpRequest request, Guid hostId) => Put(request, hostId, false)).DisableAntiforgery();
             relay.MapGet("/ListHostActions", (Guid hostId, DateTime? from) => List(hostId, from, true));

@@ -46,6 +46,9 @@ namespace Studio.Start
                 DialogPrefabs.Add<UILabel>(item, "Text");
                 item.AddComponent<SBMenuItem_Style3>();
             });
+            // The warning is shown when a join fails.
+            joinTab.m_Label_Warning.gameObject.SetActive(false);
+            joinTab.m_Label_Warning.gameObject.AddComponent<WarningLog>();
             root.AddComponent<BuildTogetherDialog>();
         }
 
@@ -55,6 +58,7 @@ namespace Studio.Start
             root.AddComponent<UIWidget>();
             DialogPrefabs.Add<UISprite>(root, "Panel/Sprite").gameObject.AddComponent<UIEventListener>();
             root.AddComponent<ChatPopUpIcon>();
+            root.AddComponent<SessionLog>();
         }
 
         /// <summary>The chat window: title (drag handle, close), the builders' list, the messages, the input and Send.</summary>
@@ -100,6 +104,7 @@ namespace Studio.Start
             DialogPrefabs.Add<UIInput>(root, "IPAddressInputField");
             Button<UIButton>(root, "Copy to Clipboard");
             root.AddComponent<BuildTogetherDisconnectDialog>();
+            root.AddComponent<ChatLog>();
         }
 
         /// <summary>The confirmation of leaving: Disconnect, Cancel and close.</summary>
@@ -119,14 +124,33 @@ namespace Studio.Start
             Button<UIButton>(root, "Cancel");
         }
 
-        /// <summary>The player's log of what a chat message or builder's tag shows, once it is filled in.</summary>
+        /// <summary>The player's log of the join tab's warning when it is shown.</summary>
+        private class WarningLog : MonoBehaviour
+        {
+            private void OnEnable() => Debug.Log("[start] join: " + GetComponent<UILabel>().text);
+        }
+
+        /// <summary>The player's log of the session the chat icon stands for: its start and its end.</summary>
+        private class SessionLog : MonoBehaviour
+        {
+            private void Start()
+            {
+                var manager = CollaborationManager.current;
+                Debug.Log($"[start] building together: {(manager.mIsServer ? "hosting at " + manager.CachedHostAddress : "joined a host")}");
+            }
+
+            private void OnDestroy() => Debug.Log("[start] building together: session closed");
+        }
+
+        /// <summary>The player's log of what a chat message, a builder's tag or the session's dialog shows, once it is filled in.</summary>
         private class ChatLog : MonoBehaviour
         {
             private void Start()
             {
                 var labels = GetComponentsInChildren<UILabel>();
-                Debug.Log(GetComponent<global::ChatMsg>()
-                    ? $"[start] chat: {labels[0].text}: {labels[1].text}"
+                var input = GetComponentInChildren<UIInput>();
+                Debug.Log(GetComponent<global::ChatMsg>() ? $"[start] chat: {labels[0].text}: {labels[1].text}"
+                    : input ? $"[start] {name}: {labels[0].text} {input.value}"
                     : $"[start] builder in the session: {labels[0].text}");
             }
         }

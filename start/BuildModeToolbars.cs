@@ -58,6 +58,7 @@ namespace Studio.Start
             Prefabs.Built["UI Elements/PopUpList/PopUpForViewport_SubModel"] = SubmodelMenu;
             ColorPalette(uiRoot);
             BuildModePanels.Build(uiRoot);
+            BuildModeRotation.Build();
             new GameObject("BuildModeLog").AddComponent<BuildModeLog>();
         }
 

@@ -36,6 +36,8 @@ namespace Studio.Start
             Environment.SetEnvironmentVariable("ALLUSERSPROFILE", Environment.GetEnvironmentVariable("ALLUSERSPROFILE") ?? Path.Combine(s_Folders.Root, "ProgramData"));
             // The Windows user's Documents folder (.NET here reads it from XDG_DOCUMENTS_DIR and gives "" while it is missing).
             Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Directory.CreateDirectory(Environment.GetEnvironmentVariable("XDG_DOCUMENTS_DIR") ?? Path.Combine(s_Folders.Root, "Documents")).FullName);
+            // The Windows user's local application data (.NET here reads it from XDG_DATA_HOME and gives "" while it is missing).
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateDirectory(Environment.GetEnvironmentVariable("XDG_DATA_HOME") ?? Path.Combine(s_Folders.Root, "LocalApplicationData")).FullName);
             // The model-sharing site's address (the site's stand-in is part of the back end's).
             Environment.SetEnvironmentVariable(SketchfabManager.ApiUrlEnvironmentVariable, Environment.GetEnvironmentVariable(SketchfabManager.ApiUrlEnvironmentVariable) ?? backendUrl + "/sketchfab");
             // The program's test-server setting, a file in its own folder, points its download and
@@ -156,7 +158,7 @@ namespace Studio.Start
                     ObjectInstallers + "PartDesignerScriptableObjectInstaller",
                     ObjectInstallers + "FeaturedItemServiceScriptableObjectInstaller",
                 },
-                uiRoot => { BuildViewports(uiRoot); BuildModePalette.Build(uiRoot); BuildModePanels.SidePanels(uiRoot); },
+                uiRoot => { BuildViewports(uiRoot); BuildModePalette.Build(uiRoot); BuildModeViewMenu.Build(uiRoot); BuildModePanels.SidePanels(uiRoot); },
                 "GameWorld", "Ground", "CollaborationManager", "MenuHandler", "KeyboardShortCutManager", "FileBrowserHelper");
             context.PostResolve += () => LogLoadedModel(context);
         }

@@ -1,0 +1,104 @@
+// The start's stand-in for the build-mode scene's replace tab, colour validator panel and colour-palette
+// filter: the scene file is not shipped, so each object is made here with just the children and
+// components the program's scripts look up in it.
+using System.Linq;
+using UnityEngine;
+
+namespace Studio.Start
+{
+    public static class BuildModeViewMenu
+    {
+        /// <summary>This area's objects under the UI root (after the building palette), and the player's log of them.</summary>
+        public static void Build(GameObject uiRoot)
+        {
+            ReplaceTab(uiRoot.transform.Find("BuildingPalettePanel").gameObject);
+            EngineLoop.AfterLateUpdate += LogReplaceTab;
+        }
+
+        /// <summary>
+        /// The replacement data's folder: the one the replace manager reads (the path manager's, in
+        /// this machine's local application data), so the update step writes its data there.
+        /// </summary>
+        public static string ReplaceInfoFolder =>
+            ((Studio.Application.Configuration.Path.StudioPathInfoManager)System.Runtime.CompilerServices.RuntimeHelpers
+                .GetUninitializedObject(typeof(Studio.Application.Configuration.Path.StudioPathInfoManager))).StudioReplaceInfoDirectory;
+
+        private static GameObject Child(GameObject parent, string name, params System.Type[] components)
+        {
+            var child = Prefabs.Child(parent, name);
+            foreach (var component in components)
+            {
+                child.AddComponent(component);
+            }
+            return child;
+        }
+
+        /// <summary>
+        /// The building palette's second tab (replace): the suggested parts for the selection in a
+        /// gallery (its scroll view, grid, scroll bar and description area), each tile swapping the
+        /// selected parts for its part when clicked.
+        /// </summary>
+        private static void ReplaceTab(GameObject palettePanel)
+        {
+            var replace = Child(palettePanel, "Replace");
+            var suggest = replace.AddComponent<BuildingPalettePanel_Replace_Suggest>();
+            suggest.subTitle_Widget = Child(replace, "SubTitle", typeof(UIWidget)).GetComponent<UIWidget>();
+            var galleryView = Child(replace, "GalleryView");
+            var galleryWidget = galleryView.AddComponent<UIWidget>();
+            galleryWidget.width = 300;
+            galleryWidget.height = 400;
+            suggest.galleryView_Widget = galleryWidget;
+            Child(Child(galleryView, "OverlayPanelForScrollBar"), "Scrollbar", typeof(UIScrollBar));
+            var scrollView = Child(galleryView, "Scroll View", typeof(UIPanel), typeof(UIScrollView));
+            Child(scrollView, "Grid", typeof(UIWidget), typeof(UIGrid));
+            var description = Child(scrollView, "DescriptionArea", typeof(UIWidget));
+            Child(description, "Description", typeof(UILabel), typeof(UIEventListener));
+            Child(description, "Title", typeof(UILabel));
+            Child(description, "Icon", typeof(UISprite));
+            var gallery = scrollView.AddComponent<GalleryPanel_Replace_Suggested>();
+            gallery.BuildingPalettePanel_Mono = suggest;
+            SceneBuilder.Set(gallery, "_texturePrefab", Resources.CreatePrefab("Texture_Replace", ReplaceTile));
+            replace.SetActive(false);
+            palettePanel.GetComponent<SBTabControl>().m_ContentList.Add(replace);
+        }
+
+        /// <summary>A suggested part's tile: its picture with the collider a click hits, frame, description and quantity labels.</summary>
+        private static void ReplaceTile(GameObject root)
+        {
+            root.layer = LayerMask.NameToLayer("UI");
+            root.AddComponent<UITexture>().autoResizeBoxCollider = true;
+            root.AddComponent<BoxCollider>();
+            Child(root, "border", typeof(UIWidget));
+            Child(root, "background", typeof(UISprite));
+            var tile = root.AddComponent<BrickTexture_Replace>();
+            tile.m_labelDesc = Child(Child(root, "Desc", typeof(UIWidget)), "Label", typeof(UILabel)).GetComponent<UILabel>();
+            tile.m_Label_Qty = Child(root, "Qty", typeof(UILabel)).GetComponent<UILabel>();
+            tile.m_flexibleIndicatorSprite = Child(root, "indicator", typeof(UISprite)).GetComponent<UISprite>();
+            tile.blinkSprite = Child(root, "Blink", typeof(UISprite)).GetComponent<UISprite>();
+        }
+
+        private static string s_LastReplaceTab;
+
+        /// <summary>The player's log of the replace tab while it is shown: the parts it suggests for the selection.</summary>
+        private static void LogReplaceTab()
+        {
+            var gallery = Object.FindObjectOfType<GalleryPanel_Replace_Suggested>();
+            if (!gallery)
+            {
+                s_LastReplaceTab = null;
+                return;
+            }
+            var tiles = gallery.transform.Find("Grid").Cast<Transform>()
+                .Where(tile => tile.gameObject.activeSelf)
+                .Select(tile => tile.GetComponent<BrickTexture_Replace>().BucketItem)
+                .Where(item => item != null)
+                .Select(item => $"{item.ModelFileName} ({item.Description})");
+            var text = $"[start] replace tab: suggested parts {string.Join(", ", tiles)}";
+            if (text != s_LastReplaceTab)
+            {
+                s_LastReplaceTab = text;
+                Debug.Log(text);
+            }
+        }
+    }
+}

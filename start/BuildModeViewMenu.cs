@@ -13,6 +13,7 @@ namespace Studio.Start
         {
             ReplaceTab(uiRoot.transform.Find("BuildingPalettePanel").gameObject);
             EngineLoop.AfterLateUpdate += LogReplaceTab;
+            EngineLoop.AfterLateUpdate += LogGround;
         }
 
         /// <summary>
@@ -75,6 +76,25 @@ namespace Studio.Start
             tile.m_Label_Qty = Child(root, "Qty", typeof(UILabel)).GetComponent<UILabel>();
             tile.m_flexibleIndicatorSprite = Child(root, "indicator", typeof(UISprite)).GetComponent<UISprite>();
             tile.blinkSprite = Child(root, "Blink", typeof(UISprite)).GetComponent<UISprite>();
+        }
+
+        private static string s_LastGround;
+
+        /// <summary>The player's log of the ground plate: shown or hidden, its area in studs and its height.</summary>
+        private static void LogGround()
+        {
+            var ground = Object.FindObjectOfType<Ground>();
+            if (!ground || ground.BasePlateInfo.Rect.width == 0f)
+            {
+                return;
+            }
+            var rect = ground.BasePlateInfo.Rect;
+            var text = $"[start] ground {(ground.GetComponent<MeshRenderer>().enabled ? "shown" : "hidden")}: {rect.width / 20f} x {rect.height / 20f} studs from ({rect.x} {rect.y}), altitude {ground.BasePlateInfo.Altitude}, at y {ground.transform.localPosition.y}";
+            if (text != s_LastGround)
+            {
+                s_LastGround = text;
+                Debug.Log(text);
+            }
         }
 
         private static string s_LastReplaceTab;

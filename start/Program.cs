@@ -120,6 +120,7 @@ namespace Studio.Start
             SceneBuilder.FillSerializedFields(SceneBuilder.AddComponent(panel, "ViewportsPanel"), s_Folders);
             BuildModeToolbars.Build(uiRoot);
             BuildModeMenubar.Build(uiRoot);
+            HomeScreenLog.Build();
         }
 
         private static void BuildInitializationScene()

@@ -963,6 +963,13 @@ namespace UnityEngine.UIElements
             hierarchy.Add(verticalScroller);
             _content.RegisterCallback<GeometryChangedEvent>(_ => UpdateRanges());
             contentViewport.RegisterCallback<GeometryChangedEvent>(_ => UpdateRanges());
+            // The viewport fills the scroll view and the content takes its width, as the default flex layout does.
+            RegisterCallback<GeometryChangedEvent>(evt =>
+            {
+                if (evt.target != this) return;
+                contentViewport.layout = new Rect(0f, 0f, layout.width, layout.height);
+                _content.layout = new Rect(_content.layout.x, _content.layout.y, layout.width, _content.layout.height);
+            });
             RegisterCallback<WheelEvent>(OnScrollWheel);
             mode = scrollViewMode;
         }

@@ -53,6 +53,16 @@ namespace UnityEngine.UIElements
                 if (!string.IsNullOrEmpty(tooltip)) ve.tooltip = tooltip;
                 if (bag.TryGetAttributeValue("focusable", out _)) ve.focusable = _focusable.GetValueFromBag(bag, cc);
                 if (bag.TryGetAttributeValue("picking-mode", out _)) ve.pickingMode = _pickingMode.GetValueFromBag(bag, cc);
+                // An inline style's fixed pixel width and height (the element's size, as the layout gives it).
+                if (bag.TryGetAttributeValue("style", out var inline))
+                {
+                    foreach (var rule in inline.Split(';').Select(r => r.Split(':')).Where(r => r.Length == 2 && r[1].Trim().EndsWith("px")))
+                    {
+                        var pixels = float.Parse(rule[1].Trim().TrimEnd('p', 'x'), System.Globalization.CultureInfo.InvariantCulture);
+                        if (rule[0].Trim() == "width") ve.style.width = pixels;
+                        else if (rule[0].Trim() == "height") ve.style.height = pixels;
+                    }
+                }
             }
         }
 

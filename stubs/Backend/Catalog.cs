@@ -45,10 +45,10 @@ namespace Backend
             });
             bff.MapPost("/info/batch/meta", async (HttpRequest request) => Batch(await ItemsAsync(request, "items"), store, (query, part) => new JsonObject
             {
-                ["itemNumber"] = part["itemNumber"].DeepClone(), ["weight"] = part["weight"].DeepClone(), ["boxWidth"] = part["boxWidth"].DeepClone(),
+                ["itemNumber"] = query["itemNumber"].DeepClone(), ["weight"] = part["weight"].DeepClone(), ["boxWidth"] = part["boxWidth"].DeepClone(),
                 ["boxHeight"] = part["boxHeight"].DeepClone(), ["boxLength"] = part["boxLength"].DeepClone(),
-                ["colors"] = new JsonArray(part["prices"].AsObject().Select(c => (JsonNode)new JsonObject { ["colorId"] = int.Parse(c.Key) }).ToArray()),
-            }));
+                ["colors"] = new JsonArray(part["prices"]?.AsObject().Select(c => (JsonNode)new JsonObject { ["colorId"] = int.Parse(c.Key) }).ToArray() ?? Array.Empty<JsonNode>()),
+            }, withSets: true));
             bff.MapPost("/info/batch/similar", async (HttpRequest request) => Batch(await ItemsAsync(request, "items"), store, (query, part) => new JsonObject
             {
                 ["itemNumber"] = part["itemNumber"].DeepClone(), ["itemType"] = "Part",
@@ -99,9 +99,10 @@ namespace Backend
             return store.Read("catalog")[name].AsArray();
         }
 
+        /// <summary>A set by its number, with or without its variant ("1001-1" or "1001", as the instructions route names it).</summary>
         private static JsonNode FindSet(Store store, string setNumber)
         {
-            return Catalogue(store, "sets").FirstOrDefault(s => (string)s["setNumber"] == setNumber);
+            return Catalogue(store, "sets").FirstOrDefault(s => (string)s["setNumber"] == setNumber || ((string)s["setNumber"]).Split('-')[0] == setNumber);
         }
 
         private static JsonNode Part(Store store, string itemNumber)
@@ -114,10 +115,10 @@ namespace Backend
             return (await BackendServer.BodyAsync(request))?[name] as JsonArray ?? new JsonArray();
         }
 
-        /// <summary>One answer item per asked item the catalog knows (unknown items are left out).</summary>
-        private static IResult Batch(JsonArray query, Store store, Func<JsonNode, JsonNode, JsonNode> answer)
+        /// <summary>One answer item per asked item the catalog knows (unknown items are left out; sets too where asked).</summary>
+        private static IResult Batch(JsonArray query, Store store, Func<JsonNode, JsonNode, JsonNode> answer, bool withSets = false)
         {
-            var items = query.Select(q => Part(store, (string)q["itemNumber"]) is JsonNode part ? answer(q, part) : null).Where(a => a != null);
+            var items = query.Select(q => (Part(store, (string)q["itemNumber"]) ?? (withSets ? FindSet(store, (string)q["itemNumber"]) : null)) is JsonNode part ? answer(q, part) : null).Where(a => a != null);
             return Results.Json(new JsonObject { ["items"] = new JsonArray(items.ToArray()) });
         }
 

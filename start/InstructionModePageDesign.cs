@@ -21,7 +21,7 @@ namespace Studio.Start
             Button(list.info.gameObject, "Trash");
             Panel<Ins_PageDesign_LeftPanel_Menu>(pageDesign, "LeftPanelMenu", 300, 40);
             Panel<Ins_PageDesign_Navigator>(pageDesign, "Navigator", 300, 900);
-            Panel<Ins_PageDesign_Properties>(pageDesign, "Properties", 300, 900);
+            InstructionModeProperties.Build(Panel<Ins_PageDesign_Properties>(pageDesign, "Properties", 300, 900));
             Panel<Ins_PageDesign_PageView_FloatingMenu>(pageDesign, "FloatingMenu", 300, 40);
             SceneBuilder.Set(mainMenu, "_pageDesignToolBar", Panel<Ins_PageDesign_ToolBar>(pageDesign, "ToolBar", 600, 40));
             if (!s_Logging)
@@ -165,7 +165,7 @@ namespace Studio.Start
         /// design script in turn gets its own parts). Public fields of the page design's scripts without
         /// a field prefix are set by the code, not the scene.
         /// </summary>
-        private static void Fill(MonoBehaviour script)
+        internal static void Fill(MonoBehaviour script)
         {
             for (var type = script.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
             {

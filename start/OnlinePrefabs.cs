@@ -1,5 +1,5 @@
 // The start's stand-in for the engine's prefab assets of the online dialogs of build mode (upload to
-// My Studio and its success message): each holds just the children and
+// My Studio and its success message, the survey invitation): each holds just the children and
 // components its script looks up (serialized fields, Find paths), and its root carries the event tag
 // the dialog lets through while it is open.
 using UnityEngine;
@@ -41,6 +41,19 @@ namespace Studio.Start
             DialogPrefabs.Add<UIEventListener>(root, "Panel/Title/Close");
             Button<UIButton>(root, "Panel/Okay");
             root.AddComponent<UploadToMyModelsMessage>();
+        }
+
+        /// <summary>The satisfaction survey's invitation at exit: Yes (opens the survey), No and the close button.</summary>
+        public static void NPSInvitationWindow(GameObject root)
+        {
+            root.tag = "PopUpMessage";
+            root.AddComponent<UIWidget>();
+            root.AddComponent<UIDragObject>();
+            DialogPrefabs.Add<UIPanel>(root, "Panel");
+            DialogPrefabs.Add<UIEventListener>(root, "Panel/Title/Close");
+            Button<UIButton>(root, "Panel/Yes");
+            Button<UIButton>(root, "Panel/No");
+            root.AddComponent<NPSSurveyInvitationWindow>();
         }
     }
 }

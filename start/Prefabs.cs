@@ -57,6 +57,7 @@ namespace Studio.Start
             { "PartForImport", InstructionModeScene.Part },
             { "CenterOfMassPlane", plane => plane.AddComponent<MeshRenderer>().material = SceneBuilder.PlaceholderMaterial("CenterOfMassPlane") },
             { "UI Elements/UploadToMyBaseplateMessage", OnlinePrefabs.UploadToMyBaseplateMessage },
+            { "Dialogs/NPSInvitationWindow", OnlinePrefabs.NPSInvitationWindow },
             { "UI Elements/BuildTogetherDialog", BuildTogetherPrefabs.BuildTogetherDialog },
         };
 

@@ -1,0 +1,176 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Text.Json.Nodes;
+using System.Threading;
+using Cysharp.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
+using Studio.Application.Services;
+using Studio.Application.Services.Backend;
+using Studio.Application.Services.DataManagement;
+using Studio.Application.Utility;
+using Studio.BFF.API;
+using Studio.BFF.API.Extension;
+using Studio.Common.Client;
+using Studio.Common.Client.Default;
+using Studio.Common.Path;
+using Studio.DataModel.BackendData;
+using Studio.PreferencesFramework;
+using Studio.Startup.Initialization;
+using Studio.Startup.Initialization.Steps;
+using Studio.Startup.Services;
+using Studio.Startup.StaticInstallers;
+using UnityEngine;
+using Xunit;
+using Zenject;
+using StudioPath = Studio.Application.Configuration.Path.StudioPath;
+
+namespace Studio.Tests
+{
+    /// <summary>
+    /// The start's back-end steps and the wanted-list upload through the program's own services,
+    /// against the back end's stand-in (stubs/Backend) started in-process over a fresh data folder.
+    /// </summary>
+    public sealed class BackendContentJobTests : IDisposable
+    {
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "backend-content-" + Guid.NewGuid().ToString("N"));
+        private readonly WebApplication _server;
+        private readonly string _url;
+        private readonly DiContainer _container = new DiContainer();
+
+        public BackendContentJobTests()
+        {
+            _server = Backend.BackendServer.StartAsync("http://127.0.0.1:0", Path.Combine(_folder, "backend")).Result;
+            _url = _server.Urls.First();
+            StudioSignalBusInstaller.Install(_container);
+            var configuration = ScriptableObject.CreateInstance<StudioBFFAPIConfigurationWithToken>();
+            configuration.SetBasePath(_url + "/StudioBFFAPIConfigurationWithToken");
+            _container.BindInterfacesTo<StudioBFFAPIConfigurationWithToken>().FromInstance(configuration).AsSingle();
+            _container.BindInterfacesTo<FileSystemService>().AsSingle();
+            _container.BindInterfacesTo<DefaultRequestClient>().AsSingle();
+            _container.BindInterfacesTo<APIClient>().AsSingle();
+            _container.BindInterfacesTo<AuthorizationAPI>().AsSingle();
+            _container.BindInterfacesTo<StatusAPI>().AsSingle();
+            _container.BindInterfacesTo<WantedListAPI>().AsSingle();
+            _container.BindInterfacesTo<WantedListUploadService>().AsSingle();
+            _container.BindInterfacesTo<PlayerPrefsPreferenceReaderWriter>().AsSingle();
+            _container.BindInterfacesTo<JsonPreferenceSerializer>().AsSingle();
+            _container.BindInterfacesTo<EncryptedPreferenceStorage>().AsSingle();
+            var endpoints = ScriptableObject.CreateInstance<AbsolutePath>();
+            endpoints.FullPath = Path.Combine(_folder, "endpoints.json");
+            _container.BindInterfacesAndSelfTo<ExternalEndPointsMapService>().AsSingle().WithArguments((DynamicPathBase)endpoints);
+            _container.BindInterfacesAndSelfTo<BffAccessTokenService>().AsSingle();
+            _container.BindInterfacesTo<BffLoginService>().AsSingle();
+            _container.Resolve<BffAccessTokenService>().Initialize();
+        }
+
+        public void Dispose()
+        {
+            _container.Resolve<BffAccessTokenService>().Dispose();
+            _server.StopAsync().Wait();
+            Directory.Delete(_folder, true);
+        }
+
+        /// <summary>BK13: the signed-in user's wanted list is kept by the back end at the address the program opens.</summary>
+        [Fact]
+        public void SignedInUsersWantedListIsUploadedAndItsPageListsTheParts()
+        {
+            WaitFor(() => _container.Resolve<IBffLoginService>().LoginAsync(UnityEngine.Application.OpenURL, TimeSpan.FromSeconds(20), CancellationToken.None));
+            var wantedList = new WantedList { Name = "house" };
+            wantedList.Items.Add(new WantedItem { ItemNumber = "sbrick2x2", ItemType = Script.DataModels.ItemType.Part, ColorId = 2, Quantity = 3 });
+
+            var url = WaitFor(() => _container.Resolve<IWantedListUploadService>().UploadWantedListAsync(wantedList));
+
+            using var client = new HttpClient();
+            var page = System.Net.WebUtility.HtmlDecode(client.GetStringAsync(url).Result);
+            Assert.StartsWith(_url + "/wanted/", url);
+            Assert.Contains("\"name\":\"house\"", page);
+            Assert.Contains("{\"itemNumber\":\"sbrick2x2\",\"itemType\":\"Part\",\"colorId\":2,\"quantity\":3}", page);
+        }
+
+        /// <summary>ST4: a deprecated API status shows the unsupported-version notice, which cannot be dismissed.</summary>
+        [Fact]
+        public void DeprecatedApiStatusShowsTheUnsupportedVersionNotice()
+        {
+            var contentFile = Path.Combine(_folder, "backend", "content.json");
+            var content = JsonNode.Parse(File.ReadAllText(contentFile));
+            content["status"] = new JsonObject { ["status"] = "Deprecated", ["sunsetDate"] = "2027-01-31T00:00:00Z" };
+            File.WriteAllText(contentFile, content.ToJsonString());
+            var statusStep = new LoadBackendAPIStatusStep(_container.Resolve<IStatusAPI>());
+            var notices = new RecordingNotices();
+
+            WaitFor(async () =>
+            {
+                await statusStep.ExecuteAsync(CancellationToken.None);
+                await new CheckAndShowAPIStatusPopupStep(statusStep, new NoPatch(), notices).ExecuteAsync(CancellationToken.None);
+                return 0;
+            });
+
+            var notice = Assert.Single(notices.Shown);
+            Assert.Equal("Unsupported Studio Version", notice.Title);
+            Assert.Contains(new DateTime(2027, 1, 31).ToShortDateString(), notice.Content);
+            Assert.False(notice.EnableDismiss);
+        }
+
+        /// <summary>PL3: the active contest's palette is downloaded, one no longer active is removed.</summary>
+        [Fact]
+        public void ActiveContestPaletteIsDownloadedAndAnEndedOneRemoved()
+        {
+            var appDirectory = Directory.CreateDirectory(Path.Combine(_folder, "app")).FullName;
+            var contestFolder = Path.Combine(_folder, "contests");
+            var palettes = Directory.CreateDirectory(Path.Combine(contestFolder, "palettes")).FullName;
+            File.WriteAllText(Path.Combine(palettes, "Old contest"), "~ Old contest\n-1\n-1\n");
+            var fileSystem = _container.Resolve<IFileSystemService>();
+            var service = new ContestPaletteUpdateService(_url + "/ContestInfoServerURL", contestFolder,
+                new NetworkFileService(new StudioPath.AppDirectory(appDirectory), _container.Resolve<IRequestClient>(), fileSystem), fileSystem);
+
+            WaitFor(async () =>
+            {
+                await service.UpdateContestPaletteAsync(CancellationToken.None);
+                return 0;
+            });
+
+            Assert.Equal(new[] { "Spring contest" }, Directory.GetFiles(palettes).Select(Path.GetFileName));
+            Assert.Equal("~ Spring contest", File.ReadLines(Path.Combine(palettes, "Spring contest")).First());
+        }
+
+        private static T WaitFor<T>(Func<UniTask<T>> call)
+        {
+            var task = call().AsTask();
+            Assert.True(task.Wait(TimeSpan.FromSeconds(30)), "The call did not finish.");
+            return task.Result;
+        }
+
+        private sealed class NoPatch : IInitializationStepWithResult<StudioPatchInfo>
+        {
+            public bool IsCritical => false;
+            public bool RequiresInternetConnection => false;
+            public Studio.Application.Configuration.OptionalFeature? RequiredFeature => null;
+            public InitializationType InitializationType => InitializationType.Initial;
+
+            public UniTask ExecuteAsync(CancellationToken cancellationToken, IProgress<Studio.DataModel.Info.BasicProgressData> progress = null)
+            {
+                return UniTask.CompletedTask;
+            }
+
+            public UniTask<StudioPatchInfo> AwaitResultAsync()
+            {
+                return UniTask.FromResult(default(StudioPatchInfo));
+            }
+        }
+
+        private sealed class RecordingNotices : IStartupCriticalNotificationUIService
+        {
+            public readonly System.Collections.Generic.List<CriticalNotification> Shown = new System.Collections.Generic.List<CriticalNotification>();
+
+            public bool HasShownConnectionErrorPopup { get; set; }
+
+            public UniTask ShowCriticalNotificationAsync(CriticalNotification notification, bool hasMoreNotifications, CancellationToken cancellationToken)
+            {
+                Shown.Add(notification);
+                return UniTask.CompletedTask;
+            }
+        }
+    }
+}

@@ -52,6 +52,7 @@ namespace Studio.Tests
             _container.BindInterfacesTo<APIClient>().AsSingle();
             _container.BindInterfacesTo<AuthorizationAPI>().AsSingle();
             _container.BindInterfacesTo<StatusAPI>().AsSingle();
+            _container.BindInterfacesTo<ContentAPI>().AsSingle();
             _container.BindInterfacesTo<WantedListAPI>().AsSingle();
             _container.BindInterfacesTo<WantedListUploadService>().AsSingle();
             _container.BindInterfacesTo<PlayerPrefsPreferenceReaderWriter>().AsSingle();
@@ -135,11 +136,45 @@ namespace Studio.Tests
             Assert.Equal("~ Spring contest", File.ReadLines(Path.Combine(palettes, "Spring contest")).First());
         }
 
+        /// <summary>
+        /// BK17: the back end's feedback prompt for the palette search is ready to show once the search
+        /// reaches its uses (one kept from an earlier session, one now).
+        /// </summary>
+        [Fact]
+        public void FeedbackPromptIsReadyAfterThePaletteSearchReachesItsUses()
+        {
+            var preferences = ScriptableObject.CreateInstance<Studio.Application.Preferences.FeedbackNotificationPreferences>();
+            preferences.SetFeatureUsesForFeedbackNotification("search-feedback", 1);
+            var signalBus = _container.Resolve<SignalBus>();
+            var service = new FeedbackNotificationService(new Release(), new Windows(), _container.Resolve<IContentAPI>(), preferences, null, signalBus);
+            var shown = new UniTaskCompletionSource<FeedbackNotification>();
+            service.NotificationReadyToShow += notification => shown.TrySetResult(notification);
+            service.Initialize();
+
+            signalBus.Fire(new Studio.Application.Signals.FeatureTagActivatedSignal(Script.Supports.StudioFeatureTag.PaletteSearch));
+
+            var prompt = WaitFor(() => shown.Task);
+            Assert.Equal(("How was the part search?", 2), (prompt.Title, preferences.GetFeatureUsesForFeedbackNotification("search-feedback")));
+            service.Dispose();
+        }
+
         private static T WaitFor<T>(Func<UniTask<T>> call)
         {
             var task = call().AsTask();
             Assert.True(task.Wait(TimeSpan.FromSeconds(30)), "The call did not finish.");
             return task.Result;
+        }
+
+        private sealed class Release : Studio.Application.Services.Info.IAppVersionService
+        {
+            public bool IsEarlyAccess => false;
+            public Studio.DataModel.Version.Version_Date AppVersion { get; } = new Studio.DataModel.Version.Version_Date("1.0.0_1");
+        }
+
+        private sealed class Windows : Studio.Application.Services.Info.ISystemInfoService
+        {
+            public Studio.DataModel.Info.OSType OSType => Studio.DataModel.Info.OSType.Windows64;
+            public string OSVersion => "10";
         }
 
         private sealed class NoPatch : IInitializationStepWithResult<StudioPatchInfo>

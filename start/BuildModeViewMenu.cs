@@ -14,6 +14,8 @@ namespace Studio.Start
             ReplaceTab(uiRoot.transform.Find("BuildingPalettePanel").gameObject);
             EngineLoop.AfterLateUpdate += LogReplaceTab;
             EngineLoop.AfterLateUpdate += LogGround;
+            ColorValidator(uiRoot);
+            EngineLoop.AfterLateUpdate += LogColorValidator;
         }
 
         /// <summary>
@@ -76,6 +78,105 @@ namespace Studio.Start
             tile.m_Label_Qty = Child(root, "Qty", typeof(UILabel)).GetComponent<UILabel>();
             tile.m_flexibleIndicatorSprite = Child(root, "indicator", typeof(UISprite)).GetComponent<UISprite>();
             tile.blinkSprite = Child(root, "Blink", typeof(UISprite)).GetComponent<UISprite>();
+        }
+
+        /// <summary>
+        /// The colour validator's tab and panel : the issue count,
+        /// the flow of issues (each a row made from the panel's template), the auto-fix button that
+        /// gives every issued part its suggested colour, and the bar that recolours several issues.
+        /// </summary>
+        private static void ColorValidator(GameObject uiRoot)
+        {
+            // Shown when the scene loads (its validator follows the file from then on), then hidden by its tab.
+            var panel = Child(uiRoot, "ColorValidator", typeof(UIWidget));
+            var validator = panel.AddComponent<PriviNex.UI.ColorValidatorUIBehaviour>();
+            var autoFix = Child(panel, "AutoFix", typeof(UISprite), typeof(BoxCollider)).AddComponent<SBButton>();
+            EventDelegate.Add(autoFix.onClick, validator.DoFixAll);
+            SceneBuilder.Set(validator, "autoFixButton", autoFix);
+            var scrollView = Child(panel, "Scroll View", typeof(UIPanel));
+            SceneBuilder.Set(validator, "scrollbarRoot", scrollView);
+            SceneBuilder.Set(validator, "contentRootUIFlow", Child(scrollView, "Content", typeof(UIFlow)).GetComponent<UIFlow>());
+            SceneBuilder.Set(validator, "infoLabel", Child(panel, "Info", typeof(UILabel)).GetComponent<UILabel>());
+            SceneBuilder.Set(validator, "partUITemplate", PartIssue(Child(panel, "PartIssue")));
+            var groupApply = Child(panel, "GroupApply", typeof(UIWidget));
+            groupApply.SetActive(false);
+            var group = groupApply.AddComponent<PriviNex.UI.ColorValidatorGroupApplyUIBehaviour>();
+            SceneBuilder.Set(group, "cvScrollView", scrollView.AddComponent<UIWidget>());
+            SceneBuilder.FillSerializedFields(group, null);
+            SceneBuilder.Set(validator, "groupApplyUI", group);
+            SceneBuilder.FillSerializedFields(validator, null);
+            ColorLists(panel);
+
+            var tab = Child(uiRoot, "ColorValidatorTab", typeof(UISprite), typeof(BoxCollider)).AddComponent<PriviNex.UI.TabButtonUIBehaviour>();
+            SceneBuilder.Set(tab, "indicator", Child(tab.gameObject, "Indicator", typeof(UISprite)));
+            SceneBuilder.Set(tab, "content", panel);
+            SceneBuilder.Set(tab, "notifyTarget", panel);
+        }
+
+        /// <summary>
+        /// An issue's row: its closed, opened and extended parts, the part's name and icons, its
+        /// colour and suggested colour, and the buttons the script shows by its state.
+        /// </summary>
+        private static GameObject PartIssue(GameObject row)
+        {
+            var widget = row.AddComponent<UIWidget>();
+            var issue = row.AddComponent<PriviNex.UI.ColorValidatorPartUIBehaviour>();
+            SceneBuilder.Set(issue, "widget", widget);
+            foreach (var part in new[] { "closedUI", "openedUI", "extendedUI" })
+            {
+                SceneBuilder.Set(issue, part, Child(row, part, typeof(UIWidget)).GetComponent<UIWidget>());
+            }
+            var opened = row.transform.Find("openedUI").gameObject;
+            foreach (var name in new[] { "applyButton", "colorUI", "delineator", "extendedUngroupButton", "linkAlert", "ungroupButton" })
+            {
+                SceneBuilder.Set(issue, name, Child(opened, name, typeof(UISprite)));
+            }
+            // The colour lists sit in the opened part, drawn only while an issue is open.
+            var picker = Child(opened, "colorPickerUI").AddComponent<PriviNex.UI.ColorPickerUIBehaviour>();
+            SceneBuilder.FillSerializedFields(picker, null);
+            SceneBuilder.Set(issue, "colorPickerUI", picker);
+            var menu = Child(opened, "studioColorMenuUI").AddComponent<PriviNex.UI.StudioColorMenuUIBehaviour>();
+            SceneBuilder.FillSerializedFields(menu, null);
+            SceneBuilder.Set(issue, "studioColorMenuUI", menu);
+            SceneBuilder.Set(issue, "partNameLabel", Child(row, "Name", typeof(UILabel)).GetComponent<UILabel>());
+            SceneBuilder.Set(issue, "resizeChildren", new System.Collections.Generic.List<UIWidget>());
+            SceneBuilder.FillSerializedFields(issue, null);
+            return row;
+        }
+
+        /// <summary>Each colour list below the object: the scroll views of its tiles and colour families, and the tiles' scroll bar.</summary>
+        private static void ColorLists(GameObject root)
+        {
+            foreach (var list in root.GetComponentsInChildren<PriviNex.UI.ColorPickerUIBehaviour>(true).Cast<Component>()
+                         .Concat(root.GetComponentsInChildren<PriviNex.UI.StudioColorMenuUIBehaviour>(true)).Select(list => list.gameObject))
+            {
+                var tiles = Child(list, "ColorTilesScrollViewParent");
+                Child(Child(tiles, "ColorTilesScrollView", typeof(UIPanel), typeof(UIScrollView)), "flowLayout", typeof(UIFlow));
+                Child(Child(tiles, "OverlayPanelForScrollBar"), "Scrollbar", typeof(UIScrollBar));
+                Child(Child(Child(list, "ColorFamiliesScrollViewParent"), "ColorFamiliesScrollView"), "flowLayout", typeof(UIFlow));
+            }
+        }
+
+        private static string s_LastColorValidator;
+
+        /// <summary>The player's log of the colour validator while it is open: its count and its issues.</summary>
+        private static void LogColorValidator()
+        {
+            var validator = Object.FindObjectOfType<PriviNex.UI.ColorValidatorUIBehaviour>();
+            if (!validator)
+            {
+                s_LastColorValidator = null;
+                return;
+            }
+            var issues = validator.GetComponentsInChildren<PriviNex.UI.ColorValidatorPartUIBehaviour>()
+                .Where(issue => issue.Manipulator != null)
+                .Select(issue => $"{issue.transform.Find("Name").GetComponent<UILabel>().text} colour {issue.Manipulator.SrcColor} (suggested {issue.Manipulator.SuggestedColor})");
+            var text = $"[start] colour validator: {validator.transform.Find("Info").GetComponent<UILabel>().text}: {string.Join(", ", issues)}";
+            if (text != s_LastColorValidator)
+            {
+                s_LastColorValidator = text;
+                Debug.Log(text);
+            }
         }
 
         private static string s_LastGround;

@@ -1,8 +1,15 @@
 using System;
 using System.IO;
 using System.Linq;
+using Cysharp.Threading.Tasks;
+using PriviNex.PartUtils;
 using Script.Bucket;
+using Script.Services;
 using Studio.Application.Configuration.Path;
+using Studio.Application.Services;
+using Studio.Application.Services.Backend;
+using Studio.DataModel.BackendData;
+using Studio.DataModel.Info;
 using Xunit;
 using Zenject;
 
@@ -49,6 +56,43 @@ namespace Studio.Tests
             {
                 Environment.SetEnvironmentVariable("XDG_DATA_HOME", null);
             }
+        }
+
+        /// <summary>
+        /// E25: the colour validator flags a part in a colour it is not made in and suggests one of
+        /// the colours it is made in, of the same colour category; a part in a colour it is made in
+        /// is no issue.
+        /// </summary>
+        [Fact]
+        public void ColorValidator_FlagsAPartInAColourItIsNotMadeInAndSuggestsOneItIsMadeIn()
+        {
+            var file = Open("parts.ldr", "1 15 0 0 0 1 0 0 0 1 0 0 0 1 brick2x2.dat", "1 4 0 -24 0 1 0 0 0 1 0 0 0 1 brick2x2.dat");
+            new SubModelEditingManager(_container.Resolve<ILoadedFileService>(), null, null);
+            // The back end's meta data: the brick is made in black, red and blue (colour ids 1, 2, 3).
+            var validator = new ColorValidator(_container.Resolve<SignalBus>(), new MadeIn(1, 2, 3), new Progress<BasicProgressData>(), _container.Resolve<IColorLibrary>());
+            var parts = file.ActiveModel.SubLDrawPartsList;
+
+            Assert.True(validator.Evaluate(parts[0], out var suggested));
+            Assert.Contains(suggested, new[] { 0, 4, 1 });
+            Assert.False(validator.Evaluate(parts[1], out _));
+        }
+
+        /// <summary>Part meta data whose every part is made in the given colours.</summary>
+        private sealed class MadeIn : IBrickMetaInfoService
+        {
+            private readonly BrickMetaInfo _info;
+
+            public MadeIn(params int[] colorIds) => _info = new BrickMetaInfo { AvailableColors = colorIds.Select(id => new BrickColorInfo { ColorId = id }).ToArray() };
+
+            public bool IsLoadingAllMetaInfo => false;
+            public BasicProgressData LoadAllMetaInfoProgressData => null;
+            public UniTask LoadAllMetaInfoAsync() => UniTask.CompletedTask;
+            public bool AllMetaInfoAreLoaded(out int loadedCount, out int totalCount) => (loadedCount = totalCount = 0) == 0;
+            public bool IsBrickMetaInfoLoaded(string blItemNo) => true;
+            public BrickMetaInfo GetMetaInfo(string blItemNo) => _info;
+            public double GetWeight(string blItemNo) => 0;
+            public BrickColorInfo GetColorInfo(string blItemNo, int colorId) => null;
+            public BrickPriceInfo GetBLBrickPriceInfo(string blItemNo, int colorId) => null;
         }
     }
 }

@@ -13,8 +13,8 @@ namespace Script.Services.Analytics
     /// <summary>
     /// Tracker that sends each tracked event, with its contexts and the subject set for the user,
     /// as a self-describing event to the collector named in the tracking configuration. Events are
-    /// sent only between StartEventTracking and StopEventTracking; a failed send is logged and
-    /// dropped.
+    /// sent from its start until StopEventTracking (and again after StartEventTracking); a failed
+    /// send is logged and dropped.
     /// </summary>
     public class LEGOSnowplowTrackerDecorator : ITracking, IDisposable
     {
@@ -27,7 +27,7 @@ namespace Script.Services.Analytics
         private readonly HttpClient _httpClient = new HttpClient();
         private string _userId;
         private string _ipAddress;
-        private bool _isTracking;
+        private bool _isTracking = true;
 
         public LEGOSnowplowTrackerDecorator(IConfigurationProvider configurationProvider)
         {

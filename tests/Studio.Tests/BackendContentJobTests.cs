@@ -158,6 +158,25 @@ namespace Studio.Tests
             service.Dispose();
         }
 
+        /// <summary>PL2: a newer replacement-data version on the download server is fetched and unpacked.</summary>
+        [Fact]
+        public void NewerReplaceInfoIsDownloadedAndUnpacked()
+        {
+            var appDirectory = Directory.CreateDirectory(Path.Combine(_folder, "app")).FullName;
+            File.WriteAllText(Path.Combine(appDirectory, "TestServer2.txt"), _url + "/Studio2.0");
+            var replaceInfo = Path.Combine(_folder, "replace");
+            var fileSystem = _container.Resolve<IFileSystemService>();
+            var service = new ReplaceInfoUpdateService(new NetworkFileService(new StudioPath.AppDirectory(appDirectory), _container.Resolve<IRequestClient>(), fileSystem),
+                fileSystem, new StudioPath.ReplaceInfoDirectory(replaceInfo), new StudioPath.AppDirectory(appDirectory));
+
+            Assert.True(WaitFor(() => service.CheckNewUpdateAsync()));
+            Assert.True(WaitFor(() => service.DownloadAndApplyNewUpdateAsync(CancellationToken.None)));
+
+            Assert.Equal("3", File.ReadLines(Path.Combine(replaceInfo, "version.txt")).Last().Trim());
+            Assert.True(File.Exists(Path.Combine(replaceInfo, "data", "brick2x2.dat")));
+            Assert.False(WaitFor(() => service.CheckNewUpdateAsync()));
+        }
+
         private static T WaitFor<T>(Func<UniTask<T>> call)
         {
             var task = call().AsTask();

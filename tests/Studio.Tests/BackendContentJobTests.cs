@@ -177,6 +177,20 @@ namespace Studio.Tests
             Assert.False(WaitFor(() => service.CheckNewUpdateAsync()));
         }
 
+        /// <summary>ST5: the back end's critical notice is shown until it is dismissed, then no more.</summary>
+        [Fact]
+        public void DismissedCriticalNoticeIsNotShownAgain()
+        {
+            var preferences = ScriptableObject.CreateInstance<Studio.Application.Preferences.CriticalNotificationPreferences>();
+            var service = new CriticalNotificationService(preferences, _container.Resolve<IContentAPI>(), new Release(), new Windows());
+
+            var notice = Assert.Single(WaitFor(() => service.LoadCriticalNotificationsAsync()));
+            service.DismissCriticalNotification(notice);
+
+            Assert.Equal(("Planned maintenance", true), (notice.Title, notice.EnableDismiss));
+            Assert.Empty(WaitFor(() => service.LoadCriticalNotificationsAsync()));
+        }
+
         private static T WaitFor<T>(Func<UniTask<T>> call)
         {
             var task = call().AsTask();

@@ -191,6 +191,33 @@ namespace Studio.Tests
             Assert.Empty(WaitFor(() => service.LoadCriticalNotificationsAsync()));
         }
 
+        /// <summary>BK18: the launch is tracked through the program's analytics installer and reaches the back end's collector.</summary>
+        [Fact]
+        public void LaunchIsTrackedAtTheBackEndsCollector()
+        {
+            _container.BindInterfacesTo<Release>().AsSingle();
+            _container.BindInterfacesTo<Windows>().AsSingle();
+            var user = ScriptableObject.CreateInstance<Studio.Application.Preferences.StoredUserInfoPreference>();
+            typeof(Studio.Application.Preferences.StoredUserInfoPreference).GetField("_id", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .SetValue(user, ScriptableObject.CreateInstance<Studio.PreferencesFramework.PreferenceTypes.StringPreference>());
+            user.Data = user.DefaultData;
+            _container.Bind<Studio.Application.Preferences.IStoredUserInfoPreference>().FromInstance(user);
+            _container.Install<AnalyticsInstaller>();
+            var tracking = _container.Resolve<Script.Services.Tracking.LEGOSnowplowTrackingService>();
+            tracking.Initialize();
+
+            _container.Resolve<SignalBus>().Fire(new Studio.Application.Signals.ApplicationStartSignal());
+
+            var events = Path.Combine(_folder, "backend", "events.json");
+            var deadline = DateTime.UtcNow.AddSeconds(10);
+            while (!(File.Exists(events) && File.ReadAllText(events).Contains("desktop_context")) && DateTime.UtcNow < deadline)
+            {
+                Thread.Sleep(100);
+            }
+            tracking.Dispose();
+            Assert.Contains("\"event\": \"collector/com.snowplowanalytics.snowplow/tp2\"", File.ReadAllText(events));
+        }
+
         private static T WaitFor<T>(Func<UniTask<T>> call)
         {
             var task = call().AsTask();

@@ -53,6 +53,9 @@ namespace Studio.Tests
             _container.BindInterfacesTo<AuthorizationAPI>().AsSingle();
             _container.BindInterfacesTo<StatusAPI>().AsSingle();
             _container.BindInterfacesTo<ContentAPI>().AsSingle();
+            _container.BindInterfacesTo<PriceGuideAPI>().AsSingle();
+            _container.BindInterfacesTo<ItemInfoAPI>().AsSingle();
+            _container.BindInterfacesTo<ThirdPartyServicesStatusAPI>().AsSingle();
             _container.BindInterfacesTo<WantedListAPI>().AsSingle();
             _container.BindInterfacesTo<WantedListUploadService>().AsSingle();
             _container.BindInterfacesTo<PlayerPrefsPreferenceReaderWriter>().AsSingle();
@@ -218,11 +221,64 @@ namespace Studio.Tests
             Assert.Contains("\"event\": \"collector/com.snowplowanalytics.snowplow/tp2\"", File.ReadAllText(events));
         }
 
+        /// <summary>BK14: a part's weight, colours and price come from the back end in the price guide's currency.</summary>
+        [Fact]
+        public void PartMetaInfoAndPriceAreLoadedFromTheBackEnd()
+        {
+            var priceGuide = ScriptableObject.CreateInstance<Studio.Application.Preferences.PriceGuidePreferences>();
+            Studio.Start.SceneBuilder.FillSerializedFields(priceGuide, new Studio.Start.DataFolders(_folder, _url));
+            priceGuide.DefaultCurrency.Value = 1;
+            var currencies = new CurrencyInfoService(_container.Resolve<IFileSystemService>(), priceGuide, new StudioPath.AppDataDirectory(Path.Combine(Studio.Start.DataFolders.AppFolder, "data")));
+            var signalBus = _container.Resolve<SignalBus>();
+            var service = new BrickMetaInfoService(new StudioPath.CachedApplicationDataDirectory(Path.Combine(_folder, "cache")), new KnownParts(), _container.Resolve<IPriceGuideAPI>(),
+                _container.Resolve<IItemInfoAPI>(), currencies, new ThirdPartyServicesStatusService(_container.Resolve<IThirdPartyServicesStatusAPI>()), _container.Resolve<IFileSystemService>(), signalBus);
+            var priced = new UniTaskCompletionSource<bool>();
+            signalBus.Subscribe<Studio.Application.Signals.BrickMetaInfoUpdatedSignal>(signal =>
+            {
+                if (signal.IsPrice)
+                {
+                    priced.TrySetResult(true);
+                }
+            });
+            service.Initialize();
+
+            WaitFor(async () =>
+            {
+                await service.LoadAllMetaInfoAsync();
+                return 0;
+            });
+            Assert.Null(service.GetBLBrickPriceInfo("sbrick2x2", 2));
+            WaitFor(() => priced.Task);
+            var price = service.GetBLBrickPriceInfo("sbrick2x2", 2);
+            service.Dispose();
+
+            Assert.Equal(2.1, service.GetWeight("sbrick2x2"));
+            Assert.Equal((currencies.DefaultCurrency.Code, 0.10, 0.05), (price.Currency, price.AveragePriceNewAvailable, price.AveragePriceUsedSold));
+        }
+
         private static T WaitFor<T>(Func<UniTask<T>> call)
         {
             var task = call().AsTask();
             Assert.True(task.Wait(TimeSpan.FromSeconds(30)), "The call did not finish.");
             return task.Result;
+        }
+
+        private sealed class KnownParts : IPartInfoService
+        {
+            public System.Collections.Generic.IEnumerable<string> GetKnownBLItemNos() => new[] { "sbrick2x2" };
+            public global::PartInfo GetFirstMappingInfoFromLDraw(string ldrawFileName) => null;
+            public System.Collections.Generic.List<global::PartInfo> GetMappingInfoFromLDraw(string ldrawItemNo) => null;
+            public global::PartInfo GetFirstMappingInfoFromBLItemNo(string blItemNo) => null;
+            public global::PartInfo GetMappingInfoFromStudioItemNo(string studioId) => null;
+            public void LoadNewPartsUpdates()
+            {
+            }
+            public string GetBLItemNoFromLDraw(string ldrawItemNo) => null;
+            public bool TryGetPartColorInfo(string blItemNo, int blColorId, out Studio.DataModel.Info.PartColorInfo partColorInfo)
+            {
+                partColorInfo = null;
+                return false;
+            }
         }
 
         private sealed class Release : Studio.Application.Services.Info.IAppVersionService

@@ -230,8 +230,10 @@ namespace Studio.Tests
             priceGuide.DefaultCurrency.Value = 1;
             var currencies = new CurrencyInfoService(_container.Resolve<IFileSystemService>(), priceGuide, new StudioPath.AppDataDirectory(Path.Combine(Studio.Start.DataFolders.AppFolder, "data")));
             var signalBus = _container.Resolve<SignalBus>();
+            var status = new ThirdPartyServicesStatusService(_container.Resolve<IThirdPartyServicesStatusAPI>());
+            Assert.True(WaitFor(() => status.IsPriviNexServiceAvailableAsync()));
             var service = new BrickMetaInfoService(new StudioPath.CachedApplicationDataDirectory(Path.Combine(_folder, "cache")), new KnownParts(), _container.Resolve<IPriceGuideAPI>(),
-                _container.Resolve<IItemInfoAPI>(), currencies, new ThirdPartyServicesStatusService(_container.Resolve<IThirdPartyServicesStatusAPI>()), _container.Resolve<IFileSystemService>(), signalBus);
+                _container.Resolve<IItemInfoAPI>(), currencies, status, _container.Resolve<IFileSystemService>(), signalBus);
             var priced = new UniTaskCompletionSource<bool>();
             signalBus.Subscribe<Studio.Application.Signals.BrickMetaInfoUpdatedSignal>(signal =>
             {

@@ -53,6 +53,9 @@ namespace Studio.Tests
             _container.BindInterfacesTo<AuthorizationAPI>().AsSingle();
             _container.BindInterfacesTo<StatusAPI>().AsSingle();
             _container.BindInterfacesTo<ContentAPI>().AsSingle();
+            _container.BindInterfacesTo<PriceGuideAPI>().AsSingle();
+            _container.BindInterfacesTo<ItemInfoAPI>().AsSingle();
+            _container.BindInterfacesTo<ThirdPartyServicesStatusAPI>().AsSingle();
             _container.BindInterfacesTo<WantedListAPI>().AsSingle();
             _container.BindInterfacesTo<WantedListUploadService>().AsSingle();
             _container.BindInterfacesTo<PlayerPrefsPreferenceReaderWriter>().AsSingle();
@@ -158,11 +161,126 @@ namespace Studio.Tests
             service.Dispose();
         }
 
+        /// <summary>PL2: a newer replacement-data version on the download server is fetched and unpacked.</summary>
+        [Fact]
+        public void NewerReplaceInfoIsDownloadedAndUnpacked()
+        {
+            var appDirectory = Directory.CreateDirectory(Path.Combine(_folder, "app")).FullName;
+            File.WriteAllText(Path.Combine(appDirectory, "TestServer2.txt"), _url + "/Studio2.0");
+            var replaceInfo = Path.Combine(_folder, "replace");
+            var fileSystem = _container.Resolve<IFileSystemService>();
+            var service = new ReplaceInfoUpdateService(new NetworkFileService(new StudioPath.AppDirectory(appDirectory), _container.Resolve<IRequestClient>(), fileSystem),
+                fileSystem, new StudioPath.ReplaceInfoDirectory(replaceInfo), new StudioPath.AppDirectory(appDirectory));
+
+            Assert.True(WaitFor(() => service.CheckNewUpdateAsync()));
+            Assert.True(WaitFor(() => service.DownloadAndApplyNewUpdateAsync(CancellationToken.None)));
+
+            Assert.Equal("3", File.ReadLines(Path.Combine(replaceInfo, "version.txt")).Last().Trim());
+            Assert.True(File.Exists(Path.Combine(replaceInfo, "data", "brick2x2.dat")));
+            Assert.False(WaitFor(() => service.CheckNewUpdateAsync()));
+        }
+
+        /// <summary>ST5: the back end's critical notice is shown until it is dismissed, then no more.</summary>
+        [Fact]
+        public void DismissedCriticalNoticeIsNotShownAgain()
+        {
+            var preferences = ScriptableObject.CreateInstance<Studio.Application.Preferences.CriticalNotificationPreferences>();
+            var service = new CriticalNotificationService(preferences, _container.Resolve<IContentAPI>(), new Release(), new Windows());
+
+            var notice = Assert.Single(WaitFor(() => service.LoadCriticalNotificationsAsync()));
+            service.DismissCriticalNotification(notice);
+
+            Assert.Equal(("Planned maintenance", true), (notice.Title, notice.EnableDismiss));
+            Assert.Empty(WaitFor(() => service.LoadCriticalNotificationsAsync()));
+        }
+
+        /// <summary>BK18: the launch is tracked through the program's analytics installer and reaches the back end's collector.</summary>
+        [Fact]
+        public void LaunchIsTrackedAtTheBackEndsCollector()
+        {
+            _container.BindInterfacesTo<Release>().AsSingle();
+            _container.BindInterfacesTo<Windows>().AsSingle();
+            var user = ScriptableObject.CreateInstance<Studio.Application.Preferences.StoredUserInfoPreference>();
+            typeof(Studio.Application.Preferences.StoredUserInfoPreference).GetField("_id", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .SetValue(user, ScriptableObject.CreateInstance<Studio.PreferencesFramework.PreferenceTypes.StringPreference>());
+            user.Data = user.DefaultData;
+            _container.Bind<Studio.Application.Preferences.IStoredUserInfoPreference>().FromInstance(user);
+            _container.Install<AnalyticsInstaller>();
+            var tracking = _container.Resolve<Script.Services.Tracking.LEGOSnowplowTrackingService>();
+            tracking.Initialize();
+
+            _container.Resolve<SignalBus>().Fire(new Studio.Application.Signals.ApplicationStartSignal());
+
+            var events = Path.Combine(_folder, "backend", "events.json");
+            var deadline = DateTime.UtcNow.AddSeconds(10);
+            while (!(File.Exists(events) && File.ReadAllText(events).Contains("desktop_context")) && DateTime.UtcNow < deadline)
+            {
+                Thread.Sleep(100);
+            }
+            tracking.Dispose();
+            Assert.Contains("\"event\": \"collector/com.snowplowanalytics.snowplow/tp2\"", File.ReadAllText(events));
+        }
+
+        /// <summary>BK14: a part's weight, colours and price come from the back end in the price guide's currency.</summary>
+        [Fact]
+        public void PartMetaInfoAndPriceAreLoadedFromTheBackEnd()
+        {
+            var priceGuide = ScriptableObject.CreateInstance<Studio.Application.Preferences.PriceGuidePreferences>();
+            Studio.Start.SceneBuilder.FillSerializedFields(priceGuide, new Studio.Start.DataFolders(_folder, _url));
+            priceGuide.DefaultCurrency.Value = 1;
+            var currencies = new CurrencyInfoService(_container.Resolve<IFileSystemService>(), priceGuide, new StudioPath.AppDataDirectory(Path.Combine(Studio.Start.DataFolders.AppFolder, "data")));
+            var signalBus = _container.Resolve<SignalBus>();
+            var status = new ThirdPartyServicesStatusService(_container.Resolve<IThirdPartyServicesStatusAPI>());
+            Assert.True(WaitFor(() => status.IsPriviNexServiceAvailableAsync()));
+            var service = new BrickMetaInfoService(new StudioPath.CachedApplicationDataDirectory(Path.Combine(_folder, "cache")), new KnownParts(), _container.Resolve<IPriceGuideAPI>(),
+                _container.Resolve<IItemInfoAPI>(), currencies, status, _container.Resolve<IFileSystemService>(), signalBus);
+            var priced = new UniTaskCompletionSource<bool>();
+            signalBus.Subscribe<Studio.Application.Signals.BrickMetaInfoUpdatedSignal>(signal =>
+            {
+                if (signal.IsPrice)
+                {
+                    priced.TrySetResult(true);
+                }
+            });
+            service.Initialize();
+
+            WaitFor(async () =>
+            {
+                await service.LoadAllMetaInfoAsync();
+                return 0;
+            });
+            Assert.Null(service.GetBLBrickPriceInfo("sbrick2x2", 2));
+            WaitFor(() => priced.Task);
+            var price = service.GetBLBrickPriceInfo("sbrick2x2", 2);
+            service.Dispose();
+
+            Assert.Equal(2.1, service.GetWeight("sbrick2x2"));
+            Assert.Equal((currencies.DefaultCurrency.Code, 0.10, 0.05), (price.Currency, price.AveragePriceNewAvailable, price.AveragePriceUsedSold));
+        }
+
         private static T WaitFor<T>(Func<UniTask<T>> call)
         {
             var task = call().AsTask();
             Assert.True(task.Wait(TimeSpan.FromSeconds(30)), "The call did not finish.");
             return task.Result;
+        }
+
+        private sealed class KnownParts : IPartInfoService
+        {
+            public System.Collections.Generic.IEnumerable<string> GetKnownBLItemNos() => new[] { "sbrick2x2" };
+            public global::PartInfo GetFirstMappingInfoFromLDraw(string ldrawFileName) => null;
+            public System.Collections.Generic.List<global::PartInfo> GetMappingInfoFromLDraw(string ldrawItemNo) => null;
+            public global::PartInfo GetFirstMappingInfoFromBLItemNo(string blItemNo) => null;
+            public global::PartInfo GetMappingInfoFromStudioItemNo(string studioId) => null;
+            public void LoadNewPartsUpdates()
+            {
+            }
+            public string GetBLItemNoFromLDraw(string ldrawItemNo) => null;
+            public bool TryGetPartColorInfo(string blItemNo, int blColorId, out Studio.DataModel.Info.PartColorInfo partColorInfo)
+            {
+                partColorInfo = null;
+                return false;
+            }
         }
 
         private sealed class Release : Studio.Application.Services.Info.IAppVersionService

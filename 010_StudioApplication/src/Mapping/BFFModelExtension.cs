@@ -241,6 +241,7 @@ namespace Studio.Application.Mapping
                 MediaHeight = dto.MediaFile?.Height ?? 0,
                 DisplayMode = dto.FeaturedItemDisplayMode switch
                 {
+                    FeaturedItemDisplayModeDTO.NPS => FeaturedItemDisplayMode.NPS_FORM,
                     FeaturedItemDisplayModeDTO.DESKTOP_ONLY => FeaturedItemDisplayMode.DESKTOP_ONLY,
                     FeaturedItemDisplayModeDTO.MOBILE_ONLY => FeaturedItemDisplayMode.MOBILE_ONLY,
                     FeaturedItemDisplayModeDTO.DESKTOP_AND_MOBILE => FeaturedItemDisplayMode.DESKTOP_AND_MOBILE,

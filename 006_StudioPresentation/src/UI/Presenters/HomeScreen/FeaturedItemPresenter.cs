@@ -186,6 +186,8 @@ namespace Studio.Presentation.UI.Presenters.HomeScreen
 			switch (ItemInfo.DisplayMode)
 			{
 				case FeaturedItemDisplayMode.FULL_MODAL:
+				case FeaturedItemDisplayMode.DESKTOP_ONLY:
+				case FeaturedItemDisplayMode.DESKTOP_AND_MOBILE:
 					_linkHandler.OpenLink(ItemInfo.LinkUrl);
 					return;
 				
@@ -198,7 +200,7 @@ namespace Studio.Presentation.UI.Presenters.HomeScreen
 					return;
 					
 				default:
-					// Display modes other than these two throw when the image is pressed.
+					// Other display modes throw when the image is pressed.
 					throw new ArgumentOutOfRangeException();
 			}
 		}

@@ -99,6 +99,7 @@ namespace Studio.Start
                 root.openOn = SBPopupListRoot.OpenOn.Manual;
                 SceneBuilder.Set(root, "_popupListPrefab", Resources.CreatePrefab(menu + "Menu", list => PopupList(list, script, items)));
             }
+            bar.AddComponent<UIWidget>();
             bar.AddComponent<MenubarForWindow>();
         }
 

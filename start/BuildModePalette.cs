@@ -267,7 +267,7 @@ namespace Studio.Start
         /// </summary>
         private static void BuildPartInfo(GameObject uiRoot)
         {
-            var widgetObject = Child(uiRoot, "BrickInfoWidget");
+            var widgetObject = Child(uiRoot, "BrickInfoWidget", typeof(UIWidget));
             var widget = widgetObject.AddComponent<BrickInfoWidget>();
             var standby = Child(widgetObject, "StandbyView");
             Add<UILabel>(standby, "Bricks Info");

@@ -1,12 +1,13 @@
 namespace Studio.Connectivity
 {
     /// <summary>
-    /// What a set of keys (the arrow keys, or A/W/S/D) does to the selected parts: move them or
-    /// rotate them. Saved in the configuration by name.
+    /// What a set of keys (the arrow keys, or A/W/S/D) does to the selected parts: rotate them or
+    /// move them. Saved in the configuration by name. Rotate is the default (the arrow keys' set
+    /// the configuration leaves unset; A/W/S/D are set to Move).
     /// </summary>
     public enum KeySetT
     {
-        Move,
-        Rotate
+        Rotate,
+        Move
     }
 }

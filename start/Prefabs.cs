@@ -74,7 +74,7 @@ namespace Studio.Start
             { "ModelInfoWindowPrefab", BuildModeDialogs.ModelInfoWindow },
             { "AddToWantedListDialogPrefab", BuildModeDialogs.AddToWantedListDialog },
             { "Import3DModelDialogPrefab", ImportPrefabs.Import3DModelDialog },
-            { "MosaicWindowPrefab", ImportPrefabs.MosaicWindow },
+            { "MosaicWindowPrefab", MosaicPrefabs.MosaicWindow },
             { "UploadToMyModelsDialogPrefab", OnlinePrefabs.UploadToMyModelsDialog },
             { "SketchfabLoginDialogPrefab", SharingPrefabs.SketchfabLoginDialog },
             { "SketchfabExporterDialogPrefab", SharingPrefabs.SketchfabExporterDialog },

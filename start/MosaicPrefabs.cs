@@ -15,6 +15,8 @@ namespace Studio.Start
         public static void MosaicWindow(GameObject root)
         {
             RenderPrefabs.Window<MosaicWindow>(root);
+            // The prefab names no picture to open at once: the window's opener sets one.
+            root.GetComponent<MosaicWindow>().forceToOpenFile = null;
             var left = root.GetComponent<MosaicWindow>().m_leftPanlel;
             left.PreFab_New.AddComponent<UIWidget>();
             left.PreFab_New.AddComponent<UIEventListener>();

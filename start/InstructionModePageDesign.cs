@@ -22,7 +22,9 @@ namespace Studio.Start
             Panel<Ins_PageDesign_LeftPanel_Menu>(pageDesign, "LeftPanelMenu", 300, 40);
             Panel<Ins_PageDesign_Navigator>(pageDesign, "Navigator", 300, 900);
             InstructionModeProperties.Build(Panel<Ins_PageDesign_Properties>(pageDesign, "Properties", 300, 900));
-            Panel<Ins_PageDesign_PageView_FloatingMenu>(pageDesign, "FloatingMenu", 300, 40);
+            var floatingMenu = Panel<Ins_PageDesign_PageView_FloatingMenu>(pageDesign, "FloatingMenu", 300, 40);
+            SceneBuilder.Set(floatingMenu.m_PopUpRoot_Insert, "_popupListPrefab", Resources.CreatePrefab("Ins_InsertMenu",
+                list => BuildModeMenubar.PopupList(list, null, "Image...", "Text", "Arrow", "Flip", "Size Guide", "Color Guide", "Bill of Materials")));
             SceneBuilder.Set(mainMenu, "_pageDesignToolBar", Panel<Ins_PageDesign_ToolBar>(pageDesign, "ToolBar", 600, 40));
             if (!s_Logging)
             {
@@ -69,6 +71,16 @@ namespace Studio.Start
             { "StepItemPrefab", StepItem },
             { "StepItemPartItemPrefab", root => Item<Ins_PageDesign_StepItem_PartItem>(root) },
             { "ResizeBarPrefab", ResizeBar },
+            { "TextItemPrefab", root => Content<Ins_PageDesign_TextItem>(root) },
+            { "ImageItemPrefab", root => Content<Ins_PageDesign_ImageItem>(root) },
+            { "ArrowItemPrefab", root => Content<Ins_PageDesign_ArrowItem>(root) },
+            { "SegmentPrefab", root => Item<Ins_PageDesign_ArrowItem_Segment>(root) },
+            { "SizeGuideItemPrefab", root => Content<Ins_PageDesign_SizeGuideItem>(root) },
+            { "ColorGuideItemPrefab", root => Content<Ins_PageDesign_ColorGuideItem>(root) },
+            { "BomItemPrefab", root => Content<Ins_PageDesign_BOMItem>(root) },
+            { "BomItemPartItemPrefab", root => Item<Ins_PageDesign_BOMItem_PartItem>(root) },
+            { "CalloutItemPrefab", root => Item<Ins_PageDesign_StepItem_Callout>(root) },
+            { "CalloutArrowItemPrefab", root => Item<Ins_PageDesign_CalloutArrowItem>(root) },
         };
 
         /// <summary>The prefab of that setting name.</summary>
@@ -96,6 +108,13 @@ namespace Studio.Start
             var script = root.GetComponent<T>() ?? root.AddComponent<T>();
             Fill(script);
             return script;
+        }
+
+        /// <summary>An item a page's slot holds: an item that the mouse drags.</summary>
+        private static T Content<T>(GameObject root) where T : MonoBehaviour
+        {
+            root.AddComponent<UIDragObject>();
+            return Item<T>(root);
         }
 
         /// <summary>The page: the panning overlay on its root, its slot container and content, its widgets and prefabs.</summary>

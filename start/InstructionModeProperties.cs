@@ -61,7 +61,7 @@ namespace Studio.Start
             items.SetActiveTab(0, false);
 
             var tabs = properties.TabControl;
-            var style = Page(tabs.gameObject, "Style", typeof(InsPageDesignProperty));
+            var style = Page(tabs.gameObject, "GlobalStyle", typeof(InsPageDesignProperty));
             foreach (var (field, script) in StyleSections)
             {
                 var section = (CollapsableWidget)typeof(InsPageDesignProperty).GetField(field).GetValue(style.GetComponent<InsPageDesignProperty>());
@@ -80,7 +80,26 @@ namespace Studio.Start
             }
             tabs.ConfigTabControl();
             tabs.SetActiveTab(0, false);
+            if (!s_Logging)
+            {
+                // The page view's event outlives the scene: the player logs each selection and the page it shows, once.
+                s_Logging = true;
+                Ins_PageDesign_PageView.OnSelectingComponentChanged += LogSelection;
+            }
         }
+
+        private static bool s_Logging;
+
+        /// <summary>The selected page item and the properties page shown for it.</summary>
+        private static void LogSelection() => EngineLoop.Post(() =>
+        {
+            var view = Ins_PageDesign_PageView.Current;
+            var items = Ins_PageDesign_Properties.current?.ProperticesTabControl;
+            if (view != null && items != null && items.ActivedTabIndex >= 0 && items.ActivedTabIndex < Pages.Length)
+            {
+                Debug.Log($"[start] page item selected: {view.SelectingComponentType}, properties page {Pages[items.ActivedTabIndex].Name}");
+            }
+        });
 
         /// <summary>A page: a widget with its script and the parts the script's fields name, its inputs and drop-downs with their labels.</summary>
         private static GameObject Page(GameObject parent, string name, Type script)
@@ -91,6 +110,10 @@ namespace Studio.Start
             foreach (var input in page.GetComponentsInChildren<UIInput>(true))
             {
                 input.label = input.label ?? Label(input.gameObject);
+                if (!input.GetComponent<BoxCollider>())
+                {
+                    input.gameObject.AddComponent<BoxCollider>();
+                }
             }
             foreach (var list in page.GetComponentsInChildren<SBPopupListRoot>(true))
             {

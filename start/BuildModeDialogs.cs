@@ -218,7 +218,7 @@ namespace Studio.Start
         }
 
         /// <summary>A table: its header row, and the scroll view (in its widget) with the flow of rows.</summary>
-        private static SBTable Table(GameObject root, string path)
+        internal static SBTable Table(GameObject root, string path)
         {
             var table = Add<SBTable>(root, path);
             table.trsHeader = Add<UITable>(root, path + "/Header").transform;

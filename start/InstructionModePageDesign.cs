@@ -21,7 +21,7 @@ namespace Studio.Start
             Button(list.info.gameObject, "Trash");
             Panel<Ins_PageDesign_LeftPanel_Menu>(pageDesign, "LeftPanelMenu", 300, 40);
             Panel<Ins_PageDesign_Navigator>(pageDesign, "Navigator", 300, 900);
-            InstructionModeProperties.Build(Panel<Ins_PageDesign_Properties>(pageDesign, "Properties", 300, 900));
+            InstructionModeProperties.Build(pageDesign);
             var floatingMenu = Panel<Ins_PageDesign_PageView_FloatingMenu>(pageDesign, "FloatingMenu", 300, 40);
             SceneBuilder.Set(floatingMenu.m_PopUpRoot_Insert, "_popupListPrefab", Resources.CreatePrefab("Ins_InsertMenu",
                 list => BuildModeMenubar.PopupList(list, null, "Image...", "Text", "Arrow", "Flip", "Size Guide", "Color Guide", "Bill of Materials")));
@@ -80,6 +80,7 @@ namespace Studio.Start
             { "BomItemPrefab", root => Content<Ins_PageDesign_BOMItem>(root) },
             { "BomItemPartItemPrefab", root => Item<Ins_PageDesign_BOMItem_PartItem>(root) },
             { "CalloutItemPrefab", root => Item<Ins_PageDesign_StepItem_Callout>(root) },
+            { "CalloutStepItemPrefab", root => Item<Ins_PageDesign_CalloutStepItem>(root) },
             { "CalloutArrowItemPrefab", root => Item<Ins_PageDesign_CalloutArrowItem>(root) },
         };
 
@@ -330,6 +331,26 @@ namespace Studio.Start
                 DialogPrefabs.Add<SBButton>(root, option);
             }
             Fill(root.AddComponent<Ins_PageDesign_PageLayoutDialog>());
+        }
+
+        /// <summary>The colour guide's part selection: the table of the model's parts with their boxes, the note when there are none, and Create, Cancel and close.</summary>
+        public static void ColorGuideSelectionDialog(GameObject root)
+        {
+            root.tag = "PopUpDialog";
+            root.AddComponent<UIWidget>();
+            root.AddComponent<UIDragObject>();
+            var dialog = root.AddComponent<Ins_PageDesign_ColorGuideSelectionDialog>();
+            dialog.m_Table = BuildModeDialogs.Table(root, "Table");
+            Fill(dialog);
+        }
+
+        /// <summary>A table's check box cell: clicked to check its row.</summary>
+        public static void CheckBoxCell(GameObject root)
+        {
+            root.AddComponent<UIWidget>();
+            root.AddComponent<BoxCollider>();
+            Button(root, "CheckBox");
+            root.AddComponent<SBTable_Cell_CheckBox>();
         }
 
         /// <summary>The note that the export is done: its panel, the Yes and No buttons and the close button.</summary>

@@ -46,8 +46,14 @@ namespace Studio.Start
         /// Fills the panel's two tab controls: the item properties' pages (tab "Properties") and the
         /// global style (tab "Style"), each page shown only while its tab is active.
         /// </summary>
-        public static void Build(Ins_PageDesign_Properties properties)
+        public static Ins_PageDesign_Properties Build(GameObject pageDesign)
         {
+            var panel = Prefabs.Child(pageDesign, "Properties");
+            var widget = panel.AddComponent<UIWidget>();
+            widget.width = 300;
+            widget.height = 900;
+            var properties = panel.AddComponent<Ins_PageDesign_Properties>();
+            InstructionModePageDesign.Fill(properties);
             var items = properties.ProperticesTabControl;
             foreach (var (name, script, sections) in Pages)
             {
@@ -86,6 +92,7 @@ namespace Studio.Start
                 s_Logging = true;
                 Ins_PageDesign_PageView.OnSelectingComponentChanged += LogSelection;
             }
+            return properties;
         }
 
         private static bool s_Logging;

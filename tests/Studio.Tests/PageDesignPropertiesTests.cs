@@ -1,0 +1,73 @@
+using System;
+using Studio.Start;
+using UnityEngine;
+using Xunit;
+using Zenject;
+
+namespace Studio.Tests
+{
+    /// <summary>Page design's properties panel as the start builds it, joined by the program's services.</summary>
+    [Collection("Engine")]
+    public class PageDesignPropertiesTests : IDisposable
+    {
+        private readonly ModelFileLoadingTests _files = new ModelFileLoadingTests();
+        private readonly DiContainer _container = new DiContainer();
+
+        public PageDesignPropertiesTests()
+        {
+            var prefs = _files.Write("PlayerPrefs.json", "{}");
+            Environment.SetEnvironmentVariable("UNITYENGINE_PLAYERPREFS_PATH", prefs);
+            EngineLoop.Reset();
+            EngineLoop.RegisterScene(0, "Test", () => { });
+            EngineLoop.Start();
+            var file = ModelFileLoadingTests.Load(_files.Write("tower.ldr",
+                "0 FILE tower.ldr", "0 Name: tower.ldr",
+                "1 4 0 0 0 1 0 0 0 1 0 0 0 1 block.ldr", "0 STEP",
+                "1 1 0 -24 0 1 0 0 0 1 0 0 0 1 block.ldr", "0 STEP",
+                "0 NOFILE", "0 FILE block.ldr", "0 Name: block.ldr", "0 NOFILE"));
+            MenuHandlerTests.InstallBuildMode(_container, System.IO.Path.GetDirectoryName(prefs), file);
+            // The drop-downs' lists, as the instruction maker's installer binds their factory.
+            _container.BindFactory<GameObject, SBPopUpList, SBPopUpList_Factory>().FromFactory<PrefabFactory<SBPopUpList>>();
+            _container.BindInterfacesTo<InstructionMaker.PageDesign.Ins_PageDesign_ImageLibrary>().AsSingle();
+            if (Preferences.Instance == null)
+            {
+                new Preferences(null, null, null, null, null);
+            }
+        }
+
+        public void Dispose()
+        {
+            EngineLoop.Reset();
+            Ins_PageDesign_PageView.Current = null;
+            Environment.SetEnvironmentVariable("UNITYENGINE_PLAYERPREFS_PATH", null);
+            _files.Dispose();
+        }
+
+        /// <summary>
+        /// IM7: with a step selected on the page, the panel shows the step's page with its view
+        /// setup (camera angle, scale, model orientation), and hides the page's own properties.
+        /// </summary>
+        [Fact]
+        public void ASelectedStepShowsTheStepPageWithItsViewSetup()
+        {
+            var view = new GameObject("PageView");
+            view.SetActive(false);
+            Ins_PageDesign_PageView.Current = view.AddComponent<Ins_PageDesign_PageView>();
+            Ins_PageDesign_PageView.Current.SelectingComponentType = Ins_PageDesign_PageView.SelectingComponentT.StepPrview;
+            var pageDesign = new GameObject("PageDesign");
+            pageDesign.SetActive(false);
+            var properties = InstructionModeProperties.Build(pageDesign);
+            _container.InjectGameObject(pageDesign);
+
+            pageDesign.SetActive(true);
+            EngineLoop.RunFrame(0.02f);
+
+            var pages = properties.ProperticesTabControl.transform;
+            Assert.Equal(1, properties.ProperticesTabControl.ActivedTabIndex);
+            Assert.True(pages.Find("Step").gameObject.activeInHierarchy);
+            Assert.False(pages.Find("Page").gameObject.activeSelf);
+            Assert.NotNull(pages.Find("Step").GetComponentInChildren<Ins_PageDesign_StepPreviewProperties_CameraSetup>());
+            Assert.NotNull(pages.Find("Step").GetComponentInChildren<Ins_PageDesign_StepProperties_StepScale>());
+        }
+    }
+}

@@ -86,21 +86,36 @@ namespace Studio.Start
             SceneBuilder.Set(extension, "_pageItemForRenderPrefab", InstructionModePageDesign.Prefab("PageItemForRenderPrefab"));
             SceneBuilder.FillSerializedFields(extension, folders);
 
-            // The Windows menu bar of this mode: its Edit menu, whose items the menu handler dispatches.
+            // The Windows menu bar of this mode: its menus, whose items the menu handler dispatches;
+            // Arrange and View take clicks in page design only.
             var bar = Prefabs.Child(uiRoot, "Menubar");
             bar.AddComponent<UIPanel>();
-            var edit = Prefabs.Child(bar, "Edit");
-            edit.AddComponent<UIWidget>();
-            edit.AddComponent<BoxCollider>();
-            edit.AddComponent<UIEventListener>();
-            var editRoot = edit.AddComponent<SBPopupListRoot>();
-            editRoot.openOn = SBPopupListRoot.OpenOn.Manual;
-            SceneBuilder.Set(editRoot, "_popupListPrefab", Resources.CreatePrefab("Ins_EditMenu",
-                list => BuildModeMenubar.PopupList(list, typeof(Ins_Menubar_Edit), "Undo", "Redo", "Cut", "Copy", "Paste", "Delete", "Preferences")));
+            Menu(bar, "File", null, "New", "Open", "Save", "Save As", "Exit Studio");
+            Menu(bar, "Edit", typeof(Ins_Menubar_Edit), "Undo", "Redo", "Cut", "Copy", "Paste", "Delete", "Reset", "Preferences");
+            var arrange = Menu(bar, "Arrange", typeof(Ins_Menubar_Arrange), "Bring Forward", "Bring to Front", "Send Backward", "Send to Back");
+            var view = Menu(bar, "View", typeof(Ins_Menubar_View), "Navigator=Hide Navigator", "Inspector=Hide Inspector", "Preview");
+            var menubar = bar.AddComponent<Ins_Menubar>();
+            menubar.m_Collider_Arrange = arrange.GetComponent<BoxCollider>();
+            menubar.m_Widget_Arrange = arrange.GetComponent<UIWidget>();
+            menubar.m_Collider_View = view.GetComponent<BoxCollider>();
+            menubar.m_Widget_View = view.GetComponent<UIWidget>();
             bar.AddComponent<MenubarForWindow>();
 
             // The player's log of the step the editor shows, each time it changes (the list outlives the scene: added once).
             EventDelegate.Add(Ins_StepEditor.onCurrentStepChanged, LogCurrentStep);
+        }
+
+        /// <summary>A menu of the menu bar: clicked to open its list of items (with the list's script).</summary>
+        private static GameObject Menu(GameObject bar, string name, Type script, params string[] items)
+        {
+            var menu = Prefabs.Child(bar, name);
+            menu.AddComponent<UIWidget>();
+            menu.AddComponent<BoxCollider>();
+            menu.AddComponent<UIEventListener>();
+            var root = menu.AddComponent<SBPopupListRoot>();
+            root.openOn = SBPopupListRoot.OpenOn.Manual;
+            SceneBuilder.Set(root, "_popupListPrefab", Resources.CreatePrefab($"Ins_{name}Menu", list => BuildModeMenubar.PopupList(list, script, items)));
+            return menu;
         }
 
         /// <summary>

@@ -71,7 +71,7 @@ namespace Studio.Start
             { "StepItemPrefab", StepItem },
             { "StepItemPartItemPrefab", root => Item<Ins_PageDesign_StepItem_PartItem>(root) },
             { "ResizeBarPrefab", ResizeBar },
-            { "TextItemPrefab", root => Content<Ins_PageDesign_TextItem>(root) },
+            { "TextItemPrefab", TextItem },
             { "ImageItemPrefab", root => Content<Ins_PageDesign_ImageItem>(root) },
             { "ArrowItemPrefab", root => Content<Ins_PageDesign_ArrowItem>(root) },
             { "SegmentPrefab", root => Item<Ins_PageDesign_ArrowItem_Segment>(root) },
@@ -116,6 +116,17 @@ namespace Studio.Start
         {
             root.AddComponent<UIDragObject>();
             return Item<T>(root);
+        }
+
+        /// <summary>A text on a page: its rect that the mouse drags, its border's texture, and its field with the label it edits.</summary>
+        private static void TextItem(GameObject root)
+        {
+            var text = Content<Ins_PageDesign_TextItem>(root);
+            text.m_Rect.gameObject.AddComponent<UIEventListener>();
+            text.m_RoundedRect_Border.gameObject.AddComponent<UITexture>();
+            var label = Prefabs.Child(text.m_Input.gameObject, "Label").AddComponent<UILabel>();
+            label.ambigiousFont = new Font("Arial");
+            text.m_Input.label = label;
         }
 
         /// <summary>The page: the panning overlay on its root, its slot container and content, its widgets and prefabs.</summary>

@@ -272,6 +272,7 @@ namespace Studio.Start
         public static void PageSetupDialog(GameObject root)
         {
             root.tag = "PopUpDialog";
+            root.AddComponent<UIPanel>();
             root.AddComponent<UIWidget>();
             foreach (var button in new[] { "Panel/Apply", "Panel/Cancel", "Panel/Title/Close", "Panel/Container/CustomSize/Switch" })
             {
@@ -287,8 +288,37 @@ namespace Studio.Start
             dialog.UnitsTabControl = Tabs(DialogPrefabs.Add<Transform>(root, "Panel/Container/Units").gameObject, Enum.GetNames(typeof(Ins_StyleHelper.LengthUnitT)));
             dialog.ColorTableTabControl = Tabs(DialogPrefabs.Add<Transform>(root, "Panel/Container/ColorTable").gameObject, "RGB", "CMYK");
             dialog.m_Button_EditColorTable = Button(DialogPrefabs.Add<Transform>(root, "Panel/Container/ColorTable").gameObject, "Edit");
+            DialogPrefabs.Add<UIWidget>(root, "Panel/Container/PaperSize");
             dialog.PaperSizePopupListRoot = DialogPrefabs.Add<SBPopupListRoot>(root, "Panel/Container/PaperSize");
-            DialogPrefabs.Add<UILabel>(root, "Panel/Container/PaperSize/name");
+            // The paper sizes open in a list with its own panel, each size an item that marks the chosen one.
+            dialog.PaperSizePopupListRoot.valueLabel = DialogPrefabs.Add<UILabel>(root, "Panel/Container/PaperSize/name");
+            dialog.PaperSizePopupListRoot.CreateNewPanel = true;
+            dialog.PaperSizePopupListRoot.menuItemPrefabName = "UI Elements/PopUpList/MenuItem_Style8";
+        }
+
+        /// <summary>A drop-down list with its own panel: its frame, and the scroll view with the flow of items.</summary>
+        public static void PopUpListWithPanel(GameObject root)
+        {
+            root.tag = "PopUpList";
+            root.AddComponent<UIPanel>();
+            foreach (var frame in new[] { "border", "background", "shadow" })
+            {
+                DialogPrefabs.Add<UISprite>(root, frame);
+            }
+            DialogPrefabs.Add<UIPanel>(root, "Scroll View");
+            DialogPrefabs.Add<UIScrollView>(root, "Scroll View");
+            DialogPrefabs.Add<UIFlow>(root, "Scroll View/FlowLayout");
+            root.AddComponent<SBPopUpList>();
+        }
+
+        /// <summary>An item of a list that marks the chosen one: its name and its mark.</summary>
+        public static void MenuItemStyle8(GameObject root)
+        {
+            root.AddComponent<UIWidget>().height = 24;
+            root.AddComponent<BoxCollider>();
+            DialogPrefabs.Add<UILabel>(root, "name");
+            DialogPrefabs.Add<UISprite>(root, "icon");
+            root.AddComponent<SBMenuItem_Style8>();
         }
 
         /// <summary>

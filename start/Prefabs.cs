@@ -54,6 +54,8 @@ namespace Studio.Start
             { "UI Elements/Table/Cell_Header", BuildModeDialogs.TableCell<SBTable_CellHeader>() },
             { "UI Elements/Table/Cell_Text", BuildModeDialogs.TableCell<SBTable_Cell_Text>() },
             { "UI Elements/Table/Cell_CheckBox", InstructionModePageDesign.CheckBoxCell },
+            { "UI Elements/PopUpList/PopUpListWithPanel", InstructionModePageDesign.PopUpListWithPanel },
+            { "UI Elements/PopUpList/MenuItem_Style8", InstructionModePageDesign.MenuItemStyle8 },
             { "UI Elements/Table/Cell_Image", BuildModeDialogs.TableCell<SBTable_Cell_Image>() },
             { "UI Elements/Table/Cell_ForColorInModelInfo", BuildModeDialogs.TableCell<SBTable_Cell_ForColorInModelInfo>() },
             { "PartForImport", InstructionModeScene.Part },

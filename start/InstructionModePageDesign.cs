@@ -21,8 +21,10 @@ namespace Studio.Start
             Button(list.info.gameObject, "Trash");
             Panel<Ins_PageDesign_LeftPanel_Menu>(pageDesign, "LeftPanelMenu", 300, 40);
             Panel<Ins_PageDesign_Navigator>(pageDesign, "Navigator", 300, 900);
-            InstructionModeProperties.Build(Panel<Ins_PageDesign_Properties>(pageDesign, "Properties", 300, 900));
-            Panel<Ins_PageDesign_PageView_FloatingMenu>(pageDesign, "FloatingMenu", 300, 40);
+            InstructionModeProperties.Build(pageDesign);
+            var floatingMenu = Panel<Ins_PageDesign_PageView_FloatingMenu>(pageDesign, "FloatingMenu", 300, 40);
+            SceneBuilder.Set(floatingMenu.m_PopUpRoot_Insert, "_popupListPrefab", Resources.CreatePrefab("Ins_InsertMenu",
+                list => BuildModeMenubar.PopupList(list, null, "Image...", "Text", "Arrow", "Flip", "Size Guide", "Color Guide", "Bill of Materials")));
             SceneBuilder.Set(mainMenu, "_pageDesignToolBar", Panel<Ins_PageDesign_ToolBar>(pageDesign, "ToolBar", 600, 40));
             if (!s_Logging)
             {
@@ -69,6 +71,17 @@ namespace Studio.Start
             { "StepItemPrefab", StepItem },
             { "StepItemPartItemPrefab", root => Item<Ins_PageDesign_StepItem_PartItem>(root) },
             { "ResizeBarPrefab", ResizeBar },
+            { "TextItemPrefab", TextItem },
+            { "ImageItemPrefab", root => Content<Ins_PageDesign_ImageItem>(root) },
+            { "ArrowItemPrefab", root => Content<Ins_PageDesign_ArrowItem>(root) },
+            { "SegmentPrefab", root => Item<Ins_PageDesign_ArrowItem_Segment>(root) },
+            { "SizeGuideItemPrefab", root => Content<Ins_PageDesign_SizeGuideItem>(root) },
+            { "ColorGuideItemPrefab", root => Content<Ins_PageDesign_ColorGuideItem>(root) },
+            { "BomItemPrefab", root => Content<Ins_PageDesign_BOMItem>(root) },
+            { "BomItemPartItemPrefab", root => Item<Ins_PageDesign_BOMItem_PartItem>(root) },
+            { "CalloutItemPrefab", root => Item<Ins_PageDesign_StepItem_Callout>(root) },
+            { "CalloutStepItemPrefab", root => Item<Ins_PageDesign_CalloutStepItem>(root) },
+            { "CalloutArrowItemPrefab", root => Item<Ins_PageDesign_CalloutArrowItem>(root) },
         };
 
         /// <summary>The prefab of that setting name.</summary>
@@ -96,6 +109,24 @@ namespace Studio.Start
             var script = root.GetComponent<T>() ?? root.AddComponent<T>();
             Fill(script);
             return script;
+        }
+
+        /// <summary>An item a page's slot holds: an item that the mouse drags.</summary>
+        private static T Content<T>(GameObject root) where T : MonoBehaviour
+        {
+            root.AddComponent<UIDragObject>();
+            return Item<T>(root);
+        }
+
+        /// <summary>A text on a page: its rect that the mouse drags, its border's texture, and its field with the label it edits.</summary>
+        private static void TextItem(GameObject root)
+        {
+            var text = Content<Ins_PageDesign_TextItem>(root);
+            text.m_Rect.gameObject.AddComponent<UIEventListener>();
+            text.m_RoundedRect_Border.gameObject.AddComponent<UITexture>();
+            var label = Prefabs.Child(text.m_Input.gameObject, "Label").AddComponent<UILabel>();
+            label.ambigiousFont = new Font("Arial");
+            text.m_Input.label = label;
         }
 
         /// <summary>The page: the panning overlay on its root, its slot container and content, its widgets and prefabs.</summary>
@@ -241,6 +272,7 @@ namespace Studio.Start
         public static void PageSetupDialog(GameObject root)
         {
             root.tag = "PopUpDialog";
+            root.AddComponent<UIPanel>();
             root.AddComponent<UIWidget>();
             foreach (var button in new[] { "Panel/Apply", "Panel/Cancel", "Panel/Title/Close", "Panel/Container/CustomSize/Switch" })
             {
@@ -256,8 +288,37 @@ namespace Studio.Start
             dialog.UnitsTabControl = Tabs(DialogPrefabs.Add<Transform>(root, "Panel/Container/Units").gameObject, Enum.GetNames(typeof(Ins_StyleHelper.LengthUnitT)));
             dialog.ColorTableTabControl = Tabs(DialogPrefabs.Add<Transform>(root, "Panel/Container/ColorTable").gameObject, "RGB", "CMYK");
             dialog.m_Button_EditColorTable = Button(DialogPrefabs.Add<Transform>(root, "Panel/Container/ColorTable").gameObject, "Edit");
+            DialogPrefabs.Add<UIWidget>(root, "Panel/Container/PaperSize");
             dialog.PaperSizePopupListRoot = DialogPrefabs.Add<SBPopupListRoot>(root, "Panel/Container/PaperSize");
-            DialogPrefabs.Add<UILabel>(root, "Panel/Container/PaperSize/name");
+            // The paper sizes open in a list with its own panel, each size an item that marks the chosen one.
+            dialog.PaperSizePopupListRoot.valueLabel = DialogPrefabs.Add<UILabel>(root, "Panel/Container/PaperSize/name");
+            dialog.PaperSizePopupListRoot.CreateNewPanel = true;
+            dialog.PaperSizePopupListRoot.menuItemPrefabName = "UI Elements/PopUpList/MenuItem_Style8";
+        }
+
+        /// <summary>A drop-down list with its own panel: its frame, and the scroll view with the flow of items.</summary>
+        public static void PopUpListWithPanel(GameObject root)
+        {
+            root.tag = "PopUpList";
+            root.AddComponent<UIPanel>();
+            foreach (var frame in new[] { "border", "background", "shadow" })
+            {
+                DialogPrefabs.Add<UISprite>(root, frame);
+            }
+            DialogPrefabs.Add<UIPanel>(root, "Scroll View");
+            DialogPrefabs.Add<UIScrollView>(root, "Scroll View");
+            DialogPrefabs.Add<UIFlow>(root, "Scroll View/FlowLayout");
+            root.AddComponent<SBPopUpList>();
+        }
+
+        /// <summary>An item of a list that marks the chosen one: its name and its mark.</summary>
+        public static void MenuItemStyle8(GameObject root)
+        {
+            root.AddComponent<UIWidget>().height = 24;
+            root.AddComponent<BoxCollider>();
+            DialogPrefabs.Add<UILabel>(root, "name");
+            DialogPrefabs.Add<UISprite>(root, "icon");
+            root.AddComponent<SBMenuItem_Style8>();
         }
 
         /// <summary>
@@ -311,6 +372,26 @@ namespace Studio.Start
                 DialogPrefabs.Add<SBButton>(root, option);
             }
             Fill(root.AddComponent<Ins_PageDesign_PageLayoutDialog>());
+        }
+
+        /// <summary>The colour guide's part selection: the table of the model's parts with their boxes, the note when there are none, and Create, Cancel and close.</summary>
+        public static void ColorGuideSelectionDialog(GameObject root)
+        {
+            root.tag = "PopUpDialog";
+            root.AddComponent<UIWidget>();
+            root.AddComponent<UIDragObject>();
+            var dialog = root.AddComponent<Ins_PageDesign_ColorGuideSelectionDialog>();
+            dialog.m_Table = BuildModeDialogs.Table(root, "Table");
+            Fill(dialog);
+        }
+
+        /// <summary>A table's check box cell: clicked to check its row.</summary>
+        public static void CheckBoxCell(GameObject root)
+        {
+            root.AddComponent<UIWidget>();
+            root.AddComponent<BoxCollider>();
+            Button(root, "CheckBox");
+            root.AddComponent<SBTable_Cell_CheckBox>();
         }
 
         /// <summary>The note that the export is done: its panel, the Yes and No buttons and the close button.</summary>

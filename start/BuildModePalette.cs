@@ -122,6 +122,16 @@ namespace Studio.Start
             dropDown.m_popupListRoot = dropDownObject.AddComponent<SBPopupListRoot>();
             dropDown.m_popupListRoot.menuItemPrefabName = "UI Elements/PopUpList/MenuItem_Style2";
 
+            // The bar under the My Collection palette: the time of its last sync, which a click syncs again.
+            var sync = Child(insertObject, "MyCollectionSyncLabel");
+            var syncContainer = Child(sync, "Container");
+            var syncLabel = sync.AddComponent<BuildingPalette_MyCollectionSyncLabel>();
+            SceneBuilder.Set(syncLabel, "_container", syncContainer);
+            SceneBuilder.Set(syncLabel, "_label", Add<UILabel>(syncContainer, "Label"));
+            SceneBuilder.Set(syncLabel, "_eventListener_Label", syncContainer.transform.Find("Label").gameObject.AddComponent<UIEventListener>());
+            syncContainer.transform.Find("Label").gameObject.AddComponent<BoxCollider>();
+            SceneBuilder.Set(syncLabel, "_eventListener_RefreshIcon", Child(syncContainer, "RefreshIcon", typeof(UISprite), typeof(BoxCollider)).AddComponent<UIEventListener>());
+
             var panel = panelObject.AddComponent<BuildingPalettePanel>();
             panel.resizeBarCollider = Child(panelObject, "ResizeBar", typeof(BoxCollider)).GetComponent<Collider>();
             panel.statusBarTrs = Child(panelObject, "StatusBar").transform;
@@ -214,7 +224,9 @@ namespace Studio.Start
                 .Where(item => item != null)
                 .Select(item => item.ModelFileName);
             var palettes = string.Join(", ", PaletteDataBase.Instance.Palettes.Select(palette => palette.IsPaletteReady ? $"{palette.Name} ({palette.AllBucketItemList.Count})" : palette.Name));
-            var text = $"[start] palettes {palettes}; palette {insert.BrickPaletteInstance.Name} (search \"{insert.SearchKeyword}\"): categories {string.Join(", ", titles)}; parts {string.Join(", ", tiles)}";
+            var sync = insert.transform.Find("MyCollectionSyncLabel/Container");
+            var synced = sync && sync.gameObject.activeSelf ? $" ({sync.Find("Label").GetComponent<UILabel>().text})" : "";
+            var text = $"[start] palettes {palettes}; palette {insert.BrickPaletteInstance.Name}{synced} (search \"{insert.SearchKeyword}\"): categories {string.Join(", ", titles)}; parts {string.Join(", ", tiles)}";
             if (text != s_LastPalette)
             {
                 s_LastPalette = text;
@@ -352,6 +364,9 @@ namespace Studio.Start
                 Child(panelObject, button, typeof(BoxCollider)).AddComponent<UIButton>();
             }
             panelObject.transform.Find("Delete").GetComponent<UIButton>().onClick.Add(new EventDelegate(panel, "OnClickDelete"));
+            // The button that shows the model only up to the step chosen in the list (its click toggles the preference).
+            var showByStep = Child(panelObject, "ShowByStep", typeof(BoxCollider));
+            SceneBuilder.Set(showByStep.AddComponent<StepList_ShowByStep>(), "buttonViewMode", showByStep.AddComponent<SBButtonColor>());
             panel.warningPopUpRoot = PopupRoot(panelObject, "Warning", "unavailable color", "not available from selected palette");
 
             var search = Child(uiRoot, "StepList_SearchBox");
@@ -510,15 +525,16 @@ namespace Studio.Start
                 }
                 else if (row.GetComponent<StepList_SubModelItem>() is { SubModelItemMeta: not null } subModel)
                 {
-                    rows.Add("  [" + subModel.SubModelItemMeta.Title + "]");
+                    rows.Add("  [" + subModel.SubModelItemMeta.Title + "]" + (subModel.SubModelItemMeta.Part?.IsHided == true ? " (hidden)" : ""));
                 }
                 else if (row.GetComponent<StepList_PartItem>() is { PartItemMeta: not null } part)
                 {
-                    rows.Add("  " + part.PartItemMeta.Title);
+                    rows.Add("  " + part.PartItemMeta.Title + (part.PartItemMeta.Part?.IsHided == true ? " (hidden)" : ""));
                 }
             }
             var file = Script.Services.LoadedFileService.Instance?.LoadedFile;
-            var text = $"[start] step list of {file?.ActiveModel?.ModelName}: {string.Join(" | ", rows)}";
+            var byStep = Preferences.Instance.BelleMexConfig.IsShowByStep ? " (shown up to the chosen step)" : "";
+            var text = $"[start] step list of {file?.ActiveModel?.ModelName}{byStep}: {string.Join(" | ", rows)}";
             if (text != s_LastStepList)
             {
                 s_LastStepList = text;

@@ -293,13 +293,20 @@ namespace Studio.Start
         /// <summary>A tile of the recent parts: the part's picture (dragged into the world), its menu and the pin button.</summary>
         private static void RecentTile(GameObject root)
         {
-            root.AddComponent<UITexture>();
-            root.AddComponent<BoxCollider>();
+            // On NGUI's layer with a collider of the tile's size, deep enough to stand in front of the
+            // viewport under the floating window, so the mouse finds the tile and its pin.
+            root.layer = LayerMask.NameToLayer("UI");
+            root.AddComponent<UITexture>().autoResizeBoxCollider = true;
+            root.AddComponent<BoxCollider>().size = new Vector3(1f, 1f, 4f);
             var menu = root.AddComponent<SBPopupListRoot>();
             menu.openOn = SBPopupListRoot.OpenOn.RightClick;
             menu.popUpListPrefabName = "UI Elements/PopUpList/PopUpForRecentlyUsedBricksWidget";
             root.AddComponent<DragDropBrick>();
+            // The pin in the tile's top right corner, in front of the tile.
             var pin = Child(root, "PinButton");
+            pin.layer = root.layer;
+            pin.transform.localPosition = new Vector3(30f, 30f, 0f);
+            pin.AddComponent<BoxCollider>().size = new Vector3(16f, 16f, 8f);
             pin.AddComponent<UIEventListener>();
             var pinButton = pin.AddComponent<SBButton>();
             var tile = root.AddComponent<BrickTexture_Recent>();

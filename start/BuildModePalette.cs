@@ -82,17 +82,20 @@ namespace Studio.Start
             SceneBuilder.Set(renderWorld.AddComponent<RenderTextureWorld>(), "_camera", Child(renderWorld, "Camera", typeof(Camera)).GetComponent<Camera>());
 
             var panelObject = Child(uiRoot, "BuildingPalettePanel", typeof(UIPanel), typeof(UIWidget));
-            var insertObject = Child(panelObject, "Insert");
+            var insertObject = Child(panelObject, "Container_Insert");
             var insert = insertObject.AddComponent<BuildingPalettePanel_Insert>();
             var category = Child(insertObject, "Category").AddComponent<UIWidget>();
             Child(category.gameObject, "CategoryPanel");
             Child(category.gameObject, "OverlayPanelForScrollBar");
             insert.category_Widget = category;
             insert.subTitle_Widget = Add<UIWidget>(insertObject, "SubTitle");
-            insert.m_Button_Filter = Child(insertObject, "Filter", typeof(UISprite), typeof(BoxCollider)).AddComponent<SBButton>();
+            var title = Child(insertObject, "Title");
+            Add<UIWidget>(title, "ColorTile_Mini");
+            Add<UIWidget>(title, "TextureSize");
+            insert.m_Button_Filter = Child(title, "Filter", typeof(UISprite), typeof(BoxCollider)).AddComponent<SBButton>();
             SceneBuilder.Set(insert, "_decoratedBricksTooltip", insert.m_Button_Filter.gameObject.AddComponent<ToolTipText>());
 
-            var galleryView = Child(insertObject, "GalleryView");
+            var galleryView = Child(insertObject, "GalleryView", typeof(BoxCollider));
             var galleryWidget = galleryView.AddComponent<UIWidget>();
             galleryWidget.width = 300;
             galleryWidget.height = 400;
@@ -110,7 +113,7 @@ namespace Studio.Start
             Child(partDesigner, "Button", typeof(UISprite), typeof(BoxCollider)).AddComponent<SBButton>();
             gallery.AddComponent<GalleryPanel>().BuildingPalettePanel_Mono = insert;
 
-            var search = Child(insertObject, "SearchBox");
+            var search = Child(insertObject, "SearchBox", typeof(UIWidget));
             Child(search, "text", typeof(UILabel), typeof(BoxCollider), typeof(UIInput));
             Child(search, "Delete", typeof(UISprite), typeof(BoxCollider), typeof(UIEventListener));
             search.AddComponent<SearchBox>().BuildingPalettePanel_Mono = insert;

@@ -29,6 +29,7 @@ namespace Studio.Start
             ("InvertSelection", typeof(Toolbar_Select_InvertSelection)),
             ("Instruction", typeof(ToolBar_Instruction)),
             ("Admin", typeof(ToolBar_Admin)),
+            ("UploadToMyStudio", typeof(ToolBar_UploadToMyStudio)),
         };
 
         /// <summary>The build-mode scene's objects of this area, made under the UI root beside the viewports.</summary>
@@ -42,6 +43,7 @@ namespace Studio.Start
             {
                 Button(toolbar, name, script);
             }
+            BuildModeSignIn.Build(toolbar);
             var selectMode = Button(toolbar, "SelectMode", typeof(ToolBar_Select_DropDownButton));
             SceneBuilder.Set(selectMode.AddComponent<SBPopupListRoot>(), "_popupListPrefab", Resources.CreatePrefab("SelectPopUpList", SelectPopUpList));
             var gridType = Button(toolbar, "GridType", typeof(ToolBar_GridMedium_DropDownButton));
@@ -70,7 +72,7 @@ namespace Studio.Start
         private static void ColorPalette(GameObject uiRoot)
         {
             Prefabs.Built["ColorTile_Mini"] = root => ColorTile(root);
-            Prefabs.Built["ColorTileAddColor"] = root => root.AddComponent<UIEventListener>();
+            Prefabs.Built["ColorTileAddColor"] = root => root.AddComponent<BoxCollider>().gameObject.AddComponent<UIEventListener>();
             var paletteObject = Prefabs.Child(uiRoot, "ColorPalette(CP)");
             paletteObject.AddComponent<UIWidget>();
             var flow = Prefabs.Child(paletteObject, "FlowLayout");

@@ -56,6 +56,7 @@ namespace Studio.Start
 
             Prefabs.Built["AdminWindow"] = AdminWindow;
             Prefabs.Built["UI Elements/PopUpList/PopUpForViewport_SubModel"] = SubmodelMenu;
+            BuildModeReferenceImages.Register();
             ColorPalette(uiRoot);
             BuildModePanels.Build(uiRoot);
             BuildModeRotation.Build();
@@ -247,7 +248,7 @@ namespace Studio.Start
                 var flow = Prefabs.Child(list, "FlowLayout");
                 flow.AddComponent<UIFlow>();
                 var script = list.AddComponent<PopUpForViewport>();
-                foreach (var entry in new[] { "Copy", "Cut", "Paste", "Delete", "Hide", "Split", "Merge", "Replace", "SubModel=Submodel", "Move", "Pan to cursor", "Reset camera origin", "Add Viewport", "Delete Viewport", "Lock", "Overlay", "AddToFolder=Add To Palette" })
+                foreach (var entry in new[] { "Copy", "Cut", "Paste", "Delete", "Hide", "Split", "Merge", "Replace", "SubModel=Submodel", "Move", "Pan to cursor", "Reset camera origin", "Add Viewport", "Delete Viewport", "Lock", "Overlay", "Reference Image", "AddToFolder=Add To Palette" })
                 {
                     var menuItem = MenuItem(flow, entry);
                     var item = menuItem.gameObject;
@@ -255,6 +256,10 @@ namespace Studio.Start
                     {
                         // Its items open beside it when the pointer rests on it.
                         menuItem.subPopUpListPreFabName = "UI Elements/PopUpList/PopUpForViewport_SubModel";
+                    }
+                    if (entry == "Reference Image")
+                    {
+                        menuItem.subPopUpListPreFabName = BuildModeReferenceImages.SubMenu;
                     }
                     if (entry.StartsWith("AddToFolder"))
                     {
@@ -299,7 +304,7 @@ namespace Studio.Start
         }
 
         /// <summary>An item of the viewport's menus ("object name" or "object name=label"): its label, indicator and collider.</summary>
-        private static SBMenuItem_Style4 MenuItem(GameObject flow, string entry)
+        internal static SBMenuItem_Style4 MenuItem(GameObject flow, string entry)
         {
             var parts = entry.Split('=');
             var item = Prefabs.Child(flow, parts[0]);

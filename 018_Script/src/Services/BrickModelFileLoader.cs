@@ -3,11 +3,13 @@ using System.IO;
 using System.Text;
 using System.Threading;
 using Ionic.Zip;
+using Newtonsoft.Json.Linq;
 using Script.Supports;
 using Services.LDraw.Reader;
 using Services.LxfmlSupport;
 using Studio.Application.Services;
 using Studio.DataModel.Export;
+using Studio.DataModel.Model;
 using Studio.DataModel.Project;
 using UnityEngine;
 
@@ -15,7 +17,7 @@ namespace Services
 {
     /// <summary>
     /// Reads the model file named in its initialization data: .ldr/.mpd/.dat through the LDraw MPD
-    /// reader, .io as the project zip (its model, info and thumbnail entries), .lxf/.lxfml through
+    /// reader, .io as the project zip (its model, info, thumbnail and reference image entries), .lxf/.lxfml through
     /// the LXFML converters. Part models already in the library are linked before the callback.
     /// The callback runs on the thread that created the loader when that thread has a
     /// synchronization context (the main thread), else on the thread that runs DoWork.
@@ -157,6 +159,21 @@ namespace Services
                     {
                         thumbnailEntry.Extract(stream);
                         file.ThumbnailBytes = stream.ToArray();
+                    }
+                }
+
+                var referenceImagesEntry = zipFile["referenceImages.json"];
+                if (referenceImagesEntry != null)
+                {
+                    foreach (var token in JArray.Parse(ExtractText(referenceImagesEntry)))
+                    {
+                        var image = token.ToObject<ReferenceImage>();
+                        using (var stream = new MemoryStream())
+                        {
+                            zipFile["ReferenceImages/" + image.ImageName]?.Extract(stream);
+                            image.TextureData = stream.ToArray();
+                        }
+                        file.ReferenceImages.Add(image);
                     }
                 }
 

@@ -1,0 +1,95 @@
+// The start's stand-in for the build-mode scene's reference-image objects (the scene file is not
+// shipped): the image's view in the world, its step-list row, the lock explanation dialog and the
+// viewport menu's "Reference Image" items, each with just the children and components the scripts use.
+using Studio.Presentation.World;
+using UnityEngine;
+
+namespace Studio.Start
+{
+    public static class BuildModeReferenceImages
+    {
+        public const string SubMenu = "UI Elements/PopUpList/PopUpForViewport_ReferenceImage";
+
+        public static void Register()
+        {
+            Prefabs.ByField["ReferenceImageViewPrefab"] = View;
+            Prefabs.ByField["ReferenceImageItemPrefab"] = StepListRow;
+            Prefabs.ByField["LockReferenceImageDialogPrefab"] = LockDialog;
+            Prefabs.Built[SubMenu] = ViewportSubMenu;
+        }
+
+        /// <summary>The image in the world: its plane, its overlay plane and its collider.</summary>
+        private static void View(GameObject root)
+        {
+            var view = root.AddComponent<ReferenceImageView>();
+            SceneBuilder.Set(view, "_meshRenderer", Renderer(root, "Image"));
+            SceneBuilder.Set(view, "_overlayMeshRenderer", Renderer(root, "Overlay"));
+            SceneBuilder.Set(view, "_collider", root.AddComponent<BoxCollider>());
+            SceneBuilder.Set(view, "_transparentMaterial", SceneBuilder.PlaceholderMaterial("ReferenceImageTransparent"));
+        }
+
+        private static MeshRenderer Renderer(GameObject root, string name)
+        {
+            var renderer = Prefabs.Child(root, name).AddComponent<MeshRenderer>();
+            renderer.sharedMaterial = SceneBuilder.PlaceholderMaterial(name);
+            return renderer;
+        }
+
+        /// <summary>The image's row of the step list: its title, state colours, menu and buttons.</summary>
+        private static void StepListRow(GameObject root)
+        {
+            root.layer = LayerMask.NameToLayer("UI");
+            root.AddComponent<UIWidget>().autoResizeBoxCollider = true;
+            root.AddComponent<BoxCollider>();
+            root.AddComponent<SBPopupListRoot>();
+            var item = root.AddComponent<StepList_ReferenceImageItem>();
+            SceneBuilder.Set(item, "_backgroundColor", root.AddComponent<SBButtonColor>());
+            SceneBuilder.Set(item, "_titleLabelColor", root.AddComponent<SBButtonColor>());
+            SceneBuilder.Set(item, "_titleLabel", Prefabs.Child(root, "Title").AddComponent<UILabel>());
+            foreach (var name in new[] { "Lock", "Hide", "Trash", "Overlay" })
+            {
+                var button = Prefabs.Child(root, name);
+                button.AddComponent<UISprite>();
+                button.AddComponent<BoxCollider>();
+                button.AddComponent<UIEventListener>();
+                SceneBuilder.Set(item, "_" + name.ToLowerInvariant() + "Button", button.AddComponent<SBButton>());
+            }
+        }
+
+        /// <summary>The explanation shown before the first lock: its buttons, frame and drag.</summary>
+        private static void LockDialog(GameObject root)
+        {
+            var dialog = root.AddComponent<LockReferenceImageDialog>();
+            SceneBuilder.Set(dialog, "_widget", root.AddComponent<UIWidget>());
+            SceneBuilder.Set(dialog, "_dragObject", root.AddComponent<UIDragObject>());
+            foreach (var (name, field) in new[] { ("Okay", "_buttonOkay"), ("Cancel", "_buttonCancel"), ("DontShowAgain", "_buttonDontShowAgain"), ("Close", "_buttonClose") })
+            {
+                var button = Prefabs.Child(root, name);
+                button.AddComponent<BoxCollider>();
+                SceneBuilder.Set(dialog, field, field.StartsWith("_buttonOkay") || field.StartsWith("_buttonCancel") ? button.AddComponent<UIButton>() : button.AddComponent<SBButton>());
+            }
+        }
+
+        /// <summary>The viewport menu's "Reference Image" items and the script that enables them by the selection.</summary>
+        private static void ViewportSubMenu(GameObject list)
+        {
+            list.tag = "PopUpList";
+            list.AddComponent<UIPanel>();
+            list.AddComponent<SBPopUpList>();
+            var flow = Prefabs.Child(list, "FlowLayout");
+            flow.AddComponent<UIFlow>();
+            foreach (var frame in new[] { "border", "background", "shadow" })
+            {
+                Prefabs.Child(list, frame).AddComponent<UISprite>();
+            }
+            var script = list.AddComponent<PopUpForViewport_ReferenceImageSubMenu>();
+            foreach (var entry in new[] { "Overlay", "Lock", "Scale" })
+            {
+                var item = BuildModeToolbars.MenuItem(flow, entry);
+                // Overlay and lock are check items that show their state on their button.
+                item.gameObject.AddComponent<SBButton>();
+                SceneBuilder.Set(script, "_" + entry.ToLowerInvariant() + "MenuItem", item);
+            }
+        }
+    }
+}

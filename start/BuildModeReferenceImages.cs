@@ -16,6 +16,8 @@ namespace Studio.Start
             Prefabs.ByField["ReferenceImageItemPrefab"] = StepListRow;
             Prefabs.ByField["LockReferenceImageDialogPrefab"] = LockDialog;
             Prefabs.Built[SubMenu] = ViewportSubMenu;
+            Prefabs.Built["ScaleTool/Scale Tool"] = root => root.AddComponent<ScaleTool>();
+            Prefabs.Built["ScaleTool/Scale Tool Control"] = ScaleToolControl;
         }
 
         /// <summary>The image in the world: its plane, its overlay plane and its collider.</summary>
@@ -33,6 +35,21 @@ namespace Studio.Start
             var renderer = Prefabs.Child(root, name).AddComponent<MeshRenderer>();
             renderer.sharedMaterial = SceneBuilder.PlaceholderMaterial(name);
             return renderer;
+        }
+
+        /// <summary>The scale tool's handles: the corners and edges, each a mesh the pointer finds.</summary>
+        private static void ScaleToolControl(GameObject root)
+        {
+            var control = root.AddComponent<global::ScaleToolControl>();
+            foreach (var name in new[] { "TR", "BR", "TL", "BL", "T", "B", "R", "L" })
+            {
+                var handle = Prefabs.Child(root, name);
+                handle.AddComponent<MeshRenderer>();
+                handle.AddComponent<BoxCollider>();
+                SceneBuilder.Set(control, "_handle" + name, handle.transform);
+            }
+            SceneBuilder.Set(control, "_defaultMaterial", SceneBuilder.PlaceholderMaterial("ScaleHandle"));
+            SceneBuilder.Set(control, "_hoverMaterial", SceneBuilder.PlaceholderMaterial("ScaleHandleHover"));
         }
 
         /// <summary>The image's row of the step list: its title, state colours, menu and buttons.</summary>

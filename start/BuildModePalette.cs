@@ -285,6 +285,7 @@ namespace Studio.Start
             widget.biAssemblySelectionView.labelPartNo.gameObject.AddComponent<UIEventListener>();
             widget.biReferenceImageView = View<BrickInfo_ReferenceImageView>(widgetObject);
             widget.biReferenceImageView.transform.Find("UIButton").gameObject.AddComponent<UILabel>();
+            BuildModeReferenceImages.SizeUnit(widget.biReferenceImageView);
         }
 
         /// <summary>A view whose labels and buttons are its own children, one for each field.</summary>

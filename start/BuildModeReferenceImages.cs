@@ -37,6 +37,16 @@ namespace Studio.Start
             return renderer;
         }
 
+        /// <summary>The part information's size-unit drop-down: its list root and its drop-down are one object.</summary>
+        public static void SizeUnit(BrickInfo_ReferenceImageView view)
+        {
+            var sizeUnit = view.GetComponentInChildren<BrickInfo_ReferenceImage_SizeUnit>(true);
+            var popup = (SBPopupListRoot)typeof(BrickInfo_ReferenceImage_SizeUnit).GetField("_popup", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(sizeUnit);
+            var dropDown = (DropDownList)typeof(BrickInfo_ReferenceImage_SizeUnit).GetField("_dropDown", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(sizeUnit);
+            Object.DestroyImmediate(dropDown.gameObject);
+            SceneBuilder.Set(sizeUnit, "_dropDown", popup.gameObject.AddComponent<DropDownList>());
+        }
+
         /// <summary>The scale tool's handles: the corners and edges, each a mesh the pointer finds.</summary>
         private static void ScaleToolControl(GameObject root)
         {

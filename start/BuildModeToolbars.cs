@@ -58,6 +58,7 @@ namespace Studio.Start
 
             Prefabs.Built["AdminWindow"] = AdminWindow;
             Prefabs.Built["UI Elements/PopUpList/PopUpForViewport_SubModel"] = SubmodelMenu;
+            BuildModeReferenceImages.Register();
             ColorPalette(uiRoot);
             BuildModePanels.Build(uiRoot);
             BuildModeRotation.Build();
@@ -249,7 +250,7 @@ namespace Studio.Start
                 var flow = Prefabs.Child(list, "FlowLayout");
                 flow.AddComponent<UIFlow>();
                 var script = list.AddComponent<PopUpForViewport>();
-                foreach (var entry in new[] { "Copy", "Cut", "Paste", "Delete", "Hide", "Split", "Merge", "Replace", "SubModel=Submodel", "Move", "Pan to cursor", "Reset camera origin", "Add Viewport", "Delete Viewport", "Lock", "Overlay", "AddToFolder=Add To Palette" })
+                foreach (var entry in new[] { "Copy", "Cut", "Paste", "Delete", "Hide", "Split", "Merge", "Replace", "SubModel=Submodel", "Move", "Pan to cursor", "Reset camera origin", "Add Viewport", "Delete Viewport", "Lock", "Overlay", "Reference Image", "AddToFolder=Add To Palette" })
                 {
                     var menuItem = MenuItem(flow, entry);
                     var item = menuItem.gameObject;
@@ -257,6 +258,10 @@ namespace Studio.Start
                     {
                         // Its items open beside it when the pointer rests on it.
                         menuItem.subPopUpListPreFabName = "UI Elements/PopUpList/PopUpForViewport_SubModel";
+                    }
+                    if (entry == "Reference Image")
+                    {
+                        menuItem.subPopUpListPreFabName = BuildModeReferenceImages.SubMenu;
                     }
                     if (entry.StartsWith("AddToFolder"))
                     {
@@ -301,7 +306,7 @@ namespace Studio.Start
         }
 
         /// <summary>An item of the viewport's menus ("object name" or "object name=label"): its label, indicator and collider.</summary>
-        private static SBMenuItem_Style4 MenuItem(GameObject flow, string entry)
+        internal static SBMenuItem_Style4 MenuItem(GameObject flow, string entry)
         {
             var parts = entry.Split('=');
             var item = Prefabs.Child(flow, parts[0]);

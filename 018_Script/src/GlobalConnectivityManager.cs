@@ -247,8 +247,9 @@ public class GlobalConnectivityManager : IInitializable, IDisposable
     /// <summary>
     /// Snaps the dragged part: its origin is meant to go to worldAdditionalOffset (on the ground or
     /// plane) when the mouse ray hit no part, else to endPointPos (at the hit); the nearest free
-    /// matching point of the placed parts within the snap distance decides the transform. Returns
-    /// false when no point matches.
+    /// matching point of the placed parts within the snap distance decides the transform (with
+    /// cameraRig: the placed point nearest the mouse ray, as the part hangs back along that ray).
+    /// Returns false when no point matches.
     /// </summary>
     public bool getTransformToSnapIn(out Matrix4x4 newTransform, ViewportCameraRig cameraRig, bool notCollided, Vector3 endPointPos, Vector3 worldAdditionalOffset, LDrawPart draggingBrick, bool useNearestPoint)
     {
@@ -261,7 +262,7 @@ public class GlobalConnectivityManager : IInitializable, IDisposable
         var intended = draggingBrick.TransformMatrix;
         intended.SetColumn(3, notCollided ? worldAdditionalOffset : endPointPos);
         intended.m33 = 1;
-        return FindSnap(GetConnectivities(draggingBrick), intended, draggingBrick, out newTransform);
+        return FindSnap(GetConnectivities(draggingBrick), intended, draggingBrick, cameraRig, out newTransform);
     }
 
     /// <summary>
@@ -269,7 +270,7 @@ public class GlobalConnectivityManager : IInitializable, IDisposable
     /// </summary>
     public bool GetTransformToSnapIn(out Matrix4x4 newTransform, ViewportCameraRig cameraRig, Matrix4x4 cachedMatrix, IConnectivity connectivity)
     {
-        return FindSnap(new[] { connectivity }, cachedMatrix, null, out newTransform);
+        return FindSnap(new[] { connectivity }, cachedMatrix, null, null, out newTransform);
     }
 
     /// <summary>
@@ -286,12 +287,13 @@ public class GlobalConnectivityManager : IInitializable, IDisposable
         var intended = subBrick.TransformMatrix;
         intended.SetColumn(3, targetPos);
         intended.m33 = 1;
-        return FindSnap(GetConnectivities(subBrick), intended, subBrick, out newTransform);
+        return FindSnap(GetConnectivities(subBrick), intended, subBrick, null, out newTransform);
     }
 
-    private bool FindSnap(IEnumerable<IConnectivity> movingConnectivities, Matrix4x4 intended, LDrawPart movingPart, out Matrix4x4 newTransform)
+    private bool FindSnap(IEnumerable<IConnectivity> movingConnectivities, Matrix4x4 intended, LDrawPart movingPart, ViewportCameraRig cameraRig, out Matrix4x4 newTransform)
     {
         newTransform = Matrix4x4.identity;
+        var ray = cameraRig != null ? cameraRig.RaycastCamera.ScreenPointToRay(Input.mousePosition) : default;
         float best = SnapDistance;
         bool found = false;
         foreach (var moving in movingConnectivities)
@@ -306,7 +308,10 @@ public class GlobalConnectivityManager : IInitializable, IDisposable
                     continue;
                 }
 
-                float distance = Vector3.Distance(movingPosition, placed.Position);
+                // Along the ray, the part's nearest point decides (a tiny share of the distance).
+                float distance = cameraRig != null
+                    ? Vector3.Cross(ray.direction, placed.Position - ray.origin).magnitude + 0.001f * Vector3.Distance(movingPosition, placed.Position)
+                    : Vector3.Distance(movingPosition, placed.Position);
                 if (distance > best || moving.IsConnectable(placed) == false)
                 {
                     continue;

@@ -204,6 +204,17 @@ namespace Studio.Tests
             Assert.Equal(new[] { parts[0], parts[1] }, manager.getConnectedParts(parts[0]));
             Assert.True(manager.getTransformToSnapIn(out var snapped, null, false, new Vector3(3, -30, -2), Vector3.zero, parts[2], true));
             Assert.Equal(new Vector3(0, -32, 0), (Vector3)snapped.GetColumn(3));
+            // A drag hangs the plate back along the mouse ray, 30 units off: the stud under the cursor takes it.
+            var viewport = new GameObject("Viewport");
+            var camera = new GameObject("ViewportCamera").AddComponent<Camera>();
+            camera.transform.SetParent(viewport.transform, false);
+            camera.transform.position = new Vector3(10, -124, 110);
+            camera.transform.LookAt(new Vector3(10, -24, -10));
+            var rig = viewport.AddComponent<ViewportCameraRig>();
+            Input.FeedMousePosition(camera.WorldToScreenPoint(new Vector3(10, -24, -10)));
+            EngineLoop.RunFrame(0.016f);
+            Assert.True(manager.getTransformToSnapIn(out snapped, rig, false, new Vector3(3, -32, 30), Vector3.zero, parts[2], true));
+            Assert.Equal(new Vector3(0, -32, 0), (Vector3)snapped.GetColumn(3));
             // The hinge top turns on the base's hinge, alone.
             var hinge = parts[4].CachedConnectivityList.OfType<Studio.Connectivity.Hinge>().Single();
             Assert.Single(manager.getDirectlyConnectedConnectivitiesWithRotatible(hinge));

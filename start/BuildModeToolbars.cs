@@ -59,6 +59,7 @@ namespace Studio.Start
             ColorPalette(uiRoot);
             BuildModePanels.Build(uiRoot);
             BuildModeRotation.Build();
+            BuildModeRuler.Build();
             new GameObject("BuildModeLog").AddComponent<BuildModeLog>();
         }
 

@@ -376,7 +376,11 @@ namespace Studio.Start
         /// <summary>A click on the scene object at that path, else on the element of that name path in an open UI Toolkit view.</summary>
         private static bool Click(string path, bool hoverOnly)
         {
-            var target = SceneBuilder.FindByPath(path);
+            // "NAME#2" is the second element of that name: the items of a list share their names.
+            var hash = path.LastIndexOf('#');
+            var number = 1;
+            var numbered = hash > 0 && int.TryParse(path.Substring(hash + 1), out number);
+            var target = numbered ? SceneBuilder.FindAllByPath(path.Substring(0, hash)).ElementAtOrDefault(number - 1) : SceneBuilder.FindByPath(path);
             if (target && hoverOnly)
             {
                 // The mouse moves over the object without pressing (a menu item opens its submenu).
@@ -388,10 +392,6 @@ namespace Studio.Start
                 UICamera.Click(target);
                 return true;
             }
-            // "NAME#2" is the second element of that name: the items of a list share their names.
-            var hash = path.LastIndexOf('#');
-            var number = 1;
-            var numbered = hash > 0 && int.TryParse(path.Substring(hash + 1), out number);
             var names = (numbered ? path.Substring(0, hash) : path).Split('/');
             var element = UnityEngine.Object.FindObjectsOfType<UnityEngine.UIElements.UIDocument>()
                 .Select(document => names.SkipLast(1).Aggregate(document.rootVisualElement, (parent, name) => parent == null ? null : UnityEngine.UIElements.UQueryExtensions.Q(parent, name)))

@@ -1,0 +1,64 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using Zenject;
+
+namespace Studio.Tests
+{
+    /// <summary>The step editor's move of the selected parts between steps, on the program's services.</summary>
+    [Collection("Engine")]
+    public class StepEditorSelectionTests : IDisposable
+    {
+        private readonly ModelFileLoadingTests _files = new ModelFileLoadingTests();
+        private readonly DiContainer _container = new DiContainer();
+
+        public void Dispose()
+        {
+            EngineLoop.Reset();
+            Ins_StepEditor.Current = null;
+            Environment.SetEnvironmentVariable("UNITYENGINE_PLAYERPREFS_PATH", null);
+            _files.Dispose();
+        }
+
+        /// <summary>IM4: the selected part of step 1 goes to step 2, and the last step's part to a new step after it.</summary>
+        [Fact]
+        public void SelectedPartsMoveToTheNextStepOrANewStep()
+        {
+            var prefs = _files.Write("PlayerPrefs.json", "{}");
+            Environment.SetEnvironmentVariable("UNITYENGINE_PLAYERPREFS_PATH", prefs);
+            EngineLoop.Reset();
+            EngineLoop.RegisterScene(0, "Test", () => { });
+            EngineLoop.Start();
+            var file = ModelFileLoadingTests.Load(_files.Write("tower.ldr",
+                "0 FILE tower.ldr", "0 Name: tower.ldr",
+                "1 4 0 0 0 1 0 0 0 1 0 0 0 1 block.ldr", "0 STEP",
+                "1 1 0 -24 0 1 0 0 0 1 0 0 0 1 block.ldr", "0 STEP",
+                "0 NOFILE", "0 FILE block.ldr", "0 Name: block.ldr", "0 NOFILE"));
+            MenuHandlerTests.InstallBuildMode(_container, System.IO.Path.GetDirectoryName(prefs), file);
+            // As the instruction maker's installer binds it.
+            _container.BindFactory<Script.UI_Script.PopUpDialog.YesNoDialogInitializationData, YesNoDialog, Script.UI_Script.PopUpDialog.YesNoDialog_Factory>();
+            _container.BindInterfacesTo<Services.SubmodelService>().AsSingle();
+            _container.BindInterfacesTo<Services.SubmodelInteractionService>().AsSingle();
+            var editorObject = new GameObject("StepEdit");
+            Ins_StepEditor.Current = editorObject.AddComponent<Ins_StepEditor>();
+            _container.InjectGameObject(editorObject);
+            var model = file.ActiveModel;
+            var selection = _container.Resolve<SelectionManager>();
+            var first = model.Steps[0].SubParts[0];
+            Ins_StepEditor.Current.CurrentStep = model.Steps[0];
+
+            selection.addToSelection(first);
+            Ins_StepEditor_Viewport_UI.MoveSelectingBrickToNextStep();
+
+            Assert.Empty(model.Steps[0].SubParts);
+            Assert.Contains(first, model.Steps[1].SubParts);
+            Ins_StepEditor.Current.CurrentStep = model.Steps[1];
+            selection.addToSelection(first);
+            Ins_StepEditor_Viewport_UI.MoveSelectingBrickToNextStep();
+
+            Assert.Equal(new[] { first }, model.Steps.Last().SubParts.ToArray());
+            Assert.Equal(0, selection.SelectingCount);
+        }
+    }
+}

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Studio.Start;
 using UnityEngine;
 using Xunit;
 using Zenject;
@@ -21,25 +22,29 @@ namespace Studio.Tests
             _files.Dispose();
         }
 
+        /// <summary>IM6: the instruction maker's menu handler adds a step to the model.</summary>
+        [Fact]
+        public void MenuAddsAStep()
+        {
+            var file = Install();
+            var model = file.ActiveModel;
+            foreach (var service in typeof(Ins_MenuHandler).GetMethod("Init").GetParameters().Select(p => p.ParameterType)
+                .Where(s => !_container.HasBinding(s)))
+            {
+                _container.Bind(service).FromInstance(null);
+            }
+            var handlerObject = new GameObject("Ins_MenuHandler");
+            var handler = handlerObject.AddComponent<Ins_MenuHandler>();
+            _container.InjectGameObject(handlerObject);
+            handler.handleMenuSelection("Add Step");
+            Assert.Equal(3, model.Steps.Count);
+        }
+
         /// <summary>IM4: the selected part of step 1 goes to step 2, and the last step's part to a new step after it.</summary>
         [Fact]
         public void SelectedPartsMoveToTheNextStepOrANewStep()
         {
-            var prefs = _files.Write("PlayerPrefs.json", "{}");
-            Environment.SetEnvironmentVariable("UNITYENGINE_PLAYERPREFS_PATH", prefs);
-            EngineLoop.Reset();
-            EngineLoop.RegisterScene(0, "Test", () => { });
-            EngineLoop.Start();
-            var file = ModelFileLoadingTests.Load(_files.Write("tower.ldr",
-                "0 FILE tower.ldr", "0 Name: tower.ldr",
-                "1 4 0 0 0 1 0 0 0 1 0 0 0 1 block.ldr", "0 STEP",
-                "1 1 0 -24 0 1 0 0 0 1 0 0 0 1 block.ldr", "0 STEP",
-                "0 NOFILE", "0 FILE block.ldr", "0 Name: block.ldr", "0 NOFILE"));
-            MenuHandlerTests.InstallBuildMode(_container, System.IO.Path.GetDirectoryName(prefs), file);
-            // As the instruction maker's installer binds it.
-            _container.BindFactory<Script.UI_Script.PopUpDialog.YesNoDialogInitializationData, YesNoDialog, Script.UI_Script.PopUpDialog.YesNoDialog_Factory>();
-            _container.BindInterfacesTo<Services.SubmodelService>().AsSingle();
-            _container.BindInterfacesTo<Services.SubmodelInteractionService>().AsSingle();
+            var file = Install();
             var editorObject = new GameObject("StepEdit");
             Ins_StepEditor.Current = editorObject.AddComponent<Ins_StepEditor>();
             _container.InjectGameObject(editorObject);
@@ -59,6 +64,27 @@ namespace Studio.Tests
 
             Assert.Equal(new[] { first }, model.Steps.Last().SubParts.ToArray());
             Assert.Equal(0, selection.SelectingCount);
+        }
+
+        private LDrawFile Install()
+        {
+            var prefs = _files.Write("PlayerPrefs.json", "{}");
+            Environment.SetEnvironmentVariable("UNITYENGINE_PLAYERPREFS_PATH", prefs);
+            EngineLoop.Reset();
+            EngineLoop.RegisterScene(0, "Test", () => new GameObject("UI Root").AddComponent<UIRoot>());
+            EngineLoop.Start();
+            Resources.AssetSource = (path, type) => SceneBuilder.PrefabAsset(path, type, null);
+            var file = ModelFileLoadingTests.Load(_files.Write("tower.ldr",
+                "0 FILE tower.ldr", "0 Name: tower.ldr",
+                "1 4 0 0 0 1 0 0 0 1 0 0 0 1 block.ldr", "0 STEP",
+                "1 1 0 -24 0 1 0 0 0 1 0 0 0 1 block.ldr", "0 STEP",
+                "0 NOFILE", "0 FILE block.ldr", "0 Name: block.ldr", "0 NOFILE"));
+            MenuHandlerTests.InstallBuildMode(_container, System.IO.Path.GetDirectoryName(prefs), file);
+            // As the instruction maker's installer binds it.
+            _container.BindFactory<Script.UI_Script.PopUpDialog.YesNoDialogInitializationData, YesNoDialog, Script.UI_Script.PopUpDialog.YesNoDialog_Factory>();
+            _container.BindInterfacesTo<Services.SubmodelService>().AsSingle();
+            _container.BindInterfacesTo<Services.SubmodelInteractionService>().AsSingle();
+            return file;
         }
     }
 }

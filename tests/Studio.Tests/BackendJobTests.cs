@@ -30,7 +30,7 @@ namespace Studio.Tests
     /// The back-end jobs through the program's own services, bound as its installers bind them,
     /// against the back end's stand-in (stubs/Backend) started in-process over a fresh data folder.
     /// </summary>
-    public sealed class BackendJobTests : IDisposable
+    public sealed partial class BackendJobTests : IDisposable
     {
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "backend-jobs-" + Guid.NewGuid().ToString("N"));
         private readonly WebApplication _server;
@@ -50,6 +50,13 @@ namespace Studio.Tests
             _container.BindInterfacesTo<APIClient>().AsSingle();
             _container.BindInterfacesTo<AuthorizationAPI>().AsSingle();
             _container.BindInterfacesTo<GalleryModelAPI>().AsSingle();
+            _container.BindInterfacesTo<StatusAPI>().AsSingle();
+            _container.BindInterfacesTo<ContentAPI>().AsSingle();
+            _container.BindInterfacesTo<PriceGuideAPI>().AsSingle();
+            _container.BindInterfacesTo<ItemInfoAPI>().AsSingle();
+            _container.BindInterfacesTo<ThirdPartyServicesStatusAPI>().AsSingle();
+            _container.BindInterfacesTo<WantedListAPI>().AsSingle();
+            _container.BindInterfacesTo<WantedListUploadService>().AsSingle();
             _container.BindInterfacesTo<PlayerPrefsPreferenceReaderWriter>().AsSingle();
             _container.BindInterfacesTo<JsonPreferenceSerializer>().AsSingle();
             _container.BindInterfacesTo<EncryptedPreferenceStorage>().AsSingle();

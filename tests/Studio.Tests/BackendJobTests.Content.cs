@@ -29,53 +29,10 @@ using StudioPath = Studio.Application.Configuration.Path.StudioPath;
 namespace Studio.Tests
 {
     /// <summary>
-    /// The start's back-end steps and the wanted-list upload through the program's own services,
-    /// against the back end's stand-in (stubs/Backend) started in-process over a fresh data folder.
+    /// The start's back-end steps and the wanted-list upload, in the same container and back end.
     /// </summary>
-    public sealed class BackendContentJobTests : IDisposable
+    public sealed partial class BackendJobTests
     {
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "backend-content-" + Guid.NewGuid().ToString("N"));
-        private readonly WebApplication _server;
-        private readonly string _url;
-        private readonly DiContainer _container = new DiContainer();
-
-        public BackendContentJobTests()
-        {
-            _server = Backend.BackendServer.StartAsync("http://127.0.0.1:0", Path.Combine(_folder, "backend")).Result;
-            _url = _server.Urls.First();
-            StudioSignalBusInstaller.Install(_container);
-            var configuration = ScriptableObject.CreateInstance<StudioBFFAPIConfigurationWithToken>();
-            configuration.SetBasePath(_url + "/StudioBFFAPIConfigurationWithToken");
-            _container.BindInterfacesTo<StudioBFFAPIConfigurationWithToken>().FromInstance(configuration).AsSingle();
-            _container.BindInterfacesTo<FileSystemService>().AsSingle();
-            _container.BindInterfacesTo<DefaultRequestClient>().AsSingle();
-            _container.BindInterfacesTo<APIClient>().AsSingle();
-            _container.BindInterfacesTo<AuthorizationAPI>().AsSingle();
-            _container.BindInterfacesTo<StatusAPI>().AsSingle();
-            _container.BindInterfacesTo<ContentAPI>().AsSingle();
-            _container.BindInterfacesTo<PriceGuideAPI>().AsSingle();
-            _container.BindInterfacesTo<ItemInfoAPI>().AsSingle();
-            _container.BindInterfacesTo<ThirdPartyServicesStatusAPI>().AsSingle();
-            _container.BindInterfacesTo<WantedListAPI>().AsSingle();
-            _container.BindInterfacesTo<WantedListUploadService>().AsSingle();
-            _container.BindInterfacesTo<PlayerPrefsPreferenceReaderWriter>().AsSingle();
-            _container.BindInterfacesTo<JsonPreferenceSerializer>().AsSingle();
-            _container.BindInterfacesTo<EncryptedPreferenceStorage>().AsSingle();
-            var endpoints = ScriptableObject.CreateInstance<AbsolutePath>();
-            endpoints.FullPath = Path.Combine(_folder, "endpoints.json");
-            _container.BindInterfacesAndSelfTo<ExternalEndPointsMapService>().AsSingle().WithArguments((DynamicPathBase)endpoints);
-            _container.BindInterfacesAndSelfTo<BffAccessTokenService>().AsSingle();
-            _container.BindInterfacesTo<BffLoginService>().AsSingle();
-            _container.Resolve<BffAccessTokenService>().Initialize();
-        }
-
-        public void Dispose()
-        {
-            _container.Resolve<BffAccessTokenService>().Dispose();
-            _server.StopAsync().Wait();
-            Directory.Delete(_folder, true);
-        }
-
         /// <summary>BK13: the signed-in user's wanted list is kept by the back end at the address the program opens.</summary>
         [Fact]
         public void SignedInUsersWantedListIsUploadedAndItsPageListsTheParts()
@@ -256,13 +213,6 @@ namespace Studio.Tests
 
             Assert.Equal(2.1, service.GetWeight("sbrick2x2"));
             Assert.Equal((currencies.DefaultCurrency.Code, 0.10, 0.05), (price.Currency, price.AveragePriceNewAvailable, price.AveragePriceUsedSold));
-        }
-
-        private static T WaitFor<T>(Func<UniTask<T>> call)
-        {
-            var task = call().AsTask();
-            Assert.True(task.Wait(TimeSpan.FromSeconds(30)), "The call did not finish.");
-            return task.Result;
         }
 
         private sealed class KnownParts : IPartInfoService

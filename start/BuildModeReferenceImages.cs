@@ -100,15 +100,7 @@ namespace Studio.Start
         /// <summary>The viewport menu's "Reference Image" items and the script that enables them by the selection.</summary>
         private static void ViewportSubMenu(GameObject list)
         {
-            list.tag = "PopUpList";
-            list.AddComponent<UIPanel>();
-            list.AddComponent<SBPopUpList>();
-            var flow = Prefabs.Child(list, "FlowLayout");
-            flow.AddComponent<UIFlow>();
-            foreach (var frame in new[] { "border", "background", "shadow" })
-            {
-                Prefabs.Child(list, frame).AddComponent<UISprite>();
-            }
+            var flow = BuildModeToolbars.ViewportMenuList(list);
             var script = list.AddComponent<PopUpForViewport_ReferenceImageSubMenu>();
             foreach (var entry in new[] { "Overlay", "Lock", "Scale" })
             {

@@ -241,15 +241,7 @@ namespace Studio.Start
             root.openOn = SBPopupListRoot.OpenOn.Manual;
             SceneBuilder.Set(root, "_popupListPrefab", Resources.CreatePrefab("PopUpForViewport", list =>
             {
-                list.tag = "PopUpList";
-                list.AddComponent<UIPanel>();
-                list.AddComponent<SBPopUpList>();
-                foreach (var frame in new[] { "border", "background", "shadow" })
-                {
-                    Prefabs.Child(list, frame).AddComponent<UISprite>();
-                }
-                var flow = Prefabs.Child(list, "FlowLayout");
-                flow.AddComponent<UIFlow>();
+                var flow = ViewportMenuList(list);
                 var script = list.AddComponent<PopUpForViewport>();
                 foreach (var entry in new[] { "Copy", "Cut", "Paste", "Delete", "Hide", "Split", "Merge", "Replace", "SubModel=Submodel", "Move", "Pan to cursor", "Reset camera origin", "Add Viewport", "Delete Viewport", "Lock", "Overlay", "Reference Image", "AddToFolder=Add To Palette" })
                 {
@@ -284,20 +276,30 @@ namespace Studio.Start
         }
 
         /// <summary>
+        /// A list of the viewport menu or one of its submenus: tagged so that clicks reach it while it
+        /// is open, with its panel, script and frame sprites; returns the flow that holds its items.
+        /// </summary>
+        internal static GameObject ViewportMenuList(GameObject list)
+        {
+            list.tag = "PopUpList";
+            list.AddComponent<UIPanel>();
+            list.AddComponent<SBPopUpList>();
+            foreach (var frame in new[] { "border", "background", "shadow" })
+            {
+                Prefabs.Child(list, frame).AddComponent<UISprite>();
+            }
+            var flow = Prefabs.Child(list, "FlowLayout");
+            flow.AddComponent<UIFlow>();
+            return flow;
+        }
+
+        /// <summary>
         /// The viewport menu's submodel items (view, create, edit, release, unlink, link, move the
         /// selection into a submodel) and the script that enables them by the selection.
         /// </summary>
         private static void SubmodelMenu(GameObject list)
         {
-            list.tag = "PopUpList";
-            list.AddComponent<UIPanel>();
-            list.AddComponent<SBPopUpList>();
-            var flow = Prefabs.Child(list, "FlowLayout");
-            flow.AddComponent<UIFlow>();
-            foreach (var frame in new[] { "border", "background", "shadow" })
-            {
-                Prefabs.Child(list, frame).AddComponent<UISprite>();
-            }
+            var flow = ViewportMenuList(list);
             SBMenuItem moveTo = null;
             foreach (var entry in new[] { "View", "Create", "Edit", "Release", "Unlink", "Link", "Move To" })
             {

@@ -306,6 +306,8 @@ namespace Studio.Start
                 moveTo = MenuItem(flow, entry);
             }
             SceneBuilder.Set(list.AddComponent<PopUpForViewport_SubModel>(), "_moveToMenu", moveTo);
+            // Opened by a plain Instantiate: the injecter hands it its services (Init).
+            list.AddComponent<Zenject.ZenAutoInjecter>();
         }
 
         /// <summary>An item of the viewport's menus ("object name" or "object name=label"): its label, indicator and collider.</summary>

@@ -13,6 +13,7 @@ using Studio.BFF.Model;
 using Studio.Common.Client;
 using Studio.Common.Client.Default;
 using Xunit;
+using static Studio.Tests.EngineScene;
 
 namespace Studio.Tests
 {
@@ -64,17 +65,6 @@ namespace Studio.Tests
             var exception = Assert.Throws<APIException>(() => response.EnsureSuccessStatusCode());
             Assert.Equal(503, exception.ErrorCode);
             Assert.Contains("maintenance", exception.ErrorContent.ToString());
-        }
-
-        /// <summary>
-        /// Waits for the call; the request client comes back to the main thread after sending, which
-        /// the UniTask stand-in runs frames for while no player loop runs.
-        /// </summary>
-        private static T WaitFor<T>(Func<UniTask<T>> call)
-        {
-            var task = call().AsTask();
-            Assert.True(task.Wait(TimeSpan.FromSeconds(10)), "The call did not finish.");
-            return task.Result;
         }
 
         /// <summary>

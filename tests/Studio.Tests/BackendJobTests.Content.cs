@@ -25,6 +25,7 @@ using UnityEngine;
 using Xunit;
 using Zenject;
 using StudioPath = Studio.Application.Configuration.Path.StudioPath;
+using static Studio.Tests.EngineScene;
 
 namespace Studio.Tests
 {

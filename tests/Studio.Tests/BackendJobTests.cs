@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using Cysharp.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Studio.Application.Services;
 using Studio.Application.Services.Backend;
@@ -23,6 +22,7 @@ using UnityEngine;
 using Xunit;
 using Zenject;
 using StudioPath = Studio.Application.Configuration.Path.StudioPath;
+using static Studio.Tests.EngineScene;
 
 namespace Studio.Tests
 {
@@ -172,13 +172,6 @@ namespace Studio.Tests
             Assert.Equal(new[] { 2, 3 }, updates.Select(u => u.VersionNo));
             Assert.True(File.Exists(Path.Combine(updatesDirectory, "2", "parts", "s-panel1x2.dat")));
             Assert.True(File.Exists(Path.Combine(updatesDirectory, "3", "parts", "s-tile1x1.dat")));
-        }
-
-        private static T WaitFor<T>(Func<UniTask<T>> call)
-        {
-            var task = call().AsTask();
-            Assert.True(task.Wait(TimeSpan.FromSeconds(30)), "The call did not finish.");
-            return task.Result;
         }
 
         private static DynamicPathBase PathSetting(string path)

@@ -20,25 +20,14 @@ namespace Studio.Tests
     [Collection("Engine")]
     public class BuildModeDialogTests : IDisposable
     {
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "buildmodedialogs-" + Guid.NewGuid().ToString("N"));
-        private readonly DiContainer _container = new DiContainer();
+        private readonly EngineScene _scene = new EngineScene("BuildMode", EngineScene.BuildUIRoot, prefabs: true, preferences: true);
+        private readonly string _folder;
+        private readonly DiContainer _container;
 
         public BuildModeDialogTests()
         {
-            Directory.CreateDirectory(_folder);
-            Environment.SetEnvironmentVariable("UNITYENGINE_PLAYERPREFS_PATH", Path.Combine(_folder, "PlayerPrefs.json"));
-            EngineLoop.Reset();
-            EngineLoop.RegisterScene(0, "BuildMode", () =>
-            {
-                var root = new GameObject("UI Root");
-                root.AddComponent<UIRoot>();
-                root.AddComponent<UIPanel>();
-                DialogPrefabs.OverlayPanels(root);
-            });
-            EngineLoop.Start();
-            Resources.AssetSource = (path, type) => SceneBuilder.PrefabAsset(path, type, null);
-            EngineLoop.RunFrame(0.02f);
-
+            _folder = _scene.Folder;
+            _container = _scene.Container;
             SignalBusInstaller.Install(_container);
             _container.Bind<IOverlayShadowRoot>().To<ShadowRoot>().AsSingle();
             var installer = ScriptableObject.CreateInstance<StudioBuildMode_PopUpDialog_ScriptableObjectInstaller>();
@@ -50,9 +39,7 @@ namespace Studio.Tests
         public void Dispose()
         {
             UICamera.filterEventNotifyByTag.Clear();
-            EngineLoop.Reset();
-            Environment.SetEnvironmentVariable("UNITYENGINE_PLAYERPREFS_PATH", null);
-            Directory.Delete(_folder, true);
+            _scene.Dispose();
         }
 
         /// <summary>

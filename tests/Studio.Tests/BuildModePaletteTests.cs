@@ -21,19 +21,17 @@ namespace Studio.Tests
     [Collection("Engine")]
     public class BuildModePaletteTests : IDisposable
     {
-        private readonly ModelFileLoadingTests _files = new ModelFileLoadingTests();
-        private readonly DiContainer _container = new DiContainer();
+        private readonly EngineScene _scene = new EngineScene(preferences: true);
+        private readonly DiContainer _container;
         private readonly LDrawFile _file;
 
         public BuildModePaletteTests()
         {
-            Environment.SetEnvironmentVariable("UNITYENGINE_PLAYERPREFS_PATH", _files.Write("PlayerPrefs.json", "{}"));
-            EngineLoop.Reset();
-            EngineLoop.RegisterScene(0, "Test", () => { });
-            EngineLoop.Start();
-
+            _container = _scene.Container;
+            // Stepping into a submodel also goes through the submodel view.
+            _container.BindInterfacesAndSelfTo<SubModelViewManager>().AsSingle().NonLazy();
             // A house of two steps whose second step holds a wing, a submodel the file defines.
-            _file = ModelFileLoadingTests.Load(_files.Write("house.mpd",
+            _file = _scene.OpenModel("house.mpd",
                 "0 FILE house.ldr",
                 "0 Name: house.ldr",
                 "1 4 0 0 0 1 0 0 0 1 0 0 0 1 block.ldr",
@@ -47,19 +45,10 @@ namespace Studio.Tests
                 "0 NOFILE",
                 "0 FILE block.ldr",
                 "0 Name: block.ldr",
-                "0 NOFILE"));
-
-            // Stepping into a submodel also goes through the submodel view.
-            _container.BindInterfacesAndSelfTo<SubModelViewManager>().AsSingle().NonLazy();
-            MenuHandlerTests.InstallBuildMode(_container, Path.GetDirectoryName(_files.Write("unused", "")), _file);
+                "0 NOFILE");
         }
 
-        public void Dispose()
-        {
-            EngineLoop.Reset();
-            Environment.SetEnvironmentVariable("UNITYENGINE_PLAYERPREFS_PATH", null);
-            _files.Dispose();
-        }
+        public void Dispose() => _scene.Dispose();
 
         [Fact]
         public void AddStep_PutsAnEmptyStepAfterTheCurrentStep()

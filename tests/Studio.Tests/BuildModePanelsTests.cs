@@ -15,18 +15,14 @@ namespace Studio.Tests
     [Collection("Engine")]
     public class BuildModePanelsTests : IDisposable
     {
+        private readonly EngineScene _scene = new EngineScene(preferences: true);
+
         public BuildModePanelsTests()
         {
-            EngineLoop.Reset();
-            EngineLoop.RegisterScene(0, "Test", () => { });
-            EngineLoop.Start();
             EngineLoop.RunFrame(0.02f);
         }
 
-        public void Dispose()
-        {
-            EngineLoop.Reset();
-        }
+        public void Dispose() => _scene.Dispose();
 
         /// <summary>
         /// VW2: a click on the middle of the unturned orientation cube hits the face its camera sees
@@ -85,9 +81,6 @@ namespace Studio.Tests
         [Fact]
         public void LinkingSubmodelsThatDifferAsksFirstAndOkayLinksThem()
         {
-            using var files = new ModelFileLoadingTests();
-            var playerPrefs = files.Write("PlayerPrefs.json", "{}");
-            Environment.SetEnvironmentVariable("UNITYENGINE_PLAYERPREFS_PATH", playerPrefs);
             try
             {
                 var uiRoot = new GameObject("UI Root");
@@ -95,18 +88,17 @@ namespace Studio.Tests
                 uiRoot.AddComponent<UIPanel>();
                 BuildModePanels.Build(uiRoot);
                 Resources.AssetSource = (path, type) => SceneBuilder.PrefabAsset(path, type, null);
-                var file = ModelFileLoadingTests.Load(files.Write("twins.mpd",
+                var container = _scene.Container;
+                // StudioInstaller binds the copier the link copies the parts with.
+                container.BindInterfacesTo<Services.LDraw.LDrawCopier>().AsSingle();
+                var file = _scene.OpenModel("twins.mpd",
                     "0 FILE twins.ldr", "0 Name: twins.ldr",
                     "1 4 0 0 0 1 0 0 0 1 0 0 0 1 left.ldr", "1 2 120 0 0 1 0 0 0 1 0 0 0 1 right.ldr", "0 NOFILE",
                     "0 FILE left.ldr", "0 Name: left.ldr",
                     "1 16 0 0 0 1 0 0 0 1 0 0 0 1 block.ldr", "1 16 40 0 0 1 0 0 0 1 0 0 0 1 block.ldr", "0 NOFILE",
                     "0 FILE right.ldr", "0 Name: right.ldr",
                     "1 16 0 0 0 1 0 0 0 1 0 0 0 1 block.ldr", "1 16 60 0 0 1 0 0 0 1 0 0 0 1 block.ldr", "0 NOFILE",
-                    "0 FILE block.ldr", "0 Name: block.ldr", "0 NOFILE"));
-                var container = new DiContainer();
-                // StudioInstaller binds the copier the link copies the parts with.
-                container.BindInterfacesTo<Services.LDraw.LDrawCopier>().AsSingle();
-                MenuHandlerTests.InstallBuildMode(container, System.IO.Path.GetDirectoryName(playerPrefs), file);
+                    "0 FILE block.ldr", "0 Name: block.ldr", "0 NOFILE");
                 var parts = file.ActiveModel.SubLDrawPartsList;
                 container.Resolve<SelectionManager>().addToSelection(parts.ToList());
 
@@ -122,7 +114,6 @@ namespace Studio.Tests
             finally
             {
                 UICamera.filterEventNotifyByTag.Clear();
-                Environment.SetEnvironmentVariable("UNITYENGINE_PLAYERPREFS_PATH", null);
             }
         }
     }

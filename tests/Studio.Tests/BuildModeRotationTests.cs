@@ -16,33 +16,23 @@ namespace Studio.Tests
     [Collection("Engine")]
     public class BuildModeRotationTests : IDisposable
     {
-        private readonly ModelFileLoadingTests _files = new ModelFileLoadingTests();
-        private readonly DiContainer _container = new DiContainer();
+        private readonly EngineScene _scene = new EngineScene(preferences: true);
+        private readonly DiContainer _container;
         private readonly LDrawFile _file;
 
         public BuildModeRotationTests()
         {
-            var playerPrefsPath = _files.Write("PlayerPrefs.json", "{}");
-            Environment.SetEnvironmentVariable("UNITYENGINE_PLAYERPREFS_PATH", playerPrefsPath);
-            EngineLoop.Reset();
-            EngineLoop.RegisterScene(0, "Test", () => { });
-            EngineLoop.Start();
-            _file = ModelFileLoadingTests.Load(_files.Write("house.mpd",
+            _container = _scene.Container;
+            _file = _scene.OpenModel("house.mpd",
                 "0 FILE house.ldr",
                 "1 4 0 0 0 1 0 0 0 1 0 0 0 1 block.ldr",
                 "1 15 0 -24 0 1 0 0 0 1 0 0 0 1 block.ldr",
                 "0 NOFILE",
                 "0 FILE block.ldr",
-                "0 NOFILE"));
-            MenuHandlerTests.InstallBuildMode(_container, System.IO.Path.GetDirectoryName(playerPrefsPath), _file);
+                "0 NOFILE");
         }
 
-        public void Dispose()
-        {
-            EngineLoop.Reset();
-            Environment.SetEnvironmentVariable("UNITYENGINE_PLAYERPREFS_PATH", null);
-            _files.Dispose();
-        }
+        public void Dispose() => _scene.Dispose();
 
         [Fact]
         public void OneQuarterTurnAboutX_TurnsTheSelectionNinetyDegreesAboutThePivotAndUndoTurnsItBack()

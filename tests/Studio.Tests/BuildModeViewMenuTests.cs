@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using Studio.Application.Preferences;
 using Studio.Start;
 using Studio.Startup.ScriptableObjectInstallers;
@@ -13,22 +12,9 @@ namespace Studio.Tests
     [Collection("Engine")]
     public class BuildModeViewMenuTests : IDisposable
     {
-        private readonly ModelFileLoadingTests _files = new ModelFileLoadingTests();
+        private readonly EngineScene _scene = new EngineScene(preferences: true);
 
-        public BuildModeViewMenuTests()
-        {
-            Environment.SetEnvironmentVariable("UNITYENGINE_PLAYERPREFS_PATH", _files.Write("PlayerPrefs.json", "{}"));
-            EngineLoop.Reset();
-            EngineLoop.RegisterScene(0, "Test", () => { });
-            EngineLoop.Start();
-        }
-
-        public void Dispose()
-        {
-            EngineLoop.Reset();
-            Environment.SetEnvironmentVariable("UNITYENGINE_PLAYERPREFS_PATH", null);
-            _files.Dispose();
-        }
+        public void Dispose() => _scene.Dispose();
 
         /// <summary>
         /// VW5: the ground of the build-mode preferences installer, as the start configures it, starts
@@ -38,17 +24,14 @@ namespace Studio.Tests
         [Fact]
         public void Ground_IsSizedToTheModelAndTheGroundKeysHandlersHideAndShowIt()
         {
-            var folder = Path.GetDirectoryName(_files.Write("unused", ""));
             var installer = ScriptableObject.CreateInstance<BuildModePreferencesScriptableObjectInstaller>();
-            SceneBuilder.FillSerializedFields(installer, new DataFolders(folder, "http://127.0.0.1:1"));
+            SceneBuilder.FillSerializedFields(installer, new DataFolders(_scene.Folder, "http://127.0.0.1:1"));
             PlayerSettings.Apply(installer);
             // The asset the installer binds (with its other preferences, which need the preference store).
             var basePlate = (IBasePlatePreferences)typeof(BuildModePreferencesScriptableObjectInstaller)
                 .GetField("_basePlatePreferences", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(installer);
-            var container = new DiContainer();
-            container.Bind<IBasePlatePreferences>().FromInstance(basePlate);
-            var file = ModelFileLoadingTests.Load(_files.Write("block.ldr", "0 Name: block.ldr", "1 4 0 0 0 1 0 0 0 1 0 0 0 1 block2.ldr"));
-            MenuHandlerTests.InstallBuildMode(container, folder, file);
+            _scene.Container.Bind<IBasePlatePreferences>().FromInstance(basePlate);
+            _scene.OpenModel("block.ldr", "0 Name: block.ldr", "1 4 0 0 0 1 0 0 0 1 0 0 0 1 block2.ldr");
 
             // What the preferences start from (and go back to on a reset).
             var defaults = basePlate.DefaultData;

@@ -16,21 +16,11 @@ namespace Studio.Tests
     [Collection("Engine")]
     public class BuildTogetherTests : IDisposable
     {
+        private readonly EngineScene _scene = new EngineScene(build: EngineScene.BuildUIRoot, prefabs: true);
         private readonly CollaborationManager _manager;
 
         public BuildTogetherTests()
         {
-            EngineLoop.Reset();
-            EngineLoop.RegisterScene(0, "Test", () =>
-            {
-                var root = new GameObject("UI Root");
-                root.AddComponent<UIRoot>();
-                root.AddComponent<UIPanel>();
-                DialogPrefabs.OverlayPanels(root);
-            });
-            EngineLoop.Start();
-            Resources.AssetSource = (path, type) => SceneBuilder.PrefabAsset(path, type, null);
-            EngineLoop.RunFrame(0.02f);
             // The build-mode scene's manager, here with no services: it is not started.
             var holder = new GameObject("CollaborationManager");
             holder.SetActive(false);
@@ -41,7 +31,7 @@ namespace Studio.Tests
         {
             CollaborationManager.current = null;
             UICamera.filterEventNotifyByTag.Clear();
-            EngineLoop.Reset();
+            _scene.Dispose();
         }
 
         /// <summary>CO2: a host that answered the discovery is joined with its password only; an unknown host id is no session.</summary>

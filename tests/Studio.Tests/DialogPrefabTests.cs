@@ -1,5 +1,4 @@
 using System;
-using Studio.Start;
 using UnityEngine;
 using Xunit;
 
@@ -9,19 +8,12 @@ namespace Studio.Tests
     [Collection("Engine")]
     public class DialogPrefabTests : IDisposable
     {
-        public DialogPrefabTests()
-        {
-            EngineLoop.Reset();
-            EngineLoop.RegisterScene(0, "Test", () => new GameObject("UI Root").AddComponent<UIRoot>());
-            EngineLoop.Start();
-            Resources.AssetSource = (path, type) => SceneBuilder.PrefabAsset(path, type, null);
-            EngineLoop.RunFrame(0.02f);
-        }
+        private readonly EngineScene _scene = new EngineScene(build: () => new GameObject("UI Root").AddComponent<UIRoot>(), prefabs: true);
 
         public void Dispose()
         {
             UICamera.filterEventNotifyByTag.Clear();
-            EngineLoop.Reset();
+            _scene.Dispose();
         }
 
         [Fact]

@@ -26,32 +26,28 @@ namespace Studio.Tests
     {
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "homelists-" + Guid.NewGuid().ToString("N"));
         private readonly List<string> _links = new List<string>();
-
-        public HomeScreenListTests()
-        {
-            EngineLoop.Reset();
-            EngineLoop.RegisterScene(0, "BuildMode", () => { });
-            EngineLoop.Start();
-        }
+        private readonly EngineScene _scene = new EngineScene("BuildMode");
 
         public void Dispose()
         {
-            EngineLoop.Reset();
+            _scene.Dispose();
             if (Directory.Exists(_folder))
             {
                 Directory.Delete(_folder, true);
             }
         }
 
-        private HomeScreenView CreateView()
+        /// <summary>The home screen as its installers build it, with the start's settings in the given folder.</summary>
+        internal static HomeScreenView CreateView(string folder)
         {
             var container = new DiContainer();
             container.Bind<IOverlayShadowRoot>().To<ShadowRoot>().AsSingle();
             container.BindInterfacesTo<ViewStack>().AsSingle();
+            // Tooltips, the cursor and links are not reached by the tests' clicks.
             container.Bind<ITooltipHandler<TooltipViewData>>().FromInstance(null);
             container.Bind<ICursorHandler<CursorState>>().FromInstance(null);
             container.Bind<ILinkHandler>().FromInstance(null);
-            var folders = new DataFolders(_folder, "http://127.0.0.1:1");
+            var folders = new DataFolders(folder, "http://127.0.0.1:1");
             foreach (var installer in new ScriptableObjectInstaller[] { ScriptableObject.CreateInstance<ToolkitPopupScriptableObjectInstaller>(), ScriptableObject.CreateInstance<HomeScreenPopupScriptableObjectInstaller>() })
             {
                 SceneBuilder.FillSerializedFields(installer, folders);
@@ -65,7 +61,7 @@ namespace Studio.Tests
         [Fact]
         public void GalleryListShowsEachModelOfThePage()
         {
-            var gallery = CreateView().GalleryTab.GalleryItems;
+            var gallery = CreateView(_folder).GalleryTab.GalleryItems;
             var bound = new List<int>();
             gallery.BindAction = (item, index) => bound.Add(index);
 
@@ -80,7 +76,7 @@ namespace Studio.Tests
         [Fact]
         public void FeaturedCardClickOpensItsLinkAndTheSurveyIsDismissed()
         {
-            var featured = CreateView().HomeTab.FeaturedItems;
+            var featured = CreateView(_folder).HomeTab.FeaturedItems;
             var dismissed = new DismissedFeaturedItemPreferences();
             var survey = Card(featured, "Tell us", FeaturedItemDisplayModeDTO.NPS, "http://127.0.0.1:1/pages/Survey", dismissed);
             var house = Card(featured, "Tiny house", FeaturedItemDisplayModeDTO.DESKTOP_ONLY, "http://127.0.0.1:1/pages/House", dismissed);

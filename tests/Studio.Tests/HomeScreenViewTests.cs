@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using Studio.Start;
 using Studio.Startup.UIInstallers;
 using Studio.UI;
 using Studio.UI.Handler;
@@ -10,7 +9,6 @@ using Studio.View.Overlay;
 using UnityEngine;
 using UnityEngine.UIElements;
 using Xunit;
-using Zenject;
 
 namespace Studio.Tests
 {
@@ -20,40 +18,20 @@ namespace Studio.Tests
     {
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "homescreen-" + Guid.NewGuid().ToString("N"));
 
-        public HomeScreenViewTests()
-        {
-            EngineLoop.Reset();
-            EngineLoop.RegisterScene(0, "BuildMode", () => { });
-            EngineLoop.Start();
-        }
+        private readonly EngineScene _scene = new EngineScene("BuildMode");
 
         public void Dispose()
         {
-            EngineLoop.Reset();
+            _scene.Dispose();
             Directory.Delete(_folder, true);
         }
 
         [Fact]
         public void HomeScreenBuildsFromItsLayoutAndItsDisplayOnStartToggleChangesTheSetting()
         {
-            var container = new DiContainer();
-            container.Bind<IOverlayShadowRoot>().To<ShadowRoot>().AsSingle();
-            container.BindInterfacesTo<ViewStack>().AsSingle();
-            // Tooltips, the cursor and links are not reached by this click.
-            container.Bind<ITooltipHandler<TooltipViewData>>().FromInstance(null);
-            container.Bind<ICursorHandler<CursorState>>().FromInstance(null);
-            container.Bind<ILinkHandler>().FromInstance(null);
-            var folders = new DataFolders(_folder, "http://127.0.0.1:1");
-            foreach (var installer in new ScriptableObjectInstaller[] { ScriptableObject.CreateInstance<ToolkitPopupScriptableObjectInstaller>(), ScriptableObject.CreateInstance<HomeScreenPopupScriptableObjectInstaller>() })
-            {
-                SceneBuilder.FillSerializedFields(installer, folders);
-                container.Inject(installer);
-                installer.InstallBindings();
-            }
-
-            var view = container.Resolve<IHomeScreenView.Factory>().Create();
+            var view = HomeScreenListTests.CreateView(_folder);
             var displayOnStart = view.DisplayOnStart.Value;
-            ViewInput.Click(((HomeScreenView)view).DisplayOnStartToggle);
+            ViewInput.Click(view.DisplayOnStartToggle);
 
             Assert.Equal(!displayOnStart, view.DisplayOnStart.Value);
         }

@@ -24,9 +24,7 @@ namespace Studio.Tests
             try
             {
                 Resources.AssetSource = (path, type) => SceneBuilder.PrefabAsset(path, type, null);
-                var uiRoot = new GameObject("UI Root");
-                uiRoot.AddComponent<UIRoot>();
-                DialogPrefabs.OverlayPanels(uiRoot);
+                EngineScene.BuildUIRoot();
                 Directory.CreateDirectory(Path.Combine(_folder, "cache", "Buckets"));
                 using var server = new LocalServer(new Dictionary<string, (int, byte[])>());
                 var container = Install(server, typeof(FireSignalStep<ApplicationStartSignal>), typeof(CheckAndUpdateReplaceInfoStep));
@@ -34,12 +32,12 @@ namespace Studio.Tests
 
                 new InitializableManager(container).Initialize();
                 IYesNoDialog dialog = null;
-                RunFramesUntil(() => container.Resolve<IViewStack>().GetView(out dialog));
+                EngineScene.RunFramesUntil(() => container.Resolve<IViewStack>().GetView(out dialog));
                 ViewInput.Click(((Studio.View.Dialogs.YesNoDialog)dialog).YesButton);
-                RunFramesUntil(() => UnityEngine.Object.FindObjectOfType<FailedToInitializeTroubleShootWindow>());
+                EngineScene.RunFramesUntil(() => UnityEngine.Object.FindObjectOfType<FailedToInitializeTroubleShootWindow>());
                 EngineLoop.RunFrame(0.016f);
                 UICamera.Click(UnityEngine.Object.FindObjectOfType<FailedToInitializeTroubleShootWindow>().transform.Find("Panel/Yes").gameObject);
-                RunFramesUntil(() => EngineLoop.HasQuit);
+                EngineScene.RunFramesUntil(() => EngineLoop.HasQuit);
 
                 var backups = Directory.GetDirectories(Path.Combine(_folder, "home", "Stud.io Backup"));
                 Assert.True(Directory.Exists(Path.Combine(Assert.Single(backups), "Buckets")));

@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
-using System.Threading;
 using System.Threading.Tasks;
 using Studio.Application.Configuration;
 using Studio.Application.Configuration.Path;
@@ -57,6 +55,7 @@ namespace Studio.Tests
         private readonly RecordingProgressBox _progressBox = new RecordingProgressBox();
         private readonly List<TreeViewRoot> _viewRoots = new List<TreeViewRoot>();
         private readonly string _replaceInfoDirectory;
+        private readonly EngineScene _scene;
 
         public InitializationSequenceTests()
         {
@@ -66,14 +65,12 @@ namespace Studio.Tests
             Environment.SetEnvironmentVariable("UNITYENGINE_PLATFORM", "OSXPlayer");
             UnityEngine.Application.SetInternetReachability(NetworkReachability.ReachableViaLocalAreaNetwork);
             UnityEngine.Application.logMessageReceived += OnLog;
-            EngineLoop.Reset();
-            EngineLoop.RegisterScene(0, "Initialization", () => { });
-            EngineLoop.Start();
+            _scene = new EngineScene("Initialization");
         }
 
         public void Dispose()
         {
-            EngineLoop.Reset();
+            _scene.Dispose();
             UnityEngine.Application.logMessageReceived -= OnLog;
             UnityEngine.Application.SetInternetReachability(null);
             Environment.SetEnvironmentVariable("UNITYENGINE_PLATFORM", _platform);
@@ -109,14 +106,14 @@ namespace Studio.Tests
 
             var viewStack = container.Resolve<IViewStack>();
             IOkayDialog dialog = null;
-            RunFramesUntil(() => viewStack.GetView(out dialog));
+            EngineScene.RunFramesUntil(() => viewStack.GetView(out dialog));
             var okayDialog = Assert.IsType<OkayDialog>(dialog);
             Assert.Equal("Backend Error", okayDialog.TitleLabel.text);
             // The third step waits behind the open dialog.
             Assert.Equal(new[] { "/api/v1/content/notifications/critical" }, server.Paths);
             ViewInput.Click(okayDialog.OkayButton);
 
-            RunFramesUntil(() => _progressBox.Disposed);
+            EngineScene.RunFramesUntil(() => _progressBox.Disposed);
 
             Assert.Equal(new[]
             {
@@ -152,7 +149,7 @@ namespace Studio.Tests
 
             var viewStack = container.Resolve<IViewStack>();
             IYesNoDialog dialog = null;
-            RunFramesUntil(() => viewStack.GetView(out dialog));
+            EngineScene.RunFramesUntil(() => viewStack.GetView(out dialog));
             var yesNoDialog = Assert.IsType<Studio.View.Dialogs.YesNoDialog>(dialog);
             Assert.Equal("Critical Startup Error", yesNoDialog.TitleLabel.text);
             Assert.Contains("The disk is full.", yesNoDialog.ContentLabel.text);
@@ -160,7 +157,7 @@ namespace Studio.Tests
             Assert.True(_progressBox.Disposed);
             ViewInput.Click(yesNoDialog.NoButton);
 
-            RunFramesUntil(() => EngineLoop.HasQuit);
+            EngineScene.RunFramesUntil(() => EngineLoop.HasQuit);
 
             Assert.Equal(new[] { "Initialization step 1/2: FireSignalStep`1" }, StepLines());
             Assert.Equal(new[] { "2/0 " }, _progressBox.Reports);
@@ -265,17 +262,6 @@ namespace Studio.Tests
             lock (_log)
             {
                 return _log.FindAll(line => line.StartsWith("Initialization step ")).ToArray();
-            }
-        }
-
-        private static void RunFramesUntil(Func<bool> condition)
-        {
-            var clock = Stopwatch.StartNew();
-            while (!condition())
-            {
-                Assert.True(clock.Elapsed < TimeSpan.FromSeconds(10), "The sequence did not get there.");
-                EngineLoop.RunFrame(0.016f);
-                Thread.Sleep(1);
             }
         }
 

@@ -9,24 +9,14 @@ namespace Studio.Tests
     [Collection("Engine")]
     public class InstructionModeTests : IDisposable
     {
-        public InstructionModeTests()
+        private readonly EngineScene _scene = new EngineScene(build: () =>
         {
-            EngineLoop.Reset();
-            EngineLoop.RegisterScene(0, "Test", () =>
-            {
-                var root = new GameObject("UI Root");
-                root.AddComponent<UIRoot>();
-                new GameObject("PanelForOverlay").transform.SetParent(root.transform, false);
-            });
-            EngineLoop.Start();
-            Resources.AssetSource = (path, type) => SceneBuilder.PrefabAsset(path, type, null);
-            EngineLoop.RunFrame(0.02f);
-        }
+            var root = new GameObject("UI Root");
+            root.AddComponent<UIRoot>();
+            new GameObject("PanelForOverlay").transform.SetParent(root.transform, false);
+        }, prefabs: true);
 
-        public void Dispose()
-        {
-            EngineLoop.Reset();
-        }
+        public void Dispose() => _scene.Dispose();
 
         [Fact]
         public void PreferencesWindow_TheFlipSymbolBoxTogglesThePreferenceAndOkayKeepsIt()

@@ -22,23 +22,17 @@ namespace Studio.Tests
     [Collection("Engine")]
     public class MenuHandlerTests : IDisposable
     {
-        private readonly ModelFileLoadingTests _files = new ModelFileLoadingTests();
-        private readonly string _playerPrefsPath;
-        private readonly DiContainer _container = new DiContainer();
+        // The action history the analytics service keeps goes to a preferences file of the test.
+        private readonly EngineScene _scene = new EngineScene(preferences: true);
+        private readonly DiContainer _container;
         private readonly LDrawFile _file;
 
         public MenuHandlerTests()
         {
-            // The action history the analytics service keeps goes to a preferences file of the test.
-            _playerPrefsPath = _files.Write("PlayerPrefs.json", "{}");
-            Environment.SetEnvironmentVariable("UNITYENGINE_PLAYERPREFS_PATH", _playerPrefsPath);
-            EngineLoop.Reset();
-            EngineLoop.RegisterScene(0, "Test", () => { });
-            EngineLoop.Start();
-
+            _container = _scene.Container;
             // Two bricks of a block the file itself defines, so no parts library is needed for
             // their models.
-            _file = ModelFileLoadingTests.Load(_files.Write("house.mpd",
+            _file = _scene.OpenModel("house.mpd",
                 "0 FILE house.ldr",
                 "0 Little house",
                 "0 Name: house.ldr",
@@ -48,17 +42,10 @@ namespace Studio.Tests
                 "0 FILE block.ldr",
                 "0 Block",
                 "0 Name: block.ldr",
-                "0 NOFILE"));
-
-            InstallBuildMode(_container, System.IO.Path.GetDirectoryName(_playerPrefsPath), _file);
+                "0 NOFILE");
         }
 
-        public void Dispose()
-        {
-            EngineLoop.Reset();
-            Environment.SetEnvironmentVariable("UNITYENGINE_PLAYERPREFS_PATH", null);
-            _files.Dispose();
-        }
+        public void Dispose() => _scene.Dispose();
 
         [Fact]
         public void SelectAllThenDelete_RemovesEveryPartFromTheModelAndRecordsItForUndo()

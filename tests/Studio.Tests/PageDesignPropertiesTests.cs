@@ -10,22 +10,17 @@ namespace Studio.Tests
     [Collection("Engine")]
     public class PageDesignPropertiesTests : IDisposable
     {
-        private readonly ModelFileLoadingTests _files = new ModelFileLoadingTests();
-        private readonly DiContainer _container = new DiContainer();
+        private readonly EngineScene _scene = new EngineScene(preferences: true);
+        private readonly DiContainer _container;
 
         public PageDesignPropertiesTests()
         {
-            var prefs = _files.Write("PlayerPrefs.json", "{}");
-            Environment.SetEnvironmentVariable("UNITYENGINE_PLAYERPREFS_PATH", prefs);
-            EngineLoop.Reset();
-            EngineLoop.RegisterScene(0, "Test", () => { });
-            EngineLoop.Start();
-            var file = ModelFileLoadingTests.Load(_files.Write("tower.ldr",
+            _container = _scene.Container;
+            _scene.OpenModel("tower.ldr",
                 "0 FILE tower.ldr", "0 Name: tower.ldr",
                 "1 4 0 0 0 1 0 0 0 1 0 0 0 1 block.ldr", "0 STEP",
                 "1 1 0 -24 0 1 0 0 0 1 0 0 0 1 block.ldr", "0 STEP",
-                "0 NOFILE", "0 FILE block.ldr", "0 Name: block.ldr", "0 NOFILE"));
-            MenuHandlerTests.InstallBuildMode(_container, System.IO.Path.GetDirectoryName(prefs), file);
+                "0 NOFILE", "0 FILE block.ldr", "0 Name: block.ldr", "0 NOFILE");
             // The drop-downs' lists, as the instruction maker's installer binds their factory.
             _container.BindFactory<GameObject, SBPopUpList, SBPopUpList_Factory>().FromFactory<PrefabFactory<SBPopUpList>>();
             _container.BindInterfacesTo<InstructionMaker.PageDesign.Ins_PageDesign_ImageLibrary>().AsSingle();
@@ -37,10 +32,8 @@ namespace Studio.Tests
 
         public void Dispose()
         {
-            EngineLoop.Reset();
+            _scene.Dispose();
             Ins_PageDesign_PageView.Current = null;
-            Environment.SetEnvironmentVariable("UNITYENGINE_PLAYERPREFS_PATH", null);
-            _files.Dispose();
         }
 
         /// <summary>

@@ -34,14 +34,13 @@ namespace Studio.Tests
     {
         private static readonly string s_Data = FindDataFolder();
         private readonly string _work = Path.Combine(Path.GetTempPath(), "ShippedDataTests_" + Guid.NewGuid().ToString("N"));
-        private readonly DiContainer _container = new DiContainer();
+        private readonly EngineScene _scene = new EngineScene();
+        private readonly DiContainer _container;
 
         public ShippedDataTests()
         {
             Directory.CreateDirectory(_work);
-            EngineLoop.Reset();
-            EngineLoop.RegisterScene(0, "Test", () => { });
-            EngineLoop.Start();
+            _container = _scene.Container;
             StudioSignalBusInstaller.Install(_container);
             LoadedFileServiceInstaller.Install(_container);
             LDrawReaderInstaller.Install(_container);
@@ -83,7 +82,7 @@ namespace Studio.Tests
 
         public void Dispose()
         {
-            EngineLoop.Reset();
+            _scene.Dispose();
             Directory.Delete(_work, true);
         }
 
@@ -190,12 +189,7 @@ namespace Studio.Tests
             var parts = file.ActiveModel.Steps.SelectMany(s => s.SubParts).ToList();
             var database = _container.Resolve<Studio.Application.Services.Physics.IConnectivityDatabaseService>();
             database.Initialize();
-            var deadline = DateTime.UtcNow.AddSeconds(20);
-            while (parts.Count(part => database.IsPhysicsForModelLoaded(part.PartName)) < parts.Count && DateTime.UtcNow < deadline)
-            {
-                EngineLoop.RunFrame(0.016f);
-                Thread.Sleep(5);
-            }
+            EngineScene.RunFramesUntil(() => parts.All(part => database.IsPhysicsForModelLoaded(part.PartName)), 20);
             var manager = _container.Resolve<GlobalConnectivityManager>();
             manager.Initialize();
 
@@ -313,12 +307,7 @@ namespace Studio.Tests
 
         private static void RunFramesUntilDone(UniTask step)
         {
-            var deadline = DateTime.UtcNow.AddSeconds(20);
-            while (step.Status == UniTaskStatus.Pending && DateTime.UtcNow < deadline)
-            {
-                EngineLoop.RunFrame(0.016f);
-                Thread.Sleep(1);
-            }
+            EngineScene.RunFramesUntil(() => step.Status != UniTaskStatus.Pending, 20);
             Assert.Equal(UniTaskStatus.Succeeded, step.Status);
         }
 

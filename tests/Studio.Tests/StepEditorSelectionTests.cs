@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Studio.Start;
 using UnityEngine;
 using Xunit;
 using Zenject;
@@ -11,15 +10,18 @@ namespace Studio.Tests
     [Collection("Engine")]
     public class StepEditorSelectionTests : IDisposable
     {
-        private readonly ModelFileLoadingTests _files = new ModelFileLoadingTests();
-        private readonly DiContainer _container = new DiContainer();
+        private readonly EngineScene _scene = new EngineScene(build: () => new GameObject("UI Root").AddComponent<UIRoot>(), prefabs: true, preferences: true);
+        private readonly DiContainer _container;
+
+        public StepEditorSelectionTests()
+        {
+            _container = _scene.Container;
+        }
 
         public void Dispose()
         {
-            EngineLoop.Reset();
+            _scene.Dispose();
             Ins_StepEditor.Current = null;
-            Environment.SetEnvironmentVariable("UNITYENGINE_PLAYERPREFS_PATH", null);
-            _files.Dispose();
         }
 
         /// <summary>IM6: the instruction maker's menu handler adds a step to the model.</summary>
@@ -68,18 +70,11 @@ namespace Studio.Tests
 
         private LDrawFile Install()
         {
-            var prefs = _files.Write("PlayerPrefs.json", "{}");
-            Environment.SetEnvironmentVariable("UNITYENGINE_PLAYERPREFS_PATH", prefs);
-            EngineLoop.Reset();
-            EngineLoop.RegisterScene(0, "Test", () => new GameObject("UI Root").AddComponent<UIRoot>());
-            EngineLoop.Start();
-            Resources.AssetSource = (path, type) => SceneBuilder.PrefabAsset(path, type, null);
-            var file = ModelFileLoadingTests.Load(_files.Write("tower.ldr",
+            var file = _scene.OpenModel("tower.ldr",
                 "0 FILE tower.ldr", "0 Name: tower.ldr",
                 "1 4 0 0 0 1 0 0 0 1 0 0 0 1 block.ldr", "0 STEP",
                 "1 1 0 -24 0 1 0 0 0 1 0 0 0 1 block.ldr", "0 STEP",
-                "0 NOFILE", "0 FILE block.ldr", "0 Name: block.ldr", "0 NOFILE"));
-            MenuHandlerTests.InstallBuildMode(_container, System.IO.Path.GetDirectoryName(prefs), file);
+                "0 NOFILE", "0 FILE block.ldr", "0 Name: block.ldr", "0 NOFILE");
             // As the instruction maker's installer binds it.
             _container.BindFactory<Script.UI_Script.PopUpDialog.YesNoDialogInitializationData, YesNoDialog, Script.UI_Script.PopUpDialog.YesNoDialog_Factory>();
             _container.BindInterfacesTo<Services.SubmodelService>().AsSingle();

@@ -1,8 +1,6 @@
 using System;
-using System.IO;
 using System.Linq;
 using UndoRedo;
-using UnityEngine;
 using Xunit;
 using Zenject;
 
@@ -15,31 +13,22 @@ namespace Studio.Tests
     [Collection("Engine")]
     public class StepListJobTests : IDisposable
     {
-        private readonly ModelFileLoadingTests _files = new ModelFileLoadingTests();
-        private readonly DiContainer _container = new DiContainer();
+        private readonly EngineScene _scene = new EngineScene(preferences: true);
+        private readonly DiContainer _container;
         private readonly LDrawFile _file;
 
         public StepListJobTests()
         {
-            Environment.SetEnvironmentVariable("UNITYENGINE_PLAYERPREFS_PATH", _files.Write("PlayerPrefs.json", "{}"));
-            EngineLoop.Reset();
-            EngineLoop.RegisterScene(0, "Test", () => { });
-            EngineLoop.Start();
-            _file = ModelFileLoadingTests.Load(_files.Write("tower.mpd",
+            _container = _scene.Container;
+            _file = _scene.OpenModel("tower.mpd",
                 "0 FILE tower.ldr", "0 Name: tower.ldr",
                 "1 4 0 0 0 1 0 0 0 1 0 0 0 1 block.ldr", "0 STEP",
                 "1 1 0 -24 0 1 0 0 0 1 0 0 0 1 block.ldr", "0 STEP",
                 "1 2 0 -48 0 1 0 0 0 1 0 0 0 1 block.ldr", "0 STEP",
-                "0 NOFILE", "0 FILE block.ldr", "0 Name: block.ldr", "0 NOFILE"));
-            MenuHandlerTests.InstallBuildMode(_container, Path.GetDirectoryName(_files.Write("unused", "")), _file);
+                "0 NOFILE", "0 FILE block.ldr", "0 Name: block.ldr", "0 NOFILE");
         }
 
-        public void Dispose()
-        {
-            EngineLoop.Reset();
-            Environment.SetEnvironmentVariable("UNITYENGINE_PLAYERPREFS_PATH", null);
-            _files.Dispose();
-        }
+        public void Dispose() => _scene.Dispose();
 
         /// <summary>A part of the last step dropped on the first step's row (StepList.MoveSelectedBricksToStep) moves there; an undo moves it back.</summary>
         [Fact]

@@ -10,19 +10,9 @@ namespace Studio.Tests
     [Collection("Engine")]
     public class TutorialTests : IDisposable
     {
-        public TutorialTests()
-        {
-            EngineLoop.Reset();
-            EngineLoop.RegisterScene(0, "Test", () => new GameObject("UI Root").AddComponent<UIRoot>());
-            EngineLoop.Start();
-            Resources.AssetSource = (path, type) => SceneBuilder.PrefabAsset(path, type, null);
-            EngineLoop.RunFrame(0.02f);
-        }
+        private readonly EngineScene _scene = new EngineScene(build: () => new GameObject("UI Root").AddComponent<UIRoot>(), prefabs: true);
 
-        public void Dispose()
-        {
-            EngineLoop.Reset();
-        }
+        public void Dispose() => _scene.Dispose();
 
         /// <summary>
         /// The search mission covers the palette's gallery and title controls with the program's

@@ -116,7 +116,7 @@ namespace Studio.Start
         /// A tool's gizmo in the world: each handle a mesh with a collider on the action palette's
         /// layer, where the tool's ray looks for it (a slider along its local up).
         /// </summary>
-        private static void Gizmo(GameObject root, params string[] handles)
+        public static void Gizmo(GameObject root, params string[] handles)
         {
             var layer = LayerMask.NameToLayer("ActionPalette");
             foreach (var name in handles)

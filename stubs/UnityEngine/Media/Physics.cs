@@ -608,18 +608,32 @@ namespace UnityEngine
             return null;
         }
 
+        private static Collider[] s_Colliders;
+        private static int s_CollidersVersion = -1;
+
         internal static IEnumerable<Collider> Candidates(int layerMask, QueryTriggerInteraction qti)
         {
             var hitTriggers = qti == QueryTriggerInteraction.Collide || (qti == QueryTriggerInteraction.UseGlobal && queriesHitTriggers);
-            foreach (var c in Object.FindObjectsOfType<Collider>())
+            Collider[] colliders;
+            lock (s_byId)
             {
-                if (!c.IsQueryable || (layerMask & (1 << c.gameObject.layer)) == 0 || (c.isTrigger && !hitTriggers))
+                // The scene's colliders are listed again only once objects were made or removed.
+                if (s_CollidersVersion != Object.LiveVersion)
+                {
+                    s_CollidersVersion = Object.LiveVersion;
+                    s_Colliders = Object.FindObjectsOfType<Collider>(true);
+                    foreach (var c in s_Colliders)
+                    {
+                        s_byId[c.GetInstanceID()] = c;
+                    }
+                }
+                colliders = s_Colliders;
+            }
+            foreach (var c in colliders)
+            {
+                if (c.gameObject is not { } go || (layerMask & (1 << go.layer)) == 0 || !c.IsQueryable || (c.isTrigger && !hitTriggers))
                 {
                     continue;
-                }
-                lock (s_byId)
-                {
-                    s_byId[c.GetInstanceID()] = c;
                 }
                 yield return c;
             }

@@ -38,6 +38,9 @@ namespace UnityEngine
         private static readonly object s_Lock = new object();
         private static int s_NextInstanceId;
 
+        /// <summary>Changes each time an object is made or unregistered, so lists of live objects can be kept until then.</summary>
+        internal static int LiveVersion;
+
         private int m_InstanceID;
         private string m_Name = string.Empty;
         internal bool m_Destroyed;
@@ -49,6 +52,7 @@ namespace UnityEngine
             {
                 m_InstanceID = ++s_NextInstanceId;
                 s_Live.Add(this);
+                LiveVersion++;
             }
         }
 
@@ -103,6 +107,7 @@ namespace UnityEngine
             lock (s_Lock)
             {
                 s_Live.Remove(this);
+                LiveVersion++;
             }
         }
 
@@ -259,6 +264,7 @@ namespace UnityEngine
                 m_Destroyed = false;
                 m_DestroyPending = false;
                 s_Live.Add(this);
+                LiveVersion++;
             }
         }
     }

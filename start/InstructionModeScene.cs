@@ -15,6 +15,13 @@ namespace Studio.Start
             "Ins_MenuHandler", "Ins_KeyboardShortCutManager", "FileBrowserHelper",
         };
 
+        /// <summary>A brick of the step editor's world, on that world's layer, which its viewport picks.</summary>
+        public static void StepEditorPart(GameObject root)
+        {
+            root.layer = LayerMask.NameToLayer("GameWorldForStepEditor");
+            Part(root);
+        }
+
         /// <summary>A brick as instruction mode draws it: its script, its collider and a mesh (filter and renderer) for each of its faces, low faces and edges.</summary>
         public static void Part(GameObject root)
         {
@@ -41,15 +48,20 @@ namespace Studio.Start
         /// </summary>
         public static void BuildUI(GameObject uiRoot, DataFolders folders)
         {
-            var uiCamera = Prefabs.Child(uiRoot, "Camera_UI");
-            uiCamera.AddComponent<Camera>();
-            uiCamera.AddComponent<UICamera>();
+            // NGUI's camera, as build mode's: orthographic over the screen's pixels, sending events to the UI layer.
+            var uiCamera = Prefabs.Child(uiRoot, "Camera_UI").AddComponent<Camera>();
+            uiCamera.orthographic = true;
+            uiCamera.orthographicSize = Screen.height / 2f;
+            uiCamera.nearClipPlane = -10f;
+            uiCamera.farClipPlane = 10f;
+            uiCamera.gameObject.AddComponent<UICamera>().eventReceiverMask = 1 << LayerMask.NameToLayer("UI");
 
             var stepEdit = Prefabs.Child(uiRoot, "StepEdit");
-            stepEdit.AddComponent<UIWidget>();
+            // Over the screen: the step editor's viewport takes its parent's size (Ins_StepEditor_Viewport.reConfigure).
+            stepEdit.AddComponent<UIWidget>().SetAnchor(uiRoot);
             var stepEditor = stepEdit.AddComponent<Ins_StepEditor>();
             SceneBuilder.Set(stepEditor, "_boxHighlight", Prefabs.Child(stepEdit, "BoxHighlight").AddComponent<UIWidget>());
-            StepEditorViewport(Prefabs.Child(stepEdit, "Viewport"));
+            StepEditorViewport(Prefabs.Child(stepEdit, "Viewport"), uiCamera);
             Parts(Prefabs.Child(stepEdit, "ViewportUI").AddComponent<Ins_StepEditor_Viewport_UI>(),
                 "_mergeIntoSubmodelButton", "m_CreateSubModel", "m_DivideIntoSteps", "m_DivideIntoStepsChunk", "m_InsertToNext", "m_InsertToPrev",
                 "m_LinkSubmodels", "m_MoveToNext", "m_MoveToPrev", "m_PartsOutASubModel", "sortBy");
@@ -157,12 +169,15 @@ namespace Studio.Start
         }
 
         /// <summary>
-        /// The step editor's 3D view: the widget with its brick picking and right-click menu, its
-        /// camera rig, the camera menu and the buttons back to the main model and for new bricks.
+        /// The step editor's 3D view: the widget with its brick picking and right-click menu (its
+        /// collider on NGUI's layer), its camera rig fitted by the UI camera, the camera menu and the
+        /// buttons back to the main model and for new bricks.
         /// </summary>
-        private static void StepEditorViewport(GameObject root)
+        private static void StepEditorViewport(GameObject root, Camera uiCamera)
         {
-            root.AddComponent<UIWidget>();
+            root.layer = LayerMask.NameToLayer("UI");
+            root.AddComponent<BoxCollider>();
+            root.AddComponent<UIWidget>().autoResizeBoxCollider = true;
             root.AddComponent<SBPopupListRoot>();
             root.AddComponent<Ins_StepEditor_Viewport_BrickControl>();
             var rig = Prefabs.CameraRig(root);
@@ -171,8 +186,10 @@ namespace Studio.Start
             menu.AddComponent<UIToggle>();
             menu.AddComponent<SBPopupListRoot>();
             var viewport = root.AddComponent<Ins_StepEditor_Viewport>();
+            root.AddComponent<StepEditorLog>();
             viewport.m_dropdownListForCamera = menu.AddComponent<DropDownList>();
             SceneBuilder.Set(viewport, "viewportCameraRig", rig);
+            rig.UIViewport.sourceCamera = uiCamera;
             Parts(viewport, "m_Button_ReturnToMainModel", "m_HighlightNewBricks");
         }
 
@@ -270,6 +287,36 @@ namespace Studio.Start
             var button = Prefabs.Child(parent, name);
             button.AddComponent<BoxCollider>();
             return button.AddComponent<SBButton>();
+        }
+    }
+
+    /// <summary>
+    /// The player's log of the step editor's view: where each part of the current step is on the
+    /// screen (to be clicked) and which are selected, each time that changes.
+    /// </summary>
+    public class StepEditorLog : MonoBehaviour
+    {
+        private string _view;
+
+        private void LateUpdate()
+        {
+            var step = Ins_StepEditor.Current?.CurrentStep;
+            var elements = Ins_GameWorldForStepEditor.Current?.LDrawPartToDrawableElementDic;
+            var camera = Ins_StepEditor_Viewport.Current?.ViewportCameraRig.RaycastCamera;
+            if (step == null || elements == null || camera == null)
+            {
+                return;
+            }
+            var view = string.Join(", ", step.SubParts.ConvertAll(part =>
+            {
+                var at = elements.TryGetValue(part, out var element) ? camera.WorldToScreenPoint(element.GetComponent<Collider>().bounds.center) : Vector3.zero;
+                return $"{part.PartName} colour {part.ColorCode} at {at.x:0} {at.y:0}{(part.IsSelected ? " (selected)" : "")}";
+            }));
+            if (view != _view)
+            {
+                _view = view;
+                Debug.Log($"[start] step editor view: {view}");
+            }
         }
     }
 }

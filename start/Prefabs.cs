@@ -14,7 +14,7 @@ namespace Studio.Start
         {
             { "ProgressBox", ProgressBox },
             { "Part", Part },
-            { "InstructionMaker/PartForRenderStep", InstructionModeScene.Part },
+            { "InstructionMaker/PartForRenderStep", InstructionModeScene.StepEditorPart },
             { "InstructionMaker/PartForRenderStepPreview", InstructionModeScene.Part },
             { "InstructionMaker/Ins_PreferencesWindow", InstructionModeScene.PreferencesWindow },
             { "Part_BoxColliders", root => root.AddComponent<Part_BoxCollider>() },

@@ -188,6 +188,15 @@ namespace Studio.Start
                 Prefabs.Child(corners, corner).AddComponent<UIWidget>();
             }
             Prefabs.Child(step.m_SubmodelPreview.gameObject, "Texture").AddComponent<UITexture>();
+            // The step's picture is its own widget, whose listener takes clicks on its parts (buffer exchange): its collider spans the picture, on NGUI's layer.
+            var preview = step.m_StepPreview;
+            UnityEngine.Object.DestroyImmediate(preview.m_Widget.gameObject);
+            UnityEngine.Object.DestroyImmediate(preview.m_EventListener.gameObject);
+            preview.m_Widget = preview.GetComponent<UIWidget>();
+            preview.m_Widget.autoResizeBoxCollider = true;
+            preview.m_EventListener = preview.GetComponent<UIEventListener>();
+            preview.gameObject.layer = LayerMask.NameToLayer("UI");
+            preview.gameObject.AddComponent<BoxCollider>();
         }
 
         /// <summary>

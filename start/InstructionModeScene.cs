@@ -22,6 +22,20 @@ namespace Studio.Start
             Part(root);
         }
 
+        /// <summary>The outline of a pointed part in a step's picture: its material and its twelve edge bars.</summary>
+        public static void BorderGenerator(GameObject root)
+        {
+            var generator = root.AddComponent<Studio.Presentation.Utility.BorderGenerator>();
+            generator.BorderMaterial = SceneBuilder.PlaceholderMaterial("Border");
+            foreach (var bar in typeof(Studio.Presentation.Utility.BorderGenerator).GetFields())
+            {
+                if (bar.FieldType == typeof(Transform))
+                {
+                    bar.SetValue(generator, Prefabs.Child(root, bar.Name).transform);
+                }
+            }
+        }
+
         /// <summary>A brick as instruction mode draws it: its script, its collider and a mesh (filter and renderer) for each of its faces, low faces and edges.</summary>
         public static void Part(GameObject root)
         {
@@ -89,6 +103,8 @@ namespace Studio.Start
 
             var world = new GameObject("RenderTextureWorld");
             var camera = Prefabs.Child(world, "Camera").AddComponent<Camera>();
+            // The step pictures are drawn orthographic, at the scale their camera data give.
+            camera.orthographic = true;
             camera.gameObject.AddComponent<cakeslice.OutlineEffect>();
             var renderWorld = world.AddComponent<RenderTextureWorld>();
             SceneBuilder.Set(renderWorld, "_camera", camera);

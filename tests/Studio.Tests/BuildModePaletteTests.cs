@@ -19,46 +19,17 @@ namespace Studio.Tests
     /// them; and the wanted lists a custom palette is imported from and exported to.
     /// </summary>
     [Collection("Engine")]
-    public class BuildModePaletteTests : IDisposable
+    public partial class BuildModePaletteTests : BuildModeModelTests
     {
-        private readonly ModelFileLoadingTests _files = new ModelFileLoadingTests();
-        private readonly DiContainer _container = new DiContainer();
-        private readonly LDrawFile _file;
-
-        public BuildModePaletteTests()
+        // A house of two steps whose second step holds a wing, a submodel the file defines.
+        public BuildModePaletteTests() : base("house.mpd",
+            "0 FILE house.ldr", "0 Name: house.ldr",
+            "1 4 0 0 0 1 0 0 0 1 0 0 0 1 block.ldr", "0 STEP",
+            "1 1 60 0 0 1 0 0 0 1 0 0 0 1 wing.ldr", "0 STEP",
+            "0 NOFILE", "0 FILE wing.ldr", "0 Name: wing.ldr",
+            "1 0 0 0 0 1 0 0 0 1 0 0 0 1 block.ldr",
+            "0 NOFILE", "0 FILE block.ldr", "0 Name: block.ldr", "0 NOFILE")
         {
-            Environment.SetEnvironmentVariable("UNITYENGINE_PLAYERPREFS_PATH", _files.Write("PlayerPrefs.json", "{}"));
-            EngineLoop.Reset();
-            EngineLoop.RegisterScene(0, "Test", () => { });
-            EngineLoop.Start();
-
-            // A house of two steps whose second step holds a wing, a submodel the file defines.
-            _file = ModelFileLoadingTests.Load(_files.Write("house.mpd",
-                "0 FILE house.ldr",
-                "0 Name: house.ldr",
-                "1 4 0 0 0 1 0 0 0 1 0 0 0 1 block.ldr",
-                "0 STEP",
-                "1 1 60 0 0 1 0 0 0 1 0 0 0 1 wing.ldr",
-                "0 STEP",
-                "0 NOFILE",
-                "0 FILE wing.ldr",
-                "0 Name: wing.ldr",
-                "1 0 0 0 0 1 0 0 0 1 0 0 0 1 block.ldr",
-                "0 NOFILE",
-                "0 FILE block.ldr",
-                "0 Name: block.ldr",
-                "0 NOFILE"));
-
-            // Stepping into a submodel also goes through the submodel view.
-            _container.BindInterfacesAndSelfTo<SubModelViewManager>().AsSingle().NonLazy();
-            MenuHandlerTests.InstallBuildMode(_container, Path.GetDirectoryName(_files.Write("unused", "")), _file);
-        }
-
-        public void Dispose()
-        {
-            EngineLoop.Reset();
-            Environment.SetEnvironmentVariable("UNITYENGINE_PLAYERPREFS_PATH", null);
-            _files.Dispose();
         }
 
         [Fact]

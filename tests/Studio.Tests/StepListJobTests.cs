@@ -1,44 +1,23 @@
-using System;
-using System.IO;
 using System.Linq;
 using UndoRedo;
-using UnityEngine;
 using Xunit;
-using Zenject;
 
 namespace Studio.Tests
 {
     /// <summary>
-    /// The step list's part jobs (E22, E23) through the wrapper as the step list calls it, on a model
-    /// of three steps opened through the loader chain, with the services bound as the installers bind them.
+    /// The step list's jobs (E22, E23: steps reordered, parts moved between steps, the model shown up
+    /// to a step) through the wrapper as the step list calls it, on a model of three steps.
     /// </summary>
     [Collection("Engine")]
-    public class StepListJobTests : IDisposable
+    public partial class StepListJobTests : BuildModeModelTests
     {
-        private readonly ModelFileLoadingTests _files = new ModelFileLoadingTests();
-        private readonly DiContainer _container = new DiContainer();
-        private readonly LDrawFile _file;
-
-        public StepListJobTests()
+        public StepListJobTests() : base("tower.mpd",
+            "0 FILE tower.ldr", "0 Name: tower.ldr",
+            "1 4 0 0 0 1 0 0 0 1 0 0 0 1 block.ldr", "0 STEP",
+            "1 1 0 -24 0 1 0 0 0 1 0 0 0 1 block.ldr", "0 STEP",
+            "1 2 0 -48 0 1 0 0 0 1 0 0 0 1 block.ldr", "0 STEP",
+            "0 NOFILE", "0 FILE block.ldr", "0 Name: block.ldr", "0 NOFILE")
         {
-            Environment.SetEnvironmentVariable("UNITYENGINE_PLAYERPREFS_PATH", _files.Write("PlayerPrefs.json", "{}"));
-            EngineLoop.Reset();
-            EngineLoop.RegisterScene(0, "Test", () => { });
-            EngineLoop.Start();
-            _file = ModelFileLoadingTests.Load(_files.Write("tower.mpd",
-                "0 FILE tower.ldr", "0 Name: tower.ldr",
-                "1 4 0 0 0 1 0 0 0 1 0 0 0 1 block.ldr", "0 STEP",
-                "1 1 0 -24 0 1 0 0 0 1 0 0 0 1 block.ldr", "0 STEP",
-                "1 2 0 -48 0 1 0 0 0 1 0 0 0 1 block.ldr", "0 STEP",
-                "0 NOFILE", "0 FILE block.ldr", "0 Name: block.ldr", "0 NOFILE"));
-            MenuHandlerTests.InstallBuildMode(_container, Path.GetDirectoryName(_files.Write("unused", "")), _file);
-        }
-
-        public void Dispose()
-        {
-            EngineLoop.Reset();
-            Environment.SetEnvironmentVariable("UNITYENGINE_PLAYERPREFS_PATH", null);
-            _files.Dispose();
         }
 
         /// <summary>A part of the last step dropped on the first step's row (StepList.MoveSelectedBricksToStep) moves there; an undo moves it back.</summary>
@@ -75,6 +54,20 @@ namespace Studio.Tests
             Assert.Equal(new[] { false, false, true }, parts.Select(part => part.IsHided));
             BelleMex.Instance.showAllBricks();
             Assert.All(parts, part => Assert.False(part.IsHided));
+        }
+
+        /// <summary>E22 reorder: the first step dropped below the last ends last; an undo puts it back.</summary>
+        [Fact]
+        public void FirstStepDroppedAfterTheLast_EndsLastAndUndoPutsItBack()
+        {
+            var steps = _file.ActiveModel.Steps.ToList();
+
+            // A step above the drop's target step goes to the target's index (StepList.MoveSelectedStepsToStep).
+            BelleMexWrapper.Instance.changeStepIndex(steps[0], _file.ActiveModel.Steps.IndexOf(steps[2]));
+
+            Assert.Equal(new[] { steps[1], steps[2], steps[0] }, _file.ActiveModel.Steps);
+            _container.Resolve<IUndoRedoService>().Undo();
+            Assert.Equal(steps, _file.ActiveModel.Steps);
         }
     }
 }

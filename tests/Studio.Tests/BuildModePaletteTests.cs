@@ -23,12 +23,12 @@ namespace Studio.Tests
     {
         // A house of two steps whose second step holds a wing, a submodel the file defines.
         public BuildModePaletteTests() : base("house.mpd",
-            "0 FILE house.ldr", "0 Name: house.ldr",
+            "0 FILE house.ldr", "0 House", "0 Name: house.ldr",
             "1 4 0 0 0 1 0 0 0 1 0 0 0 1 block.ldr", "0 STEP",
             "1 1 60 0 0 1 0 0 0 1 0 0 0 1 wing.ldr", "0 STEP",
-            "0 NOFILE", "0 FILE wing.ldr", "0 Name: wing.ldr",
+            "0 NOFILE", "0 FILE wing.ldr", "0 Wing", "0 Name: wing.ldr",
             "1 0 0 0 0 1 0 0 0 1 0 0 0 1 block.ldr",
-            "0 NOFILE", "0 FILE block.ldr", "0 Name: block.ldr", "0 NOFILE")
+            "0 NOFILE", "0 FILE block.ldr", "0 Block", "0 Name: block.ldr", "0 NOFILE")
         {
         }
 

@@ -451,6 +451,11 @@ namespace Studio.Start
         {
             Row(root);
             var title = Child(root, "Title", typeof(UILabel), typeof(BoxCollider), typeof(UIEventListener));
+            // The title spans the row in front of it, on NGUI's layer, so a click on the row selects the step.
+            title.layer = root.layer;
+            title.transform.localPosition = new Vector3(0f, 0f, -1f);
+            var titleLabel = title.GetComponent<UILabel>();
+            (titleLabel.width, titleLabel.height, titleLabel.autoResizeBoxCollider) = (220, 22, true);
             var indicator = Child(root, "Indicator", typeof(UISprite), typeof(UIEventListener));
             var item = root.AddComponent<StepList_StepItem>();
             item.title_tr = title.transform;

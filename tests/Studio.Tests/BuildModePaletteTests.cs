@@ -19,36 +19,18 @@ namespace Studio.Tests
     /// them; and the wanted lists a custom palette is imported from and exported to.
     /// </summary>
     [Collection("Engine")]
-    public class BuildModePaletteTests : IDisposable
+    public partial class BuildModePaletteTests : BuildModeModelTests
     {
-        private readonly EngineScene _scene = new EngineScene(preferences: true);
-        private readonly DiContainer _container;
-        private readonly LDrawFile _file;
-
-        public BuildModePaletteTests()
+        // A house of two steps whose second step holds a wing, a submodel the file defines.
+        public BuildModePaletteTests() : base("house.mpd",
+            "0 FILE house.ldr", "0 House", "0 Name: house.ldr",
+            "1 4 0 0 0 1 0 0 0 1 0 0 0 1 block.ldr", "0 STEP",
+            "1 1 60 0 0 1 0 0 0 1 0 0 0 1 wing.ldr", "0 STEP",
+            "0 NOFILE", "0 FILE wing.ldr", "0 Wing", "0 Name: wing.ldr",
+            "1 0 0 0 0 1 0 0 0 1 0 0 0 1 block.ldr",
+            "0 NOFILE", "0 FILE block.ldr", "0 Block", "0 Name: block.ldr", "0 NOFILE")
         {
-            _container = _scene.Container;
-            // Stepping into a submodel also goes through the submodel view.
-            _container.BindInterfacesAndSelfTo<SubModelViewManager>().AsSingle().NonLazy();
-            // A house of two steps whose second step holds a wing, a submodel the file defines.
-            _file = _scene.OpenModel("house.mpd",
-                "0 FILE house.ldr",
-                "0 Name: house.ldr",
-                "1 4 0 0 0 1 0 0 0 1 0 0 0 1 block.ldr",
-                "0 STEP",
-                "1 1 60 0 0 1 0 0 0 1 0 0 0 1 wing.ldr",
-                "0 STEP",
-                "0 NOFILE",
-                "0 FILE wing.ldr",
-                "0 Name: wing.ldr",
-                "1 0 0 0 0 1 0 0 0 1 0 0 0 1 block.ldr",
-                "0 NOFILE",
-                "0 FILE block.ldr",
-                "0 Name: block.ldr",
-                "0 NOFILE");
         }
-
-        public void Dispose() => _scene.Dispose();
 
         [Fact]
         public void AddStep_PutsAnEmptyStepAfterTheCurrentStep()

@@ -29,6 +29,9 @@ namespace Studio.Tests
         private readonly ModelFileLoadingTests _files;
         public DiContainer Container { get; } = new DiContainer();
 
+        /// <summary>The test's files, written in its folder.</summary>
+        public ModelFileLoadingTests Files => _files;
+
         /// <summary>The test's folder, where its preferences file is.</summary>
         public string Folder { get; }
 

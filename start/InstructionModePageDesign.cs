@@ -105,7 +105,11 @@ namespace Studio.Start
             root.AddComponent<UIWidget>();
             root.AddComponent<BoxCollider>();
             root.AddComponent<UIEventListener>();
-            root.AddComponent<DepthController>();
+            if (typeof(Script.InstructionMaker.IDepthSetter).IsAssignableFrom(typeof(T)))
+            {
+                // Items whose depth the page keeps (arranged by the depth root that owns them).
+                root.AddComponent<DepthController>();
+            }
             var script = root.GetComponent<T>() ?? root.AddComponent<T>();
             Fill(script);
             return script;
@@ -133,7 +137,12 @@ namespace Studio.Start
         private static void PageItem(GameObject root)
         {
             var overlay = root.AddComponent<OverlayPanelForPanning>();
-            var page = Item<Ins_PageDesign_PageItem>(root);
+            // The slots' container is the root of the depths of the items below it (their controllers find it among their parents).
+            var page = root.AddComponent<Ins_PageDesign_PageItem>();
+            var slots = Prefabs.Child(root, "SlotContainer");
+            SceneBuilder.Set(page, "_slotContainer", slots.AddComponent<UIWidget>());
+            SceneBuilder.Set(page, "_depthRoot", slots.AddComponent<DepthControlRoot>());
+            page = Item<Ins_PageDesign_PageItem>(root);
             SceneBuilder.Set(page, "_uiWidget", root.GetComponent<UIWidget>());
             SceneBuilder.Set(page, "_collider", root.GetComponent<BoxCollider>());
             Fill(overlay);
@@ -166,7 +175,7 @@ namespace Studio.Start
         /// <summary>A step on a page: its parts, the snap-in guide with its corners and the submodel preview's texture.</summary>
         private static void StepItem(GameObject root)
         {
-            // The step number is one label with its listener and depth control.
+            // The step number is one label with its listener, depth control and depth setter.
             var number = Prefabs.Child(root, "StepNo");
             var label = number.AddComponent<UILabel>();
             label.ambigiousFont = new Font("Font");
@@ -174,6 +183,8 @@ namespace Studio.Start
             step.m_StepNoWidget = step.m_StepNoLabel = label;
             step.m_StepNoEventListener = number.AddComponent<UIEventListener>();
             step.m_StepNoDepthContoller = number.AddComponent<DepthController>();
+            // Its depth, once arranged, is kept in the step's data.
+            SceneBuilder.Set(number.AddComponent<Ins_PageDesign_StepItem_StepNumber>(), "_parentStepItem", step);
             step = Item<Ins_PageDesign_StepItem>(root);
             step.m_PartList.m_Widget = step.m_PartList.GetComponent<UIWidget>();
             step.m_SubmodelPreviewWidget = step.m_SubmodelPreview.GetComponent<UIWidget>();
@@ -253,10 +264,13 @@ namespace Studio.Start
                     var part = program && (fieldType.Name.StartsWith("Ins_") || fieldType == typeof(OverlayPanelForPanning));
                     if (part)
                     {
-                        // A part of a page item: its widget, its event listener and its depth control beside its script.
+                        // A part of a page item: its widget, its event listener and (for a part whose depth the step keeps) its depth control beside its script.
                         child.AddComponent<UIWidget>();
                         child.AddComponent<UIEventListener>();
-                        child.AddComponent<DepthController>();
+                        if (typeof(Script.InstructionMaker.IDepthSetter).IsAssignableFrom(fieldType))
+                        {
+                            child.AddComponent<DepthController>();
+                        }
                     }
                     var component = child.AddComponent(fieldType == typeof(Collider) ? typeof(BoxCollider) : fieldType);
                     field.SetValue(script, component);

@@ -408,6 +408,17 @@ namespace Studio.Start
             Fill(dialog);
         }
 
+        /// <summary>The size guide's part selection: as the colour guide's, with the size guide's script.</summary>
+        public static void SizeGuideSelectionDialog(GameObject root)
+        {
+            root.tag = "PopUpDialog";
+            root.AddComponent<UIWidget>();
+            root.AddComponent<UIDragObject>();
+            var dialog = root.AddComponent<Ins_PageDesign_SizeGuideSelectionDialog>();
+            SceneBuilder.Set(dialog, "_table", BuildModeDialogs.Table(root, "Table"));
+            Fill(dialog);
+        }
+
         /// <summary>A table's check box cell: clicked to check its row.</summary>
         public static void CheckBoxCell(GameObject root)
         {

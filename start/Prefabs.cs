@@ -25,6 +25,7 @@ namespace Studio.Start
             { "InstructionMaker/PageDesign/Ins_ExportDialog", InstructionModePageDesign.ExportDialog },
             { "InstructionMaker/PageDesign/Ins_PageDesign_PageLayoutDialog", InstructionModePageDesign.PageLayoutDialog },
             { "InstructionMaker/PageDesign/Ins_PageDesign_ColorGuideSelectionDialog", InstructionModePageDesign.ColorGuideSelectionDialog },
+            { "InstructionMaker/PageDesign/Ins_PageDesign_SizeGuideSelectionDialog", InstructionModePageDesign.SizeGuideSelectionDialog },
             { "UI Elements/InstructionMaker/Ins_ExportingSuccessWindow", InstructionModePageDesign.ExportingSuccessWindow },
             { "UI Elements/WideButtonOkayWindow", DialogPrefabs.OkayWindow },
             { "UI Elements/TextInputWindow", DialogPrefabs.TextInputWindow },

@@ -16,12 +16,18 @@ namespace Studio.Start
         /// </summary>
         public static void Join(Zenject.MonoInstaller installer)
         {
+            // The finder is part of the scene's UI; an installer made without it has none.
+            var uiRoot = GameObject.Find("UI Root");
+            if (!uiRoot)
+            {
+                return;
+            }
             Prefabs.Built.TryAdd("ColorTile", root => Tile(root));
             Prefabs.Built.TryAdd("ColorTileContainerPrefab", Container);
             Prefabs.Built.TryAdd("ColorFamily", Family);
             var config = (ColorPaletteFilterConfig)installer.GetType().GetField("_colorPaletteFilterConfigScriptableObject", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(installer);
 
-            var root = Prefabs.Child(GameObject.Find("UI Root"), "ColorFinder");
+            var root = Prefabs.Child(uiRoot, "ColorFinder");
             root.layer = LayerMask.NameToLayer("UI");
             var panel = root.AddComponent<UIPanel>();
             Prefabs.Child(root, "Background").AddComponent<UISprite>();

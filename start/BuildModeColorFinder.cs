@@ -71,6 +71,8 @@ namespace Studio.Start
             SceneBuilder.Set(installer, "_colorFinder", finder);
             EngineLoop.AfterLateUpdate -= Log;
             EngineLoop.AfterLateUpdate += Log;
+            EngineLoop.AfterLateUpdate -= LogReferenceImageRows;
+            EngineLoop.AfterLateUpdate += LogReferenceImageRows;
         }
 
         /// <summary>A button: its sprite (the widget the dialog is placed by), collider and button.</summary>
@@ -159,6 +161,7 @@ namespace Studio.Start
         }
 
         private static string s_State;
+        private static string s_Rows;
 
         /// <summary>The player's log of the colour finder each time it changes: shown or not, its search, its filter and the tiles it shows.</summary>
         private static void Log()
@@ -178,6 +181,26 @@ namespace Studio.Start
             {
                 Debug.Log($"[start] colour finder {state}");
                 s_State = state;
+            }
+        }
+
+        /// <summary>The step list's reference-image rows each time they change: each image and the screen point of its row (its Trash button is 90 pixels right of it).</summary>
+        private static void LogReferenceImageRows()
+        {
+            var camera = Object.FindObjectOfType<UICamera>()?.GetComponent<Camera>();
+            if (!camera)
+            {
+                return;
+            }
+            var rows = string.Join(", ", Object.FindObjectsOfType<StepList_ReferenceImageItem>().Where(row => row.ReferenceImage != null).Select(row =>
+            {
+                var point = camera.WorldToScreenPoint(row.transform.position);
+                return $"{row.ReferenceImage.ImageName} at {point.x:0} {point.y:0}";
+            }));
+            if (rows != s_Rows)
+            {
+                Debug.Log($"[start] reference-image rows: {rows}");
+                s_Rows = rows;
             }
         }
     }

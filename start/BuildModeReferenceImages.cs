@@ -73,11 +73,16 @@ namespace Studio.Start
             SceneBuilder.Set(item, "_backgroundColor", root.AddComponent<SBButtonColor>());
             SceneBuilder.Set(item, "_titleLabelColor", root.AddComponent<SBButtonColor>());
             SceneBuilder.Set(item, "_titleLabel", Prefabs.Child(root, "Title").AddComponent<UILabel>());
-            foreach (var name in new[] { "Lock", "Hide", "Trash", "Overlay" })
+            // The buttons sit at the row's right end, each in front of the row so the mouse finds them once shown.
+            var x = 30f;
+            foreach (var name in new[] { "Overlay", "Hide", "Lock", "Trash" })
             {
                 var button = Prefabs.Child(root, name);
+                button.layer = root.layer;
+                button.transform.localPosition = new Vector3(x, 0f, 0f);
+                x += 20f;
                 button.AddComponent<UISprite>();
-                button.AddComponent<BoxCollider>();
+                button.AddComponent<BoxCollider>().size = new Vector3(16f, 16f, 8f);
                 button.AddComponent<UIEventListener>();
                 SceneBuilder.Set(item, "_" + name.ToLowerInvariant() + "Button", button.AddComponent<SBButton>());
             }

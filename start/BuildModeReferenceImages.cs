@@ -45,6 +45,10 @@ namespace Studio.Start
             var dropDown = (DropDownList)typeof(BrickInfo_ReferenceImage_SizeUnit).GetField("_dropDown", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(sizeUnit);
             Object.DestroyImmediate(dropDown.gameObject);
             SceneBuilder.Set(sizeUnit, "_dropDown", popup.gameObject.AddComponent<DropDownList>());
+            // The drop-down's sprite, by whose corners its list opens, and its collider.
+            popup.gameObject.AddComponent<UISprite>();
+            popup.gameObject.AddComponent<BoxCollider>();
+            SceneBuilder.Set(popup, "_popupListPrefab", BuildModeColorFinder.SizeUnitPopup());
         }
 
         /// <summary>The scale tool's handles: the corners and edges, each a mesh the pointer finds.</summary>

@@ -46,6 +46,8 @@ namespace Studio.Tests
             var config = (ColorPaletteFilterConfig)typeof(StudioForAllMonoInstaller).GetField("_colorPaletteFilterConfigScriptableObject", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(installer);
             var filter = finder.transform.Find("CP_Filter").GetComponent<CPFilter>();
             EngineLoop.RunFrame(0.02f);
+            // Shown, as the current colour's indicator shows it (its Start hides it).
+            finder.gameObject.SetActive(true);
 
             UICamera.Click(filter.filterButton.gameObject);
             EngineLoop.RunFrame(0.02f);

@@ -340,7 +340,7 @@ namespace Studio.Tests
             return loaded;
         }
 
-        private sealed class TestPovRayPaths : IPovRayApplicationPaths
+        internal sealed class TestPovRayPaths : IPovRayApplicationPaths
         {
             public TestPovRayPaths(string folder) => RootDirectory = TempRenderDataPath = folder;
             public string RootDirectory { get; }

@@ -19,15 +19,14 @@ namespace Studio.Tests
         /// <summary>
         /// BP6: the sync the My Collection palette's label starts (the service's UpdatePaletteAsync)
         /// fetches the signed-in user's parts from the back end and fills the palette with them in
-        /// their colours and quantities, telling the label of the new sync; nothing changed, no sync.
+        /// their colours and quantities, telling the label of the new sync.
         /// </summary>
         [Fact]
         public void MyCollectionSync_FillsThePaletteWithTheSignedInUsersParts()
         {
             // StudioInstaller and StudioForAllMonoInstaller bind these.
             var data = Path.Combine(AppContext.BaseDirectory, "Data");
-            var cache = new StudioPath.CachedApplicationDataDirectory(Directory.CreateDirectory(Path.Combine(_folder, "cache")).FullName);
-            _container.Bind<StudioPath.CachedApplicationDataDirectory>().FromInstance(cache);
+            _container.Bind<StudioPath.CachedApplicationDataDirectory>().FromInstance(new StudioPath.CachedApplicationDataDirectory(Directory.CreateDirectory(Path.Combine(_folder, "cache")).FullName));
             _container.Bind<StudioPath.AppDirectory>().FromInstance(new StudioPath.AppDirectory(data));
             _container.Bind<StudioPath.CurrentDirectory>().FromInstance(new StudioPath.CurrentDirectory(_folder));
             _container.Bind<StudioPath.CustomPartsDirectory>().FromInstance(new StudioPath.CustomPartsDirectory(Path.Combine(_folder, "CustomParts")));
@@ -38,25 +37,19 @@ namespace Studio.Tests
             _container.BindInterfacesTo<CustomPartPathService>().AsSingle();
             _container.Bind<IFeatureFlags>().FromInstance(new FeatureFlags());
             _container.Bind<Preferences>().FromInstance(new Preferences(null, null, null, null, null));
-            var colors = new StudioColorLibrary(new StudioPath.CustomColorDirectory(Path.Combine(_folder, "colors")), new StudioPath.AppDirectory(data), cache, _container.Resolve<IFileSystemService>());
-            colors.Initialize();
-            _container.Bind<IColorLibrary>().FromInstance(colors);
-            var updates = new NewPartsUpdatePathList(new StudioPath.NewPartsUpdatesDirectory(Path.Combine(_folder, "updates")));
-            _container.Bind<INewPartsUpdatePathList>().FromInstance(updates);
-            _container.Bind<IPartInfoService>().FromInstance(new PartInfoService(updates, _container.Resolve<IFileSystemService>(), new StudioPath.AppDataDirectory(Path.Combine(data, "data")), cache, new FeatureFlags()));
+            _container.Bind<StudioPath.AppDataDirectory>().FromInstance(new StudioPath.AppDataDirectory(Path.Combine(data, "data")));
+            _container.Bind<StudioPath.NewPartsUpdatesDirectory>().FromInstance(new StudioPath.NewPartsUpdatesDirectory(Path.Combine(_folder, "updates")));
+            _container.Bind<StudioPath.CustomColorDirectory>().FromInstance(new StudioPath.CustomColorDirectory(Path.Combine(_folder, "colors")));
+            _container.BindInterfacesTo<NewPartsUpdatePathList>().AsSingle();
+            _container.BindInterfacesTo<StudioColorLibrary>().AsSingle();
+            _container.BindInterfacesTo<PartInfoService>().AsSingle();
+            ((StudioColorLibrary)_container.Resolve<IColorLibrary>()).Initialize();
             _container.BindInterfacesTo<MyInventoryAPI>().AsSingle();
             _container.BindFactory<Bucket, Bucket_Factory>().AsTransient();
             _container.BindFactory<Bucket, BrickPaletteInitializationData, BrickPalette, BrickPalette_Factory>().AsTransient();
             _container.BindInterfacesAndSelfTo<PaletteDataBase>().AsSingle().WithArguments(Path.Combine(_folder, "contests"), Path.Combine(_folder, "My Collection Parts"));
             _container.BindInterfacesTo<MyCollectionPartsPaletteService>().AsSingle().WithArguments("");
-            const System.Reflection.BindingFlags members = System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
-            foreach (var service in new[] { typeof(Bucket), typeof(BrickPalette), typeof(PaletteDataBase), typeof(MyCollectionPartsPaletteService) }
-                .SelectMany(type => type.GetConstructors(members).Concat<System.Reflection.MethodBase>(type.GetMethods(members)))
-                .Where(method => method.IsConstructor || method.IsDefined(typeof(Zenject.InjectAttribute), false))
-                .SelectMany(method => method.GetParameters()).Select(p => p.ParameterType).Distinct().Where(type => type != typeof(string) && !_container.HasBinding(type)))
-            {
-                _container.Bind(service).FromInstance(null);
-            }
+            MenuHandlerTests.BindNothingForTheOtherServicesOf(_container, typeof(Bucket), typeof(BrickPalette), typeof(PaletteDataBase), typeof(MyCollectionPartsPaletteService));
             WaitFor(() => _container.Resolve<IBffLoginService>().LoginAsync(UnityEngine.Application.OpenURL, TimeSpan.FromSeconds(20), CancellationToken.None));
             var sync = _container.Resolve<IMyCollectionPartsPaletteService>();
             var synced = 0;

@@ -126,7 +126,7 @@ namespace Studio.Tests
             EngineLoop.RunFrame(0.02f);
         }
 
-        private static void BindNothingForTheOtherServicesOf(DiContainer container, params Type[] types)
+        internal static void BindNothingForTheOtherServicesOf(DiContainer container, params Type[] types)
         {
             const BindingFlags members = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
             foreach (var type in types)

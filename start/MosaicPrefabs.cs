@@ -17,6 +17,21 @@ namespace Studio.Start
             RenderPrefabs.Window<MosaicWindow>(root);
             // The prefab names no picture to open at once: the window's opener sets one.
             root.GetComponent<MosaicWindow>().forceToOpenFile = null;
+            // The on/off settings (base, baseplate, optimisation): each shows the button of its state
+            // (On for true, Off for false), and a click on it flips the setting.
+            foreach (var properties in root.GetComponentsInChildren<Mosaic_Properties_Mosaic>(true))
+            {
+                foreach (var toggle in new[] { properties.m_TabControl_GenerateABase, properties.m_TabControl_UseBasePlateIfPossible, properties.m_TabControl_BrickOptimization })
+                {
+                    foreach (var state in new[] { "On", "Off" })
+                    {
+                        var button = Prefabs.Child(toggle.gameObject, state);
+                        button.AddComponent<UIWidget>();
+                        button.AddComponent<SBButton>();
+                        toggle.m_ContentList.Add(button);
+                    }
+                }
+            }
             var left = root.GetComponent<MosaicWindow>().m_leftPanlel;
             left.PreFab_New.AddComponent<UIWidget>();
             left.PreFab_New.AddComponent<UIEventListener>();

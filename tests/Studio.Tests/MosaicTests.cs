@@ -12,20 +12,38 @@ namespace Studio.Tests
     {
         /// <summary>
         /// MO1: the mosaic window waits until every part its tables offer has meta data and prices,
-        /// so each maps (shipped part definitions) to an item the back end's catalog prices.
+        /// so each maps (shipped part definitions, with the back end's new-parts updates applied
+        /// over them) to an item the back end's catalog prices; so does each baseplate it places.
         /// </summary>
         [Fact]
         public void Mosaic_EveryCandidatePartMapsToAnItemTheBackEndPrices()
         {
             var parts = _container.Resolve<IPartInfoService>();
-            var catalog = JsonNode.Parse(File.ReadAllText(Path.Combine(s_Data, "..", "stubs", "Backend", "Content", "catalog.json")))["parts"].AsArray();
+            var content = Path.Combine(s_Data, "..", "stubs", "Backend", "Content");
+            foreach (var update in Directory.GetDirectories(Path.Combine(content, "NewPartsRepository", "Updates")))
+            {
+                var folder = Directory.CreateDirectory(Path.Combine(_work, "Updates", Path.GetFileName(update))).FullName;
+                File.Copy(Path.Combine(update, "StudioPartDefinition2.txt"), Path.Combine(folder, "StudioPartDefinition2.txt"));
+            }
+            _container.Resolve<Studio.Application.Configuration.Path.INewPartsUpdatePathList>().InvalidateCache();
+            parts.LoadNewPartsUpdates();
+            var catalog = JsonNode.Parse(File.ReadAllText(Path.Combine(content, "catalog.json")))["parts"].AsArray();
             MosaicCreator.Init();
             var candidates = typeof(MosaicCreator).GetFields(BindingFlags.Static | BindingFlags.NonPublic)
                 .Where(field => field.Name.StartsWith("candidate") && field.Name != "candidateInfoList")
                 .SelectMany(field => ((System.Collections.IEnumerable)field.GetValue(null)).Cast<object>())
                 .Select(candidate => (string)candidate.GetType().GetProperty("partName").GetValue(candidate)).ToList();
+            var window = new UnityEngine.GameObject().AddComponent<MosaicWindow>();
+            var baseplate = typeof(MosaicWindow).GetMethod("GetPossibleToUseBasePlate", BindingFlags.Instance | BindingFlags.NonPublic);
+            var baseplates = Enumerable.Range(1, 50).SelectMany(width => Enumerable.Range(1, 50).Select(height =>
+            {
+                window.m_lastOpenedMosaicConfig = new MosaicConfig { Width = width, Height = height };
+                return ((LDrawPart)baseplate.Invoke(window, null))?.PartName;
+            })).Where(name => name != null).Distinct().ToList();
 
             Assert.Equal(55, candidates.Count);
+            Assert.Equal(16, baseplates.Count);
+            candidates.AddRange(baseplates);
             foreach (var candidate in candidates)
             {
                 var itemNo = parts.GetBLItemNoFromLDraw(candidate);

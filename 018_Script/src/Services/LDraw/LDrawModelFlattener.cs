@@ -4,7 +4,8 @@ using UnityEngine;
 namespace Services.LDraw
 {
     /// <summary>
-    /// Gathers the geometry of a model and of every part inside it, transformed into the model's
+    /// Gathers the geometry of a model and of every part inside it (but for the parts of a model
+    /// rendered as a sub-model, which are drawn on their own), transformed into the model's
     /// space, into the model's vertex and index arrays: faces in the main colour (code 16, drawn
     /// in the colour of the part that uses the model) go to the Face arrays, faces with their own
     /// colour to the ColoredFace arrays with that colour per vertex, and lines to the Edge arrays.
@@ -101,7 +102,8 @@ namespace Services.LDraw
                     {
                         case LDrawPart part:
                             var partModel = part.Model;
-                            if (partModel != null)
+                            // A model rendered as a sub-model draws each of its parts as an element of its own.
+                            if (partModel != null && !(depth == 0 && model.IsRenderedAsSubModel))
                             {
                                 AddModel(buffers, partModel, transform * part.TransformMatrix, ResolveColor(part.ColorCode, colorCode), depth + 1);
                             }

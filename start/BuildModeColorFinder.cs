@@ -203,22 +203,5 @@ namespace Studio.Start
                 s_Rows = rows;
             }
         }
-
-        /// <summary>
-        /// The reference image's size-unit list, which its drop-down in the part information opens: the
-        /// list (tagged so its items take clicks, on the panel it raises) with its frame, the flow of items
-        /// and the menu item it makes one of for each unit.
-        /// </summary>
-        public static GameObject SizeUnitPopup() => Resources.CreatePrefab("BrickInfo_ReferenceImage_SizeUnitPopup", root =>
-        {
-            BuildModeMenubar.PopupList(root, null);
-            root.AddComponent<UIPanel>();
-            var popup = root.AddComponent<BrickInfo_ReferenceImage_SizeUnitPopup>();
-            SceneBuilder.Set(popup, "_popUpList", root.GetComponent<SBPopUpList>());
-            SceneBuilder.Set(popup, "_flowLayout", root.transform.Find("FlowLayout").GetComponent<UIFlow>());
-            SceneBuilder.Set(popup, "_trsBackGnd", root.transform.Find("background"));
-            SceneBuilder.Set(popup, "_trsBorder", root.transform.Find("border"));
-            SceneBuilder.Set(popup, "_menuItemPrefab", Resources.CreatePrefab("MenuItem_Style1", BuildModeDialogs.MenuItemStyle1).GetComponent<SBMenuItem_Style1>());
-        });
     }
 }

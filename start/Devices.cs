@@ -12,15 +12,20 @@ namespace Studio.Start
     public static class Devices
     {
         /// <summary>
-        /// Presses a chord such as "ctrl+shift+s" (modifiers first) and holds it over at least two
-        /// frames of the player loop before releasing it.
+        /// Presses a chord such as "ctrl+shift+s" (modifiers first, in an earlier frame than the key, as a
+        /// person's are: the shortcut manager gives any key event of the arrow's frame the arrow's code)
+        /// and holds it over at least two frames of the player loop before releasing it.
         /// </summary>
         public static void PressKeys(string chord)
         {
             var keys = chord.Split('+').Select(KeyOf).ToList();
-            foreach (var key in keys)
+            for (var i = 0; i < keys.Count; i++)
             {
-                Input.FeedKeyDown(key);
+                if (i > 0 && i == keys.Count - 1)
+                {
+                    WaitFrames(2);
+                }
+                Input.FeedKeyDown(keys[i]);
             }
             WaitFrames(3);
             for (var i = keys.Count - 1; i >= 0; i--)

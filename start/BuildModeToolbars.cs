@@ -63,6 +63,7 @@ namespace Studio.Start
             BuildModePanels.Build(uiRoot);
             BuildModeRotation.Build();
             BuildModeRuler.Build();
+            BuildModeConnectTool.Build();
             BuildModeFlexible.Build();
             new GameObject("BuildModeLog").AddComponent<BuildModeLog>();
         }

@@ -63,7 +63,7 @@ namespace Studio.Start
             BuildModePanels.Build(uiRoot);
             BuildModeRotation.Build();
             BuildModeRuler.Build();
-            BuildModeConnectTool.Build();
+            BuildModeEditTools.Build();
             BuildModeFlexible.Build();
             new GameObject("BuildModeLog").AddComponent<BuildModeLog>();
         }
@@ -245,7 +245,7 @@ namespace Studio.Start
             {
                 var flow = ViewportMenuList(list);
                 var script = list.AddComponent<PopUpForViewport>();
-                foreach (var entry in new[] { "Copy", "Cut", "Paste", "Delete", "Hide", "Split", "Merge", "Replace", "SubModel=Submodel", "Move", "Pan to cursor", "Reset camera origin", "Add Viewport", "Delete Viewport", "Lock", "Overlay", "Reference Image", "AddToFolder=Add To Palette" })
+                foreach (var entry in new[] { "Copy", "Cut", "Paste", "Delete", "Hide", "Split", "Merge", "Replace", "Align", "SubModel=Submodel", "Orientation", "Move", "Pan to cursor", "Reset camera origin", "Add Viewport", "Delete Viewport", "Lock", "Overlay", "Reference Image", "AddToFolder=Add To Palette" })
                 {
                     var menuItem = MenuItem(flow, entry);
                     var item = menuItem.gameObject;
@@ -253,6 +253,10 @@ namespace Studio.Start
                     {
                         // Its items open beside it when the pointer rests on it.
                         menuItem.subPopUpListPreFabName = "UI Elements/PopUpList/PopUpForViewport_SubModel";
+                    }
+                    if (entry is "Align" or "Orientation")
+                    {
+                        menuItem.subPopUpListPreFabName = BuildModeEditTools.SubMenu + entry;
                     }
                     if (entry == "Reference Image")
                     {

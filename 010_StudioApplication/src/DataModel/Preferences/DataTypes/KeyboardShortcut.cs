@@ -237,12 +237,6 @@ namespace Studio.DataModel.Preferences.DataTypes
         Home_New,
         Home_Open,
         Home_Close,
-        ALIGN_LEFT,
-        ALIGN_RIGHT,
-        ALIGN_FRONT,
-        ALIGN_BACK,
-        ALIGN_TOP,
-        ALIGN_BOTTOM,
         SET_SELECT_MODE_DEFAULT,
         SET_SELECT_MODE_COLOR,
         SET_SELECT_MODE_TYPE,
@@ -250,5 +244,12 @@ namespace Studio.DataModel.Preferences.DataTypes
         SET_SELECT_MODE_CONNECTED,
         SET_SELECT_MODE_ROTATE,
         TOOL_SNAP,
+        // The viewport menu's Align items are the Align keys' shortcuts.
+        ALIGN_LEFT = AlignLeftKey,
+        ALIGN_RIGHT = AlignRightKey,
+        ALIGN_FRONT = AlignForwardKey,
+        ALIGN_BACK = AlignBackwardKey,
+        ALIGN_TOP = AlignTopKey,
+        ALIGN_BOTTOM = AlignBottomKey,
     }
 }

@@ -67,7 +67,7 @@ namespace Studio.Start
             { "PageItemPrefab", PageItem },
             { "PageItemForRenderPrefab", PageItem },
             { "PageCardItemPrefab", PageCardItem },
-            { "SlotItemPrefab", root => Item<Ins_PageDesign_SlotItem>(root) },
+            { "SlotItemPrefab", root => Item<Ins_PageDesign_SlotItem>(root).GetComponent<UIWidget>().pivot = UIWidget.Pivot.BottomLeft },
             { "StepItemPrefab", StepItem },
             { "StepItemPartItemPrefab", root => Item<Ins_PageDesign_StepItem_PartItem>(root) },
             { "ResizeBarPrefab", ResizeBar },
@@ -140,7 +140,10 @@ namespace Studio.Start
             // The slots' container is the root of the depths of the items below it (their controllers find it among their parents).
             var page = root.AddComponent<Ins_PageDesign_PageItem>();
             var slots = Prefabs.Child(root, "SlotContainer");
-            SceneBuilder.Set(page, "_slotContainer", slots.AddComponent<UIWidget>());
+            // The slots, the steps in them and the steps' pictures are placed from their bottom-left corners (SetRect(0, 0, ...) fills the parent).
+            var slotsWidget = slots.AddComponent<UIWidget>();
+            slotsWidget.pivot = UIWidget.Pivot.BottomLeft;
+            SceneBuilder.Set(page, "_slotContainer", slotsWidget);
             SceneBuilder.Set(page, "_depthRoot", slots.AddComponent<DepthControlRoot>());
             page = Item<Ins_PageDesign_PageItem>(root);
             SceneBuilder.Set(page, "_uiWidget", root.GetComponent<UIWidget>());
@@ -186,6 +189,7 @@ namespace Studio.Start
             // Its depth, once arranged, is kept in the step's data.
             SceneBuilder.Set(number.AddComponent<Ins_PageDesign_StepItem_StepNumber>(), "_parentStepItem", step);
             step = Item<Ins_PageDesign_StepItem>(root);
+            root.GetComponent<UIWidget>().pivot = UIWidget.Pivot.BottomLeft;
             step.m_PartList.m_Widget = step.m_PartList.GetComponent<UIWidget>();
             step.m_SubmodelPreviewWidget = step.m_SubmodelPreview.GetComponent<UIWidget>();
             // The parts list and the submodel preview wake once the step shows them, its data set.
@@ -204,6 +208,7 @@ namespace Studio.Start
             UnityEngine.Object.DestroyImmediate(preview.m_Widget.gameObject);
             UnityEngine.Object.DestroyImmediate(preview.m_EventListener.gameObject);
             preview.m_Widget = preview.GetComponent<UIWidget>();
+            preview.m_Widget.pivot = UIWidget.Pivot.BottomLeft;
             preview.m_Widget.autoResizeBoxCollider = true;
             preview.m_EventListener = preview.GetComponent<UIEventListener>();
             preview.gameObject.layer = LayerMask.NameToLayer("UI");

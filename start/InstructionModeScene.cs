@@ -36,6 +36,19 @@ namespace Studio.Start
             }
         }
 
+        /// <summary>The move handle of a step picture's selected parts (buffer exchange): its centre cube and three axis sliders, each drawn and hit on the action palette's layer.</summary>
+        public static void BufferExchangePalette(GameObject root)
+        {
+            foreach (var name in new[] { "CenterCube", "Slider_X", "Slider_Y", "Slider_Z" })
+            {
+                var handle = Prefabs.Child(root, name);
+                handle.layer = LayerMask.NameToLayer("ActionPalette");
+                handle.AddComponent<MeshRenderer>();
+                handle.AddComponent<BoxCollider>();
+            }
+            root.AddComponent<ActionPaletteForBufferExchange>();
+        }
+
         /// <summary>A brick as instruction mode draws it: its script, its collider and a mesh (filter and renderer) for each of its faces, low faces and edges.</summary>
         public static void Part(GameObject root)
         {

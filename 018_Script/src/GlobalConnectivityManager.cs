@@ -39,6 +39,12 @@ public class GlobalConnectivityManager : IInitializable, IDisposable
     [InjectOptional]
     private ILoadedFileService _loadedFileService;
 
+    [InjectOptional]
+    private Services.ISubmodelEditingServiceWithLDraw _submodelEditingService;
+
+    [InjectOptional]
+    private Script.FlexibleElement.IAssemblyManager _assemblyManager;
+
     public static GlobalConnectivityManager Instance { get; private set; }
 
     /// <summary>
@@ -72,6 +78,10 @@ public class GlobalConnectivityManager : IInitializable, IDisposable
         _signalBus?.Subscribe<PartAddedSignal>(HandlePartAdded);
         _signalBus?.Subscribe<PartRemovedSignal>(HandlePartRemoved);
         _signalBus?.Subscribe<PrimitivesTransformChangedSignal>(HandlePrimitivesTransformChanged);
+        if (_submodelEditingService != null)
+        {
+            _submodelEditingService.PostEditingSubModelChanged += HandleFileFullyLoaded;
+        }
     }
 
     public void Dispose()
@@ -80,8 +90,16 @@ public class GlobalConnectivityManager : IInitializable, IDisposable
         _signalBus?.TryUnsubscribe<PartAddedSignal>(HandlePartAdded);
         _signalBus?.TryUnsubscribe<PartRemovedSignal>(HandlePartRemoved);
         _signalBus?.TryUnsubscribe<PrimitivesTransformChangedSignal>(HandlePrimitivesTransformChanged);
+        if (_submodelEditingService != null)
+        {
+            _submodelEditingService.PostEditingSubModelChanged -= HandleFileFullyLoaded;
+        }
     }
 
+    /// <summary>
+    /// Follows the model being edited: the loaded model, or the submodel or assembly stepped into,
+    /// whose parts share its space.
+    /// </summary>
     private void HandleFileFullyLoaded()
     {
         foreach (var part in _parts.ToList())
@@ -89,7 +107,8 @@ public class GlobalConnectivityManager : IInitializable, IDisposable
             removePart(null, part);
         }
 
-        foreach (var step in _loadedFileService.LoadedFile.ActiveModel.Steps)
+        var editingPart = _assemblyManager?.EditingPart ?? _submodelEditingService?.EditingPart;
+        foreach (var step in (editingPart?.Model ?? _loadedFileService.LoadedFile.ActiveModel).Steps)
         {
             foreach (var part in step.SubParts)
             {

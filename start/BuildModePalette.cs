@@ -293,7 +293,9 @@ namespace Studio.Start
             Add<UILabel>(flexible, "BrickInfo");
             widget.biFlexibleElementSelectionView = flexible.AddComponent<BrickInfo_FlexibleElementSelectionView>();
             widget.biSingleBrickSelectionView = View<BrickInfo_SingleBrickSelectionView>(widgetObject);
+            widget.biSingleBrickSelectionView.buttonMirroredCopy.name = "MirroredCopy";
             widget.biMultipleBricksSelectionView = View<BrickInfo_MultipleBricksSelection>(widgetObject);
+            widget.biMultipleBricksSelectionView.btnMirroredCopy.name = "MirroredCopy";
             widget.biSubModelSelectionView = View<BrickInfo_SubModelSelectionView>(widgetObject);
             widget.biMultipleSubmodelsSelectionView = View<BrickInfo_MultipleSubmodelsSelection>(widgetObject);
             widget.biAssemblySelectionView = View<BrickInfo_AssemblySelectionView>(widgetObject);

@@ -19,6 +19,7 @@ namespace Studio.Start
             ("Select", typeof(ToolBar_Select)),
             ("Move", typeof(ToolBar_Move)),
             ("Hinge", typeof(ToolBar_Hinge)),
+            ("Clone", typeof(ToolBar_Clone)),
             ("ConnectTool", typeof(ToolBar_SnapTool)),
             ("Snap", typeof(ToolBar_Snap)),
             ("Grid", typeof(ToolBar_Grid)),

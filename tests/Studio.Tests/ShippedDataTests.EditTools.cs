@@ -1,6 +1,8 @@
+using System.IO;
 using System.Linq;
 using Script.Services;
 using Services;
+using Studio.Application.Configuration.Path;
 using Studio.Application.Services;
 using Studio.Application.Signals.FileState;
 using Studio.DataModel.Preferences.DataTypes;
@@ -58,7 +60,44 @@ namespace Studio.Tests
             Assert.Equal(new[] { 0f, 0f, 16f }, parts.Select(part => part.TransformMatrix.m13));
         }
 
-        /// <summary>The editing services the colour and align jobs reach, bound as the installers bind them; the others empty.</summary>
+        /// <summary>
+        /// E11: with the shipped connectivity, the connect tool moves the selected brick so that the
+        /// connection picked on it first (an anti-stud) joins the one picked on the other brick (a stud):
+        /// the first brick then sits on the second.
+        /// </summary>
+        [Fact]
+        public void ConnectTool_SnapsThePickedConnectionOfTheSelectedBrickOntoTheOthers()
+        {
+            Studio.Common.StudioCommonInstaller.Install(_container);
+            Studio.Connectivity.ConnectivityInstaller.Install(_container);
+            _container.Bind<StudioPath.CustomConnectivityDirectory>().FromInstance(new StudioPath.CustomConnectivityDirectory(Path.Combine(_work, "Connectivity")));
+            _container.BindInterfacesTo<Studio.Application.Services.Physics.ConnectivityDatabaseService>().AsSingle();
+            _container.BindInterfacesTo<Studio.Application.Services.Physics.ConnectivityCopier>().AsSingle();
+            _container.BindInterfacesTo<BrickConnectivityService>().AsSingle();
+            _container.BindInterfacesAndSelfTo<GlobalConnectivityManager>().AsSingle();
+            var file = Open("connect.ldr", "1 4 -30 0 0 1 0 0 0 1 0 0 0 1 brick2x2.dat", "1 1 30 0 0 1 0 0 0 1 0 0 0 1 brick2x2.dat");
+            BindEditing();
+            _container.Resolve<ILoadedFileServiceSetter>().SetLoadedFile(file);
+            var parts = file.ActiveModel.SubLDrawPartsList.ToList();
+            var database = _container.Resolve<Studio.Application.Services.Physics.IConnectivityDatabaseService>();
+            database.Initialize();
+            EngineScene.RunFramesUntil(() => parts.All(part => database.IsPhysicsForModelLoaded(part.PartName)), 20);
+            _container.Resolve<GlobalConnectivityManager>().Initialize();
+            _container.Resolve<SignalBus>().Fire<FileFullyLoadedSignal>();
+            var connectivity = _container.Resolve<IBrickConnectivityService>();
+            parts.ForEach(connectivity.UpdateCachedConnectivityIfNeeded);
+            _container.Resolve<SelectionManager>().addToSelection(parts[0]);
+
+            var tool = _container.InstantiateComponentOnNewGameObject<ToolBar_SnapTool>("ConnectTool");
+            tool.FromPart = parts[0];
+            tool.FromConnectivity = parts[0].CachedAntiStudMatrixItemList[0];
+            tool.ToConnectivity = parts[1].CachedStudMatrixItemList[0];
+
+            Assert.True(tool.PerformSnap());
+            Assert.Equal(new Vector3(30, -24, 0), (Vector3)parts[0].TransformMatrix.GetColumn(3));
+        }
+
+        /// <summary>The editing services the colour, align and connect jobs reach, bound as the installers bind them; the others empty.</summary>
         private void BindEditing()
         {
             _container.Bind<Preferences>().FromInstance(new Preferences(null, null, null, null, null));
@@ -69,7 +108,7 @@ namespace Studio.Tests
             _container.BindInterfacesAndSelfTo<AssemblyManager>().AsSingle();
             _container.BindInterfacesAndSelfTo<UndoRedoService>().AsSingle();
             _container.BindInterfacesTo<Script.PriviNex.Analytics.EventTrackingHelper>().AsSingle();
-            MenuHandlerTests.BindNothingForTheOtherServicesOf(_container, typeof(BelleMex), typeof(BelleMexWrapper), typeof(SubModelEditingManager), typeof(AssemblyManager), typeof(SelectionManager), typeof(SelectedColorService));
+            MenuHandlerTests.BindNothingForTheOtherServicesOf(_container, typeof(BelleMex), typeof(BelleMexWrapper), typeof(SubModelEditingManager), typeof(AssemblyManager), typeof(SelectionManager), typeof(SelectedColorService), typeof(ToolBar_SnapTool));
             _container.ResolveRoots();
             _container.Resolve<UndoRedoService>().Initialize();
             // The scene's session manager, which every edit asks whether a shared model changed (none is shared here).

@@ -734,7 +734,7 @@ public class MenuHandler : MonoBehaviour
     {
         if (_assemblyManager.EditingPart != null)
         {
-            _belleMexWrapper.EndEditAssemblyBrick(true);
+            _assemblyManager.EditingPart = null;
         }
 
         if (FlexibleBrickManager.Instance != null && FlexibleBrickManager.Instance.ActiveFlexibleBrick != null)
@@ -753,7 +753,7 @@ public class MenuHandler : MonoBehaviour
     {
         if (_assemblyManager.EditingPart != null)
         {
-            _belleMexWrapper.EndEditAssemblyBrick(true);
+            _assemblyManager.EditingPart = null;
             return;
         }
 

@@ -173,13 +173,7 @@ namespace Studio.Tests
         [Fact]
         public void Connectivity_StackedPartsAreJoinedAndADraggedPlateSnapsOntoThem()
         {
-            Studio.Common.StudioCommonInstaller.Install(_container);
-            Studio.Connectivity.ConnectivityInstaller.Install(_container);
-            _container.Bind<StudioPath.CustomConnectivityDirectory>().FromInstance(new StudioPath.CustomConnectivityDirectory(Path.Combine(_work, "Connectivity")));
-            _container.BindInterfacesTo<Studio.Application.Services.Physics.ConnectivityDatabaseService>().AsSingle();
-            _container.BindInterfacesTo<Studio.Application.Services.Physics.ConnectivityCopier>().AsSingle();
-            _container.BindInterfacesTo<BrickConnectivityService>().AsSingle();
-            _container.BindInterfacesAndSelfTo<GlobalConnectivityManager>().AsSingle();
+            BindConnectivity();
             var file = Open("stack.ldr",
                 "1 4 0 0 0 1 0 0 0 1 0 0 0 1 brick2x2.dat",
                 "1 1 0 -24 0 1 0 0 0 1 0 0 0 1 brick2x2.dat",
@@ -309,6 +303,18 @@ namespace Studio.Tests
         {
             EngineScene.RunFramesUntil(() => step.Status != UniTaskStatus.Pending, 20);
             Assert.Equal(UniTaskStatus.Succeeded, step.Status);
+        }
+
+        /// <summary>The connectivity services and the connection map, bound as the installers bind them.</summary>
+        private void BindConnectivity()
+        {
+            Studio.Common.StudioCommonInstaller.Install(_container);
+            Studio.Connectivity.ConnectivityInstaller.Install(_container);
+            _container.Bind<StudioPath.CustomConnectivityDirectory>().FromInstance(new StudioPath.CustomConnectivityDirectory(Path.Combine(_work, "Connectivity")));
+            _container.BindInterfacesTo<Studio.Application.Services.Physics.ConnectivityDatabaseService>().AsSingle();
+            _container.BindInterfacesTo<Studio.Application.Services.Physics.ConnectivityCopier>().AsSingle();
+            _container.BindInterfacesTo<BrickConnectivityService>().AsSingle();
+            _container.BindInterfacesAndSelfTo<GlobalConnectivityManager>().AsSingle();
         }
 
         private LDrawFile Open(string name, params string[] lines)

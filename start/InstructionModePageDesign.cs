@@ -75,8 +75,8 @@ namespace Studio.Start
             { "ImageItemPrefab", root => Content<Ins_PageDesign_ImageItem>(root) },
             { "ArrowItemPrefab", root => Content<Ins_PageDesign_ArrowItem>(root) },
             { "SegmentPrefab", root => Item<Ins_PageDesign_ArrowItem_Segment>(root) },
-            { "SizeGuideItemPrefab", root => Content<Ins_PageDesign_SizeGuideItem>(root) },
-            { "ColorGuideItemPrefab", root => Content<Ins_PageDesign_ColorGuideItem>(root) },
+            { "SizeGuideItemPrefab", root => Content<Ins_PageDesign_SizeGuideItem>(root)._itemPrefab = GuideEntry(root, "Texture", "LengthIndicator", "LengthIndicator/Label") },
+            { "ColorGuideItemPrefab", root => Content<Ins_PageDesign_ColorGuideItem>(root).m_ItemPrefab = GuideEntry(root, "Icon", "Texture", "Texture/Material", "Label") },
             { "BomItemPrefab", root => Content<Ins_PageDesign_BOMItem>(root) },
             { "BomItemPartItemPrefab", root => Item<Ins_PageDesign_BOMItem_PartItem>(root) },
             { "CalloutItemPrefab", root => Item<Ins_PageDesign_StepItem_Callout>(root) },
@@ -115,11 +115,47 @@ namespace Studio.Start
             return script;
         }
 
-        /// <summary>An item a page's slot holds: an item that the mouse drags.</summary>
+        /// <summary>An item a page's slot holds: an item that the mouse drags, whose main widget is its own, placed from its bottom-left corner.</summary>
         private static T Content<T>(GameObject root) where T : MonoBehaviour
         {
             root.AddComponent<UIDragObject>();
-            return Item<T>(root);
+            var script = Item<T>(root);
+            var widget = root.GetComponent<UIWidget>();
+            widget.pivot = UIWidget.Pivot.BottomLeft;
+            var main = typeof(T).GetField("m_MainWidget") ?? typeof(T).GetField("_mainWidget");
+            if (main?.GetValue(script) is UIWidget child)
+            {
+                UnityEngine.Object.DestroyImmediate(child.gameObject);
+                main.SetValue(script, widget);
+            }
+            return script;
+        }
+
+        /// <summary>The entry a guide item copies for each part: the part's picture (with its colour's sprite), its mark and colour name, or its length in studs in a circle.</summary>
+        private static GameObject GuideEntry(GameObject root, params string[] parts)
+        {
+            var entry = Prefabs.Child(root, "Item");
+            entry.AddComponent<UIWidget>();
+            foreach (var part in parts)
+            {
+                switch (part)
+                {
+                    case "Texture":
+                        DialogPrefabs.Add<UITexture>(entry, part);
+                        break;
+                    case "LengthIndicator":
+                        DialogPrefabs.Add<UIWidget>(entry, part).gameObject.AddComponent<SBCircle>();
+                        break;
+                    case "Label":
+                    case "LengthIndicator/Label":
+                        DialogPrefabs.Add<UILabel>(entry, part).ambigiousFont = new Font("Font");
+                        break;
+                    default:
+                        DialogPrefabs.Add<UISprite>(entry, part);
+                        break;
+                }
+            }
+            return entry;
         }
 
         /// <summary>A text on a page: its rect that the mouse drags, its border's texture, and its field with the label it edits.</summary>

@@ -80,8 +80,8 @@ namespace Studio.Start
             { "BomItemPrefab", root => Content<Ins_PageDesign_BOMItem>(root) },
             { "BomItemPartItemPrefab", root => Item<Ins_PageDesign_BOMItem_PartItem>(root) },
             { "CalloutItemPrefab", root => Item<Ins_PageDesign_StepItem_Callout>(root) },
-            { "CalloutStepItemPrefab", root => Item<Ins_PageDesign_CalloutStepItem>(root) },
-            { "CalloutArrowItemPrefab", root => Item<Ins_PageDesign_CalloutArrowItem>(root) },
+            { "CalloutStepItemPrefab", CalloutStepItem },
+            { "CalloutArrowItemPrefab", CalloutArrowItem },
         };
 
         /// <summary>The prefab of that setting name.</summary>
@@ -112,22 +112,22 @@ namespace Studio.Start
             }
             var script = root.GetComponent<T>() ?? root.AddComponent<T>();
             Fill(script);
-            return script;
-        }
-
-        /// <summary>An item a page's slot holds: an item that the mouse drags, whose main widget is its own, placed from its bottom-left corner.</summary>
-        private static T Content<T>(GameObject root) where T : MonoBehaviour
-        {
-            root.AddComponent<UIDragObject>();
-            var script = Item<T>(root);
-            var widget = root.GetComponent<UIWidget>();
-            widget.pivot = UIWidget.Pivot.BottomLeft;
+            // An item's main widget is its own.
             var main = typeof(T).GetField("m_MainWidget") ?? typeof(T).GetField("_mainWidget");
             if (main?.GetValue(script) is UIWidget child)
             {
                 UnityEngine.Object.DestroyImmediate(child.gameObject);
-                main.SetValue(script, widget);
+                main.SetValue(script, root.GetComponent<UIWidget>());
             }
+            return script;
+        }
+
+        /// <summary>An item a page's slot holds: an item that the mouse drags, placed from its bottom-left corner.</summary>
+        private static T Content<T>(GameObject root) where T : MonoBehaviour
+        {
+            root.AddComponent<UIDragObject>();
+            var script = Item<T>(root);
+            root.GetComponent<UIWidget>().pivot = UIWidget.Pivot.BottomLeft;
             return script;
         }
 
@@ -156,6 +156,30 @@ namespace Studio.Start
                 }
             }
             return entry;
+        }
+
+        /// <summary>A step in a callout: its picture takes clicks and has a collider.</summary>
+        private static void CalloutStepItem(GameObject root)
+        {
+            var picture = Item<Ins_PageDesign_CalloutStepItem>(root).m_texture.gameObject;
+            picture.AddComponent<BoxCollider>();
+            picture.AddComponent<UIEventListener>();
+        }
+
+        /// <summary>A callout's arrow: its end controllers, lines' colliders and head take clicks and drags; the head's two arrow sprites (empty and filled).</summary>
+        private static void CalloutArrowItem(GameObject root)
+        {
+            var arrow = Item<Ins_PageDesign_CalloutArrowItem>(root);
+            foreach (var part in new[] { arrow.m_StartController.gameObject, arrow.m_EndController.gameObject, arrow.m_EndHead.gameObject,
+                Prefabs.Child(arrow.m_StartLine.gameObject, "Collider"), Prefabs.Child(arrow.m_EndLine.gameObject, "Collider") })
+            {
+                part.AddComponent<UIEventListener>();
+            }
+            foreach (var head in new[] { "Arrow1", "Arrow2" })
+            {
+                // The head's sprite name, which the script turns to its half-size form for thin arrows.
+                DialogPrefabs.Add<UISprite>(arrow.m_EndHead.gameObject, head).spriteName = head;
+            }
         }
 
         /// <summary>A text on a page: its rect that the mouse drags, its border's texture, and its field with the label it edits.</summary>

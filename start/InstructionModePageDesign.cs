@@ -75,13 +75,13 @@ namespace Studio.Start
             { "ImageItemPrefab", root => Content<Ins_PageDesign_ImageItem>(root) },
             { "ArrowItemPrefab", root => Content<Ins_PageDesign_ArrowItem>(root) },
             { "SegmentPrefab", root => Item<Ins_PageDesign_ArrowItem_Segment>(root) },
-            { "SizeGuideItemPrefab", root => Content<Ins_PageDesign_SizeGuideItem>(root) },
-            { "ColorGuideItemPrefab", root => Content<Ins_PageDesign_ColorGuideItem>(root) },
+            { "SizeGuideItemPrefab", root => Content<Ins_PageDesign_SizeGuideItem>(root)._itemPrefab = GuideEntry(root, "Texture", "LengthIndicator", "LengthIndicator/Label") },
+            { "ColorGuideItemPrefab", root => Content<Ins_PageDesign_ColorGuideItem>(root).m_ItemPrefab = GuideEntry(root, "Icon", "Texture", "Texture/Material", "Label") },
             { "BomItemPrefab", root => Content<Ins_PageDesign_BOMItem>(root) },
             { "BomItemPartItemPrefab", root => Item<Ins_PageDesign_BOMItem_PartItem>(root) },
             { "CalloutItemPrefab", root => Item<Ins_PageDesign_StepItem_Callout>(root) },
-            { "CalloutStepItemPrefab", root => Item<Ins_PageDesign_CalloutStepItem>(root) },
-            { "CalloutArrowItemPrefab", root => Item<Ins_PageDesign_CalloutArrowItem>(root) },
+            { "CalloutStepItemPrefab", CalloutStepItem },
+            { "CalloutArrowItemPrefab", CalloutArrowItem },
         };
 
         /// <summary>The prefab of that setting name.</summary>
@@ -112,14 +112,74 @@ namespace Studio.Start
             }
             var script = root.GetComponent<T>() ?? root.AddComponent<T>();
             Fill(script);
+            // An item's main widget is its own.
+            var main = typeof(T).GetField("m_MainWidget") ?? typeof(T).GetField("_mainWidget");
+            if (main?.GetValue(script) is UIWidget child)
+            {
+                UnityEngine.Object.DestroyImmediate(child.gameObject);
+                main.SetValue(script, root.GetComponent<UIWidget>());
+            }
             return script;
         }
 
-        /// <summary>An item a page's slot holds: an item that the mouse drags.</summary>
+        /// <summary>An item a page's slot holds: an item that the mouse drags, placed from its bottom-left corner.</summary>
         private static T Content<T>(GameObject root) where T : MonoBehaviour
         {
             root.AddComponent<UIDragObject>();
-            return Item<T>(root);
+            var script = Item<T>(root);
+            root.GetComponent<UIWidget>().pivot = UIWidget.Pivot.BottomLeft;
+            return script;
+        }
+
+        /// <summary>The entry a guide item copies for each part: the part's picture (with its colour's sprite), its mark and colour name, or its length in studs in a circle.</summary>
+        private static GameObject GuideEntry(GameObject root, params string[] parts)
+        {
+            var entry = Prefabs.Child(root, "Item");
+            entry.AddComponent<UIWidget>();
+            foreach (var part in parts)
+            {
+                switch (part)
+                {
+                    case "Texture":
+                        DialogPrefabs.Add<UITexture>(entry, part);
+                        break;
+                    case "LengthIndicator":
+                        DialogPrefabs.Add<UIWidget>(entry, part).gameObject.AddComponent<SBCircle>();
+                        break;
+                    case "Label":
+                    case "LengthIndicator/Label":
+                        DialogPrefabs.Add<UILabel>(entry, part).ambigiousFont = new Font("Font");
+                        break;
+                    default:
+                        DialogPrefabs.Add<UISprite>(entry, part);
+                        break;
+                }
+            }
+            return entry;
+        }
+
+        /// <summary>A step in a callout: its picture takes clicks and has a collider.</summary>
+        private static void CalloutStepItem(GameObject root)
+        {
+            var picture = Item<Ins_PageDesign_CalloutStepItem>(root).m_texture.gameObject;
+            picture.AddComponent<BoxCollider>();
+            picture.AddComponent<UIEventListener>();
+        }
+
+        /// <summary>A callout's arrow: its end controllers, lines' colliders and head take clicks and drags; the head's two arrow sprites (empty and filled).</summary>
+        private static void CalloutArrowItem(GameObject root)
+        {
+            var arrow = Item<Ins_PageDesign_CalloutArrowItem>(root);
+            foreach (var part in new[] { arrow.m_StartController.gameObject, arrow.m_EndController.gameObject, arrow.m_EndHead.gameObject,
+                Prefabs.Child(arrow.m_StartLine.gameObject, "Collider"), Prefabs.Child(arrow.m_EndLine.gameObject, "Collider") })
+            {
+                part.AddComponent<UIEventListener>();
+            }
+            foreach (var head in new[] { "Arrow1", "Arrow2" })
+            {
+                // The head's sprite name, which the script turns to its half-size form for thin arrows.
+                DialogPrefabs.Add<UISprite>(arrow.m_EndHead.gameObject, head).spriteName = head;
+            }
         }
 
         /// <summary>A text on a page: its rect that the mouse drags, its border's texture, and its field with the label it edits.</summary>

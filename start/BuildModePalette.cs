@@ -467,6 +467,10 @@ namespace Studio.Start
             item.m_EditWidget = item.m_EditBtn.GetComponent<UIWidget>();
             item.m_CameraWidget = item.m_CameraBtn.GetComponent<UIWidget>();
             item.m_TrashWidget = item.m_TrashBtn.GetComponent<UIWidget>();
+            // The row's right-click menu (StepList_StepItem.OnSelectMenuItem): Set Rotation opens the camera angle window.
+            var menu = root.GetComponent<SBPopupListRoot>();
+            menu.openOn = SBPopupListRoot.OpenOn.RightClick;
+            SceneBuilder.Set(menu, "_popupListPrefab", Resources.CreatePrefab("PopUpForStepItem", list => BuildModeMenubar.PopupList(list, null, "Delete", "Set Rotation", "Clear Rotation")));
         }
 
         private static void BrickItem(GameObject root)

@@ -88,7 +88,7 @@ namespace Studio.Start
         public static GameObject Prefab(string name) => Resources.CreatePrefab(name, PrefabsByField[name]);
 
         /// <summary>A panel of the page design: its widget of that size and its script with its parts.</summary>
-        private static T Panel<T>(GameObject parent, string name, int width, int height) where T : MonoBehaviour
+        public static T Panel<T>(GameObject parent, string name, int width, int height) where T : MonoBehaviour
         {
             var gameObject = Prefabs.Child(parent, name);
             var widget = gameObject.AddComponent<UIWidget>();

@@ -80,6 +80,9 @@ namespace Studio.Start
                 "_mergeIntoSubmodelButton", "m_CreateSubModel", "m_DivideIntoSteps", "m_DivideIntoStepsChunk", "m_InsertToNext", "m_InsertToPrev",
                 "m_LinkSubmodels", "m_MoveToNext", "m_MoveToPrev", "m_PartsOutASubModel", "sortBy");
             StepCardList(Prefabs.Child(stepEdit, "StepCardList"));
+            // The bar over the viewport (previous, next, the step's description) and the left panel (new step, step number).
+            InstructionModePageDesign.Panel<Ins_StepEditor_Navigator>(stepEdit, "Navigator", 600, 40);
+            InstructionModePageDesign.Panel<Ins_StepEditor_LeftPanel_Menu>(stepEdit, "LeftPanelMenu", 300, 40);
             var pageDesign = Prefabs.Child(uiRoot, "PageDesign");
             pageDesign.AddComponent<UIWidget>();
 
@@ -170,6 +173,31 @@ namespace Studio.Start
         }
 
         private static bool s_LoggingPreferences;
+
+        /// <summary>
+        /// The camera angle window of a step (build mode's step row, Set Rotation): the angle fields,
+        /// the preset list with its label, Okay and the title's close button.
+        /// </summary>
+        public static void SetCameraAngleWindow(GameObject root)
+        {
+            root.tag = "PopUpDialog";
+            root.AddComponent<UIWidget>();
+            root.AddComponent<UIDragObject>();
+            var window = root.AddComponent<global::SetCameraAngleWindow>();
+            foreach (var axis in new[] { "X", "Y", "Z" })
+            {
+                DialogPrefabs.Add<BoxCollider>(root, $"Panel/{axis}");
+                var input = DialogPrefabs.Add<UIInput>(root, $"Panel/{axis}");
+                input.label = DialogPrefabs.Add<UILabel>(root, $"Panel/{axis}/Label");
+                typeof(global::SetCameraAngleWindow).GetField($"uiInput_{axis}").SetValue(window, input);
+            }
+            window.m_DropDownList = DialogPrefabs.Add<DropDownList>(root, "Panel/Presets");
+            window.m_DropDownList.targetLabel = DialogPrefabs.Add<UILabel>(root, "Panel/Presets/Label");
+            DialogPrefabs.Add<BoxCollider>(root, "Panel/Okay");
+            DialogPrefabs.Add<UIButton>(root, "Panel/Okay");
+            DialogPrefabs.Add<BoxCollider>(root, "Panel/Title/Close");
+            DialogPrefabs.Add<UIEventListener>(root, "Panel/Title/Close");
+        }
 
         private static void LogPreferences(string answer) => EngineLoop.Post(() =>
             Debug.Log($"[start] instruction-maker preferences {answer}: add flip symbol upon changing orientation {Preferences.Instance.InstructionMakerPref.IsAddFlipSymbolUponChangingOrientation}"));

@@ -17,6 +17,7 @@ namespace Studio.Start
             { "InstructionMaker/PartForRenderStep", InstructionModeScene.StepEditorPart },
             { "InstructionMaker/PartForRenderStepPreview", InstructionModeScene.Part },
             { "InstructionMaker/Ins_PreferencesWindow", InstructionModeScene.PreferencesWindow },
+            { "SetCameraAngleWindow", InstructionModeScene.SetCameraAngleWindow },
             { "BorderGenerator", InstructionModeScene.BorderGenerator },
             { "Part_BoxColliders", root => root.AddComponent<Part_BoxCollider>() },
             { "UI Elements/shadow", DialogPrefabs.Shadow },

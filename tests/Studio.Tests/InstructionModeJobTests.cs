@@ -1,0 +1,82 @@
+using System;
+using System.Linq;
+using Script.LDrawFiles;
+using Studio.Start;
+using UnityEngine;
+using Xunit;
+using Zenject;
+
+namespace Studio.Tests
+{
+    /// <summary>Instruction mode's step editor panels as the start builds them, on the program's services.</summary>
+    [Collection("Engine")]
+    public class InstructionModeJobTests : IDisposable
+    {
+        private readonly EngineScene _scene = new EngineScene(build: EngineScene.BuildUIRoot, prefabs: true, preferences: true);
+
+        public void Dispose()
+        {
+            _scene.Dispose();
+            Ins_StepEditor.Current = null;
+        }
+
+        /// <summary>IM3: a number typed in the left panel goes to that step (past the last, the last); the navigator goes back one.</summary>
+        [Fact]
+        public void StepNumberGoesToThatStepAndPreviousGoesBack()
+        {
+            var model = _scene.OpenModel("tower.ldr",
+                "0 FILE tower.ldr", "0 Name: tower.ldr",
+                "1 4 0 0 0 1 0 0 0 1 0 0 0 1 brick2x2.dat", "0 STEP",
+                "1 1 0 -24 0 1 0 0 0 1 0 0 0 1 brick2x2.dat", "0 STEP",
+                "1 2 0 -48 0 1 0 0 0 1 0 0 0 1 brick2x2.dat", "0 STEP", "0 NOFILE").ActiveModel;
+            // As the instruction maker's installer binds it.
+            _scene.Container.BindFactory<Script.UI_Script.PopUpDialog.YesNoDialogInitializationData, YesNoDialog, Script.UI_Script.PopUpDialog.YesNoDialog_Factory>();
+            _scene.Container.BindInterfacesTo<Services.SubmodelService>().AsSingle();
+            _scene.Container.BindInterfacesTo<Services.SubmodelInteractionService>().AsSingle();
+            var stepEdit = new GameObject("StepEdit");
+            Ins_StepEditor.Current = stepEdit.AddComponent<Ins_StepEditor>();
+            _scene.Container.InjectGameObject(stepEdit);
+            Ins_StepEditor.Current.ActiveModel = model;
+            Ins_StepEditor.Current.CurrentStep = model.Steps[0];
+            var menu = InstructionModePageDesign.Panel<Ins_StepEditor_LeftPanel_Menu>(stepEdit, "LeftPanelMenu", 300, 40);
+            var navigator = InstructionModePageDesign.Panel<Ins_StepEditor_Navigator>(stepEdit, "Navigator", 600, 40);
+            EngineLoop.RunFrame(0.02f);
+
+            menu.m_UIInput_currentStep.value = "9";
+            EventDelegate.Execute(menu.m_UIInput_currentStep.onSubmit);
+            Assert.Same(model.Steps[2], Ins_StepEditor.Current.CurrentStep);
+
+            UICamera.Click(navigator.m_PrevStep.gameObject);
+            Assert.Same(model.Steps[1], Ins_StepEditor.Current.CurrentStep);
+            Assert.Equal("Step 2", navigator.m_StepLabel.text);
+        }
+
+        /// <summary>IM18: Edit > Reset, answered Yes, drops the model's instruction customizations.</summary>
+        [Fact]
+        public void ResetAnsweredYesDropsTheInstructionData()
+        {
+            var file = _scene.OpenModel("tower.ldr", "0 FILE tower.ldr", "0 Name: tower.ldr",
+                "1 4 0 0 0 1 0 0 0 1 0 0 0 1 brick2x2.dat", "0 STEP", "0 NOFILE");
+            var container = _scene.Container;
+            // As the program's installer binds the instruction data's factories.
+            container.BindFactory<Ins_InsData, Ins_InsData.Factory>();
+            container.BindFactory<Ins_InsData, Script.InstructionMaker.DataV2.ContentItemCollectionData, Script.InstructionMaker.DataV2.ContentItemCollectionData.Factory>();
+            container.BindFactory<Ins_InsData, Ins_PageItemData, Ins_PageItemData.Factory>();
+            file.SetInsData(container.Resolve<Ins_InsData.Factory>().Create());
+            foreach (var service in typeof(Ins_MenuHandler).GetMethod("Init").GetParameters().Select(p => p.ParameterType)
+                .Where(s => !container.HasBinding(s)))
+            {
+                container.Bind(service).FromInstance(null);
+            }
+            var handlerObject = new GameObject("Ins_MenuHandler");
+            var handler = handlerObject.AddComponent<Ins_MenuHandler>();
+            container.InjectGameObject(handlerObject);
+
+            handler.handleMenuSelection("Reset");
+            EngineLoop.RunFrame(0.02f);
+            UICamera.Click(SceneBuilder.FindByPath("UI Root/PanelForOverlay/YesNoWindow(Clone)/Panel/Yes"));
+
+            Assert.False(file.TryGetInsData(out _));
+        }
+    }
+}

@@ -470,7 +470,8 @@ namespace Studio.Start
             // The row's right-click menu (StepList_StepItem.OnSelectMenuItem): Set Rotation opens the camera angle window.
             var menu = root.GetComponent<SBPopupListRoot>();
             menu.openOn = SBPopupListRoot.OpenOn.RightClick;
-            SceneBuilder.Set(menu, "_popupListPrefab", Resources.CreatePrefab("PopUpForStepItem", list => BuildModeMenubar.PopupList(list, null, "Delete", "Set Rotation", "Clear Rotation")));
+            menu.menuItemPrefabName = "UI Elements/PopUpList/MenuItem_Style2";
+            menu.subItems.AddRange(new[] { "Delete", "Set Rotation", "Clear Rotation" });
         }
 
         private static void BrickItem(GameObject root)

@@ -58,11 +58,7 @@ namespace Studio.Tests
             var file = _scene.OpenModel("tower.ldr", "0 FILE tower.ldr", "0 Name: tower.ldr",
                 "1 4 0 0 0 1 0 0 0 1 0 0 0 1 brick2x2.dat", "0 STEP", "0 NOFILE");
             var container = _scene.Container;
-            // As the program's installer binds the instruction data's factories.
-            container.BindFactory<Ins_InsData, Ins_InsData.Factory>();
-            container.BindFactory<Ins_InsData, Script.InstructionMaker.DataV2.ContentItemCollectionData, Script.InstructionMaker.DataV2.ContentItemCollectionData.Factory>();
-            container.BindFactory<Ins_InsData, Ins_PageItemData, Ins_PageItemData.Factory>();
-            file.SetInsData(container.Resolve<Ins_InsData.Factory>().Create());
+            file.SetInsData(NewInsData());
             foreach (var service in typeof(Ins_MenuHandler).GetMethod("Init").GetParameters().Select(p => p.ParameterType)
                 .Where(s => !container.HasBinding(s)))
             {
@@ -77,6 +73,44 @@ namespace Studio.Tests
             UICamera.Click(SceneBuilder.FindByPath("UI Root/PanelForOverlay/YesNoWindow(Clone)/Panel/Yes"));
 
             Assert.False(file.TryGetInsData(out _));
+        }
+
+        /// <summary>IM9: the page setup dialog (the start's prefab, through its factory) turns the page to portrait on Apply.</summary>
+        [Fact]
+        public void PageSetupSwitchAndApplyTurnThePage()
+        {
+            var file = _scene.OpenModel("tower.ldr", "0 FILE tower.ldr", "0 Name: tower.ldr",
+                "1 4 0 0 0 1 0 0 0 1 0 0 0 1 brick2x2.dat", "0 STEP", "0 NOFILE");
+            var insData = NewInsData();
+            file.SetInsData(insData);
+            var container = _scene.Container;
+            // As the program's installers bind them.
+            container.BindInterfacesTo<Studio.Application.Services.InstructionMaker.InstructionModeStateService>().AsSingle();
+            container.BindFactory<GameObject, SBPopUpList, SBPopUpList_Factory>().FromFactory<PrefabFactory<SBPopUpList>>();
+            container.BindFactory<Ins_PageSetupDialog, Ins_PageSetupDialog_Factory>().FromComponentInNewPrefab(Resources.CreatePrefab("InsPageSetupDialogPrefab", InstructionModePageDesign.PageSetupDialog));
+            foreach (var service in typeof(Ins_PageSetupDialog).GetMethod("Init").GetParameters().Select(p => p.ParameterType)
+                .Where(s => !container.HasBinding(s)))
+            {
+                container.Bind(service).FromInstance(null);
+            }
+            var dialog = container.Resolve<Ins_PageSetupDialog_Factory>().Create();
+            EngineLoop.RunFrame(0.02f);
+            Assert.False(insData.PageSetupData.IsPortrait);
+
+            UICamera.Click(dialog.transform.Find("Panel/Container/CustomSize/Switch").gameObject);
+            UICamera.Click(dialog.transform.Find("Panel/Apply").gameObject);
+
+            Assert.True(insData.PageSetupData.IsPortrait);
+        }
+
+        /// <summary>New instruction data, made by the factories the program's installer binds.</summary>
+        private Ins_InsData NewInsData()
+        {
+            var container = _scene.Container;
+            container.BindFactory<Ins_InsData, Ins_InsData.Factory>();
+            container.BindFactory<Ins_InsData, Script.InstructionMaker.DataV2.ContentItemCollectionData, Script.InstructionMaker.DataV2.ContentItemCollectionData.Factory>();
+            container.BindFactory<Ins_InsData, Ins_PageItemData, Ins_PageItemData.Factory>();
+            return container.Resolve<Ins_InsData.Factory>().Create();
         }
     }
 }

@@ -191,6 +191,12 @@ namespace Studio.Start
                 input.label = DialogPrefabs.Add<UILabel>(root, $"Panel/{axis}/Label");
                 typeof(global::SetCameraAngleWindow).GetField($"uiInput_{axis}").SetValue(window, input);
             }
+            // The preset angles' list (SetCameraAngleWindow.OnHandlePresetSelected compares their labels).
+            DialogPrefabs.Add<UIWidget>(root, "Panel/Presets");
+            DialogPrefabs.Add<BoxCollider>(root, "Panel/Presets");
+            var presets = DialogPrefabs.Add<SBPopupListRoot>(root, "Panel/Presets");
+            presets.menuItemPrefabName = "UI Elements/PopUpList/MenuItem_Style2";
+            presets.subItems.AddRange(new[] { "X: 30, Y: 0", "X: 30, Y: 30", "X: 30, Y: -30", "X: 30, Y: 45", "X: 30, Y: -45" });
             window.m_DropDownList = DialogPrefabs.Add<DropDownList>(root, "Panel/Presets");
             window.m_DropDownList.targetLabel = DialogPrefabs.Add<UILabel>(root, "Panel/Presets/Label");
             DialogPrefabs.Add<BoxCollider>(root, "Panel/Okay");

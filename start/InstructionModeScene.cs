@@ -96,6 +96,13 @@ namespace Studio.Start
             // The bar over the viewport (previous, next, the step's description) and the left panel (new step, step number).
             InstructionModePageDesign.Panel<Ins_StepEditor_Navigator>(stepEdit, "Navigator", 600, 40);
             InstructionModePageDesign.Panel<Ins_StepEditor_LeftPanel_Menu>(stepEdit, "LeftPanelMenu", 300, 40);
+            // The step editor's submodel drop-down (Ins_MainMenu sets its path when a page's step lies in a submodel).
+            var dropDown = Prefabs.Child(stepEdit, "SubModelDropDown");
+            dropDown.AddComponent<UIWidget>();
+            dropDown.AddComponent<BoxCollider>();
+            Prefabs.Child(dropDown, "name").AddComponent<UILabel>();
+            dropDown.AddComponent<SBPopupListRoot>().popUpListPrefabName = "UI Elements/PopUpList/SubModelPopUpList";
+            dropDown.AddComponent<Ins_StepEditor_SubModelSelectionDropDown>();
             var pageDesign = Prefabs.Child(uiRoot, "PageDesign");
             pageDesign.AddComponent<UIWidget>();
 

@@ -495,6 +495,11 @@ namespace Studio.Start
             item.m_HideButton = RowButton(root, "Hide");
             item.m_LockButton = RowButton(root, "Lock");
             item.m_TrashButton = RowButton(root, "Trash");
+            // Its right-click menu: the items the row's script handles (Rename asks for the new name).
+            var menu = root.GetComponent<SBPopupListRoot>();
+            menu.openOn = SBPopupListRoot.OpenOn.RightClick;
+            menu.menuItemPrefabName = "UI Elements/PopUpList/MenuItem_Style2";
+            menu.subItems.AddRange(new[] { "View", "Copy", "Rename", "Delete", "Hide", "Show" });
         }
 
         private static void AddStepItem(GameObject root)

@@ -14,6 +14,7 @@ namespace Studio.Start
             ReplaceTab(uiRoot.transform.Find("BuildingPalettePanel").gameObject);
             EngineLoop.AfterLateUpdate += LogReplaceTab;
             EngineLoop.AfterLateUpdate += LogGround;
+            EngineLoop.AfterLateUpdate += LogCamera;
             ColorValidator(uiRoot);
             EngineLoop.AfterLateUpdate += LogColorValidator;
         }
@@ -175,6 +176,26 @@ namespace Studio.Start
             if (text != s_LastColorValidator)
             {
                 s_LastColorValidator = text;
+                Debug.Log(text);
+            }
+        }
+
+        private static string s_LastCamera;
+
+        /// <summary>The player's log of the current viewport's camera: the point it orbits, its distance, angles and projection.</summary>
+        private static void LogCamera()
+        {
+            var rig = ViewportsManager.Instance?.CurrentViewport?.ViewportCameraRig;
+            var orbit = rig?.OrbitControl;
+            if (!orbit)
+            {
+                return;
+            }
+            var target = orbit.TargetPos;
+            var text = System.FormattableString.Invariant($"[start] camera {orbit.ViewportCameraOrientation}: target ({target.x:0.#} {target.y:0.#} {target.z:0.#}), distance {orbit.ZoomDistance:0.#}, angles {orbit.theta * Mathf.Rad2Deg:0.#} {orbit.fai * Mathf.Rad2Deg:0.#}, {(rig.Cameras.FirstOrDefault()?.orthographic == true ? "orthographic" : "perspective")}");
+            if (text != s_LastCamera)
+            {
+                s_LastCamera = text;
                 Debug.Log(text);
             }
         }

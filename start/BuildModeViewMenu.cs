@@ -192,13 +192,16 @@ namespace Studio.Start
                 return;
             }
             var target = orbit.TargetPos;
-            var text = System.FormattableString.Invariant($"[start] camera {orbit.ViewportCameraOrientation}: target ({target.x:0.#} {target.y:0.#} {target.z:0.#}), distance {orbit.ZoomDistance:0.#}, angles {orbit.theta * Mathf.Rad2Deg:0.#} {orbit.fai * Mathf.Rad2Deg:0.#}, {(rig.Cameras.FirstOrDefault()?.orthographic == true ? "orthographic" : "perspective")}");
+            var text = System.FormattableString.Invariant($"[start] camera {orbit.ViewportCameraOrientation}: target ({target.x:0.#} {target.y:0.#} {target.z:0.#}), distance {orbit.ZoomDistance:0.#}, angles {Degrees(orbit.theta):0.#} {Degrees(orbit.fai):0.#}, {(rig.Cameras.FirstOrDefault()?.orthographic == true ? "orthographic" : "perspective")}{(Screen.fullScreen ? ", full screen" : "")}");
             if (text != s_LastCamera)
             {
                 s_LastCamera = text;
                 Debug.Log(text);
             }
         }
+
+        /// <summary>An angle in degrees, -180 and 180 alike (the orbit keeps its angles within either).</summary>
+        private static float Degrees(float radians) => Mathf.Round(radians * Mathf.Rad2Deg * 10f) / 10f is var degrees && degrees <= -180f ? degrees + 360f : degrees;
 
         private static string s_LastGround;
 
@@ -211,7 +214,7 @@ namespace Studio.Start
                 return;
             }
             var rect = ground.BasePlateInfo.Rect;
-            var text = $"[start] ground {(ground.GetComponent<MeshRenderer>().enabled ? "shown" : "hidden")}: {rect.width / 20f} x {rect.height / 20f} studs from ({rect.x} {rect.y}), altitude {ground.BasePlateInfo.Altitude}, at y {ground.transform.localPosition.y}";
+            var text = $"[start] ground {(ground.GetComponent<MeshRenderer>().enabled ? "shown" : "hidden")}: {rect.width / 20f} x {rect.height / 20f} studs from ({rect.x} {rect.y}), altitude {ground.BasePlateInfo.Altitude}, at y {ground.transform.localPosition.y}, dragged parts land at y {Ground.GroundYForDraggingBrick}";
             if (text != s_LastGround)
             {
                 s_LastGround = text;

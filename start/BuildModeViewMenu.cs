@@ -14,6 +14,7 @@ namespace Studio.Start
             ReplaceTab(uiRoot.transform.Find("BuildingPalettePanel").gameObject);
             EngineLoop.AfterLateUpdate += LogReplaceTab;
             EngineLoop.AfterLateUpdate += LogGround;
+            EngineLoop.AfterLateUpdate += LogCamera;
             ColorValidator(uiRoot);
             EngineLoop.AfterLateUpdate += LogColorValidator;
         }
@@ -179,6 +180,29 @@ namespace Studio.Start
             }
         }
 
+        private static string s_LastCamera;
+
+        /// <summary>The player's log of the current viewport's camera: the point it orbits, its distance, angles and projection.</summary>
+        private static void LogCamera()
+        {
+            var rig = ViewportsManager.Instance?.CurrentViewport?.ViewportCameraRig;
+            var orbit = rig?.OrbitControl;
+            if (!orbit)
+            {
+                return;
+            }
+            var target = orbit.TargetPos;
+            var text = System.FormattableString.Invariant($"[start] camera {orbit.ViewportCameraOrientation}: target ({target.x:0.#} {target.y:0.#} {target.z:0.#}), distance {orbit.ZoomDistance:0.#}, angles {Degrees(orbit.theta):0.#} {Degrees(orbit.fai):0.#}, {(rig.Cameras.FirstOrDefault()?.orthographic == true ? "orthographic" : "perspective")}{(Screen.fullScreen ? ", full screen" : "")}");
+            if (text != s_LastCamera)
+            {
+                s_LastCamera = text;
+                Debug.Log(text);
+            }
+        }
+
+        /// <summary>An angle in degrees, -180 and 180 alike (the orbit keeps its angles within either).</summary>
+        private static float Degrees(float radians) => Mathf.Round(radians * Mathf.Rad2Deg * 10f) / 10f is var degrees && degrees <= -180f ? degrees + 360f : degrees;
+
         private static string s_LastGround;
 
         /// <summary>The player's log of the ground plate: shown or hidden, its area in studs and its height.</summary>
@@ -190,7 +214,7 @@ namespace Studio.Start
                 return;
             }
             var rect = ground.BasePlateInfo.Rect;
-            var text = $"[start] ground {(ground.GetComponent<MeshRenderer>().enabled ? "shown" : "hidden")}: {rect.width / 20f} x {rect.height / 20f} studs from ({rect.x} {rect.y}), altitude {ground.BasePlateInfo.Altitude}, at y {ground.transform.localPosition.y}";
+            var text = $"[start] ground {(ground.GetComponent<MeshRenderer>().enabled ? "shown" : "hidden")}: {rect.width / 20f} x {rect.height / 20f} studs from ({rect.x} {rect.y}), altitude {ground.BasePlateInfo.Altitude}, at y {ground.transform.localPosition.y}, dragged parts land at y {Ground.GroundYForDraggingBrick}";
             if (text != s_LastGround)
             {
                 s_LastGround = text;

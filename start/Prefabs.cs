@@ -135,11 +135,12 @@ namespace Studio.Start
             SceneBuilder.Set(script, "_eventListenerShadow", listener);
         }
 
-        /// <summary>A brick in the world: its script, its collider and a mesh (filter and renderer) for each of its faces, low faces and edges.</summary>
+        /// <summary>A brick in the world: its script, its collider, the rigidbody a drawn part keeps and a mesh (filter and renderer) for each of its faces, low faces and edges.</summary>
         private static void Part(GameObject root)
         {
             var element = root.AddComponent<DrawableElement>();
             SceneBuilder.Set(element, "_meshCollider", root.AddComponent<MeshCollider>());
+            root.AddComponent<Rigidbody>().isKinematic = true;
             foreach (var mesh in new[] { "Face", "FaceLow", "Edge", "ColoredFace", "ColoredFaceLow" })
             {
                 var child = Child(root, mesh);

@@ -1,6 +1,7 @@
 // Stand-in for the game engine (UnityEngine): colliders and physics queries. Rays are tested against
 // the colliders' shapes in world space (boxes, spheres, capsules, mesh triangles); overlap and
-// penetration queries use the colliders' world bounds. No simulation runs.
+// penetration queries use the colliders' world bounds. No simulation runs; each fixed step sends the
+// trigger messages of overlapping colliders.
 using System;
 using System.Collections.Generic;
 
@@ -636,6 +637,54 @@ namespace UnityEngine
                     continue;
                 }
                 yield return c;
+            }
+        }
+
+        private static HashSet<(Collider, Collider)> s_TriggerPairs = new HashSet<(Collider, Collider)>();
+
+        // The physics step's trigger messages: each pair of colliders, one a trigger and one with a rigidbody
+        // (not both on the same one), whose world bounds overlap gets OnTriggerEnter(other) on both objects on
+        // the step the overlap begins and OnTriggerExit(other) on the step it ends; a disabled or destroyed
+        // collider leaves its pairs with no message, as the engine does.
+        internal static void SendTriggerMessages()
+        {
+            var colliders = new List<Collider>(Candidates(AllLayers, QueryTriggerInteraction.Collide));
+            colliders.RemoveAll(c => !c.isTrigger && c.attachedRigidbody == null);
+            var bounds = colliders.ConvertAll(c => c.bounds);
+            var order = new List<int>(System.Linq.Enumerable.Range(0, colliders.Count));
+            order.Sort((a, b) => bounds[a].min.x.CompareTo(bounds[b].min.x));
+            var bodies = colliders.ConvertAll(c => c.attachedRigidbody);
+            var pairs = new HashSet<(Collider, Collider)>();
+            // Swept along x: only boxes that begin before this one ends on x can overlap it.
+            for (var n = 0; n < order.Count; n++)
+            {
+                var i = order[n];
+                for (var m = n + 1; m < order.Count && bounds[order[m]].min.x < bounds[i].max.x; m++)
+                {
+                    var j = order[m];
+                    if ((colliders[i].isTrigger || colliders[j].isTrigger) && bodies[i] != bodies[j] && MediaGeometry.BoxBoxPenetration(bounds[i], bounds[j], out _, out _))
+                    {
+                        pairs.Add(colliders[i].GetInstanceID() < colliders[j].GetInstanceID() ? (colliders[i], colliders[j]) : (colliders[j], colliders[i]));
+                    }
+                }
+            }
+            var old = s_TriggerPairs;
+            s_TriggerPairs = pairs;
+            foreach (var (a, b) in pairs)
+            {
+                if (!old.Contains((a, b)))
+                {
+                    a.SendMessage("OnTriggerEnter", b, SendMessageOptions.DontRequireReceiver);
+                    b.SendMessage("OnTriggerEnter", a, SendMessageOptions.DontRequireReceiver);
+                }
+            }
+            foreach (var (a, b) in old)
+            {
+                if (!pairs.Contains((a, b)) && a.IsQueryable && b.IsQueryable)
+                {
+                    a.SendMessage("OnTriggerExit", b, SendMessageOptions.DontRequireReceiver);
+                    b.SendMessage("OnTriggerExit", a, SendMessageOptions.DontRequireReceiver);
+                }
             }
         }
 

@@ -1,5 +1,5 @@
 // Stand-in for the game engine (UnityEngine): the player loop. start/ registers the scenes (by build index, as code that
-// creates the scene's objects), loads scene 0 and runs frames; each frame runs FixedUpdate, Start, Update, Invoke,
+// creates the scene's objects), loads scene 0 and runs frames; each frame runs FixedUpdate (and the trigger messages), Start, Update, Invoke,
 // coroutines, LateUpdate, OnGUI events, end-of-frame coroutines and deferred Destroy calls, and advances Time.
 using System;
 using System.Collections;
@@ -199,6 +199,7 @@ namespace UnityEngine
                 try
                 {
                     ForEachBehaviour(m => m.FixedUpdate);
+                    Physics.SendTriggerMessages();
                 }
                 finally
                 {

@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using Script.LDrawFiles;
 using Studio.Application.Configuration;
 using Studio.Application.Configuration.Path;
 using Studio.Application.Services;
@@ -27,6 +30,10 @@ namespace Studio.Tests
         {
             _renderManager?.Dispose();
             _scene.Dispose();
+            Ins_GameWorldForStepEditor.Current = null;
+            Ins_GameWorldForRenderStepPreview.Current = null;
+            Ins_PageDesign_PageCardList.Current = null;
+            Ins_PageDesign_PageView.Current = null;
         }
 
         /// <summary>IM1: Instruction Maker, confirmed with Okay, asks the scene loading service for instruction mode.</summary>
@@ -58,6 +65,64 @@ namespace Studio.Tests
             EngineLoop.RunFrame(0.02f);
 
             Assert.Equal(SceneLoadingService.BuildModeSceneIndex, _loadedScene);
+        }
+
+        /// <summary>IM10: the 1x2 template applied to the following pages puts two steps on each page.</summary>
+        [Fact]
+        public void TemplateAppliedToFollowingPagesPutsTwoStepsOnAPage()
+        {
+            var insData = OpenModelWithPages();
+            Assert.All(insData.PageDataList, page => Assert.Single(page.SlotDataList));
+
+            _scene.Container.Resolve<BelleMexWrapper>().Ins_PageDesign_PageItem_ApplyTemplateToFollowing(insData.PageDataList[0],
+                Ins_PageDesign_TemplateT.OneByTwo, null, Color.white);
+
+            Assert.Equal(new[] { 2, 2 }, insData.PageDataList.Select(page => page.SlotDataList.Count));
+        }
+
+        /// <summary>IM11: an empty page added after the first, locked, then deleted as the page card list's trash deletes it.</summary>
+        [Fact]
+        public void EmptyPageAddedLockedAndDeleted()
+        {
+            var insData = OpenModelWithPages();
+            var wrapper = _scene.Container.Resolve<BelleMexWrapper>();
+
+            var page = wrapper.Ins_PageDesign_AddEmptyPage(1);
+            wrapper.Ins_PageDesign_PageItem_ChangeLock(new List<Ins_PageItemData> { page }, true);
+            Assert.Same(page, insData.PageDataList[1]);
+            Assert.True(page.IsLocked);
+            Assert.Null(Assert.Single(page.SlotDataList).StepItemData);
+
+            _scene.Container.Resolve<UndoRedo.IActionTrackingService>().AddAction(new Ins_PageDesign_DeletePagesAction(insData, new List<Ins_PageItemData> { page }, 1));
+            insData.RemovePage(page);
+
+            Assert.DoesNotContain(page, insData.PageDataList);
+            Assert.Equal(3, insData.PageDataList.Count);
+        }
+
+        /// <summary>A model of three steps in build mode's services, with instruction pages made as page design makes them (a page a step), beside the page list and view the undo actions read.</summary>
+        private Ins_InsData OpenModelWithPages()
+        {
+            var container = _scene.Container;
+            // As the program's installers bind them.
+            container.BindInterfacesTo<InstructionMaker.StepItemDataService>().AsSingle();
+            container.BindFactory<Ins_InsData, Ins_InsData.Factory>();
+            container.BindFactory<Ins_InsData, Script.InstructionMaker.DataV2.ContentItemCollectionData, Script.InstructionMaker.DataV2.ContentItemCollectionData.Factory>();
+            container.BindFactory<Ins_InsData, Ins_PageItemData, Ins_PageItemData.Factory>();
+            // Steps with no parts: the parts' shapes are the shipped data's (ShippedDataTests).
+            var file = _scene.OpenModel("steps.ldr", "0 FILE steps.ldr", "0 Name: steps.ldr", "0 STEP", "0 STEP", "0 STEP", "0 NOFILE");
+            Ins_PageDesign_PageCardList.Current = Inactive<Ins_PageDesign_PageCardList>();
+            Ins_PageDesign_PageView.Current = Inactive<Ins_PageDesign_PageView>();
+            var insData = container.Resolve<Ins_InsData.Factory>().Create();
+            for (var i = 0; i < 3; i++)
+            {
+                // A page a step, as Ins_InsData.InitWithLDrawFile makes them.
+                var page = container.Resolve<Ins_PageItemData.Factory>().Create(insData);
+                page.Initialize(new Ins_SlotItemData(new Ins_StepItemData(insData)));
+                insData.InsertPage(i, page);
+            }
+            file.SetInsData(insData);
+            return insData;
         }
 
         /// <summary>Opens the tower in build mode's services, with the render queue and scenes 1 and 2 registered to note their load.</summary>

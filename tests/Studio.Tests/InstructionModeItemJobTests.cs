@@ -1,0 +1,56 @@
+using System.Linq;
+using Script.InstructionMaker.DataV2;
+using Script.LDrawFiles;
+using UnityEngine;
+using Xunit;
+using Zenject;
+
+namespace Studio.Tests
+{
+    /// <summary>Page design's items on a model of the shipped parts, through the program's BelleMexWrapper as the page view calls it.</summary>
+    public partial class ShippedDataTests
+    {
+        /// <summary>IM13: Convert to callout on the submodel's first step makes a callout holding the submodel's two steps.</summary>
+        [Fact]
+        public void ConvertToCallout_PutsTheSubmodelsStepsInACallout()
+        {
+            var insData = OpenWithInsData();
+            var steps = insData.PageDataList.SelectMany(p => p.SlotDataList).Select(s => s.StepItemData).ToList();
+            Assert.Equal(4, steps.Count);
+
+            BelleMexWrapper.Instance.Ins_PageDesign_ConvertSubModelStepsIntoCallOut(steps[1]);
+
+            var callout = Assert.Single(insData.CallOutCollectionData.AllCallOutItemData);
+            Assert.Equal(2, callout.GetCalloutSteps().Count);
+            Ins_PageDesign_PageCardList.Current = null;
+            Ins_PageDesign_PageView.Current = null;
+        }
+
+        /// <summary>A model of a brick and a two-step submodel, opened with the editing services and its instruction data made as instruction mode makes it.</summary>
+        private Ins_InsData OpenWithInsData()
+        {
+            // As the program's installers bind them.
+            _container.BindInterfacesAndSelfTo<TabbarManager>().AsSingle();
+            BindEditing();
+            var file = Open("tower.ldr", "0 FILE tower.ldr", "0 Name: tower.ldr",
+                "1 4 0 0 0 1 0 0 0 1 0 0 0 1 brick2x2.dat", "0 STEP",
+                "1 2 0 -24 0 1 0 0 0 1 0 0 0 1 brick2x2.dat",
+                "1 15 80 0 0 1 0 0 0 1 0 0 0 1 wing.ldr", "0 STEP", "0 NOFILE",
+                "0 FILE wing.ldr", "0 Name: wing.ldr",
+                "1 14 0 0 0 1 0 0 0 1 0 0 0 1 plate2x4.dat", "0 STEP",
+                "1 14 0 -8 0 1 0 0 0 1 0 0 0 1 brick2x2.dat", "0 STEP", "0 NOFILE");
+            _container.BindFactory<Ins_InsData, Ins_InsData.Factory>();
+            _container.BindFactory<Ins_InsData, ContentItemCollectionData, ContentItemCollectionData.Factory>();
+            _container.BindFactory<Ins_InsData, Ins_PageItemData, Ins_PageItemData.Factory>();
+            var insData = _container.Resolve<Ins_InsData.Factory>().Create();
+            insData.InitWithLDrawFile(file);
+            file.SetInsData(insData);
+            // Page design's page list and page view, which its undo actions read the selection from.
+            var pageDesign = new GameObject("PageDesign");
+            pageDesign.SetActive(false);
+            Ins_PageDesign_PageCardList.Current = pageDesign.AddComponent<Ins_PageDesign_PageCardList>();
+            Ins_PageDesign_PageView.Current = pageDesign.AddComponent<Ins_PageDesign_PageView>();
+            return insData;
+        }
+    }
+}

@@ -48,5 +48,46 @@ namespace Studio.Tests
             Assert.Equal(ViewportsLayoutInfo.ViewportLayoutT.Single, layout.Positions[0]);
             Assert.Equal(2, changes);
         }
+
+        /// <summary>
+        /// VW4: View > Hide Side Panel hides the side panel's contents (the start's right panel) and
+        /// Show Side Panel brings them back.
+        /// </summary>
+        [Fact]
+        public void HideSidePanelHidesTheRightPanelAndShowSidePanelShowsIt()
+        {
+            // The side panel as the start makes it, around the panels it holds and the building
+            // palette whose size it follows (their own services are not needed here).
+            var uiRoot = new GameObject("UI Root");
+            uiRoot.AddComponent<UIRoot>();
+            uiRoot.AddComponent<UIPanel>();
+            GameObject Child(GameObject parent, string name)
+            {
+                var child = new GameObject(name);
+                child.transform.SetParent(parent.transform, false);
+                return child;
+            }
+            var palette = Child(uiRoot, "ColorPalette(CP)");
+            palette.AddComponent<UIWidget>();
+            palette.AddComponent<ColorPalette>();
+            var steps = Child(uiRoot, "StepList");
+            Child(steps, "Container");
+            steps.AddComponent<StepList>();
+            new GameObject("BuildingPalettePanel").AddComponent<BuildingPalettePanel>();
+            var submodels = Child(uiRoot, "Submodels");
+            submodels.SetActive(false);
+            var buttons = submodels.AddComponent<BrickInfo_MultipleSubmodelsSelection>();
+            buttons.btnCreateIntoSubmodel = buttons.btnReleaseSubmodels = buttons.btnLinkSubmodels = buttons.btnMirroredCopy = Child(submodels, "Button").AddComponent<UIButton>();
+            BuildModePanels.SidePanels(uiRoot);
+            _scene.OpenModel("block.ldr", "0 Name: block.ldr", "1 4 0 0 0 1 0 0 0 1 0 0 0 1 block2.ldr");
+            EngineLoop.RunFrame(0.02f);
+            var flow = RightPanelWidget.Current.transform.Find("FlowLayout").gameObject;
+            Assert.True(flow.activeSelf);
+
+            MenuHandler.Current.handleMenuSelection("View\nHide Side Panel");
+            Assert.False(flow.activeSelf);
+            MenuHandler.Current.handleMenuSelection("View\nShow Side Panel");
+            Assert.True(flow.activeSelf);
+        }
     }
 }

@@ -68,13 +68,7 @@ namespace Studio.Tests
         [Fact]
         public void ConnectTool_SnapsThePickedConnectionOfTheSelectedBrickOntoTheOthers()
         {
-            Studio.Common.StudioCommonInstaller.Install(_container);
-            Studio.Connectivity.ConnectivityInstaller.Install(_container);
-            _container.Bind<StudioPath.CustomConnectivityDirectory>().FromInstance(new StudioPath.CustomConnectivityDirectory(Path.Combine(_work, "Connectivity")));
-            _container.BindInterfacesTo<Studio.Application.Services.Physics.ConnectivityDatabaseService>().AsSingle();
-            _container.BindInterfacesTo<Studio.Application.Services.Physics.ConnectivityCopier>().AsSingle();
-            _container.BindInterfacesTo<BrickConnectivityService>().AsSingle();
-            _container.BindInterfacesAndSelfTo<GlobalConnectivityManager>().AsSingle();
+            BindConnectivity();
             var file = Open("connect.ldr", "1 4 -30 0 0 1 0 0 0 1 0 0 0 1 brick2x2.dat", "1 1 30 0 0 1 0 0 0 1 0 0 0 1 brick2x2.dat");
             BindEditing();
             _container.Resolve<ILoadedFileServiceSetter>().SetLoadedFile(file);

@@ -58,9 +58,15 @@ namespace Studio.Start
             foreach (var (name, script, sections) in Pages)
             {
                 var page = Page(items.gameObject, name, script);
+                var sectionWidgets = new System.Collections.Generic.List<UIWidget>();
                 foreach (var section in sections ?? Type.EmptyTypes)
                 {
-                    Page(page, section.Name, section);
+                    sectionWidgets.Add(Page(page, section.Name, section).GetComponent<UIWidget>());
+                }
+                if (sections != null)
+                {
+                    // The step page lays its sections out below its buttons (UpdateChildWidgetsLayout).
+                    ((Ins_PageDesign_Properties_Step)page.GetComponent(script)).m_WidgetList_childWidgetList = sectionWidgets;
                 }
                 items.m_ContentList.Add(page);
             }

@@ -26,26 +26,6 @@ namespace Studio.Tests
             Ins_PageDesign_PageView.Current = null;
         }
 
-        /// <summary>IM14: a text item added to a step, copied and pasted as the copy service clones it, leaves two text items on the step.</summary>
-        [Fact]
-        public void TextItemCopiedAndPasted_LeavesTwoTextItemsOnTheStep()
-        {
-            var insData = OpenWithInsData();
-            var step = insData.PageDataList[0].SlotDataList[0].StepItemData;
-            var text = new Ins_TextItemData { ParentGUID = step.GUID };
-
-            BelleMexWrapper.Instance.Ins_PageDesign_AddContentItem(insData, text);
-            // As the page view pastes the copy's clone on the selected step (AddTextItem).
-            var pasted = text.Clone();
-            pasted.ParentGUID = step.GUID;
-            BelleMexWrapper.Instance.Ins_PageDesign_AddContentItem(insData, pasted);
-
-            Assert.True(insData.ContentItemCollectionData.TryGetAllContentItemsForParent(step.GUID, out var items));
-            Assert.Equal(2, items.OfType<Ins_TextItemData>().Distinct().Count());
-            Ins_PageDesign_PageCardList.Current = null;
-            Ins_PageDesign_PageView.Current = null;
-        }
-
         /// <summary>IM15: the size guide made from the parts ticked in its selection dialog lists each part once on its step.</summary>
         [Fact]
         public void SizeGuideOfTheTickedParts_ListsThemOnTheStep()

@@ -13,7 +13,7 @@ namespace Studio.Tests
 {
     /// <summary>Instruction mode's entry, exit and page jobs, on the program's menu handlers, services and the start's prefabs.</summary>
     [Collection("Engine")]
-    public class InstructionModePageJobTests : IDisposable
+    public partial class InstructionModePageJobTests : IDisposable
     {
         private static readonly string[] Tower =
         {

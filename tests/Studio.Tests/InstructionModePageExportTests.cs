@@ -1,0 +1,72 @@
+using System;
+using System.Buffers.Binary;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Cysharp.Threading.Tasks;
+using Studio.Start;
+using UnityEngine;
+using Xunit;
+
+namespace Studio.Tests
+{
+    /// <summary>Instruction mode's export of the pages, through the render world and page prefab as the start builds them, on a model of the shipped parts.</summary>
+    public partial class ShippedDataTests
+    {
+        /// <summary>IM19: all pages exported as PDF give a PDF page each at the page setup's paper size; pages 2-3 as PNG give a file each, named by page and scale.</summary>
+        [Fact]
+        public void ExportAsPdfWritesAPageEachAndAsPngAFileForEachPageOfTheRange()
+        {
+            OpenWithInsData();
+            EngineScene.BuildUIRoot();
+            Resources.AssetSource = (path, type) => SceneBuilder.PrefabAsset(path, type, null);
+            // No tooltips here: the installer binds its own only when none is bound.
+            _container.Bind<Studio.Presentation.Services.ITooltipService>().FromInstance(null);
+            Studio.Startup.StaticInstallers.InstructionMakerInstaller.Install(_container);
+            // Page design's page list, injected as its scene's context does, lists the pages.
+            var cardList = Ins_PageDesign_PageCardList.Current;
+            MenuHandlerTests.BindNothingForTheOtherServicesOf(_container, typeof(Ins_PageDesign_PageCardList), typeof(Ins_RenderTextureWorldExtension),
+                typeof(Ins_PageDesign_PageItem), typeof(Ins_PageDesign_SlotItem), typeof(Ins_PageDesign_StepItem));
+            _container.Inject(cardList);
+            cardList.UpdatePageMetaList(true);
+            // The render world as the start builds it (InstructionModeScene.BuildUI).
+            var world = new GameObject("RenderTextureWorld");
+            var extension = world.AddComponent<Ins_RenderTextureWorldExtension>();
+            SceneBuilder.Set(extension, "_cameraForInstruction", new GameObject("CameraForInstruction").AddComponent<Camera>());
+            SceneBuilder.FillSerializedFields(extension, new DataFolders(_work, "http://127.0.0.1:9"));
+            _container.Inject(extension);
+            EngineLoop.RunFrame(0.02f);
+            // The hidden page the page design toolbar renders the export on (Ins_PageDesign_ToolBar.CreateExportPageItem).
+            var pageItem = _container.Resolve<Ins_PageDesign_PageItem_Factory>().Create(InstructionModePageDesign.Prefab("PageItemForRenderPrefab"));
+            pageItem.IsForRendering = true;
+            pageItem.Start();
+            pageItem.gameObject.SetActive(false);
+            var pdf = Path.Combine(_work, "tower.pdf");
+            try
+            {
+                var export = extension.RenderInsPagesAsPdfAsync(pdf, 1, pageItem, cardList.PageItemMetaList);
+                EngineScene.RunFramesUntil(() => export.Status != UniTaskStatus.Pending);
+                export.GetAwaiter().GetResult();
+
+                var text = File.ReadAllText(pdf);
+                Assert.Contains("/Count 4 ", text);
+                // The page setup's paper, A4 landscape, in points.
+                Assert.Equal(4, Regex.Matches(text, @"/MediaBox \[0 0 842 595\]").Count);
+
+                // Pages 2-3 at 1x (drawn at twice the paper size): a PNG each, named by its page and scale.
+                var folder = Directory.CreateDirectory(Path.Combine(_work, "png")).FullName;
+                var pngs = extension.RenderInsPagesAsPngAsync(folder, 1, false, pageItem, cardList.PageItemMetaList.GetRange(1, 2));
+                EngineScene.RunFramesUntil(() => pngs.Status != UniTaskStatus.Pending);
+                pngs.GetAwaiter().GetResult();
+
+                Assert.Equal(new[] { "2_1x.png", "3_1x.png" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(name => name));
+                Assert.Equal(842 * 2, BinaryPrimitives.ReadInt32BigEndian(File.ReadAllBytes(Path.Combine(folder, "2_1x.png")).AsSpan(16)));
+            }
+            finally
+            {
+                Ins_PageDesign_PageCardList.Current = null;
+                Ins_PageDesign_PageView.Current = null;
+            }
+        }
+    }
+}

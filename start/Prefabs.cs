@@ -49,6 +49,7 @@ namespace Studio.Start
             { "UI Elements/PopUpList/MenuItem_Style6", BuildModeMenubar.MenuItem },
             { "UI Elements/PopUpList/Separator", separator => separator.AddComponent<UIWidget>() },
             { "Dialogs/Collada_ExportDialog", RenderPrefabs.ColladaExportDialog },
+            { "ExportAsLxfResultWindow", ExportPrefabs.ExportAsLxfResultWindow },
             { "UI Elements/PopUpList/MenuItem_Style1", BuildModeDialogs.MenuItemStyle1 },
             { "UI Elements/KeyboardShortcut/KeyboardShortcutHeaderItem", BuildModeDialogs.KeyboardShortcutHeaderItem },
             { "UI Elements/KeyboardShortcut/KeyboardShortcutFamilyItem", BuildModeDialogs.KeyboardShortcutFamilyItem },
@@ -106,6 +107,7 @@ namespace Studio.Start
             var script = root.AddComponent<Studio.UI.ViewRoot>();
             SceneBuilder.Set(script, "_uiDocument", document);
             root.AddComponent<BuildModeDialogs.SelectionSetsLog>();
+            root.AddComponent<ExportPrefabs.ExportLxfmlPopupLog>();
         }
 
         /// <summary>A new object of that name under the parent, as the scenes and prefabs hold their parts.</summary>

@@ -373,7 +373,7 @@ namespace Studio.Start
             Debug.LogWarning($"[start] nothing to click at {path}");
         }
 
-        /// <summary>A click on the scene object at that path, else on the element of that name path in an open UI Toolkit view.</summary>
+        /// <summary>A click on the scene object at that path, else on the element of that name path (or the radio button of that text) in an open UI Toolkit view.</summary>
         private static bool Click(string path, bool hoverOnly)
         {
             // "NAME#2" is the second element of that name: the items of a list share their names.
@@ -396,7 +396,8 @@ namespace Studio.Start
             var element = UnityEngine.Object.FindObjectsOfType<UnityEngine.UIElements.UIDocument>()
                 .Select(document => names.SkipLast(1).Aggregate(document.rootVisualElement, (parent, name) => parent == null ? null : UnityEngine.UIElements.UQueryExtensions.Q(parent, name)))
                 .Where(parent => parent != null)
-                .SelectMany(parent => UnityEngine.UIElements.UQueryExtensions.Query(parent, names[^1]).ToList())
+                .SelectMany(parent => UnityEngine.UIElements.UQueryExtensions.Query(parent, names[^1]).ToList()
+                    .Concat(UnityEngine.UIElements.UQueryExtensions.Query<UnityEngine.UIElements.RadioButton>(parent).ToList().Where(radio => radio.text == names[^1])))
                 .ElementAtOrDefault(numbered ? number - 1 : 0);
             if (element == null)
             {

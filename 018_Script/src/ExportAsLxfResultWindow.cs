@@ -15,11 +15,13 @@ public class ExportAsLxfResultWindow : MonoBehaviour
     public ExportAsLxfResult_ResultError m_resultTable;
     public UILabel m_resultError;
     
-    private Dictionary<PartInfo, int> nonexistingPartInfoDic = new Dictionary<PartInfo, int>();
-    private Dictionary<PartInfo, int> missingPartInfoDic = new Dictionary<PartInfo, int>();
-    private Dictionary<PartInfo, int> missingAssemblyInfoDic = new Dictionary<PartInfo, int>();
-    private Dictionary<PartInfo, int> missingDecorationsInfoDic = new Dictionary<PartInfo, int>();
-    private Dictionary<PartInfo, int> missingStickersInfoDic = new Dictionary<PartInfo, int>();
+    // Keyed by the object: PartInfo equals by its studio item number, which the parts left out
+    // have none of (0), so by value every row would count under the first part.
+    private Dictionary<PartInfo, int> nonexistingPartInfoDic = new Dictionary<PartInfo, int>(ReferenceEqualityComparer.Instance);
+    private Dictionary<PartInfo, int> missingPartInfoDic = new Dictionary<PartInfo, int>(ReferenceEqualityComparer.Instance);
+    private Dictionary<PartInfo, int> missingAssemblyInfoDic = new Dictionary<PartInfo, int>(ReferenceEqualityComparer.Instance);
+    private Dictionary<PartInfo, int> missingDecorationsInfoDic = new Dictionary<PartInfo, int>(ReferenceEqualityComparer.Instance);
+    private Dictionary<PartInfo, int> missingStickersInfoDic = new Dictionary<PartInfo, int>(ReferenceEqualityComparer.Instance);
 
     
     /// <summary>

@@ -20,6 +20,8 @@ using Studio.Presentation.Camera;
 using Studio.Presentation.Services;
 using Studio.Presentation.UI.Presenters;
 using Studio.Presentation.UI.Presenters.HomeScreen;
+using Studio.Presentation.UI.Configuration;
+using Studio.View.Dialogs;
 using Studio.UI.Handler;
 using Script.LDrawFiles;
 using Script.PriviNex.Analytics;
@@ -84,6 +86,7 @@ public class MenuHandler : MonoBehaviour
     private IAboutDialogPresenter.Factory _aboutDialogFactory;
     private IBrickModelFileLoader.Factory _fileLoaderFactory;
     private IBrickModelFileImporter.Factory _fileImporterFactory;
+    private IExportLxfmlPopupView.Factory _exportLxfmlPopupFactory;
     private IReferenceImageService _referenceImageService;
 
     private IHomeScreenPresenter _homeScreenPresenter;
@@ -1158,8 +1161,14 @@ public class MenuHandler : MonoBehaviour
     public void HandleExportAsLxf(VoidDelegator callback = null)
     {
         LogAction(nameof(HandleExportAsLxf));
-        FileBrowserHelper.Current.ExportAsLxf(path =>
-            _belleMexWrapper.exportModelToLocalFileSystemAsLxf(path, new LXFMLExportSettings { Version = Studio.DataModel.Export.LXFMLVersion.Version90 }));
+        // The popup offers the versions in LxfmlEnumConfiguration's order; its result is the chosen one's index.
+        var versions = LxfmlEnumConfiguration.LxfmlVersionOrder;
+        _exportLxfmlPopupFactory.Create(new IExportLxfmlPopupView.InitializationData
+        {
+            Options = versions.Select(version => version.ToDisplayName()).ToArray(),
+            SelectedOption = Array.IndexOf(versions, Studio.DataModel.Export.LXFMLVersion.Version90),
+        }).Submitted += option => FileBrowserHelper.Current.ExportAsLxf(path =>
+            _belleMexWrapper.exportModelToLocalFileSystemAsLxf(path, new LXFMLExportSettings { Version = versions[option] }));
     }
 
     public void HandleExportAsCollada(VoidDelegator callback = null)
@@ -1578,6 +1587,7 @@ public class MenuHandler : MonoBehaviour
         IAboutDialogPresenter.Factory aboutDialogFactory,
         IBrickModelFileLoader.Factory fileLoaderFactory,
         IBrickModelFileImporter.Factory fileImporterFactory,
+        IExportLxfmlPopupView.Factory exportLxfmlPopupFactory,
         IReferenceImageService referenceImageService)
     {
         _loadedFileService = loadedFileService;
@@ -1617,6 +1627,7 @@ public class MenuHandler : MonoBehaviour
         _aboutDialogFactory = aboutDialogFactory;
         _fileLoaderFactory = fileLoaderFactory;
         _fileImporterFactory = fileImporterFactory;
+        _exportLxfmlPopupFactory = exportLxfmlPopupFactory;
         _referenceImageService = referenceImageService;
     }
 }

@@ -689,7 +689,8 @@ namespace SolsaRio
             XmlDocument doc = new XmlDocument();
             doc.CreateXmlDeclaration("1.0", "UTF-8", "no");
             XmlElement LXFMLNode = doc.CreateElement("LXFML");
-            LXFMLNode.SetAttribute("versionMajor", "7");
+            // The legacy LDD format is version 5, the one the LXFML open reads back with the v5 converter.
+            LXFMLNode.SetAttribute("versionMajor", LDrawConstants.V5_LXFML_versionMajor);
             LXFMLNode.SetAttribute("versionMinor", "0");
             LXFMLNode.SetAttribute("versionPatch", "0");
             LXFMLNode.SetAttribute("name", name);

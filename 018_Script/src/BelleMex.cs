@@ -181,7 +181,8 @@ public class BelleMex : IInitializable, System.IDisposable, ILateDisposable, Scr
 
 	/// <summary>
 	/// Loading runs on a separate thread. The callback only installs the file when it parsed to a
-	/// non-null file with an active model. Otherwise the previously loaded file stays in place.
+	/// non-null file with an active model. Otherwise the previously loaded file stays in place, the
+	/// load's progress box is closed, its render-queue pause lifted and the user told.
 	/// </summary>
 	public void OpenModelByPath(string path, bool setToModified = false, string defaultFilePath = null, bool addToRecentlyOpenedModels = true)
 	{
@@ -227,6 +228,13 @@ public class BelleMex : IInitializable, System.IDisposable, ILateDisposable, Scr
 
 					_loadedFileServiceSetter.SetLoadedFileDirty(setToModified);
 					_partRevisionService.ApplyPartRevisionHistory(LoadedFile.StudioFileInfo, LoadedFile.SubModels);
+				}
+				else
+				{
+					ProgressBox.current?.Complete();
+					_renderManager.IsQueuePausedByFileLoad = false;
+					_renderManager.CheckAndResume_PauseQueueBy();
+					OkayWindow.Instantiate($"Can not open file \"{path}\". The file could not be read.", "Open File");
 				}
 			}
 		});

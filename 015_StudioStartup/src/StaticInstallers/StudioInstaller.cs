@@ -127,6 +127,8 @@ namespace Studio.Startup.StaticInstallers
             
             //BrickModelFileLoader
             Container.BindFactory<IBrickModelFileLoader.InitializationData, IBrickModelFileLoader, IBrickModelFileLoader.Factory>().To<BrickModelFileLoader>().AsSingle();
+            // The loader replaces outdated part names, so their service is bound where the loader is made.
+            Container.BindInterfacesToIfNotBound<IOutdatedLDrawPartsUpdateService, OutdatedLDrawPartsUpdateService>()?.AsSingle();
             
             //LXFML
             Container.BindInterfacesToIfNotBound<ILxfmlConverter, LxfmlConverter>()?.AsSingle();

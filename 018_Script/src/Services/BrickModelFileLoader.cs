@@ -1,9 +1,11 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Threading;
 using Ionic.Zip;
 using Newtonsoft.Json.Linq;
+using Script.Services.Mapping;
 using Script.Supports;
 using Services.LDraw.Reader;
 using Services.LxfmlSupport;
@@ -18,7 +20,8 @@ namespace Services
     /// <summary>
     /// Reads the model file named in its initialization data: .ldr/.mpd/.dat through the LDraw MPD
     /// reader, .io as the project zip (its model, info, thumbnail and reference image entries), .lxf/.lxfml through
-    /// the LXFML converters. Part models already in the library are linked before the callback.
+    /// the LXFML converters. Part models already in the library are linked before the callback;
+    /// outdated part names are then replaced with current ones and those parts linked again.
     /// The callback runs on the thread that created the loader when that thread has a
     /// synchronization context (the main thread), else on the thread that runs DoWork.
     /// </summary>
@@ -35,6 +38,7 @@ namespace Services
         private readonly IModelLibrary _modelLibrary;
         private readonly IStudioFileInfoService _studioFileInfoService;
         private readonly ILxfmlConverterManagementService _lxfmlConverterManagementService;
+        private readonly IOutdatedLDrawPartsUpdateService _outdatedLDrawPartsUpdateService;
         private readonly SynchronizationContext _callbackContext;
         private volatile bool _isTerminated;
 
@@ -43,13 +47,15 @@ namespace Services
             ILDrawMpdFileReader mpdFileReader,
             [Zenject.InjectOptional] IModelLibrary modelLibrary,
             [Zenject.InjectOptional] IStudioFileInfoService studioFileInfoService,
-            [Zenject.InjectOptional] ILxfmlConverterManagementService lxfmlConverterManagementService)
+            [Zenject.InjectOptional] ILxfmlConverterManagementService lxfmlConverterManagementService,
+            [Zenject.InjectOptional] IOutdatedLDrawPartsUpdateService outdatedLDrawPartsUpdateService)
         {
             _data = data;
             _mpdFileReader = mpdFileReader;
             _modelLibrary = modelLibrary;
             _studioFileInfoService = studioFileInfoService;
             _lxfmlConverterManagementService = lxfmlConverterManagementService;
+            _outdatedLDrawPartsUpdateService = outdatedLDrawPartsUpdateService;
             _callbackContext = SynchronizationContext.Current;
         }
 
@@ -63,6 +69,25 @@ namespace Services
                 {
                     file.FilePath = _data.Path;
                     _modelLibrary?.AssignPartModelReferencesFromLibrary(file);
+                    if (_outdatedLDrawPartsUpdateService != null && _modelLibrary != null)
+                    {
+                        // The outdated-part check reads every part's model, so the library's loader
+                        // thread is waited for; replacing clears the outdated parts' models, so they
+                        // are linked again from their new names.
+                        foreach (var part in file.SubModels.SelectMany(model => model.SubLDrawPartsList).Where(part => part.ModelWithoutCacheReval == null))
+                        {
+                            while (!_isTerminated && !_modelLibrary.IsModelLoaded(part.PartName, part.useLOD1))
+                            {
+                                Thread.Sleep(10);
+                            }
+                        }
+                        _modelLibrary.AssignPartModelReferencesFromLibrary(file);
+                        if (_outdatedLDrawPartsUpdateService.ContainsOutdatedParts(file, out var outdatedPartNames))
+                        {
+                            _outdatedLDrawPartsUpdateService.ReplaceOutdatedParts(file, outdatedPartNames);
+                            _modelLibrary.AssignPartModelReferencesFromLibrary(file);
+                        }
+                    }
                 }
             }
             catch (Exception e)

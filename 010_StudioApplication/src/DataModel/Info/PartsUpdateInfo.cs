@@ -13,5 +13,18 @@ namespace Studio.DataModel.Info
             VersionNo = versionNo;
             Mode = mode;
         }
+
+        /// <summary>
+        /// Equal version and mode are the same update, so the local history finds a package it holds.
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            return obj is PartsUpdateInfo other && VersionNo == other.VersionNo && Mode == other.Mode;
+        }
+
+        public override int GetHashCode()
+        {
+            return System.HashCode.Combine(VersionNo, Mode);
+        }
     }
 }

@@ -32,6 +32,9 @@ namespace Studio.Start
             { "BuildingPalette_PaletteItem", PaletteItem },
             { "UI Elements/DeleteCancelMessageDialog", DeleteCancelDialog },
             { "UI Elements/shadow", root => root.AddComponent<UISprite>() },
+            { "UI Elements/PopUpList/PopUpForBrickTexture", PartTileMenu },
+            { "UI Elements/AlertWindowWithCheckBox", AlertWithCheckBox },
+            { "ColorFinderForBuildingPalette", PaletteColorFinder },
         };
 
         /// <summary>Builds the palette, part information and step list objects under the scene's UI root.</summary>
@@ -90,7 +93,12 @@ namespace Studio.Start
             insert.category_Widget = category;
             insert.subTitle_Widget = Add<UIWidget>(insertObject, "SubTitle");
             var title = Child(insertObject, "Title");
-            Add<UIWidget>(title, "ColorTile_Mini");
+            // The palette's own colour, the colour of its uncoloured parts: its click opens the palette's colour finder.
+            var colorTile = Child(title, "ColorTile_Mini", typeof(UIWidget), typeof(BoxCollider));
+            Add<UISprite>(Child(colorTile, "Tile", typeof(UISprite)), "Color");
+            var paletteColor = colorTile.AddComponent<ColorTileForBuildingPalette>();
+            paletteColor.BuildingPalettePanel_Mono = insert;
+            paletteColor.m_ColorTile = colorTile.AddComponent<ColorTile>();
             Add<UIWidget>(title, "TextureSize");
             insert.m_Button_Filter = Child(title, "Filter", typeof(UISprite), typeof(BoxCollider)).AddComponent<SBButton>();
             SceneBuilder.Set(insert, "_decoratedBricksTooltip", insert.m_Button_Filter.gameObject.AddComponent<ToolTipText>());
@@ -152,7 +160,9 @@ namespace Studio.Start
             root.layer = LayerMask.NameToLayer("UI");
             root.AddComponent<UITexture>().autoResizeBoxCollider = true;
             root.AddComponent<BoxCollider>();
-            root.AddComponent<SBPopupListRoot>();
+            var menu = root.AddComponent<SBPopupListRoot>();
+            menu.openOn = SBPopupListRoot.OpenOn.RightClick;
+            menu.popUpListPrefabName = "UI Elements/PopUpList/PopUpForBrickTexture";
             Add<UIWidget>(root, "border");
             Add<UISprite>(root, "background");
             var tile = root.AddComponent<BrickTexture>();
@@ -161,6 +171,72 @@ namespace Studio.Start
             tile.m_flexibleIndicatorSprite = Add<UISprite>(root, "indicator");
             tile.blinkSprite = Add<UISprite>(root, "Blink");
             root.AddComponent<DragDropBrick>();
+        }
+
+        /// <summary>A part tile's menu: Delete (Hide in the main palette, Restore in the hidden parts) and Thumbnail angle.</summary>
+        private static void PartTileMenu(GameObject root)
+        {
+            PopUpList(root);
+            foreach (var name in new[] { "Delete", "Thumbnail angle" })
+            {
+                var item = Child(root.transform.Find("FlowLayout").gameObject, name);
+                MenuItemStyle4(item);
+                item.transform.Find("Text").GetComponent<UILabel>().text = name;
+            }
+            root.AddComponent<PopUpForBrickTexture>();
+        }
+
+        /// <summary>A message with a check box: its title and close button, message, check box (label and value) and Okay button; its tag lets its clicks through.</summary>
+        private static void AlertWithCheckBox(GameObject root)
+        {
+            root.tag = "PopUpMessage";
+            root.AddComponent<UIWidget>();
+            var panel = Child(root, "Panel");
+            var title = Child(panel, "Title");
+            Add<UILabel>(title, "Label");
+            Child(title, "Close", typeof(BoxCollider), typeof(UIEventListener));
+            Add<UILabel>(panel, "Msg");
+            var checkBox = Child(panel, "CheckBox");
+            Add<UILabel>(checkBox, "Label");
+            Child(checkBox, "Value", typeof(UISprite), typeof(BoxCollider), typeof(UIEventListener));
+            Child(panel, "Okay", typeof(UISprite), typeof(BoxCollider), typeof(UIButton));
+            root.AddComponent<AlertWindowWithCheckBox>();
+        }
+
+        /// <summary>
+        /// The palette colour's finder (it injects itself when made), beside the colour tile: its search field, the
+        /// colour families and tiles (the colour finder's), the favourite colours and those of the model, each a grid.
+        /// </summary>
+        private static void PaletteColorFinder(GameObject root)
+        {
+            root.AddComponent<UIWidget>();
+            root.AddComponent<Zenject.ZenAutoInjecter>();
+            var finder = root.AddComponent<ColorFinderForBuildingPalette>();
+            var filter = Child(root, "CP_Filter");
+            finder.eventListerner_CPFilter = filter.AddComponent<UIEventListener>();
+            filter.AddComponent<CPFilter>().filterTextInput = Child(filter, "text", typeof(UILabel), typeof(BoxCollider)).AddComponent<UIInput>();
+            var scrollViews = Child(root, "CP_Scroll View Parent");
+            var tiles = Child(scrollViews, "ColorTilesScrollViewParent");
+            Child(Child(tiles, "ColorTilesScrollView", typeof(UIPanel), typeof(UIScrollView)), "flowLayout", typeof(UIFlow));
+            Child(Child(tiles, "OverlayPanelForScrollBar"), "Scrollbar", typeof(UIScrollBar));
+            Child(Child(Child(scrollViews, "ColorFamiliesScrollViewParent"), "ColorFamiliesScrollView"), "flowLayout", typeof(UIFlow));
+            finder.colorPaletteScrollView = scrollViews.AddComponent<ColorPaletteScrollViewPanel>();
+            finder.hideUnavailableColorCheckButton = Child(root, "HideUnavailableColor", typeof(UISprite), typeof(BoxCollider)).AddComponent<SBButton>();
+            var flow = Child(root, "FlowLayout");
+            finder.uiFlow_mFlowLayout = flow.AddComponent<UIFlow>();
+            var favorites = Child(flow, "MyFavoriteColors", typeof(UIWidget));
+            finder.m_FavoriteColors = favorites.AddComponent<BuildingPalette_ColorPalette_MyFavoriteColors>();
+            // Six tiles a line, as the grids lay them out (their heights are counted by it from the start).
+            finder.m_FavoriteColors.gridLayout = Add<UIGrid>(favorites, "Grid");
+            finder.m_FavoriteColors.gridLayout.maxPerLine = 6;
+            var content = Child(flow, "ContentColors", typeof(UIWidget));
+            finder.m_ContentColors = content.AddComponent<BuildingPalette_ColorPalette_ContentColors>();
+            finder.m_ContentColors.gridLayout = Add<UIGrid>(content, "Grid");
+            finder.m_ContentColors.gridLayout.maxPerLine = 6;
+            SceneBuilder.Set(finder.m_ContentColors, "ColorTileMiniPrefab", Prefab("ColorTile_Mini").GetComponent<ColorTile>());
+            var hidden = Child(root, "TempForHide");
+            hidden.SetActive(false);
+            finder.tempTrForHide = hidden.transform;
         }
 
         /// <summary>

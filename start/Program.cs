@@ -389,6 +389,11 @@ namespace Studio.Start
             }
             if (target)
             {
+                // A button its row shows only under the pointer (a custom palette's Delete) is reached across its row, as a person's pointer is.
+                if (!target.activeSelf && target.transform.parent)
+                {
+                    UICamera.hoveredObject = target.transform.parent.gameObject;
+                }
                 UICamera.Click(target);
                 return true;
             }

@@ -20,6 +20,7 @@ namespace Studio.Start
             ("Move", typeof(ToolBar_Move)),
             ("Hinge", typeof(ToolBar_Hinge)),
             ("Clone", typeof(ToolBar_Clone)),
+            ("Hide", typeof(ToolBar_Hide)),
             ("ConnectTool", typeof(ToolBar_SnapTool)),
             ("Snap", typeof(ToolBar_Snap)),
             ("Grid", typeof(ToolBar_Grid)),

@@ -287,8 +287,15 @@ namespace Studio.Start
             dragBar.AddComponent<UIEventListener>();
             var dragObject = dragBar.AddComponent<UIDragObject>();
             var container = Child(root, "Panel");
+            // The panel clips to the window inside its frame (the 20 + 80 per column + 2 and 60 + 80 per row + 2
+            // the window snaps to), so the grid gets a cell for each 80 pixels of it, not of the screen;
+            // the grid's cells are 80 pixels apart and all counted, as the widget keeps a texture for each.
             var panel = container.AddComponent<UIPanel>();
+            panel.clipping = UIPanel.Clipping.SoftClip;
+            panel.SetAnchor(root, 10, 10, -12, -52);
             var grid = Child(container, "Grid").AddComponent<UIGrid>();
+            grid.cellWidth = grid.cellHeight = 80f;
+            grid.hideInactive = false;
             var script = root.AddComponent<Script.UI_Script.RecentWidget.RecentWidget>();
             foreach (var handle in new[] { "Corner", "Horizontal", "Vertical" })
             {
@@ -318,6 +325,9 @@ namespace Studio.Start
             menu.openOn = SBPopupListRoot.OpenOn.RightClick;
             menu.popUpListPrefabName = "UI Elements/PopUpList/PopUpForRecentlyUsedBricksWidget";
             root.AddComponent<DragDropBrick>();
+            // The frame and background that the dragged copy hides.
+            Child(root, "border").AddComponent<UIWidget>();
+            Child(root, "background").AddComponent<UISprite>();
             // The pin in the tile's top right corner, in front of the tile.
             var pin = Child(root, "PinButton");
             pin.layer = root.layer;

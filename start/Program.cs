@@ -403,12 +403,14 @@ namespace Studio.Start
                 return false;
             }
             Debug.Log($"[start] click {path}");
-            using (var down = UnityEngine.UIElements.PointerDownEvent.GetPooled(Vector3.zero))
+            // The pointer arrives at the element's centre, as a person's does.
+            var point = (Vector3)element.worldBound.center;
+            using (var down = UnityEngine.UIElements.PointerDownEvent.GetPooled(point))
             {
                 down.target = element;
                 element.SendEvent(down);
             }
-            using (var up = UnityEngine.UIElements.PointerUpEvent.GetPooled(Vector3.zero))
+            using (var up = UnityEngine.UIElements.PointerUpEvent.GetPooled(point))
             {
                 up.target = element;
                 element.SendEvent(up);

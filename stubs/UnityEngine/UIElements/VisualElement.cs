@@ -53,7 +53,7 @@ namespace UnityEngine.UIElements
                 if (!string.IsNullOrEmpty(tooltip)) ve.tooltip = tooltip;
                 if (bag.TryGetAttributeValue("focusable", out _)) ve.focusable = _focusable.GetValueFromBag(bag, cc);
                 if (bag.TryGetAttributeValue("picking-mode", out _)) ve.pickingMode = _pickingMode.GetValueFromBag(bag, cc);
-                // An inline style's fixed pixel width and height (the element's size, as the layout gives it).
+                // An inline style's fixed pixel width, height and left offset (the element's size and place, as the layout gives them).
                 if (bag.TryGetAttributeValue("style", out var inline))
                 {
                     foreach (var rule in inline.Split(';').Select(r => r.Split(':')).Where(r => r.Length == 2 && r[1].Trim().EndsWith("px")))
@@ -61,6 +61,7 @@ namespace UnityEngine.UIElements
                         var pixels = float.Parse(rule[1].Trim().TrimEnd('p', 'x'), System.Globalization.CultureInfo.InvariantCulture);
                         if (rule[0].Trim() == "width") ve.style.width = pixels;
                         else if (rule[0].Trim() == "height") ve.style.height = pixels;
+                        else if (rule[0].Trim() == "left") ve.style.left = pixels;
                     }
                 }
             }

@@ -104,7 +104,7 @@ namespace Studio.Tests
             };
         }
 
-        private sealed class RecordingLinkHandler : ILinkHandler
+        internal sealed class RecordingLinkHandler : ILinkHandler
         {
             private readonly List<string> _links;
 

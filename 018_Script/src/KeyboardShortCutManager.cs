@@ -2419,9 +2419,9 @@ public class KeyboardShortCutManager : MonoBehaviour {
 
             if (_selectionManager.SelectingCount > 0)
             {
-                // Bricks live in submodel space, so the world axis goes through the inverse parent
-                // matrix. The degree value is not changed.
-                BelleMexWrapper.Instance.rotateBricks(_selectionManager.SelectingList, parentCombinedMatrix.inverse.MultiplyVector(rotAxis), degree, pivot, true);
+                // Bricks live in submodel space, so the world axis and the pointed (world) pivot go
+                // through the inverse parent matrix. The degree value is not changed.
+                BelleMexWrapper.Instance.rotateBricks(_selectionManager.SelectingList, parentCombinedMatrix.inverse.MultiplyVector(rotAxis), degree, parentCombinedMatrix.inverse.MultiplyPoint3x4(pivot), true);
             }
 
             if (_selectionManager.SelectingListSelectables.Count > 0)

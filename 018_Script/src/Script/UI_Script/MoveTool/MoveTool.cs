@@ -805,6 +805,8 @@ namespace Script.UI_Script.MoveTool
             if (_targetPosition != prevTarget)
             {
                 MoveTargetBricks();
+                // A typed move has no drag end to commit it: commit it here, so one undo takes it back.
+                ConfirmUpdateTargetBricks();
             }
 
             UpdateCoordinationText();

@@ -18,6 +18,7 @@ namespace Studio.Start
             { "InstructionMaker/PartForRenderStepPreview", InstructionModeScene.Part },
             { "InstructionMaker/Ins_PreferencesWindow", InstructionModeScene.PreferencesWindow },
             { "SetCameraAngleWindow", InstructionModeScene.SetCameraAngleWindow },
+            { "SetPartPreviewAngleWindow", ThumbnailAnglePrefabs.SetPartPreviewAngleWindow },
             { "BorderGenerator", InstructionModeScene.BorderGenerator },
             { "ActionPalette/MoveTool/Move Control for BufferExchange", InstructionModeScene.BufferExchangePalette },
             { "Part_BoxColliders", root => root.AddComponent<Part_BoxCollider>() },

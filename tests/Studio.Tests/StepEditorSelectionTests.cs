@@ -8,7 +8,7 @@ namespace Studio.Tests
 {
     /// <summary>The step editor's move of the selected parts between steps, on the program's services.</summary>
     [Collection("Engine")]
-    public class StepEditorSelectionTests : IDisposable
+    public partial class StepEditorSelectionTests : IDisposable
     {
         private readonly EngineScene _scene = new EngineScene(build: () => new GameObject("UI Root").AddComponent<UIRoot>(), prefabs: true, preferences: true);
         private readonly DiContainer _container;

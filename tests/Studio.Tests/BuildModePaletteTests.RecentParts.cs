@@ -18,16 +18,7 @@ namespace Studio.Tests
         [Fact]
         public void PinnedRecentPart_StaysFirstAndIsReadBackPinned()
         {
-            // StudioInstaller binds the palettes' buckets through their factory.
-            _container.Rebind<Preferences>().FromInstance(new Preferences(null, null, null, null, null));
-            _container.BindFactory<Bucket, Bucket_Factory>().AsTransient();
-            var updates = new NewPartsUpdatePathList(new StudioPath.NewPartsUpdatesDirectory(_files.Write("Updates", "")));
-            _container.Rebind<IPartInfoService>().FromInstance(new PartInfoService(updates, _container.Resolve<IFileSystemService>(),
-                new StudioPath.AppDataDirectory(Path.Combine(AppContext.BaseDirectory, "Data", "data")), _container.Resolve<StudioPath.CachedApplicationDataDirectory>(), new Studio.Application.Configuration.FeatureFlags()));
-            foreach (var service in typeof(Bucket).GetConstructors()[0].GetParameters().Select(p => p.ParameterType).Where(type => !_container.HasBinding(type)))
-            {
-                _container.Bind(service).FromInstance(null);
-            }
+            BindRecentParts();
             var recent = _container.Resolve<Bucket_Factory>().Create();
             var brick = new BucketItem { ModelFileName = "brick2x2.dat", ColorCode = 4 };
             recent.AddItemToFirst(brick);
@@ -42,6 +33,21 @@ namespace Studio.Tests
             var read = _container.Resolve<Bucket_Factory>().Create();
             read.loadFromLocal(file);
             Assert.Equal(new[] { ("brick1x2.dat", false), ("brick2x2.dat", true), ("plate2x2.dat", false) }, read.AllBucketItemList.Select(item => (item.ModelFileName, item.IsPin)).OrderBy(item => item.ModelFileName));
+        }
+
+        /// <summary>The recent parts' buckets and part information, as StudioInstaller binds them; the preferences with these appearance settings.</summary>
+        private void BindRecentParts(Studio.Application.Preferences.IAppearancePreferences appearance = null)
+        {
+            // StudioInstaller binds the palettes' buckets through their factory.
+            _container.Rebind<Preferences>().FromInstance(new Preferences(null, null, null, null, appearance));
+            _container.BindFactory<Bucket, Bucket_Factory>().AsTransient();
+            var updates = new NewPartsUpdatePathList(new StudioPath.NewPartsUpdatesDirectory(_files.Write("Updates", "")));
+            _container.Rebind<IPartInfoService>().FromInstance(new PartInfoService(updates, _container.Resolve<IFileSystemService>(),
+                new StudioPath.AppDataDirectory(Path.Combine(AppContext.BaseDirectory, "Data", "data")), _container.Resolve<StudioPath.CachedApplicationDataDirectory>(), new Studio.Application.Configuration.FeatureFlags()));
+            foreach (var service in typeof(Bucket).GetConstructors()[0].GetParameters().Select(p => p.ParameterType).Where(type => !_container.HasBinding(type)))
+            {
+                _container.Bind(service).FromInstance(null);
+            }
         }
     }
 }

@@ -65,6 +65,7 @@ namespace Studio.Start
             BuildModePanels.Build(uiRoot);
             BuildModeRotation.Build();
             BuildModeRuler.Build();
+            BuildModeStabilityTest.Build(uiRoot);
             BuildModeEditTools.Build();
             BuildModeFlexible.Build();
             new GameObject("BuildModeLog").AddComponent<BuildModeLog>();

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Studio.Application.Services;
+using Studio.Start;
 using UnityEngine;
 using Xunit;
 using Zenject;
@@ -10,12 +11,13 @@ namespace Studio.Tests
     public partial class ShippedDataTests
     {
         /// <summary>
-        /// E26: the stability test's detached-sections check (the result panel's second tab,
-        /// MenuHandler.RunStabilityTest) counts a plate standing apart from a stack of two bricks as
-        /// one detached section and marks it, leaving the stack as the main build.
+        /// E26: the stability test's result panel, as the start builds it, shows once the toolbar's
+        /// test runs; its second tab runs the detached-sections check (MenuHandler.RunStabilityTest),
+        /// which counts a plate standing apart from a stack of two bricks as one detached section and
+        /// marks it, leaving the stack as the main build; its Close ends the test and hides it.
         /// </summary>
         [Fact]
-        public void StabilityTest_CountsAPartStandingApartAsADetachedSection()
+        public void StabilityTestPanel_ItsSecondTabCountsAPartStandingApart_AndCloseEndsTheTest()
         {
             BindConnectivity();
             var file = Open("detached.ldr",
@@ -45,19 +47,32 @@ namespace Studio.Tests
                     bound.Add(type);
                 }
             }
+            new Preferences(null, null, null, null, null);
+            var uiRoot = new GameObject("UI Root");
+            BuildModeStabilityTest.Build(uiRoot);
+            var panel = uiRoot.GetComponentInChildren<StablityTestResultIndicator>(true);
+            new GameObject("MenuHandler").AddComponent<MenuHandler>();
             try
             {
-                RunFramesUntilDone(StabilitySimulator.Instance.SimulateStability(1));
+                EngineLoop.RunFrame(0.02f);
+                // The toolbar's button starts the test, which shows the panel (its weights and
+                // bounds need the back end and the world's meshes, which this test leaves out).
+                MenuHandler.Current.HandleStabilityTest(0);
+                EngineScene.RunFramesUntil(() => panel.gameObject.activeSelf, 20);
+                UICamera.Click(panel.transform.Find("Tabs/Tab_DetachedSections").gameObject);
+                EngineScene.RunFramesUntil(() => StabilitySimulator.Instance.LastTestIndex == 1 && StabilitySimulator.Instance.IsSimulationOn, 20);
+                Assert.Equal("1 detached sections", panel.m_Label_DetachedSections.text);
+                Assert.Equal(new[] { 47, 47, 5 }, parts.Select(part => elements[part].ColorCodeForStabilityTest));
+
+                UICamera.Click(panel.transform.Find("Close").gameObject);
+                Assert.False(StabilitySimulator.Instance.IsSimulationOn);
+                Assert.False(panel.gameObject.activeSelf);
             }
             finally
             {
                 bound.ForEach(type => project.Unbind(type));
                 GameWorld.Current = null;
             }
-
-            Assert.Equal(1, StabilitySimulator.Instance.NumOfDetachedSections);
-            // The main build keeps the plain colour (47), the detached plate is marked (5).
-            Assert.Equal(new[] { 47, 47, 5 }, parts.Select(part => elements[part].ColorCodeForStabilityTest));
         }
     }
 }

@@ -76,7 +76,7 @@ namespace Studio.Start
         }
 
         /// <summary>A button: its sprite (the widget the dialog is placed by), collider and button.</summary>
-        private static SBButton Button(GameObject parent, string name)
+        internal static SBButton Button(GameObject parent, string name)
         {
             var button = Prefabs.Child(parent, name);
             button.AddComponent<UISprite>();

@@ -28,20 +28,11 @@ namespace Studio.Start
             indicator.m_TabControl = Prefabs.Child(root, "Tabs").AddComponent<SBTabControl>();
             foreach (var name in Tabs)
             {
-                indicator.m_TabControl.m_tabButtonList.Add(Button(indicator.m_TabControl.gameObject, name));
+                indicator.m_TabControl.m_tabButtonList.Add(BuildModeColorFinder.Button(indicator.m_TabControl.gameObject, name));
             }
-            indicator.m_Button_Close = Button(root, "Close");
+            indicator.m_Button_Close = BuildModeColorFinder.Button(root, "Close");
             root.SetActive(true);
             new GameObject("StabilityTestLog").AddComponent<ResultLog>().Panel = indicator;
-        }
-
-        /// <summary>A button: its sprite, collider and button.</summary>
-        private static SBButton Button(GameObject parent, string name)
-        {
-            var button = Prefabs.Child(parent, name);
-            button.AddComponent<UISprite>();
-            button.AddComponent<BoxCollider>();
-            return button.AddComponent<SBButton>();
         }
 
         /// <summary>The player's log of the panel: hidden, or its active tab and labels, each time they change.</summary>
@@ -52,8 +43,7 @@ namespace Studio.Start
 
             private void Update()
             {
-                var shown = !Panel.gameObject.activeSelf ? "hidden" : $"shown, tab {Panel.m_TabControl.ActivedTabIndex}: " + string.Join(", ",
-                    new[] { Panel.m_Label_ClutchPowerInfo, Panel.m_Label_ClutchPowerWarnings, Panel.m_Label_ClutchPowerCautions, Panel.m_Label_StablityInfo, Panel.m_Label_DetachedSections }.Select(label => label.text));
+                var shown = !Panel.gameObject.activeSelf ? "hidden" : $"shown, tab {Panel.m_TabControl.ActivedTabIndex}: " + string.Join(", ", Panel.GetComponentsInChildren<UILabel>().Select(label => label.text));
                 if (shown != _shown)
                 {
                     _shown = shown;

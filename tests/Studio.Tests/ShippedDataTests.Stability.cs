@@ -62,6 +62,7 @@ namespace Studio.Tests
                 UICamera.Click(panel.transform.Find("Tabs/Tab_DetachedSections").gameObject);
                 EngineScene.RunFramesUntil(() => StabilitySimulator.Instance.LastTestIndex == 1 && StabilitySimulator.Instance.IsSimulationOn, 20);
                 Assert.Equal("1 detached sections", panel.m_Label_DetachedSections.text);
+                // The main build keeps the plain colour (47), the detached plate is marked (5).
                 Assert.Equal(new[] { 47, 47, 5 }, parts.Select(part => elements[part].ColorCodeForStabilityTest));
 
                 UICamera.Click(panel.transform.Find("Close").gameObject);

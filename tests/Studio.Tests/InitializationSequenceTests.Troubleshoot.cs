@@ -33,6 +33,7 @@ namespace Studio.Tests
                 new InitializableManager(container).Initialize();
                 IYesNoDialog dialog = null;
                 EngineScene.RunFramesUntil(() => container.Resolve<IViewStack>().GetView(out dialog));
+                RunFramesUntilTheLinksAreAnswered();
                 ViewInput.Click(((Studio.View.Dialogs.YesNoDialog)dialog).YesButton);
                 EngineScene.RunFramesUntil(() => UnityEngine.Object.FindObjectOfType<FailedToInitializeTroubleShootWindow>());
                 EngineLoop.RunFrame(0.016f);

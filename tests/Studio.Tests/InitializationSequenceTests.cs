@@ -155,6 +155,7 @@ namespace Studio.Tests
             Assert.Contains("The disk is full.", yesNoDialog.ContentLabel.text);
             // The progress box is gone while the dialog is open.
             Assert.True(_progressBox.Disposed);
+            RunFramesUntilTheLinksAreAnswered();
             ViewInput.Click(yesNoDialog.NoButton);
 
             EngineScene.RunFramesUntil(() => EngineLoop.HasQuit);
@@ -255,6 +256,23 @@ namespace Studio.Tests
             var setting = ScriptableObject.CreateInstance<AbsolutePath>();
             setting.FullPath = path;
             return setting;
+        }
+
+        /// <summary>
+        /// Runs frames until the dialog's links download (ExternalLinksService, which the local server
+        /// answers with nothing) has logged its end: no frame runs once the program quits, and an
+        /// answer that comes after that stays queued for the loop, where the test runner waits for
+        /// it without end.
+        /// </summary>
+        private void RunFramesUntilTheLinksAreAnswered()
+        {
+            EngineScene.RunFramesUntil(() =>
+            {
+                lock (_log)
+                {
+                    return _log.Exists(line => line.Contains("external links", StringComparison.OrdinalIgnoreCase));
+                }
+            });
         }
 
         private string[] StepLines()

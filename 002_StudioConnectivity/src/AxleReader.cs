@@ -117,7 +117,7 @@ namespace Studio.Connectivity
 			axle.IsEndCapped = parameters[index++].ParseBool();
 			// Text files store length in different units from the binary files. A value of 2
 			// becomes 50.
-			axle.Length = float.Parse(parameters[index++]) * 25f;
+			axle.Length = float.Parse(parameters[index++], System.Globalization.CultureInfo.InvariantCulture) * 25f;
 			axle.IsGrabbing = parameters[index++].ParseBool();
 			axle.IsGrabbingRequired = parameters[index++].ParseBool();
 			

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using UnityEngine;
@@ -18,7 +19,7 @@ namespace Studio.Connectivity
             // binary form.
             if (flexAttrs == null || flexAttrs.Length == 0) return;
             for (var i = 0; i < flexAttrs.Length; i++)
-                sb.Append(flexAttrs[i].ToString("0.#######") + ",");
+                sb.Append(flexAttrs[i].ToString("0.#######", CultureInfo.InvariantCulture) + ",");
             // Remove the last comma
             sb.Length -= 1;
         }

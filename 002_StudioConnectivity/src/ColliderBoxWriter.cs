@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
+using System.Globalization;
 
 namespace Studio.Connectivity
 {
@@ -20,7 +21,7 @@ namespace Studio.Connectivity
                 return;
             }
 
-            sb.AppendFormat(k_Format,
+            sb.AppendFormat(CultureInfo.InvariantCulture, k_Format,
                 colliderBox.Extents.x,
                 colliderBox.Extents.y,
                 colliderBox.Extents.z);

@@ -174,9 +174,9 @@ namespace Studio.Connectivity
 		protected Connectivity()
 		{
 			_transformMatrix = Matrix4x4.identity;
-			// Seeds the world direction as down, so an unparented point reports down until a
-			// transform update replaces it.
-			_cachedDirectionVector = Vector3.down;
+			// Leaves the world direction uncached, so it is derived from the local axis on first
+			// read.
+			_cachedDirectionVector = Vector3.zero;
 		}
 
 		/// <summary>

@@ -98,7 +98,7 @@ namespace Studio.Connectivity
 		private string _tag;
 
 		/// <summary>
-		/// Copies only base data. The limits, IsOriented and Tag are not carried over.
+		/// Copies base data, the limits, IsOriented and Tag.
 		/// </summary>
 		public override bool CopyInto(Hinge destination)
 		{
@@ -107,6 +107,12 @@ namespace Studio.Connectivity
 				return false;
 			}
 
+			destination._flipLimitMax = _flipLimitMax;
+			destination._flipLimitMin = _flipLimitMin;
+			destination._limitMax = _limitMax;
+			destination._limitMin = _limitMin;
+			destination._isOriented = _isOriented;
+			destination._tag = _tag;
 			return true;
 		}
 

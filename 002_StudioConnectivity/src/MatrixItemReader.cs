@@ -24,9 +24,9 @@ namespace Studio.Connectivity
             // the matrix data.
             var height = int.Parse(tokens[readerData.CurrentIndex++]);
             var width = int.Parse(tokens[readerData.CurrentIndex++]);
-            // When both stored sizes are 0, nothing else is consumed, and the items token is not
-            // read.
-            if(height == 0 && width == 0) return false;
+            // Both stored sizes 0 are a 1 x 1 grid; only when the line ends after them is nothing
+            // else read.
+            if(height == 0 && width == 0 && readerData.CurrentIndex >= tokens.Length) return false;
             // Stored sizes are maximum indices. For example, a stored 1 x 2 becomes a 2 x 3 grid
             // holding 6 items.
             height++;
@@ -65,9 +65,9 @@ namespace Studio.Connectivity
             var br = readerData.BinaryReader;
             var height = br.ReadInt16();
             var width = br.ReadInt16();
-            // Unlike the text form, a stored zero in either dimension is rejected here, and the
-            // item data after it is not read.
-            if (width <= 0 || height <= 0)
+            // A stored 0 is one row or column. Both 0 is rejected and the item data after it is not
+            // read, because the writer stores a null or empty grid as 0 0 with no items.
+            if (width < 0 || height < 0 || (width == 0 && height == 0))
             {
                 matrixItems = null;
                 return false;

@@ -52,7 +52,7 @@ namespace Studio.Connectivity
                     return;
                 }
 
-                _loadedPhysicsBaseMap.Add(id, physicsBase);
+                _loadedPhysicsBaseMap[id] = physicsBase;
                 onComplete?.Invoke(GetListFromFile(physicsBase));
             });
         }

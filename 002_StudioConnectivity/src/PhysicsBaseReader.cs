@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 
@@ -34,15 +35,15 @@ namespace Studio.Connectivity
                 // each other.
                 physicsObject.TransformMatrix = new Matrix4x4()
                 {
-                    m00 = float.Parse(tokens[index++]),    // c0
-                    m10 = float.Parse(tokens[index++]),
-                    m20 = -float.Parse(tokens[index++]),   // c2 
-                    m01 = float.Parse(tokens[index++]),    // c1
-                    m11 = float.Parse(tokens[index++]),
-                    m21 = -float.Parse(tokens[index++]),
-                    m02 = -float.Parse(tokens[index++]),  // c2
-                    m12 = -float.Parse(tokens[index++]),
-                    m22 = float.Parse(tokens[index++]),
+                    m00 = float.Parse(tokens[index++], CultureInfo.InvariantCulture),    // c0
+                    m10 = float.Parse(tokens[index++], CultureInfo.InvariantCulture),
+                    m20 = -float.Parse(tokens[index++], CultureInfo.InvariantCulture),   // c2 
+                    m01 = float.Parse(tokens[index++], CultureInfo.InvariantCulture),    // c1
+                    m11 = float.Parse(tokens[index++], CultureInfo.InvariantCulture),
+                    m21 = -float.Parse(tokens[index++], CultureInfo.InvariantCulture),
+                    m02 = -float.Parse(tokens[index++], CultureInfo.InvariantCulture),  // c2
+                    m12 = -float.Parse(tokens[index++], CultureInfo.InvariantCulture),
+                    m22 = float.Parse(tokens[index++], CultureInfo.InvariantCulture),
                     m03 = Common.Math.ParseFloat(tokens[index++]),
                     m13 = Common.Math.ParseFloat(tokens[index++]),
                     m23 = -Common.Math.ParseFloat(tokens[index++]),

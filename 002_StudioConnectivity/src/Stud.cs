@@ -43,13 +43,13 @@ namespace Studio.Connectivity
         {
             if (!base.CopyInto(destination))
                 return false;
-            var height = Height;
-            var width = Width;
+            var height = _matrixItemArray?.GetLength(0) ?? 0;
+            var width = _matrixItemArray?.GetLength(1) ?? 0;
             // Every item is cloned with the destination as its owner, so items are never shared
             // between the two studs.
-            destination.MatrixItems = new MatrixItem[height + 1, width + 1];
-            for (var h = 0; h < height + 1; h++)
-                for (var w = 0; w < width + 1; w++)
+            destination.MatrixItems = new MatrixItem[height, width];
+            for (var h = 0; h < height; h++)
+                for (var w = 0; w < width; w++)
                     destination._matrixItemArray[h, w] = new MatrixItem(_matrixItemArray[h,w], destination);
             return true;
         }

@@ -75,6 +75,8 @@ namespace Studio.View.Dialogs
         {
             base.HandleViewReloaded();
 
+            VisualElementUtility.GetVisualElementReferences(this, VisualElement);
+
             // The reloaded layout has new elements, so the text and click handler are applied
             // again.
             SetupUI();

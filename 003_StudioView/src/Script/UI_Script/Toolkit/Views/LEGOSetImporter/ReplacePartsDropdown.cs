@@ -47,6 +47,7 @@ namespace Script.UI_Script.Toolkit.Views.LEGOSetImporter
         /// </summary>
         private CancellationTokenSource _cancellationTokenSource;
         private IReplacePartsDropdown.InitializationData _initializationData;
+        private bool _replacementOptionsBuilt;
 
         public Dictionary<VisualElement, PartItemViewComponent> StandardPartsReplacementItemViewComponents { get; set; } = new();
 
@@ -79,11 +80,13 @@ namespace Script.UI_Script.Toolkit.Views.LEGOSetImporter
         }
 
         /// <summary>
-        /// Runs on every DropDown, so items and click callbacks are added again each time the menu
-        /// opens.
+        /// Runs on every DropDown, but items and click callbacks are added only on the first
+        /// opening.
         /// </summary>
         private void InitializeReplacementOptionsMenu()
         {
+            if (_replacementOptionsBuilt) return;
+            _replacementOptionsBuilt = true;
             BuildStandardPartsReplacements();
             BuildCustomPartsReplacements();
         }
@@ -123,7 +126,7 @@ namespace Script.UI_Script.Toolkit.Views.LEGOSetImporter
         /// </summary>
         private void ScrollViewChanged(float x)
         {
-            CheckScrollViewItemVisibility(_cancellationTokenSource.Token);
+            CheckScrollViewItemVisibility(_cancellationTokenSource?.Token ?? CancellationToken.None);
         }
 
         /// <summary>

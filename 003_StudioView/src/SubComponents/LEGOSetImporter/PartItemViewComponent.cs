@@ -109,11 +109,17 @@ namespace Studio.View.SubComponents.LEGOSetImporter
             // pending returns at once.
             _thumbnailIsGenerating = true;
 
-            var image = await textureLoadTask;
-
-            // The flag is cleared only if the awaited task completes. If the task faults or is
-            // cancelled, the flag stays set and later calls are skipped.
-            _thumbnailIsGenerating = false;
+            Texture2D image;
+            try
+            {
+                image = await textureLoadTask;
+            }
+            finally
+            {
+                // The flag is cleared whether the awaited task completes, faults or is cancelled,
+                // so a later call can start the load again.
+                _thumbnailIsGenerating = false;
+            }
 
             SetImage(image);
         }

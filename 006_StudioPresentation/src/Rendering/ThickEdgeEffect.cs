@@ -132,7 +132,7 @@ namespace Studio.Presentation.Rendering
 
             Graphics.Blit(source, destination, _materialInstance);
 
-            if (_saveDebugImages)
+            if (_saveDebugImages && destination != null)
             {
                 SaveColorBufferDebugImage(destination, "FinalOutput.png");
             }

@@ -51,8 +51,8 @@ namespace Studio.Presentation.Services
             MaterialConfiguration = materialConfiguration;
             AppearancePreferences = appearancePreferences;
 
-            // The last-constructed service wins; Dispose clears it unconditionally, even if
-            // another instance has since replaced it.
+            // The last-constructed service wins; Dispose clears it only while this instance is
+            // still the registered one.
             IBrickMaterialService.Instance = this;
         }
 
@@ -346,7 +346,10 @@ namespace Studio.Presentation.Services
             CachedLightEdgeMaterial = null;
             CachedTransparentEdgeMaterial = null;
             
-            IBrickMaterialService.Instance = null;
+            if (ReferenceEquals(IBrickMaterialService.Instance, this))
+            {
+                IBrickMaterialService.Instance = null;
+            }
 
             AppearancePreferences.OutlineEdge.ValueChanged -= HandleOutlineEdgeChanged;
         }

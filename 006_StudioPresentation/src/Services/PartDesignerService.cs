@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
@@ -118,9 +119,16 @@ namespace Studio.Presentation.Services
             }
 
             partDesignerProcess.StartInfo.FileName = partDesignerPath;
-            // Start can throw, for example when an elevation prompt is declined; nothing here
-            // catches it, so the exception reaches OpenPartDesigner's caller.
-            partDesignerProcess.Start();
+            // Start can throw, for example when an elevation prompt is declined; that is
+            // reported as a failed launch so the download link is opened instead.
+            try
+            {
+                partDesignerProcess.Start();
+            }
+            catch (Win32Exception)
+            {
+                return false;
+            }
 
             if (_systemInfoService.IsMacOS())
             {

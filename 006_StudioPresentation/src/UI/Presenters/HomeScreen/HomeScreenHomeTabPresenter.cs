@@ -327,7 +327,7 @@ namespace Studio.Presentation.UI.Presenters.HomeScreen
             }
 
             // A null result, or an empty item array, leaves the section hidden.
-            if (result == null || result.Items?.Length == 0)
+            if (result == null || result.Items == null || result.Items.Length == 0)
             {
                 return;
             }

@@ -141,6 +141,8 @@ namespace Studio.Presentation.UI.Presenters.HomeScreen
             };
 
             var inventory = await _inventoryService.GetInventoryAsync(setInfo.SetNumber, ItemType.LEGOSet);
+            if (cts.IsCancellationRequested)
+                return;
             LoadSetContents(inventory);
             // The physical data, images and instructions load without being awaited, so each fills
             // its part of the view whenever it finishes.

@@ -424,6 +424,11 @@ namespace Studio.Presentation.UI.Presenters.HomeScreen
         {
             // Login changes can alter results of categories that need sign-in, so the list is
             // reloaded without the saved position.
+            if (!_hasLoaded)
+            {
+                return;
+            }
+
             Refresh(false);
         }
     }

@@ -322,7 +322,7 @@ namespace Studio.Presentation.UI.Presenters.HomeScreen
         {
             // Clears the override directly, bypassing the property, so the setter does not redraw
             // with the old count; this method then redraws from ModelInfo.
-            _overrideDisplayAsLiked = false;
+            _overrideDisplayAsLiked = null;
 
             var data = _viewComponent.Data;
             {

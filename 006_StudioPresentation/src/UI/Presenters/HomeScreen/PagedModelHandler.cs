@@ -302,6 +302,10 @@ namespace Studio.Presentation.UI.Presenters.HomeScreen
             {
                 // Runs on success, cancellation and failure, so the loading indicator stays on
                 // only while any page is in flight.
+                if (!cancellationToken.IsCancellationRequested)
+                {
+                    _pagesLoading.Remove(page);
+                }
                 ChangeLoadingStateAction?.Invoke(_pagesLoading.Count > 0);
             }
         }

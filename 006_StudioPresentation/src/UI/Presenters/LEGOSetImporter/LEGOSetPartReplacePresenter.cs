@@ -34,6 +34,7 @@ namespace Studio.Presentation.UI.Presenters.LEGOSetImporter
         public const string PriviNexURLToItemFormat = "{0}?P={1}";
         
         private readonly CancellationTokenSource _cts;
+        private bool _ctsDisposed;
         private readonly IReadOnlyList<LEGOSetPartInfo> _missingParts;
         private readonly IPartReplacementService _partReplacementService;
         private readonly IReplacementItemPresenter.Factory _replacementItemControllerFactory;
@@ -279,7 +280,10 @@ namespace Studio.Presentation.UI.Presenters.LEGOSetImporter
 
         private void OnCancelled()
         {
-            _cts?.Cancel();
+            if (!_ctsDisposed)
+            {
+                _cts?.Cancel();
+            }
             Cancelled?.Invoke();
         }
 
@@ -312,9 +316,13 @@ namespace Studio.Presentation.UI.Presenters.LEGOSetImporter
             }
 
             // Pending loads are cancelled before consumers are notified. The source is disposed
-            // here and may also be cancelled again later by OnCancelled.
-            _cts?.Cancel();
-            _cts?.Dispose();
+            // here once and is not cancelled again afterwards.
+            if (!_ctsDisposed)
+            {
+                _cts?.Cancel();
+                _cts?.Dispose();
+                _ctsDisposed = true;
+            }
 
             Submitted?.Invoke(submittedReplacements);
             

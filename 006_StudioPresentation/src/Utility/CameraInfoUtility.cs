@@ -102,11 +102,12 @@ namespace Studio.Presentation.Utility
             }
 
             var dirFlg = Mathf.Abs(cameraControl.Fai) >= 90.0 * Mathf.Deg2Rad;
-            cameraControl.Theta = cameraControl.Theta + Mathf.Deg2Rad * cameraControl.F0Dir.x;
             if (dirFlg)
             {
                 cameraControl.F0Dir.x = -cameraControl.F0Dir.x;
             }
+            cameraControl.Theta = cameraControl.Theta + Mathf.Deg2Rad * cameraControl.F0Dir.x;
+            cameraControl.F0Dir.x = 0.0f;
 
             cameraControl.IsChanged = true;
         }

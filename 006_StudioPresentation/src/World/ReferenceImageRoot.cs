@@ -85,10 +85,18 @@ namespace Studio.Presentation.World
         }
 
         /// <summary>
-        /// Only forgets the mapping; view objects stay in the scene.
+        /// Destroys every mapped view object and forgets the mapping.
         /// </summary>
         public void ClearAllReferenceImages()
         {
+            foreach (var view in _referenceImageToElementDic.Values)
+            {
+                if (view)
+                {
+                    Destroy(view.gameObject);
+                }
+            }
+
             _referenceImageToElementDic.Clear();
         }
 

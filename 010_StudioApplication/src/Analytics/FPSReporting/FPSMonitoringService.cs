@@ -64,6 +64,8 @@ namespace Studio.Application.Analytics.FPSReporting
         public void Initialize()
         {
             _isPaused = true;
+            _fpsStopwatch = _fpsStopwatchFactory.Create();
+            UnityEngine.Application.focusChanged += OnApplicationFocusChanged;
         }
 
         /// <summary>

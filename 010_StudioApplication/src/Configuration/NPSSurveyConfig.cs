@@ -156,9 +156,10 @@ namespace Studio.Application.Configuration
 				string[] lines = contents.Split( '\n' );
 				foreach( string line in lines )
 				{
-					// The line is lowercased before matching, so keys match in any case, and the
-					// URLs come back lowercased as well.
-					string l = line.Trim().ToLower();
+					// The line is lowercased before matching, so keys match in any case, while the
+					// URLs are taken from the line with its original case.
+					string t = line.Trim();
+					string l = t.ToLower();
 
 					if( l.StartsWith( "HoldingBackTime(days):".ToLower() ) )
 						HoldingBackTimeInDays = Int32.Parse( l.Substring( "HoldingBackTime(days):".Length ) );
@@ -169,9 +170,9 @@ namespace Studio.Application.Configuration
 					else if( l.StartsWith( "UsageTime_OnExit(min.):".ToLower() ) )
 						UsageTimeDialog = Int32.Parse( l.Substring( "UsageTime_OnExit(min.):".Length ) );
 					else if( l.StartsWith( "url_loggedin:".ToLower() ) )
-						URLLogIn = l.Substring( "url_loggedin:".Length ).Trim();
+						URLLogIn = t.Substring( "url_loggedin:".Length ).Trim();
 					else if( l.StartsWith( "url_loggedoff:".ToLower() ) )
-						URLLogOut = l.Substring( "url_loggedoff:".Length ).Trim();
+						URLLogOut = t.Substring( "url_loggedoff:".Length ).Trim();
 				}
 			}
 			catch

@@ -31,9 +31,9 @@ namespace Studio.Application.Configuration.Path
         private readonly string _binaryDataRelativePath;
         private readonly string _iniFileRelativePath;
 
-        public string BinaryPath => System.IO.Path.Combine(RootDirectory, _binaryDataRelativePath);
+        public string BinaryPath => System.IO.Path.Combine(RootDirectory, PovRayBinaryRelativePath(UnityEngine.Application.platform, Environment.Is64BitProcess));
 
-        public string IniFilePath => System.IO.Path.Combine(RootDirectory, _iniFileRelativePath);
+        public string IniFilePath => System.IO.Path.Combine(RootDirectory, PathToMessageIniFile(UnityEngine.Application.platform));
 
         public PovRayApplicationPaths() 
         {

@@ -260,8 +260,8 @@ namespace Studio.Application.Configuration.Path
         /// <param name="newFilePath">path to file that may ber overwritten</param>
         public static FileOverwriteReturnT TestFileOverwrite(string newFilePath)
         {
-            // Checks the parent folder first, because opening a file in a missing folder would
-            // throw DirectoryNotFoundException, which is not caught below.
+            // Checks the parent folder first, so that a missing folder is reported as
+            // TargetDirNotExist rather than as Unknown.
             if (!Directory.Exists(System.IO.Path.GetDirectoryName(newFilePath))) return FileOverwriteReturnT.TargetDirNotExist;
             
             try
@@ -283,6 +283,10 @@ namespace Studio.Application.Configuration.Path
             catch (UnauthorizedAccessException)
             {
                 return FileOverwriteReturnT.TargetDirPermission;
+            }
+            catch (IOException)
+            {
+                return FileOverwriteReturnT.Unknown;
             }
 
             return FileOverwriteReturnT.Success;

@@ -76,10 +76,10 @@ namespace Studio.Application.Jobs.Physics
                         if (otherMatrixItem.IsHollowStudConnectingToHole && draggingMatrixItem.SubType == BarSubType)
                             continue;
 
-                        if (draggingItemScreenPosition.IsHollowStudConnectingToBar && draggingMatrixItem.SubType != BarSubType)
+                        if (draggingItemScreenPosition.IsHollowStudConnectingToBar && otherMatrixItem.Connectivity.SubType != BarSubType)
                             continue;
 
-                        if (draggingItemScreenPosition.IsHollowStudConnectingToHole && draggingMatrixItem.SubType == BarSubType)
+                        if (draggingItemScreenPosition.IsHollowStudConnectingToHole && otherMatrixItem.Connectivity.SubType == BarSubType)
                             continue;
 
                         var testCase = new NativeConnectivityTestCase

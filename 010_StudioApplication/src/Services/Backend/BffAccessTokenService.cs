@@ -335,6 +335,7 @@ namespace Studio.Application.Services.Backend
             }
             
             _refreshToken = null;
+            _saveRefreshToken = false;
             // Removes the saved token, so the next start does not sign in again automatically.
             _encryptedPreferenceStorage.DeleteKey(SavedTokenKey);
             LoggedInUser = null;

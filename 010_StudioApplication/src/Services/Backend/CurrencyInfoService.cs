@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 using Studio.Application.Configuration.Path;
@@ -45,12 +46,12 @@ namespace Studio.Application.Services.Backend
 
 		public CurrencyInfo GetCurrencyInfoById(int id)
 		{
-			return _currencyInfoDic.GetValueOrDefault(id);
+			return _currencyInfoDic?.GetValueOrDefault(id);
 		}
 
 		public CurrencyInfo GetCurrencyInfoByName(string name)
 		{
-			return _currencyInfoDicByName.GetValueOrDefault(name);
+			return _currencyInfoDicByName?.GetValueOrDefault(name);
 		}
 
 		public ICollection<CurrencyInfo> GetCurrencyInfos()
@@ -105,8 +106,8 @@ namespace Studio.Application.Services.Backend
 				endIndex = line.IndexOf("}", StringComparison.Ordinal);
 				// exRate
 				var exRateStr = line.Substring(startIndex, endIndex - startIndex - 1).Replace("\"","");
-				// float.Parse uses the current culture, so the decimal separator must match it.
-				var exRate = float.Parse(exRateStr);
+				// Parsed with the invariant culture, so the decimal separator is always a dot.
+				var exRate = float.Parse(exRateStr, CultureInfo.InvariantCulture);
 
 				var currencyInfo = new CurrencyInfo
 				{

@@ -53,6 +53,15 @@ namespace Studio.Application.Services.Backend.Gallery
                     param.SortOrder.ToBFFSortOrder(),
                     param.TextFilter);
 
+            if (response?.Data?.Models == null)
+            {
+                return new GalleryModelQueryResult
+                {
+                    Results = new List<GalleryModel>(),
+                    TotalResults = 0
+                };
+            }
+
             List<GalleryModel> models = response.Data.Models.ConvertAll(BFFModelExtension.MapToDataModel);
 
             // Likes are looked up only for a logged-in user with a non-empty page. Otherwise

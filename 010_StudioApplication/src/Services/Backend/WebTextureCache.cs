@@ -196,6 +196,10 @@ namespace Studio.Application.Services.Backend
                     // Only the first frame is kept. Any other decoded frames are not stored by the
                     // cache.
                     firstFrame = frames[0].m_texture2d;
+                    for (int i = 1; i < frames.Count; i++)
+                    {
+                        Texture2D.DestroyImmediate(frames[i].m_texture2d);
+                    }
                 }
                 );
 

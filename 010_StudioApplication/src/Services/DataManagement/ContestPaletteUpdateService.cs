@@ -85,9 +85,17 @@ namespace Studio.Application.Services.DataManagement
                 Directory.CreateDirectory(LocalContestPartsDataFolderPath);
             }
 
-            await DownLoadPaletteAsync(newContestInfoListFromServer, cancellationToken);
-            // The full server list is saved even if some downloads failed, so those palettes count
-            // as up to date on the next run.
+            var downloadedContestInfoList = new List<ContestInfo>(newContestInfoListFromServer);
+            await DownLoadPaletteAsync(downloadedContestInfoList, cancellationToken);
+            // Contests whose palette download failed are left out of the saved list, so they are
+            // downloaded again on the next run.
+            foreach (ContestInfo contestInfo in newContestInfoListFromServer)
+            {
+                if (!downloadedContestInfoList.Contains(contestInfo))
+                {
+                    contestInfoListFromServer.Remove(contestInfo);
+                }
+            }
             UpdateLocalContestInfo(contestInfoListFromServer);
         }
 
@@ -165,7 +173,7 @@ namespace Studio.Application.Services.DataManagement
 
         private async UniTask DownLoadPaletteAsync(List<ContestInfo> newContestInfoListFromServer, CancellationToken cancellationToken)
         {
-            foreach (ContestInfo contestInfo in newContestInfoListFromServer)
+            foreach (ContestInfo contestInfo in newContestInfoListFromServer.ToArray())
             {
                 // The local file name is built from the server-provided palette name, so it
                 // must stay inside the palette folder.
@@ -189,6 +197,7 @@ namespace Studio.Application.Services.DataManagement
                 {
                     Debug.LogError($"Failed to download contest palette {contestInfo.PaletteName} from the server.");
                     Debug.LogException(e);
+                    newContestInfoListFromServer.Remove(contestInfo);
                 }
 
                 // The parts data step runs even when the palette download failed above.
@@ -259,7 +268,9 @@ namespace Studio.Application.Services.DataManagement
             // Timeout of 3 seconds with no cancellation.
             string jsonStr = await _networkFileService.GetStringFromURLAsync(ServerURL, CancellationToken.None, 3);
 
-            return GetContestInfoList(jsonStr);
+            // Parse failures throw here so the caller leaves the local data untouched.
+            var contestInfoArray = Newtonsoft.Json.JsonConvert.DeserializeObject<ContestInfo[]>(jsonStr);
+            return new List<ContestInfo>(contestInfoArray);
         }
 
         private List<ContestInfo> GetContestInfoListFromLocal()

@@ -138,6 +138,7 @@ namespace Studio.Application.Services.DataManagement
             }
 
             bool isArchiveSafe;
+            bool isExtractionComplete = true;
             await using (var zipStream = _fileSystemService.GetFileStream(dataFilePath))
             {
                 using (var zipFile = ZipFile.Read(zipStream))
@@ -174,6 +175,7 @@ namespace Studio.Application.Services.DataManagement
                         catch (Exception e)
                         {
                             Debug.LogException(e);
+                            isExtractionComplete = false;
                         }
                     }
                 }
@@ -181,7 +183,7 @@ namespace Studio.Application.Services.DataManagement
 
             // The zip is removed whether or not it was accepted.
             _fileSystemService.DeleteFile(dataFilePath);
-            if (isArchiveSafe == false)
+            if (isArchiveSafe == false || isExtractionComplete == false)
             {
                 return false;
             }

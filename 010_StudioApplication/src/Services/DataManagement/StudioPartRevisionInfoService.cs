@@ -2,6 +2,7 @@ using Studio.Application.Configuration.Path;
 using Studio.DataModel.Info;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 
@@ -83,8 +84,8 @@ namespace Studio.Application.Services.DataManagement
             return new PartRevisionInfo()
             {
                 Filename = split[0],
-                Transform = Matrix4x4.TRS(new Vector3(float.Parse(split[1]), float.Parse(split[2]), float.Parse(split[3])),
-                    Quaternion.Euler(float.Parse(split[4]), float.Parse(split[5]), float.Parse(split[6])),
+                Transform = Matrix4x4.TRS(new Vector3(float.Parse(split[1], CultureInfo.InvariantCulture), float.Parse(split[2], CultureInfo.InvariantCulture), float.Parse(split[3], CultureInfo.InvariantCulture)),
+                    Quaternion.Euler(float.Parse(split[4], CultureInfo.InvariantCulture), float.Parse(split[5], CultureInfo.InvariantCulture), float.Parse(split[6], CultureInfo.InvariantCulture)),
                     Vector3.one),
                 PartDBVersion = Int32.Parse(split[7])
             };

@@ -78,9 +78,12 @@ namespace Studio.Application.Services.LEGOSetImport
                     return UniTask.CompletedTask;
                 }
 
-                // Initialize normally sets this first; the fallback only starts a load when a
-                // caller waits before Initialize has run.
-                _initializationTask ??= InitializeInternalAsync(_shutdownCancellationTokenSource.Token);
+                // Initialize normally sets this first; the fallback starts a load when a caller
+                // waits before Initialize has run or after an earlier load failed.
+                if (_initializationTask == null || _initializationTask.IsFaulted)
+                {
+                    _initializationTask = InitializeInternalAsync(_shutdownCancellationTokenSource.Token);
+                }
                 return _initializationTask.AsUniTask();
             }
         }
@@ -108,7 +111,7 @@ namespace Studio.Application.Services.LEGOSetImport
             await LoadThemesAsync(cancellationToken);
             
             // Both flags are set only after the themes loaded; if LoadThemesAsync throws they stay
-            // false and the faulted task is kept.
+            // false and the faulted task is replaced by the next waiter.
             lock (this)
             {
                 _isInitialized = true;

@@ -128,9 +128,9 @@ namespace Studio.DRAVILIX.Request
 
         public int TimeoutInSeconds
         {
-            // Falls back to the client's timeout when none is set per request. TimeSpan.Seconds is
-            // only the seconds component, so a 90 second timeout reads back as 30.
-            get => _request.GetTimeout()?.Seconds ?? _client.TimeoutSeconds;
+            // Falls back to the client's timeout when none is set per request. The whole timeout is
+            // read back in seconds, so a 90 second timeout reads back as 90.
+            get => (int?) _request.GetTimeout()?.TotalSeconds ?? _client.TimeoutSeconds;
             set => _request.SetTimeout(TimeSpan.FromSeconds(value));
         }
 
@@ -216,15 +216,21 @@ namespace Studio.DRAVILIX.Request
         /// <returns>Async operation that can wait until the request is sent</returns>
         public async UniTask<WebResponse> SendRequestAsync()
         {
-            // The slot is taken before switching threads. If the send throws, CallCompleted is
-            // never reached.
+            // The slot is taken before switching threads. CallCompleted runs even if the send
+            // throws.
             await _client.WaitUntilNextFreeSpotAsync();
-            // Sending and reading run on the thread pool. The result goes back to the main thread
-            // so callers can touch Unity objects.
-            await UniTask.SwitchToThreadPool();
-            var response = await _client.SendRequestAsync(_request, HttpCompletionOption.ResponseContentRead);
-
-            _client.CallCompleted();
+            HttpResponseMessage response;
+            try
+            {
+                // Sending and reading run on the thread pool. The result goes back to the main thread
+                // so callers can touch Unity objects.
+                await UniTask.SwitchToThreadPool();
+                response = await _client.SendRequestAsync(_request, HttpCompletionOption.ResponseContentRead);
+            }
+            finally
+            {
+                _client.CallCompleted();
+            }
 
             await UniTask.SwitchToMainThread();
             
@@ -248,61 +254,67 @@ namespace Studio.DRAVILIX.Request
             // For a bare file name GetDirectoryName returns an empty string, and Directory.Exists
             // is false for that.
             string directory = Path.GetDirectoryName(outputPath) ?? string.Empty;
-            if (!Directory.Exists(directory))
+            if (directory.Length > 0 && !Directory.Exists(directory))
                 Directory.CreateDirectory(directory);
 
             await _client.WaitUntilNextFreeSpotAsync();
-            await UniTask.SwitchToThreadPool();
-            // ResponseHeadersRead lets the body stream into the file instead of being held in
-            // memory.
-            var response = await _client.SendRequestAsync(_request, HttpCompletionOption.ResponseHeadersRead);
-            // A missing Content-Length becomes 0, which turns off progress reporting.
-            var contentLength = response.Content.Headers.ContentLength ?? 0;
-            var bufferSize = k_FileDownloadBufferSize;
-            // Only the unique name from GetTempFileName is used. The zero-byte file it creates in
-            // the system temp folder stays behind.
-            var tempPath = s_TempPath + Path.GetFileName(Path.GetTempFileName());
-            await using var readStream = await response.Content.ReadAsStreamAsync();
-            // Written to a temp path first, so outputPath only appears once the download is
-            // complete.
-            await using var writeStream = new FileStream(tempPath, FileMode.Create, FileAccess.Write, FileShare.None, bufferSize, true);
+            HttpResponseMessage response;
+            try
             {
-                long totalBytesRead = 0;
-                long totalReads = 0;
-                var buffer = new byte[bufferSize];
-                var moreToRead = true;
-
-                do
+                await UniTask.SwitchToThreadPool();
+                // ResponseHeadersRead lets the body stream into the file instead of being held in
+                // memory.
+                response = await _client.SendRequestAsync(_request, HttpCompletionOption.ResponseHeadersRead);
+                // A missing Content-Length becomes 0, which turns off progress reporting.
+                var contentLength = response.Content.Headers.ContentLength ?? 0;
+                var bufferSize = k_FileDownloadBufferSize;
+                // Only the unique name from GetTempFileName is used. The zero-byte file it creates in
+                // the system temp folder stays behind.
+                var tempPath = s_TempPath + Path.GetFileName(Path.GetTempFileName());
+                await using var readStream = await response.Content.ReadAsStreamAsync();
+                // Written to a temp path first, so outputPath only appears once the download is
+                // complete.
+                await using var writeStream = new FileStream(tempPath, FileMode.Create, FileAccess.Write, FileShare.None, bufferSize, true);
                 {
-                    var readBytes = await readStream.ReadAsync(buffer, 0, buffer.Length);
-                    if (readBytes == 0)
-                        moreToRead = false;
-                    else
+                    long totalBytesRead = 0;
+                    long totalReads = 0;
+                    var buffer = new byte[bufferSize];
+                    var moreToRead = true;
+
+                    do
                     {
-                        await writeStream.WriteAsync(buffer, 0, readBytes);
+                        var readBytes = await readStream.ReadAsync(buffer, 0, buffer.Length);
+                        if (readBytes == 0)
+                            moreToRead = false;
+                        else
+                        {
+                            await writeStream.WriteAsync(buffer, 0, readBytes);
 
-                        totalBytesRead += readBytes;
-                        totalReads++;
-                        // Reports every 500 reads, at most about 4 MB apart with 8192-byte reads.
-                        // A 1 MB body usually never reaches a report, and no final 1.0 is sent.
-                        if (totalReads % k_ReadsPerProgressReport == 0 && progress != null && contentLength > 0)
-                            progress.Report((float) totalBytesRead / contentLength);
-                    }
-                } while (moreToRead);
+                            totalBytesRead += readBytes;
+                            totalReads++;
+                            // Reports every 500 reads, at most about 4 MB apart with 8192-byte reads.
+                            // A 1 MB body usually never reaches a report, and no final 1.0 is sent.
+                            if (totalReads % k_ReadsPerProgressReport == 0 && progress != null && contentLength > 0)
+                                progress.Report((float) totalBytesRead / contentLength);
+                        }
+                    } while (moreToRead);
 
-                // Both streams must be closed before File.Move, or the temp file is still locked.
-                writeStream.Close();
-                readStream.Close();
-                
-                // The file is moved even for a non-success status, so an error body can end up at
-                // outputPath.
-                File.Move(tempPath, outputPath);
-
-                _client.CallCompleted();
-                
-                await UniTask.SwitchToMainThread();
-                return new WebResponse(response.IsSuccessStatusCode, response.StatusCode, response.ReasonPhrase);
+                    // Both streams must be closed before File.Move, or the temp file is still locked.
+                    writeStream.Close();
+                    readStream.Close();
+                    
+                    // The file is moved even for a non-success status, so an error body can end up at
+                    // outputPath.
+                    File.Move(tempPath, outputPath);
+                }
             }
+            finally
+            {
+                _client.CallCompleted();
+            }
+                
+            await UniTask.SwitchToMainThread();
+            return new WebResponse(response.IsSuccessStatusCode, response.StatusCode, response.ReasonPhrase);
         }
 
         /// <summary>
@@ -313,11 +325,18 @@ namespace Studio.DRAVILIX.Request
         public async UniTask<WebResponse<string>> SendRequestForStringAsync()
         {
             await _client.WaitUntilNextFreeSpotAsync();
-            await UniTask.SwitchToThreadPool();
-            var response = await _client.SendRequestAsync(_request, HttpCompletionOption.ResponseHeadersRead);
-            var responseData = await response.Content.ReadAsStringAsync();
-
-            _client.CallCompleted();
+            HttpResponseMessage response;
+            string responseData;
+            try
+            {
+                await UniTask.SwitchToThreadPool();
+                response = await _client.SendRequestAsync(_request, HttpCompletionOption.ResponseHeadersRead);
+                responseData = await response.Content.ReadAsStringAsync();
+            }
+            finally
+            {
+                _client.CallCompleted();
+            }
 
             await UniTask.SwitchToMainThread();
             
@@ -333,15 +352,26 @@ namespace Studio.DRAVILIX.Request
         public async UniTask<WebResponse<T>> SendRequestForJsonAsync<T>() where T : class
         {
             await _client.WaitUntilNextFreeSpotAsync();
-            await UniTask.SwitchToThreadPool();
-            // Sets Accept here, so calling this twice on the same instance adds the header twice.
-            _request.Headers.Add("Accept", "application/json");
-            var response = await _client.SendRequestAsync(_request, HttpCompletionOption.ResponseHeadersRead);
-            var hadSuccessCode = response.IsSuccessStatusCode;
-            var statusCode = (int) response.StatusCode;
-            var msg = response.ReasonPhrase;
+            bool hadSuccessCode;
+            int statusCode;
+            string msg;
+            T responseData;
+            try
+            {
+                await UniTask.SwitchToThreadPool();
+                // Sets Accept here, so calling this twice on the same instance adds the header twice.
+                _request.Headers.Add("Accept", "application/json");
+                var response = await _client.SendRequestAsync(_request, HttpCompletionOption.ResponseHeadersRead);
+                hadSuccessCode = response.IsSuccessStatusCode;
+                statusCode = (int) response.StatusCode;
+                msg = response.ReasonPhrase;
 
-            var responseData = await ParseJsonResponse<T>(response);
+                responseData = await ParseJsonResponse<T>(response);
+            }
+            finally
+            {
+                _client.CallCompleted();
+            }
             
             // A non-JSON error response is turned into FailureToParse, and the real HTTP status is
             // lost.
@@ -351,8 +381,6 @@ namespace Studio.DRAVILIX.Request
                 statusCode = (int) WebResponseCode.FailureToParse;
                 msg = "Failed to parse json.";
             }
-
-            _client.CallCompleted();
 
             await UniTask.SwitchToMainThread();
             

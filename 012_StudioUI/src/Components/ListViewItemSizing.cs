@@ -55,9 +55,9 @@ namespace Studio.UI.Components
 
 		public void GetItemSizingInfo(float containerWidth, Vector2 spacing, out int columnCount, out Vector2 itemSize)
 		{
-			// Example: width 500, spacing 10, minimum 110 gives floor(490/120)=4 columns. At least
+			// Example: width 500, spacing 10, minimum 110 gives floor(510/120)=4 columns. At least
 			// one column is always used.
-			columnCount = Mathf.Max(1, Mathf.FloorToInt((containerWidth - spacing.x) / (_minColumnWidth + spacing.x)));
+			columnCount = Mathf.Max(1, Mathf.FloorToInt((containerWidth + spacing.x) / (_minColumnWidth + spacing.x)));
 			float width = (containerWidth - (columnCount - 1) * spacing.x) / columnCount;
 			float ratio = _baseSize.x / _baseSize.y;
 			// Height follows the base aspect ratio, so base 160x90 at width 120 gives height 67.5.

@@ -57,6 +57,7 @@ namespace Studio.UI.Components
 			// Content or viewport size changes move the scroller's range, so visibility has to be
 			// checked again after layout.
 			scrollView.contentViewport.RegisterCallback<GeometryChangedEvent>(OnScrollViewGeometryChanged);
+			scrollView.contentContainer.RegisterCallback<GeometryChangedEvent>(OnScrollViewGeometryChanged);
 			// This covers every scroll change, including the animated ones started by the buttons.
 			Scroller.valueChanged += _ => UpdateButtonsVisible();
 

@@ -34,9 +34,11 @@ namespace Studio.UI.Components
 					return;
 
 				_slides = value;
+				if (_slides != null && CurrentSlide.Value >= _slides.Length)
+					CurrentSlide.Value = -1;
 				CreateSlideButtons();
 				// Re-applies the current index to the new data. If the new array is shorter than
-				// the index, this throws.
+				// the index, the selection is cleared first.
 				HandleCurrentSlideValueChanged(CurrentSlide.Value, CurrentSlide.Value);
 				UpdateCanScroll();
 			}
@@ -97,7 +99,9 @@ namespace Studio.UI.Components
 
 			// Adding Length before taking the remainder keeps the result non-negative. Example:
 			// index 0 of 3 becomes 2.
-			CurrentSlide.Value = (CurrentSlide.Value + _slides.Length - 1) % _slides.Length;
+			CurrentSlide.Value = CurrentSlide.Value == -1
+				? _slides.Length - 1
+				: (CurrentSlide.Value + _slides.Length - 1) % _slides.Length;
 			SlideScrollView.ScrollTo(SlideList[CurrentSlide.Value].RootElement);
 		}
 
@@ -113,6 +117,9 @@ namespace Studio.UI.Components
 
 		private void HandleCurrentSlideValueChanged(int oldValue, int newValue)
 		{
+			if (oldValue != newValue && oldValue >= 0 && oldValue < SlideList.Count)
+				SlideList[oldValue].IsCurrent = false;
+
 			if (newValue == -1)
 			{
 				CurrentSlideDisplay.Data = default;
@@ -122,7 +129,7 @@ namespace Studio.UI.Components
 			if (_slides == null || newValue >= _slides.Length)
 				throw new ArgumentOutOfRangeException($"Current slide value {newValue} is out of range of slide count.");
 
-			// Earlier items are not cleared here. Only CreateSlideButtons resets IsCurrent on
+			// The previous item is cleared above. CreateSlideButtons resets IsCurrent on
 			// every item.
 			SlideList[newValue].IsCurrent = true;
 			CurrentSlideDisplay.Data = _slides[newValue];

@@ -23,8 +23,9 @@ namespace Studio.UI.Components
 
         public void Clear()
         {
-            // The manipulator map is not cleared here, so entries for removed elements stay in it.
+            // The manipulator map is cleared along with the elements it is keyed by.
             ParentElement.Clear();
+            _imageManipulators.Clear();
         }
 
         public void AddHTML(string html)

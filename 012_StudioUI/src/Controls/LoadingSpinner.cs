@@ -36,7 +36,7 @@ namespace Studio.UI.Controls
         /// Linear 0..1 curve that loops, so evaluating at 1.5 gives 0.5, which keeps the angle
         /// inside one turn.
         /// </summary>
-        static readonly AnimationCurve s_AnimationCurve = new(new Keyframe(0, 0), new Keyframe(1, 1))
+        static readonly AnimationCurve s_AnimationCurve = new(new Keyframe(0, 0, 1, 1), new Keyframe(1, 1, 1, 1))
         {
             postWrapMode = WrapMode.Loop, preWrapMode = WrapMode.Loop
         };

@@ -165,9 +165,14 @@ namespace Studio.UI.Utility
                     break;
                 case HTMLStrings.NameA:
                 {
-                    // Throws if the anchor has no href, because the indexer yields null for a
-                    // missing attribute.
-                    var linkTarget = textNode.Attributes[HTMLStrings.NameHref].Value;
+                    // An anchor without href, such as a named anchor, keeps its text but gets no
+                    // link tag.
+                    var linkTarget = textNode.Attributes[HTMLStrings.NameHref]?.Value;
+                    if (linkTarget == null)
+                    {
+                        FormatChildTextElements(textNode, stringBuilder);
+                        break;
+                    }
                     stringBuilder.Append(VisualElementUtility.FormatLabelLinkOpeningTag(linkTarget));
                     FormatChildTextElements(textNode, stringBuilder);
                     stringBuilder.Append(VisualElementUtility.LinkClosingTag);

@@ -94,6 +94,11 @@ namespace Studio.UI
 
         private void OnDestroy()
         {
+            if (_copyPanelSettings)
+            {
+                Destroy(_copyPanelSettings);
+            }
+
             ViewDestroyed?.Invoke();
         }
     }

@@ -15,9 +15,9 @@ namespace Studio.PreferencesFramework
         
         public T Deserialize<T>(string value, [CanBeNull] in T currentValue)
         {
-            // Null current values and primitives cannot be populated in place, so a fresh value is
-            // deserialized instead.
-            if (currentValue == null || typeof(T).IsPrimitive)
+            // Null current values, primitives, strings and enums cannot be populated in place, so a
+            // fresh value is deserialized instead.
+            if (currentValue == null || typeof(T).IsPrimitive || typeof(T) == typeof(string) || typeof(T).IsEnum)
             {
                 return JsonConvert.DeserializeObject<T>(value);
             } 

@@ -118,7 +118,7 @@ namespace Studio.Common.Client
             {
                 request.SetBody(JsonConvert.SerializeObject(options.Data, _serializerSettings), contentType ?? "application/json");
             }
-            else if (options.FormParameters != null && options.FormParameters.Count > 0)
+            else if (options.FormParameters?.Count > 0 || options.FileParameters?.Count > 0)
             {
                 if (string.Equals(contentType, "multipart/form-data", StringComparison.OrdinalIgnoreCase))
                 {
@@ -126,6 +126,10 @@ namespace Studio.Common.Client
                     foreach (var parameter in options.FormParameters)
                     {
                         multipart.Add(new StringContent(parameter.Value ?? string.Empty), parameter.Key);
+                    }
+                    foreach (var file in options.FileParameters)
+                    {
+                        multipart.Add(new StreamContent(file.Value), file.Key, file.Key);
                     }
 
                     request.SetBody(multipart);

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Net;
 
 namespace Studio.Common.Client
@@ -34,6 +35,11 @@ namespace Studio.Common.Client
         public Dictionary<string, string> FormParameters { get; set; }
 
         /// <summary>
+        /// File parameters to be sent as multipart/form-data fields.
+        /// </summary>
+        public Dictionary<string, Stream> FileParameters { get; set; }
+
+        /// <summary>
         /// Cookie parameters, not to be confused with header parameters with the scheme "Cookie".
         /// Cookie parameters may have a single value, but can be multi-valued when supported by the server.
         /// </summary>
@@ -55,6 +61,7 @@ namespace Studio.Common.Client
             QueryParameters = new Multimap<string, string>();
             HeaderParameters = new Multimap<string, string>();
             FormParameters = new Dictionary<string, string>();
+            FileParameters = new Dictionary<string, Stream>();
             // The client handler turns off automatic cookies, so cookies reach the server only if
             // a header is built from this list.
             Cookies = new List<Cookie>();

@@ -265,10 +265,12 @@ namespace Studio.Relay.API
             if (hostId != null)
                 localVarRequestOptions.QueryParameters.Add(ClientUtils.ParameterToMultiMap("", "hostId", hostId, _configuration));
             // authentication (JWTBearer) required
-            if (payload != null && !String.IsNullOrEmpty(_configuration.AccessToken) && !localVarRequestOptions.HeaderParameters.ContainsKey("Authorization"))
+            if (!String.IsNullOrEmpty(_configuration.AccessToken) && !localVarRequestOptions.HeaderParameters.ContainsKey("Authorization"))
             {
                 localVarRequestOptions.HeaderParameters.Add("Authorization", "Bearer " + _configuration.AccessToken);
             }
+            if (payload != null)
+                localVarRequestOptions.FileParameters.Add("payload", payload);
 
             // make the HTTP request
 
@@ -308,10 +310,12 @@ namespace Studio.Relay.API
             if (hostId != null)
                 localVarRequestOptions.QueryParameters.Add(ClientUtils.ParameterToMultiMap("", "hostId", hostId, _configuration));
             // authentication (JWTBearer) required
-            if (payload != null && !String.IsNullOrEmpty(_configuration.AccessToken) && !localVarRequestOptions.HeaderParameters.ContainsKey("Authorization"))
+            if (!String.IsNullOrEmpty(_configuration.AccessToken) && !localVarRequestOptions.HeaderParameters.ContainsKey("Authorization"))
             {
                 localVarRequestOptions.HeaderParameters.Add("Authorization", "Bearer " + _configuration.AccessToken);
             }
+            if (payload != null)
+                localVarRequestOptions.FileParameters.Add("payload", payload);
 
             // make the HTTP request
 

@@ -196,6 +196,11 @@ namespace Studio.NorveVik
             string contents = "xml=" + System.Net.WebUtility.UrlEncode(wantedXML.XML);
             
             var response = await PostRequestToPriviNexAsync<AddToWantedListResponse>(url, contents);
+            if (response == null)
+            {
+                return null;
+            }
+
             // The count of unknown parts comes from the local XML result, not from the server.
             response.NumberOfUnknownItems = wantedXML.NumberOfUnknownParts;
             

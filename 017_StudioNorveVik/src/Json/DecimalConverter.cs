@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -32,9 +33,9 @@ namespace Studio.NorveVik.Json
                 case JTokenType.Float:
                     return token.ToObject<decimal>();
                 case JTokenType.String:
-                    // An unparsable string becomes 0; parsing uses the current culture, so "1,5"
-                    // can read differently per machine.
-                    return decimal.TryParse(token.ToString(), out var d) ? d : 0;
+                    // An unparsable string becomes 0; parsing uses the invariant culture, so the
+                    // dot is the decimal separator on every machine.
+                    return decimal.TryParse(token.ToString(), NumberStyles.Number, CultureInfo.InvariantCulture, out var d) ? d : 0;
                 // A JSON null for a nullable decimal reads as 0, never as null; for a plain
                 // decimal it falls to the exception.
                 case JTokenType.Null when objectType == typeof(decimal?):

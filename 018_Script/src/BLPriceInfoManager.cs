@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
+using System.Globalization;
 using Object = UnityEngine.Object;
 using Studio.Application.Configuration.Path;
 
@@ -69,7 +70,7 @@ public class BLPriceInfoManager
             key = key.Substring(1, key.Length - 2).Replace("\"", "");
 
             //blItemNo:"3683"
-            startIndex = endIndex + 2 + "itemNo:".Length;
+            startIndex = endIndex + 2 + "blItemNo:".Length;
             endIndex = line.IndexOf(",");
             string blItemNo = line.Substring(startIndex, endIndex - startIndex).Replace("\"", "");
 
@@ -101,13 +102,13 @@ public class BLPriceInfoManager
 
             PriceInfo info = new PriceInfo();
             info.blItemNo = blItemNo;
-            // Parsing is done with no try/catch, so a value such as "none" or a malformed line
-            // throws and stops the load, leaving a partly filled dictionary.
+            // Parsing is done with no try/catch; a price such as "none" is stored as 0, while a
+            // malformed line throws and stops the load, leaving a partly filled dictionary.
             info.colorId = int.Parse(colorId);
-            info.price_100 = float.Parse(p100);
-            info.price_500 = float.Parse(p500);
-            info.price_1000 = float.Parse(p1000);
-            info.price_10000 = float.Parse(p10000);
+            float.TryParse(p100, NumberStyles.Float, CultureInfo.InvariantCulture, out info.price_100);
+            float.TryParse(p500, NumberStyles.Float, CultureInfo.InvariantCulture, out info.price_500);
+            float.TryParse(p1000, NumberStyles.Float, CultureInfo.InvariantCulture, out info.price_1000);
+            float.TryParse(p10000, NumberStyles.Float, CultureInfo.InvariantCulture, out info.price_10000);
 
             // Add throws on a duplicate key.
             priceInfoDic.Add(key, info);

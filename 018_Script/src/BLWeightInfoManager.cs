@@ -64,7 +64,7 @@ public class BLWeightInfoManager
             // A weight that cannot be parsed is stored as 0 instead of stopping the load.
             try
             {
-                weight = float.Parse(line.Substring(startIndex, endIndex - startIndex).Replace("\"", ""));
+                weight = float.Parse(line.Substring(startIndex, endIndex - startIndex).Replace("\"", ""), System.Globalization.CultureInfo.InvariantCulture);
 
             }
             catch

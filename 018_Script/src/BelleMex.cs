@@ -257,6 +257,10 @@ public class BelleMex : IInitializable, System.IDisposable, ILateDisposable, Scr
 		{
 			OkayWindow.Instantiate($"Can not open file \"{path}\". The filepath does not exist.", "Open File");
 		}
+		catch (System.Exception ex) when (ex is IOException || ex is System.UnauthorizedAccessException)
+		{
+			Debug.LogException(ex);
+		}
 
 		return false;
 	}

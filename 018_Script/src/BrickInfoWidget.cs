@@ -172,12 +172,16 @@ public class BrickInfoWidget : MonoBehaviour
         }
         else if (listSelection?.Count == 1) // When 1 piece is selected
         {
-            // The flexible brick result 3 has no case and falls into default, showing the single
-            // brick view.
+            // The flexible brick result 3 shows the flexible element view while the brick is being
+            // flexed; otherwise it falls into default, the single brick view.
             switch (containsSubmodelOrAssembly(listSelection))
             {
                 case 1:
                     setActiveView(Situation.SubModelSelectionView);
+                    break;
+
+                case 3 when _flexibleBrickManager.ActiveFlexibleBrick != null:
+                    setActiveView(Situation.FlexibleElementSelectionView);
                     break;
 
                 case 2:

@@ -195,18 +195,16 @@ public class BrickPalette
         get
         {
             // Built lazily once and then cached. ReloadPalette resets it to null. Each saved
-            // (index, sub-index) pair is looked up in the current mode's map, so a BL pair looked
-            // up while in XP mode finds nothing.
+            // (index, sub-index) pair is looked up in the BL map.
             if (_favoriteBucketList_bl == null)
             {
                 List<Bucket> categories = new List<Bucket>();
                 foreach (KeyValuePair<int, int> item in RootBucket.FavoriteCategoryList_BL)
                 {
-                    // GetSubCategories uses the current global palette mode, not the BL map as the
-                    // property name suggests.
-                    var subCategories = GetSubCategories(item.Key);
-                    if(subCategories == null)
+                    // The BL map is used whatever the current global palette mode is.
+                    if(!indexToSubCategoryDicForBLMode.TryGetValue(item.Key, out var subCategoryDic))
                         continue;
+                    var subCategories = subCategoryDic.Values;
                     
                     foreach (var subBucket in subCategories)
                     {
@@ -234,7 +232,7 @@ public class BrickPalette
                 List<Bucket> categories = new List<Bucket>();
                 foreach (KeyValuePair<int, int> item in RootBucket.FavoriteCategoryList_XP)
                 {
-                    // Same mode-dependent lookup as the BL favorites.
+                    // Looked up in the current global palette mode's map.
                     var subCategories = GetSubCategories(item.Key);
                     if(subCategories == null)
                         continue;
@@ -684,7 +682,7 @@ public class BrickPalette
 
                 xpSubIndex = int.Parse(xpSubIndexTxt);
                 Bucket category = null;
-                if (xpIndexSubIndexToBucketDic.TryGetValue(new KeyValuePair<int, int>(int.Parse(xpIndexTxt), xpSubIndex), out category))
+                if (!string.IsNullOrEmpty(sortIndexXPTxt) && xpIndexSubIndexToBucketDic.TryGetValue(new KeyValuePair<int, int>(int.Parse(xpIndexTxt), xpSubIndex), out category))
                 {
                     category.SortingIndex = int.Parse(sortIndexXPTxt);
                 }
@@ -973,9 +971,9 @@ public class BrickPalette
         else
         {
             const bool notifyEvent = false;
-            // Unmapped items are removed only from the custom-parts bucket, even when they were
-            // added to the uncategorized bucket.
+            // Unmapped items are removed from the custom-parts bucket and the uncategorized bucket.
             CustomPartsBucket?.RemoveItem(item, notifyEvent);
+            UncategorizedPartsBucket?.RemoveItem(item, notifyEvent);
         }
     }
 
@@ -1023,6 +1021,7 @@ public class BrickPalette
         indexToSubCategoryDicForXPMode.Clear();
         colorCodeToCategoryDicForColorMode.Clear();
         CustomPartsBucket?.Clear(true);
+        UncategorizedPartsBucket?.Clear(true);
         _loadedBuckets?.Clear();
         CategoriesForBLMode.Clear();
         CategoriesForXPMode.Clear();
@@ -1317,6 +1316,7 @@ public class BrickPalette
     {
         RootBucket.Clear(notify);
         CustomPartsBucket?.Clear(notify);
+        UncategorizedPartsBucket?.Clear(notify);
         foreach (Bucket bucket in _loadedBuckets)
         {
             bucket.Clear(true);

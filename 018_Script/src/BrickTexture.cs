@@ -67,6 +67,7 @@ public class BrickTexture : MonoBehaviour, IBrickTexture
             }
 
             bucketItem = value;
+            UpdateCollapsingSprite ();
 
             // ReDraw touches child widgets, so it only runs while the tile is active; otherwise
             // IsNeedReDraw makes Start or the owner redraw later.

@@ -66,8 +66,7 @@ public class BrickTexture_Replace : MonoBehaviour, IBrickTexture
         set
         {
             // This runs before the field is replaced, so it reflects the previous item. On a
-            // change, the new item's collapse state is only picked up later, through Start or a
-            // collapse click.
+            // change, it runs again once the new item is stored.
             UpdateCollapsingSprite();
             if (bucketItem == value)
             {
@@ -75,6 +74,7 @@ public class BrickTexture_Replace : MonoBehaviour, IBrickTexture
                 return;
             }
             bucketItem = value;
+            UpdateCollapsingSprite();
             // A null item clears the label and flexible marker but leaves the label colour and
             // quantity label as they were.
             if (bucketItem == null)

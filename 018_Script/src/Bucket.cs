@@ -909,6 +909,7 @@ public class Bucket : IDisposable
     public void RemoveItem(BucketItem item, bool notifyEvent = true)
     {
         AllBucketItemList.Remove(item);
+        m_nonPinStartIndex = -1;
         if (m_allBucketItemListWODecorated != null)
         {
             m_allBucketItemListWODecorated.Remove(item);
@@ -936,6 +937,7 @@ public class Bucket : IDisposable
     public void Clear(bool notify = true)
     {
         AllBucketItemList.Clear();
+        m_nonPinStartIndex = -1;
         m_defaultItemList = null;
         m_allBucketItemListWODecorated = null;
         m_allBucketItemListWODecoratedNUnAvailable = null;

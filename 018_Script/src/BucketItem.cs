@@ -155,6 +155,7 @@ public class BucketItem
         set
         {
             colorCode = value;
+            m_StudoiColor = null;
             updateHashCode();
         }
     }
@@ -168,7 +169,7 @@ public class BucketItem
                 //dummy color
                 return null;
 
-            // Cached after the first lookup; later ColorCode changes do not clear it.
+            // Cached after the first lookup; ColorCode changes clear it.
             if (m_StudoiColor == null)
                 m_StudoiColor = IColorLibrary.Instance.GetStudioColorForLDrawCode(colorCode);
             return m_StudoiColor;
@@ -222,9 +223,8 @@ public class BucketItem
         {
             numberList = new List<int>();
 
-            // Only the first alternative can ever match, so "2 x 3 x 4" yields 2 and 3; the
-            // trailing "x 4" is skipped.
-            var matches = Regex.Matches(Description, @"\d+ x \d+|\d+ x \d+ x \d+");
+            // The three-part form is tried first, so "2 x 3 x 4" yields 2, 3 and 4.
+            var matches = Regex.Matches(Description, @"\d+ x \d+ x \d+|\d+ x \d+");
             foreach (Match m in matches)
             foreach (var num in m.Value.Split('x'))
                 numberList.Add(int.Parse(num.Trim()));

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Xml;
 using Beltarel.Core;
@@ -280,7 +281,7 @@ public class BufferExchangeItemData : IGUIDBasedItemData, IXMLWritable
         {
             string[] values = str.Split(' ');
             this.TargetPartPosition =
-                new Vector3(float.Parse(values[0]), float.Parse(values[1]), float.Parse(values[2]));
+                new Vector3(float.Parse(values[0], CultureInfo.InvariantCulture), float.Parse(values[1], CultureInfo.InvariantCulture), float.Parse(values[2], CultureInfo.InvariantCulture));
         }
 
 
@@ -289,7 +290,7 @@ public class BufferExchangeItemData : IGUIDBasedItemData, IXMLWritable
         {
             string[] values = str.Split(' ');
             this.TargetPartDirection =
-                new Vector3(float.Parse(values[0]), float.Parse(values[1]), float.Parse(values[2]));
+                new Vector3(float.Parse(values[0], CultureInfo.InvariantCulture), float.Parse(values[1], CultureInfo.InvariantCulture), float.Parse(values[2], CultureInfo.InvariantCulture));
         }
 
 
@@ -303,7 +304,7 @@ public class BufferExchangeItemData : IGUIDBasedItemData, IXMLWritable
         if (!string.IsNullOrEmpty(str))
         {
             string[] values = str.Split(' ');
-            this.PrevScreenSpacePartStart = new Vector2(float.Parse(values[0]), float.Parse(values[1]));
+            this.PrevScreenSpacePartStart = new Vector2(float.Parse(values[0], CultureInfo.InvariantCulture), float.Parse(values[1], CultureInfo.InvariantCulture));
             this.IsInitializedPrevScrrenSpacePart = true;
         }
 
@@ -311,7 +312,7 @@ public class BufferExchangeItemData : IGUIDBasedItemData, IXMLWritable
         if (!string.IsNullOrEmpty(str))
         {
             string[] values = str.Split(' ');
-            this.PrevScreenSpacePartEnd = new Vector2(float.Parse(values[0]), float.Parse(values[1]));
+            this.PrevScreenSpacePartEnd = new Vector2(float.Parse(values[0], CultureInfo.InvariantCulture), float.Parse(values[1], CultureInfo.InvariantCulture));
             this.IsInitializedPrevScrrenSpacePart = true;
         }
 
@@ -330,9 +331,9 @@ public class BufferExchangeItemData : IGUIDBasedItemData, IXMLWritable
             if (!string.IsNullOrEmpty(str))
             {
                 string[] values = str.Split(' ');
-                this.DisplacementX = float.Parse(values[0]);
-                this.DisplacementY = float.Parse(values[1]);
-                this.DisplacementZ = float.Parse(values[2]);
+                this.DisplacementX = float.Parse(values[0], CultureInfo.InvariantCulture);
+                this.DisplacementY = float.Parse(values[1], CultureInfo.InvariantCulture);
+                this.DisplacementZ = float.Parse(values[2], CultureInfo.InvariantCulture);
             }
         }
 
@@ -357,17 +358,17 @@ public class BufferExchangeItemData : IGUIDBasedItemData, IXMLWritable
             node.SetAttribute(k_TargetPartNameNodeName, this.TargetPartName);
             node.SetAttribute(k_TargetPartColorCodeNodeName, this.TargetPartColorCode.ToString());
             node.SetAttribute(k_TargetPartPositionNodeName,
-                $"{this.TargetPartPosition.x} {this.TargetPartPosition.y} {this.TargetPartPosition.z}");
+                FormattableString.Invariant($"{this.TargetPartPosition.x} {this.TargetPartPosition.y} {this.TargetPartPosition.z}"));
             node.SetAttribute(k_TargetPartDirectionNodeName,
-                $"{this.TargetPartDirection.x} {this.TargetPartDirection.y} {this.TargetPartDirection.z}");
+                FormattableString.Invariant($"{this.TargetPartDirection.x} {this.TargetPartDirection.y} {this.TargetPartDirection.z}"));
             
             node.SetAttribute(k_ShowArrowNodeName, this.IsShowArrow.ToString());
 
             node.SetAttribute(k_PrevScreenSpacePartStartNodeName,
-                $"{this.PrevScreenSpacePartStart.x} {this.PrevScreenSpacePartStart.y}");
+                FormattableString.Invariant($"{this.PrevScreenSpacePartStart.x} {this.PrevScreenSpacePartStart.y}"));
 
             node.SetAttribute(k_PrevScreenSpacePartEndNodeName,
-                $"{this.PrevScreenSpacePartEnd.x} {this.PrevScreenSpacePartEnd.y}");
+                FormattableString.Invariant($"{this.PrevScreenSpacePartEnd.x} {this.PrevScreenSpacePartEnd.y}"));
 
 
             // displacement
@@ -375,7 +376,7 @@ public class BufferExchangeItemData : IGUIDBasedItemData, IXMLWritable
             node.AppendChild(displacementElement);
 
             displacementElement.SetAttribute(k_DisplacementAttributeName,
-                $"{this.DisplacementX} {this.DisplacementY} {this.DisplacementZ}");
+                FormattableString.Invariant($"{this.DisplacementX} {this.DisplacementY} {this.DisplacementZ}"));
         }
     }
 

@@ -363,9 +363,8 @@ public class BuildModeCopyNPasteService : IBuildModeCopyNPasteService, ICopyNPas
                         }
                     }
 
-                    // This branch always applies the one-module shift and ignores
-                    // pasteWithYOffset.
-                    copiedPart.Position = copiedPart.Position - Vector3.up * GridExtensions.UnitValueY(GridType.OneModule) + posOffset;
+                    // This branch applies the one-module shift only when pasteWithYOffset is set.
+                    copiedPart.Position = copiedPart.Position - shiftY + posOffset;
                     copiedPart.TransformMatrix = _subModelEditingManager.ParentCombinedTransformMatrix.inverse * copiedPart.TransformMatrix;
                     pastedParts.Add(copiedPart);
                 }
@@ -388,7 +387,7 @@ public class BuildModeCopyNPasteService : IBuildModeCopyNPasteService, ICopyNPas
 
         // When the cursor is not over the viewport, the pointing position moves to the centre of
         // the pasted parts.
-        if (_viewportsManager.CurrentViewport.ViewportBrickControl.IsHover == false)
+        if (_viewportsManager.CurrentViewport == null || _viewportsManager.CurrentViewport.ViewportBrickControl.IsHover == false)
         {
             _selectionManager.PointingPosInWorld = _selectionManager.CenterOfSelectingList;
         }

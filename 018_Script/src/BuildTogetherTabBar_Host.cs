@@ -63,8 +63,20 @@ public class BuildTogetherTabBar_Host : MonoBehaviour
 
     void OnHost()
     {
-        // A blank or non-numeric port throws here, before any host attempt or close.
-        int portNumber = int.Parse(this.portNumberTextInput.value);
+        // A blank or non-numeric port is reported as a failure before any host attempt.
+        int portNumber;
+        if (!int.TryParse(this.portNumberTextInput.value, out portNumber))
+        {
+            if (this.onFailHost != null)
+            {
+                this.onFailHost("Fail to Open Host: " + this.portNumberTextInput.value);
+            }
+            if (this.onClose != null)
+            {
+                this.onClose();
+            }
+            return;
+        }
         string password = this.passwordTextInput.value;
       
         if (CollaborationManager.current.SetupServer(portNumber, password))

@@ -26,6 +26,7 @@ public class BuildingPalettePanel_Replace : MonoBehaviour, IBuildingPalettePanel
     [SerializeField] private ToolTipText _decoratedBricksTooltip;
     
     bool m_isNeedtoUpdateLayout = false;
+    int m_categoryBottomAnchorDefault;
 
     public Transform titleTrs;
     private const string k_TooltipDecorationsOn = "Decorated bricks: On";
@@ -181,6 +182,8 @@ public class BuildingPalettePanel_Replace : MonoBehaviour, IBuildingPalettePanel
             };
         }
 
+        m_categoryBottomAnchorDefault = category_Widget.bottomAnchor.absolute;
+
         // OnEnable runs before Start, so OnLayoutChanged was skipped there and the first layout
         // happens here.
         Current = this;
@@ -285,6 +288,9 @@ public class BuildingPalettePanel_Replace : MonoBehaviour, IBuildingPalettePanel
             else
             {
                 category_Widget.gameObject.SetActive(true);
+                category_Widget.transform.Find("CategoryPanel").gameObject.SetActive(true);
+                category_Widget.transform.Find("OverlayPanelForScrollBar").gameObject.SetActive(true);
+                category_Widget.bottomAnchor.absolute = m_categoryBottomAnchorDefault;
                 // Horizontal layout puts the category list in a 250-pixel column left of the
                 // gallery.
                 galleryView_Widget.leftAnchor.absolute = 250;                

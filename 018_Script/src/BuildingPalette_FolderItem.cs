@@ -128,7 +128,8 @@ public class BuildingPalette_FolderItem : MonoBehaviour
         uiInput_Text.value = _brickPalette.Name;
         uiInput_Text.isSelected = true;
 
-        // The handler stays subscribed until Escape is pressed or the row is destroyed.
+        // The handler stays subscribed until the rename ends, Escape is pressed or the row is destroyed.
+        KeyboardShortCutManager.onKey -= OnKey;
         KeyboardShortCutManager.onKey += OnKey;
     }
     private void OnKey(KeyCode keycode)
@@ -169,6 +170,7 @@ public class BuildingPalette_FolderItem : MonoBehaviour
     }
     private void OnOnDeselectRename()
     {
+        KeyboardShortCutManager.onKey -= OnKey;
         // Keeping the same name is allowed; any other name already in use reopens rename once the
         // warning is closed.
         if (!uiInput_Text.value.Equals(_brickPalette.Name) && !PaletteDataBase.Instance.IsNewPaletteName(uiInput_Text.value))

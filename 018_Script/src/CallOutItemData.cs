@@ -868,7 +868,7 @@ public class CallOutItemData : Ins_IContentItemData
         XmlElement root = tempDoc.CreateElement("root");
         WriteToXml(tempDoc, root);
         
-        CallOutItemData instance = new CallOutItemData(ParentInsData, root);
+        CallOutItemData instance = new CallOutItemData(ParentInsData, root.FirstChild as XmlElement);
         return instance;
     }
 

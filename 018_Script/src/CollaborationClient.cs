@@ -98,7 +98,7 @@ public class CollaborationClient
 
     async private UniTask<bool> GetSessionToRelayServiceAsync(string hostName, string pwd, Action<string, DateTime> callBack)
     {
-        var uri = string.Format(k_SessionInfoRequestUriFormat, _relayServiceUri, hostName, pwd);
+        var uri = string.Format(k_SessionInfoRequestUriFormat, _relayServiceUri, hostName, Uri.EscapeDataString(pwd ?? string.Empty));
         // The last argument, 5, is passed on to the file service unchanged.
         var webRequest = await Studio.Application.Services.DataManagement.NetworkFileService.Instance.GetStringFromURLAsync(uri, System.Threading.CancellationToken.None, 5);
         var sessionInfo = JsonConvert.DeserializeObject<SessionInfoResponse>(webRequest);

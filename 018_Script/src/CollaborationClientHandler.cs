@@ -91,13 +91,21 @@ public class CollaborationClientHandler
             _payloadLength[2] = (byte)(payloadLen >> 8 & 0xFF);
             _payloadLength[3] = (byte)(payloadLen & 0xFF);
             
-            _stream.Write(_startBytes, 0, 2);
-            _stream.Write(_payloadLength, 0, 4);
-            _stream.Write(msgBytes, 0, msgBytes.Length);
-            _stream.Write(_endBytes, 0, 2);
-            // Each frame is flushed as soon as it is written, so a list goes out as a series of
-            // complete frames.
-            _stream.Flush();
+            try
+            {
+                _stream.Write(_startBytes, 0, 2);
+                _stream.Write(_payloadLength, 0, 4);
+                _stream.Write(msgBytes, 0, msgBytes.Length);
+                _stream.Write(_endBytes, 0, 2);
+                // Each frame is flushed as soon as it is written, so a list goes out as a series of
+                // complete frames.
+                _stream.Flush();
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+                return false;
+            }
         }
 
         return true;

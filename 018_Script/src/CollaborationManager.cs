@@ -1687,6 +1687,16 @@ public class CollaborationManager : MonoBehaviour
         }
         else
         {
+            do
+            {
+                if (_flatteningService.RequestAndCheckModelFlattening(part.PartName))
+                {
+                    break;
+                }
+                yield return null;
+            } while (isConnected);
+            part.Model = _modelLibrary.GetModelForFileName(part.PartName);
+
             while (!_flatteningService.RequestAndCheckModelFlattening(part.PartName)
                    || !part.Model.IsFullyLoadedWithPhysicalInfo
                    || (part.Model.IsModifiedFlexibleOrAssemblyBrick && !_flatteningService.RequestAndCheckModelFlattening(part.Model.OriginalFilename)))

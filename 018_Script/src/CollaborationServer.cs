@@ -80,7 +80,7 @@ public class CollaborationServer
     {
         var ipAddress = await CollaborationManager.current.GetExternalIPAddressAsync();
 
-        var api = string.Format(k_CreateSessionUriFormat, _relayServiceURI, hostName, pwd, ipAddress, port);
+        var api = string.Format(k_CreateSessionUriFormat, _relayServiceURI, hostName, Uri.EscapeDataString(pwd ?? string.Empty), ipAddress, port);
         var response = await _networkFileService.GetStringFromURLAsync(api, CancellationToken.None, 3);
 
         try
@@ -117,8 +117,9 @@ public class CollaborationServer
 
     public void sendToAll(Collaboration_MessageA msg)
     {
-        foreach (var client in clientHandlerSet)
-            client.Send(msg);
+        lock (clientHandlerSet)
+            foreach (var client in clientHandlerSet)
+                client.Send(msg);
         if (handlerForGameServer != null && isNeedToSendtoGameServer)
             handlerForGameServer.Send(msg);
     }
@@ -127,14 +128,15 @@ public class CollaborationServer
     {
         var msgList = new List<Collaboration_MessageA>();
         msgList.Add(msg);
-        foreach (var client in clientHandlerSet)
-            try
-            {
-                client.SendImmediate(msgList);
-            }
-            catch
-            {
-            }
+        lock (clientHandlerSet)
+            foreach (var client in clientHandlerSet)
+                try
+                {
+                    client.SendImmediate(msgList);
+                }
+                catch
+                {
+                }
 
         try
         {
@@ -176,7 +178,8 @@ public class CollaborationServer
             var clientHandler = new CollaborationClientHandler(serverSocket.AcceptTcpClient());
             clientHandler.OnReceiveMsg = OnReceivedMsg;
             clientHandler.OnDisconnected = OnDisconnected;
-            clientHandlerSet.Add(clientHandler);
+            lock (clientHandlerSet)
+                clientHandlerSet.Add(clientHandler);
             if (onConnected != null)
                 onConnected(clientHandler);
         }
@@ -193,8 +196,9 @@ public class CollaborationServer
     public void terminate()
     {
         isTerminated = true;
-        foreach (var handler in clientHandlerSet)
-            handler.Terminate();
+        lock (clientHandlerSet)
+            foreach (var handler in clientHandlerSet)
+                handler.Terminate();
         serverSocket.Stop();
         acceptThread.Abort();
         TerminateSessionToRelayServiceAsync(_bffAccessTokenService.LoggedInUser?.Username).Forget();
@@ -203,6 +207,7 @@ public class CollaborationServer
             handlerForGameServer.Terminate();
 
 
-        clientHandlerSet.Clear();
+        lock (clientHandlerSet)
+            clientHandlerSet.Clear();
     }
 }

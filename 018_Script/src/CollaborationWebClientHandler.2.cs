@@ -42,9 +42,19 @@ public class
             var data = Collaboration_MessageA.toBytes(v);
             using var content = new MultipartFormDataContent();
             content.Add(new ByteArrayContent(data), "payload", "payload");
-            var response = await _client.PostAsync(_putActionUri, content);
+            try
+            {
+                var response = await _client.PostAsync(_putActionUri, content);
 
-            await response.Content.ReadAsStringAsync();
+                await response.Content.ReadAsStringAsync();
+                if (!response.IsSuccessStatusCode)
+                    return false;
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+                return false;
+            }
         }
 
         return true;

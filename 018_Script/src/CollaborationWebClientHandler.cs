@@ -123,8 +123,7 @@ public class CollaborationWebClientHandler : CollaborationClientHandler
     private CancellationTokenSource _receivingTimerTokenSource;
 
     /// <summary>
-    /// Unlike the TCP loop, after a failed send this waits 50 ms and then stops sending for good,
-    /// since sendSuccess is never set again.
+    /// Unlike the TCP loop, after a failed send this waits 50 ms and then retries the pending batch.
     /// </summary>
     async protected new UniTask SendingTask()
     {
@@ -135,6 +134,7 @@ public class CollaborationWebClientHandler : CollaborationClientHandler
             if (!sendSuccess || (msgList.Count == 0 && _sendingQueue.Count == 0))
             {
                 await Task.Delay(50);
+                sendSuccess = true;
                 continue;
             }
             
@@ -188,32 +188,42 @@ public class CollaborationWebClientHandler : CollaborationClientHandler
                     receivedMsgs = listActionsResponse.MsgsSse;
                 } while (receivedMsgs.Length == 0);
 
-                // Splits the messages into 20 slices by integer division, so with fewer than 20
-                // none are handled and any remainder past 20 × (Length / 20) is skipped; with 45,
-                // slices of 2 cover 40.
+                // Splits the messages into up to 20 slices of ceil(Length / 20) each, so every
+                // message is handled; with 45, slices of 3 cover all 45.
                 for(int i = 0; i < 20; i ++)
                 {
+                    int slice = i;
+                    int sliceLen = (receivedMsgs.Length + 19) / 20;
                     Task.Run(() => {
                         int count = 0;
-                        while(count < receivedMsgs.Length / 20)
+                        while(count < sliceLen)
                         {
-                            int index = i * (int)(receivedMsgs.Length / 20) + count;
+                            int index = slice * sliceLen + count;
                             if(index >= receivedMsgs.Length)
                             {
                                 break;
                             }
-                            Collaboration_MessageA msg = ConvertBase64ToMessage(receivedMsgs[index].MsgSequence);
-                            var serverDateTime = DateTime.Parse(receivedMsgs[index].MsgTimestamp);
-                              // The server DateTime is displaced some ms from the real DateTime.
-                            var nowDateTime = DateTime.UtcNow - _serverClientDiff;
-                            // Overwrites the sender's timestamp with local time moved onto the
-                            // server clock.
-                            msg.timestamp = nowDateTime.Ticks; 
-                            OnReceiveMsg(new Collaboration_MessageW(this, msg));
+                            try
+                            {
+                                Collaboration_MessageA msg = ConvertBase64ToMessage(receivedMsgs[index].MsgSequence);
+                                var serverDateTime = DateTime.Parse(receivedMsgs[index].MsgTimestamp);
+                                  // The server DateTime is displaced some ms from the real DateTime.
+                                var nowDateTime = DateTime.UtcNow + _serverClientDiff;
+                                // Overwrites the sender's timestamp with local time moved onto the
+                                // server clock.
+                                msg.timestamp = nowDateTime.Ticks; 
+                                OnReceiveMsg(new Collaboration_MessageW(this, msg));
+                            }
+                            catch (Exception e)
+                            {
+                                Debug.LogException(e);
+                            }
                             count++;
                         }
                     });
                 }
+
+                _lastMsgDateTimeReceived = DateTime.Parse(receivedMsgs[receivedMsgs.Length - 1].MsgTimestamp);
             }
             catch (TimeoutException e)
             {
@@ -234,7 +244,7 @@ public class CollaborationWebClientHandler : CollaborationClientHandler
         Collaboration_MessageA msg;
         
         // Check for consistency
-        var payloadLen = BitConverter.ToInt32(readBuffer, 2);
+        var payloadLen = (readBuffer[2] << 24) | (readBuffer[3] << 16) | (readBuffer[4] << 8) | readBuffer[5];
         if (
             !(readBuffer[0] == 0xfa && readBuffer[1] == 0xaf 
             && (payloadLen + 8) == readBuffer.Length 
@@ -248,16 +258,15 @@ public class CollaborationWebClientHandler : CollaborationClientHandler
         {
             var payload = new byte[payloadLen];
             Array.Copy(readBuffer, 6, payload, 0, payloadLen);
-        }
-        
-        try
-        {
-            msg = Collaboration_MessageA.toMessage(readBuffer);
-        }
-        catch (Exception e)
-        {
-            Debug.LogException(new SerializationException("CollaborationWebClientHandler: Error when deserializing Collaboration_MessageA. Exception: ", e));
-            msg = null;
+            try
+            {
+                msg = Collaboration_MessageA.toMessage(payload);
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(new SerializationException("CollaborationWebClientHandler: Error when deserializing Collaboration_MessageA. Exception: ", e));
+                msg = null;
+            }
         }
         
         return msg;

@@ -185,14 +185,14 @@ public class ColorPaletteScrollViewPanel : MonoBehaviour
 
                         if (!studioColor.ColorName.ToLower().Contains(keyword.ToLower()))
                         {
-                            // When the colour name does not match, the keyword fails if either the
-                            // nickname (when present) or the category name lacks it. So a colour
-                            // with a nickname needs the keyword in both.
+                            // When the colour name does not match, the keyword fails only if both
+                            // the nickname (when present) and the category name lack it. So a
+                            // colour matches when the keyword is in either one.
                             if (
                                 (
-                                    !string.IsNullOrEmpty(studioColor.CategoryNickName) &&
+                                    string.IsNullOrEmpty(studioColor.CategoryNickName) ||
                                     !studioColor.CategoryNickName.ToLower().Contains(keyword.ToLower())
-                                ) ||
+                                ) &&
                                 !studioColor.CategoryName.ToLower().Contains(keyword.ToLower())
                             )
                             {

@@ -389,7 +389,7 @@ public class ConnectToolInfoWorld : MonoBehaviour
                         // Uses the finer of the two segment lengths so both connections' grids can
                         // be matched.
                         int segLength = Mathf.Min(GetConnectionCylinderLength(conn),
-                            GetConnectionCylinderLength(ToolBar_SnapTool.Current.FromConnectivity));
+                            GetConnectionCylinderLength(fromConn));
 
                         for (int i = 0; i < conn.Length; i += segLength)
                         {

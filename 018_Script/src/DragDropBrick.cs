@@ -397,7 +397,7 @@ public class DragDropBrick : MonoBehaviour
 		{
 			// For a viewport-tagged object, placement needs a part. With collision checking on, a
 			// part shown in the Red state is not placed and the drag goes on.
-			if (tag.Equals("Viewport"))
+			if (obj != null && obj.tag.Equals("Viewport"))
 			{
 				if (partGO == null)
 				{

@@ -149,13 +149,18 @@ public partial class DrawableElement : DrawableElementBase
         public bool TryModifyCountInMyMeshCollider(int instanceId, DrawableElement element,
             int increment, out int newCount)
         {
-            // A missing entry is created before the sign check, so a rejected decrement for an
-            // unknown id may leave an entry with both counts at zero in the table.
+            // A missing entry is created before the sign check; a rejected decrement removes it
+            // again when both its counts are zero.
             ref CollisionCountEntry entry = ref this.GetOrCreateEntry(instanceId, element, out var index);
             // Counts never go below zero; a decrement with no matching increment is logged and
             // rejected, and newCount reports 0.
             if (entry.CountInMyMeshCollider + increment < 0)
             {
+                if (entry.IsEmpty)
+                {
+                    this.RemoveAt(index);
+                }
+
                 Debug.LogError("Trying to make collision count negative.", element);
                 newCount = 0;
                 return false;
@@ -180,6 +185,11 @@ public partial class DrawableElement : DrawableElementBase
             ref CollisionCountEntry entry = ref this.GetOrCreateEntry(instanceId, element, out var index);
             if (entry.CountInMyBoxColliders + increment < 0)
             {
+                if (entry.IsEmpty)
+                {
+                    this.RemoveAt(index);
+                }
+
                 Debug.LogError("Trying to make collision count negative.", element);
                 newCount = 0;
                 return false;
@@ -576,6 +586,8 @@ public partial class DrawableElement : DrawableElementBase
         // The old box collider object belongs to the previous model and is thrown away here.
         if (this._colliderObject != null)
         {
+            this.ClearCollisionByMyBoxCollider();
+            ColliderCountMonitoringService.Instance.DestroyCollidersInGameObject(this._colliderObject);
             Destroy(this._colliderObject);
             this._colliderObject = null;
         }
@@ -1164,12 +1176,12 @@ public partial class DrawableElement : DrawableElementBase
         }
 
         this._coloredFaceMeshFilter.sharedMesh = MeshSet.ColoredFaceMesh;
-        this._coloredFaceLowMeshRenderer.sharedMaterial = materials.MaterialForColoredFace;
+        this._coloredFaceMeshRenderer.sharedMaterial = materials.MaterialForColoredFace;
 
         if (addToGameWorld)
         {
             this._coloredFaceLowMeshFilter.sharedMesh = MeshSetLod1.ColoredFaceMesh;
-            this._coloredFaceMeshRenderer.sharedMaterial = materials.MaterialForColoredFace;
+            this._coloredFaceLowMeshRenderer.sharedMaterial = materials.MaterialForColoredFace;
         }
 
         if (this._edgeMeshRenderer != null && MeshSet.EdgeMesh)
@@ -1340,6 +1352,7 @@ public partial class DrawableElement : DrawableElementBase
     
     private void OnDisable()
     {
+        this._isStartedRenderProveCoRoutine = false;
         this.ClearCollision();
     }
 
@@ -1707,12 +1720,13 @@ public partial class DrawableElement : DrawableElementBase
             return;
         }
 
-        this._isStartedRenderProveCoRoutine = true;
-
-        // The flag is set even when the object is inactive, so no coroutine runs and later calls
-        // return early until the flag is reset.
-        if (this.gameObject.activeSelf)
+        // The flag is set only when the coroutine actually starts, so an inactive object does not
+        // block later calls.
+        if (this.gameObject.activeInHierarchy)
+        {
+            this._isStartedRenderProveCoRoutine = true;
             StartCoroutine(HandleRenderProve_CO());
+        }
     }
 
     private IEnumerator HandleRenderProve_CO()

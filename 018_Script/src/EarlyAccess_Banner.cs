@@ -46,6 +46,10 @@ public class EarlyAccess_Banner : MonoBehaviour
         // The banner shows only while the stored preference is true. Once either button clears it,
         // the banner stays hidden on later starts.
         gameObject.SetActive(_earlyAccessPreferences.ShowFeedbackBanner.Value);
+        if (!_earlyAccessPreferences.ShowFeedbackBanner.Value)
+        {
+            _HideBanner();
+        }
         EventDelegate.Add(dontShowAgainButton.onClick, () =>
         {
             _earlyAccessPreferences.ShowFeedbackBanner.Value = false;

@@ -43,7 +43,8 @@ public class FailedToInitializeTroubleShootWindow : MonoBehaviour, IErrorTrouble
     dragObject.contentRect = panel.GetComponent<UIWidget> ();
     dragObject.panelRegion = UIRoot.list [0].GetComponent<UIPanel> ();
 
-    panel.transform.Find("Panel").GetComponent<UIPanel>().depth = panelForOverlay.GetComponent<UIPanel>().depth + 2;
+    if (panelForOverlay != null)
+      panel.transform.Find("Panel").GetComponent<UIPanel>().depth = panelForOverlay.GetComponent<UIPanel>().depth + 2;
 
     return script;
   }

@@ -325,7 +325,15 @@ public class FlexibleBrickManager : IFlexibleBrickManager, IInitializable, IDisp
 
         // Injection must happen before InitializeAsync, which may use the injected services.
         _container.Inject(ActiveFlexiblePartManipulator);
-        await ActiveFlexiblePartManipulator.InitializeAsync(ActiveFlexibleBrick, brickTransform);
+        var manipulator = ActiveFlexiblePartManipulator;
+        await manipulator.InitializeAsync(part, brickTransform);
+
+        // The session may have ended or been replaced while initialization was awaiting.
+        if (ActiveFlexibleBrick != part || ActiveFlexiblePartManipulator != manipulator)
+        {
+            return;
+        }
+
         ActiveFlexiblePartManipulator.Enabled = true;
 
         HeadBrick = ActiveFlexiblePartManipulator.HeadPart;

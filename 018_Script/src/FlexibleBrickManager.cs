@@ -209,7 +209,12 @@ public class FlexibleBrickManager : IInitializable, IDisposable
 
         _container.Inject(ActiveFlexiblePartManipulator);
         
-        await ActiveFlexiblePartManipulator.InitializeAsync(ActiveFlexibleBrick, transform);
+        var manipulator = ActiveFlexiblePartManipulator;
+        await manipulator.InitializeAsync(part, transform);
+
+        // The session may have ended or been replaced while initialization was awaiting.
+        if (ActiveFlexibleBrick != part || ActiveFlexiblePartManipulator != manipulator)
+            return;
 
         ActiveFlexiblePartManipulator.Enabled = true;
         

@@ -46,7 +46,7 @@ public class FloatingTooltipForGrabbingPart : FloatingTooltipBase, IInitializabl
             Studio.DataModel.Preferences.DataTypes.KeyboardShortcut.RotateCounterClockwise;
             
         
-        if (keyCode == UnityEngine.KeyCode.Return || isShortcutKey)
+        if (keyCode == UnityEngine.KeyCode.Return || (isShortcutKey && ShouldShowTooltip()))
         {
             _floatingTooltipForGrabbingPartPreferences.HasDismissedTooltip.Value = true;
             UICamera.onKey -= HandleOnKey;

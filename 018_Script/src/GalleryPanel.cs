@@ -160,9 +160,9 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 		{
 			if (_currenntPalette == null)
 			{
-				// The palette is fetched lazily from the panel. This getter does not subscribe
-				// onChanged, unlike the setter.
-				_currenntPalette = TargetBuildingPalettePanel.BrickPaletteInstance;
+				// The palette is fetched lazily from the panel. It is assigned through the setter,
+				// so onChanged is subscribed.
+				CurrentPalette = TargetBuildingPalettePanel.BrickPaletteInstance;
 			}
 			return _currenntPalette;
 		}

@@ -188,9 +188,10 @@ public class GameWorld : MonoBehaviour
         // loaded with physical info. Modified flexible or assembly bricks also wait until their
         // original file is flattened. Update retries it on a later frame.
         if (!_flatteningService.RequestAndCheckModelFlattening(part.PartName) ||
-            !part.Model.IsFullyLoadedWithPhysicalInfo ||
+            part.Model != null &&
+            (!part.Model.IsFullyLoadedWithPhysicalInfo ||
             part.Model.IsModifiedFlexibleOrAssemblyBrick &&
-            !_flatteningService.RequestAndCheckModelFlattening(part.Model.OriginalFilename))
+            !_flatteningService.RequestAndCheckModelFlattening(part.Model.OriginalFilename)))
         {
             waitingPartToAddList.Add(part);
 

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
+using System.Globalization;
 
 using UnityEngine;
 
@@ -293,13 +294,13 @@ public class Import3DModel {
 
             if (line.StartsWith("v "))
             {
-                string[] vertice_src = line.Substring(1).Trim().Split(' ');
-                if (vertice_src.Length == 3)
+                string[] vertice_src = line.Substring(1).Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                if (vertice_src.Length >= 3)
                 {
                     float[] f = new float[3];
                     for (int i = 0; i < 3; i++)
                     {
-                        f[i] = float.Parse(vertice_src[i]);
+                        f[i] = float.Parse(vertice_src[i], CultureInfo.InvariantCulture);
                     }
                     if (studUpModel)
                     {
@@ -347,10 +348,10 @@ public class Import3DModel {
             }
             else if (line.StartsWith("vt "))
             {
-                string[] textureUV_src = line.Substring(2).Trim().Split(' ');
-                if (textureUV_src.Length == 2)
+                string[] textureUV_src = line.Substring(2).Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                if (textureUV_src.Length >= 2)
                 {
-                    textureUVList.Add(new Vector2(float.Parse(textureUV_src[0]), float.Parse(textureUV_src[1])));
+                    textureUVList.Add(new Vector2(float.Parse(textureUV_src[0], CultureInfo.InvariantCulture), float.Parse(textureUV_src[1], CultureInfo.InvariantCulture)));
                 }
             }
             else if (line.StartsWith("f "))
@@ -466,7 +467,7 @@ public class Import3DModel {
                         mapKdValue = line.Substring(7);
                         mapKdValue = filePath.Replace(Path.GetFileName(filePath), mapKdValue);
                         Texture2D texture = null;
-                        if (mapKdValue.ToLower().EndsWith(".bmp"))
+                        if (mapKdValue.ToLower().EndsWith(".bmp") && File.Exists(mapKdValue))
                         {
                             texture = new BMPLoader().LoadBMP(File.ReadAllBytes(mapKdValue)).ToTexture2D();
                             texture2DDic.Add(materialName, texture);
@@ -610,12 +611,18 @@ public class Import3DModel {
                     if (textureUVList != null && textureUVList.Count > 0 && textureMapList[i] >= 0 
                         && textureMapList[i + 1] >= 0 && textureMapList[i + 2] >= 0)
                     {
-                        float S = (triangle[1].y - triangle[2].y) * (triangle[0].x - triangle[2].x) + (triangle[2].x - triangle[1].x) * (triangle[0].y - triangle[2].y);
-                        float u = ((triangle[1].y - triangle[2].y) * (pointInTriangle.x - triangle[2].x)
-                                + (triangle[2].x - triangle[1].x) * (pointInTriangle.y - triangle[2].y)) / S;
-                        float v = ((triangle[2].y - triangle[0].y) * (pointInTriangle.x - triangle[2].x)
-                                + (triangle[0].x - triangle[2].x) * (pointInTriangle.y - triangle[2].y)) / S;
-                        float w = 1 - u - v;
+                        Vector3 e0 = triangle[1] - triangle[0];
+                        Vector3 e1 = triangle[2] - triangle[0];
+                        Vector3 ep = pointInTriangle - triangle[0];
+                        float d00 = Vector3.Dot(e0, e0);
+                        float d01 = Vector3.Dot(e0, e1);
+                        float d11 = Vector3.Dot(e1, e1);
+                        float d20 = Vector3.Dot(ep, e0);
+                        float d21 = Vector3.Dot(ep, e1);
+                        float S = d00 * d11 - d01 * d01;
+                        float v = (d11 * d20 - d01 * d21) / S;
+                        float w = (d00 * d21 - d01 * d20) / S;
+                        float u = 1 - v - w;
                         var textureVector2 = u * textureUVList[textureMapList[i]] + v * textureUVList[textureMapList[i + 1]] + w * textureUVList[textureMapList[i + 2]];
                         Texture2D texture2D = null;
                         if(texture2DDic != null)

@@ -1963,7 +1963,8 @@ public class Import3DModelDialog : MonoBehaviour
 							checkPosX = x - stride;
 						}
 
-						if (checkPosX >= world.GetLength(0) || checkPosZ >= world.GetLength(2))
+						if (checkPosX >= world.GetLength(0) || checkPosZ >= world.GetLength(2) || checkPosX < 0 ||
+						    checkPosZ < 0)
 						{
 							possible = false;
 							break;

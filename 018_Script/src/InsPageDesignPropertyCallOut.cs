@@ -71,15 +71,14 @@ public class InsPageDesignPropertyCallOut : Base_PageDesign_Property {
 
         EventDelegate.Add(m_Button_Colors_Fill_CheckBox.onClick, () =>
         {
-            // The flag is flipped on the style data first, and the flipped value is then passed
-            // on. The border and divider checkboxes instead pass the negation without touching the
-            // style data.
-            currentStyleData.IsCallOutUseBgColor = !currentStyleData.IsCallOutUseBgColor;
+            // The negated flag is passed on without touching the style data, as the border and
+            // divider checkboxes do.
+            bool change = !currentStyleData.IsCallOutUseBgColor;
             _belleMexWrapper.Ins_PageDesign_Style_CallOutItem(
                 currentStyleData,
                 null,
                 currentStyleData.IsSubmodelCalloutAsRows,
-                currentStyleData.IsCallOutUseBgColor,
+                change,
                 currentStyleData.CalloutBgColor,
                 currentStyleData.IsCallOutUseBorder,
                 currentStyleData.CalloutBorderColor,

@@ -20,13 +20,13 @@ public class InsPageDesignPropertyNewPartHighlight : Base_PageDesign_Property {
 	{
 		EventDelegate.Add (Ins_StyleData.onChangedStepPreview, InitComponents);
 
-		// Both buttons toggle the current flag rather than setting a fixed value.
+		// Each button sets its own fixed value.
 		EventDelegate.Add (m_Button_Visible_On.onClick, delegate() {
-			_belleMexWrapper.Ins_PageDesign_Style_HighLightNewParts(CurrentStyleData, !CurrentStyleData.IsHighlightNewPart, CurrentStyleData.HighlightNewPartThickness, CurrentStyleData.HighlightNewPartColor, true);
+			_belleMexWrapper.Ins_PageDesign_Style_HighLightNewParts(CurrentStyleData, true, CurrentStyleData.HighlightNewPartThickness, CurrentStyleData.HighlightNewPartColor, true);
 		});
 
 		EventDelegate.Add (m_Button_Visible_Off.onClick, delegate() {
-			_belleMexWrapper.Ins_PageDesign_Style_HighLightNewParts(CurrentStyleData, !CurrentStyleData.IsHighlightNewPart, CurrentStyleData.HighlightNewPartThickness, CurrentStyleData.HighlightNewPartColor, true);
+			_belleMexWrapper.Ins_PageDesign_Style_HighLightNewParts(CurrentStyleData, false, CurrentStyleData.HighlightNewPartThickness, CurrentStyleData.HighlightNewPartColor, true);
 		});
 
 		EventDelegate.Add (m_Button_Tile.onClick, delegate() {
@@ -62,7 +62,7 @@ public class InsPageDesignPropertyNewPartHighlight : Base_PageDesign_Property {
 		EventDelegate.Add (m_Input_Thickness.onChange, delegate() {
 			try
 			{
-				CurrentStyleData.HighlightNewPartThickness = int.Parse(m_Input_Thickness.value);
+				CurrentStyleData.HighlightNewPartThickness = int.Parse(m_Input_Thickness.value.Replace("px", ""));
 			}
 			catch 
 			{

@@ -127,9 +127,9 @@ public class InsPageDesignPropertyPage : Base_PageDesign_Property
     {
       try
       {
-        // If the text does not parse as an int, such as the "px"-suffixed text set in
-        // InitComponents, the exception is swallowed and the last parsed thickness is kept.
-        CurrentStyleData.PageBorderThickness = int.Parse(m_Input_Colors_Border.value);
+        // A "px" suffix, as set in InitComponents, is ignored. If the rest does not parse as an
+        // int, the exception is swallowed and the last parsed thickness is kept.
+        CurrentStyleData.PageBorderThickness = int.Parse(m_Input_Colors_Border.value.Replace("px", ""));
       }
       catch
       {
@@ -235,7 +235,7 @@ public class InsPageDesignPropertyPage : Base_PageDesign_Property
       try
       {
         // Unparseable text leaves the last parsed thickness in place.
-        CurrentStyleData.PageLineSeparatorThickness = int.Parse(m_Input_LineSeparator.value);
+        CurrentStyleData.PageLineSeparatorThickness = int.Parse(m_Input_LineSeparator.value.Replace("px", ""));
       }
       catch
       {
@@ -333,8 +333,8 @@ public class InsPageDesignPropertyPage : Base_PageDesign_Property
     m_Sprite_Colors_Border_Tile.color = CurrentStyleData.m_pageBorderColor;
     if (!m_Input_Colors_Border.isSelected)
     {
-      // The "px" suffix is for display only. The onChange parser cannot read it, so a thickness is
-      // only picked up once the user has replaced the text.
+      // The "px" suffix is for display only. The onChange parser ignores it when reading the
+      // thickness.
       m_Input_Colors_Border.Set(CurrentStyleData.PageBorderThickness.ToString() + "px", false);
     }
     if (!m_Input_Border_Radius.isSelected)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 using UnityEngine;
 using Script.InstructionMaker.DataV2;
@@ -293,7 +294,7 @@ public class Ins_ArrowItemData : ContentItemDataBase
         split = xmlElement.GetAttribute("Color").Split(' ');
         if (split.Length == 3)
         {
-            m_color = new Color(float.Parse(split[0]), float.Parse(split[1]), float.Parse(split[2]));
+            m_color = new Color(ParseStoredFloat(split[0]), ParseStoredFloat(split[1]), ParseStoredFloat(split[2]));
         }
         //PointList
         split = xmlElement.GetAttribute("PointList").Split(' ');
@@ -303,7 +304,7 @@ public class Ins_ArrowItemData : ContentItemDataBase
         {
             for (int i = 0; i < split.Length / 2; i++)
             {
-                Vector2 v2 = new Vector2(float.Parse(split[i * 2]), float.Parse(split[i * 2 + 1]));
+                Vector2 v2 = new Vector2(ParseStoredFloat(split[i * 2]), ParseStoredFloat(split[i * 2 + 1]));
                 m_pointList.Add(v2);
             }
         }
@@ -342,6 +343,14 @@ public class Ins_ArrowItemData : ContentItemDataBase
     }
 
     #endregion
+
+    /// <summary>
+    /// Values are written without group separators, so a comma can only be a decimal separator.
+    /// </summary>
+    private static float ParseStoredFloat(string text)
+    {
+        return float.Parse(text.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture);
+    }
 
     /// <summary>
     /// Empty list gives a zero rect; otherwise min and max over all points, e.g. (-100,50) and

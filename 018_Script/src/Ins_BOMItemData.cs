@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Xml;
@@ -364,6 +365,12 @@ public class Ins_BOMItemData : Ins_IContentItemData
     
     public Ins_SlotItemData ParentSlotItemData { get; set; }
 
+    private static float ParseFloat(string s) =>
+        float.Parse(s.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture);
+
+    private static bool TryParseFloat(string s, out float f) =>
+        float.TryParse(s?.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out f);
+
     /// <summary>
     /// Each attribute that is missing or fails to parse keeps the current value, with the
     /// exceptions noted below.
@@ -412,10 +419,10 @@ public class Ins_BOMItemData : Ins_IContentItemData
         string[] rectArray = attr.Split();
         if (rectArray.Length == 4)
         {
-            m_ContentRect = new Rect(float.Parse(rectArray[0]),
-                float.Parse(rectArray[1]),
-                float.Parse(rectArray[2]),
-                float.Parse(rectArray[3]));
+            m_ContentRect = new Rect(ParseFloat(rectArray[0]),
+                ParseFloat(rectArray[1]),
+                ParseFloat(rectArray[2]),
+                ParseFloat(rectArray[3]));
         }
 
         // Uses the IsShownAsRow setter, so a change raises onDataChanged. Fields set below bypass
@@ -447,7 +454,7 @@ public class Ins_BOMItemData : Ins_IContentItemData
         if (partEle != null)
         {
             attr = partEle.GetAttribute("Scale");
-            if (float.TryParse(attr, out tempFloat))
+            if (TryParseFloat(attr, out tempFloat))
             {
                 m_itemScale = tempFloat;
             }
@@ -464,7 +471,7 @@ public class Ins_BOMItemData : Ins_IContentItemData
             attr = partEle.GetAttribute("LargeBrickScale");
             if (!string.IsNullOrEmpty(attr))
             {
-                if (float.TryParse(attr, out tempFloat))
+                if (TryParseFloat(attr, out tempFloat))
                 {
                     _largeBrickScale = tempFloat;
                 }
@@ -585,22 +592,22 @@ public class Ins_BOMItemData : Ins_IContentItemData
                 rectArray = attr.Split();
                 if (rectArray.Length == 4)
                 {
-                    m_paddingSize.x = float.Parse(rectArray[0]);
-                    m_paddingSize.y = float.Parse(rectArray[1]);
-                    m_paddingSize.z = float.Parse(rectArray[2]);
-                    m_paddingSize.w = float.Parse(rectArray[3]);
+                    m_paddingSize.x = ParseFloat(rectArray[0]);
+                    m_paddingSize.y = ParseFloat(rectArray[1]);
+                    m_paddingSize.z = ParseFloat(rectArray[2]);
+                    m_paddingSize.w = ParseFloat(rectArray[3]);
                 }
             }
             else
             {
                 attr = paddingEle.GetAttribute("Horizontal");
-                if (float.TryParse(attr, out tempFloat))
+                if (TryParseFloat(attr, out tempFloat))
                 {
                     m_paddingSize.x = m_paddingSize.y = tempFloat / 2f;
                 }
 
                 attr = paddingEle.GetAttribute("Vertical");
-                if (float.TryParse(attr, out tempFloat))
+                if (TryParseFloat(attr, out tempFloat))
                 {
                     m_paddingSize.z = m_paddingSize.w = tempFloat / 2f;
                 }
@@ -626,7 +633,7 @@ public class Ins_BOMItemData : Ins_IContentItemData
 
     /// <summary>
     /// Writes under a new BOM element using the same names InitWithXml reads. Numbers use the
-    /// current culture's ToString, while the reader parses them with the current culture too.
+    /// current culture's ToString, while the reader accepts a dot or a comma as decimal separator.
     /// </summary>
     public void WriteToXml(XmlDocument xmlDoc, XmlNode parentNode)
     {

@@ -104,7 +104,7 @@ public class Ins_CalloutArrowItemData: Ins_IContentItemData
         XmlElement xmlElement = xmlDoc.CreateElement("root");
         this.WriteToXml(xmlDoc, xmlElement);
         // Passing null insData works only because InitWithXml never reads it.
-        Ins_CalloutArrowItemData clone = new Ins_CalloutArrowItemData(null, xmlElement);
+        Ins_CalloutArrowItemData clone = new Ins_CalloutArrowItemData(null, (XmlElement)xmlElement.FirstChild);
         return clone;
     }
     #endregion

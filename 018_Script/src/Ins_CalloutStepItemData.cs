@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 using Studio.DataModel.Camera;
 using UnityEngine;
@@ -94,10 +95,10 @@ public class Ins_CalloutStepItemData : Ins_IContentItemData
                     m_cameraControlInfo = new CameraControlInfo();
                 }
 
-                float cameraScale = float.Parse(valueS);
+                float cameraScale = float.Parse(valueS, CultureInfo.InvariantCulture);
                 // Files older than that format version stored a larger scale; dividing by 30/17
                 // converts it, e.g. 3.0 becomes 1.7.
-                if (insData.IsOlderThan("2.0.1_75"))
+                if (insData != null && insData.IsOlderThan("2.0.1_75"))
                 {
                     cameraScale /= (30f / 17f);
                 }
@@ -115,7 +116,7 @@ public class Ins_CalloutStepItemData : Ins_IContentItemData
                         m_cameraControlInfo = new CameraControlInfo();
                     }
 
-                    m_cameraControlInfo.TargetPos = new Vector3(float.Parse(split[0]), float.Parse(split[1]), float.Parse(split[2]));
+                    m_cameraControlInfo.TargetPos = new Vector3(float.Parse(split[0], CultureInfo.InvariantCulture), float.Parse(split[1], CultureInfo.InvariantCulture), float.Parse(split[2], CultureInfo.InvariantCulture));
                 }
             }
 
@@ -130,8 +131,8 @@ public class Ins_CalloutStepItemData : Ins_IContentItemData
                         m_cameraControlInfo = new CameraControlInfo();
                     }
 
-                    m_cameraControlInfo.Fai = float.Parse(split[0]);
-                    m_cameraControlInfo.Theta = float.Parse(split[1]);
+                    m_cameraControlInfo.Fai = float.Parse(split[0], CultureInfo.InvariantCulture);
+                    m_cameraControlInfo.Theta = float.Parse(split[1], CultureInfo.InvariantCulture);
                 }
             }
 
@@ -146,9 +147,9 @@ public class Ins_CalloutStepItemData : Ins_IContentItemData
                         m_cameraControlInfo = new CameraControlInfo();
                     }
 
-                    m_cameraControlInfo.RotationForModelX = float.Parse(split[0]);
-                    m_cameraControlInfo.RotationForModelY = float.Parse(split[1]);
-                    m_cameraControlInfo.RotationForModelZ = float.Parse(split[2]);
+                    m_cameraControlInfo.RotationForModelX = float.Parse(split[0], CultureInfo.InvariantCulture);
+                    m_cameraControlInfo.RotationForModelY = float.Parse(split[1], CultureInfo.InvariantCulture);
+                    m_cameraControlInfo.RotationForModelZ = float.Parse(split[2], CultureInfo.InvariantCulture);
                 }
             }
         }
@@ -167,10 +168,10 @@ public class Ins_CalloutStepItemData : Ins_IContentItemData
             cElement = xmlDoc.CreateElement("Orientation");
             newElement.AppendChild(cElement);
 
-            cElement.SetAttribute("cameraScale", m_cameraControlInfo.OrthographicScale.ToString());
-            cElement.SetAttribute("TargetPos", $"{m_cameraControlInfo.TargetPos.x} {m_cameraControlInfo.TargetPos.y} {m_cameraControlInfo.TargetPos.z}");
-            cElement.SetAttribute("cameraAngle", string.Format("{0} {1}", m_cameraControlInfo.Fai, m_cameraControlInfo.Theta));
-            cElement.SetAttribute("modelAngle", $"{m_cameraControlInfo.RotationForModelX} {m_cameraControlInfo.RotationForModelY} {m_cameraControlInfo.RotationForModelZ}");
+            cElement.SetAttribute("cameraScale", m_cameraControlInfo.OrthographicScale.ToString(CultureInfo.InvariantCulture));
+            cElement.SetAttribute("TargetPos", string.Format(CultureInfo.InvariantCulture, "{0} {1} {2}", m_cameraControlInfo.TargetPos.x, m_cameraControlInfo.TargetPos.y, m_cameraControlInfo.TargetPos.z));
+            cElement.SetAttribute("cameraAngle", string.Format(CultureInfo.InvariantCulture, "{0} {1}", m_cameraControlInfo.Fai, m_cameraControlInfo.Theta));
+            cElement.SetAttribute("modelAngle", string.Format(CultureInfo.InvariantCulture, "{0} {1} {2}", m_cameraControlInfo.RotationForModelX, m_cameraControlInfo.RotationForModelY, m_cameraControlInfo.RotationForModelZ));
         }
     }
 
@@ -271,15 +272,15 @@ public class Ins_CalloutStepItemData : Ins_IContentItemData
     }
 
     /// <summary>
-    /// Round-trips through XML with null insData, so Ins_StepItemData must accept null there; an
-    /// older-version scale conversion would throw since IsOlderThan is called on insData.
+    /// Round-trips through XML with null insData, so Ins_StepItemData must accept null there; the
+    /// older-version scale conversion is skipped when insData is null.
     /// </summary>
     public Ins_CalloutStepItemData Clone()
     {
         XmlDocument xmlDoc = new XmlDocument();
         XmlElement xmlElement = xmlDoc.CreateElement("root");
         this.WriteToXml(xmlDoc, xmlElement);
-        Ins_CalloutStepItemData clone = new Ins_CalloutStepItemData(null, xmlElement);
+        Ins_CalloutStepItemData clone = new Ins_CalloutStepItemData(null, xmlElement.SelectSingleNode("CallOutStepItemData") as XmlElement);
         return clone;
     }
     #endregion

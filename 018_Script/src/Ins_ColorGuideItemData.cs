@@ -472,7 +472,7 @@ public class Ins_ColorGuideItemData : Ins_IContentItemData
         ParentInsData.StyleData.IsPartColorGuideUseBgColor = IsPartColorGuideUseBackground;
         ParentInsData.StyleData.PartColorGuideBgColor = PartColorGuideBgColor;
         ParentInsData.StyleData.IsPartColorGuideUseBorder = IsPartColorGuideUseBorder;
-        ParentInsData.StyleData.PartColorGuideBorderColor = m_PartColorGuideBorderColor;
+        ParentInsData.StyleData.PartColorGuideBorderColor = PartColorGuideBorderColor;
         ParentInsData.StyleData.PartColorGuideBorderThickness = PartColorGuideBorderThickness;
         ParentInsData.StyleData.PartColorGuideBorderRadius = PartColorGuideBorderRadius;
 

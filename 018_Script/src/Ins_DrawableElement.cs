@@ -150,18 +150,18 @@ public class Ins_DrawableElement : DrawableElementBase
                 if (prim is LDrawPart)
                 {
                     var subPart = prim as LDrawPart;
-                    // Code 16 is replaced with the parent color on the shared part object itself,
-                    // so the inherited color persists in the model data and not only in this
-                    // element.
-                    if (subPart.ColorCode == 16)
-                        subPart.ColorCode = part.ColorCode;
+                    // Code 16 is resolved to the parent color for drawing only, so the shared
+                    // part object keeps the inherited code in the model data.
+                    int subPartColorCode = subPart.ColorCode;
+                    if (subPartColorCode == 16)
+                        subPartColorCode = part.ColorCode;
 
                     subPartList.Add(subPart);
 
                     // Only sub parts without an element are drawn, so existing children keep their
                     // objects when the model is modified again.
                     if (!_subPartToDeMap.ContainsKey(subPart))
-                        DrawSubPart(subPart, subPart.ColorCode, true, Preferences.Instance.Appearance.OutlineEdge.Value);
+                        DrawSubPart(subPart, subPartColorCode, true, Preferences.Instance.Appearance.OutlineEdge.Value);
                 }
             }
         }

@@ -196,6 +196,12 @@ public class Ins_ExportDialog : MonoBehaviour {
     {
 		string path = m_Input_Save_Path.value;
 
+		if (!m_IsPagesAll && m_PagesRangeWarning != PageRangeWarning.None)
+		{
+			OkayWindow.Instantiate("Invalid page range. Use e.g. 1-5, 8, 11-13", "Invalid page range");
+			return;
+		}
+
 		if (m_TabControl_Format.ActivedTabIndex == 0)	// Save as PDF
         {
             // A typed name without a .pdf suffix gets one, matched case-insensitively, so
@@ -351,8 +357,7 @@ public class Ins_ExportDialog : MonoBehaviour {
             // null means all pages; the listener must handle both null and a set.
             HashSet<int> pageIndices = null;
 
-            // m_PagesRange holds the last valid parse; an invalid input leaves the earlier valid
-            // list in place.
+            // m_PagesRange holds the last valid parse; an invalid input is refused before export.
             if(!m_IsPagesAll && m_PagesRange != null)
             {
                 pageIndices = new HashSet<int>();
@@ -401,7 +406,8 @@ public class Ins_ExportDialog : MonoBehaviour {
 			return;
         }
 
-		// An empty range returns None with no warning, but m_PagesRange keeps its previous value.
+		// An empty range returns None with no warning and clears m_PagesRange, so all pages are
+		// exported.
 		string input = m_Input_Pages_Range.value;
 		m_PagesRangeWarning = CheckPagesRange(input);
 
@@ -428,6 +434,7 @@ public class Ins_ExportDialog : MonoBehaviour {
 	{
 		if (rangeString.Trim().Length == 0)
 		{
+			m_PagesRange = null;
 			return PageRangeWarning.None;
 		}
 		
@@ -597,6 +604,12 @@ public class Ins_ExportDialog : MonoBehaviour {
 
 	private void OnClickExportBOM()
     {
+		if (!m_IsPagesAll && m_PagesRangeWarning != PageRangeWarning.None)
+		{
+			OkayWindow.Instantiate("Invalid page range. Use e.g. 1-5, 8, 11-13", "Invalid page range");
+			return;
+		}
+
         FileBrowserHelper.Current.ExportAsCSV(
             delegate (string filePath)
             {

@@ -30,8 +30,8 @@ public class Ins_ExportingSuccessWindow : MonoBehaviour
         {
             parentGO = GameObject.Find("PanelForOverlayDepth1");
         }
-        // If neither overlay panel exists, the window stays unparented, and the depth line below
-        // dereferences parentGO.
+        // If the chosen overlay panel does not exist, the window stays unparented and keeps its
+        // prefab panel depth.
         if (parentGO != null)
         {
             go.transform.SetParent(parentGO.transform);
@@ -46,7 +46,10 @@ public class Ins_ExportingSuccessWindow : MonoBehaviour
 
         UIPanel panel = go.transform.Find("Panel").GetComponent<UIPanel>();
         // Sits two depth steps above the overlay panel so it draws over that panel's contents.
-        panel.depth = parentGO.GetComponent<UIPanel>().depth + 2;
+        if (parentGO != null)
+        {
+            panel.depth = parentGO.GetComponent<UIPanel>().depth + 2;
+        }
         return script;
     }
     void OnClickOkay()

@@ -150,8 +150,8 @@ public class Ins_GameWorldForRenderStepPreview : MonoBehaviour
 
         // check flattening model
         if (!_flatteningService.RequestAndCheckModelFlattening(part.PartName)
-            || !part.Model.IsFullyLoadedWithPhysicalInfo
-            || (!string.IsNullOrEmpty(part.Model.OriginalFilename) &&
+            || (part.Model != null && !part.Model.IsFullyLoadedWithPhysicalInfo)
+            || (part.Model != null && !string.IsNullOrEmpty(part.Model.OriginalFilename) &&
                !_flatteningService.RequestAndCheckModelFlattening(part.Model.OriginalFilename)))
         {
             this.waitingPartToAddList.Add(part);
@@ -380,9 +380,12 @@ public class Ins_GameWorldForRenderStepPreview : MonoBehaviour
 
         m_isNeedReLoad = true;
 
-        foreach (var subModel in _loadedFileService.LoadedFile.SubModels)
+        if (_loadedFileService.LoadedFile != null)
         {
-            subModel.InvalidateSubPartsModel();
+            foreach (var subModel in _loadedFileService.LoadedFile.SubModels)
+            {
+                subModel.InvalidateSubPartsModel();
+            }
         }
     }
 
@@ -1120,11 +1123,13 @@ public class Ins_GameWorldForRenderStepPreview : MonoBehaviour
                                 FileBrowserHelper.Current.SaveModel(filePath =>
                                 {
                                     this._fileSavingService?.SaveModelToLocalFileSystem(targetFile, filePath);
+                                    opendLDrawFileList.Remove(targetFile);
                                 });
                             }
                             else
                             {
                                 this._fileSavingService?.SaveModelToLocalFileSystem(targetFile);
+                                opendLDrawFileList.Remove(targetFile);
                             }
                         }
                         else

@@ -81,8 +81,8 @@ public class Ins_GameWorldForStepEditor : MonoBehaviour
         // loaded, the part goes back into the queue. Update then retries it on each frame, so this
         // can return null many times before it succeeds.
         if (!_flatteningService.RequestAndCheckModelFlattening(part.PartName) ||
-            !part.Model.IsFullyLoadedWithPhysicalInfo ||
-            (!string.IsNullOrEmpty(part.Model.OriginalFilename) && !_flatteningService.RequestAndCheckModelFlattening(part.Model.OriginalFilename)))
+            part.Model?.IsFullyLoadedWithPhysicalInfo == false ||
+            (!string.IsNullOrEmpty(part.Model?.OriginalFilename) && !_flatteningService.RequestAndCheckModelFlattening(part.Model.OriginalFilename)))
         {
             waitingPartToAddList.Add(part);
             return null;

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 using UnityEngine;
 using Script.InstructionMaker.DataV2;
@@ -184,12 +185,12 @@ public class Ins_ImageItemData : ContentItemDataBase
         split = xmlElement.GetAttribute("rect").Split(' ');
         if (split.Length == 4)
         {
-            m_ContentRect = new Rect(float.Parse(split[0]), float.Parse(split[1]), float.Parse(split[2]), float.Parse(split[3]));
+            m_ContentRect = new Rect(ParseFloat(split[0]), ParseFloat(split[1]), ParseFloat(split[2]), ParseFloat(split[3]));
         }
 
         // Rotation
         float valueF;
-        if (float.TryParse(xmlElement.GetAttribute("rotation"), out valueF))
+        if (TryParseFloat(xmlElement.GetAttribute("rotation"), out valueF))
         {
             m_Rotation = valueF;
         }
@@ -206,13 +207,13 @@ public class Ins_ImageItemData : ContentItemDataBase
         }
         
         //rotation
-        if (float.TryParse(xmlElement.GetAttribute("rotation"), out valueF))
+        if (TryParseFloat(xmlElement.GetAttribute("rotation"), out valueF))
         {
             m_Rotation = valueF;
         }
         
         // Opacity
-        if( float.TryParse(xmlElement.GetAttribute("opacity"), out valueF))
+        if( TryParseFloat(xmlElement.GetAttribute("opacity"), out valueF))
         {
             m_opacity = valueF;
         }
@@ -251,11 +252,11 @@ public class Ins_ImageItemData : ContentItemDataBase
         element.SetAttribute("GUID", this.GUID.ToString());
         element.SetAttribute("ParentGUID", this.ParentGUID.ToString());
         element.SetAttribute("depth", this.Depth.ToString());
-        element.SetAttribute("rect", string.Format("{0} {1} {2} {3}", this.ContentRect.x, this.ContentRect.y, this.ContentRect.width, this.ContentRect.height));
-        element.SetAttribute("rotation", this.Rotation.ToString());
+        element.SetAttribute("rect", string.Format(CultureInfo.InvariantCulture, "{0} {1} {2} {3}", this.ContentRect.x, this.ContentRect.y, this.ContentRect.width, this.ContentRect.height));
+        element.SetAttribute("rotation", this.Rotation.ToString(CultureInfo.InvariantCulture));
         element.SetAttribute("fliped_H", this.IsFliped_H.ToString());
         element.SetAttribute("fliped_V", this.IsFliped_V.ToString());
-        element.SetAttribute("opacity", this.Opacity.ToString());
+        element.SetAttribute("opacity", this.Opacity.ToString(CultureInfo.InvariantCulture));
         element.SetAttribute("imagePath", this.ImageId);
     }
 
@@ -313,6 +314,22 @@ public class Ins_ImageItemData : ContentItemDataBase
             m_Depth = m_Depth + 1
         };
         return clone;
+    }
+
+    private static bool TryParseFloat(string s, out float value)
+    {
+        return float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out value)
+            || float.TryParse(s, out value);
+    }
+
+    private static float ParseFloat(string s)
+    {
+        float value;
+        if (float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+        {
+            return value;
+        }
+        return float.Parse(s);
     }
 
     #endregion

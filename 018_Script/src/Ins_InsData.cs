@@ -217,7 +217,7 @@ public class Ins_InsData
                 if (calloutNode != null)
                     CallOutCollectionData.InitWithXml(calloutNode as XmlElement);
 
-                var customLayoutDataNodes = rootNode?.SelectNodes("CustomLayout");
+                var customLayoutDataNodes = rootNode?.SelectNodes("CustomLayout | CustomLayouts/CustomLayout");
                 for (int i = 0; i < customLayoutDataNodes?.Count; i++)
                 {
                     var customLayoutData = new Ins_CustomLayoutData(customLayoutDataNodes.Item(i) as XmlElement);
@@ -574,7 +574,7 @@ public class Ins_InsData
                 // within that template's slot count.
                 if (prevAddedPage.GetNumSlotsNonEmpty != 0 && calloutStepList.Count != 0)
                 {
-                    for (int k = 0; k < stepNumPerItem; k++)
+                    for (int k = 0; k < stepNumPerItem && calloutStepList.Count > 0; k++)
                     {
                         if (prevAddedPage.SlotDataList[k].IsEmptySlot)
                         {
@@ -663,16 +663,16 @@ public class Ins_InsData
                         for (int k = appendedStepIndex; k < serializedStepList.Count; k++)
                         {
                             var serializedStep = serializedStepList[k];
-                            serializedItemData = _stepItemDataService.GetStepItemData(serializedStep, this);
-                            if (serializedItemData.IsStepInCallOut) continue;
+                            var candidateItemData = _stepItemDataService.GetStepItemData(serializedStep, this);
+                            if (candidateItemData.IsStepInCallOut) continue;
+                            serializedItemData = candidateItemData;
                             serializedItemData.SerializedStep = serializedStep;
                             appendedStepIndex = k + 1;
                             break;
                         }
 
-                        // serializedItemData keeps the last step looked at even if it was a
-                        // callout step that got skipped. It is only null when no steps remained to
-                        // look at.
+                        // serializedItemData is only set for a step outside a callout. It is
+                        // null when no such step remained to look at.
                         if (serializedItemData != null)
                         {
                             targetPageData.SlotDataList[j].AddContentData(serializedItemData);
@@ -1385,7 +1385,7 @@ public class Ins_InsData
 
 
         List<Ins_SlotItemData> attachingSlotList = new List<Ins_SlotItemData>();
-        attachingSlotList.AddRange(pageData.SlotDataList.GetRange(0, slotIndex));
+        attachingSlotList.AddRange(m_pageDataList[pageIndex].SlotDataList.GetRange(0, slotIndex));
 
         List<Ins_SlotItemData> laterItemList = new List<Ins_SlotItemData>();
 
@@ -1569,8 +1569,9 @@ public class Ins_InsData
 
         attachLaterSlotDataList.RemoveRange(0, addItemNum);
 
-        // Later pages use the template of the page where the scan ended. firstDifferentStepPage is
-        // only set when such a page was reached.
+        // Later pages use the template of the page where the scan ended. When no such page was
+        // reached, the first page's template is used.
+        if (firstDifferentStepPage == null) firstDifferentStepPage = firstPageData;
         while (attachLaterSlotDataList.Count > 0)
         {
             addItemNum = Mathf.Min(firstDifferentStepPage.GetNumSlotsOfTemplate, attachLaterSlotDataList.Count);

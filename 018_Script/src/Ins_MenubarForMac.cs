@@ -369,6 +369,7 @@ public class Ins_MenubarForMac : MonoBehaviour
         // platforms, which is harmless.
         initMenuBarForIns();
         Preferences.Instance.RecentlyOpenedModels.Changed += updateOpenRecentMenu;
+        updateOpenRecentMenu();
         _undoRedoService.OnChanged += updateMenuItemByUndoRedo;
         Ins_PageDesign_PageView.OnSelectingComponentChanged += HandleSelectingComponentChanged;
     }

@@ -113,7 +113,7 @@ public class Ins_PageDesign_ArrowItem_Segment : MonoBehaviour
         m_Sprite_Line.color = color;
 
         // Corner
-        m_Sprite_Corner.transform.localPosition = new Vector3(sqrLen - begin, 0, 0);
+        m_Sprite_Corner.transform.localPosition = new Vector3(sqrLen, 0, 0);
         // Zero or negative thickness leaves the existing scale untouched. Thickness 1 is treated
         // as 2, so scale never falls below 1; thickness 6 gives 3.
         if (thickness > 0)

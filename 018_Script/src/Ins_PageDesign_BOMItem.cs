@@ -378,7 +378,7 @@ public class Ins_PageDesign_BOMItem : MonoBehaviour, IDepthSetter
 					{
 						LDrawPart part2 = partList[j].Part;
 						Vector2 textureSize2;
-						Texture texture2 = TextureSizeManager.CreateTexture(part2, size, ComponentScale, out textureSize2);
+						Texture texture2 = TextureSizeManager.CreateTexture(part2, IsLargePart(part2) ? largeBrickItemScale : brickItemScale, ComponentScale, out textureSize2);
 
 						width = Mathf.Max((int)textureSize2.x + 8 * ComponentScale, itemData.FontSize * (2 + Mathf.FloorToInt(Mathf.Log10(partList[j].Quantity))) * ComponentScale);
 						width = Mathf.Max(width, _insFontManager.GetTextWidth(Ins_PageDesign_BOMItem_PartItem.GetLabel(itemData.IdStyle, part2), itemData.FontFamilty, itemData.FontStyle, itemData.FontSize * ComponentScale));

@@ -150,9 +150,10 @@ public class Ins_PageDesign_BOMItemMeta : Ins_IPageDesign_ContentItemMeta
 	//---------------------------
 	public Ins_PageDesign_BOMItemMeta()
 	{
-		// The data object is assigned directly, not through ItemData, so it has no subscriptions
-		// and its changes are not passed on.
+		// The data object is assigned directly, not through ItemData, so its subscriptions
+		// are added here.
 		m_ItemData = new Ins_BOMItemData();
+		AddEventHandler();
 	}
 
 	public Ins_PageDesign_BOMItemMeta(Ins_BOMItemData data)

@@ -228,7 +228,7 @@ public class Ins_PageDesign_BOMProperties : Base_PageDesign_Property
 		// without going through the wrapper. Unparsable text previews as 0.
 		EventDelegate.Add(m_Input_Colors_Border.onChange, delegate() {
 			try {
-				_itemData.BorderThickness = int.Parse(m_Input_Colors_Border.value);
+				_itemData.BorderThickness = int.Parse(m_Input_Colors_Border.value.Replace("px", "").Trim());
 			} catch {
 				_itemData.BorderThickness = 0;
 			}

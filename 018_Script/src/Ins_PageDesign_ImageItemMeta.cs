@@ -196,9 +196,10 @@ public class Ins_PageDesign_ImageItemMeta : Ins_PageDesign_IContentItemMetaNew, 
 
     public Ins_PageDesign_ImageItemMeta()
     {
-        // Assigns the field directly, so no handlers are attached and no change is raised for this
+        // Assigns the field directly, so no change is raised for this
         // default data.
         m_ItemData = new Ins_ImageItemData();
+        AddEventHandler();
     }
 
     public Ins_PageDesign_ImageItemMeta(Ins_ImageItemData data)

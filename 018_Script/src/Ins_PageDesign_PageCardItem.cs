@@ -248,7 +248,7 @@ public class Ins_PageDesign_PageCardItem : MonoBehaviour
     {
         // Only show the enabled options if they could effect the item
         bool IsABuildingStep = false;
-        // Unlike the more menu, this scan checks step slots only and ignores locked pages.
+        // Like the more menu, this scan checks step slots and locked pages.
         foreach (var aPageCardMeta in Ins_PageDesign_PageCardList.Current.SelectedPageCardMetaList)
         {
             foreach (var aSlotMeta in aPageCardMeta.PageItemMeta.SlotMetaList)
@@ -258,6 +258,10 @@ public class Ins_PageDesign_PageCardItem : MonoBehaviour
                     IsABuildingStep = true;
                     break;
                 }
+            }
+            if (aPageCardMeta.PageItemMeta.PageItemData.IsLocked)
+            {
+                IsABuildingStep = true;
             }
             if (IsABuildingStep)
             {

@@ -265,8 +265,8 @@ public class Ins_PageDesign_PageCardList : MonoBehaviour
                 }
                 PostCurrentPageItemData = null;
             }
-            // This assumes a current card exists whenever a scroll is pending.
-            AdjustScrollBarPositionForItemMeta(m_CurrentPageCardMeta.PageItemMeta);
+            // Scrolling is skipped when no current card exists.
+            if (m_CurrentPageCardMeta != null) AdjustScrollBarPositionForItemMeta(m_CurrentPageCardMeta.PageItemMeta);
         }
     }
 
@@ -393,7 +393,7 @@ public class Ins_PageDesign_PageCardList : MonoBehaviour
 
         if (m_pageCardMetaList.Count > 0)
         {
-            if (selectedIndex >= m_pageMetaList.Count) selectedIndex = 0;
+            if (selectedIndex < 0 || selectedIndex >= m_pageMetaList.Count) selectedIndex = 0;
             if (m_CurrentPageCardMeta != m_pageCardMetaList[selectedIndex])
             {
                 HandleOnClick(m_pageCardMetaList[selectedIndex]);
@@ -550,7 +550,7 @@ public class Ins_PageDesign_PageCardList : MonoBehaviour
 
     /// <summary>
     /// Deleting only empty pages skips the confirmation. If any selected page has content, the user
-    /// is asked first. With nothing selected, DeletePages gets an empty list, and First() throws.
+    /// is asked first. With nothing selected, DeletePages gets an empty list and does nothing.
     /// </summary>
     public void DeleteSelectingPages()
     {
@@ -577,6 +577,7 @@ public class Ins_PageDesign_PageCardList : MonoBehaviour
 
     void DeletePages(List<Ins_PageDesign_PageItemMeta> pageMetaList)
     {
+        if (pageMetaList.Count == 0) return;
         // Pages are sorted by number so the lowest page sets the index for undo and for
         // reselection afterwards.
         pageMetaList.Sort((x, y) => { return (x.PageNum - y.PageNum); });
@@ -616,6 +617,10 @@ public class Ins_PageDesign_PageCardList : MonoBehaviour
         if (firstIndex >= 0)
         {
             HandleOnClick(m_pageCardMetaList[firstIndex]);
+        }
+        else
+        {
+            ClearSelection();
         }
     }
 

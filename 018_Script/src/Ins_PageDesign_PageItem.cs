@@ -581,10 +581,10 @@ public class Ins_PageDesign_PageItem : MonoBehaviour
                     _backgroundTexture.type = UIBasicSprite.Type.Sliced;
                     float fillY;
                     float fillX;
-                    if (texture.width < texture.height)
+                    if ((float)texture.width * _pageSize.y < (float)texture.height * _pageSize.x)
                     {
-                        // Fill: the widget stays page-sized and the longer image axis is stretched
-                        // until the aspect ratio matches, so the image covers the page. On a
+                        // Fill: the widget stays page-sized and the image axis that is long relative
+                        // to the page is stretched until the aspect ratio matches, so the image covers the page. On a
                         // 600x800 page, a 300x600 image gives fillY = 0.75 * 2 = 1.5, so it is
                         // drawn 600x1200.
                         fillY = _pageSize.x / _pageSize.y *(float)texture.height/ texture.width;
@@ -601,10 +601,10 @@ public class Ins_PageDesign_PageItem : MonoBehaviour
                     _backgroundTexture.type = UIBasicSprite.Type.Sliced;
                     float fitY;
                     float fitX;
-                    if (texture.width > texture.height)
+                    if ((float)texture.width * _pageSize.y > (float)texture.height * _pageSize.x)
                     {
-                        // Fit: the shorter image axis is shrunk instead, so the whole image stays
-                        // inside the page. On a 600x800 page, an 800x400 image gives fitY = 0.75 *
+                        // Fit: the image axis that is short relative to the page is shrunk instead,
+                        // so the whole image stays inside the page. On a 600x800 page, an 800x400 image gives fitY = 0.75 *
                         // 0.5 = 0.375, so it is drawn 600x300.
                         fitY = _pageSize.x / _pageSize.y *(float)texture.height/ texture.width;
                         _backgroundTexture.transform.localScale = new Vector3(1, fitY, 1);

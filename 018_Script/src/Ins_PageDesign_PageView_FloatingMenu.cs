@@ -21,6 +21,7 @@ public class Ins_PageDesign_PageView_FloatingMenu : MonoBehaviour
     private void Start()
     {
         this._currentPageMeta = Ins_PageDesign_PageView.Current?.CurrentPageMeta;
+        this.HandleCurrentPageChanged();
         EventDelegate.Add(this.m_Button_LockPage.onClick, delegate ()
         {
             // Toggle rule: if any selected page is locked, all selected pages are unlocked; only

@@ -238,8 +238,11 @@ public class Ins_PageDesign_Properties_BufferExchange : Base_PageDesign_Property
                   // at black.
                   Ins_ColorPickerDialog colorPicker = Ins_ColorPickerDialog.Instantiate(m_Button_Color.GetComponent<UIWidget>(), CurrentBufferExchangeDataList.Count == 1 ? CurrentBufferExchangeDataList[0].ArrowItemData.Color : Color.black, false);
 
+                  bool isColorChanged = false;
+
                   colorPicker.onColorChange = (Color newColor) =>
                   {
+                      isColorChanged = true;
                       Dictionary<string, object> newDataModel = new Dictionary<string, object>();
                       newDataModel.Add("Color", newColor);
 
@@ -251,6 +254,11 @@ public class Ins_PageDesign_Properties_BufferExchange : Base_PageDesign_Property
                   // to that final colour.
                   colorPicker.onClose = delegate
                   {
+                      if (!isColorChanged)
+                      {
+                          return;
+                      }
+
                       // Reads the first item only, so every selected arrow ends up with the colour
                       // the first item shows.
                       Color prevColor = CurrentBufferExchangeDataList[0].ArrowItemData.Color;

@@ -320,7 +320,12 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
             }
             try
             {
-                _currentStepItemData.PartsListBorderThickness = int.Parse(m_Input_Colors_Border.value);
+                string borderText = m_Input_Colors_Border.value.Trim();
+                if (borderText.EndsWith("px"))
+                {
+                    borderText = borderText.Substring(0, borderText.Length - 2).Trim();
+                }
+                _currentStepItemData.PartsListBorderThickness = int.Parse(borderText);
             }
             catch
             {

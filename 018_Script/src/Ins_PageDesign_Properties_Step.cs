@@ -82,8 +82,12 @@ public class Ins_PageDesign_Properties_Step : Base_PageDesign_Property
         });
         EventDelegate.Add(m_Button_ConvertCallOut.onClick, () =>
         {
-            // This handler has no null check. The button is only active after a step was bound,
-            // through UpdateChildWidgetsLayout.
+            // The button may stay active when the selected item has no step data, so a missing
+            // step is ignored here.
+            if (_currentStepData == null)
+            {
+                return;
+            }
             _belleMexWrapper.Ins_PageDesign_ConvertSubModelStepsIntoCallOut(_currentStepData, true);
         });
         Ins_PageDesign_PageView.OnSelectingStepChanged += HandleOnSelectingStepChangeCurrentStep;

@@ -570,12 +570,12 @@ public class Ins_PageDesign_Properties_Text : Base_PageDesign_Property {
 			);
 		};
 
-		// The field is shown with a "px" suffix. int.Parse throws while that suffix is present,
-		// the catch keeps the last thickness, and the border is shown either way.
+		// The field is shown with a "px" suffix, which is removed before parsing. Text that does
+		// not parse is caught and the last thickness stays, and the border is shown either way.
 		EventDelegate.Add(this.m_Input_Colors_Border.onChange, delegate() {
 
 			try{
-				this._currentItemData.BorderThickness = int.Parse(this.m_Input_Colors_Border.value);
+				this._currentItemData.BorderThickness = int.Parse(this.m_Input_Colors_Border.value.Replace("px", "").Trim());
 			}catch{
 			}
 			this._currentItemData.ShowBorder = true;

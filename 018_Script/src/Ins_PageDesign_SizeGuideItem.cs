@@ -153,6 +153,7 @@ public class Ins_PageDesign_SizeGuideItem : MonoBehaviour, Script.InstructionMak
 
     private void OnDestroy()
     {
+        DestroyPreviewTextures();
         RemoveEventHandler();
         // The page-view event is static, so without this it would keep calling into a destroyed
         // item.
@@ -418,6 +419,7 @@ public class Ins_PageDesign_SizeGuideItem : MonoBehaviour, Script.InstructionMak
     {
         // All old previews are removed first, so the container holds exactly one child per part;
         // the layout methods rely on that.
+        DestroyPreviewTextures();
         NGUITools.DestroyChildren(_container.transform);
 
         if (_itemMeta == null)
@@ -503,6 +505,25 @@ public class Ins_PageDesign_SizeGuideItem : MonoBehaviour, Script.InstructionMak
             itemTexture.width = previewTexture.width;
             itemTexture.height = previewTexture.height;
             itemTexture.transform.localScale = new Vector2(textureScale, textureScale);
+        }
+    }
+
+    private void DestroyPreviewTextures()
+    {
+        if (_container == null)
+        {
+            return;
+        }
+
+        foreach (Transform child in _container.transform)
+        {
+            Transform textureTransform = child.Find("Texture");
+            UITexture itemTexture = textureTransform != null ? textureTransform.GetComponent<UITexture>() : null;
+            if (itemTexture != null && itemTexture.mainTexture != null)
+            {
+                Object.Destroy(itemTexture.mainTexture);
+                itemTexture.mainTexture = null;
+            }
         }
     }
 

@@ -236,6 +236,7 @@ public class Ins_PageDesign_SlotItem : MonoBehaviour
         // so clearing m_Container does not reach them; they are destroyed through the tracked set
         // instead.
         this.DestroyInsertedItems();
+        m_BufferExchangeDataToGameObjectDic.Clear();
         // create child
         foreach (var item in this.SlotMeta.Contents.ContentsList)
         {

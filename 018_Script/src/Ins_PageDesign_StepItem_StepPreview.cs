@@ -1041,8 +1041,8 @@ public class Ins_PageDesign_StepItem_StepPreview : MonoBehaviour, Script.Instruc
             // After an axis has snapped, a later candidate wins only if it is closer than the
             // current one. For example, a centre diff of 5 replaces a previous-step diff of 12 on
             // that axis.
-            snappedVertical = Mathf.Abs(newDiff.x) < (isSnappedVertical ? snappedWidgetX : maxDistanceToSnapIn);
-            snappedHorizontal = Mathf.Abs(newDiff.y) < (isSnappedHorizontal ? snappedWidgetY : maxDistanceToSnapIn);
+            snappedVertical = Mathf.Abs(newDiff.x) < (isSnappedVertical ? Mathf.Abs(snappedWidgetX) : maxDistanceToSnapIn);
+            snappedHorizontal = Mathf.Abs(newDiff.y) < (isSnappedHorizontal ? Mathf.Abs(snappedWidgetY) : maxDistanceToSnapIn);
 
             if (snappedVertical)
             {

@@ -404,9 +404,9 @@ public class Ins_PageDesign_TextItem : MonoBehaviour, IDepthSetter {
             _fontManager.ChangeFontForLabel(labelInput, itemData.FontFamily, itemData.FontStyle, fontSizeInPx);
         }
 
-        // Scaled copies use the point size multiplied by the scale, without converting to pixels.
+        // Scaled copies use the pixel size multiplied by the scale.
         if (ComponentScale != 1) {
-            labelInput.fontSize = itemData.FontSize * ComponentScale;
+            labelInput.fontSize = fontSizeInPx * ComponentScale;
         }
 
         var resizeScripts = m_GameObject_ResizeBars.transform.GetComponentsInChildren<UIDragResize>();

@@ -98,9 +98,9 @@ public class Ins_PageDesign_TextItemMeta : Ins_PageDesign_IContentItemMetaNew, I
 
     public Ins_PageDesign_TextItemMeta()
     {
-        // This constructor sets the field directly, so no handlers are attached and Destroy only
-        // removes handlers that were never added.
+        // This constructor sets the field directly and attaches handlers so events are relayed.
         m_ItemData = new Ins_TextItemData();
+        AddEventHandler();
     }
 
     public Ins_PageDesign_TextItemMeta(Ins_TextItemData data)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 using Script.InstructionMaker.DataV2;
 using Studio.Application.Utility;
@@ -969,6 +970,9 @@ public class Ins_PageItemData : GUIDBasedItemDataBase, IDisposable, IXMLInitiali
                 else
                     customLayoutData = Preferences.Instance.InstructionMakerPref.GetCustomLayoutData(CustomLayoutId);
                 
+                if (customLayoutData == null)
+                    break;
+                
                 if (!isUpdate)
                 {
                     for (int i = 0; i < customLayoutData.resizeBars.Count; i++)
@@ -1023,7 +1027,7 @@ public class Ins_PageItemData : GUIDBasedItemDataBase, IDisposable, IXMLInitiali
         {
             if (_resizeBarsStringArr.Length < i+4) // SSR
                 break;
-            ResizebarList.Add(new Ins_PageItemData_ResizeBar(Boolean.Parse(_resizeBarsStringArr[i]), Int32.Parse(_resizeBarsStringArr[i+1]), Int32.Parse(_resizeBarsStringArr[i+2]), Single.Parse(_resizeBarsStringArr[i+3])));
+            ResizebarList.Add(new Ins_PageItemData_ResizeBar(Boolean.Parse(_resizeBarsStringArr[i]), Int32.Parse(_resizeBarsStringArr[i+1]), Int32.Parse(_resizeBarsStringArr[i+2]), Single.Parse(_resizeBarsStringArr[i+3].Replace(',', '.'), CultureInfo.InvariantCulture)));
         }
 
         // locked
@@ -1078,7 +1082,7 @@ public class Ins_PageItemData : GUIDBasedItemDataBase, IDisposable, IXMLInitiali
         
         // pageBGScale
         _val = xmlElement.GetAttribute(k_BgImageScaleAttributeName);
-        if (float.TryParse(_val, out float _scale))
+        if (float.TryParse(_val.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out float _scale))
         {
             PageBgImageScale = _scale;
         }
@@ -1156,8 +1160,8 @@ public class Ins_PageItemData : GUIDBasedItemDataBase, IDisposable, IXMLInitiali
                 // SlotSpacing은 쓰였던 unit과 만든 버전에 따라 명세가 다르기 때문에, 수정이 발생한 경우 Setter를 타도록 수정되었으나,
                 // 기존 저장하는 값 형식이 unit에 따라 다르지 않고 항상 mm를 써왔기에 Setter 호출 시 유닛에 따른 단위 변경이 이루어지도록 수정되었음.
                 // 따라서 Setter를 호출하지 않고, m_slotSpacingInMili에 직접 기입하도록 수정.
-                m_slotSpacingInMili.x = Single.Parse(_splitVal[0]);
-                m_slotSpacingInMili.y = Single.Parse(_splitVal[1]);
+                m_slotSpacingInMili.x = Single.Parse(_splitVal[0].Replace(',', '.'), CultureInfo.InvariantCulture);
+                m_slotSpacingInMili.y = Single.Parse(_splitVal[1].Replace(',', '.'), CultureInfo.InvariantCulture);
             }
         }
 
@@ -1194,7 +1198,7 @@ public class Ins_PageItemData : GUIDBasedItemDataBase, IDisposable, IXMLInitiali
         var _resizeBars = "";
         for (var i = 0 ; i < ResizebarList.Count; i++)
         {
-            _resizeBars += $"{ResizebarList[i].isVertical} {ResizebarList[i].refIndex1} {ResizebarList[i].refIndex2} {ResizebarList[i].offset:0.##}";
+            _resizeBars += $"{ResizebarList[i].isVertical} {ResizebarList[i].refIndex1} {ResizebarList[i].refIndex2} {ResizebarList[i].offset.ToString("0.##", CultureInfo.InvariantCulture)}";
             if (ResizebarList.Count - 1 != i)
                 _resizeBars += " ";
         }
@@ -1219,7 +1223,7 @@ public class Ins_PageItemData : GUIDBasedItemDataBase, IDisposable, IXMLInitiali
             pageNode.SetAttribute(k_BgImageDisplayTAttributeName, PageBgImageDisplayType.ToString());
             
             // pageFillMode
-            pageNode.SetAttribute(k_BgImageScaleAttributeName, PageBgImageScale.ToString());
+            pageNode.SetAttribute(k_BgImageScaleAttributeName, PageBgImageScale.ToString(CultureInfo.InvariantCulture));
 
             // useBorder
             pageNode.SetAttribute(k_IsUseBorderAttributeName, IsPageUseBorder.ToString());

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 using Zenject;
@@ -117,8 +118,8 @@ public class Ins_PageSetupData
                 {
                     try
                     {
-                        var x = float.Parse(items[0]);
-                        var y = float.Parse(items[1]);
+                        var x = float.Parse(items[0].Replace(',', '.'), CultureInfo.InvariantCulture);
+                        var y = float.Parse(items[1].Replace(',', '.'), CultureInfo.InvariantCulture);
 
                         // Clamp paper size
                         x = Ins_StyleHelper.LengthUnit.ConvertUnits(Mathf.Min(Ins_StyleHelper.LengthUnit.ConvertUnits(x, this.LengthUnit, Ins_StyleHelper.LengthUnitT.Pixels), Ins_PageSetupData.MaxPageSizeInPixel), Ins_StyleHelper.LengthUnitT.Pixels, this.LengthUnit);
@@ -162,10 +163,10 @@ public class Ins_PageSetupData
             {
                 try
                 {
-                    var x1 = float.Parse(items[0]);
-                    var y1 = float.Parse(items[1]);
-                    var x2 = float.Parse(items[2]);
-                    var y2 = float.Parse(items[3]);
+                    var x1 = float.Parse(items[0].Replace(',', '.'), CultureInfo.InvariantCulture);
+                    var y1 = float.Parse(items[1].Replace(',', '.'), CultureInfo.InvariantCulture);
+                    var x2 = float.Parse(items[2].Replace(',', '.'), CultureInfo.InvariantCulture);
+                    var y2 = float.Parse(items[3].Replace(',', '.'), CultureInfo.InvariantCulture);
 
                     Margins = new Vector4(x1, y1, x2, y2);
                 }
@@ -207,7 +208,7 @@ public class Ins_PageSetupData
             node1 = xmlDoc.CreateElement("CustomSize");
             // Up to six decimals without trailing zeros, space separated, matching the split on '
             // ' when loading.
-            node1.InnerText = $"{this.CustomSize.x:0.######} {this.CustomSize.y:0.######}";
+            node1.InnerText = string.Format(CultureInfo.InvariantCulture, "{0:0.######} {1:0.######}", this.CustomSize.x, this.CustomSize.y);
             parentNode.AppendChild(node1);
         }
 
@@ -218,7 +219,7 @@ public class Ins_PageSetupData
 
         // Margins
         node1 = xmlDoc.CreateElement("Margins");
-        node1.InnerText = $"{this.Margins.x:0.######} {this.Margins.y:0.######} {this.Margins.z:0.######} {Margins.w:0.######}";
+        node1.InnerText = string.Format(CultureInfo.InvariantCulture, "{0:0.######} {1:0.######} {2:0.######} {3:0.######}", this.Margins.x, this.Margins.y, this.Margins.z, Margins.w);
         parentNode.AppendChild(node1);
 
 

@@ -392,6 +392,11 @@ public class Ins_PageSetupDialog : MonoBehaviour
                 MULTIPLIER_CM_TO_MM, Ins_StyleHelper.LengthUnitT.Pixels, m_unitType);
             var maxSize = Ins_StyleHelper.LengthUnit.ConvertUnits(
                Ins_PageSetupData.MaxPageSizeInPixel, Ins_StyleHelper.LengthUnitT.Pixels, m_unitType);
+            if (m_unitType == Ins_StyleHelper.LengthUnitT.Millimeters)
+            {
+                minSize *= MULTIPLIER_MM_TO_CM;
+                maxSize *= MULTIPLIER_MM_TO_CM;
+            }
             width = Mathf.Max(Mathf.Min(width, maxSize), minSize);
             height = Mathf.Max(Mathf.Min(height, maxSize), minSize);
 
@@ -437,6 +442,11 @@ public class Ins_PageSetupDialog : MonoBehaviour
                 MULTIPLIER_CM_TO_MM, Ins_StyleHelper.LengthUnitT.Pixels, m_unitType);
             var maxSize = Ins_StyleHelper.LengthUnit.ConvertUnits(
                Ins_PageSetupData.MaxPageSizeInPixel, Ins_StyleHelper.LengthUnitT.Pixels, m_unitType);
+            if (m_unitType == Ins_StyleHelper.LengthUnitT.Millimeters)
+            {
+                minSize *= MULTIPLIER_MM_TO_CM;
+                maxSize *= MULTIPLIER_MM_TO_CM;
+            }
             width = Mathf.Max(Mathf.Min(width, maxSize), minSize);
             height = Mathf.Max(Mathf.Min(height, maxSize), minSize);
 

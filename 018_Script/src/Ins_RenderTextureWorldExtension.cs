@@ -1157,14 +1157,17 @@ public class Ins_RenderTextureWorldExtension : MonoBehaviour
 
         _isRenderingPage = true;
         IsExporting = true;
+        int density = sizeMultiplier * 2;
+        RenderTexture renderTexture = null;
+        bool isEdgeScaled = false;
 
         try
         {
             pageItem.transform.position = _diffForInstruction;
 
-            int density = sizeMultiplier * 2;
             // Edge thickness is scaled with the render density and divided back after the loop.
             _thickEdgeEffect.LineThickness *= density;
+            isEdgeScaled = true;
 
             var pageSetupData = insData.PageSetupData;
             Vector2 originalPaperSize = pageSetupData.GetPaperSize(Ins_StyleHelper.LengthUnitT.Pixels);
@@ -1182,7 +1185,7 @@ public class Ins_RenderTextureWorldExtension : MonoBehaviour
             Vector2 paperSize = originalPaperSize * density;
 
             // The render texture is the size of one tile, not the whole page.
-            RenderTexture renderTexture = RenderTextureGenerator.generateRenderTexture(
+            renderTexture = RenderTextureGenerator.generateRenderTexture(
                 (int)originalPaperSize.x,
                 (int)originalPaperSize.y,
                 8,
@@ -1345,6 +1348,7 @@ public class Ins_RenderTextureWorldExtension : MonoBehaviour
             }
 
             DestroyImmediate(renderTexture);
+            renderTexture = null;
 
             if (!isAborted)
             {
@@ -1355,6 +1359,7 @@ public class Ins_RenderTextureWorldExtension : MonoBehaviour
 
             // Brings the edge thickness back to its value before the export.
             _thickEdgeEffect.LineThickness /= density;
+            isEdgeScaled = false;
 
             Resources.UnloadUnusedAssets();
             System.GC.Collect();
@@ -1381,6 +1386,18 @@ public class Ins_RenderTextureWorldExtension : MonoBehaviour
         }
         finally
         {
+            if (renderTexture != null)
+            {
+                DestroyImmediate(renderTexture);
+            }
+            if (isEdgeScaled)
+            {
+                _thickEdgeEffect.LineThickness /= density;
+            }
+            if (pageItem != null)
+            {
+                pageItem.gameObject.SetActive(false);
+            }
             _isRenderingPage = false;
             IsExporting = false;
         }
@@ -1422,12 +1439,15 @@ public class Ins_RenderTextureWorldExtension : MonoBehaviour
 
         _isRenderingPage = true;
         IsExporting = true;
+        int density = sizeMultiplier * 2;
+        RenderTexture renderTexture = null;
+        bool isEdgeScaled = false;
         try
         {
             pageItem.transform.position = _diffForInstruction;
 
-            int density = sizeMultiplier * 2;
             _thickEdgeEffect.LineThickness *= density;
+            isEdgeScaled = true;
 
             var pageSetupData = insData.PageSetupData;
             Vector2 originalPaperSize = pageSetupData.GetPaperSize(Ins_StyleHelper.LengthUnitT.Pixels);
@@ -1440,7 +1460,7 @@ public class Ins_RenderTextureWorldExtension : MonoBehaviour
 
             Vector2 paperSize = originalPaperSize * density;
 
-            RenderTexture renderTexture = RenderTextureGenerator.generateRenderTexture(
+            renderTexture = RenderTextureGenerator.generateRenderTexture(
                 (int)originalPaperSize.x,
                 (int)originalPaperSize.y,
                 8,
@@ -1572,11 +1592,13 @@ public class Ins_RenderTextureWorldExtension : MonoBehaviour
             }
 
             DestroyImmediate(renderTexture);
+            renderTexture = null;
 
             pageItem.gameObject.SetActive(false);
             pageItem.IsTransBgForExport = false;
 
             _thickEdgeEffect.LineThickness /= density;
+            isEdgeScaled = false;
 
             Resources.UnloadUnusedAssets();
             System.GC.Collect();
@@ -1603,6 +1625,19 @@ public class Ins_RenderTextureWorldExtension : MonoBehaviour
         }
         finally
         {
+            if (renderTexture != null)
+            {
+                DestroyImmediate(renderTexture);
+            }
+            if (isEdgeScaled)
+            {
+                _thickEdgeEffect.LineThickness /= density;
+            }
+            if (pageItem != null)
+            {
+                pageItem.gameObject.SetActive(false);
+                pageItem.IsTransBgForExport = false;
+            }
             _isRenderingPage = false;
             IsExporting = false;
         }

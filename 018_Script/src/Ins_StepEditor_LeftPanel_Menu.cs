@@ -87,7 +87,7 @@ public class Ins_StepEditor_LeftPanel_Menu : MonoBehaviour {
 
 	void HandleStepIndexModified()
 	{
-		if (LoadedFileService.Instance.LoadedFile != null)
+		if (LoadedFileService.Instance.LoadedFile != null && LoadedFileService.Instance.LoadedFile.ActiveModel != null)
 		{
 			// Shows the total, e.g. "/ 12 Steps".
 			m_UILabel_numOfSteps.text = "/ " + LoadedFileService.Instance.LoadedFile.ActiveModel.Steps.Count.ToString() + " Steps";
@@ -130,6 +130,11 @@ public class Ins_StepEditor_LeftPanel_Menu : MonoBehaviour {
 		if (newIndex > Ins_StepEditor.Current.ActiveModel.Steps.Count)
 		{
 			newIndex = Ins_StepEditor.Current.ActiveModel.Steps.Count;
+		}
+
+		if (newIndex < 1)
+		{
+			return;
 		}
 
 		Ins_StepEditor.Current.CurrentStep = Ins_StepEditor.Current.ActiveModel.Steps[newIndex - 1];

@@ -37,6 +37,11 @@ public class Ins_StepEditor_Navigator : MonoBehaviour {
 	void HandleEdit()
 	{
 
+		if (Ins_StepEditor.Current.CurrentStep == null)
+		{
+			return;
+		}
+
 		// Create step desc attr dialog
 		TextInputWindow.Instantiate("Description: ", "Step Desc.", Ins_StepEditor.Current.CurrentStep.Desc, 0).onSubmit += (text) =>
 		{

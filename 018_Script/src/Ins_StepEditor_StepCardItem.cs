@@ -216,7 +216,7 @@ public class Ins_StepEditor_StepCardItem : MonoBehaviour
 		}
 		catch
 		{
-			value = StepItemMeta.Index;
+			value = StepItemMeta.Index + 1;
 		}
 		HandleMoveSelectingStepsAfter(value - 1);
 	}

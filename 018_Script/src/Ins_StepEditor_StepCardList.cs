@@ -117,7 +117,7 @@ public class Ins_StepEditor_StepCardList : MonoBehaviour {
 			// The first card that reaches below the top of the clip area counts as visible. The
 			// loop stops at the first card that starts past the bottom edge, and that card is
 			// stepped back out of the range.
-			if (m_indexToYPosDic[i] + m_indexToHeightDic[i] >= -uiPanel.clipOffset.y) {
+			if (m_indexToYPosDic[i] + m_indexToHeightDic[i] > -uiPanel.clipOffset.y) {
 				if (firstVisibleIndex == -1) {
 					firstVisibleIndex = i;
 				}

@@ -693,9 +693,10 @@ public class Ins_StepEditor_Viewport_BrickControl : MonoBehaviour
         if (!SelectionManager.Instance.IsOnDraggingBrick)
         {
             // The rectangle is updated only without Shift, Space or Ctrl, and outside the
-            // paint-bucket and eye-dropper tools. Otherwise the rectangle is hidden.
+            // paint-bucket, eye-dropper and hand tools. Otherwise the rectangle is hidden.
             if (!Ins_KeyboardShortCutManager.IsShift && !Input.GetKey(KeyCode.Space) &&
-                 !Ins_KeyboardShortCutManager.IsCtrl && Preferences.Instance.BelleMexConfig.ToolMode != ToolModeT.PaintBucket && Preferences.Instance.BelleMexConfig.ToolMode != ToolModeT.EyeDropper)
+                 !Ins_KeyboardShortCutManager.IsCtrl && Preferences.Instance.BelleMexConfig.ToolMode != ToolModeT.PaintBucket && Preferences.Instance.BelleMexConfig.ToolMode != ToolModeT.EyeDropper &&
+                 Preferences.Instance.BelleMexConfig.ToolMode != ToolModeT.Hand)
             {
                 ///
                 ///   Camera.
@@ -1075,7 +1076,13 @@ public class Ins_StepEditor_Viewport_BrickControl : MonoBehaviour
                 boundingVertices = item.GetBoundsVertices();
                 if (boundingVertices != null)
                 {
-                    partToWorldVertexListMap[item] = boundingVertices;
+                    var matrix = SubModelEditingManager.Instance.ParentCombinedTransformMatrix;
+                    var worldVertexList = new Vector3[boundingVertices.Length];
+                    for (int i = 0; i < boundingVertices.Length; i++)
+                    {
+                        worldVertexList[i] = matrix.MultiplyPoint3x4(boundingVertices[i]);
+                    }
+                    partToWorldVertexListMap[item] = worldVertexList;
                 }
                 else
                 {

@@ -401,7 +401,7 @@ public class Ins_StepEditor_Viewport_UI : MonoBehaviour
 
                             currentDivideKeyPart = tempPart;
 
-                            if (currentStepList.Count != 0)
+                            if (currentStepList is null || currentStepList.Count != 0)
                             {
                                 currentStepList = new List<LDrawPart>();
                                 dividedPartsList.Add(currentStepList);

@@ -225,11 +225,10 @@ public class Ins_StepItemData : GUIDBasedItemDataBase, Ins_IContentItemData
         }
         set
         {
-            // The early return runs before the switch to local style, so assigning a value equal
-            // to the stored local one leaves the step on the global style. IsShowStepNumber and
-            // IsShowSubmodelPreview switch first and then compare.
-            if (m_isShowPartList == value) return;
+            // Any assignment, even of the current value, switches the step components to local
+            // style before the comparison, as IsShowStepNumber and IsShowSubmodelPreview do.
             IsStepComponentsUseGlobalStyle = false;
+            if (m_isShowPartList == value) return;
             m_isShowPartList = value;
             NotifyStepLayoutChanged();
         }
@@ -2406,7 +2405,7 @@ public class Ins_StepItemData : GUIDBasedItemDataBase, Ins_IContentItemData
                 return null;
             
             bestCandidateStepItemData = InstructionMaker.IStepItemDataService.Instance.GetStepItemData(prevCandidateSerializedStep, null);
-        } while (bestCandidateStepItemData.IsStepInCallOut);
+        } while (bestCandidateStepItemData != null && bestCandidateStepItemData.IsStepInCallOut);
         
         if (bestCandidateStepItemData == null)
             return null;
@@ -2440,12 +2439,11 @@ public class Ins_StepItemData : GUIDBasedItemDataBase, Ins_IContentItemData
     {
         XmlDocument tempDoc = new XmlDocument();
         XmlElement tempElement = tempDoc.CreateElement("root");
-        // WriteToXml nests a new Step element under the temporary root, and the root element is
+        // WriteToXml nests a new Step element under the temporary root, and that Step element is
         // what gets passed to the constructor.
         WriteToXml(tempDoc, tempElement);
-        // A null instruction reference means the clone's ParentInsData falls back to
-        // Ins_InsData.Current on first access.
-        return new Ins_StepItemData(null, tempElement);
+        // The clone uses the same instruction data as this step.
+        return new Ins_StepItemData(ParentInsData, (XmlElement)tempElement.FirstChild);
     }
 
     public Ins_StepItem_LayoutData GetApplyingStepLayoutData()

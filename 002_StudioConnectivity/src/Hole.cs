@@ -92,16 +92,15 @@ namespace Studio.Connectivity
 				return false;
 			}
 
-			var destHeight = Height;
-			var destWidth = Width;
-			// The +1 turns the stored maximum indices back into array dimensions. For example,
-			// Height 2 and Width 3 give a 3×4 array.
-			destination.MatrixItems = new MatrixItem[destHeight + 1, destWidth + 1];
+			var destHeight = _matrixItemArray?.GetLength(0) ?? 0;
+			var destWidth = _matrixItemArray?.GetLength(1) ?? 0;
+			// The array's own dimensions, so an empty grid copies as empty.
+			destination.MatrixItems = new MatrixItem[destHeight, destWidth];
 			destination._holeType = this._holeType;
 
-			for (int i = 0; i < destHeight + 1; i++)
+			for (int i = 0; i < destHeight; i++)
 			{
-				for (int j = 0; j < destWidth + 1; j++)
+				for (int j = 0; j < destWidth; j++)
 				{
 					// Each cell is rebuilt so it belongs to the destination hole instead of this
 					// one.

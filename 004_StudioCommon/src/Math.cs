@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Runtime.CompilerServices;
 using UnityEngine;
 
@@ -107,17 +108,17 @@ namespace Studio.Common
         /// <summary>
         /// Tries float first, then double; when the value fits double but not float, the cast gives
         /// infinity. Text that neither accepts returns 0, which looks the same as a real "0".
-        /// Parsing uses the current culture.
+        /// Parsing uses the invariant culture, as the physics files are written.
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static float ParseFloat(string str, float precision = k_FloatEpsilon)
         {
-            if (float.TryParse(str, out var value))
+            if (float.TryParse(str, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var value))
             {
                 return RoundFloat(value, precision);
             }
 
-            return double.TryParse(str, out var d) ? RoundFloat((float)d, precision) : 0;
+            return double.TryParse(str, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var d) ? RoundFloat((float)d, precision) : 0;
         }
 
         /// <summary>

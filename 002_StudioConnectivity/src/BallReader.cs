@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using Studio.Common;
 using UnityEngine;
@@ -69,7 +70,7 @@ namespace Studio.Connectivity
 					float[] axisOn = new float[xyz.Length];
 					for (int i = 0; i < xyz.Length; i++)
 					{
-						axisOn[i] = float.Parse(xyz[i]);
+						axisOn[i] = float.Parse(xyz[i], CultureInfo.InvariantCulture);
 					}
 					ball.FlexAttributes = axisOn;
 				}

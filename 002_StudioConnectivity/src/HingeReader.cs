@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Studio.Common;
 using Zenject;
 
@@ -42,10 +43,10 @@ namespace Studio.Connectivity
             var index = readerData.CurrentIndex;
             // The token order must match HingeBaseWriter's format: flip max, flip min, limit max,
             // limit min, oriented flag, tag.
-            connectivity.FlipLimitMax = float.Parse(tokens[index++]);
-            connectivity.FlipLimitMin = float.Parse(tokens[index++]);
-            connectivity.LimitMax = float.Parse(tokens[index++]);
-            connectivity.LimitMin = float.Parse(tokens[index++]);
+            connectivity.FlipLimitMax = float.Parse(tokens[index++], CultureInfo.InvariantCulture);
+            connectivity.FlipLimitMin = float.Parse(tokens[index++], CultureInfo.InvariantCulture);
+            connectivity.LimitMax = float.Parse(tokens[index++], CultureInfo.InvariantCulture);
+            connectivity.LimitMin = float.Parse(tokens[index++], CultureInfo.InvariantCulture);
             connectivity.IsOriented = BoolUtility.Parse(tokens[index++]);
             connectivity.Tag = tokens[index++];
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Studio.Common;
 using Zenject;
 
@@ -40,7 +41,7 @@ namespace Studio.Connectivity
             connectivity.IsEndCapped = BoolUtility.Parse(tokens[index++]);
             // Text lengths are stored divided by 25, so they are multiplied back here. For
             // example, a stored 2 becomes 50. The binary path does no scaling.
-            connectivity.Length = float.Parse(tokens[index++]) * 25f;
+            connectivity.Length = float.Parse(tokens[index++], CultureInfo.InvariantCulture) * 25f;
             connectivity.IsCylindrical = BoolUtility.Parse(tokens[index++]);
 
             readerData.CurrentIndex = index;

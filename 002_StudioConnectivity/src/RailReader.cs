@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Zenject;
 
 namespace Studio.Connectivity
@@ -33,7 +34,7 @@ namespace Studio.Connectivity
             physicsObject = connectivity;
 
             // Read data specific to this type of connectivity
-            connectivity.Length = float.Parse(readerData.Tokens[readerData.CurrentIndex++]);
+            connectivity.Length = float.Parse(readerData.Tokens[readerData.CurrentIndex++], CultureInfo.InvariantCulture);
 
             connectivity.ReadOnly = true;
             return true;

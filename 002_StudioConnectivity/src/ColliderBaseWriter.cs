@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Text;
 
@@ -33,7 +34,7 @@ namespace Studio.Connectivity
             // Matrix is transposed, so column becomes row.
 
             // Flip z values when writing out.
-            sb.AppendFormat(k_Format,
+            sb.AppendFormat(CultureInfo.InvariantCulture, k_Format,
                 trMtx.m00,
                 trMtx.m10,
                 -trMtx.m20,

@@ -21,10 +21,10 @@ namespace Studio.Connectivity
             
             var m = physics.TransformMatrix;
             // Each value uses six fixed decimals, so the text form loses precision below 1e-6.
-            string str = $"{m.m00:f6} {m.m10:f6} {-m.m20:f6} " + // y-up
-                         $"{m.m01:f6} {m.m11:f6} {-m.m21:f6} " +
-                         $"{-m.m02:f6} {-m.m12:f6} {m.m22:f6} " +    
-                         $"{m.m03:f6} {m.m13:f6} {-m.m23:f6}";
+            string str = FormattableString.Invariant($"{m.m00:f6} {m.m10:f6} {-m.m20:f6} ") + // y-up
+                         FormattableString.Invariant($"{m.m01:f6} {m.m11:f6} {-m.m21:f6} ") +
+                         FormattableString.Invariant($"{-m.m02:f6} {-m.m12:f6} {m.m22:f6} ") +    
+                         FormattableString.Invariant($"{m.m03:f6} {m.m13:f6} {-m.m23:f6}");
             sb.Append(str);
         }
 

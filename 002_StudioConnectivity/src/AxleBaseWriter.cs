@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using Studio.Common;
@@ -20,7 +21,7 @@ namespace Studio.Connectivity
                 return;
             // The text order is start cap, end cap, length, grabbing, grabbing required. Readers
             // must use the same order.
-            sb.AppendFormat("{0} {1} {2} {3} {4}", axle.IsStartCapped.BoolToIntString(),
+            sb.AppendFormat(CultureInfo.InvariantCulture, "{0} {1} {2} {3} {4}", axle.IsStartCapped.BoolToIntString(),
                 axle.IsEndCapped.BoolToIntString(), axle.Length / 25, axle.IsGrabbing.BoolToIntString(),
                 axle.IsGrabbingRequired.BoolToIntString());
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using Studio.Common;
@@ -22,7 +23,7 @@ namespace Studio.Connectivity
         {
             if (!(connectivity is Hinge hingeConn))
                 return;
-            sb.AppendFormat(k_Format, hingeConn.FlipLimitMax, hingeConn.FlipLimitMin, hingeConn.LimitMax, hingeConn.LimitMin, hingeConn.IsOriented.BoolToIntString(), hingeConn.Tag);
+            sb.AppendFormat(CultureInfo.InvariantCulture, k_Format, hingeConn.FlipLimitMax, hingeConn.FlipLimitMin, hingeConn.LimitMax, hingeConn.LimitMin, hingeConn.IsOriented.BoolToIntString(), hingeConn.Tag);
         }
 
         protected override void WriteToBinary(Connectivity connectivity, BinaryWriter bw)

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using Studio.Common;
@@ -24,7 +25,7 @@ namespace Studio.Connectivity
                 return;
 
             // Flags are written as integer strings and the length keeps at most four decimals.
-            sb.AppendFormat(k_Format,
+            sb.AppendFormat(CultureInfo.InvariantCulture, k_Format,
                 BoolUtility.BoolToIntString(slider.IsStartCapped),
                 BoolUtility.BoolToIntString(slider.IsEndCapped),
                 slider.Length,

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using UnityEngine;
@@ -22,7 +23,7 @@ namespace Studio.Connectivity
             
             // The length is passed as the format string itself. Text form keeps at most four
             // decimals, for example 2.50001 becomes "2.5".
-            sb.AppendFormat(rail.Length.ToString("0.####"));
+            sb.AppendFormat(rail.Length.ToString("0.####", CultureInfo.InvariantCulture));
         }
 
         protected override void WriteToBinary(Connectivity connectivity, BinaryWriter bw)

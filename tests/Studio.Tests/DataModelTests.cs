@@ -30,6 +30,18 @@ namespace Studio.Tests
             Assert.Equal(2, loaded.RenderingQuality);
         }
 
+        // A text preference (a saved filter or name) must come back from its stored JSON over
+        // the default it starts from.
+        [Fact]
+        public void TextPreferenceSurvivesSaveAndLoad()
+        {
+            var serializer = new JsonPreferenceSerializer();
+
+            string json = serializer.Serialize("Castle");
+
+            Assert.Equal("Castle", serializer.Deserialize(json, "All"));
+        }
+
         // Files are handled by the version that saved them: versions order number by number, and
         // a missing version comes first.
         [Fact]

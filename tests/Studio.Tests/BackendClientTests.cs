@@ -67,6 +67,27 @@ namespace Studio.Tests
             Assert.Contains("maintenance", exception.ErrorContent.ToString());
         }
 
+        [Fact]
+        public void FailedSendsGiveTheirSlotBackSoLaterRequestsStillGo()
+        {
+            // A port nobody listens on: every send fails at once.
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var url = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
+            probe.Stop();
+
+            // More failures than the client's four concurrent slots: a slot kept by a failed send
+            // would hold the fifth back for good.
+            for (var i = 0; i < 5; i++)
+            {
+                // The alternate client, as the analytics send: the default one keeps its proxy free to set.
+                using var request = Studio.DRAVILIX.Request.WebRequest.GetRequest(url, Studio.NorveVik.RequestClient.AlternateClient);
+                var send = request.SendRequestForStringAsync().AsTask();
+                Assert.True(Task.WhenAny(send, Task.Delay(TimeSpan.FromSeconds(10))).Result == send, $"Send {i + 1} did not finish.");
+                Assert.True(send.IsFaulted);
+            }
+        }
+
         /// <summary>
         /// One-request HTTP server on 127.0.0.1 that records the request and sends a fixed answer.
         /// </summary>

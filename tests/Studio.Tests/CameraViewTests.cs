@@ -29,5 +29,25 @@ namespace Studio.Tests
             Assert.Equal(-7.5f, Vector3.Dot(orbit.TargetPos - before, right), 3);
             Assert.Equal(400f, (orbit.transform.position - orbit.TargetPos).magnitude, 2);
         }
+
+        /// <summary>
+        /// A right-drag of 30 pixels across a palette thumbnail turns its preview camera by 30 degrees,
+        /// one a pixel, the other way round when the camera is upside down, once the thumbnail is drawn.
+        /// </summary>
+        [Fact]
+        public void ThumbnailDrag_TurnsThePreviewCameraOneDegreeAPixel()
+        {
+            var camera = new GameObject("ThumbnailCamera").transform;
+            var upright = new Studio.DataModel.Camera.CameraControlInfo();
+            var upsideDown = new Studio.DataModel.Camera.CameraControlInfo { Fai = 120f * Mathf.Deg2Rad };
+
+            Studio.Presentation.Utility.CameraInfoUtility.UpdateFromMouseDrag(upright, new Vector2(30, 0));
+            Studio.Presentation.Utility.CameraInfoUtility.UpdateCameraTransform(upright, camera);
+            Studio.Presentation.Utility.CameraInfoUtility.UpdateFromMouseDrag(upsideDown, new Vector2(30, 0));
+            Studio.Presentation.Utility.CameraInfoUtility.UpdateCameraTransform(upsideDown, camera);
+
+            Assert.Equal(-30f, upright.Theta * Mathf.Rad2Deg, 3);
+            Assert.Equal(30f, upsideDown.Theta * Mathf.Rad2Deg, 3);
+        }
     }
 }

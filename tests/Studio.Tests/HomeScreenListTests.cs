@@ -72,6 +72,16 @@ namespace Studio.Tests
             Assert.Equal(Enumerable.Range(0, 7), bound.OrderBy(i => i));
         }
 
+        /// <summary>The gallery's card sizing: a list 1128 wide fits four cards of the 270 minimum with their three 16 gaps.</summary>
+        [Fact]
+        public void GalleryListFitsAsManyColumnsAsItsWidthHolds()
+        {
+            HomeScreenView.GalleryItemSizing.GetItemSizingInfo(1128f, HomeScreenView.GalleryItemSpacingVector, out var columns, out var itemSize);
+
+            Assert.Equal(4, columns);
+            Assert.Equal(270f, itemSize.x, 3);
+        }
+
         /// <summary>BK10: a click on a featured card shown on the desktop opens its link; a survey card opens its form and is dismissed.</summary>
         [Fact]
         public void FeaturedCardClickOpensItsLinkAndTheSurveyIsDismissed()

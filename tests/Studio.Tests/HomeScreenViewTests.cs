@@ -35,5 +35,32 @@ namespace Studio.Tests
 
             Assert.Equal(!displayOnStart, view.DisplayOnStart.Value);
         }
+
+        /// <summary>A set's images arrive with one fewer than its placeholders while the last is shown: the slide show takes the shorter list.</summary>
+        [Fact]
+        public void SetImagesWithOneFailedDownloadReplaceThePlaceholdersWhileTheLastIsShown()
+        {
+            var slideShow = HomeScreenListTests.CreateView(_folder).LEGOSetDetailsTab.ModelImageSlideShow;
+            slideShow.Slides = new Studio.UI.Components.ImageSlideData[3];
+            slideShow.CurrentSlide.Value = 2;
+
+            slideShow.Slides = new Studio.UI.Components.ImageSlideData[2];
+
+            Assert.Equal(2, slideShow.SlideList.Count);
+            Assert.InRange(slideShow.CurrentSlide.Value, -1, 1);
+        }
+
+        /// <summary>A model description with a named anchor (no href) still shows its text.</summary>
+        [Fact]
+        public void ModelDescriptionWithAnAnchorWithoutLinkShowsItsText()
+        {
+            var description = HomeScreenListTests.CreateView(_folder).ModelDetailsTab.ModelDescription;
+
+            description.AddHTML("<p>Built in <a name=\"top\">2024</a> from 40 parts.</p>");
+
+            var label = description.ParentElement.Q<Label>();
+            Assert.NotNull(label);
+            Assert.Equal("Built in 2024 from 40 parts.", label.text);
+        }
     }
 }

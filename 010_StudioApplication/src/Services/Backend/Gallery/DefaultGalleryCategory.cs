@@ -40,11 +40,11 @@ namespace Studio.Application.Services.Backend.Gallery
                 page, pageSize, param.SortType, param.SortOrder, param.PublishDateFilter, param.VisibilityFilter, _categoryFilter, param.TextFilter);
 
             // The paged result is re-wrapped, and the total count covers every page, not just the
-            // items in this page.
+            // items in this page. A failed request gives no result, which is an empty page.
             return new GalleryModelQueryResult
             {
-                Results = models.Items,
-                TotalResults = models.TotalCount
+                Results = models?.Items,
+                TotalResults = models?.TotalCount ?? 0
             };
         }
     }

@@ -97,6 +97,31 @@ namespace Studio.Tests
             Assert.Equal("~ Spring contest", File.ReadLines(Path.Combine(palettes, "Spring contest")).First());
         }
 
+        /// <summary>PL3: a contest list the server sends broken (an error page, not JSON) leaves the palettes already downloaded.</summary>
+        [Fact]
+        public void BrokenContestListLeavesTheDownloadedPalettes()
+        {
+            var appDirectory = Directory.CreateDirectory(Path.Combine(_folder, "app")).FullName;
+            var contestFolder = Path.Combine(_folder, "contests");
+            var fileSystem = _container.Resolve<IFileSystemService>();
+            var service = new ContestPaletteUpdateService(_url + "/ContestInfoServerURL", contestFolder,
+                new NetworkFileService(new StudioPath.AppDirectory(appDirectory), _container.Resolve<IRequestClient>(), fileSystem), fileSystem);
+            WaitFor(async () =>
+            {
+                await service.UpdateContestPaletteAsync(CancellationToken.None);
+                return 0;
+            });
+            File.WriteAllText(Path.Combine(_folder, "backend", "Contests", "ContestInfo.json"), "<html>Service Unavailable</html>");
+
+            WaitFor(async () =>
+            {
+                await service.UpdateContestPaletteAsync(CancellationToken.None);
+                return 0;
+            });
+
+            Assert.Equal(new[] { "Spring contest" }, Directory.GetFiles(Path.Combine(contestFolder, "palettes")).Select(Path.GetFileName));
+        }
+
         /// <summary>
         /// BK17: the back end's feedback prompt for the palette search is ready to show once the search
         /// reaches its uses (one kept from an earlier session, one now).
@@ -136,6 +161,19 @@ namespace Studio.Tests
             Assert.Equal("3", File.ReadLines(Path.Combine(replaceInfo, "version.txt")).Last().Trim());
             Assert.True(File.Exists(Path.Combine(replaceInfo, "data", "brick2x2.dat")));
             Assert.False(WaitFor(() => service.CheckNewUpdateAsync()));
+        }
+
+        /// <summary>The survey addresses of the download server's NPS config keep their case.</summary>
+        [Fact]
+        public void SurveyAddressesOfTheServersNpsConfigKeepTheirCase()
+        {
+            var appDirectory = Directory.CreateDirectory(Path.Combine(_folder, "app")).FullName;
+            File.WriteAllText(Path.Combine(appDirectory, "TestServer2.txt"), _url + "/Studio2.0");
+            var network = new NetworkFileService(new StudioPath.AppDirectory(appDirectory), _container.Resolve<IRequestClient>(), _container.Resolve<IFileSystemService>());
+
+            var config = new Studio.Application.Configuration.NPSSurveyConfig("", network);
+
+            Assert.Equal((30, _url + "/pages/Survey?from=studio"), (config.HoldingBackTimeInDays, config.URLLogIn));
         }
 
         /// <summary>ST5: the back end's critical notice is shown until it is dismissed, then no more.</summary>
@@ -214,6 +252,28 @@ namespace Studio.Tests
 
             Assert.Equal(2.1, service.GetWeight("sbrick2x2"));
             Assert.Equal((currencies.DefaultCurrency.Code, 0.10, 0.05), (price.Currency, price.AveragePriceNewAvailable, price.AveragePriceUsedSold));
+        }
+
+        /// <summary>The shipped currencies' exchange rates are read the same where numbers are written with a decimal comma.</summary>
+        [Fact]
+        public void CurrencyRatesAreReadTheSameWhereNumbersUseADecimalComma()
+        {
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            var decimalComma = (System.Globalization.CultureInfo)System.Globalization.CultureInfo.InvariantCulture.Clone();
+            decimalComma.NumberFormat.NumberDecimalSeparator = ",";
+            decimalComma.NumberFormat.NumberGroupSeparator = ".";
+            System.Globalization.CultureInfo.CurrentCulture = decimalComma;
+            CurrencyInfoService currencies;
+            try
+            {
+                currencies = new CurrencyInfoService(_container.Resolve<IFileSystemService>(), null, new StudioPath.AppDataDirectory(Path.Combine(Studio.Start.DataFolders.AppFolder, "data")));
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+
+            Assert.Equal((1.0f, 0.9f), (currencies.GetCurrencyInfoByName("US Dollar").ExRate, currencies.GetCurrencyInfoByName("Euro").ExRate));
         }
 
         private sealed class KnownParts : IPartInfoService

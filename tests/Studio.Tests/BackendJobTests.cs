@@ -99,6 +99,33 @@ namespace Studio.Tests
             Assert.False(tokens.IsLoggedIn);
         }
 
+        /// <summary>A user who chose to stay signed in signs out; the next user, who did not, is not remembered.</summary>
+        [Fact]
+        public void AfterSignOutTheNextSignInIsNotSavedUnlessChosen()
+        {
+            var tokens = _container.Resolve<IBffAccessTokenService>();
+            var login = _container.Resolve<IBffLoginService>();
+            WaitFor(() => login.LoginAsync(UnityEngine.Application.OpenURL, TimeSpan.FromSeconds(20), CancellationToken.None));
+            tokens.SaveLoginToken();
+            WaitFor(async () =>
+            {
+                await tokens.Logout();
+                return 0;
+            });
+
+            var result = WaitFor(() => login.LoginAsync(UnityEngine.Application.OpenURL, TimeSpan.FromSeconds(20), CancellationToken.None));
+            var (saved, storedToken) = (tokens.IsLoginSaved, _container.Resolve<IEncryptedPreferenceStorage>().Get<string>(BffAccessTokenService.SavedTokenKey));
+            WaitFor(async () =>
+            {
+                await tokens.Logout();
+                return 0;
+            });
+
+            Assert.Equal(LoginStatus.Success, result.Status);
+            Assert.False(saved);
+            Assert.True(string.IsNullOrEmpty(storedToken));
+        }
+
         /// <summary>
         /// BK4 and BK8: a model the program's own writer put in a project archive is uploaded, listed
         /// in My Studio, downloaded where the details tab caches it and opened with its parts.

@@ -22,6 +22,7 @@ public class BuildingPalettePanel_Insert : MonoBehaviour, IBuildingPalettePanel,
     private ToolTipText _decoratedBricksTooltip;
 
     private bool m_isNeedtoUpdateLayout;
+    private int m_categoryBottomAnchorDefault;
     public Transform titleTrs;
 
     private string searchKeyword = "";
@@ -173,6 +174,8 @@ public class BuildingPalettePanel_Insert : MonoBehaviour, IBuildingPalettePanel,
             { Preferences.Instance.LayoutInfo.IsCategoryPanelCollapsed = !Preferences.Instance.LayoutInfo.IsCategoryPanelCollapsed; };
         }
 
+        m_categoryBottomAnchorDefault = category_Widget.bottomAnchor.absolute;
+
         Current = this;
 
         OnLayoutChanged();
@@ -270,6 +273,9 @@ public class BuildingPalettePanel_Insert : MonoBehaviour, IBuildingPalettePanel,
             else
             {
                 category_Widget.gameObject.SetActive(true);
+                category_Widget.transform.Find("CategoryPanel").gameObject.SetActive(true);
+                category_Widget.transform.Find("OverlayPanelForScrollBar").gameObject.SetActive(true);
+                category_Widget.bottomAnchor.absolute = m_categoryBottomAnchorDefault;
                 // In a horizontal layout the categories take a 250px column on the left.
                 galleryView_Widget.leftAnchor.absolute = 250;
             }

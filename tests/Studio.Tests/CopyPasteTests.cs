@@ -56,5 +56,29 @@ namespace Studio.Tests
 
             Assert.Equal(2, file.ActiveModel.SubLDrawPartsList.Count);
         }
+
+        /// <summary>E7: with no viewport open, Paste still selects the pasted copy.</summary>
+        [Fact]
+        public void PasteWithNoViewport_SelectsTheCopy()
+        {
+            var container = _scene.Container;
+            container.BindInterfacesTo<BuildModeCopyNPasteService>().AsSingle();
+            container.BindInterfacesTo<Services.LDraw.LDrawCopier>().AsSingle();
+            container.Bind<ViewportsManager>().FromInstance(new ViewportsManager(null, null, null));
+            container.Bind<FlexibleBrickManager>().FromInstance(null);
+            var file = _scene.OpenModel("house.mpd",
+                "0 FILE house.ldr", "0 Name: house.ldr",
+                "1 4 0 0 0 1 0 0 0 1 0 0 0 1 block.ldr", "0 NOFILE",
+                "0 FILE block.ldr", "0 Name: block.ldr", "0 NOFILE");
+            var selection = container.Resolve<SelectionManager>();
+            selection.addToSelection(file.ActiveModel.SubLDrawPartsList[0]);
+
+            MenuHandler.Current.handleMenuSelection("Copy");
+            MenuHandler.Current.handleMenuSelection("Paste");
+
+            var parts = file.ActiveModel.SubLDrawPartsList;
+            Assert.Equal(2, parts.Count);
+            Assert.Equal(new[] { parts[1] }, selection.SelectingList);
+        }
     }
 }

@@ -35,6 +35,32 @@ namespace Studio.Tests
             Assert.Equal(new[] { ("brick1x2.dat", false), ("brick2x2.dat", true), ("plate2x2.dat", false) }, read.AllBucketItemList.Select(item => (item.ModelFileName, item.IsPin)).OrderBy(item => item.ModelFileName));
         }
 
+        /// <summary>
+        /// BP7: after a pinned recent part is removed, a newly used part goes right after the pins
+        /// that are left, not one place further down.
+        /// </summary>
+        [Fact]
+        public void RemovedPinnedRecentPart_NextUsedPartGoesRightAfterTheRemainingPin()
+        {
+            BindRecentParts();
+            var recent = _container.Resolve<Bucket_Factory>().Create();
+            var brick = new BucketItem { ModelFileName = "brick2x2.dat", ColorCode = 4 };
+            var plate = new BucketItem { ModelFileName = "plate2x2.dat", ColorCode = 1 };
+            recent.AddItemToFirst(new BucketItem { ModelFileName = "plate2x4.dat", ColorCode = 14 });
+            recent.AddItemToFirst(plate);
+            recent.AddItemToFirst(brick);
+            brick.IsPin = true;
+            recent.UpdatePinInfo(brick);
+            plate.IsPin = true;
+            recent.UpdatePinInfo(plate);
+            recent.AddItemToFirst(new BucketItem { ModelFileName = "brick1x2.dat", ColorCode = 2 });
+
+            recent.RemoveItem(brick);
+            recent.AddItemToFirst(new BucketItem { ModelFileName = "hose.dat", ColorCode = 0 });
+
+            Assert.Equal(new[] { "plate2x2.dat", "hose.dat", "brick1x2.dat", "plate2x4.dat" }, recent.AllBucketItemList.Select(item => item.ModelFileName));
+        }
+
         /// <summary>The recent parts' buckets and part information, as StudioInstaller binds them; the preferences with these appearance settings.</summary>
         private void BindRecentParts(Studio.Application.Preferences.IAppearancePreferences appearance = null)
         {

@@ -61,6 +61,27 @@ namespace Studio.Tests
         }
 
         /// <summary>
+        /// BP3: a category tab's "Reset to default" reads the category definition's default order
+        /// again; a category the definition gives no XP order (a new parts update's file) is passed
+        /// over and the BL order is still reset.
+        /// </summary>
+        [Fact]
+        public void CategoryResetToDefault_PassesOverACategoryWithoutAnXPOrder()
+        {
+            var update = Directory.CreateDirectory(Path.Combine(_work, "Updates", "1")).FullName;
+            // Hoses: no XP order (column 9), first in BL order (column 10).
+            File.WriteAllLines(Path.Combine(update, BrickPalette.CategoryDefinitionFileName),
+                File.ReadAllLines(Path.Combine(s_Data, "data", BrickPalette.CategoryDefinitionFileName))
+                    .Select(line => line.StartsWith("Hoses\t") ? "Hoses\tHoses\tHoses\t\t4\t1\t\t4\t1\t\t0" : line));
+            var main = InstallPalettes().MainPalette;
+            main.CategoriesForBLMode.Reverse();
+
+            main.ReloadCategoryForDefaultSortingIndex();
+
+            Assert.Equal(new[] { "Hoses", "Bricks", "Plates", "Hinges" }, main.CategoriesForBLMode.Select(category => category.BucketName).Take(4));
+        }
+
+        /// <summary>
         /// BP10: a tile menu's Thumbnail angle opens the start's angle window; a custom X angle typed
         /// in and saved is kept as the part's render rotation (the fields show it on a base of 52.5).
         /// </summary>

@@ -189,14 +189,14 @@ namespace PriviNex.UI
                     var isMatched = true;
 
                     // Every token must match, so the terms combine as AND. A token found in
-                    // ColorName passes. Otherwise the colour fails if the token is absent from a
-                    // non-empty CategoryNickName or absent from CategoryName. For example, "dark
-                    // blue" keeps "Dark Blue" but drops "Blue".
+                    // ColorName passes. Otherwise the colour fails only if the token is absent from
+                    // both the CategoryNickName (when present) and the CategoryName. For example,
+                    // "dark blue" keeps "Dark Blue" but drops "Blue".
                     foreach (var searchText in searchTextArray)
                         if (!string.IsNullOrEmpty(searchText) &&
                             !liveColor.ColorName.ToLower().Contains(searchText.ToLower()))
-                            if (!string.IsNullOrEmpty(liveColor.CategoryNickName) &&
-                                !liveColor.CategoryNickName.ToLower().Contains(searchText.ToLower()) ||
+                            if ((string.IsNullOrEmpty(liveColor.CategoryNickName) ||
+                                !liveColor.CategoryNickName.ToLower().Contains(searchText.ToLower())) &&
                                 !liveColor.CategoryName.ToLower().Contains(searchText.ToLower()))
                                 isMatched = false;
 
@@ -257,8 +257,8 @@ namespace PriviNex.UI
                     foreach (var searchText in searchTextArray)
                         if (!string.IsNullOrEmpty(searchText) &&
                             !liveColor.ColorName.ToLower().Contains(searchText.ToLower()))
-                            if (!string.IsNullOrEmpty(liveColor.CategoryNickName) &&
-                                !liveColor.CategoryNickName.ToLower().Contains(searchText.ToLower()) ||
+                            if ((string.IsNullOrEmpty(liveColor.CategoryNickName) ||
+                                !liveColor.CategoryNickName.ToLower().Contains(searchText.ToLower())) &&
                                 !liveColor.CategoryName.ToLower().Contains(searchText.ToLower()))
                                 isMatched = false;
 

@@ -93,9 +93,12 @@ public class YesNoDialog : MonoBehaviour
 		{
 			_labelMsg.alignment = NGUIText.Alignment.Center;
 		}
-		// This line needs a found overlay panel even though the reparenting above allows null. The
-		// dialog panel goes two above the overlay so that it sits over the shadow.
-		_panelMain.depth = panelForOverlay.GetComponent<UIPanel>().depth + 2;
+		// With an overlay panel found, the dialog panel goes two above it so that it sits over the
+		// shadow.
+		if (panelForOverlay != null)
+		{
+			_panelMain.depth = panelForOverlay.GetComponent<UIPanel>().depth + 2;
+		}
 		InitEventHandler();
 	}
 	

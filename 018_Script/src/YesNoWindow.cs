@@ -136,9 +136,11 @@ public class YesNoWindow : MonoBehaviour
 			yesNoWindow.labelMsg.alignment = NGUIText.Alignment.Center;
 		}
 
-		// Needs the overlay panel to exist even though the reparenting above allows it to be
-		// missing.
-		yesNoWindow.panelMain.depth = panelForOverlay.GetComponent<UIPanel>().depth + 2;
+		// Like the reparenting above, this is skipped when the overlay panel is missing.
+		if (panelForOverlay != null)
+		{
+			yesNoWindow.panelMain.depth = panelForOverlay.GetComponent<UIPanel>().depth + 2;
+		}
 		
 		return yesNoWindow;
 	}

@@ -85,6 +85,40 @@ namespace Studio.Tests
             }
         }
 
+        /// <summary>
+        /// CO3: when the session's connection is gone, a message the host sends fails without
+        /// ending its send loop, which goes on retrying and reports the failure to send.
+        /// </summary>
+        [Fact]
+        public void Messages_OnAClosedConnectionAreReportedAsFailedToSend()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var accepted = listener.AcceptTcpClientAsync();
+            using var joiner = new TcpClient();
+            joiner.Connect(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port);
+            var socket = accepted.Result;
+            var host = new CollaborationClientHandler(socket);
+            using var failed = new ManualResetEventSlim();
+            host.OnFailToSendMsg = handler => failed.Set();
+            try
+            {
+                socket.Close();
+                host.Send(new Collaboration_Chat { initiatorId = "builder", builderName = "builder", chatString = "Anyone there?" });
+
+                for (var frame = 0; frame < 500 && !failed.Wait(20); frame++)
+                {
+                    EngineLoop.RunFrame(0.02f);
+                }
+                Assert.True(failed.IsSet, "The failure to send was not reported.");
+            }
+            finally
+            {
+                host.Terminate();
+                listener.Stop();
+            }
+        }
+
         /// <summary>CO5: in a session, Build Together shows the session's dialog; Disconnect and its confirmation close the session.</summary>
         [Fact]
         public void BuildTogether_InASession_DisconnectAndItsConfirmationCloseTheSession()

@@ -1,4 +1,6 @@
 using System;
+using Script.InstructionMaker.DataV2;
+using Script.LDrawFiles;
 using Studio.Start;
 using UnityEngine;
 using Xunit;
@@ -12,11 +14,12 @@ namespace Studio.Tests
     {
         private readonly EngineScene _scene = new EngineScene(preferences: true);
         private readonly DiContainer _container;
+        private readonly LDrawFile _file;
 
         public PageDesignPropertiesTests()
         {
             _container = _scene.Container;
-            _scene.OpenModel("tower.ldr",
+            _file = _scene.OpenModel("tower.ldr",
                 "0 FILE tower.ldr", "0 Name: tower.ldr",
                 "1 4 0 0 0 1 0 0 0 1 0 0 0 1 block.ldr", "0 STEP",
                 "1 1 0 -24 0 1 0 0 0 1 0 0 0 1 block.ldr", "0 STEP",
@@ -34,6 +37,42 @@ namespace Studio.Tests
         {
             _scene.Dispose();
             Ins_PageDesign_PageView.Current = null;
+        }
+
+        /// <summary>
+        /// IM12: the global style's callout fill checkbox turns the fill over, and undo takes the
+        /// change back.
+        /// </summary>
+        [Fact]
+        public void TheCalloutFillCheckboxOfTheGlobalStyle_IsUndone()
+        {
+            _container.BindFactory<Ins_InsData, Ins_InsData.Factory>();
+            _container.BindFactory<Ins_InsData, ContentItemCollectionData, ContentItemCollectionData.Factory>();
+            _container.BindFactory<Ins_InsData, Ins_PageItemData, Ins_PageItemData.Factory>();
+            var insData = _container.Resolve<Ins_InsData.Factory>().Create();
+            _file.SetInsData(insData);
+            // Page design's page list and page view, which its undo actions read the selection from.
+            var views = new GameObject("PageViews");
+            views.SetActive(false);
+            Ins_PageDesign_PageCardList.Current = views.AddComponent<Ins_PageDesign_PageCardList>();
+            Ins_PageDesign_PageView.Current = views.AddComponent<Ins_PageDesign_PageView>();
+            var pageDesign = new GameObject("PageDesign");
+            pageDesign.SetActive(false);
+            var properties = InstructionModeProperties.Build(pageDesign);
+            _container.InjectGameObject(pageDesign);
+            pageDesign.SetActive(true);
+            EngineLoop.RunFrame(0.02f);
+            UICamera.Click(properties.TabControl.transform.Find("Style").gameObject);
+            EngineLoop.RunFrame(0.02f);
+            var callout = pageDesign.GetComponentInChildren<InsPageDesignPropertyCallOut>();
+            var useFill = insData.StyleData.IsCallOutUseBgColor;
+
+            UICamera.Click(callout.m_Button_Colors_Fill_CheckBox.gameObject);
+            Assert.Equal(!useFill, insData.StyleData.IsCallOutUseBgColor);
+            _container.Resolve<UndoRedo.IUndoRedoService>().Undo();
+
+            Assert.Equal(useFill, insData.StyleData.IsCallOutUseBgColor);
+            Ins_PageDesign_PageCardList.Current = null;
         }
 
         /// <summary>

@@ -308,10 +308,9 @@ public class Ins_PageDesign_StepProperties_SubModel_Style : Base_PageDesign_Prop
             try
             {
                 // This is a live preview only. It writes straight to the step data without going
-                // through the wrapper, and the real commit happens in onDeselected. Text that is
-                // not a plain integer, including text that still carries a suffix, gives a
-                // thickness of 0.
-                _currentStepItemData.SubmodelPreviewBorderThickness = Int32.Parse(m_Input_Colors_Border.value);
+                // through the wrapper, and the real commit happens in onDeselected. The "px"
+                // suffix is ignored; other text that is not a plain integer gives a thickness of 0.
+                _currentStepItemData.SubmodelPreviewBorderThickness = Int32.Parse(m_Input_Colors_Border.value.Replace("px", ""));
             }
             catch
             {

@@ -41,14 +41,13 @@ public class InsPageDesignPropertyStepNumber : Base_PageDesign_Property
 		EventDelegate.Add( Ins_StyleData.onChangedStepNumber, InitComponents);
 		EventDelegate.Add(Ins_StyleData.onChangedPaddingUnit, InitComponents);
 
-		// Both buttons pass the negated current flag, so each one toggles rather than forcing on
-		// or off.
+		// Each button sets its own fixed value.
 		EventDelegate.Add(m_Button_Visible_On.onClick, () =>
 		{
 			_belleMexWrapper.Ins_PageDesign_Style_StepNumber(
 				CurrentStyleData,
 				null,
-				!CurrentStyleData.IsVisibleStepNumber,
+				true,
 				CurrentStyleData.StepNumberFontFamily,
 				CurrentStyleData.StepNumberFontStyle,
 				CurrentStyleData.StepNumberFontSize,
@@ -64,7 +63,7 @@ public class InsPageDesignPropertyStepNumber : Base_PageDesign_Property
 			_belleMexWrapper.Ins_PageDesign_Style_StepNumber(
 				CurrentStyleData,
 				null,
-				!CurrentStyleData.IsVisibleStepNumber,
+				false,
 				CurrentStyleData.StepNumberFontFamily,
 				CurrentStyleData.StepNumberFontStyle,
 				CurrentStyleData.StepNumberFontSize,

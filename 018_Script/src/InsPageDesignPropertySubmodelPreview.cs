@@ -55,11 +55,11 @@ public class InsPageDesignPropertySubmodelPreview : Base_PageDesign_Property
 
 		EventDelegate.Add(m_Button_Visible_On.onClick, () =>
 		{
-			// Both buttons toggle the visibility flag, in the same way as the step-number panel.
+			// Each button sets its own fixed value, in the same way as the step-number panel.
 			_belleMexWrapper.Ins_PageDesign_Style_SubModelPreview(
 				CurrentStyleData,
 				null,
-				!CurrentStyleData.IsVisibleSubmodelPreview,
+				true,
 				CurrentStyleData.IsSubmodelPreviewUseBgColor,
 				CurrentStyleData.SubmodelPreviewBgColor,
 				CurrentStyleData.IsSubmodelPreviewUseBorderColor,
@@ -82,7 +82,7 @@ public class InsPageDesignPropertySubmodelPreview : Base_PageDesign_Property
 			_belleMexWrapper.Ins_PageDesign_Style_SubModelPreview(
 				CurrentStyleData,
 				null,
-				!CurrentStyleData.IsVisibleSubmodelPreview,
+				false,
 				CurrentStyleData.IsSubmodelPreviewUseBgColor,
 				CurrentStyleData.SubmodelPreviewBgColor,
 				CurrentStyleData.IsSubmodelPreviewUseBorderColor,

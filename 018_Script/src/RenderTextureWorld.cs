@@ -73,13 +73,13 @@ public class RenderTextureWorld : MonoBehaviour
         RenderToRenderTexture(part, cameraInfo, renderTexture, drawEdge);
     }
 
-    private void DrawMesh(LDrawPart part, Matrix4x4 combinedMatrix, bool drawEdge)
+    private void DrawMesh(LDrawPart part, int colorCode, Matrix4x4 combinedMatrix, bool drawEdge)
     {
         var brickMaterialService = _brickMaterialService;
         var matParameter = new Studio.Presentation.World.BrickMaterialParameters()
         {
             State = Studio.Presentation.World.DrawableElementState.Normal,
-            ColorCode = part.ColorCode,
+            ColorCode = colorCode,
             IsString = part.Model.IsModelForGeneratedString,
             ExistsInWorld = false,
             HasFace = true,
@@ -145,15 +145,11 @@ public class RenderTextureWorld : MonoBehaviour
                     var subPart = primitive as LDrawPart;
                     if (subPart != null)
                     {
-                        if (subPart.ColorCode == LDrawColor.MainColorCode)
-                        {
-                            // A child using the sub-model colour code takes the parent's colour.
-                            // The code is written into the child itself, so later draws see the
-                            // resolved colour.
-                            subPart.ColorCode = part.ColorCode;
-                        }
+                        // A child using the sub-model colour code is drawn in the parent's colour;
+                        // the child itself keeps the code.
+                        int subPartColorCode = subPart.ColorCode == LDrawColor.MainColorCode ? colorCode : subPart.ColorCode;
 
-                        DrawMesh(subPart, combinedMatrix * subPart.TransformMatrix, drawEdge);
+                        DrawMesh(subPart, subPartColorCode, combinedMatrix * subPart.TransformMatrix, drawEdge);
                     }
                 }
             }
@@ -176,7 +172,7 @@ public class RenderTextureWorld : MonoBehaviour
             // 외부 GameWorld에서 벗어난 곳에 파츠 그리도록
             var partWorldOffset = new Vector3(-200000, 0, 0);
 
-            DrawMesh(part, Matrix4x4.TRS(partWorldOffset, Quaternion.identity, Vector3.one), drawEdge);
+            DrawMesh(part, part.ColorCode, Matrix4x4.TRS(partWorldOffset, Quaternion.identity, Vector3.one), drawEdge);
 
             var size = part.Model.Bounds.size;
             var center = part.Model.Bounds.center;

@@ -9,6 +9,40 @@ namespace Studio.Tests
     /// <summary>Instruction mode's export dialog (the start's prefab) writing the parts list of the pages, on a model of the shipped parts.</summary>
     public partial class ShippedDataTests
     {
+        /// <summary>IM20: with a page range that shows its warning, the dialog's Export refuses instead of exporting the earlier valid range.</summary>
+        [Fact]
+        public void ExportWithAnInvalidPageRangeIsRefused()
+        {
+            OpenWithInsData();
+            var appearance = ScriptableObject.CreateInstance<Studio.Application.Preferences.AppearancePreferences>();
+            SceneBuilder.FillSerializedFields(appearance, new DataFolders(_work, "http://127.0.0.1:9"));
+            _container.Rebind<Preferences>().FromInstance(new Preferences(null, null, null, null, appearance));
+            EngineScene.BuildUIRoot();
+            Resources.AssetSource = (path, type) => SceneBuilder.PrefabAsset(path, type, null);
+            _container.Bind<Studio.View.Overlay.IOverlayShadowRoot>().To<ShadowRoot>().AsSingle();
+            try
+            {
+                var dialog = Ins_ExportDialog.Instantiate();
+                var submitted = 0;
+                dialog.onSubmit = (ret, path, pages) => submitted++;
+                EngineLoop.RunFrame(0.02f);
+
+                // Page 1 is typed first, then the range is edited into one the dialog warns about.
+                EventDelegate.Execute(dialog.m_RadioButton_Pages_Range.onClick);
+                dialog.m_Input_Pages_Range.value = "1";
+                dialog.m_Input_Pages_Range.value = "1-";
+                EventDelegate.Execute(dialog.transform.Find("Panel").Find("Export").GetComponent<SBButton>().onClick);
+
+                Assert.Equal(0, submitted);
+            }
+            finally
+            {
+                Ins_ExportDialog.current = null;
+                Ins_PageDesign_PageCardList.Current = null;
+                Ins_PageDesign_PageView.Current = null;
+            }
+        }
+
         /// <summary>IM20: the dialog's BOM button, answered by the save dialog, writes the CSV with a row for each step's part.</summary>
         [Fact]
         public void ExportBomWritesACsvRowForEachStepsPart()

@@ -1,12 +1,65 @@
 using System.Linq;
+using Studio.Start;
 using UndoRedo;
+using UnityEngine;
 using Xunit;
+using Zenject;
 
 namespace Studio.Tests
 {
     /// <summary>Page design's styles on a model of the shipped parts, through the program's BelleMexWrapper as the properties panels call it.</summary>
     public partial class ShippedDataTests
     {
+        /// <summary>IM12: the global style's new-part highlight is on, and its On button keeps it on.</summary>
+        [Fact]
+        public void NewPartHighlightOnButtonKeepsHighlightingOn()
+        {
+            var insData = OpenWithInsData();
+            var panel = ShowGlobalStyle().GetComponentInChildren<InsPageDesignPropertyNewPartHighlight>();
+            Assert.True(insData.StyleData.IsHighlightNewPart);
+
+            EventDelegate.Execute(panel.m_Button_Visible_On.onClick);
+
+            Assert.True(insData.StyleData.IsHighlightNewPart);
+            Ins_PageDesign_PageCardList.Current = null;
+            Ins_PageDesign_PageView.Current = null;
+        }
+
+        /// <summary>IM12: the global page border thickness, shown as "8px", edited to "5px" in its field, is committed as 5 when the field loses focus.</summary>
+        [Fact]
+        public void PageBorderThicknessTypedBeforeItsPxSuffixIsCommitted()
+        {
+            var insData = OpenWithInsData();
+            var input = ShowGlobalStyle().GetComponentInChildren<InsPageDesignPropertyPage>().m_Input_Colors_Border;
+            Assert.Equal("8px", input.value);
+
+            input.isSelected = true;
+            input.value = "5px";
+            input.isSelected = false;
+
+            Assert.Equal(5, insData.StyleData.PageBorderThickness);
+            Ins_PageDesign_PageCardList.Current = null;
+            Ins_PageDesign_PageView.Current = null;
+        }
+
+        /// <summary>Page design's properties panel as the start builds it, joined by the program's services, with its global style tab shown.</summary>
+        private GameObject ShowGlobalStyle()
+        {
+            // The drop-downs' lists, as the instruction maker's installer binds their factory.
+            _container.BindFactory<GameObject, SBPopUpList, SBPopUpList_Factory>().FromFactory<PrefabFactory<SBPopUpList>>();
+            _container.BindInterfacesTo<InstructionMaker.PageDesign.Ins_PageDesign_ImageLibrary>().AsSingle();
+            var panel = new GameObject("PageDesignPanel");
+            panel.SetActive(false);
+            var properties = InstructionModeProperties.Build(panel);
+            _container.InjectGameObject(panel);
+            panel.SetActive(true);
+            EngineLoop.RunFrame(0.02f);
+            // The panel's Style tab, clicked.
+            EventDelegate.Execute(properties.TabControl.m_tabButtonList[1].onClick);
+            EngineLoop.RunFrame(0.02f);
+            return panel;
+        }
+
         /// <summary>IM12: a step's own step-number size and the global one, as the properties panels set them; undo takes both back.</summary>
         [Fact]
         public void StepNumberSizeOfAStepAndOfTheGlobalStyle_IsUndone()

@@ -448,9 +448,8 @@ public class Ins_PageDesign_CallOutProperties : Base_PageDesign_Property
             //Parse value
             try
             {
-                // Text shown with the "px" suffix does not parse as an integer, so re-entering the
-                // field without clearing the suffix yields 0.
-                _currentCallOutItemData.BorderThickness = int.Parse(m_Input_Colors_Border.value);
+                // The "px" suffix the field is shown with is removed before parsing.
+                _currentCallOutItemData.BorderThickness = int.Parse(m_Input_Colors_Border.value.Replace("px", ""));
             }
             catch
             {
@@ -725,8 +724,8 @@ public class Ins_PageDesign_CallOutProperties : Base_PageDesign_Property
             //Parse value
             try
             {
-                // The field shows a "px" suffix, which does not parse as an integer.
-                _currentCallOutItemData.DividerThickness = int.Parse(m_Input_Divider_Thickness.value);
+                // The "px" suffix the field shows is removed before parsing.
+                _currentCallOutItemData.DividerThickness = int.Parse(m_Input_Divider_Thickness.value.Replace("px", ""));
             }
             catch
             {

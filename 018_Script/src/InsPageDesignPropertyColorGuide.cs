@@ -154,7 +154,7 @@ public class InsPageDesignPropertyColorGuide : Base_PageDesign_Property
 		{
 			try
 			{
-				CurrentStyleData.PartColorGuideBorderThickness = int.Parse(m_Input_Colors_Border.value);
+				CurrentStyleData.PartColorGuideBorderThickness = int.Parse(m_Input_Colors_Border.value.Replace("px", ""));
 			}
 			catch
 			{
@@ -450,8 +450,8 @@ public class InsPageDesignPropertyColorGuide : Base_PageDesign_Property
 		m_Button_Colors_Border_CheckBox.IsChecked = CurrentStyleData.IsPartColorGuideUseBorder;
 		if (!m_Input_Colors_Border.isSelected)
 		{
-			// This display adds a "px" suffix. The thickness onChange handler parses the whole
-			// text as an integer.
+			// This display adds a "px" suffix. The thickness onChange handler removes it before
+			// parsing.
 			m_Input_Colors_Border.Set(CurrentStyleData.PartColorGuideBorderThickness + "px");
 		}
 		m_Sprite_Colors_Border_Tile.color = CurrentStyleData.m_PartColorGuideBorderColor;

@@ -141,12 +141,10 @@ public class InsPageDesignPropertyPartList : Base_PageDesign_Property
         {
             try
             {
-                currentStyleData.PartsListBorderThickness = int.Parse(this.m_Input_Colors_Border.value);
+                currentStyleData.PartsListBorderThickness = int.Parse(this.m_Input_Colors_Border.value.Replace("px", ""));
             }
             catch
             {
-                // This fallback includes text carrying the "px" suffix that InitComponents writes
-                // into the field.
                 currentStyleData.PartsListBorderThickness = 0;
             }
             currentStyleData.IsPartsListUseBorder = true;

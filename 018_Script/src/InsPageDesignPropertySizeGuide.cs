@@ -231,7 +231,7 @@ public class InsPageDesignPropertySizeGuide : Base_PageDesign_Property
         {
             try
             {
-                CurrentStyleData.PartSizeGuideBorderThickness = Int32.Parse(this.m_Input_Colors_Border.value);
+                CurrentStyleData.PartSizeGuideBorderThickness = Int32.Parse(this.m_Input_Colors_Border.value.Replace("px", ""));
             }
             catch { }
 
@@ -889,7 +889,7 @@ public class InsPageDesignPropertySizeGuide : Base_PageDesign_Property
         {
             try
             {
-                CurrentStyleData.PartSizeGuideLengthBorderThickness = Int32.Parse(this.m_Input_Length_Border.value);
+                CurrentStyleData.PartSizeGuideLengthBorderThickness = Int32.Parse(this.m_Input_Length_Border.value.Replace("px", ""));
             }
             catch { }
 

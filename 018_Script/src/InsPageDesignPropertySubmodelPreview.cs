@@ -143,9 +143,9 @@ public class InsPageDesignPropertySubmodelPreview : Base_PageDesign_Property
 
 			try
 			{
-				// Text that fails to parse, including the "px" suffix that InitComponents adds,
-				// leaves the thickness unchanged, but the border is still switched on.
-				CurrentStyleData.SubmodelPreviewBorderThickness = int.Parse(m_Input_Colors_Border.value);
+				// The "px" suffix that InitComponents adds is removed before parsing. Text that
+				// fails to parse leaves the thickness unchanged, but the border is still switched on.
+				CurrentStyleData.SubmodelPreviewBorderThickness = int.Parse(m_Input_Colors_Border.value.Replace("px", ""));
 			}
 			catch { }
 			CurrentStyleData.IsSubmodelPreviewUseBorderColor = true;

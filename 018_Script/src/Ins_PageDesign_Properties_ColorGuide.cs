@@ -104,8 +104,8 @@ public class Ins_PageDesign_Properties_ColorGuide : Base_PageDesign_Property
         m_Sprite_Colors_Fill_Tile.color = _currentColorGuideItemData.PartColorGuideBgColor;
 
         m_Button_Colors_Border_CheckBox.IsChecked = _currentColorGuideItemData.IsPartColorGuideUseBorder;
-        // Shown with a "px" suffix. The onChange parser only runs while the field has focus, and
-        // it treats text it cannot parse as 0.
+        // Shown with a "px" suffix. The onChange parser only runs while the field has focus,
+        // removes the suffix, and treats text it cannot parse as 0.
         if (!m_Input_Colors_Border.isSelected)
         {
             m_Input_Colors_Border.Set(_currentColorGuideItemData.PartColorGuideBorderThickness.ToString() + "px", false);
@@ -411,7 +411,7 @@ public class Ins_PageDesign_Properties_ColorGuide : Base_PageDesign_Property
             if (!m_Input_Colors_Border.isSelected) return;
             try
             {
-                _currentColorGuideItemData.PartColorGuideBorderThickness = int.Parse(m_Input_Colors_Border.value);
+                _currentColorGuideItemData.PartColorGuideBorderThickness = int.Parse(m_Input_Colors_Border.value.Replace("px", ""));
             }
             catch
             {

@@ -183,13 +183,13 @@ public class Ins_PageDesign_Properties_Page : Base_PageDesign_Property
 			_belleMexWrapper.Ins_PageDesign_PageItems_ChangeStyle(Ins_PageDesign_PageCardList.Current.SelectedPageDataList, properties);
 		};
 
-		// Text that does not parse, such as the "px" suffix set by InitComponents, leaves the old
-		// thickness in place. The border is still turned on.
+		// The "px" suffix set by InitComponents is removed before parsing. Text that does not
+		// parse leaves the old thickness in place. The border is still turned on.
 		EventDelegate.Add(m_Input_Colors_Border.onChange, () =>
 		{
 			try
 			{
-				_currentPageItemData.PageBorderThickness = int.Parse(m_Input_Colors_Border.value);
+				_currentPageItemData.PageBorderThickness = int.Parse(m_Input_Colors_Border.value.Replace("px", ""));
 				}
 				catch {}
 
@@ -324,7 +324,7 @@ public class Ins_PageDesign_Properties_Page : Base_PageDesign_Property
 		{
 			try
 			{
-				_currentPageItemData.PageLineSeparatorThickness = int.Parse(m_Input_LineSeparator.value);
+				_currentPageItemData.PageLineSeparatorThickness = int.Parse(m_Input_LineSeparator.value.Replace("px", ""));
 			}
 			catch {}
 		});
@@ -469,8 +469,7 @@ public class Ins_PageDesign_Properties_Page : Base_PageDesign_Property
 
 		if(m_Input_Colors_Border.isSelected == false)
 		{
-			// The "px" suffix cannot be parsed by int.Parse. So when the field is selected,
-			// onChange does not change the thickness until the text is edited.
+			// The onChange parser removes the "px" suffix before parsing.
 			m_Input_Colors_Border.Set(_currentPageItemData.PageBorderThickness.ToString() + "px", false);
 		}
 

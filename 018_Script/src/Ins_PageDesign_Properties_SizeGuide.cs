@@ -351,10 +351,10 @@ public class Ins_PageDesign_Properties_SizeGuide
 
                 try
                 {
-                    // Text that does not parse, such as an empty field, a minus sign or the "px"
-                    // suffix, is treated as 0 for the live preview. On deselect, 0 is what gets
-                    // committed.
-                    _currentSizeGuideItemData.PartSizeGuideBorderThickness = int.Parse(m_Input_Colors_Border.value);
+                    // The "px" suffix is removed first. Text that does not parse, such as an empty
+                    // field or a minus sign, is treated as 0 for the live preview. On deselect, 0
+                    // is what gets committed.
+                    _currentSizeGuideItemData.PartSizeGuideBorderThickness = int.Parse(m_Input_Colors_Border.value.Replace("px", ""));
                 }
                 catch
                 {
@@ -1019,7 +1019,7 @@ public class Ins_PageDesign_Properties_SizeGuide
                 {
                     // As with the outer border, text that does not parse previews as 0, and typing
                     // turns the label border on.
-                    _currentSizeGuideItemData.PartSizeGuideLengthBorderThickness = int.Parse(m_Input_Length_Border.value);
+                    _currentSizeGuideItemData.PartSizeGuideLengthBorderThickness = int.Parse(m_Input_Length_Border.value.Replace("px", ""));
                 }
                 catch
                 {

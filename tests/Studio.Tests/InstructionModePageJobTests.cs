@@ -80,6 +80,33 @@ namespace Studio.Tests
             Assert.Equal(new[] { 2, 2 }, insData.PageDataList.Select(page => page.SlotDataList.Count));
         }
 
+        /// <summary>
+        /// A page's background picture that is upright, but less so than the page (500x600 on a 600x800 page), covers the
+        /// whole page when shown with Fill and lies inside it when shown with Fit.
+        /// </summary>
+        [Fact]
+        public void BackgroundPictureFilledCoversThePageAndFittedLiesInsideIt()
+        {
+            var insData = OpenModelWithPages();
+            var page = UnityEngine.Object.Instantiate(InstructionModePageDesign.Prefab("PageItemPrefab")).GetComponent<Ins_PageDesign_PageItem>();
+            page.AdjustPageSize(new Vector2(600f, 800f), new Vector4(40f, 40f, 40f, 40f));
+            var data = insData.PageDataList[0];
+            data.IsPageUseBgColor = true;
+            data.PageBgImageData = new Texture2D(500, 600).EncodeToPNG();
+            page.ItemMeta = new Ins_PageDesign_PageItemMeta(data);
+            var picture = page.GetComponentsInChildren<UITexture>(true).Single(texture => texture.name == "BackgroundTexture");
+
+            data.PageBgImageDisplayType = Ins_ImageDisplayT.Fill;
+            page.UpdateBgImage();
+            Assert.True(picture.width * picture.transform.localScale.x >= 599.9f && picture.height * picture.transform.localScale.y >= 799.9f,
+                $"filled {picture.width * picture.transform.localScale.x} x {picture.height * picture.transform.localScale.y}");
+
+            data.PageBgImageDisplayType = Ins_ImageDisplayT.Fit;
+            page.UpdateBgImage();
+            Assert.True(picture.width * picture.transform.localScale.x <= 600.1f && picture.height * picture.transform.localScale.y <= 800.1f,
+                $"fitted {picture.width * picture.transform.localScale.x} x {picture.height * picture.transform.localScale.y}");
+        }
+
         /// <summary>IM11: an empty page added after the first, locked, then deleted as the page card list's trash deletes it.</summary>
         [Fact]
         public void EmptyPageAddedLockedAndDeleted()

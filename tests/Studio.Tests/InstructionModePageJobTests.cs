@@ -127,6 +127,39 @@ namespace Studio.Tests
             Assert.Equal(3, insData.PageDataList.Count);
         }
 
+        /// <summary>
+        /// All pages selected in the page card list and deleted as its trash deletes them (confirmed), then undone: the
+        /// delete leaves no page selected, and the undo lists the pages again.
+        /// </summary>
+        [Fact]
+        public void AllPagesDeletedThenUndone_ListsThePagesAgain()
+        {
+            var insData = OpenModelWithPages();
+            var container = _scene.Container;
+            // The page card list as the start builds it, in page design's panel (not started: its frames draw nothing here).
+            var pageDesign = new GameObject("PageDesign");
+            pageDesign.SetActive(false);
+            var cardList = InstructionModePageDesign.Panel<Ins_PageDesign_PageCardList>(pageDesign, "PageCardList", 300, 900);
+            Ins_PageDesign_PageCardList.Current = cardList;
+            MenuHandlerTests.BindNothingForTheOtherServicesOf(container, typeof(Ins_PageDesign_PageCardList));
+            container.Inject(cardList);
+            cardList.UpdatePageMetaList(true);
+            cardList.UpdatePageCardMetaList();
+            var cards = cardList.m_pageCardMetaList;
+            cardList.HandleOnClick(cards[0]);
+            cardList.HandleOnClickWithShift(cards[cards.Count - 1]);
+
+            cardList.DeleteSelectingPages();
+            EngineLoop.RunFrame(0.02f);
+            UICamera.Click(SceneBuilder.FindByPath("UI Root/PanelForOverlay/YesNoWindow(Clone)/Panel/Yes"));
+
+            Assert.Empty(cardList.m_pageCardMetaList);
+            Assert.Empty(cardList.SelectedPageCardMetaList);
+            container.Resolve<UndoRedo.IUndoRedoService>().Undo();
+            Assert.NotEmpty(cardList.m_pageCardMetaList);
+            Assert.Equal(insData.PageDataList, cardList.m_pageCardMetaList.Select(card => card.PageItemMeta.PageItemData));
+        }
+
         /// <summary>A model of three steps in build mode's services, with instruction pages made as page design makes them (a page a step), beside the page list and view the undo actions read.</summary>
         private Ins_InsData OpenModelWithPages()
         {

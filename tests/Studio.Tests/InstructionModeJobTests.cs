@@ -75,6 +75,18 @@ namespace Studio.Tests
             Assert.False(file.TryGetInsData(out _));
         }
 
+        /// <summary>IM9: page setup margins saved with decimal commas (a comma-decimal system's file) are read at their size, as the instruction data reads its PageSetup element.</summary>
+        [Fact]
+        public void PageSetupMarginsWithDecimalCommasAreReadAtTheirSize()
+        {
+            var doc = new System.Xml.XmlDocument();
+            doc.LoadXml("<PageSetup><PaperType>A4</PaperType><LengthUnit>Millimeters</LengthUnit><Margins>12,5 12,5 10 7,5</Margins></PageSetup>");
+
+            var pageSetup = new Ins_PageSetupData(doc.DocumentElement);
+
+            Assert.Equal(new Vector4(12.5f, 12.5f, 10f, 7.5f), pageSetup.Margins);
+        }
+
         /// <summary>IM9: the page setup dialog (the start's prefab, through its factory) turns the page to portrait on Apply.</summary>
         [Fact]
         public void PageSetupSwitchAndApplyTurnThePage()

@@ -13,6 +13,49 @@ namespace Studio.Tests
     /// <summary>Instruction mode's export of the pages, through the render world and page prefab as the start builds them, on a model of the shipped parts.</summary>
     public partial class ShippedDataTests
     {
+        /// <summary>IM19: a PNG export into a folder that is gone fails, and leaves the render world's edge thickness and the hidden page as they were.</summary>
+        [Fact]
+        public void ExportAsPngIntoAMissingFolder_LeavesTheEdgeThicknessAndPageAsBefore()
+        {
+            OpenWithInsData();
+            EngineScene.BuildUIRoot();
+            Resources.AssetSource = (path, type) => SceneBuilder.PrefabAsset(path, type, null);
+            _container.Bind<Studio.Presentation.Services.ITooltipService>().FromInstance(null);
+            Studio.Startup.StaticInstallers.InstructionMakerInstaller.Install(_container);
+            var cardList = Ins_PageDesign_PageCardList.Current;
+            MenuHandlerTests.BindNothingForTheOtherServicesOf(_container, typeof(Ins_PageDesign_PageCardList), typeof(Ins_RenderTextureWorldExtension),
+                typeof(Ins_PageDesign_PageItem), typeof(Ins_PageDesign_SlotItem), typeof(Ins_PageDesign_StepItem));
+            _container.Inject(cardList);
+            cardList.UpdatePageMetaList(true);
+            var world = new GameObject("RenderTextureWorld");
+            var extension = world.AddComponent<Ins_RenderTextureWorldExtension>();
+            SceneBuilder.Set(extension, "_cameraForInstruction", new GameObject("CameraForInstruction").AddComponent<Camera>());
+            SceneBuilder.FillSerializedFields(extension, new DataFolders(_work, "http://127.0.0.1:9"));
+            _container.Inject(extension);
+            EngineLoop.RunFrame(0.02f);
+            var pageItem = _container.Resolve<Ins_PageDesign_PageItem_Factory>().Create(InstructionModePageDesign.Prefab("PageItemForRenderPrefab"));
+            pageItem.IsForRendering = true;
+            pageItem.Start();
+            pageItem.gameObject.SetActive(false);
+            var edge = (Studio.Presentation.Rendering.ThickEdgeEffect)typeof(Ins_RenderTextureWorldExtension)
+                .GetField("_thickEdgeEffect", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(extension);
+            var thickness = edge.LineThickness;
+            try
+            {
+                var pngs = extension.RenderInsPagesAsPngAsync(Path.Combine(_work, "gone"), 1, false, pageItem, cardList.PageItemMetaList.GetRange(0, 1));
+                EngineScene.RunFramesUntil(() => pngs.Status != UniTaskStatus.Pending);
+
+                Assert.Throws<DirectoryNotFoundException>(() => pngs.GetAwaiter().GetResult());
+                Assert.Equal(thickness, edge.LineThickness);
+                Assert.False(pageItem.gameObject.activeSelf);
+            }
+            finally
+            {
+                Ins_PageDesign_PageCardList.Current = null;
+                Ins_PageDesign_PageView.Current = null;
+            }
+        }
+
         /// <summary>IM19: all pages exported as PDF give a PDF page each at the page setup's paper size; pages 2-3 as PNG give a file each, named by page and scale.</summary>
         [Fact]
         public void ExportAsPdfWritesAPageEachAndAsPngAFileForEachPageOfTheRange()

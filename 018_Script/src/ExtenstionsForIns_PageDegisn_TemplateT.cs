@@ -26,10 +26,10 @@ public static class ExtenstionsForIns_PageDegisn_TemplateT
             case Ins_PageDesign_TemplateT.ThreeByTwo:
                 return 6;
             case Ins_PageDesign_TemplateT.Custom:
-                // With no layout id a custom template falls back to a single slot instead of
-                // looking up preferences.
+                // With no layout id, or a layout that preferences do not hold, a custom template
+                // falls back to a single slot.
                 if (customLayoutId == null) return 1;
-                return Preferences.Instance.InstructionMakerPref.GetCustomLayoutData(customLayoutId).slotRectList.Count;
+                return Preferences.Instance.InstructionMakerPref.GetCustomLayoutData(customLayoutId)?.slotRectList.Count ?? 1;
             default:
                 return 1;
         }

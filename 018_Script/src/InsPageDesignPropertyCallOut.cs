@@ -281,7 +281,7 @@ public class InsPageDesignPropertyCallOut : Base_PageDesign_Property {
         {
             try
             {
-                currentStyleData.CalloutBorderThickness = int.Parse(m_Input_Colors_Border.value);
+                currentStyleData.CalloutBorderThickness = int.Parse(m_Input_Colors_Border.value.Replace("px", ""));
             }
             catch
             {
@@ -548,7 +548,7 @@ public class InsPageDesignPropertyCallOut : Base_PageDesign_Property {
         {
             try
             {
-                currentStyleData.CalloutDividerThickness = int.Parse(m_Input_Colors_Divider.value);
+                currentStyleData.CalloutDividerThickness = int.Parse(m_Input_Colors_Divider.value.Replace("px", ""));
             }
             catch
             {

@@ -128,6 +128,8 @@ namespace Studio.Start
 
         private static void BuildInitializationScene()
         {
+            // The scene's object that sets the invariant culture, so files read and write numbers alike on every machine.
+            new GameObject("ConfigureGlobalizationCultureInfo").AddComponent<ConfigureGlobalizationCultureInfo>();
             BuildProjectContext();
             BuildSceneContext(
                 new[] { MonoInstallers + "StudioForAllInitializationMonoInstaller" },

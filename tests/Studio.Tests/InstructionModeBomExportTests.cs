@@ -13,12 +13,7 @@ namespace Studio.Tests
         [Fact]
         public void ExportWithAnInvalidPageRangeIsRefused()
         {
-            OpenWithInsData();
-            var appearance = ScriptableObject.CreateInstance<Studio.Application.Preferences.AppearancePreferences>();
-            SceneBuilder.FillSerializedFields(appearance, new DataFolders(_work, "http://127.0.0.1:9"));
-            _container.Rebind<Preferences>().FromInstance(new Preferences(null, null, null, null, appearance));
-            EngineScene.BuildUIRoot();
-            Resources.AssetSource = (path, type) => SceneBuilder.PrefabAsset(path, type, null);
+            OpenForExportDialog();
             _container.Bind<Studio.View.Overlay.IOverlayShadowRoot>().To<ShadowRoot>().AsSingle();
             try
             {
@@ -47,13 +42,7 @@ namespace Studio.Tests
         [Fact]
         public void ExportBomWritesACsvRowForEachStepsPart()
         {
-            OpenWithInsData();
-            // The appearance settings asset as the start fills it, read when the file dialog closes.
-            var appearance = ScriptableObject.CreateInstance<Studio.Application.Preferences.AppearancePreferences>();
-            SceneBuilder.FillSerializedFields(appearance, new DataFolders(_work, "http://127.0.0.1:9"));
-            _container.Rebind<Preferences>().FromInstance(new Preferences(null, null, null, null, appearance));
-            EngineScene.BuildUIRoot();
-            Resources.AssetSource = (path, type) => SceneBuilder.PrefabAsset(path, type, null);
+            OpenForExportDialog();
             // Page design's page list, injected as its scene's context does, lists the pages.
             var cardList = Ins_PageDesign_PageCardList.Current;
             MenuHandlerTests.BindNothingForTheOtherServicesOf(_container, typeof(Ins_PageDesign_PageCardList), typeof(FileBrowserHelper));
@@ -84,6 +73,20 @@ namespace Studio.Tests
                 Ins_PageDesign_PageCardList.Current = null;
                 Ins_PageDesign_PageView.Current = null;
             }
+        }
+
+        /// <summary>
+        /// The model with its instruction data, the appearance settings asset as the start fills it (read when the
+        /// file dialog closes) and the UI root the dialog opens under.
+        /// </summary>
+        private void OpenForExportDialog()
+        {
+            OpenWithInsData();
+            var appearance = ScriptableObject.CreateInstance<Studio.Application.Preferences.AppearancePreferences>();
+            SceneBuilder.FillSerializedFields(appearance, new DataFolders(_work, "http://127.0.0.1:9"));
+            _container.Rebind<Preferences>().FromInstance(new Preferences(null, null, null, null, appearance));
+            EngineScene.BuildUIRoot();
+            Resources.AssetSource = (path, type) => SceneBuilder.PrefabAsset(path, type, null);
         }
     }
 }

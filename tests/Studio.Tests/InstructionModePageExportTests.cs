@@ -17,26 +17,7 @@ namespace Studio.Tests
         [Fact]
         public void ExportAsPngIntoAMissingFolder_LeavesTheEdgeThicknessAndPageAsBefore()
         {
-            OpenWithInsData();
-            EngineScene.BuildUIRoot();
-            Resources.AssetSource = (path, type) => SceneBuilder.PrefabAsset(path, type, null);
-            _container.Bind<Studio.Presentation.Services.ITooltipService>().FromInstance(null);
-            Studio.Startup.StaticInstallers.InstructionMakerInstaller.Install(_container);
-            var cardList = Ins_PageDesign_PageCardList.Current;
-            MenuHandlerTests.BindNothingForTheOtherServicesOf(_container, typeof(Ins_PageDesign_PageCardList), typeof(Ins_RenderTextureWorldExtension),
-                typeof(Ins_PageDesign_PageItem), typeof(Ins_PageDesign_SlotItem), typeof(Ins_PageDesign_StepItem));
-            _container.Inject(cardList);
-            cardList.UpdatePageMetaList(true);
-            var world = new GameObject("RenderTextureWorld");
-            var extension = world.AddComponent<Ins_RenderTextureWorldExtension>();
-            SceneBuilder.Set(extension, "_cameraForInstruction", new GameObject("CameraForInstruction").AddComponent<Camera>());
-            SceneBuilder.FillSerializedFields(extension, new DataFolders(_work, "http://127.0.0.1:9"));
-            _container.Inject(extension);
-            EngineLoop.RunFrame(0.02f);
-            var pageItem = _container.Resolve<Ins_PageDesign_PageItem_Factory>().Create(InstructionModePageDesign.Prefab("PageItemForRenderPrefab"));
-            pageItem.IsForRendering = true;
-            pageItem.Start();
-            pageItem.gameObject.SetActive(false);
+            var (cardList, extension, pageItem) = OpenForExport();
             var edge = (Studio.Presentation.Rendering.ThickEdgeEffect)typeof(Ins_RenderTextureWorldExtension)
                 .GetField("_thickEdgeEffect", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(extension);
             var thickness = edge.LineThickness;
@@ -60,30 +41,7 @@ namespace Studio.Tests
         [Fact]
         public void ExportAsPdfWritesAPageEachAndAsPngAFileForEachPageOfTheRange()
         {
-            OpenWithInsData();
-            EngineScene.BuildUIRoot();
-            Resources.AssetSource = (path, type) => SceneBuilder.PrefabAsset(path, type, null);
-            // No tooltips here: the installer binds its own only when none is bound.
-            _container.Bind<Studio.Presentation.Services.ITooltipService>().FromInstance(null);
-            Studio.Startup.StaticInstallers.InstructionMakerInstaller.Install(_container);
-            // Page design's page list, injected as its scene's context does, lists the pages.
-            var cardList = Ins_PageDesign_PageCardList.Current;
-            MenuHandlerTests.BindNothingForTheOtherServicesOf(_container, typeof(Ins_PageDesign_PageCardList), typeof(Ins_RenderTextureWorldExtension),
-                typeof(Ins_PageDesign_PageItem), typeof(Ins_PageDesign_SlotItem), typeof(Ins_PageDesign_StepItem));
-            _container.Inject(cardList);
-            cardList.UpdatePageMetaList(true);
-            // The render world as the start builds it (InstructionModeScene.BuildUI).
-            var world = new GameObject("RenderTextureWorld");
-            var extension = world.AddComponent<Ins_RenderTextureWorldExtension>();
-            SceneBuilder.Set(extension, "_cameraForInstruction", new GameObject("CameraForInstruction").AddComponent<Camera>());
-            SceneBuilder.FillSerializedFields(extension, new DataFolders(_work, "http://127.0.0.1:9"));
-            _container.Inject(extension);
-            EngineLoop.RunFrame(0.02f);
-            // The hidden page the page design toolbar renders the export on (Ins_PageDesign_ToolBar.CreateExportPageItem).
-            var pageItem = _container.Resolve<Ins_PageDesign_PageItem_Factory>().Create(InstructionModePageDesign.Prefab("PageItemForRenderPrefab"));
-            pageItem.IsForRendering = true;
-            pageItem.Start();
-            pageItem.gameObject.SetActive(false);
+            var (cardList, extension, pageItem) = OpenForExport();
             var pdf = Path.Combine(_work, "tower.pdf");
             try
             {
@@ -110,6 +68,39 @@ namespace Studio.Tests
                 Ins_PageDesign_PageCardList.Current = null;
                 Ins_PageDesign_PageView.Current = null;
             }
+        }
+
+        /// <summary>
+        /// The model with its instruction data, page design's page list injected as its scene's context does, the
+        /// render world as the start builds it, and the hidden page the export renders on.
+        /// </summary>
+        private (Ins_PageDesign_PageCardList, Ins_RenderTextureWorldExtension, Ins_PageDesign_PageItem) OpenForExport()
+        {
+            OpenWithInsData();
+            EngineScene.BuildUIRoot();
+            Resources.AssetSource = (path, type) => SceneBuilder.PrefabAsset(path, type, null);
+            // No tooltips here: the installer binds its own only when none is bound.
+            _container.Bind<Studio.Presentation.Services.ITooltipService>().FromInstance(null);
+            Studio.Startup.StaticInstallers.InstructionMakerInstaller.Install(_container);
+            // Page design's page list, injected as its scene's context does, lists the pages.
+            var cardList = Ins_PageDesign_PageCardList.Current;
+            MenuHandlerTests.BindNothingForTheOtherServicesOf(_container, typeof(Ins_PageDesign_PageCardList), typeof(Ins_RenderTextureWorldExtension),
+                typeof(Ins_PageDesign_PageItem), typeof(Ins_PageDesign_SlotItem), typeof(Ins_PageDesign_StepItem));
+            _container.Inject(cardList);
+            cardList.UpdatePageMetaList(true);
+            // The render world as the start builds it (InstructionModeScene.BuildUI).
+            var world = new GameObject("RenderTextureWorld");
+            var extension = world.AddComponent<Ins_RenderTextureWorldExtension>();
+            SceneBuilder.Set(extension, "_cameraForInstruction", new GameObject("CameraForInstruction").AddComponent<Camera>());
+            SceneBuilder.FillSerializedFields(extension, new DataFolders(_work, "http://127.0.0.1:9"));
+            _container.Inject(extension);
+            EngineLoop.RunFrame(0.02f);
+            // The hidden page the page design toolbar renders the export on (Ins_PageDesign_ToolBar.CreateExportPageItem).
+            var pageItem = _container.Resolve<Ins_PageDesign_PageItem_Factory>().Create(InstructionModePageDesign.Prefab("PageItemForRenderPrefab"));
+            pageItem.IsForRendering = true;
+            pageItem.Start();
+            pageItem.gameObject.SetActive(false);
+            return (cardList, extension, pageItem);
         }
     }
 }

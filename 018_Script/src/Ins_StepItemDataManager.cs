@@ -174,7 +174,10 @@ public class Ins_StepItemDataManager
 							// past the end leaves new data unlinked.
 							if (itemData.SerializedStepIndex < 0)
 							{
-								itemData.SerializedStep = m_serializedStepList[dominoSnakeIndex++];
+								if (dominoSnakeIndex < m_serializedStepList.Count)
+								{
+									itemData.SerializedStep = m_serializedStepList[dominoSnakeIndex++];
+								}
 							}
 							else
 							{

@@ -473,8 +473,11 @@ public class Ins_StyleData
             }
             else
             {
-                string externalImagePath = Path.Combine(GetExternalStyleImageDirectory(filePath),PageBgImageId);
-                _pageBgImageData = File.ReadAllBytes(externalImagePath);
+                string externalImagePath = Path.Combine(GetExternalStyleImageDirectory(filePath),Path.GetFileName(PageBgImageId));
+                if (File.Exists(externalImagePath))
+                {
+                    _pageBgImageData = File.ReadAllBytes(externalImagePath);
+                }
             }
         }
     }

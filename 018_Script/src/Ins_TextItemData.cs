@@ -1,5 +1,6 @@
 using ContentItemDataBase = Script.InstructionMaker.DataV2.ContentItemDataBase;
 using System;
+using System.Globalization;
 using System.Xml;
 using UnityEngine;
 
@@ -378,10 +379,12 @@ public class Ins_TextItemData : ContentItemDataBase
         if (xywh.Length == 4)
         {
             this._contentRect =
-                new Rect(float.Parse(xywh[0]), float.Parse(xywh[1]), float.Parse(xywh[2]), float.Parse(xywh[3]));
+                new Rect(float.Parse(xywh[0], CultureInfo.InvariantCulture), float.Parse(xywh[1], CultureInfo.InvariantCulture),
+                    float.Parse(xywh[2], CultureInfo.InvariantCulture), float.Parse(xywh[3], CultureInfo.InvariantCulture));
         }
 
-        if (float.TryParse(xmlElement.GetAttribute(k_RotationAttributeName), out num2))
+        if (float.TryParse(xmlElement.GetAttribute(k_RotationAttributeName),
+                NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out num2))
         {
             this._rotation = num2;
         }
@@ -424,8 +427,9 @@ public class Ins_TextItemData : ContentItemDataBase
 
         if (colorValues.Length == 3)
         {
-            this._fontColor = new Color(float.Parse(colorValues[0]), float.Parse(colorValues[1]),
-                float.Parse(colorValues[2]));
+            this._fontColor = new Color(float.Parse(colorValues[0], CultureInfo.InvariantCulture),
+                float.Parse(colorValues[1], CultureInfo.InvariantCulture),
+                float.Parse(colorValues[2], CultureInfo.InvariantCulture));
         }
 
         if (Int32.TryParse(xmlElement.GetAttribute(k_LetterSpacingAttributeName), out num))
@@ -453,8 +457,9 @@ public class Ins_TextItemData : ContentItemDataBase
 
         if (borderVal.Length == 3)
         {
-            this._borderColor = new Color(float.Parse(borderVal[0]), float.Parse(borderVal[1]),
-                float.Parse(borderVal[2]));
+            this._borderColor = new Color(float.Parse(borderVal[0], CultureInfo.InvariantCulture),
+                float.Parse(borderVal[1], CultureInfo.InvariantCulture),
+                float.Parse(borderVal[2], CultureInfo.InvariantCulture));
         }
 
         bool showBorder;
@@ -487,8 +492,8 @@ public class Ins_TextItemData : ContentItemDataBase
 
 
     /// <summary>
-    /// The float fields use the current culture's ToString. A culture with comma decimals would
-    /// write values that float.Parse reads back differently under another culture.
+    /// The float fields are written with the invariant culture, matching how InitWithXml reads
+    /// them, so the values read back the same under any culture.
     /// </summary>
     public override void WriteToXml(XmlDocument xmlDoc, XmlNode parentNode)
     {
@@ -501,10 +506,10 @@ public class Ins_TextItemData : ContentItemDataBase
         node.SetAttribute(k_DepthAttributeName, this.Depth.ToString());
 
         // Text Rect 
-        node.SetAttribute(k_RectAttributeName, string.Format("{0} {1} {2} {3}", this.ContentRect.x, this.ContentRect.y,
+        node.SetAttribute(k_RectAttributeName, string.Format(CultureInfo.InvariantCulture, "{0} {1} {2} {3}", this.ContentRect.x, this.ContentRect.y,
             this.ContentRect.width, this.ContentRect.height));
 
-        node.SetAttribute(k_RotationAttributeName, this.Rotation.ToString());
+        node.SetAttribute(k_RotationAttributeName, this.Rotation.ToString(CultureInfo.InvariantCulture));
 
         // Escaped so that InitWithXml can unescape it for files at or after the version checked
         // there.
@@ -513,7 +518,7 @@ public class Ins_TextItemData : ContentItemDataBase
         node.SetAttribute(k_FontStyleAttributeName, this.FontStyle.ToString());
         node.SetAttribute(k_FontSizeAttributeName, this.FontSize.ToString());
         node.SetAttribute(k_FontColorAttributeName,
-            $"{this.FontColor.r} {this.FontColor.g} {this.FontColor.b}");
+            string.Format(CultureInfo.InvariantCulture, "{0} {1} {2}", this.FontColor.r, this.FontColor.g, this.FontColor.b));
 
         node.SetAttribute(k_LetterSpacingAttributeName, this.LetterSpacing.ToString());
         node.SetAttribute(k_LineHeightAttributeName, this.LineHeight.ToString());
@@ -524,7 +529,7 @@ public class Ins_TextItemData : ContentItemDataBase
         node.SetAttribute(k_ShowBorderAttributeName, this.ShowBorder.ToString());
 
         node.SetAttribute(k_BorderColorAttributeName,
-            $"{this.BorderColor.r} {this.BorderColor.g} {this.BorderColor.b}");
+            string.Format(CultureInfo.InvariantCulture, "{0} {1} {2}", this.BorderColor.r, this.BorderColor.g, this.BorderColor.b));
         node.SetAttribute(k_BorderThicknessAttributeName, this.BorderThickness.ToString());
         node.SetAttribute(k_BorderRadiusAttributeName, this.BorderRadius.ToString());
     }

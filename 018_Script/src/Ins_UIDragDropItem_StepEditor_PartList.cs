@@ -83,6 +83,11 @@ public class Ins_UIDragDropItem_StepEditor_PartList : MonoBehaviour
 		// While the pointer is still over the dragged clone, the last target and highlight are
 		// kept.
 		if (touchedObject == gameObject) return;
+		if (touchedObject == null)
+		{
+			ClearHighlight();
+			return;
+		}
 
 		// A step card is highlighted whole; the drop then moves the selection into that step.
 		if (touchedObject.TryGetComponent<Ins_StepEditor_StepCardItem>(out var stepCardItem))

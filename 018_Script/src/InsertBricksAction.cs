@@ -88,7 +88,9 @@ public class InsertBricksAction : UndoAction {
 		if (partList.Count == 0) {
 			return;
 		}
-		foreach (LDrawPart part in partList) {
+		List<LDrawPart> sortedList = new List<LDrawPart> (partList);
+		sortedList.Sort ((a, b) => partToIndexMap [a].CompareTo (partToIndexMap [b]));
+		foreach (LDrawPart part in sortedList) {
 			BelleMexWrapper.Instance.insertBrick (
 				partToParentStepMap [part],
 				part,

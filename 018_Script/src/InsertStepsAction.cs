@@ -40,8 +40,10 @@ public class InsertStepsAction : UndoAction {
 	public override void redo ()
 	{
 		setEditingPart ();
-		foreach (LDrawStep step in stepToIndexDic.Keys) {
-			BelleMexWrapper.Instance.insertStep (stepToIndexDic [step], step, false, true);
+		List<KeyValuePair<LDrawStep, int>> sortedSteps = new List<KeyValuePair<LDrawStep, int>> (stepToIndexDic);
+		sortedSteps.Sort ((a, b) => a.Value.CompareTo (b.Value));
+		foreach (KeyValuePair<LDrawStep, int> pair in sortedSteps) {
+			BelleMexWrapper.Instance.insertStep (pair.Value, pair.Key, false, true);
 		}
 	}
 }

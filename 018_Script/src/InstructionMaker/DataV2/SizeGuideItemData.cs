@@ -590,6 +590,7 @@ namespace InstructionMaker.DataV2
             // A new list holding the same part objects; adding to or removing from one list does
             // not affect the other.
             Parts = new List<LDrawPart>(original.Parts);
+            PartUIDs.AddRange(original.PartUIDs);
         }
 
         public SizeGuideItemData(Ins_InsData insData, XmlElement xmlElement) : this(insData)
@@ -673,10 +674,10 @@ namespace InstructionMaker.DataV2
                 if (lrbtArray.Length == 4)
                 {
                     // order is left, right, bottom, top(LRBT)
-                    _partSizeGuidePaddingInMM.x = float.Parse(lrbtArray[0]);
-                    _partSizeGuidePaddingInMM.y = float.Parse(lrbtArray[1]);
-                    _partSizeGuidePaddingInMM.z = float.Parse(lrbtArray[2]);
-                    _partSizeGuidePaddingInMM.w = float.Parse(lrbtArray[3]);
+                    _partSizeGuidePaddingInMM.x = float.Parse(lrbtArray[0], CultureInfo.InvariantCulture);
+                    _partSizeGuidePaddingInMM.y = float.Parse(lrbtArray[1], CultureInfo.InvariantCulture);
+                    _partSizeGuidePaddingInMM.z = float.Parse(lrbtArray[2], CultureInfo.InvariantCulture);
+                    _partSizeGuidePaddingInMM.w = float.Parse(lrbtArray[3], CultureInfo.InvariantCulture);
                 }
             }
             else
@@ -787,7 +788,7 @@ namespace InstructionMaker.DataV2
             
             var paddingNode = xmlDoc.CreateElement("Padding");
             sizeGuideElement.AppendChild(paddingNode);
-            paddingNode.SetAttribute("LRBT", Ins_StyleHelper.StringFormatter.Vector4(PartSizeGuidePaddingInMm));
+            paddingNode.SetAttribute("LRBT", string.Format(CultureInfo.InvariantCulture, "{0} {1} {2} {3}", PartSizeGuidePaddingInMm.x, PartSizeGuidePaddingInMm.y, PartSizeGuidePaddingInMm.z, PartSizeGuidePaddingInMm.w));
 
             var assemblyMarginNode = xmlDoc.CreateElement("AssemblyMargin");
             sizeGuideElement.AppendChild(assemblyMarginNode);
@@ -835,6 +836,8 @@ namespace InstructionMaker.DataV2
             PartSizeGuideFontStyle = ParentInsData.StyleData.PartSizeGuideFontStyle;
             PartSizeGuidePaddingInMm = ParentInsData.StyleData.PartSizeGuidePaddingInMili;
             PartSizeGuideAssemblyMarginInMm = ParentInsData.StyleData.PartSizeGuideAssemblyMarginInMili;
+            IsPartSizeGuideUseLengthIndicator = ParentInsData.StyleData.IsPartSizeGuideUseLengthIndicator;
+            IsPartSizeGuideUseLengthBackground = ParentInsData.StyleData.IsPartSizeGuideUseLengthBgColor;
             PartSizeGuideLengthBgColor = ParentInsData.StyleData.PartSizeGuideLengthBgColor;
             IsPartSizeGuideUseLengthBorder = ParentInsData.StyleData.IsPartSizeGuideUseLengthBorder;
             PartSizeGuideLengthBorderColor = ParentInsData.StyleData.PartSizeGuideLengthBorderColor;
@@ -869,6 +872,8 @@ namespace InstructionMaker.DataV2
             ParentInsData.StyleData.PartSizeGuideFontStyle = PartSizeGuideFontStyle;
             ParentInsData.StyleData.PartSizeGuidePaddingInMili = PartSizeGuidePaddingInMm;
             ParentInsData.StyleData.PartSizeGuideAssemblyMarginInMili = PartSizeGuideAssemblyMarginInMm;
+            ParentInsData.StyleData.IsPartSizeGuideUseLengthIndicator = IsPartSizeGuideUseLengthIndicator;
+            ParentInsData.StyleData.IsPartSizeGuideUseLengthBgColor = IsPartSizeGuideUseLengthBackground;
             ParentInsData.StyleData.PartSizeGuideLengthBgColor = PartSizeGuideLengthBgColor;
             ParentInsData.StyleData.IsPartSizeGuideUseLengthBorder = IsPartSizeGuideUseLengthBorder;
             ParentInsData.StyleData.PartSizeGuideLengthBorderColor = PartSizeGuideLengthBorderColor;

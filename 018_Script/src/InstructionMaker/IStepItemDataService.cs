@@ -147,7 +147,8 @@ namespace InstructionMaker
                                 // takes the next serialized step in page order.
                                 if (data.SerializedStepIndex < 0)
                                 {
-                                    data.SerializedStep = SerializedStepList[serializedStepIndex++];
+                                    if (serializedStepIndex < SerializedStepList.Count)
+                                        data.SerializedStep = SerializedStepList[serializedStepIndex++];
                                 }
                                 else if (data.SerializedStepIndex < SerializedStepList.Count)
                                 {

@@ -522,7 +522,8 @@ public class InstructionMakerPref : KeyValuePreferences
         // When the name is not found, GetCustomStyleId returns null here, unlike
         // GetCustomLayoutId, which returns an empty string.
         string id = GetCustomStyleId(name);
-        RemoveCustomStyle(id);
+        if (id != null)
+            RemoveCustomStyle(id);
         return AddCustomStyle(name, customStyleData);
     }
 

@@ -65,12 +65,12 @@ public class InstructionModeCopyNPasteService : ICopyNPasteService
     {
         // The selection kind is read before Copy, so the delete below runs only when one of the
         // five kinds was selected and copied.
-        var isHasSelectingComponent = Ins_PageDesign_PageView.Current.SelectingComponentType ==
+        var isHasSelectingComponent = Ins_PageDesign_PageView.Current != null && (Ins_PageDesign_PageView.Current.SelectingComponentType ==
                                       Ins_PageDesign_PageView.SelectingComponentT.Text
                                       || Ins_PageDesign_PageView.Current.SelectingComponentType == Ins_PageDesign_PageView.SelectingComponentT.Image
                                       || Ins_PageDesign_PageView.Current.SelectingComponentType == Ins_PageDesign_PageView.SelectingComponentT.Arrow
                                       || Ins_PageDesign_PageView.Current.SelectingComponentType == Ins_PageDesign_PageView.SelectingComponentT.SizeGuide
-                                      || Ins_PageDesign_PageView.Current.SelectingComponentType == Ins_PageDesign_PageView.SelectingComponentT.ColorGuide;
+                                      || Ins_PageDesign_PageView.Current.SelectingComponentType == Ins_PageDesign_PageView.SelectingComponentT.ColorGuide);
 
         Copy();
 

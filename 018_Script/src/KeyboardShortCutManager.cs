@@ -1658,7 +1658,7 @@ public class KeyboardShortCutManager : MonoBehaviour {
                 break;
 
             case KeyboardShortcut.SetAsOriginAndZoomToFit:
-                if (MenuHandler.Current != null)
+                if (MenuHandler.Current != null && _viewportsManager.HoverViewport != null)
                 {
                     if (_selectionManager.SelectingCount > 0)
                     {
@@ -2546,8 +2546,9 @@ public class KeyboardShortCutManager : MonoBehaviour {
     //PartList等での選択物の変更処理
     void HandleSelectionStateChanged()
     {
-        // Clearing this makes the next key move or rotation start a new undo action.
+        // Clearing these makes the next key move or rotation start a new undo action.
         transformBricksAction = null;
+        _transformSelectablesAction = null;
     }
 
     private void HandleUnSupportedShortcut(KeyCode keycode)

@@ -4,6 +4,7 @@ using Studio.Application.Services;
 using Studio.DataModel.Info;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -90,7 +91,7 @@ namespace LDDToLDrawConvert
                 {
                     try
                     {
-                        using (var fileStream = new FileStream(filePath, FileMode.Open))
+                        using (var fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read))
                         {
                             _document.Load(fileStream);
                         }
@@ -105,7 +106,7 @@ namespace LDDToLDrawConvert
             {
                 try
                 {
-                    using (var fileStream = new FileStream(filePath, FileMode.Open))
+                    using (var fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read))
                     {
                         _document.Load(fileStream);
                     }
@@ -240,13 +241,13 @@ namespace LDDToLDrawConvert
                     // The factor 25 is LDraw units per LDD unit; Y and Z are negated to flip the
                     // axes, so an LDD offset of (1, 2, 0) becomes (25, -50, 0).
                     var localPosition = new Vector4((originTransLxf.x - judyTransformed.x) * 25, -(originTransLxf.y - judyTransformed.y) * 25, -(originTransLxf.z - judyTransformed.z) * 25, 1);
-                    // The f6 format uses the current culture, so a comma decimal separator would
-                    // break the line format.
+                    // The f6 format uses the invariant culture, so the decimal separator is always
+                    // a dot.
                     var str = "1 " + color + " " +
-                              string.Format("{0:f6}", localPosition.x) + " " + string.Format("{0:f6}", localPosition.y) + " " + string.Format("{0:f6}", localPosition.z) + " " +
-                              string.Format("{0:f6}", tf.m00) + " " + string.Format("{0:f6}", tf.m01) + " " + string.Format("{0:f6}", tf.m02) + " " +
-                              string.Format("{0:f6}", tf.m10) + " " + string.Format("{0:f6}", tf.m11) + " " + string.Format("{0:f6}", tf.m12) + " " +
-                              string.Format("{0:f6}", tf.m20) + " " + string.Format("{0:f6}", tf.m21) + " " + string.Format("{0:f6}", tf.m22) + " " + mat;
+                              string.Format(CultureInfo.InvariantCulture, "{0:f6}", localPosition.x) + " " + string.Format(CultureInfo.InvariantCulture, "{0:f6}", localPosition.y) + " " + string.Format(CultureInfo.InvariantCulture, "{0:f6}", localPosition.z) + " " +
+                              string.Format(CultureInfo.InvariantCulture, "{0:f6}", tf.m00) + " " + string.Format(CultureInfo.InvariantCulture, "{0:f6}", tf.m01) + " " + string.Format(CultureInfo.InvariantCulture, "{0:f6}", tf.m02) + " " +
+                              string.Format(CultureInfo.InvariantCulture, "{0:f6}", tf.m10) + " " + string.Format(CultureInfo.InvariantCulture, "{0:f6}", tf.m11) + " " + string.Format(CultureInfo.InvariantCulture, "{0:f6}", tf.m12) + " " +
+                              string.Format(CultureInfo.InvariantCulture, "{0:f6}", tf.m20) + " " + string.Format(CultureInfo.InvariantCulture, "{0:f6}", tf.m21) + " " + string.Format(CultureInfo.InvariantCulture, "{0:f6}", tf.m22) + " " + mat;
                     ldrFile += str + "\r\n";
 
                     // Report progress update (step 2).
@@ -398,10 +399,10 @@ namespace LDDToLDrawConvert
                     var ay = xmlNode.Attributes.GetNamedItem("ay").InnerText;
                     var az = xmlNode.Attributes.GetNamedItem("az").InnerText;
                     var rad = xmlNode.Attributes.GetNamedItem("angle").InnerText;
-                    Vector3 pos = new Vector3(float.Parse(tx), float.Parse(ty), float.Parse(tz));
+                    Vector3 pos = new Vector3(float.Parse(tx, CultureInfo.InvariantCulture), float.Parse(ty, CultureInfo.InvariantCulture), float.Parse(tz, CultureInfo.InvariantCulture));
                     // The angle is in radians and is converted to degrees for AngleAxis; for
                     // example pi/2 becomes 90.
-                    Quaternion rot = Quaternion.AngleAxis(float.Parse(rad) * (360.0f / (Mathf.PI * 2f)), new Vector3(float.Parse(ax), float.Parse(ay), float.Parse(az)));
+                    Quaternion rot = Quaternion.AngleAxis(float.Parse(rad, CultureInfo.InvariantCulture) * (360.0f / (Mathf.PI * 2f)), new Vector3(float.Parse(ax, CultureInfo.InvariantCulture), float.Parse(ay, CultureInfo.InvariantCulture), float.Parse(az, CultureInfo.InvariantCulture)));
                     Matrix4x4 mat = Matrix4x4.TRS(pos, rot, Vector3.one);
                     // An empty type fills both directions; to_lego only records the LDD ID;
                     // from_lego maps LDD to LDraw without the per-file correction.
@@ -468,8 +469,8 @@ namespace LDDToLDrawConvert
                     var ay = xmlNode.Attributes.GetNamedItem("ay").InnerText;
                     var az = xmlNode.Attributes.GetNamedItem("az").InnerText;
                     var rad = xmlNode.Attributes.GetNamedItem("angle").InnerText;
-                    Vector3 pos = new Vector3(float.Parse(tx), float.Parse(ty), float.Parse(tz));
-                    Quaternion rot = Quaternion.AngleAxis(float.Parse(rad) * (360.0f / (Mathf.PI * 2f)), new Vector3(float.Parse(ax), float.Parse(ay), float.Parse(az)));
+                    Vector3 pos = new Vector3(float.Parse(tx, CultureInfo.InvariantCulture), float.Parse(ty, CultureInfo.InvariantCulture), float.Parse(tz, CultureInfo.InvariantCulture));
+                    Quaternion rot = Quaternion.AngleAxis(float.Parse(rad, CultureInfo.InvariantCulture) * (360.0f / (Mathf.PI * 2f)), new Vector3(float.Parse(ax, CultureInfo.InvariantCulture), float.Parse(ay, CultureInfo.InvariantCulture), float.Parse(az, CultureInfo.InvariantCulture)));
                     Matrix4x4 mat = Matrix4x4.TRS(pos, rot, Vector3.one);
                     if (string.IsNullOrEmpty(type) || type == "to_lego")
                     {

@@ -829,12 +829,13 @@ public class LDrawModel : IDisposable
     /// <summary>
     /// The children's IsRemoved flag is cleared only when no other subscribed part was already
     /// placed in the world, meaning it runs when the first live instance appears. The check runs
-    /// after the add, so the new part itself counts if it is not removed.
+    /// before the add, so the new part itself does not count.
     /// </summary>
     public void SubscribeForSubModel(LDrawPart part)
     {
+        bool hadAssignedPartInWorld = IsHaveAssignedPartInWorld;
         _subscribedPartSetForSubModel.Add(part);
-        if (IsHaveAssignedPartInWorld == true)
+        if (hadAssignedPartInWorld == true)
         {
             return;
         }

@@ -178,7 +178,7 @@ public class LDrawPart : LDrawPrimitive, ICollapsable, Studio.Common.ITransforma
 			}
 			// Bounds and connectivity caches were computed from the previous model and become
 			// invalid.
-			this.cachedBoundsVertices = null;
+			this.ClearTransformRelatedCache();
             CachedConnectivityList = null;
 			CachedStudMatrixItemList = null;
 			CachedAntiStudMatrixItemList = null;

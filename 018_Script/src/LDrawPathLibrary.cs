@@ -300,7 +300,7 @@ public class LDrawPathLibrary : IInitializable, IDisposable, ILDrawPathLibrary
                 }
 
                 var itemSplit = item.Split('\t');
-                nameToPathMap_LOD1[itemSplit[0]] = Path.Combine(_lDrawHomeDirectory, itemSplit[1].Trim());
+                nameToPathMap_LOD1[itemSplit[0]] = Path.Combine(rootPath, itemSplit[1].Trim());
             }
         }
         catch
@@ -530,7 +530,7 @@ public class LDrawPathLibrary : IInitializable, IDisposable, ILDrawPathLibrary
             var absolutePath = Path.Combine(rootFolderPath, relativePath);
             nameToPathMap[name] = absolutePath;
             var type = LDrawPathType.P;
-            string typeString = tokens[2];
+            string typeString = tokens.Length > 2 ? tokens[2] : string.Empty;
             if (typeString.Equals("Parts_S"))
             {
                 type = LDrawPathType.Parts_S;

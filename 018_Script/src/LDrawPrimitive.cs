@@ -97,10 +97,10 @@ abstract public class LDrawPrimitive {
     /// </summary>
     public static float parseFloat(ReadOnlySpan<char> str, float precision = 0.00001f) {
         try {
-            return Mathf.Round(float.Parse(str, NumberStyles.Float | NumberStyles.AllowThousands) / precision) * precision;
+            return Mathf.Round(float.Parse(str, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture) / precision) * precision;
         } catch {
             try {
-                return Mathf.Round((float)double.Parse(str, NumberStyles.Float | NumberStyles.AllowThousands) / precision) * precision;
+                return Mathf.Round((float)double.Parse(str, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture) / precision) * precision;
             } catch {
                 return 0.0f;
             }

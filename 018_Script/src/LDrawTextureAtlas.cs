@@ -92,6 +92,7 @@ public class LDrawTextureAtlas {
             }
 
             texWidth += w;
+            remainW = Mathf.Max(remainW, texWidth);
             minTexH = h;
         }
         texHeight += minTexH;
@@ -116,6 +117,7 @@ public class LDrawTextureAtlas {
                 }
 
                 texWidth += w;
+                remainW = Mathf.Max(remainW, texWidth);
                 minTexH = h;
             }
             texHeight += minTexH;
@@ -123,6 +125,7 @@ public class LDrawTextureAtlas {
         
         // One spare row at the bottom; placement below starts at y=1.
         totalH = texHeight + 1;
+        texWidth = remainW;
         AtlasTexture = new Texture2D(texWidth, totalH);
         
         // Transparent fill so gaps between images show nothing.

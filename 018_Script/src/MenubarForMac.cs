@@ -404,7 +404,7 @@ public class MenubarForMac : MonoBehaviour
 				if (allHided) {
 					setName ("Hide", "Show");
 				} else {
-					setName ("Show", "Hide");
+					setName ("Hide", "Hide");
 				}
 				enable ("Show Only Selected Bricks");
 			}
@@ -421,7 +421,7 @@ public class MenubarForMac : MonoBehaviour
 			if (allHided) {
 				setName ("Hide", "Show");
 			} else {
-				setName ("Show", "Hide");
+				setName ("Hide", "Hide");
 			}
 			enable ("Show Only Selected Bricks");
 		}
@@ -432,6 +432,8 @@ public class MenubarForMac : MonoBehaviour
 				enable ("Release Submodel");
 				if (SelectionManager.Instance.HeaderBrick.Model.IsUserLevelSubModel) {
 					enable ("Edit Submodel");
+				} else {
+					disable ("Edit Submodel");
 				}
 			} else {
 				disable ("Release Submodel");
@@ -439,6 +441,7 @@ public class MenubarForMac : MonoBehaviour
 			}	
 		}  else {
 			disable ("Release Submodel");
+			disable ("Edit Submodel");
 		}
 
 		// Create into Submodel

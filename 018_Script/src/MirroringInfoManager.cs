@@ -4,6 +4,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.IO;
 using System;
+using System.Globalization;
 
 /// <summary>
 /// One row of the mirror table. Applying posDelta and the rotation to the mirror image of
@@ -102,7 +103,7 @@ public class MirroringInfoManager {
         {
             var info = mappings[i].Split('\t');
             // Needs columns for from, to, three position values and three Euler angles. Shorter
-            // rows are ignored without a log entry. Parsing uses the current culture, and a row
+            // rows are ignored without a log entry. Parsing uses the invariant culture, and a row
             // that fails is logged and skipped.
             if (info.Length >= 8)
             {
@@ -113,8 +114,8 @@ public class MirroringInfoManager {
                     // match.
                     MirroringInfo.fromPartName = info[0].Trim().ToLower();
                     MirroringInfo.toPartName = info[1].Trim().ToLower();
-                    MirroringInfo.posDelta = new Vector3(float.Parse(info[2]), float.Parse(info[3]), float.Parse(info[4]));
-                    MirroringInfo.quaternion = Quaternion.Euler(float.Parse(info[5]), float.Parse(info[6]), float.Parse(info[7]));
+                    MirroringInfo.posDelta = new Vector3(float.Parse(info[2], CultureInfo.InvariantCulture), float.Parse(info[3], CultureInfo.InvariantCulture), float.Parse(info[4], CultureInfo.InvariantCulture));
+                    MirroringInfo.quaternion = Quaternion.Euler(float.Parse(info[5], CultureInfo.InvariantCulture), float.Parse(info[6], CultureInfo.InvariantCulture), float.Parse(info[7], CultureInfo.InvariantCulture));
                     MirroringInfo.isNonSymetric = info.Length > 8 && info[8].Equals("None Symetric");
                     this.partNameToMirroringInfo[MirroringInfo.fromPartName] = MirroringInfo;
                     // A self-mirroring part needs no reverse entry.

@@ -127,8 +127,11 @@ public class ModelInfo_PhysicalInfo : MonoBehaviour
             {
                 foreach (LDrawPart subPart in subParts)
                 {
-                    // Child parts are assumed to have a model; only top-level parts are checked
-                    // for null.
+                    // Child parts without a model are skipped, as at the top level.
+                    if (subPart.Model == null)
+                    {
+                        continue;
+                    }
                     if (subPart.Model.IsUserLevelSubModel )
                     {
                         filloutParts.Add(subPart);

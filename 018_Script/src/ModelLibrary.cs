@@ -658,10 +658,9 @@ public class ModelLibrary : Script.Supports.IModelLibrary, IInitializable, IDisp
             // filled and the other level loads on its own request.
             if (path_lod1 == null)
             {
-                // Models found in the current folder are never cached here, so each later
-                // IsModelLoaded call on them searches the paths again unless the submodel
-                // dictionary of the loaded file now holds them.
-                if (!blIsModelInCurrentFolderPath)
+                // .ldr models found in the current folder are not cached here, because the
+                // submodel dictionary of the loaded file now holds them.
+                if (!blIsModelInCurrentFolderPath || !path.EndsWith(".ldr"))
                 {
                     if (useLOD1)
                     {

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Globalization;
 
 using UnityEngine;
 
@@ -379,9 +380,9 @@ public class MosaicConfig
         {
             try
             {
-                // float.Parse uses the current culture, so the text must use the same decimal
-                // format that WriteToString produced.
-                h = float.Parse(datas[5]);
+                // float.Parse uses the invariant culture, matching the decimal format that
+                // WriteToString produced.
+                h = float.Parse(datas[5], CultureInfo.InvariantCulture);
             }
             catch (Exception e)
             {
@@ -392,7 +393,7 @@ public class MosaicConfig
         {
             try
             {
-                s = float.Parse(datas[6]);
+                s = float.Parse(datas[6], CultureInfo.InvariantCulture);
             }
             catch (Exception e)
             {
@@ -403,7 +404,7 @@ public class MosaicConfig
         {
             try
             {
-                v = float.Parse(datas[7]);
+                v = float.Parse(datas[7], CultureInfo.InvariantCulture);
             }
             catch (Exception e)
             {
@@ -417,10 +418,10 @@ public class MosaicConfig
         {
             try
             {
-                var x = float.Parse(datas[8]);
-                var y = float.Parse(datas[9]);
-                var z = float.Parse(datas[10]);
-                var w = float.Parse(datas[11]);
+                var x = float.Parse(datas[8], CultureInfo.InvariantCulture);
+                var y = float.Parse(datas[9], CultureInfo.InvariantCulture);
+                var z = float.Parse(datas[10], CultureInfo.InvariantCulture);
+                var w = float.Parse(datas[11], CultureInfo.InvariantCulture);
                 cropRect = new Vector4(x, y, z, w);
 
                 IsCustomRatio = bool.Parse(datas[12]);
@@ -468,7 +469,7 @@ public class MosaicConfig
         {
             try
             {
-                contrast = float.Parse(datas[16]);
+                contrast = float.Parse(datas[16], CultureInfo.InvariantCulture);
             }
             catch (Exception e)
             {
@@ -479,7 +480,7 @@ public class MosaicConfig
         {
             try
             {
-                colorSmoothing_Threshold = float.Parse(datas[17]);
+                colorSmoothing_Threshold = float.Parse(datas[17], CultureInfo.InvariantCulture);
             }
             catch (Exception e)
             {
@@ -490,7 +491,7 @@ public class MosaicConfig
         {
             try
             {
-                colorSmoothing_Range = float.Parse(datas[18]);
+                colorSmoothing_Range = float.Parse(datas[18], CultureInfo.InvariantCulture);
             }
             catch (Exception e)
             {
@@ -501,7 +502,7 @@ public class MosaicConfig
         {
             try
             {
-                cheapestColor = float.Parse(datas[19]);
+                cheapestColor = float.Parse(datas[19], CultureInfo.InvariantCulture);
             }
             catch (Exception e)
             {
@@ -528,9 +529,9 @@ public class MosaicConfig
     public string WriteToString()
     {
         return width.ToString() + "," + height.ToString() + "," + bType.ToString() + "," + colorPalette.ToString() + "," + generateABase.ToString() + ","
-            + h.ToString() + "," + s.ToString() + "," + v.ToString() + "," + cropRect[0].ToString() + "," + cropRect[1].ToString() + "," + cropRect[2].ToString() + "," + cropRect[3].ToString() + "," + IsCustomRatio.ToString()
-            + "," + customColorPaletteName + "," + useBasePlate.ToString() + "," + isCrop.ToString() + "," + contrast.ToString() + "," + colorSmoothing_Threshold.ToString()
-            + "," + colorSmoothing_Range.ToString() + "," + cheapestColor.ToString() + "," + bOptimizeParts.ToString();
+            + h.ToString(CultureInfo.InvariantCulture) + "," + s.ToString(CultureInfo.InvariantCulture) + "," + v.ToString(CultureInfo.InvariantCulture) + "," + cropRect[0].ToString(CultureInfo.InvariantCulture) + "," + cropRect[1].ToString(CultureInfo.InvariantCulture) + "," + cropRect[2].ToString(CultureInfo.InvariantCulture) + "," + cropRect[3].ToString(CultureInfo.InvariantCulture) + "," + IsCustomRatio.ToString()
+            + "," + customColorPaletteName + "," + useBasePlate.ToString() + "," + isCrop.ToString() + "," + contrast.ToString(CultureInfo.InvariantCulture) + "," + colorSmoothing_Threshold.ToString(CultureInfo.InvariantCulture)
+            + "," + colorSmoothing_Range.ToString(CultureInfo.InvariantCulture) + "," + cheapestColor.ToString(CultureInfo.InvariantCulture) + "," + bOptimizeParts.ToString();
     }
 
     /// <summary>

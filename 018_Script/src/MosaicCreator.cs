@@ -317,8 +317,8 @@ public class MosaicCreator
 	/// <summary>
 	/// Points the shared candidateInfoList, and for the custom theme the shared
 	/// customPaletteListDic, at the tables for the current brick type. It runs from the BrickType
-	/// setter, so it sees nColorTheme as it stood before that assignment. InitCustomPalette calls
-	/// it again once the tables exist.
+	/// setter, so nColorTheme is set before that assignment. InitCustomPalette calls it again once
+	/// the tables exist.
 	/// </summary>
 	private void UpdateCandidateList()
 	{
@@ -466,9 +466,9 @@ public class MosaicCreator
             config = new MosaicConfig();
         }
 
+        nColorTheme = config.ColorPalette;
         BrickType = config.BrickType;
         bOptimizeParts = config.OptimizeParts;
-        nColorTheme = config.ColorPalette;
 
         // Nulling the brick table marks the custom palette for a rebuild in InitCustomPalette
         // further down.
@@ -521,9 +521,9 @@ public class MosaicCreator
             availableColorDic = Studio.Application.Services.IColorLibrary.Instance.GetLDrawColorCodeToColorDic();
         }
 
+        this.nColorTheme = nColorTheme;
         BrickType = bType;
         this.bOptimizeParts = bOptimizeParts;
-        this.nColorTheme = nColorTheme;
         imagePath = strImgPath;
         m_width = n4MosaicWidth;
         m_height = n4MosaicHeight;
@@ -570,9 +570,9 @@ public class MosaicCreator
             return;
         }
 
+        nColorTheme = config.ColorPalette;
         BrickType = config.BrickType;
         bOptimizeParts = config.OptimizeParts;
-        nColorTheme = config.ColorPalette;
 
         if (customPaletteName != config.CustomColorPaletteName)
         {
@@ -657,9 +657,9 @@ public class MosaicCreator
             availableColorDic = Studio.Application.Services.IColorLibrary.Instance.GetLDrawColorCodeToColorDic();
         }
 
+        this.nColorTheme = nColorTheme;
         BrickType = bType;
         this.bOptimizeParts = bOptimizeParts;
-        this.nColorTheme = nColorTheme;
         imagePath = strImgPath;
         m_width = n4MosaicWidth;
         m_height = n4MosaicHeight;
@@ -686,6 +686,10 @@ public class MosaicCreator
         if (TextureOriginalResizedImage == null)
         {
             TextureOriginalResizedImage = loadImage(imagePath);
+            if (TextureOriginalImage == null)
+            {
+                TextureOriginalImage = LoadImage(imagePath);
+            }
         }
 
         if (TextureCroppedImg != null)
@@ -725,6 +729,10 @@ public class MosaicCreator
         {
             TextureOriginalImage = LoadImage(imagePath);
             TextureOriginalResizedImage = ResizeImage(TextureOriginalImage);
+            if (cropPosX2 == 0 && cropPosY2 == 0)
+            {
+                setMosaicCropPos(0, 0, TextureOriginalResizedImage.width, TextureOriginalResizedImage.height);
+            }
         }
         if (TextureCroppedImg != null)
         {

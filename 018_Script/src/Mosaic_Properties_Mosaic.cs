@@ -46,6 +46,7 @@ public class Mosaic_Properties_Mosaic : MonoBehaviour
     MosaicCreator tempCreator;
 
     MosaicConfig m_LastConfig;
+    Texture2D m_LastTexture;
     bool IsNeedToUpdateColorAdjustmentPresetTextures = true;
     /// <summary>
     /// Refreshes every control from the config without raising change events, then rebuilds the
@@ -203,10 +204,11 @@ public class Mosaic_Properties_Mosaic : MonoBehaviour
             w = Mathf.FloorToInt(64 * texture.width / texture.height);
         }
 
-        // A thumbnail size change also forces the preset previews to be rebuilt.
-        if (m_Texture_Original.width != w || m_Texture_Original.height != h)
+        // A thumbnail size change or a different source texture also forces the preset previews to be rebuilt.
+        if (m_Texture_Original.width != w || m_Texture_Original.height != h || texture != m_LastTexture)
         {
             IsNeedToUpdateColorAdjustmentPresetTextures = true;
+            m_LastTexture = texture;
         }
 
         if( IsNeedToUpdateColorAdjustmentPresetTextures )

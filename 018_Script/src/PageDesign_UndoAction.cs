@@ -287,9 +287,9 @@ public class Change_Ins_PageDesign_PartsListStyleAction : Ins_PageDesign_UndoAct
     }
 
     /// <summary>
-    /// Restores the shared style to the old values. If a step is attached, the same old values are
-    /// copied onto the step and the step is detached from the global style, so the step and the
-    /// global style end up with the same look.
+    /// Restores the shared style to the old values. If a step is attached, the new values are
+    /// copied onto the step and the step is detached from the global style, so the step keeps the
+    /// new look while the global style shows the old one.
     /// </summary>
     public override void undo()
     {
@@ -322,22 +322,22 @@ public class Change_Ins_PageDesign_PartsListStyleAction : Ins_PageDesign_UndoAct
             m_StepData.IsPartsListUseGlobalStyle = false;
             // The step's field names differ from the style's here, for example
             // IsPartsListUseBackground on the step versus IsPartsListUseBgColor on the style.
-            m_StepData.IsPartsListUseBackground = m_oldIsUsingBackground;
-            m_StepData.PartsListBgColor = m_oldBgColor;
-            m_StepData.IsPartsListUseBorder = m_oldIsUsingBorder;
-            m_StepData.PartsListBorderColor = m_oldBorderColor;
-            m_StepData.PartsListBorderThickness = m_oldBorderThickness;
-            m_StepData.PartsListBorderRadius = m_oldBorderRadius;
-            m_StepData.PartsListPartScale = m_oldItemScale;
-            m_StepData.PartsListFontFamily = m_oldFontFamily;
-            m_StepData.PartsListFontStyle = m_oldFontStyle;
-            m_StepData.PartsListFontSize = m_oldFontSize;
-            m_StepData.PartsListFontColor = m_oldFontColor;
-            m_StepData.PartsListFontOffsetInMili = m_oldFontOffsetInMili;
-            m_StepData.PartsListPaddingInMili = m_oldPaddingInMili;
-            m_StepData.PartsListSpacingInMili = m_oldSpacingInMili;
+            m_StepData.IsPartsListUseBackground = m_newIsUsingBackground;
+            m_StepData.PartsListBgColor = m_newBgColor;
+            m_StepData.IsPartsListUseBorder = m_newIsUsingBorder;
+            m_StepData.PartsListBorderColor = m_newBorderColor;
+            m_StepData.PartsListBorderThickness = m_newBorderThickness;
+            m_StepData.PartsListBorderRadius = m_newBorderRadius;
+            m_StepData.PartsListPartScale = m_newItemScale;
+            m_StepData.PartsListFontFamily = m_newFontFamily;
+            m_StepData.PartsListFontStyle = m_newFontStyle;
+            m_StepData.PartsListFontSize = m_newFontSize;
+            m_StepData.PartsListFontColor = m_newFontColor;
+            m_StepData.PartsListFontOffsetInMili = m_newFontOffsetInMili;
+            m_StepData.PartsListPaddingInMili = m_NewPaddingInMili;
+            m_StepData.PartsListSpacingInMili = m_newSpacingInMili;
             // Visibility is written only to the shared style and never to the step.
-            m_StepData.PaddingUnit = m_oldPaddingUnit;
+            m_StepData.PaddingUnit = m_newPaddingUnit;
         }
     }
 

@@ -50,7 +50,7 @@ public class PartInfoService : IPartInfoService, IDisposable
 
             var renderRotationFilePath = Path.Combine(newPartFolderPath, "renderRotationInfo.txt");
             if (_fileSystemService.FileExists(renderRotationFilePath))
-                loadRenderRotationInfo(renderRotationFilePath, true);
+                loadRenderRotationInfo(renderRotationFilePath, false);
 
             var elementInfoFilePath = Path.Combine(newPartFolderPath, "elementInfoList.json");
             if (_fileSystemService.FileExists(elementInfoFilePath))

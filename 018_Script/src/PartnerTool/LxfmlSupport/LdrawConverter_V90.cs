@@ -149,7 +149,7 @@ namespace PartnerTool.LxfmlSupport
             
             // Instructions start from SubModels[0], while the bags and outline start from
             // ActiveModel.
-            buildInst.Steps.Steps.AddRange(ParseSteps(ldrawFile.SubModels[0], convertedBricks));
+            buildInst.Steps.Steps.AddRange(ParseSteps(ldrawFile.SubModels[0], new Dictionary<LxfmlBrick, LDrawPart>(convertedBricks)));
             return buildInst;
         }
 
@@ -166,10 +166,14 @@ namespace PartnerTool.LxfmlSupport
 
                 foreach (var part in step.SubPrimitives.OfType<LDrawPart>())
                 {
-                    // A part inside a sub-model used twice yields one brick per placement, so all
-                    // matching bricks are taken, not just the first; parts that failed conversion
-                    // match none and add no Ins.
-                    var bricks = convertedBricks.Where(x => x.Value == part).Select(x => x.Key).ToList();
+                    // A part inside a sub-model used twice yields one brick per placement, so each
+                    // placement takes the first matching brick not yet used and removes it; parts
+                    // that failed conversion match none and add no Ins.
+                    var bricks = convertedBricks.Where(x => x.Value == part).Select(x => x.Key).Take(1).ToList();
+                    foreach (var usedBrick in bricks)
+                    {
+                        convertedBricks.Remove(usedBrick);
+                    }
                     lxfmlStep.Ins.AddRange(bricks.Select(x=>new LxfmlIn()
                     {
                         BrickRef = x

@@ -134,8 +134,8 @@ namespace PartnerTool.LxfmlSupport
                 {
                     LDrawPart part = CreateGroup(group, subModels, convertedBricks, partsNotAdded, convertedModelToPartDic);
                     // A top-level outliner group is treated like an ungrouped part, so it lands in
-                    // the root model's step below. Sub-build groups from the other branch are
-                    // never added to the root this way.
+                    // the root model's step below. Top-level sub-build groups from the other branch
+                    // are added to the root the same way.
                     partsNotAdded.Add(part);
                 }
             }
@@ -146,7 +146,7 @@ namespace PartnerTool.LxfmlSupport
                 {
                     foreach (var subBuild in instruction.SubBuilds)
                     {
-                        CreateGroup(subBuild, subModels, convertedBricks, partsNotAdded, convertedModelToPartDic);
+                        partsNotAdded.Add(CreateGroup(subBuild, subModels, convertedBricks, partsNotAdded, convertedModelToPartDic));
                     }
                 }
             }
@@ -581,9 +581,12 @@ namespace PartnerTool.LxfmlSupport
             foreach (var brick in node.Bricks)
             {
                 // Find returns null when the UUID is not among the document's bricks, and that
-                // null is added to the list.
+                // null is skipped.
                 var b = lxfmlDoc.Bricks.Find(b => b.Uuid == brick.LegoBrick);
-                bricks.Add(b);
+                if (b != null)
+                {
+                    bricks.Add(b);
+                }
             }
 
             group.Bricks = bricks;

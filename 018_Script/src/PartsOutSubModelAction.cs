@@ -134,7 +134,7 @@ public class PartsOutSubModelAction : UndoAction
         LDrawStep originalPartStep = originalPart.ParentStep;
 
         // Remove the original part.
-        BelleMex.Instance.removeBrick(originalPart);
+        BelleMexWrapper.Instance.removeBricks(new List<LDrawPart> { originalPart }, false, false, true);
 
         if (preserveSteps)
         {

@@ -196,6 +196,10 @@ public class PartsThumbnailAngleSettingWindow : MonoBehaviour
 
 	private void OnActiveTabChanged(int index)
 	{
+		if (_selectedPartInfo == null)
+		{
+			return;
+		}
 		if (index == 0)
 		{
 			_selectedPartInfo.IsUsingCustomAngle = false;

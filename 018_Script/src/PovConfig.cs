@@ -374,9 +374,9 @@ public class PovConfig
 
 	public float getHFov(float verticalFov)
 	{
-		// Uses the stored height, not ImageHeight, so a preset aspect ratio does not affect the
-		// result; the sizes are truncated to whole pixels.
-		return RenderManager.GetHFov(verticalFov, (int)ImageWidth, (int)m_imageHeight);
+		// Uses ImageHeight, so a preset aspect ratio is reflected in the result; the sizes are
+		// truncated to whole pixels.
+		return RenderManager.GetHFov(verticalFov, (int)ImageWidth, (int)ImageHeight);
 	}
 
 	/// <summary>

@@ -897,11 +897,11 @@ public class PovExporter {
 					set isRunning to (application ""Terminal"" is running)
 					if isRunning then
 						set myTab to do script """;
-				appleScript += "/bin/bash " + tempScriptFullPath;
+				appleScript += "/bin/bash \\\"" + tempScriptFullPath + "\\\"";
 				appleScript += @"""
 					else
 						set myTab to do script """;
-				appleScript += "/bin/bash " + tempScriptFullPath;
+				appleScript += "/bin/bash \\\"" + tempScriptFullPath + "\\\"";
 				appleScript += @""" in window 1
 					end if
 					" + activate + @"
@@ -927,7 +927,7 @@ public class PovExporter {
 				process.StartInfo.Arguments = @"-e '" + appleScript + "'";
 			} else {
 				process.StartInfo.FileName = @"/bin/bash";
-				process.StartInfo.Arguments = tempScriptFullPath;
+				process.StartInfo.Arguments = "\"" + tempScriptFullPath + "\"";
 			}
 		}
 		else {

@@ -1,6 +1,7 @@
 using Studio.DataModel.LDraw;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Studio.Application.Services;
@@ -135,7 +136,7 @@ public class PovHelper
     }
     /// <summary>
     /// Math.Round throws for fractionalDigits outside 0..28; the catch keeps the value unrounded.
-    /// ToString uses the current culture, so the decimal separator can differ from '.'.
+    /// ToString uses the invariant culture, so the decimal separator is always '.'.
     /// </summary>
     public static string floatToString(decimal value, int fractionalDigits = 6)
     {
@@ -146,7 +147,7 @@ public class PovHelper
         catch (Exception)
         {
         }
-        return value.ToString();
+        return value.ToString(CultureInfo.InvariantCulture);
     }
     /// <summary>
     /// A non-negative size of dddd with four equal digits gives d/9, so 3333 gives 0.3333. Any
@@ -340,12 +341,14 @@ public class PovHelper
                         }
                         else
                         {
-                            // May return null, and then _StartLoading(null) throws on model.Steps
-                            // on the worker thread.
+                            // May return null; a null model is neither cached nor recursed into.
                             LDrawModel loadedModel = LoadModelForRendering(fileName, model2);
 
-                            m_modelForRender[fileName] = loadedModel;
-                            _StartLoading(loadedModel);
+                            if (loadedModel != null)
+                            {
+                                m_modelForRender[fileName] = loadedModel;
+                                _StartLoading(loadedModel);
+                            }
                         }
                     }
                 }

@@ -75,18 +75,18 @@ public class PovrayPref : KeyValuePreferences
 	}
 
 	/// <summary>
-	/// Writes the live detail values, not the Custom ones, so after a preset is chosen the preset's
-	/// values land under the same keys that the constructor later reads back as Custom values.
+	/// Writes the Custom detail values, not the live ones, under the same keys that the constructor
+	/// later reads back as Custom values.
 	/// </summary>
 	public void flush()
 	{
 		SetPlayerPrefBool(PovrayPrefType.IsFloorTrans.ToString(), m_isFloorTrans);
 		SetPlayerPrefInt(PovrayPrefType.LightPositionType.ToString(), (int)m_lightPositionType);
 		SetPlayerPrefInt(PovrayPrefType.RenderQuality.ToString(), (int)renderQuality);
-		SetPlayerPrefBool(PovrayPrefType.IsUseLgeo.ToString(), m_isUseLgeo);
-		SetPlayerPrefBool(PovrayPrefType.IsStudLogo.ToString(), m_isStudLogo);
-		SetPlayerPrefInt(PovrayPrefType.ShadowSoftness.ToString(), m_shadowSoftness);
-		SetPlayerPrefInt(PovrayPrefType.MaxTraceLevel.ToString(), m_maxTraceLevel);
+		SetPlayerPrefBool(PovrayPrefType.IsUseLgeo.ToString(), m_isUseLgeoCustom);
+		SetPlayerPrefBool(PovrayPrefType.IsStudLogo.ToString(), m_isStudLogoCustom);
+		SetPlayerPrefInt(PovrayPrefType.ShadowSoftness.ToString(), m_shadowSoftnessCustom);
+		SetPlayerPrefInt(PovrayPrefType.MaxTraceLevel.ToString(), m_maxTraceLevelCustom);
 	}
 
 	/// <summary>

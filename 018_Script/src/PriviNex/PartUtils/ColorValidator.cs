@@ -159,12 +159,11 @@ namespace PriviNex.PartUtils
                 _cachedIssueList = null;
                 partItemDic.Remove(manipulator.SrcColor);
 
-                // Every part in a group already maps to this group manipulator, so item.Add only
-                // appends the part back to it; the else branch runs only for parts missing from
-                // the map.
+                // Parts that map to this group manipulator, or to none, each get their own
+                // manipulator; a part already mapped to another item joins that item.
                 foreach (var part in manipulator._partList)
                 {
-                    if (_partToIssueDic.TryGetValue(part, out var item))
+                    if (_partToIssueDic.TryGetValue(part, out var item) && item != manipulator)
                     {
                         item.Add(part);
                     }

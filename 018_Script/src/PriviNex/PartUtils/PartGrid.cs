@@ -213,13 +213,13 @@ namespace PriviNex.PartUtils
 			Z = Mathf.RoundToInt(zRaw);
 
 			// Below check checks grid count isn't return 0 if floating value is close to the integer multiple ranging from 0 to 1
-			if ((X - xRaw) > maxError)
+			if (Mathf.Abs(X - xRaw) > maxError)
 				return false;
-			// Only overshoot beyond the rounded value fails here. A raw value that is slightly
-			// larger than the rounded one passes.
-			if ((Y - yRaw) > maxError)
+			// A raw value farther than maxError from the rounded value, in either direction,
+			// fails here.
+			if (Mathf.Abs(Y - yRaw) > maxError)
 				return false;
-			if ((Z - zRaw) > maxError)
+			if (Mathf.Abs(Z - zRaw) > maxError)
 				return false;
 
 			_map = new Dictionary<int, string>();
@@ -252,11 +252,11 @@ namespace PriviNex.PartUtils
 				int intPartZ = Mathf.RoundToInt(partZ);
 
 				// A part whose center sits between cells rejects the whole grid.
-				if ((intPartX - partX) > maxError)
+				if (Mathf.Abs(intPartX - partX) > maxError)
 					return false;
-				if ((intPartY - partY) > maxError)
+				if (Mathf.Abs(intPartY - partY) > maxError)
 					return false;
-				if ((intPartZ - partZ) > maxError)
+				if (Mathf.Abs(intPartZ - partZ) > maxError)
 					return false;
 
 				int key = GenerateKey(intPartX, intPartY, intPartZ);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text.RegularExpressions;
 using Studio.Application.Services.Backend;
@@ -68,9 +69,9 @@ namespace PriviNex.PartUtils
 			}
 
 			Vector3 offset = new Vector3();
-			offset.x = float.Parse(entries[0]);
-			offset.y = float.Parse(entries[1]);
-			offset.z = float.Parse(entries[2]);
+			offset.x = float.Parse(entries[0], CultureInfo.InvariantCulture);
+			offset.y = float.Parse(entries[1], CultureInfo.InvariantCulture);
+			offset.z = float.Parse(entries[2], CultureInfo.InvariantCulture);
 
 			return offset;
 		}
@@ -104,9 +105,9 @@ namespace PriviNex.PartUtils
 			}
 
 			return new Vector3(
-				float.Parse(entries[0]),
-				float.Parse(entries[1]),
-				float.Parse(entries[2])
+				float.Parse(entries[0], CultureInfo.InvariantCulture),
+				float.Parse(entries[1], CultureInfo.InvariantCulture),
+				float.Parse(entries[2], CultureInfo.InvariantCulture)
 			);
 		}
 

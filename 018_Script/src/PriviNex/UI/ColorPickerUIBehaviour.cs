@@ -466,6 +466,7 @@ namespace PriviNex.UI
                 colorTile1.m_Label_Text.rightAnchor.absolute = 0;
                 colorTile1.m_Label_SubText.gameObject.SetActive(false);
                 colorTile1.UpdateCustomColorIcon(liveColor);
+                updateTileSet_Price.Add(colorTile1);
             }
 
             foreach (var colorTileContainer in useContainerList) colorTileContainer.UpdateFlowLayout();
@@ -579,7 +580,8 @@ namespace PriviNex.UI
 
             // Tiles whose price info has not arrived stay in the set and are retried every frame.
             // Prices are looked up for the first selected part's model only.
-            if (updateTileSet_Price.Count != 0)
+            if (updateTileSet_Price.Count != 0 && SelectionManager.Instance.SelectingList.Count != 0 &&
+                SelectionManager.Instance.SelectingList[0].Model != null)
             {
                 var removeSet = new HashSet<ColorTile>();
                 foreach (var tile in updateTileSet_Price)

@@ -83,6 +83,7 @@ namespace PriviNex.UI
         {
             if (_state == UIState.Open)
             {
+                colorFinder.gameObject.SetActive(false);
                 UpdateGroupApplyUI();
                 // show the open button
                 cvScrollView.bottomAnchor.Set(cvScrollView.transform.parent, 0, k_OpenedHeight);

@@ -335,6 +335,7 @@ namespace PriviNex.UI
                         else
                         {
                             label.text = "Group issue";
+                            ungroupButton.SetActive(true);
                         }
                     }
 

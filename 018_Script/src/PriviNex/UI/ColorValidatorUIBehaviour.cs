@@ -50,14 +50,14 @@ namespace PriviNex.UI
         private UIWidget   _widget;
 
         /// <summary>
-        /// Later enables only re-subscribe the viewport deselect handler, because OnDisable clears
-        /// events; the validator and the resolved services are created only once.
+        /// Later enables only re-subscribe the events, because OnDisable clears them; the
+        /// validator and the resolved services are created only once.
         /// </summary>
         private void OnEnable()
         {
             if (_initialized)
             {
-                Viewport_BrickControl.OnDeselectClick += BrickControlOnOnDeselectClick;
+                InitEvents();
                 return;
             }
 
@@ -80,7 +80,7 @@ namespace PriviNex.UI
             ClearEvents();
 
             // When only the parent is hidden, the selection and ghosting are left untouched.
-            if (!gameObject.activeSelf)
+            if (gameObject.activeSelf)
                 return;
 
             DeselectAll();
@@ -99,6 +99,7 @@ namespace PriviNex.UI
                 return;
             
             groupApplyUI.OnApply += GroupApplyUIOnApply;
+            Viewport_BrickControl.OnDeselectClick += BrickControlOnOnDeselectClick;
             _eventsInitialized   =  true;
         }
         

@@ -10,6 +10,10 @@ namespace PriviNex.UI
 		private void Start()
 		{
 			_drawableElement = gameObject.GetComponent<DrawableElement>();
+			if (_part != null && _drawableElement != null)
+			{
+				_drawableElement.Draw(_part, 1, false, false, false, true);
+			}
 		}
 	
 		/// <summary>
@@ -20,8 +24,8 @@ namespace PriviNex.UI
 			if (_part == null)
 			{
 				_part = part;
-				// Before Start has run, _drawableElement is null and the part is stored without
-				// being drawn.
+				// Before Start has run, _drawableElement is null and the part is stored and
+				// drawn when Start runs.
 				if (_drawableElement != null)
 				{
 					_drawableElement.Draw(_part, 1, false, false, false, true);

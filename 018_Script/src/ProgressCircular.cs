@@ -58,7 +58,7 @@ public class ProgressCircular : MonoBehaviour {
         if (GameObject.Find("UI Root").transform.Find("Viewports") != null) {
             UIWidget widget = GameObject.Find("UI Root").transform.Find("Viewports").GetComponent<UIWidget>();
             // Centres the spinner over the Viewports widget when it exists.
-            transform.localPosition = transform.InverseTransformPoint(widget.transform.TransformPoint(widget.localCenter));
+            transform.localPosition = transform.parent.InverseTransformPoint(widget.transform.TransformPoint(widget.localCenter));
         }
     }
    

@@ -1,5 +1,6 @@
 using Studio.Application.Utility;
 using System;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -49,15 +50,19 @@ public class RenderBackgroundAndLightConfig
         int i = 0;
         Eyesight_BackgroundType = (RenderPref.BackgroundT)System.Enum.Parse(typeof(RenderPref.BackgroundT), split[i++]);
         // The floor color text must not contain ',' or it would split into several fields and
-        // shift every later index.
-        Eyesight_FloorColor = StudioColorUtility.ParseStringToColor(split[i++]);
+        // shift every later index, so its "r:g:b:a" floats are read in the invariant culture.
+        string[] floor = split[i++].Split(':');
+        Eyesight_FloorColor = floor.Length == 4
+            ? new Color(float.Parse(floor[0], CultureInfo.InvariantCulture), float.Parse(floor[1], CultureInfo.InvariantCulture),
+                float.Parse(floor[2], CultureInfo.InvariantCulture), float.Parse(floor[3], CultureInfo.InvariantCulture))
+            : Color.white;
         Eyesight_LightType = (RenderPref.LightT_Eyesight)System.Enum.Parse(typeof(RenderPref.LightT_Eyesight), split[i++]);
         Eyesight_LightPositoinType = (RenderPref.LightPositionT)System.Enum.Parse(typeof(RenderPref.LightPositionT), split[i++]);
-        // float.Parse uses the current culture, as does ToString; text written under one decimal
-        // separator may not parse under another.
-        Eyesight_LightRotX = float.Parse(split[i++]);
-        Eyesight_LightRotY = float.Parse(split[i++]);
-        Eyesight_LightIntensity = float.Parse(split[i++]);
+        // float.Parse uses the invariant culture, as does ToString, so the text reads the same
+        // under any decimal separator.
+        Eyesight_LightRotX = float.Parse(split[i++], CultureInfo.InvariantCulture);
+        Eyesight_LightRotY = float.Parse(split[i++], CultureInfo.InvariantCulture);
+        Eyesight_LightIntensity = float.Parse(split[i++], CultureInfo.InvariantCulture);
         Eyesight_IsFloorTransShadow = bool.Parse(split[i++]);
         // Missing follows-camera field defaults to true for text that has only eight fields.
         Eyesight_LightFollowsCamera = i >= split.Length || bool.Parse(split[i++]);
@@ -112,12 +117,12 @@ public class RenderBackgroundAndLightConfig
     public override string ToString()
     {
         return Eyesight_BackgroundType.ToString() + ","
-            + StudioColorUtility.ColorToString(Eyesight_FloorColor) + ","
+            + FormattableString.Invariant($"{Eyesight_FloorColor.r}:{Eyesight_FloorColor.g}:{Eyesight_FloorColor.b}:{Eyesight_FloorColor.a}") + ","
             + Eyesight_LightType.ToString() + ","
             + Eyesight_LightPositoinType.ToString() + ","
-            + Eyesight_LightRotX.ToString() + ","
-            + Eyesight_LightRotY.ToString() + ","
-            + Eyesight_LightIntensity.ToString() + ","
+            + Eyesight_LightRotX.ToString(CultureInfo.InvariantCulture) + ","
+            + Eyesight_LightRotY.ToString(CultureInfo.InvariantCulture) + ","
+            + Eyesight_LightIntensity.ToString(CultureInfo.InvariantCulture) + ","
             + Eyesight_IsFloorTransShadow.ToString() + ","
             + Eyesight_LightFollowsCamera.ToString();
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -40,16 +41,16 @@ public class RenderCameraConfig
 
         int i = 0;
         Eyesight_CameraPreset = (RenderPref.CameraPresetT)System.Enum.Parse(typeof(RenderPref.CameraPresetT), split[i++]);
-        rotationX = float.Parse(split[i++]);
-        rotationY = float.Parse(split[i++]);
-        panX = float.Parse(split[i++]);
-        panY = float.Parse(split[i++]);
-        zoomScale = float.Parse(split[i++]);
+        rotationX = float.Parse(split[i++], CultureInfo.InvariantCulture);
+        rotationY = float.Parse(split[i++], CultureInfo.InvariantCulture);
+        panX = float.Parse(split[i++], CultureInfo.InvariantCulture);
+        panY = float.Parse(split[i++], CultureInfo.InvariantCulture);
+        zoomScale = float.Parse(split[i++], CultureInfo.InvariantCulture);
 
         // Field of view and mode are optional trailing fields; when absent, fieldOfView stays 15
         // and cameraMode stays 0.
         if (split.Length > 6)
-            fieldOfView = float.Parse(split[i++]);
+            fieldOfView = float.Parse(split[i++], CultureInfo.InvariantCulture);
 
         if (split.Length > 7)
             cameraMode = int.Parse(split[i++]);
@@ -74,12 +75,12 @@ public class RenderCameraConfig
     public override string ToString()
     {
         return Eyesight_CameraPreset.ToString() + ","
-            + rotationX.ToString() + ","
-            + rotationY.ToString() + ","
-            + panX.ToString() + ","
-            + panY.ToString() + ","
-            + zoomScale.ToString() + ","
-            + fieldOfView.ToString() + ","
+            + rotationX.ToString(CultureInfo.InvariantCulture) + ","
+            + rotationY.ToString(CultureInfo.InvariantCulture) + ","
+            + panX.ToString(CultureInfo.InvariantCulture) + ","
+            + panY.ToString(CultureInfo.InvariantCulture) + ","
+            + zoomScale.ToString(CultureInfo.InvariantCulture) + ","
+            + fieldOfView.ToString(CultureInfo.InvariantCulture) + ","
             + cameraMode.ToString();
     }
 }

@@ -373,7 +373,7 @@ public class RenderImage_Contents_Animation : MonoBehaviour
             float value;
             if (Single.TryParse(m_CameraPanX.value, out value))
             {
-                var targetPos = CalcTargetPosFromPan(value, Single.Parse(m_CameraPanY.value), m_orbitControl.transform.right, m_orbitControl.transform.up);
+                var targetPos = CalcTargetPosFromPan(value, ParsePanValue(m_CameraPanY.value), m_orbitControl.transform.right, m_orbitControl.transform.up);
                 m_orbitControl.TargetPos = targetPos;
 
                 RenderPrefAnim.Instance.Anim_IsUseRotationAxis = true;
@@ -385,7 +385,7 @@ public class RenderImage_Contents_Animation : MonoBehaviour
             float value;
             if (Single.TryParse(m_CameraPanY.value, out value))
             {
-                var targetPos = CalcTargetPosFromPan(Single.Parse(m_CameraPanX.value), value, m_orbitControl.transform.right, m_orbitControl.transform.up);
+                var targetPos = CalcTargetPosFromPan(ParsePanValue(m_CameraPanX.value), value, m_orbitControl.transform.right, m_orbitControl.transform.up);
                 m_orbitControl.TargetPos = targetPos;
 
                 RenderPrefAnim.Instance.Anim_IsUseRotationAxis = true;
@@ -684,8 +684,8 @@ public class RenderImage_Contents_Animation : MonoBehaviour
         m_orbitControl.fai = fai;
         m_orbitControl.theta = theta;
 
-        var panX = Single.Parse(m_CameraPanX.value);
-        var panY = Single.Parse(m_CameraPanY.value);
+        var panX = ParsePanValue(m_CameraPanX.value);
+        var panY = ParsePanValue(m_CameraPanY.value);
 
         Quaternion q1 = Quaternion.Euler(-fai * Mathf.Rad2Deg, 0, 0);
         Quaternion q2 = Quaternion.Euler(0, theta * Mathf.Rad2Deg, 0) * q1;
@@ -693,6 +693,12 @@ public class RenderImage_Contents_Animation : MonoBehaviour
         m_orbitControl.TargetPos = targetPos;
 
         m_orbitControl.IsNeedToSetTransform = true;
+    }
+
+    private float ParsePanValue(string text)
+    {
+        float value;
+        return Single.TryParse(text, out value) ? value : 0f;
     }
 
     Vector2 CalcPan()

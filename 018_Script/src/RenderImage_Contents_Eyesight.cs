@@ -573,8 +573,9 @@ public class RenderImage_Contents_Eyesight : MonoBehaviour
 				theta = m_orbitControl.theta;
 				break;
 			}
-			// float.Parse throws if a pan box holds text that is not a number.
-			OnChangeRotation(fai, theta, float.Parse(m_CameraPanX.value), float.Parse(m_CameraPanY.value));
+			// A pan box that does not hold a number keeps the current pan on that axis.
+			Vector2 pan = CalcPan();
+			OnChangeRotation(fai, theta, ParsePan(m_CameraPanX, pan.x), ParsePan(m_CameraPanY, pan.y));
 			IsModifiedCameraSetting = true;
 		};
 		EventDelegate.Add(m_CameraRotX.onChange, delegate
@@ -584,7 +585,8 @@ public class RenderImage_Contents_Eyesight : MonoBehaviour
 			{
 				// The remainder keeps the sign, so -370 becomes -10, not 350.
 				result %= 360f;
-				OnChangeRotation(result * ((float)Math.PI / 180f), m_orbitControl.theta, float.Parse(m_CameraPanX.value), float.Parse(m_CameraPanY.value));
+				Vector2 pan = CalcPan();
+				OnChangeRotation(result * ((float)Math.PI / 180f), m_orbitControl.theta, ParsePan(m_CameraPanX, pan.x), ParsePan(m_CameraPanY, pan.y));
 			}
 			IsModifiedCameraSetting = true;
 		});
@@ -594,7 +596,8 @@ public class RenderImage_Contents_Eyesight : MonoBehaviour
 			if (float.TryParse(m_CameraRotY.value, out result))
 			{
 				result %= 360f;
-				OnChangeRotation(m_orbitControl.fai, result * ((float)Math.PI / 180f), float.Parse(m_CameraPanX.value), float.Parse(m_CameraPanY.value));
+				Vector2 pan = CalcPan();
+				OnChangeRotation(m_orbitControl.fai, result * ((float)Math.PI / 180f), ParsePan(m_CameraPanX, pan.x), ParsePan(m_CameraPanY, pan.y));
 			}
 			IsModifiedCameraSetting = true;
 		});
@@ -603,7 +606,7 @@ public class RenderImage_Contents_Eyesight : MonoBehaviour
 			float result;
 			if (float.TryParse(m_CameraPanX.value, out result))
 			{
-				Vector3 targetPos = CalcTargetPosFromPan(result, float.Parse(m_CameraPanY.value), m_orbitControl.transform.right, m_orbitControl.transform.up);
+				Vector3 targetPos = CalcTargetPosFromPan(result, ParsePan(m_CameraPanY, CalcPan().y), m_orbitControl.transform.right, m_orbitControl.transform.up);
 				m_orbitControl.TargetPos = targetPos;
 			}
 			IsModifiedCameraSetting = true;
@@ -613,7 +616,7 @@ public class RenderImage_Contents_Eyesight : MonoBehaviour
 			float result;
 			if (float.TryParse(m_CameraPanY.value, out result))
 			{
-				Vector3 targetPos = CalcTargetPosFromPan(float.Parse(m_CameraPanX.value), result, m_orbitControl.transform.right, m_orbitControl.transform.up);
+				Vector3 targetPos = CalcTargetPosFromPan(ParsePan(m_CameraPanX, CalcPan().x), result, m_orbitControl.transform.right, m_orbitControl.transform.up);
 				m_orbitControl.TargetPos = targetPos;
 			}
 			IsModifiedCameraSetting = true;
@@ -819,6 +822,12 @@ public class RenderImage_Contents_Eyesight : MonoBehaviour
 		float x = Vector3.Dot(offset, m_orbitControl.transform.right);
 		float y = Vector3.Dot(offset, m_orbitControl.transform.up);
 		return new Vector2(x, y);
+	}
+
+	private float ParsePan(UIInput input, float current)
+	{
+		float result;
+		return float.TryParse(input.value, out result) ? result : current;
 	}
 
 	public static Vector3 CalcTargetPosFromPan(float panX, float panY, Vector3 right, Vector3 up)

@@ -856,7 +856,7 @@ public class RenderImage_Queue : MonoBehaviour {
 						Debug.Log( newValue.ToString() + ": " + proc.PriorityClass.ToString() );
 					}
 				}
-			} else {
+			} else if ( oldValue < newValue ) {
 				//レンダリング中ならキャンセルする
 				RenderManager.Instance.CancelCurrentQueueItem(true);
 				RenderManager.Instance.IsPaused = false;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Script.Bucket;
@@ -102,7 +103,7 @@ public class ReplaceManager : ILateDisposable
             for (int i = 1; i < lines.Length; i++)
             {
                 // Row 0 is a header and is skipped. Each remaining row needs at least seven
-                // tab-separated columns, or the indexing throws; float.Parse uses the current
+                // tab-separated columns, or the indexing throws; float.Parse uses the invariant
                 // culture.
                 var fieldData = lines[i].Split('\t');
                 // col 0 = file name
@@ -113,8 +114,8 @@ public class ReplaceManager : ILateDisposable
                 // col 4 = offset_position_x(mm)
                 // col 5 = offset_position_y(mm)
                 // col 6 = offset_position_z(mm)
-                var matrix = Matrix4x4.TRS(new Vector3(float.Parse(fieldData[4]), float.Parse(fieldData[5]), float.Parse(fieldData[6])),
-                    Quaternion.Euler(float.Parse(fieldData[1]), float.Parse(fieldData[2]), float.Parse(fieldData[3])),
+                var matrix = Matrix4x4.TRS(new Vector3(float.Parse(fieldData[4], CultureInfo.InvariantCulture), float.Parse(fieldData[5], CultureInfo.InvariantCulture), float.Parse(fieldData[6], CultureInfo.InvariantCulture)),
+                    Quaternion.Euler(float.Parse(fieldData[1], CultureInfo.InvariantCulture), float.Parse(fieldData[2], CultureInfo.InvariantCulture), float.Parse(fieldData[3], CultureInfo.InvariantCulture)),
                     Vector3.one);
                 // Each row stores the matrix under table[datFile][rowFile] and its inverse under
                 // table[rowFile][datFile], so a lookup works from either part. The inverse never
@@ -187,7 +188,7 @@ public class ReplaceManager : ILateDisposable
             if (selectingPartList.First().PartName != part.PartName)
             {
                 partTypesOfSelectedParts = false;
-                break;
+                continue;
             }
         }
 

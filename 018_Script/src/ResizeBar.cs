@@ -79,6 +79,7 @@ public class Resizebar : MonoBehaviour
 			m_GameObject_HorizontalSprite.GetComponent<UISprite>().color = Color.clear;
 			m_GameObject_VerticalSprite.GetComponent<UISprite>().color = Color.clear;
 			GetComponent<SBButtonColor>().defaultColor = Color.clear;
+			m_color = Color.clear;
 		}
 	}
 

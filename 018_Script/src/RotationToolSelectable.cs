@@ -374,6 +374,9 @@ public class RotationToolSelectable : MonoBehaviour, IViewportEventHandler, Scri
         // empty when this runs.
         var center = _selectionManager.SelectingListSelectables[0].Position;
 
+        if (useUndo)
+            SelectableTransformService.Instance.BeginTransformingSelectables(_selectionManager.SelectingListSelectables);
+
         // The angle is negated, so a positive degree turns clockwise when seen along the axis.
         var deltaQ = Quaternion.AngleAxis(-degree, rotationAxis);
         foreach (var targetObj in _selectionManager.SelectingListSelectables)
@@ -386,6 +389,12 @@ public class RotationToolSelectable : MonoBehaviour, IViewportEventHandler, Scri
             var offset = targetObj.Position - center;
             targetObj.Position -= offset;
             targetObj.Position += deltaQ * offset;
+        }
+
+        if (useUndo)
+        {
+            SelectableTransformService.Instance.EndTransformingSelectables(UndoType.Append);
+            ConfirmUpdateTargetBricks();
         }
         
         UpdateRotationDegreeText();
@@ -490,11 +499,11 @@ public class RotationToolSelectable : MonoBehaviour, IViewportEventHandler, Scri
         var circleCenter = _targetPosition;
         var currentPosition = getWorldPositionOnPlane(Input.mousePosition, _targetPosition.z);
         var up = _circleTr.up;
-        var worldMousePosOrigin = _worldCamera.ScreenPointToRay(currentPosition).origin;
+        var worldMousePosOrigin = _worldCamera.ScreenPointToRay(Input.mousePosition).origin;
         var touchOnCirclePlane = RotationToolUtility.LineToPlaneIntersection(circleCenter, up, worldMousePosOrigin, currentPosition);
 
         var referTouch = _hitPoint;
-        var worldReferTouchPosOrigin = _worldCamera.ScreenPointToRay(_hitPoint).origin;
+        var worldReferTouchPosOrigin = _worldCamera.ScreenPointToRay(_worldCamera.WorldToScreenPoint(_hitPoint)).origin;
         var referTouchOnCirclePlane = RotationToolUtility.LineToPlaneIntersection(circleCenter, up, worldReferTouchPosOrigin, referTouch);
 
         var v1 = touchOnCirclePlane - circleCenter;

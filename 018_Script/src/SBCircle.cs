@@ -25,6 +25,7 @@ public class SBCircle : MonoBehaviour {
     Color           m_adjustedBgColor;
     Color           m_adjustedBorderColor;
     public bool m_isInsideRect = false;
+    Texture2D       m_generatedTex;
 
 
     /// <summary>
@@ -91,12 +92,12 @@ public class SBCircle : MonoBehaviour {
 
             // The old generated texture is destroyed to avoid leaking one per update; the shared
             // white texture must never be destroyed.
-            if (m_uiTexture.mainTexture != null && m_uiTexture.mainTexture != Texture2D.whiteTexture)
+            if (m_uiTexture.mainTexture != null && m_uiTexture.mainTexture == m_generatedTex)
             {
                 DestroyImmediate(m_uiTexture.mainTexture, true);
             }
 
-            m_uiTexture.mainTexture = CreateTexture(
+            m_uiTexture.mainTexture = m_generatedTex = CreateTexture(
                 texSize, texSize,
                 borderSize,
                 roundSizeInner,
@@ -115,12 +116,12 @@ public class SBCircle : MonoBehaviour {
             // Without a border the texture is a plain disc whose radius is half the shorter edge.
             int minEdgeSize = (int) (Mathf.Min(width, height) / 2.0f);
 
-            if (m_uiTexture.mainTexture != null && m_uiTexture.mainTexture != Texture2D.whiteTexture)
+            if (m_uiTexture.mainTexture != null && m_uiTexture.mainTexture == m_generatedTex)
             {
                 DestroyImmediate(m_uiTexture.mainTexture, true);
             }
             
-            m_uiTexture.mainTexture = CreateTexture(
+            m_uiTexture.mainTexture = m_generatedTex = CreateTexture(
                 minEdgeSize * 2, minEdgeSize * 2,
                 0,
                 minEdgeSize,

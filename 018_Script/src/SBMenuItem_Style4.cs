@@ -159,8 +159,8 @@ public class SBMenuItem_Style4 : SBMenuItem
 
         widget = this.transform.GetComponent<UIWidget>();
 
-        // Parenting is skipped when this item has no widget. The corner lookup below still reads
-        // widget whenever position matches a case.
+        // Parenting is skipped when this item has no widget. The corner lookup below is skipped
+        // as well.
         if (widget != null)
         {
             mChild.transform.SetParent(this.transform);
@@ -168,6 +168,7 @@ public class SBMenuItem_Style4 : SBMenuItem
 
         mChild.transform.localScale = Vector3.one;
 
+        if (widget != null)
         switch (position)
         {
             case Position.RightBottom:

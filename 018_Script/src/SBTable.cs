@@ -93,6 +93,7 @@ public class SBTable : MonoBehaviour
 	public void resetTable() {
 		headerDataList.Clear();
 		rowDataList.Clear();
+		mLastColumnLeftAnchorOffset = 0;
 		m_isNeedRedrawHeader = true;
 		m_isNeedRebuildAll = true;
 	}
@@ -446,8 +447,7 @@ public class SBTable : MonoBehaviour
 			if (i != listColumnName.Count - 1)
 			{
 				// Every column except the last adds its width here, giving the left edge of the
-				// last column. The field is never cleared, so calling createTable again adds onto
-				// the old sum.
+				// last column. The field is cleared by resetTable before the table is rebuilt.
 				mLastColumnLeftAnchorOffset += (int)listColumnWidth[i];
 			}
 			headerDataList.Add(headerData);
@@ -517,10 +517,10 @@ public class SBTable : MonoBehaviour
 	}
 
 	public void updateScrollPosForRow( SBTable_Row table_row ) {
-		int rowIndex = rowList.IndexOf( table_row );
+		int rowIndex = int.Parse( table_row.name );
 
 		float positionRatio;
-		int totalRowCount = rowList.Count;
+		int totalRowCount = rowDataList.Count;
 		// The row count that fits is fractional, because the panel height is divided by the first
 		// cell's height. This needs the row to have at least one cell.
 		float visibleRowCount = uiScrollViewForBody.panel.height / table_row.CellList[0].CellData.Height;

@@ -42,6 +42,12 @@ public class SBpopupWidget : MonoBehaviour
 			mChild.transform.localScale = new Vector3 ( 1 , 1 , 1 );			
 		}
 		
+		if ( position == Position.RightTop )
+		{
+			mChild.transform.localPosition = new Vector3 ( goWidth / 2 , goHeight / 2 , 0 );
+			mChild.transform.localScale = new Vector3 ( 1 , 1 , 1 );			
+		}
+		
 		mChild.transform.GetComponent<UITexture>().depth = 100;
 		
 		isOpened = true;

@@ -77,7 +77,7 @@ namespace Script.FlexibleElement
 
             // Indicators are created only on the first pass after a clear; later passes only
             // reposition them, assuming the mass set stays the same.
-            bool mustPopulateControlPoints = _controlPointIndicators.Count == 0;
+            bool mustPopulateControlPoints = _controlPointIndicators.Count == 0 && _linkIndicators.Count == 0;
 
             List<Mass> masses = _flexibleBrickManager.ActiveFlexiblePartManipulator.Masses;
             if (masses == null || masses.Count == 0)

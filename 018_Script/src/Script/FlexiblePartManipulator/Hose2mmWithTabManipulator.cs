@@ -131,6 +131,7 @@ namespace Script.FlexiblePartManipulator
             }
             
             // EndMassのトルクスプリングを生成
+            TorqueSpringsForEndMasses.Clear();
             TorqueSpringsForEndMasses.Add(new TorqueSpringForEndMass(true, _torqueSpringKForEndMass, new Vector3(0,1,0)));
             TorqueSpringsForEndMasses.Add(new TorqueSpringForEndMass(false, _torqueSpringKForEndMass, new Vector3(0,1,0)));
             

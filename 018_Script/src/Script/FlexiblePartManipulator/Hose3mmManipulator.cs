@@ -269,13 +269,18 @@ namespace Script.FlexiblePartManipulator
                     axle = ProjectContext.Instance.Container.Instantiate<Axle>();
                     axle.AxleType = AxleType.Length4Axle;
                     // Each control point gets one axle. The last point reuses the previous
-                    // segment's direction because there is no following point, which means at
-                    // least two points are needed.
+                    // segment's direction because there is no following point. A lone point keeps
+                    // the default orientation.
                     axle.Length = 5f;
                     axle.ParentTransformable = part;
                     axle.OriginalParentTransformable = part;
 
-                    if ( i == model.ControlPointPositionForFlexiblePart.Count - 1 )
+                    if ( model.ControlPointPositionForFlexiblePart.Count == 1 )
+                    {
+                        axle.TransformMatrix =
+                            Matrix4x4.TRS(model.ControlPointPositionForFlexiblePart[i], Quaternion.identity, Vector3.one);
+                    }
+                    else if ( i == model.ControlPointPositionForFlexiblePart.Count - 1 )
                     {
                         axle.TransformMatrix =
                             Matrix4x4.TRS(model.ControlPointPositionForFlexiblePart[i],

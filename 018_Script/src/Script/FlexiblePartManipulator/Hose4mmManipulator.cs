@@ -128,6 +128,7 @@ namespace Script.FlexiblePartManipulator
             }
             // Both end masses are held to the fittings' local up axis so the hose leaves each
             // fitting straight.
+            TorqueSpringsForEndMasses.Clear();
             TorqueSpringsForEndMasses.Add(new TorqueSpringForEndMass(true, _torqueSpringKForEndMass, new Vector3(0, 1, 0)));
             TorqueSpringsForEndMasses.Add(new TorqueSpringForEndMass(false, _torqueSpringKForEndMass, new Vector3(0, 1, 0)));
 

@@ -56,12 +56,12 @@ namespace Script.FlexiblePartManipulator
                     continue;
 
                 // Neighbours of the first and last segments are the head and tail tips; with only
-                // one segment the first branch runs and reads index 1, which is out of range.
+                // one segment the first branch runs and takes the tail tip as the next neighbour.
                 if (i == 0)
                 {
                     prevPoint = _hoseManipulator.HeadTransform.localPosition ;
                     currPoint = linkTransformList[i].localPosition ;
-                    nextPoint = linkTransformList[i + 1].localPosition ;
+                    nextPoint = linkCount > 1 ? linkTransformList[i + 1].localPosition : _hoseManipulator.TailTransform.localPosition ;
                 }
                 else if (i == linkCount - 1)
                 {

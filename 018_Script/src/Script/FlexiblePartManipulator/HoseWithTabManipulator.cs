@@ -160,6 +160,7 @@ namespace Script.FlexiblePartManipulator
                 Springs.Add(spring);
             }
 
+            TorqueSpringsForEndMasses.Clear();
             TorqueSpringsForEndMasses.Add(new TorqueSpringForEndMass(true, _torqueSpringKForEndMass, new Vector3(0, -1, 0)));
             TorqueSpringsForEndMasses.Add(new TorqueSpringForEndMass(false, _torqueSpringKForEndMass, new Vector3(0, -1, 0)));
 

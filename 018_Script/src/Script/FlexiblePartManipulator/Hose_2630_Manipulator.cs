@@ -238,12 +238,12 @@ namespace Script.FlexiblePartManipulator
             }
 
             List<Vector3> adjustPositionList = new List<Vector3>();
-            // Samples at (i + 1) / n for i below n, so with n = 27 the last sample lands at 1, the
-            // tail position.
+            // Samples at (i + 1) / (n + 1) for i below n, so with n = 27 the samples stay strictly
+            // between the head and the tail positions.
             int n = k_LinkLengthArray.Length - 1;
             for (int i = 0; i < n; i++)
             {
-                adjustPositionList.Add(Interp(totalPositionList, (i + 1f) / n));
+                adjustPositionList.Add(Interp(totalPositionList, (i + 1f) / (n + 1)));
             }
 
             FlexiblePart.Model.ControlPointPositionForFlexiblePart = adjustPositionList;

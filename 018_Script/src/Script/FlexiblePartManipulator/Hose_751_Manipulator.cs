@@ -164,6 +164,7 @@ namespace Script.FlexiblePartManipulator
             // チュービングの端が、自然に（頂点インデックス: 1と 最後 - 1、自由度を拘束せずに）回転してしまい、
             // 紐で固定した状態を再現することができなくなる。
             // 配列 TorqueSpringsForEndMasses に格納
+            TorqueSpringsForEndMasses.Clear();
             TorqueSpringsForEndMasses.Add(new TorqueSpringForEndMass(true, _torqueSpringKForEndMass, new Vector3(0, 1, 0)));
             TorqueSpringsForEndMasses.Add(new TorqueSpringForEndMass(false, _torqueSpringKForEndMass, new Vector3(0, 1, 0)));
 

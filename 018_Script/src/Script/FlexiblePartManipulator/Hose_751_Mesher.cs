@@ -41,9 +41,9 @@ namespace Script.FlexiblePartManipulator
 
                 var preQ = GetLinkQuat(amt, preAmt, out position, out dx, _manipulator);
                 preAmt = amt;
-                // Links 0 to 25 use the first rotation, matching the 25-link turn in the generated
+                // Links 0 to 24 use the first rotation, matching the 25-link turn in the generated
                 // structure.
-                if (i <= 25)//目分で見て25本で折り返しているため
+                if (i < 25)//目分で見て25本で折り返しているため
                 {
                     preQ *= quat;
                 }

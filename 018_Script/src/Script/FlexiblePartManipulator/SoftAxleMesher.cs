@@ -117,7 +117,7 @@ namespace Script.FlexiblePartManipulator
             if (needNewIndices)
             {
                 int stride = k_Sides + 1;
-                for (int segment = 1; segment < downtubeSegs - 1; ++segment)
+                for (int segment = 0; segment < downtubeSegs; ++segment)
                 {
                     for (int side = 0; side < _unitShapeVertices.Length; ++side)
                     {

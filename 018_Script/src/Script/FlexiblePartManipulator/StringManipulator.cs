@@ -106,6 +106,10 @@ namespace Script.FlexiblePartManipulator
                 AdjustControlPointPositionsApproximately(massHeadPosition, massTailPosition);
                 FlexiblePart.Model.ControlPointUnitLength = LinkLength;
             }
+            else
+            {
+                LinkLength = FlexiblePart.Model.ControlPointUnitLength;
+            }
 
             TotalLength = FlexiblePart.Model.ControlPointPositionForFlexiblePart.Count * LinkLength;
 

@@ -30,9 +30,9 @@ namespace Script.FlexiblePartManipulator
         public override void BuildMesh()
         {
             float length = _manipulator.TotalLength;
-            // Truncates, so a length of 3.7 gives 3 segments; a length under 1 gives 0 segments
-            // and the ring loop then divides by zero.
-            int segments = (int)(_manipulator.TotalLength * k_SegsPerUnit);
+            // Truncates, so a length of 3.7 gives 3 segments; a length under 1 still gets 1 segment
+            // so the ring loop never divides by zero.
+            int segments = Mathf.Max(1, (int)(_manipulator.TotalLength * k_SegsPerUnit));
             BuildUnitShapeVertices(_manipulator.Radius);
 
             // Each ring repeats its first vertex as a seam, so 8 sides give 9 vertices per ring; 4

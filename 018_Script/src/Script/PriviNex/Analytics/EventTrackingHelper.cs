@@ -76,6 +76,8 @@ namespace Script.PriviNex.Analytics
             // Unity sends an empty string, not null, when there is no stack trace.
             newLog += stackTrace != "" ? "\r\n" + stackTrace + "\r\n" : "\r\n";
 
+            lock (logQueue)
+            {
             if (logQueue.Count > 30) logQueue.Dequeue();
             logQueue.Enqueue(newLog);
             if (_fileStream != null)
@@ -96,6 +98,7 @@ namespace Script.PriviNex.Analytics
             _lastSendTimeInSecond = _sw.Elapsed.TotalSeconds;
 
             logQueue.Clear();
+            }
         }
 
         /// <summary>

@@ -91,9 +91,14 @@ namespace Script.Services
         {
           var dialog = _yesNoDialogWithDontShowAgainCheckBox_Factory.Create(k_SelectionIncludesPartsInSubmodelsDialogData);
 
-          // The change is applied only from this callback; the isOkay value is not checked here.
+          // The change is applied only from this callback, and only when isOkay is true.
           dialog.OnSubmit += isOkay =>
           {
+            if (isOkay == false)
+            {
+              return;
+            }
+
             _belleMexWrapper.changeBricksColor(
               new List<LDrawPart>(partToColorDic.Keys),
               new List<int>(partToColorDic.Values),

@@ -76,6 +76,11 @@ namespace Script.Services
 
                 dialog.OnSubmit += (bool isOkay) =>
                 {
+                    if (!isOkay)
+                    {
+                        return;
+                    }
+
                     _belleMexWrapper.changeBricksColor(new List<LDrawPart>(partToColorDic.Keys),
                         new List<int>(partToColorDic.Values), true);
                 };

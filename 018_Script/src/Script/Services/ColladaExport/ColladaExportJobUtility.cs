@@ -20,7 +20,7 @@ namespace Script.Services.ColladaExport
                 matrix = Matrix4x4.TRS(new Vector3(position.x, position.z, position.y), new Quaternion(-rotation.x, -rotation.z, -rotation.y, rotation.w), matrix.lossyScale);
             }
             // Writes the 16 elements row by row.
-            return $"{matrix.m00:G29} {matrix.m01:G29} {matrix.m02:G29} {matrix.m03:G29} {matrix.m10:G29} {matrix.m11:G29} {matrix.m12:G29} {matrix.m13:G29} {matrix.m20:G29} {matrix.m21:G29} {matrix.m22:G29} {matrix.m23:G29} {matrix.m30:G29} {matrix.m31:G29} {matrix.m32:G29} {matrix.m33:G29}";
+            return FormattableString.Invariant($"{matrix.m00:G29} {matrix.m01:G29} {matrix.m02:G29} {matrix.m03:G29} {matrix.m10:G29} {matrix.m11:G29} {matrix.m12:G29} {matrix.m13:G29} {matrix.m20:G29} {matrix.m21:G29} {matrix.m22:G29} {matrix.m23:G29} {matrix.m30:G29} {matrix.m31:G29} {matrix.m32:G29} {matrix.m33:G29}");
         }
         
         /// <summary>
@@ -91,7 +91,7 @@ namespace Script.Services.ColladaExport
         
         public static string Vector3ToString(Vector3 vector)
         {
-            return $"{vector.x:G29} {vector.y:G29} {vector.z:G29}";
+            return FormattableString.Invariant($"{vector.x:G29} {vector.y:G29} {vector.z:G29}");
         }
 
         /// <summary>
@@ -231,7 +231,7 @@ namespace Script.Services.ColladaExport
     	/// </summary>
     	public static string GetStringForColor(Color color)
     	{
-    		return $"RGBA-{color.r:f2}-{color.g:f2}-{color.b:f2}-{color.a:f2}";
+    		return FormattableString.Invariant($"RGBA-{color.r:f2}-{color.g:f2}-{color.b:f2}-{color.a:f2}");
     	}
     }
 }

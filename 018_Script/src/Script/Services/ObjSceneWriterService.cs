@@ -249,7 +249,7 @@ namespace Script.Services
                     // gamma-space color.
                     var color = _colorLibrary.GetColorForLDrawCode(subMesh.ColorId).linear;
                     mtlWriter.WriteLine($"newmtl {subMesh.MaterialName}");
-                    mtlWriter.WriteLine($"Kd {color.r} {color.g} {color.b}");
+                    mtlWriter.WriteLine(FormattableString.Invariant($"Kd {color.r} {color.g} {color.b}"));
                 }
                 
                 // The mtllib line holds only the file name, so the .mtl must stay in the same
@@ -263,7 +263,7 @@ namespace Script.Services
                 var linesWrittenThisFrame = 0;
                 foreach (var v in objData.Vertices)
                 {
-                    writer.WriteLine($"v {v.x} {v.y} {v.z}");
+                    writer.WriteLine(FormattableString.Invariant($"v {v.x} {v.y} {v.z}"));
                     linesWritten++;
                     linesWrittenThisFrame++;
                     // Every 10000 lines the write yields a frame and reports progress; the counter
@@ -277,7 +277,7 @@ namespace Script.Services
                 }
                 foreach (var vn in objData.Normals)
                 {
-                    writer.WriteLine($"vn {vn.x} {vn.y} {vn.z}");
+                    writer.WriteLine(FormattableString.Invariant($"vn {vn.x} {vn.y} {vn.z}"));
                     linesWritten++;
                     linesWrittenThisFrame++;
                     if (linesWrittenThisFrame >= k_MaxLinesWrittenPerFrame)
@@ -289,7 +289,7 @@ namespace Script.Services
                 }
                 foreach (var uv in objData.UVs)
                 {
-                    writer.WriteLine($"vt {uv.x} {uv.y}");
+                    writer.WriteLine(FormattableString.Invariant($"vt {uv.x} {uv.y}"));
                     linesWritten++;
                     linesWrittenThisFrame++;
                     if (linesWrittenThisFrame >= k_MaxLinesWrittenPerFrame)

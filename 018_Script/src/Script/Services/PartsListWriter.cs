@@ -126,6 +126,10 @@ namespace Script.Services
                 else
                 {
                     description = uniquePart.Model.Description;
+                    if (delimiter == "," && description != null && description.Contains(","))
+                    {
+                        description = "\"" + description + "\"";
+                    }
                     // Items that are not PriviNex items add nothing to the totals and always mark
                     // the weight as incomplete.
                     missingWeight = true;

@@ -105,9 +105,11 @@ namespace Script.Services.WantedLists
                 // across colors.
                 var key = (bucketItem.ModelFileName, (palette.IsHavingColoredBricks) ? bucketItem.ColorCode : 0);
                 var qty = (palette.IsUsingBrickCounting) ? bucketItem.qty : UnknownPartQuantity;
-                // Later bucket items with the same key overwrite earlier ones rather than adding
-                // to them.
-                partToQuantityFromInventory[key] = qty;
+                // Later bucket items with the same key add to earlier ones; an untracked count
+                // keeps the entry untracked.
+                partToQuantityFromInventory[key] = (partToQuantityFromInventory.TryGetValue(key, out var existingQty))
+                    ? ((existingQty == UnknownPartQuantity || qty == UnknownPartQuantity) ? UnknownPartQuantity : existingQty + qty)
+                    : qty;
             }
 
             var additionalNeededParts = new Dictionary<LDrawPart, int>();
@@ -125,6 +127,7 @@ namespace Script.Services.WantedLists
                     {
                         // Only the quantity beyond the counted inventory is needed
                         var quantityLeft = quantity - qty;
+                        partToQuantityFromInventory[key] = (quantityLeft > 0) ? 0 : -quantityLeft;
                         if (quantityLeft > 0)
                         {
                             additionalNeededParts.Add(part, quantityLeft);

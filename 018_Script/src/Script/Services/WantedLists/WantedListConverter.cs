@@ -42,7 +42,7 @@ namespace Script.Services.WantedLists
                     : _partInfoMapper.GetFirstMappingInfoFromLDraw(part.PartName);
                 string itemNo = null;
 
-                if (mappingInfo != null)
+                if (mappingInfo != null && !string.IsNullOrEmpty(mappingInfo.BLItemNo))
                 {
                     itemNo = mappingInfo.BLItemNo;
                 }

@@ -225,7 +225,7 @@ namespace Script.Supports
 			switch (type)
 			{
 				case StudioColorFamily.White:
-					result = GetColorForLDrawCode(26);
+					result = GetColorForLDrawCode(15);
 					break;
 				case StudioColorFamily.Red:
 					result = GetColorForLDrawCode(4);

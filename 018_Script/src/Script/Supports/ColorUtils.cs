@@ -20,8 +20,13 @@ namespace Script.Supports
 
 		public static void ConvertRGBToCMYK(float r, float g, float b, out float c, out float m, out float y, out float k)
 		{
-			// For pure black, max is 0 and k is 1, so the three divisions are by zero.
+			// For pure black, max is 0 and k is 1, so c, m and y are 0 without dividing.
 			k = 1 - Mathf.Max(r, g, b);
+			if (k == 1f)
+			{
+				c = m = y = 0f;
+				return;
+			}
 			c = (1 - r - k) / (1 - k);
 			m = (1 - g - k) / (1 - k);
 			y = (1 - b - k) / (1 - k);

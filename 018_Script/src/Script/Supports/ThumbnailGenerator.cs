@@ -97,7 +97,7 @@ namespace Script.Supports
             return UniTask.FromResult(texture);
           }
 
-          if (_thumbnailsOnRendering.TryGetValue(key, out var task))
+          if (_thumbnailsOnRendering.TryGetValue(key, out var task) && !task.IsFaulted && !task.IsCanceled)
           {
             return task.AsUniTask();
           }
@@ -108,7 +108,7 @@ namespace Script.Supports
 
         if (useCache)
         {
-          _thumbnailsOnRendering.Add(key, thumbnailTask);
+          _thumbnailsOnRendering[key] = thumbnailTask;
         }
 
         return thumbnailTask.AsUniTask();

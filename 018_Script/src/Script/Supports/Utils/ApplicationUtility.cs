@@ -38,6 +38,10 @@ namespace Script.Supports.Utils
                 // GetActiveWindow only sees windows on the calling thread's message queue and may
                 // return zero.
                 var activeWindow = GetActiveWindow();
+                if (activeWindow == System.IntPtr.Zero)
+                {
+                    activeWindow = Process.GetCurrentProcess().MainWindowHandle;
+                }
                 SwitchToThisWindow(activeWindow, true);
             }
         }

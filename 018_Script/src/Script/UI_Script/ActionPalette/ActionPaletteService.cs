@@ -243,6 +243,7 @@ namespace Script.UI_Script.ActionPalette
             {
                 if (part.IsHided == false)
                 {
+                    _brickConnectivityService.UpdateCachedConnectivityIfNeeded(part);
                     foreach (IConnectivity conn in part.CachedConnectivityList)
                     {
                         var connectivityType = conn.ConnectivityType;
@@ -430,7 +431,7 @@ namespace Script.UI_Script.ActionPalette
             invertMat = invertMat.inverse;
             // Rotation turns local up onto the world axis and then cancels the part's rotation, so
             // after parenting the hinge axis lies along rotationAxis in world space.
-            conn.TransformMatrix = Matrix4x4.TRS(invertMat.MultiplyPoint3x4(connectivityPos), Quaternion.FromToRotation(Vector3.up, rotationAxis) * Quaternion.Inverse(parentPart.Rotation), Vector3.one);
+            conn.TransformMatrix = Matrix4x4.TRS(invertMat.MultiplyPoint3x4(connectivityPos), Quaternion.Inverse(parentPart.Rotation) * Quaternion.FromToRotation(Vector3.up, rotationAxis), Vector3.one);
             return conn;
         }
 

@@ -543,7 +543,7 @@ namespace Script.UI_Script.Exporter
 												written.Add(colorCodeStr);
 												WriteEffect(ColladaExportJobUtility.GetIdForEffect(colorCodeStr),
 													colorCode.RGBValue[0], colorCode.RGBValue[1], colorCode.RGBValue[2],
-													colorCode.Alpha, imageKey);
+													colorCode.Alpha, null);
 											}
 
 											// Material Header
@@ -1145,14 +1145,16 @@ namespace Script.UI_Script.Exporter
 					} 
 					else 
 					{
-						materialNameToTrianglesMap[materialName] += trianglesText;
+						materialNameToTrianglesMap[materialName] += " " + trianglesText;
 						materialNameToTrianglesCount[materialName] += positionGroups.Length;
 					}
 				}
 			}
 
 			// If no listed mesh file held any triangles, resultPositionNode is still null here,
-			// and this line throws.
+			// so no document is returned and the caller marks the part empty.
+			if (resultDoc == null)
+				return null;
 			resultPositionNode!.SetAttribute("count", accumPositions.ToString());
 			resultPositionNode.InnerText = resultPositions;
 
@@ -2091,7 +2093,7 @@ namespace Script.UI_Script.Exporter
 			float tempY = 0f;
 			float trans_minus = -0.05f;
 			float trans_plus = 0.05f;
-			logoNodeName = k_StudLogoName;
+			logoNodeName = StudLogoName;
 			// The logo is lowered by 0.155 and then moved 0.05 up for transparent colors or 0.05
 			// down for others. The net offsets are -0.105 and -0.205.
 			tempY = -0.155f;

@@ -58,6 +58,7 @@ namespace Script.UI_Script.Toolkit.Views
         protected override void HandleViewReloaded()
         {
             base.HandleViewReloaded();
+            VisualElementUtility.GetVisualElementReferences(this, VisualElement);
             SetupUI();
         }
 

@@ -202,9 +202,10 @@ namespace Services.LDraw
                     if (!completedModels.Contains(originalModel) && !modelsToSearch.Contains(originalModel))
                     {
                         modelsToSearch.Add(originalModel);
-                        // An unmapped original gets just ".dat" as its new name, and Add throws if
+                        // An unmapped original keeps its own name, and Add throws if
                         // the same FileName is already in the mapping.
-                        nameMapping.Add(originalModel.FileName, _partInfoService.GetFirstMappingInfoFromLDraw(originalModel.FileName)?.BLItemNo + ".dat");
+                        string originalItemNo = _partInfoService.GetFirstMappingInfoFromLDraw(originalModel.FileName)?.BLItemNo;
+                        nameMapping.Add(originalModel.FileName, originalItemNo != null ? originalItemNo + ".dat" : originalModel.FileName);
                     }
                 }
                 // A model can be queued more than once through its original file, so a finished
@@ -226,7 +227,11 @@ namespace Services.LDraw
                             }
                             if (searchedFiles.Add(partFileName))
                             {
-                                modelsToSearch.Add(GetModelForPart(part));
+                                LDrawModel partModel = GetModelForPart(part);
+                                if (partModel != null)
+                                {
+                                    modelsToSearch.Add(partModel);
+                                }
                             }
                         }
                     }

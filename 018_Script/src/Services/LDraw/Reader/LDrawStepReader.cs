@@ -95,7 +95,7 @@ namespace Services.LDraw.Reader
                         {
                             //Parse values
                             if (!lineSpan.EndsWith("ABS"))
-                                continue;
+                                break;
 
                             // Only the first two angles are read; a third value on the line is
                             // ignored.

@@ -28,7 +28,7 @@ namespace Services.LDraw.Writer
 
             if (model.OriginalFilename is { Length: > 0 })
             {
-                if (options.WriteWithPriviNexIds)
+                if (options.WriteWithPriviNexIds && model.PartInfo != null)
                 {
                     // With id conversion the flexible source is named by the marketplace item
                     // number rather than the original file.

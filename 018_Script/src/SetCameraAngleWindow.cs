@@ -167,22 +167,22 @@ public class SetCameraAngleWindow : MonoBehaviour
             // and -400 becomes -40.
             while (newFai >= 360)
             {
-                newFai -= 360;
+                newFai %= 360;
             }
 
             while (newFai <= -360)
             {
-                newFai += 360;
+                newFai %= 360;
             }
 
             while (newTheta >= 360)
             {
-                newTheta -= 360;
+                newTheta %= 360;
             }
 
             while (newTheta <= -360)
             {
-                newTheta += 360;
+                newTheta %= 360;
             }
 
             CameraControlInfo cameraControlInfo = new CameraControlInfo();

@@ -163,15 +163,15 @@ namespace SolsaRio
                         bonePositionOffsets = new Vector3[boneNum];
 
                         bonePositionOffsets[0] = Vector3.zero;
-                        bonePositionOffsets[0][axis] = float.Parse(splitBoneStr[0]);
+                        bonePositionOffsets[0][axis] = float.Parse(splitBoneStr[0], CultureInfo.InvariantCulture);
                         for (int i = 1; i < boneNum - 1; i++)
                         {
                             bonePositionOffsets[i] = Vector3.zero;
-                            bonePositionOffsets[i][axis] = float.Parse(splitBoneStr[1]);
+                            bonePositionOffsets[i][axis] = float.Parse(splitBoneStr[1], CultureInfo.InvariantCulture);
                         }
 
                         bonePositionOffsets[boneNum - 1] = Vector3.zero;
-                        bonePositionOffsets[boneNum - 1][axis] = float.Parse(splitBoneStr[2]);
+                        bonePositionOffsets[boneNum - 1][axis] = float.Parse(splitBoneStr[2], CultureInfo.InvariantCulture);
                     }
                     else
                     {
@@ -184,7 +184,7 @@ namespace SolsaRio
                         for (int i = 0; i < splitBoneStr.Length; i++)
                         {
                             bonePositionOffsets[i] = Vector3.zero;
-                            bonePositionOffsets[i][axis] = float.Parse(splitBoneStr[i]);
+                            bonePositionOffsets[i][axis] = float.Parse(splitBoneStr[i], CultureInfo.InvariantCulture);
                         }
                     }
 
@@ -801,16 +801,16 @@ namespace SolsaRio
                 Vector3 targetPosition = new Vector3(cameraInfo.TargetPos.x, -cameraInfo.TargetPos.y, cameraInfo.TargetPos.z) * 0.04f;
                 rotation = Quaternion.LookRotation((cameraPosition - targetPosition).normalized, Vector3.up);
                 var orthographicScale = (targetPosition - cameraPosition).magnitude;
-                cameraElement.SetAttribute("distance", string.Format("{0}", orthographicScale));
+                cameraElement.SetAttribute("distance", string.Format(CultureInfo.InvariantCulture, "{0}", orthographicScale));
 
                 var cameraTransformation = Matrix4x4.TRS(cameraPosition, rotation, Vector3.one);
                 // The rotation terms snap to 1e-5 and the translation to 1e-8 before being written
                 // with six decimals, column by column.
                 cameraElement.SetAttribute("transformation",
-                        LDrawPrimitive.roundFloat(cameraTransformation.m00, 1e-5f).ToString("F6") + "," + LDrawPrimitive.roundFloat(cameraTransformation.m10, 1e-5f).ToString("F6") + "," + LDrawPrimitive.roundFloat(cameraTransformation.m20, 1e-5f).ToString("F6") + "," +
-                        LDrawPrimitive.roundFloat(cameraTransformation.m01, 1e-5f).ToString("F6") + "," + LDrawPrimitive.roundFloat(cameraTransformation.m11, 1e-5f).ToString("F6") + "," + LDrawPrimitive.roundFloat(cameraTransformation.m21, 1e-5f).ToString("F6") + "," +
-                        LDrawPrimitive.roundFloat(cameraTransformation.m02, 1e-5f).ToString("F6") + "," + LDrawPrimitive.roundFloat(cameraTransformation.m12, 1e-5f).ToString("F6") + "," + LDrawPrimitive.roundFloat(cameraTransformation.m22, 1e-5f).ToString("F6") + "," +
-                        LDrawPrimitive.roundFloat(cameraTransformation.m03, 1e-8f).ToString("F6") + "," + LDrawPrimitive.roundFloat(cameraTransformation.m13, 1e-8f).ToString("F6") + "," + LDrawPrimitive.roundFloat(cameraTransformation.m23, 1e-8f).ToString("F6"));
+                        LDrawPrimitive.roundFloat(cameraTransformation.m00, 1e-5f).ToString("F6", CultureInfo.InvariantCulture) + "," + LDrawPrimitive.roundFloat(cameraTransformation.m10, 1e-5f).ToString("F6", CultureInfo.InvariantCulture) + "," + LDrawPrimitive.roundFloat(cameraTransformation.m20, 1e-5f).ToString("F6", CultureInfo.InvariantCulture) + "," +
+                        LDrawPrimitive.roundFloat(cameraTransformation.m01, 1e-5f).ToString("F6", CultureInfo.InvariantCulture) + "," + LDrawPrimitive.roundFloat(cameraTransformation.m11, 1e-5f).ToString("F6", CultureInfo.InvariantCulture) + "," + LDrawPrimitive.roundFloat(cameraTransformation.m21, 1e-5f).ToString("F6", CultureInfo.InvariantCulture) + "," +
+                        LDrawPrimitive.roundFloat(cameraTransformation.m02, 1e-5f).ToString("F6", CultureInfo.InvariantCulture) + "," + LDrawPrimitive.roundFloat(cameraTransformation.m12, 1e-5f).ToString("F6", CultureInfo.InvariantCulture) + "," + LDrawPrimitive.roundFloat(cameraTransformation.m22, 1e-5f).ToString("F6", CultureInfo.InvariantCulture) + "," +
+                        LDrawPrimitive.roundFloat(cameraTransformation.m03, 1e-8f).ToString("F6", CultureInfo.InvariantCulture) + "," + LDrawPrimitive.roundFloat(cameraTransformation.m13, 1e-8f).ToString("F6", CultureInfo.InvariantCulture) + "," + LDrawPrimitive.roundFloat(cameraTransformation.m23, 1e-8f).ToString("F6", CultureInfo.InvariantCulture));
             }
         }
 
@@ -972,7 +972,7 @@ namespace SolsaRio
 
                                             if (part_a == null)
                                             {
-                                                return 1;
+                                                return part_b == null ? 0 : 1;
                                             }
 
                                             if (part_b == null)
@@ -1501,23 +1501,23 @@ namespace SolsaRio
             string[] valueStrArray = str.Split(',');
 
             Matrix4x4 final = Matrix4x4.identity;
-            // float.Parse uses the current culture here. This differs from the invariant culture
-            // used when bones are written.
-            final.m00 = float.Parse(valueStrArray[0]);
-            final.m10 = float.Parse(valueStrArray[1]);
-            final.m20 = float.Parse(valueStrArray[2]);
+            // float.Parse uses the invariant culture here, the same culture used when bones are
+            // written.
+            final.m00 = float.Parse(valueStrArray[0], CultureInfo.InvariantCulture);
+            final.m10 = float.Parse(valueStrArray[1], CultureInfo.InvariantCulture);
+            final.m20 = float.Parse(valueStrArray[2], CultureInfo.InvariantCulture);
 
-            final.m01 = float.Parse(valueStrArray[3]);
-            final.m11 = float.Parse(valueStrArray[4]);
-            final.m21 = float.Parse(valueStrArray[5]);
+            final.m01 = float.Parse(valueStrArray[3], CultureInfo.InvariantCulture);
+            final.m11 = float.Parse(valueStrArray[4], CultureInfo.InvariantCulture);
+            final.m21 = float.Parse(valueStrArray[5], CultureInfo.InvariantCulture);
 
-            final.m02 = float.Parse(valueStrArray[6]);
-            final.m12 = float.Parse(valueStrArray[7]);
-            final.m22 = float.Parse(valueStrArray[8]);
+            final.m02 = float.Parse(valueStrArray[6], CultureInfo.InvariantCulture);
+            final.m12 = float.Parse(valueStrArray[7], CultureInfo.InvariantCulture);
+            final.m22 = float.Parse(valueStrArray[8], CultureInfo.InvariantCulture);
 
-            final.m03 = float.Parse(valueStrArray[9]);
-            final.m13 = float.Parse(valueStrArray[10]);
-            final.m23 = float.Parse(valueStrArray[11]);
+            final.m03 = float.Parse(valueStrArray[9], CultureInfo.InvariantCulture);
+            final.m13 = float.Parse(valueStrArray[10], CultureInfo.InvariantCulture);
+            final.m23 = float.Parse(valueStrArray[11], CultureInfo.InvariantCulture);
 
             Part p = new Part() { designID = designID, decoration = decoString, materialID = materialIDStr };
             p.bones = new Bone[numOfBone];
@@ -1891,10 +1891,10 @@ namespace SolsaRio
                     // The step camera rotation is expressed relative to the enclosing submodel, by
                     // cancelling the parent rotation, and then mapped to LEGO axes with a -90° Y
                     // shift.
-                    stepElement.SetAttribute("rotation", string.Format("{0},{1},{2}", -rot.x, rot.y - 90, -rot.z));
+                    stepElement.SetAttribute("rotation", string.Format(CultureInfo.InvariantCulture, "{0},{1},{2}", -rot.x, rot.y - 90, -rot.z));
 
                     var center = camData.TargetPos;
-                    stepElement.SetAttribute("pivot", string.Format("{0},{1},{2}", center.x * 0.04f, -center.y * 0.04f, center.z * 0.04f));
+                    stepElement.SetAttribute("pivot", string.Format(CultureInfo.InvariantCulture, "{0},{1},{2}", center.x * 0.04f, -center.y * 0.04f, center.z * 0.04f));
                 }
                 else
                 {

@@ -492,6 +492,7 @@ public class StabilitySimulator
 
         var sw = Stopwatch.StartNew();
         var st = sw.ElapsedMilliseconds;
+        var cancellationToken = this._cancellationTokenSource?.Token ?? CancellationToken.None;
 
         partToDEDic.Clear();
 
@@ -568,7 +569,7 @@ public class StabilitySimulator
                     progress?.Report(progressData);
                     await UniTask.NextFrame();
                     st = sw.ElapsedMilliseconds;
-                    if (this._cancellationTokenSource?.IsCancellationRequested ?? false)
+                    if (cancellationToken.IsCancellationRequested)
                     {
                         return;
                     }
@@ -629,7 +630,7 @@ public class StabilitySimulator
                             progress?.Report(progressData);
                             await UniTask.NextFrame();
                             st = sw.ElapsedMilliseconds;
-                            if (this._cancellationTokenSource?.IsCancellationRequested ?? false)
+                            if (cancellationToken.IsCancellationRequested)
                             {
                                 return;
                             }

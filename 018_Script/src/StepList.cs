@@ -1396,8 +1396,10 @@ public class StepList : MonoBehaviour
                                 Studio.Application.Services.Backend.IBrickMetaInfoService.Instance.GetColorInfo(
                                     part.Model.ModelName, _colorLibrary.GetBLColorIdFromLDrawId(part.ColorCode)) != null)
                             {
-                                PaletteDataBase.Instance.ActiveBuildingPalette.Contains(part);
-                                return false;
+                                if (PaletteDataBase.Instance.ActiveBuildingPalette.Contains(part))
+                                {
+                                    return false;
+                                }
                             }
                             else
                             {

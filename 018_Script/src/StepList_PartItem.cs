@@ -583,7 +583,7 @@ public class StepList_PartItem : MonoBehaviour, IStepList_PartItem
             {
                 Services.TooltipService.Instance.ShowTooltip(blItemNo + ": " + metaInfoDescription);
             }
-            else
+            else if (Part.Model != null)
             {
                 Services.TooltipService.Instance.ShowTooltip(Part.Model.ModelName + ": " + Part.Model.Description);
             }

@@ -87,8 +87,8 @@ public class StepList_SearchBox : MonoBehaviour
 
 
     /// <summary>
-    /// On first activation uiInput is still null, so the stored keyword is restored only on
-    /// re-enable.
+    /// On first activation uiInput is still null, so Start restores the stored keyword; here it is
+    /// restored on re-enable.
     /// </summary>
     void OnEnable()
     {
@@ -108,6 +108,7 @@ public class StepList_SearchBox : MonoBehaviour
         deleteSprite = transform.Find("Delete").GetComponent<UISprite>();
         EventDelegate.Add(uiInput.onChange, OnChangeText);
         EventDelegate.Add(uiInput.onSelected, HandleOnSelected);
+        uiInput.Set(SearchKeyword, false);
 
         deleteSprite.GetComponent<UIEventListener>().onClick += OnclickDelete;
     }

@@ -275,6 +275,7 @@ public class StepList_StepItem : MonoBehaviour
             // A lowered alpha dims the camera button to show that no angle is saved; 1 shows that
             // one is.
             m_CameraBtn.defaultColor = new Color(m_CameraBtn.defaultColor.r, m_CameraBtn.defaultColor.g, m_CameraBtn.defaultColor.b, .3f);
+            LoadedFileService.Instance.SetLoadedFileDirty(true);
         }
 
     }

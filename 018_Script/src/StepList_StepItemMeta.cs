@@ -266,8 +266,8 @@ public class StepList_StepItemMeta : StepList_ItemMeta
                     if (!m_partToItemMetaDic.TryGetValue(part, out tempPartItemMeta))
                     {
                         tempPartItemMeta = AddPart(part, Depth + 1);
-                        invalidLdrawPartSet.Remove(part);
                     }
+                    invalidLdrawPartSet.Remove(part);
 
                     tempSubPartMetaList.Add(tempPartItemMeta);
                 }

@@ -13,6 +13,8 @@ namespace Studio.Application.Jobs.MeshProcessing
         
         public void Execute()
         {
+            var normalNegated = new NativeArray<bool>(Vertices.Length, Allocator.Temp);
+            
             // Indices must hold whole triangles; a length not divisible by three reads past the
             // end on the last pass.
             for (int i = 0; i < Indices.Length; i += 3)
@@ -30,15 +32,29 @@ namespace Studio.Application.Jobs.MeshProcessing
                 Indices[i]      = indexC;
                 Indices[i + 2]  = indexA;
             
-                // Normals are negated so they point the same way as the reversed faces.
-                vertexData0.Normal = -vertexData0.Normal;
-                vertexData1.Normal = -vertexData1.Normal;
-                vertexData2.Normal = -vertexData2.Normal;
+                // Normals are negated once per vertex so they point the same way as the reversed faces.
+                if (!normalNegated[indexA])
+                {
+                    vertexData0.Normal = -vertexData0.Normal;
+                    normalNegated[indexA] = true;
+                }
+                if (!normalNegated[indexB])
+                {
+                    vertexData1.Normal = -vertexData1.Normal;
+                    normalNegated[indexB] = true;
+                }
+                if (!normalNegated[indexC])
+                {
+                    vertexData2.Normal = -vertexData2.Normal;
+                    normalNegated[indexC] = true;
+                }
                 
                 Vertices[indexA]    = vertexData0;
                 Vertices[indexB]    = vertexData1;
                 Vertices[indexC]    = vertexData2;
             }
+            
+            normalNegated.Dispose();
         }
     }
 }

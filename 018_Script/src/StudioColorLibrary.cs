@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Globalization;
 using Studio.DataModel.Info;
 using Studio.Application.Configuration.Path;
 using Zenject;
@@ -110,7 +111,7 @@ public class StudioColorLibrary : BaseColorLibrary, IInitializable
                     ldrawColorName = columnData[6];
                     lddColorName = columnData[7];
                     RGBValue = columnData[8];
-                    alpha = float.Parse(columnData[9]);
+                    alpha = float.Parse(columnData[9], CultureInfo.InvariantCulture);
                     categoryName = columnData[10];
                     colorGroupIndex = int.Parse(columnData[11]);
                     string flags = columnData[12].ToLower();
@@ -317,7 +318,7 @@ public class StudioColorLibrary : BaseColorLibrary, IInitializable
                             ldrawColorName = columnData[6];
                             lddColorName = columnData[7];
                             RGBValue = columnData[8];
-                            alpha = float.Parse(columnData[9]);
+                            alpha = float.Parse(columnData[9], CultureInfo.InvariantCulture);
                             categoryName = columnData[10];
                             colorGroupIndex = int.Parse(columnData[11]);
                             string flags = columnData[12].ToLower();
@@ -477,6 +478,7 @@ public class StudioColorLibrary : BaseColorLibrary, IInitializable
             {
                 haveLegacyName = "";
                 haveCategoryNickName = "";
+                customCategoryPath = "";
 
                 string item = lines[i].Trim();
 
@@ -503,7 +505,7 @@ public class StudioColorLibrary : BaseColorLibrary, IInitializable
                         ldrawColorName = columnData[6];
                         lddColorName = columnData[7];
                         RGBValue = columnData[8];
-                        alpha = float.Parse(columnData[9]);
+                        alpha = float.Parse(columnData[9], CultureInfo.InvariantCulture);
                         categoryName = columnData[10];
                         colorGroupIndex = int.Parse(columnData[11]);
                         string flags = columnData[12].ToLower();

@@ -121,7 +121,7 @@ public class StudioForAllMonoInstaller : MonoInstaller
   /// </summary>
   private bool IsMissingReference(object fieldReference, Type type, StringBuilder sb)
   {
-    if (fieldReference != null) return false;
+    if (fieldReference is UnityEngine.Object unityObject ? unityObject != null : fieldReference != null) return false;
 
     sb.Append(type.Name + ", ");
     return true;

@@ -177,9 +177,9 @@ public class SubModelEditingManager : ISubmodelEditingServiceWithLDraw, ISubmode
 
     public bool IsEditingNestedSubmodel
     {
-        // EditingPartHistoryList can be null, so this throws when no history exists for the active
-        // model.
-        get { return EditingPartHistoryList.Count > 1; }
+        // EditingPartHistoryList can be null, so this returns false when no history exists for the
+        // active model.
+        get { return EditingPartHistoryList != null && EditingPartHistoryList.Count > 1; }
     }
 
     public Matrix4x4 ParentCombinedTransformMatrix
@@ -225,15 +225,13 @@ public class SubModelEditingManager : ISubmodelEditingServiceWithLDraw, ISubmode
     public event Action PostEditingSubModelChanged;
 
     /// <summary>
-    /// Rebuilds the combined matrix from scratch, starting from the assembly transform and then
-    /// multiplying each history part in order. This puts the assembly transform on the left, while
+    /// Rebuilds the combined matrix from scratch, starting from identity and then multiplying each
+    /// history part in order. The assembly transform is left out of the stored value, since
     /// ParentCombinedTransformMatrix puts it on the right of the stored value.
     /// </summary>
     public void UpdateParentCombinedTransfom()
     {
-        var matrix = _assemblyManager.EditingPart == null
-            ? Matrix4x4.identity
-            : _assemblyManager.EditingPart.TransformMatrix;
+        var matrix = Matrix4x4.identity;
         if (EditingPartHistoryList != null)
         {
             foreach (var part in EditingPartHistoryList)

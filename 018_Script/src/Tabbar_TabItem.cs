@@ -30,6 +30,7 @@ public class Tabbar_TabItem : MonoBehaviour
     
     string lastlySavedFilePath;
     DateTime lastlySavedTime;
+    byte[] autoSaveSnapshot;
     
     private bool IsNeedAutoSave
     {
@@ -410,6 +411,16 @@ public class Tabbar_TabItem : MonoBehaviour
                     Directory.CreateDirectory(StudioPathInfoManager.Instance.AutoSaveModelDirectory);
                 }
 
+                // The model is serialized here on the main thread; the worker only writes the bytes.
+                using (MemoryStream memoryStream = new MemoryStream())
+                {
+                    using (StreamWriter streamWriter = new StreamWriter(memoryStream))
+                    {
+                        ILDrawMpdFileWriter.Instance.Write(loadedFile, streamWriter, new LDrawFileWriteOptions { IncludeStudioPartData = true, WriteWithPriviNexIds = false });
+                    }
+                    autoSaveSnapshot = memoryStream.ToArray();
+                }
+
                 // Cleared before the thread starts so later frames do not start a second writer;
                 // the thread sets it again if the write fails.
                 IsNeedAutoSave = false;
@@ -425,6 +436,8 @@ public class Tabbar_TabItem : MonoBehaviour
     /// </summary>
     void threadWorkForAutoSave()
     {
+        byte[] snapshot = autoSaveSnapshot;
+
         if (string.IsNullOrEmpty(lastlySavedFilePath))
         {
             lastlySavedFilePath = StudioPathInfoManager.Instance.AutoSaveModelDirectory +
@@ -459,10 +472,7 @@ public class Tabbar_TabItem : MonoBehaviour
         {
             using (Stream fileStream = FileSystemService.Instance.CreateFile(lastlySavedFilePath))
             {
-                using (StreamWriter streamWriter = new StreamWriter(fileStream))
-                {
-                    ILDrawMpdFileWriter.Instance.Write(loadedFile, streamWriter, new LDrawFileWriteOptions { IncludeStudioPartData = true, WriteWithPriviNexIds = false });
-                }
+                fileStream.Write(snapshot, 0, snapshot.Length);
             }
 
             // The next copy is due AutoSavingTimeOut seconds after this write, but only if a later

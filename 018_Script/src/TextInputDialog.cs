@@ -19,6 +19,7 @@ public class TextInputDialog : MonoBehaviour
     UIInput textInput;
     UIButton okayButton;
     UIButton cancelButton;
+    string rejectedText;
 
     public static TextInputDialog Instantiate()
     {
@@ -70,17 +71,20 @@ public class TextInputDialog : MonoBehaviour
     {
         if (textChecker != null)
         {
+            string text = textInput.label.text;
+            if (rejectedText != null && text == rejectedText + " is already used.") text = rejectedText;
             // Validates the label text rather than the input value.
-            if (textChecker(textInput.label.text))
+            if (textChecker(text))
             {
-                if (onSubmit != null) onSubmit(textInput.label.text);
+                if (onSubmit != null) onSubmit(text);
                 Destroy(gameObject);
             }
             else
             {
-                // The note is appended to the visible label, so a resubmit without editing checks
-                // the text with the note included.
-                textInput.label.text = textInput.label.text + " is already used.";
+                // The note is appended to the visible label; a resubmit without editing checks
+                // the rejected text without the note.
+                rejectedText = text;
+                textInput.label.text = text + " is already used.";
             }
         }
         else

@@ -34,7 +34,7 @@ public class ToolBar_Grid : MonoBehaviour {
     private void OnClickItem() {
         // The plate label being visible means the current type is Medium_Plate, so a click toggles
         // between the two medium variants. From Coarse or Fine a click lands on Grid_Medium.
-        if (m_plateLabelGo.activeSelf) {
+        if (Preferences.Instance.BelleMexConfig.GridType == GridType.Grid_Medium) {
             Preferences.Instance.BelleMexConfig.GridType = GridType.Grid_Medium_Plate;
         }
         else {

@@ -15,10 +15,9 @@ public class ToolBar_GridPopUpList : MonoBehaviour {
     private void HandleClick(GameObject obj) {
         Bounds bounds = GetComponent<UIWidget>().CalculateBounds();
         // Turns the mouse position into the widget's local space so it can be compared with
-        // CalculateBounds. The localPosition is subtracted to give an offset from this object.
-        Vector3 offset = (Vector3)(transform.worldToLocalMatrix *
-                                   UICamera.currentCamera.ScreenToWorldPoint(Input.mousePosition)) -
-                         transform.localPosition;
+        // CalculateBounds. The result is already an offset from this object.
+        Vector3 offset = transform.worldToLocalMatrix.MultiplyPoint(
+                                   UICamera.currentCamera.ScreenToWorldPoint(Input.mousePosition));
 
         if (bounds.Contains(offset) == false) {
             // Destroying the object also runs OnDestroy, which removes the global click handler.

@@ -212,8 +212,9 @@ public class ToolBar_SnapTool : MonoBehaviour
 					float angleBetweenPoints = Vector3.SignedAngle (temp, temp1, HingeableConn.DirectionVector);
 					// Law of cosines: with radii a and b and wanted chord c, the angle is
 					// acos((a²+b²-c²)/2ab); e.g. a=b=1, c=√2 gives 90°. If c cannot be reached,
-					// the argument leaves [-1,1] and Acos returns NaN.
-					float angle = Mathf.Acos ((Mathf.Pow (temp.magnitude, 2) + Mathf.Pow (temp1.magnitude, 2) - Mathf.Pow (ToConnDistance, 2)) / (2 * temp.magnitude * temp1.magnitude)) * Mathf.Rad2Deg;
+					// the argument is clamped to [-1,1] so the nearest reachable angle is used.
+					float cosArg = (Mathf.Pow (temp.magnitude, 2) + Mathf.Pow (temp1.magnitude, 2) - Mathf.Pow (ToConnDistance, 2)) / (2 * temp.magnitude * temp1.magnitude);
+					float angle = (float.IsNaN (cosArg) || float.IsInfinity (cosArg)) ? Mathf.Abs (angleBetweenPoints) : Mathf.Acos (Mathf.Clamp (cosArg, -1.0f, 1.0f)) * Mathf.Rad2Deg;
 					float finalAngle = 0;
 					// The correction is applied in the opposite sense to the current signed angle,
 					// so the points close or open toward the wanted gap.

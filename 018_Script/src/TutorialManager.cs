@@ -48,6 +48,7 @@ public class TutorialManager : ILateDisposable, ITutorialManager
 	/// </summary>
 	private bool isNeedToShowRecentAtEnd = false;
     private List<BoxCollider> m_initialBoxColliders;
+    private List<MeshCollider> m_initialMeshColliders;
     private LDrawFile m_ldrawfileForTutorial = null;
     /// <summary>
     /// Stage 0 means no stage has been shown yet. StartTutorialForState uses the value to choose
@@ -80,9 +81,9 @@ public class TutorialManager : ILateDisposable, ITutorialManager
         GameObject unneededOverlayObj = GameObject.Find("PanelForOverlay");
         if(unneededOverlayObj != null)
         {
-            // Children are removed while the loop advances the index. After DestroyImmediate the
-            // next child shifts into the current slot, so that child is skipped on this pass.
-            for (int i = 0; i < unneededOverlayObj.transform.childCount; i++)
+            // Children are removed walking backward from the last index, so destroying one does
+            // not shift the children that are still to be checked.
+            for (int i = unneededOverlayObj.transform.childCount - 1; i >= 0; i--)
             {
                 if(!unneededOverlayObj.transform.GetChild(i).gameObject.name.Equals("Shadow"))
                     Object.DestroyImmediate(unneededOverlayObj.transform.GetChild(i).gameObject); //some objects make screen as gray
@@ -90,7 +91,7 @@ public class TutorialManager : ILateDisposable, ITutorialManager
         }
 
         // Only the BoxColliders that were enabled get recorded, so Finish re-enables just those.
-        // MeshColliders are turned off but are not restored here.
+        // MeshColliders that were enabled are recorded separately and re-enabled in Finish too.
         m_initialBoxColliders = disableAllColliders();
         KeyboardShortCutManager.current.IsTutorialModeOn = true;
 
@@ -133,6 +134,13 @@ public class TutorialManager : ILateDisposable, ITutorialManager
 			m_ldrawfileForTutorial = null;
 		}
 		restoreColliders(m_initialBoxColliders);
+		if(m_initialMeshColliders != null) {
+			foreach (MeshCollider col in m_initialMeshColliders) {
+				if(col != null) {
+					col.enabled = true;
+				}
+			}
+		}
 
 		// The home screen is created only when it is not already on the view stack and the app is
 		// not exiting.
@@ -428,8 +436,10 @@ public class TutorialManager : ILateDisposable, ITutorialManager
 				col.enabled = false;
 			}
 		}
+		m_initialMeshColliders = new List<MeshCollider>();
 		foreach (MeshCollider col in Object.FindObjectsOfType<MeshCollider>()) {
 			if(col.enabled) {
+				m_initialMeshColliders.Add(col);
 				col.enabled = false;
 			}
 		}

@@ -490,12 +490,13 @@ public class UIDragDropItem_BuildingPalette_Category_Item : MonoBehaviour
                 }
 
                 // The insert index is taken after the removal so it points into the shortened
-                // list. If the target now sits at 3, "above" inserts at 3 and "below" inserts at
-                // 4.
-                var indexOfToMoveCategory = targetBucket.IndexOf(m_lastTouchedCategoryItem.Bucket) + (m_IsAboveTheLastTouchedCategoryItem ? 0 : 1);
+                // list. If the target now sits at 3, "above" inserts at 3 and "below" inserts
+                // after the last bucket of the target's group.
+                var indexOfToMoveCategory = m_IsAboveTheLastTouchedCategoryItem
+                    ? targetBucket.IndexOf(m_lastTouchedCategoryItem.Bucket)
+                    : targetBucket.FindLastIndex(b => b.Index == m_lastTouchedCategoryItem.Bucket.Index) + 1;
 
-                // When the drop line was taken from a sub-category, the group lands next to that
-                // single bucket rather than after the target's whole group.
+                // A "below" drop lands after the target's whole group.
                 targetBucket.InsertRange(indexOfToMoveCategory, otherSubCategoryBuckets);
             }
             else

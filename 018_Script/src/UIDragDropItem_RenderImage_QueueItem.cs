@@ -341,7 +341,7 @@ public class UIDragDropItem_RenderImage_QueueItem : MonoBehaviour
         else
         {
             // Outside the list the highlight falls back to the topmost Ready row, and the drop
-            // goes below it. If no row is Ready, touched_item stays null and the next line throws.
+            // goes below it. If no row is Ready, touched_item stays null and this move is skipped.
             List<Transform> currentItemList = RenderImage_Queue.Current.currentVisibleTransformList;
 
             for(int i = 0; i < currentItemList.Count; i++)
@@ -358,6 +358,9 @@ public class UIDragDropItem_RenderImage_QueueItem : MonoBehaviour
 
             dropToUpper = false;
         }
+
+        if (touched_item == null)
+            return;
 
         m_touchedItem = touched_item;
         touchedTransform = touched_item.transform;

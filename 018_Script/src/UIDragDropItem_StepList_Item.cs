@@ -334,7 +334,7 @@ public class UIDragDropItem_StepList_Item : MonoBehaviour
 
         // A hovered object with no parent is outside the list hierarchy; auto-scroll is stopped
         // and the previous highlight is kept.
-        if (draggedObject.transform.parent == null)
+        if (draggedObject == null || draggedObject.transform.parent == null)
         {
             StepList.current.CheckAutoScrollMove(0, true);
             return;

@@ -106,13 +106,13 @@ namespace UI_Script.Toolkit.Views
                 _tooltipAnchor.style.left = pos.x - exceed;
             }
 
-            // This compares yMax against the screen height and then raises bottom by the overflow
-            // plus 8 pixels.
-            float top = _tooltipLabel.parent.worldBound.yMax;
-            if (top > Screen.height)
+            // worldBound has its origin at the top left, so yMin is the top edge; if it passes
+            // above the screen, bottom is lowered by the overflow plus 8 pixels.
+            float top = _tooltipLabel.parent.worldBound.yMin;
+            if (top < 0)
             {
-                float exceed = (top - Screen.height) + 8;
-                _tooltipAnchor.style.bottom = pos.y + exceed;
+                float exceed = -top + 8;
+                _tooltipAnchor.style.bottom = pos.y - exceed;
             }
         }
 

@@ -2072,7 +2072,7 @@ namespace UI_Script.Viewport
                 var submarineMatrix = _submodelEditingService.ParentCombinedTransformMatrix;
                 var inverseSubmarineMatrix = submarineMatrix.inverse;
 
-                if (isGroundHit)
+                if (isGroundHit || rayHitPositionAjustmentByPlaneIntersection || !isCollided)
                 {
                     worldAdditionalOffset = inverseSubmarineMatrix.MultiplyPoint3x4(worldAdditionalOffset);
                 }

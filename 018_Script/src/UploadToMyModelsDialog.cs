@@ -107,6 +107,10 @@ public class UploadToMyModelsDialog : MonoBehaviour
                 OnSuccessUpload?.Invoke(modelName, response.EditModelURL);
             }
         }
+        catch (OperationCanceledException)
+        {
+            return;
+        }
         
       
         catch (Exception ex)

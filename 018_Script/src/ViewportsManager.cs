@@ -271,11 +271,12 @@ public class ViewportsManager : ILateDisposable
                 break;
             }
         }
-        // Shifts later positions down over the removed slot. CameraOrientations is not shifted
-        // here, and the array keeps its length, with only the first NumOfViewport entries in use.
+        // Shifts later positions and orientations down over the removed slot. The arrays keep
+        // their length, with only the first NumOfViewport entries in use.
         for (int i = selectingViewportIndex; i < _viewportsLayoutInfo.NumOfViewport - 1; i++)
         {
             _viewportsLayoutInfo.Positions[i] = _viewportsLayoutInfo.Positions[i+1];
+            _viewportsLayoutInfo.CameraOrientations[i] = _viewportsLayoutInfo.CameraOrientations[i+1];
         }
 
         _viewportsLayoutInfo.NumOfViewport--;

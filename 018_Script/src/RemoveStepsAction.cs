@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 
 /// <summary>
@@ -24,7 +25,7 @@ public class RemoveStepsAction : UndoAction
         {
             this.stepList.Add(step);
             // Each index is recorded while all of the steps are still present. Undo reinserts them
-            // in list order, so the indexes only line up if the list is in ascending index order.
+            // in ascending index order, so each lands at its recorded index.
             stepToIndexMap[step] = step.ParentModel.Steps.IndexOf(step);
             stepToPartMap[step] = new List<LDrawPart>();
             foreach (LDrawPrimitive prim in step.SubPrimitives)
@@ -41,7 +42,7 @@ public class RemoveStepsAction : UndoAction
     {
         // Restore to the selecting editing part before the action.
         setEditingPart();
-        foreach (LDrawStep step in stepList)
+        foreach (LDrawStep step in stepList.OrderBy(s => stepToIndexMap[s]))
         {
             // For each step, its bricks are removed, the step is reinserted, and then the bricks
             // are added to it. Adding bricks before the step exists would leave them without a
@@ -59,7 +60,7 @@ public class RemoveStepsAction : UndoAction
     {
         // Restore to the selecting editing part before the action.
         setEditingPart();
-        foreach (LDrawStep step in stepList)
+        foreach (LDrawStep step in stepList.OrderBy(s => stepToIndexMap[s]))
         {
             // This is the same sequence as undo, but with the last argument set to false on each
             // call.

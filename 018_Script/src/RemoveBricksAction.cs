@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 /// <summary>
@@ -61,7 +62,7 @@ public class RemoveBricksAction : UndoAction
             return;
         }
 
-        foreach (LDrawPart part in partList)
+        foreach (LDrawPart part in partList.OrderBy(p => partToIndexMap[p]))
         {
             if (partToModelMap.TryGetValue(part, out var modelToInsertBack))
             {
@@ -89,7 +90,7 @@ public class RemoveBricksAction : UndoAction
             return;
         }
 
-        foreach (LDrawPart part in partList)
+        foreach (LDrawPart part in partList.OrderBy(p => partToIndexMap[p]))
         {
             if (partToModelMap.TryGetValue(part, out var modelToInsertBack))
             {

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Xml;
 using System.Collections.Generic;
@@ -103,18 +104,18 @@ public class Bone
 		// The first nine values fill the 3x3 rotation block row by row, and the last three fill
 		// the translation column; m30..m32 stay 0 and m33 is set to 1.
 		transformation = new Matrix4x4();
-		transformation.m00 = float.Parse (parameters [0]);
-		transformation.m01 = float.Parse (parameters [1]);
-		transformation.m02 = float.Parse (parameters [2]);
-		transformation.m10 = float.Parse (parameters [3]);
-		transformation.m11 = float.Parse (parameters [4]);
-		transformation.m12 = float.Parse (parameters [5]);
-		transformation.m20 = float.Parse (parameters [6]);
-		transformation.m21 = float.Parse (parameters [7]);
-		transformation.m22 = float.Parse (parameters [8]);
-		transformation.m03 = float.Parse (parameters [9]);
-		transformation.m13 = float.Parse (parameters [10]);
-		transformation.m23 = float.Parse (parameters [11]);
+		transformation.m00 = float.Parse (parameters [0], CultureInfo.InvariantCulture);
+		transformation.m01 = float.Parse (parameters [1], CultureInfo.InvariantCulture);
+		transformation.m02 = float.Parse (parameters [2], CultureInfo.InvariantCulture);
+		transformation.m10 = float.Parse (parameters [3], CultureInfo.InvariantCulture);
+		transformation.m11 = float.Parse (parameters [4], CultureInfo.InvariantCulture);
+		transformation.m12 = float.Parse (parameters [5], CultureInfo.InvariantCulture);
+		transformation.m20 = float.Parse (parameters [6], CultureInfo.InvariantCulture);
+		transformation.m21 = float.Parse (parameters [7], CultureInfo.InvariantCulture);
+		transformation.m22 = float.Parse (parameters [8], CultureInfo.InvariantCulture);
+		transformation.m03 = float.Parse (parameters [9], CultureInfo.InvariantCulture);
+		transformation.m13 = float.Parse (parameters [10], CultureInfo.InvariantCulture);
+		transformation.m23 = float.Parse (parameters [11], CultureInfo.InvariantCulture);
 		transformation.m33 = 1f;
 
 	}

@@ -250,7 +250,7 @@ public class BelleMex : IInitializable, System.IDisposable, ILateDisposable, Scr
 	{
 		try
 		{
-			using Stream stream = File.Open(path, FileMode.Open);
+			using Stream stream = File.Open(path, FileMode.Open, FileAccess.Read);
 			return true;
 		}
 		catch (FileNotFoundException)

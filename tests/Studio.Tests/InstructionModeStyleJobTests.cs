@@ -42,6 +42,29 @@ namespace Studio.Tests
             Ins_PageDesign_PageView.Current = null;
         }
 
+        /// <summary>IM12: the model's style, under a name no stored custom style has, edited and saved with the Save button, is stored under that name.</summary>
+        [Fact]
+        public void EditedStyleOfANewName_IsSavedByTheSaveButton()
+        {
+            var insData = OpenWithInsData();
+            var pref = new Preferences(null, null, null, null, null).InstructionMakerPref;
+            insData.StyleData.Name = "Brochure";
+            var panel = ShowGlobalStyle();
+            var input = panel.GetComponentInChildren<InsPageDesignPropertyPage>().m_Input_Colors_Border;
+            input.isSelected = true;
+            input.value = "5px";
+            input.isSelected = false;
+            var save = panel.GetComponentInChildren<InsPageDesignProperty>().m_Button_StyleSave;
+            Assert.True(save.isEnabled);
+
+            EventDelegate.Execute(save.onClick);
+
+            Assert.NotNull(pref.GetCustomStyleId("Brochure"));
+            pref.RemoveCustomStyle(pref.GetCustomStyleId("Brochure"));
+            Ins_PageDesign_PageCardList.Current = null;
+            Ins_PageDesign_PageView.Current = null;
+        }
+
         /// <summary>Page design's properties panel as the start builds it, joined by the program's services, with its global style tab shown.</summary>
         private GameObject ShowGlobalStyle()
         {

@@ -69,5 +69,18 @@ namespace Studio.Tests
             _container.Resolve<IUndoRedoService>().Undo();
             Assert.Equal(steps, _file.ActiveModel.Steps);
         }
+
+        /// <summary>E22 remove: the second and first steps, selected in that order, removed together (MenuHandler.HandleRemoveStep); an undo puts both back in place.</summary>
+        [Fact]
+        public void StepsSelectedLastFirstAndRemoved_UndoPutsThemBackInPlace()
+        {
+            var steps = _file.ActiveModel.Steps.ToList();
+
+            BelleMexWrapper.Instance.removeSteps(new System.Collections.Generic.HashSet<LDrawStep> { steps[1], steps[0] });
+
+            Assert.Equal(new[] { steps[2] }, _file.ActiveModel.Steps);
+            _container.Resolve<IUndoRedoService>().Undo();
+            Assert.Equal(steps, _file.ActiveModel.Steps);
+        }
     }
 }

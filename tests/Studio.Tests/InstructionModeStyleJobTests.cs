@@ -65,6 +65,31 @@ namespace Studio.Tests
             Ins_PageDesign_PageView.Current = null;
         }
 
+        /// <summary>IM12: a step's own parts-list border made the global one (its Update Global button), then undone, stays the step's own.</summary>
+        [Fact]
+        public void PartsListStyleOfAStepMadeGlobal_IsUndoneWithTheStepKeepingItsOwnLook()
+        {
+            var insData = OpenWithInsData();
+            var style = insData.StyleData;
+            var step = insData.PageDataList.SelectMany(p => p.SlotDataList).First().StepItemData;
+            var thickness = style.PartsListBorderThickness;
+            step.IsPartsListUseGlobalStyle = false;
+            step.PartsListBorderThickness = thickness + 3;
+
+            // As the step's Update Global button calls it (Ins_PageDesign_Properties_PartsList).
+            BelleMexWrapper.Instance.Ins_PageDesign_Style_PartsList(style, step, true, step.IsPartsListUseBackground, step.PartsListBgColor,
+                step.IsPartsListUseBorder, step.PartsListBorderColor, step.PartsListBorderThickness, step.PartsListBorderRadius, step.PartsListPartScale,
+                step.PartsListFontFamily, step.PartsListFontStyle, step.PartsListFontSize, step.PartsListFontColor, step.PartsListFontOffsetInMili,
+                step.PartsListPaddingInMili, step.PartsListSpacingInMili, step.PaddingUnit, true);
+            _container.Resolve<IUndoRedoService>().Undo();
+
+            Assert.Equal(thickness, style.PartsListBorderThickness);
+            Assert.False(step.IsPartsListUseGlobalStyle);
+            Assert.Equal(thickness + 3, step.PartsListBorderThickness);
+            Ins_PageDesign_PageCardList.Current = null;
+            Ins_PageDesign_PageView.Current = null;
+        }
+
         /// <summary>Page design's properties panel as the start builds it, joined by the program's services, with its global style tab shown.</summary>
         private GameObject ShowGlobalStyle()
         {

@@ -57,6 +57,19 @@ namespace Studio.Tests
             Assert.Equal("Brick 1 x 2", part.Model.Description);
         }
 
+        /// <summary>F2: a part file kept beside the model, in no library, is loaded from the model's folder.</summary>
+        [Fact]
+        public void OpenModel_LoadsAPartFileKeptBesideTheModel()
+        {
+            File.WriteAllLines(Path.Combine(_work, "mine.dat"), new[] { "0 My part", "0 Name: mine.dat", "3 16 0 0 0 20 0 0 0 0 20" });
+            // As BelleMex sets it when it opens a file.
+            _container.Resolve<LDrawPathLibrary>().CurrentOpenDirectoryPath = _work;
+
+            var part = Assert.Single(Open("beside.ldr", "1 4 0 0 0 1 0 0 0 1 0 0 0 1 mine.dat").ActiveModel.SubLDrawPartsList);
+
+            Assert.Equal("My part", part.Model.Description);
+        }
+
         /// <summary>PL1: once an update is downloaded, the next start's check finds it in the local history and offers nothing.</summary>
         [Fact]
         public void PartsUpdate_ASecondCheckOffersNoUpdateAlreadyDownloaded()

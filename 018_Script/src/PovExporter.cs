@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Xml;
@@ -527,16 +528,16 @@ public class PovExporter {
 	/// </summary>
 	private void CreateIniFile(string iniFilePath, string inputFilePath, string outputFilePath, bool isMac) {
 		using (StreamWriter iniWriter = new StreamWriter(iniFilePath, false)) {
-			iniWriter.WriteLine("Width=" + conf.ImageWidth);
-			iniWriter.WriteLine("Height=" + conf.ImageHeight);
+			iniWriter.WriteLine("Width=" + conf.ImageWidth.ToString(CultureInfo.InvariantCulture));
+			iniWriter.WriteLine("Height=" + conf.ImageHeight.ToString(CultureInfo.InvariantCulture));
 			iniWriter.WriteLine("Antialias=On");
 			// Both branches use the same threshold; only the sampling method depends on shadow
 			// softness.
 			if (conf.m_shadowSoftness < 2) {
-				iniWriter.WriteLine("Antialias_Threshold=" + 0.05);
+				iniWriter.WriteLine("Antialias_Threshold=" + 0.05.ToString(CultureInfo.InvariantCulture));
 				iniWriter.WriteLine("Sampling_Method=" + 1);
 			} else {
-				iniWriter.WriteLine("Antialias_Threshold=" + 0.05);
+				iniWriter.WriteLine("Antialias_Threshold=" + 0.05.ToString(CultureInfo.InvariantCulture));
 				iniWriter.WriteLine("Sampling_Method=" + 2);
 			}
 

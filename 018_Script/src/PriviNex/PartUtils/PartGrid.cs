@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 namespace PriviNex.PartUtils
@@ -115,9 +116,7 @@ namespace PriviNex.PartUtils
 							for (int k = 0; k < X; k++)
 							{
 								int key = GenerateKey(k, i, j);
-								// float.Parse uses the current culture, so a comma-decimal locale
-								// reads "90.5" differently.
-								dic[key] = float.Parse(lineRotationArr[k]);
+								dic[key] = float.Parse(lineRotationArr[k], CultureInfo.InvariantCulture);
 							}
 						}
 					}

@@ -72,5 +72,32 @@ namespace Studio.Tests
             Assert.Equal((64, 48), (image.width, image.height));
             Assert.Equal(0f, image.GetPixel(0, 0).a);
         }
+
+        /// <summary>The ray-trace settings' Custom details outlast a preset chosen after them and the save at exit.</summary>
+        [Fact]
+        public void RayTraceCustomDetailsOutlastAPresetAndTheSaveAtExit()
+        {
+            Directory.CreateDirectory(_folder);
+            Environment.SetEnvironmentVariable("UNITYENGINE_PLAYERPREFS_PATH", Path.Combine(_folder, "PlayerPrefs.json"));
+            try
+            {
+                var preferences = (Preferences)RuntimeHelpers.GetUninitializedObject(typeof(Preferences));
+                var pov = preferences.PovrayPref;
+                pov.RenderQuality = PovrayPref.RenderQualityT.Custom;
+                pov.IsUseLgeo = true;
+                pov.MaxTraceLevel = 8;
+                pov.RenderQuality = PovrayPref.RenderQualityT.Low;
+                // What SaveAll does at exit.
+                preferences.PovrayPref = pov;
+
+                var again = ((Preferences)RuntimeHelpers.GetUninitializedObject(typeof(Preferences))).PovrayPref;
+                again.RenderQuality = PovrayPref.RenderQualityT.Custom;
+                Assert.Equal((true, 8), (again.IsUseLgeo, again.MaxTraceLevel));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("UNITYENGINE_PLAYERPREFS_PATH", null);
+            }
+        }
     }
 }

@@ -1,5 +1,8 @@
+using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
+using PartnerTool.LxfmlSupport;
 using SolsaRio;
 using Xunit;
 
@@ -23,6 +26,49 @@ namespace Studio.Tests
             var document = _container.Resolve<LDrawConverter_V70>().ConvertLDrawToLXFML(file, file.ActiveModel.ModelName);
 
             Assert.Equal(2, document.SelectNodes("//Brick[@designID='90001']").Count);
+        }
+
+        /// <summary>F4: the v9.0 LXFML of a file that places a submodel twice gives each placed brick one instruction step.</summary>
+        [Fact]
+        public void ExportLxfmlV9_GivesEachBrickOfASubmodelPlacedTwiceOneInstructionStep()
+        {
+            var document = WallPlacedTwiceAsLxfmlV9();
+
+            var ins = document.SelectNodes("//BuildingInstructions//In").Cast<System.Xml.XmlElement>().Select(e => e.GetAttribute("brickRef")).ToList();
+            Assert.Equal(2, ins.Distinct().Count());
+            Assert.Equal(2, ins.Count);
+        }
+
+        /// <summary>F4: an LXFML whose building instructions hold sub-builds, with no outliner groups, opens with their bricks in the model.</summary>
+        [Fact]
+        public void OpenLxfmlV9_KeepsTheBricksOfItsSubBuildsWhenItHasNoOutlinerGroups()
+        {
+            var document = WallPlacedTwiceAsLxfmlV9();
+            document.DocumentElement.RemoveChild(document.DocumentElement["Configurations"]);
+            var lxfml = Path.Combine(_work, "house.lxfml");
+            document.Save(lxfml);
+
+            var file = _container.Resolve<LxfmlConverter>().Convert(lxfml);
+
+            Assert.Equal(2, file.ActiveModel.SubLDrawPartsList.Count);
+        }
+
+        private System.Xml.XmlDocument WallPlacedTwiceAsLxfmlV9()
+        {
+            var file = Open("house.ldr",
+                "0 FILE house.ldr",
+                "1 4 0 0 0 1 0 0 0 1 0 0 0 1 wall.ldr",
+                "0 STEP",
+                "1 4 0 -24 0 1 0 0 0 1 0 0 0 1 wall.ldr",
+                "0 NOFILE",
+                "0 FILE wall.ldr",
+                "1 4 0 0 0 1 0 0 0 1 0 0 0 1 brick2x2.dat",
+                "0 NOFILE");
+            _container.BindInterfacesAndSelfTo<LxfmlMappingService>().AsSingle();
+            _container.BindInterfacesAndSelfTo<LDrawPartLxfmlConversionService>().AsSingle();
+            _container.BindInterfacesAndSelfTo<LDrawConverter_V90>().AsSingle();
+            _container.BindInterfacesAndSelfTo<LxfmlConverter>().AsSingle();
+            return _container.Resolve<LDrawConverter_V90>().ConvertLDrawToLXFML(file, file.ActiveModel.ModelName);
         }
 
         /// <summary>ST12: at quit the model library stops its loader thread, and what the quit does next still runs.</summary>

@@ -77,6 +77,33 @@ namespace Studio.Tests
             Assert.False(validator.Evaluate(parts[1], out _));
         }
 
+        /// <summary>E25: splitting the issue that groups two parts of one colour gives each part its own issue.</summary>
+        [Fact]
+        public void ColorValidator_SplitsAGroupedIssueIntoOneIssueAPart()
+        {
+            Open("parts.ldr", "1 15 0 0 0 1 0 0 0 1 0 0 0 1 brick2x2.dat", "1 15 0 -24 0 1 0 0 0 1 0 0 0 1 brick2x2.dat");
+            new SubModelEditingManager(_container.Resolve<ILoadedFileService>(), null, null);
+            var madeIn = new MadeIn(1, 2, 3);
+            // The meta data service the back end's installer makes registers itself as the instance.
+            var instance = typeof(IBrickMetaInfoService).GetProperty(nameof(IBrickMetaInfoService.Instance));
+            instance.SetValue(null, madeIn);
+            try
+            {
+                var validator = new ColorValidator(_container.Resolve<SignalBus>(), madeIn, new Progress<BasicProgressData>(), _container.Resolve<IColorLibrary>());
+                // As the file's full load asks: the validator rebuilds its issues from the open model.
+                validator.Clear();
+                Assert.True(validator.UpdateDataIfNecessary());
+
+                Assert.False(validator.ToggleGroupedFlag(validator.GetIssuedList().Single()));
+
+                Assert.Equal(2, validator.GetIssuedList().Count);
+            }
+            finally
+            {
+                instance.SetValue(null, null);
+            }
+        }
+
         /// <summary>Part meta data whose every part is made in the given colours.</summary>
         private sealed class MadeIn : IBrickMetaInfoService
         {

@@ -18,6 +18,7 @@ public class SBRoundedRect : MonoBehaviour
     private Color currBorderColor = Color.black;
     private int currRoundSize = -1;
     private int currBorderSize = -1;
+    private Texture2D m_generatedTex;
     
     private Texture2D ScaleTexture(Texture2D source,int targetWidth,int targetHeight) {  
 	    Texture2D result=new Texture2D(targetWidth,targetHeight,source.format,true);  
@@ -98,7 +99,7 @@ public class SBRoundedRect : MonoBehaviour
 
             // The previous generated texture is destroyed so repeated updates do not pile up
             // textures. The shared white texture is never destroyed.
-            if (m_uiTexture.mainTexture != null && m_uiTexture.mainTexture != Texture2D.whiteTexture)
+            if (m_uiTexture.mainTexture != null && m_uiTexture.mainTexture == m_generatedTex)
             {
                 DestroyImmediate(m_uiTexture.mainTexture, true);
             }
@@ -107,7 +108,7 @@ public class SBRoundedRect : MonoBehaviour
             // never stretch. Example: border 4 and round 8 on a 100x60 rect (outside mode) give
             // outer radius 8, inner radius 4, cornerSize 8, a 24x24 texture and a slice border of
             // 9.
-            m_uiTexture.mainTexture = CreateTexture(roundCornerBorderSize * 2 + 8, roundCornerBorderSize * 2 + 8, borderSize, texRoundSize, outterRoundSize);
+            m_uiTexture.mainTexture = m_generatedTex = CreateTexture(roundCornerBorderSize * 2 + 8, roundCornerBorderSize * 2 + 8, borderSize, texRoundSize, outterRoundSize);
             m_uiTexture.color = Color.white;
         }
         else
@@ -128,11 +129,11 @@ public class SBRoundedRect : MonoBehaviour
                 int btmSideBotherSize = 1;
                 m_uiTexture.border = new Vector4((roundSize + btmSideBotherSize), (roundSize + btmSideBotherSize), (roundSize + btmSideBotherSize), (roundSize + btmSideBotherSize));
                 
-                if (m_uiTexture.mainTexture != null && m_uiTexture.mainTexture != Texture2D.whiteTexture)
+                if (m_uiTexture.mainTexture != null && m_uiTexture.mainTexture == m_generatedTex)
                 {
                     DestroyImmediate(m_uiTexture.mainTexture, true);
                 }
-                m_uiTexture.mainTexture = CreateTexture(roundSize * 2 + 8, roundSize * 2 + 8, 0, roundSize,roundSize);
+                m_uiTexture.mainTexture = m_generatedTex = CreateTexture(roundSize * 2 + 8, roundSize * 2 + 8, 0, roundSize,roundSize);
                 m_uiTexture.color = Color.white;
             }
             else

@@ -540,7 +540,15 @@ public class RenderPref : KeyValuePreferences
             var trimedColorStr = colorStr.Trim();
             if (string.IsNullOrEmpty(trimedColorStr))
                 continue;
-            UnityEngine.Color tempColor = KeyValuePreferences.parseStringToColor(trimedColorStr, UnityEngine.Color.white);
+            // Each "r:g:b:a" is read in the invariant culture it is written in, since a decimal
+            // comma would split it.
+            var rgba = trimedColorStr.Split(':');
+            var invariant = System.Globalization.CultureInfo.InvariantCulture;
+            var style = System.Globalization.NumberStyles.Float;
+            UnityEngine.Color tempColor = UnityEngine.Color.white;
+            if (rgba.Length == 4 && float.TryParse(rgba[0], style, invariant, out var r) && float.TryParse(rgba[1], style, invariant, out var g)
+                && float.TryParse(rgba[2], style, invariant, out var b) && float.TryParse(rgba[3], style, invariant, out var a))
+                tempColor = new UnityEngine.Color(r, g, b, a);
             m_Eyesight_FloorColorFav.Add(tempColor);
         }
         m_Eyesight_IsFloorTransShadow = GetPlayerPrefBool(EyesightPrefT.ES_IsFloorTransShadow.ToString(), true);
@@ -1636,7 +1644,7 @@ public class RenderPref : KeyValuePreferences
             if (result.Length > 0)
                 result += ",";
 
-            result += KeyValuePreferences.colorToString(color);
+            result += System.FormattableString.Invariant($"{color.r}:{color.g}:{color.b}:{color.a}");
         }
         return result;
     }

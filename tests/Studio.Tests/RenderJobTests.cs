@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Runtime.CompilerServices;
 using Studio.Application.Configuration;
@@ -97,6 +98,38 @@ namespace Studio.Tests
             finally
             {
                 Environment.SetEnvironmentVariable("UNITYENGINE_PLAYERPREFS_PATH", null);
+            }
+        }
+
+        /// <summary>A light and a camera preset saved on a machine whose culture writes decimal commas load back as saved.</summary>
+        [Fact]
+        public void RenderPresetsSavedWithDecimalCommasLoadBackAsSaved()
+        {
+            Directory.CreateDirectory(_folder);
+            var pov = new PovRayApplicationPaths();
+            SceneBuilder.FillSerializedFields(pov, new DataFolders(_folder, "http://127.0.0.1:9"));
+            Func<RenderManager> manager = () => new RenderManager(_folder, _folder, null, null, new StudioPath.PhotorealisticRendererDirectory(_folder + "/"),
+                new StudioPath.PhotorealisticRendererBinary(""), new StudioPath.CustomColorSettings(""), pov, null, new FeatureFlags(), new SystemInfoService(), null, null);
+            var light = new RenderBackgroundAndLightConfig("FloorOnly,0.5:0.25:1:1,Building,FL,12.5,30.25,1.5,False,True");
+            var camera = new RenderCameraConfig("Rot30,10.5,20.5,1.25,2.5,0.75,15.5,1");
+            var culture = CultureInfo.CurrentCulture;
+            var commas = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            commas.NumberFormat.NumberDecimalSeparator = ",";
+            commas.NumberFormat.NumberGroupSeparator = ".";
+            CultureInfo.CurrentCulture = commas;
+            try
+            {
+                manager().UpdatePresets("Mine", light);
+                RenderManager.Instance.UpdatePresets("Mine", camera);
+                var loaded = manager();
+                loaded.LoadPresets();
+
+                Assert.True(light.IsSame(loaded.m_RendererConfigDic_Light["Mine"]));
+                Assert.True(camera.IsSame(loaded.m_RendererConfigDic_Camera["Mine"]));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
             }
         }
     }

@@ -59,6 +59,47 @@ namespace Studio.Tests
         }
 
         /// <summary>
+        /// E24: a selection of two part types and, after them, a submodel gets no suggestions, as a
+        /// submodel alone does, and the replace tab does not throw.
+        /// </summary>
+        [Fact]
+        public void ReplaceTab_SuggestsNothingForMixedPartTypesFollowedByASubmodel()
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateDirectory(Path.Combine(_work, "LocalApplicationData")).FullName);
+            try
+            {
+                var file = Open("mixed.ldr", "0 FILE mixed.ldr", "1 4 0 0 0 1 0 0 0 1 0 0 0 1 brick2x2.dat", "1 4 40 0 0 1 0 0 0 1 0 0 0 1 plate2x2.dat",
+                    "1 4 80 0 0 1 0 0 0 1 0 0 0 1 wall.ldr", "0 NOFILE", "0 FILE wall.ldr", "1 4 0 0 0 1 0 0 0 1 0 0 0 1 brick1x2.dat", "0 NOFILE");
+                _container.BindInterfacesAndSelfTo<SelectionManager>().AsSingle();
+                _container.Bind<Preferences>().FromInstance(new Preferences(null, null, null, null, null));
+                _container.BindFactory<Bucket, Bucket_Factory>().AsTransient();
+                _container.BindFactory<Bucket, BrickPaletteInitializationData, BrickPalette, BrickPalette_Factory>().AsTransient();
+                foreach (var service in new[] { typeof(Bucket), typeof(ReplaceManager) }.SelectMany(type => type.GetConstructors()[0].GetParameters()).Select(p => p.ParameterType).Distinct())
+                {
+                    if (!_container.HasBinding(service))
+                    {
+                        _container.Bind(service).FromInstance(null);
+                    }
+                }
+                _container.BindInterfacesAndSelfTo<ReplaceManager>().AsSingle();
+                // The two part types first, then the submodel.
+                foreach (var part in file.ActiveModel.SubLDrawPartsList)
+                {
+                    _container.Resolve<SelectionManager>().addToSelection(part);
+                }
+
+                var replace = _container.Resolve<ReplaceManager>();
+
+                Assert.True(replace.PrepareSuggestedForSelectedParts());
+                Assert.Empty(replace.Suggested.RootBucket.AllBucketItemList);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", null);
+            }
+        }
+
+        /// <summary>
         /// E25: the colour validator flags a part in a colour it is not made in and suggests one of
         /// the colours it is made in, of the same colour category; a part in a colour it is made in
         /// is no issue.

@@ -107,8 +107,8 @@ namespace Script.FlexiblePartManipulator
                 Springs.Add(spring);
             }
 
-            // These two lists are appended without being cleared first, so calling this method
-            // again adds more end torque springs.
+            // Cleared here so repeated configuration does not keep adding end torque springs.
+            TorqueSpringsForEndMasses.Clear();
             TorqueSpringsForEndMasses.Add(new TorqueSpringForEndMass(true, _torqueSpringKForEndMass, new Vector3(0, -1, 0)));
             TorqueSpringsForEndMasses.Add(new TorqueSpringForEndMass(false, _torqueSpringKForEndMass, new Vector3(0, -1, 0)));
 

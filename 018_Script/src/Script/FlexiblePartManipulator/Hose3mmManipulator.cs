@@ -144,8 +144,8 @@ namespace Script.FlexiblePartManipulator
                 Springs.Add(s);
             }
 
-            // The end torque springs are appended without clearing first, so each call adds two
-            // more.
+            // Cleared here so repeated configuration does not keep adding end torque springs.
+            TorqueSpringsForEndMasses.Clear();
             TorqueSpringsForEndMasses.Add(new TorqueSpringForEndMass(true, _torqueSpringKForEndMass, new Vector3(0, 1, 0)));
             TorqueSpringsForEndMasses.Add(new TorqueSpringForEndMass(false, _torqueSpringKForEndMass, new Vector3(0, 1, 0)));
 

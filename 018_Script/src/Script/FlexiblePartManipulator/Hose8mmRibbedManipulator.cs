@@ -109,6 +109,7 @@ namespace Script.FlexiblePartManipulator
                 var s = new Spring(i, i + 1, _springK, length);
                 Springs.Add(s);
             }
+            TorqueSpringsForEndMasses.Clear();
             TorqueSpringsForEndMasses.Add(new TorqueSpringForEndMass(true, _torqueSpringKForEndMass, new Vector3(0, 1, 0)));
             TorqueSpringsForEndMasses.Add(new TorqueSpringForEndMass(false, _torqueSpringKForEndMass, new Vector3(0, 1, 0)));
 

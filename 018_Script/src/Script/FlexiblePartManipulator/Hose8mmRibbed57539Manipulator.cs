@@ -122,6 +122,7 @@ namespace Script.FlexiblePartManipulator
                 Springs.Add(s);
             }
             // The end masses are held along local down, opposite to the other hoses.
+            TorqueSpringsForEndMasses.Clear();
             TorqueSpringsForEndMasses.Add(new TorqueSpringForEndMass(true, _torqueSpringKForEndMass, new Vector3(0, -1, 0))); // Change since the mesh is formed differently
             TorqueSpringsForEndMasses.Add(new TorqueSpringForEndMass(false, _torqueSpringKForEndMass, new Vector3(0, -1, 0)));
             

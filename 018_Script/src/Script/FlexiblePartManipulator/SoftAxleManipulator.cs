@@ -138,6 +138,7 @@ namespace Script.FlexiblePartManipulator
             }
 
             // Unlike the string, both end torque springs use the same +X axis.
+            TorqueSpringsForEndMasses.Clear();
             TorqueSpringsForEndMasses.Add(new TorqueSpringForEndMass(true, _torqueSpringKForEndMass, new Vector3(1.0f, 0.0f, 0.0f)));
             TorqueSpringsForEndMasses.Add(new TorqueSpringForEndMass(false, _torqueSpringKForEndMass, new Vector3(1.0f, 0.0f, 0.0f)));
 

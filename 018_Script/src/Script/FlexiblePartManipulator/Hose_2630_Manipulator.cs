@@ -182,9 +182,8 @@ namespace Script.FlexiblePartManipulator
             }
 
             // 捩じりバネを作る
+            TorqueSpringsForEndMasses.Clear();
             TorqueSpringsForEndMasses.Add(new TorqueSpringForEndMass(true, _torqueSpringKForEndMass, new Vector3(0, 1, 0)));
-            // The end torque springs are added without clearing the list first, so calling
-            // configure twice leaves duplicate entries.
             TorqueSpringsForEndMasses.Add(new TorqueSpringForEndMass(false, _torqueSpringKForEndMass, new Vector3(0, 1, 0)));
 
             TorqueSprings.Clear();

@@ -37,8 +37,10 @@ namespace Script.FlexiblePartManipulator
             // Build the verts, uvs and tris, then push them into the mesh
 
             var downtubeLength = _manipulator.TotalLength;
-            // At 0.5 segments per unit, a TotalLength of 50 gives 25 segments.
-            var downtubeSegs = (int)(_manipulator.TotalLength * k_SegsPerUnit);
+            // At 0.5 segments per unit, a TotalLength of 50 gives 25 segments. With no control
+            // points the length is zero; one segment and one link keep x from dividing by zero.
+            var downtubeSegs = Mathf.Max(1, (int)(_manipulator.TotalLength * k_SegsPerUnit));
+            var linkCount = Mathf.Max(1, _manipulator.LinkCount);
 
             BuildUnitShapeVertices();
 
@@ -81,8 +83,8 @@ namespace Script.FlexiblePartManipulator
             {
                 // Maps i onto [0.5/L, 1 - 0.5/L]; with L = 4, x runs from 0.125 to 0.875, away
                 // from the padded ends of the sample range.
-                var x = (float)i / downtubeSegs * ((_manipulator.LinkCount - 1) / (float)_manipulator.LinkCount) +
-                        (0.5f / _manipulator.LinkCount);
+                var x = (float)i / downtubeSegs * ((linkCount - 1) / (float)linkCount) +
+                        (0.5f / linkCount);
 
                 if (i == 0)
                 {

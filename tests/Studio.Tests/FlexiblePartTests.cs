@@ -1,0 +1,72 @@
+using System;
+using System.Collections.Generic;
+using Cysharp.Threading.Tasks;
+using Script.FlexiblePartManipulator;
+using UI_Script.World;
+using UnityEngine;
+using Xunit;
+
+namespace Studio.Tests
+{
+    /// <summary>
+    /// E17: a hose being edited, its manipulator on the hose part's object as FlexibleBrickManager
+    /// adds it, over the tips and segments the game world draws for the part (as hose.dat holds them).
+    /// </summary>
+    [Collection("Engine")]
+    public class FlexiblePartTests : IDisposable
+    {
+        private readonly EngineScene _scene = new EngineScene();
+
+        public void Dispose() => _scene.Dispose();
+
+        private static HoseManipulator Hose(int segments)
+        {
+            var hose = new GameObject("hose.dat");
+            Element(hose, "79.dat", 0);
+            for (var i = 1; i <= segments; i++)
+            {
+                Element(hose, "hoseseg.dat", -6.25f * i);
+            }
+            Element(hose, "79.dat", -6.25f * (segments + 1));
+            var manipulator = hose.AddComponent<HoseManipulator>();
+            manipulator.Init(null, new Preferences(null, null, null, null, null));
+            manipulator.InitializeAsync(new LDrawPart("hose.dat") { Model = new LDrawModel() }, hose.transform).Forget();
+            return manipulator;
+        }
+
+        private static void Element(GameObject hose, string name, float y)
+        {
+            var child = new GameObject(name);
+            child.transform.SetParent(hose.transform, false);
+            child.transform.localPosition = new Vector3(0, y, 0);
+            var part = new LDrawPart(name) { TransformMatrix = Matrix4x4.Translate(child.transform.localPosition) };
+            typeof(DrawableElementBase).GetProperty("LDrawPart").SetValue(child.AddComponent<DrawableElement>(), part);
+        }
+
+        /// <summary>Editing the hose again configures the same manipulator again: still one torque spring at each end.</summary>
+        [Fact]
+        public void EditedAgain_TheHoseKeepsOneEndTorqueSpringAtEachEnd()
+        {
+            var hose = Hose(4);
+
+            hose.InitializeAsync(hose.FlexiblePart, hose.FlexiblePartTransform).Forget();
+
+            Assert.Equal(2, hose.TorqueSpringsForEndMasses.Count);
+        }
+
+        /// <summary>A hose of one segment is simulated and laid between its tips each frame, with no error.</summary>
+        [Fact]
+        public void OneSegment_AFrameLaysItBetweenItsTipsWithoutError()
+        {
+            Hose(1);
+            var errors = new List<string>();
+            UnityEngine.Application.LogCallback onLog = (message, trace, type) => { if (type == LogType.Exception) errors.Add(message); };
+            UnityEngine.Application.logMessageReceived += onLog;
+
+            EngineLoop.RunFrame(0.02f);
+
+            UnityEngine.Application.logMessageReceived -= onLog;
+            Assert.Empty(errors);
+        }
+    }
+}

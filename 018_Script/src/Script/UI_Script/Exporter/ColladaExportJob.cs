@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml;
@@ -149,13 +150,13 @@ namespace Script.UI_Script.Exporter
 				var floatArray = node.InnerText.TrimEnd().Split(' ');
 				for (int i = 0; i < floatArray.Length; i += 3)
 				{
-					float z = float.Parse(floatArray[i]);
-					float y = float.Parse(floatArray[i + 2]); // Swap Y and Z
-					float x = float.Parse(floatArray[i + 1]);
+					float z = float.Parse(floatArray[i], CultureInfo.InvariantCulture);
+					float y = float.Parse(floatArray[i + 2], CultureInfo.InvariantCulture); // Swap Y and Z
+					float x = float.Parse(floatArray[i + 1], CultureInfo.InvariantCulture);
 					
-					floatArray[i] = z.ToString();
-					floatArray[i + 1] = y.ToString();
-					floatArray[i + 2] = x.ToString();
+					floatArray[i] = z.ToString(CultureInfo.InvariantCulture);
+					floatArray[i + 1] = y.ToString(CultureInfo.InvariantCulture);
+					floatArray[i + 2] = x.ToString(CultureInfo.InvariantCulture);
 				}
 
 				node.InnerText = string.Join(' ', floatArray);
@@ -254,20 +255,20 @@ namespace Script.UI_Script.Exporter
 			if ( cameraInformation.orthographic ) 
 			{
 				m_writer.WriteLine("\t\t\t<orthographic>");
-				m_writer.WriteLine("\t\t\t\t<aspect_ratio> " + ((float)imgWidth / imgHeight).ToString() + " </aspect_ratio>");
-				m_writer.WriteLine("\t\t\t\t<xmag>" + (cameraInformation.orthographicSize / imgHeight * imgWidth).ToString() + "</xmag> ");
-				m_writer.WriteLine("\t\t\t\t<xfov>" + xfov +"</xfov>");
-				m_writer.WriteLine("\t\t\t\t<znear>" + cameraInformation.nearClipPlane +"</znear>");
-				m_writer.WriteLine("\t\t\t\t<zfar>" + cameraInformation.farClipPlane +"</zfar>");
+				m_writer.WriteLine("\t\t\t\t<aspect_ratio> " + ((float)imgWidth / imgHeight).ToString(CultureInfo.InvariantCulture) + " </aspect_ratio>");
+				m_writer.WriteLine("\t\t\t\t<xmag>" + (cameraInformation.orthographicSize / imgHeight * imgWidth).ToString(CultureInfo.InvariantCulture) + "</xmag> ");
+				m_writer.WriteLine("\t\t\t\t<xfov>" + xfov.ToString(CultureInfo.InvariantCulture) +"</xfov>");
+				m_writer.WriteLine("\t\t\t\t<znear>" + cameraInformation.nearClipPlane.ToString(CultureInfo.InvariantCulture) +"</znear>");
+				m_writer.WriteLine("\t\t\t\t<zfar>" + cameraInformation.farClipPlane.ToString(CultureInfo.InvariantCulture) +"</zfar>");
 				m_writer.WriteLine("\t\t\t</orthographic>");
 			} 
 			else 
 			{
 				m_writer.WriteLine("\t\t\t<perspective>");
-				m_writer.WriteLine("\t\t\t\t<aspect_ratio> " + ((float)imgWidth / imgHeight).ToString() + " </aspect_ratio>");
-				m_writer.WriteLine("\t\t\t\t<xfov>" + xfov +"</xfov>");
-				m_writer.WriteLine("\t\t\t\t<znear>" + cameraInformation.nearClipPlane +"</znear>");
-				m_writer.WriteLine("\t\t\t\t<zfar>" + cameraInformation.farClipPlane +"</zfar>");
+				m_writer.WriteLine("\t\t\t\t<aspect_ratio> " + ((float)imgWidth / imgHeight).ToString(CultureInfo.InvariantCulture) + " </aspect_ratio>");
+				m_writer.WriteLine("\t\t\t\t<xfov>" + xfov.ToString(CultureInfo.InvariantCulture) +"</xfov>");
+				m_writer.WriteLine("\t\t\t\t<znear>" + cameraInformation.nearClipPlane.ToString(CultureInfo.InvariantCulture) +"</znear>");
+				m_writer.WriteLine("\t\t\t\t<zfar>" + cameraInformation.farClipPlane.ToString(CultureInfo.InvariantCulture) +"</zfar>");
 				m_writer.WriteLine("\t\t\t</perspective>");
 			}
 			m_writer.WriteLine("\t\t</technique_common></optics>");
@@ -279,36 +280,36 @@ namespace Script.UI_Script.Exporter
 			if (IsForEyeSight)
 			{
 				if (RenderConfig.LensLength > 0)
-					m_writer.WriteLine("\t\t\t<lens_mm>" + RenderConfig.LensLength.ToString() + "</lens_mm>");
+					m_writer.WriteLine("\t\t\t<lens_mm>" + RenderConfig.LensLength.ToString(CultureInfo.InvariantCulture) + "</lens_mm>");
 				if (RenderConfig.LensType == TELBEVEXRendererConfig.LensTypeT.Fisheye)
 				{
 					m_writer.WriteLine("\t\t\t<panorama_type type=\"string\"> fisheye_equisolid </panorama_type>");
-					m_writer.WriteLine("\t\t\t<panorama_fisheye_lens_mm>" + RenderConfig.FisheyeLensLength.ToString() +
+					m_writer.WriteLine("\t\t\t<panorama_fisheye_lens_mm>" + RenderConfig.FisheyeLensLength.ToString(CultureInfo.InvariantCulture) +
 									   "</panorama_fisheye_lens_mm>");
-					m_writer.WriteLine("\t\t\t<panorama_fisheye_fov>" + RenderConfig.FisheyeFov.ToString() +
+					m_writer.WriteLine("\t\t\t<panorama_fisheye_fov>" + RenderConfig.FisheyeFov.ToString(CultureInfo.InvariantCulture) +
 									   "</panorama_fisheye_fov>");
 				}
 				else if (RenderConfig.LensType == TELBEVEXRendererConfig.LensTypeT.Panorama)
 				{
 					m_writer.WriteLine("\t\t\t<panorama_type type=\"string\"> equirectangular </panorama_type>");
-					m_writer.WriteLine("\t\t\t<panorama_latitude_min>" + RenderConfig.PanoLatMin.ToString() +
+					m_writer.WriteLine("\t\t\t<panorama_latitude_min>" + RenderConfig.PanoLatMin.ToString(CultureInfo.InvariantCulture) +
 									   "</panorama_latitude_min>");
-					m_writer.WriteLine("\t\t\t<panorama_latitude_max>" + RenderConfig.PanoLatMax.ToString() +
+					m_writer.WriteLine("\t\t\t<panorama_latitude_max>" + RenderConfig.PanoLatMax.ToString(CultureInfo.InvariantCulture) +
 									   "</panorama_latitude_max>");
-					m_writer.WriteLine("\t\t\t<panorama_longitude_min>" + RenderConfig.PanoLongMin.ToString() +
+					m_writer.WriteLine("\t\t\t<panorama_longitude_min>" + RenderConfig.PanoLongMin.ToString(CultureInfo.InvariantCulture) +
 									   "</panorama_longitude_min>");
-					m_writer.WriteLine("\t\t\t<panorama_longitude_max>" + RenderConfig.PanoLongMax.ToString() +
+					m_writer.WriteLine("\t\t\t<panorama_longitude_max>" + RenderConfig.PanoLongMax.ToString(CultureInfo.InvariantCulture) +
 									   "</panorama_longitude_max>");
 				}
 
 				if (RenderConfig.IsUsingDOF)
 				{
-					m_writer.WriteLine("\t\t\t<dof_aperture_fstop>" + RenderConfig.DOF_Fstop.ToString() + "</dof_aperture_fstop>");
-					m_writer.WriteLine("\t\t\t<dof_aperture_radius>" + RenderConfig.DOF_Radius.ToString() + "</dof_aperture_radius>");
-					m_writer.WriteLine("\t\t\t<dof_distance>" + RenderConfig.DOF_Distance.ToString() + "</dof_distance>");
+					m_writer.WriteLine("\t\t\t<dof_aperture_fstop>" + RenderConfig.DOF_Fstop.ToString(CultureInfo.InvariantCulture) + "</dof_aperture_fstop>");
+					m_writer.WriteLine("\t\t\t<dof_aperture_radius>" + RenderConfig.DOF_Radius.ToString(CultureInfo.InvariantCulture) + "</dof_aperture_radius>");
+					m_writer.WriteLine("\t\t\t<dof_distance>" + RenderConfig.DOF_Distance.ToString(CultureInfo.InvariantCulture) + "</dof_distance>");
 					m_writer.WriteLine("\t\t\t<dof_aperture_blades>" + RenderConfig.DOF_Blades.ToString() + "</dof_aperture_blades>");
-					m_writer.WriteLine("\t\t\t<dof_aperture_rotation>" + RenderConfig.DOF_Rotation.ToString() + "</dof_aperture_rotation>");
-					m_writer.WriteLine("\t\t\t<dof_aperture_ratio>" + RenderConfig.DOF_Ratio.ToString() + "</dof_aperture_ratio>");
+					m_writer.WriteLine("\t\t\t<dof_aperture_rotation>" + RenderConfig.DOF_Rotation.ToString(CultureInfo.InvariantCulture) + "</dof_aperture_rotation>");
+					m_writer.WriteLine("\t\t\t<dof_aperture_ratio>" + RenderConfig.DOF_Ratio.ToString(CultureInfo.InvariantCulture) + "</dof_aperture_ratio>");
 				}
 			}
 			
@@ -707,75 +708,75 @@ namespace Script.UI_Script.Exporter
 					if (!IsForEyeSight)
 						m_writer.WriteLine("\t\t\t\t<RoughSurface:Scale> 200 </RoughSurface:Scale>");
 					else
-						m_writer.WriteLine($"\t\t\t\t<RoughSurface:Scale>{RenderConfig.SlopeBump}</RoughSurface:Scale>");
+						m_writer.WriteLine(FormattableString.Invariant($"\t\t\t\t<RoughSurface:Scale>{RenderConfig.SlopeBump}</RoughSurface:Scale>"));
 				}
 
 				if (IsForEyeSight)
 				{
 					if (RenderConfig.IsEnableRoundingEdge)
 					{
-						m_writer.WriteLine($"\t\t\t\t<RoundingEdgeNormal:Size>{RenderConfig.RoundingEdge}</RoundingEdgeNormal:Size>");
+						m_writer.WriteLine(FormattableString.Invariant($"\t\t\t\t<RoundingEdgeNormal:Size>{RenderConfig.RoundingEdge}</RoundingEdgeNormal:Size>"));
 					}
 
 					if (RenderConfig.IsEnableUVDegradation)
 					{
 						m_writer.WriteLine("\t\t\t\t<UVDegradation:enable> true </UVDegradation:enable>");
-						m_writer.WriteLine($"\t\t\t\t<UVDegradation:MinColorRatio>{RenderConfig.UV_MinColorRatio} </UVDegradation:MinColorRatio>");
-						m_writer.WriteLine($"\t\t\t\t<UVDegradation:MaxColorRatio>{RenderConfig.UV_MaxColorRatio} </UVDegradation:MaxColorRatio>");
+						m_writer.WriteLine(FormattableString.Invariant($"\t\t\t\t<UVDegradation:MinColorRatio>{RenderConfig.UV_MinColorRatio} </UVDegradation:MinColorRatio>"));
+						m_writer.WriteLine(FormattableString.Invariant($"\t\t\t\t<UVDegradation:MaxColorRatio>{RenderConfig.UV_MaxColorRatio} </UVDegradation:MaxColorRatio>"));
 						// The category prefixes tested here come from GetNameForMaterial, so
 						// renaming a category there changes which roughness settings apply.
 						if( materialName.StartsWith("SOLID-") )
 						{
-							m_writer.WriteLine($"\t\t\t\t<UVDegradationMinRoughness:value>{RenderConfig.UV_Solid_Min_Roughness} </UVDegradationMinRoughness:value>");
-							m_writer.WriteLine($"\t\t\t\t<UVDegradationMaxRoughness:value>{RenderConfig.UV_Solid_Max_Roughness} </UVDegradationMaxRoughness:value>");
+							m_writer.WriteLine(FormattableString.Invariant($"\t\t\t\t<UVDegradationMinRoughness:value>{RenderConfig.UV_Solid_Min_Roughness} </UVDegradationMinRoughness:value>"));
+							m_writer.WriteLine(FormattableString.Invariant($"\t\t\t\t<UVDegradationMaxRoughness:value>{RenderConfig.UV_Solid_Max_Roughness} </UVDegradationMaxRoughness:value>"));
 						}
 						else if( materialName.StartsWith("TRANS-") )
 						{
 							m_writer.WriteLine("\t\t\t\t<UVDegradation:Strength> 0.1 </UVDegradation:Strength>");
-							m_writer.WriteLine($"\t\t\t\t<UVDegradationMinRoughness:value>{RenderConfig.UV_Trans_Min_Roughness} </UVDegradationMinRoughness:value>");
-							m_writer.WriteLine($"\t\t\t\t<UVDegradationMaxRoughness:value>{RenderConfig.UV_Trans_Max_Roughness} </UVDegradationMaxRoughness:value>");
+							m_writer.WriteLine(FormattableString.Invariant($"\t\t\t\t<UVDegradationMinRoughness:value>{RenderConfig.UV_Trans_Min_Roughness} </UVDegradationMinRoughness:value>"));
+							m_writer.WriteLine(FormattableString.Invariant($"\t\t\t\t<UVDegradationMaxRoughness:value>{RenderConfig.UV_Trans_Max_Roughness} </UVDegradationMaxRoughness:value>"));
 						} 
 						else if( materialName.StartsWith("GLITTER-") )
 						{
 							m_writer.WriteLine("\t\t\t\t<UVDegradation:Strength> 0.1 </UVDegradation:Strength>");
-							m_writer.WriteLine($"\t\t\t\t<UVDegradationMinRoughness:value>{RenderConfig.UV_Glitter_Min_Roughness} </UVDegradationMinRoughness:value>");
-							m_writer.WriteLine($"\t\t\t\t<UVDegradationMaxRoughness:value>{RenderConfig.UV_Glitter_Max_Roughness} </UVDegradationMaxRoughness:value>");
+							m_writer.WriteLine(FormattableString.Invariant($"\t\t\t\t<UVDegradationMinRoughness:value>{RenderConfig.UV_Glitter_Min_Roughness} </UVDegradationMinRoughness:value>"));
+							m_writer.WriteLine(FormattableString.Invariant($"\t\t\t\t<UVDegradationMaxRoughness:value>{RenderConfig.UV_Glitter_Max_Roughness} </UVDegradationMaxRoughness:value>"));
 						}
 						else if( materialName.StartsWith("CHROME-") )
 						{
-							m_writer.WriteLine($"\t\t\t\t<UVDegradationMinRoughness:value>{RenderConfig.UV_Chrome_Min_Roughness} </UVDegradationMinRoughness:value>");
-							m_writer.WriteLine($"\t\t\t\t<UVDegradationMaxRoughness:value>{RenderConfig.UV_Chrome_Max_Roughness} </UVDegradationMaxRoughness:value>");
+							m_writer.WriteLine(FormattableString.Invariant($"\t\t\t\t<UVDegradationMinRoughness:value>{RenderConfig.UV_Chrome_Min_Roughness} </UVDegradationMinRoughness:value>"));
+							m_writer.WriteLine(FormattableString.Invariant($"\t\t\t\t<UVDegradationMaxRoughness:value>{RenderConfig.UV_Chrome_Max_Roughness} </UVDegradationMaxRoughness:value>"));
 						}
 						else if( materialName.StartsWith("METAL-") )
 						{
-							m_writer.WriteLine($"\t\t\t\t<UVDegradationMinRoughness:value>{RenderConfig.UV_Metal_Min_Roughness} </UVDegradationMinRoughness:value>");
-							m_writer.WriteLine($"\t\t\t\t<UVDegradationMaxRoughness:value>{RenderConfig.UV_Metal_Max_Roughness} </UVDegradationMaxRoughness:value>");
+							m_writer.WriteLine(FormattableString.Invariant($"\t\t\t\t<UVDegradationMinRoughness:value>{RenderConfig.UV_Metal_Min_Roughness} </UVDegradationMinRoughness:value>"));
+							m_writer.WriteLine(FormattableString.Invariant($"\t\t\t\t<UVDegradationMaxRoughness:value>{RenderConfig.UV_Metal_Max_Roughness} </UVDegradationMaxRoughness:value>"));
 						}
 						else if( materialName.StartsWith("PEARL-") )
 						{
-							m_writer.WriteLine($"\t\t\t\t<UVDegradationMinRoughness:value>{RenderConfig.UV_Pearl_Min_Roughness} </UVDegradationMinRoughness:value>");
-							m_writer.WriteLine($"\t\t\t\t<UVDegradationMaxRoughness:value>{RenderConfig.UV_Pearl_Max_Roughness} </UVDegradationMaxRoughness:value>");
+							m_writer.WriteLine(FormattableString.Invariant($"\t\t\t\t<UVDegradationMinRoughness:value>{RenderConfig.UV_Pearl_Min_Roughness} </UVDegradationMinRoughness:value>"));
+							m_writer.WriteLine(FormattableString.Invariant($"\t\t\t\t<UVDegradationMaxRoughness:value>{RenderConfig.UV_Pearl_Max_Roughness} </UVDegradationMaxRoughness:value>"));
 						}
 						else if( materialName.StartsWith("SPECKLE-") )
 						{
-							m_writer.WriteLine($"\t\t\t\t<UVDegradationMinRoughness:value>{RenderConfig.UV_Speckle_Min_Roughness} </UVDegradationMinRoughness:value>");
-							m_writer.WriteLine($"\t\t\t\t<UVDegradationMaxRoughness:value>{RenderConfig.UV_Speckle_Max_Roughness} </UVDegradationMaxRoughness:value>");
+							m_writer.WriteLine(FormattableString.Invariant($"\t\t\t\t<UVDegradationMinRoughness:value>{RenderConfig.UV_Speckle_Min_Roughness} </UVDegradationMinRoughness:value>"));
+							m_writer.WriteLine(FormattableString.Invariant($"\t\t\t\t<UVDegradationMaxRoughness:value>{RenderConfig.UV_Speckle_Max_Roughness} </UVDegradationMaxRoughness:value>"));
 						}
 						else if( materialName.StartsWith("RUBBER-") )
 						{
-							m_writer.WriteLine($"\t\t\t\t<UVDegradationMinRoughness:value>{RenderConfig.UV_Rubber_Min_Roughness} </UVDegradationMinRoughness:value>");
-							m_writer.WriteLine($"\t\t\t\t<UVDegradationMaxRoughness:value>{RenderConfig.UV_Rubber_Max_Roughness} </UVDegradationMaxRoughness:value>");
+							m_writer.WriteLine(FormattableString.Invariant($"\t\t\t\t<UVDegradationMinRoughness:value>{RenderConfig.UV_Rubber_Min_Roughness} </UVDegradationMinRoughness:value>"));
+							m_writer.WriteLine(FormattableString.Invariant($"\t\t\t\t<UVDegradationMaxRoughness:value>{RenderConfig.UV_Rubber_Max_Roughness} </UVDegradationMaxRoughness:value>"));
 						}
-						m_writer.WriteLine($"\t\t\t\t<UVDegradationNoiseStrength:value>{RenderConfig.NoiseStrength} </UVDegradationNoiseStrength:value>");
-						m_writer.WriteLine($"\t\t\t\t<UVDegradationNoise:Scale>{RenderConfig.NoiseSize_Sacle} </UVDegradationNoise:Scale>");
-						m_writer.WriteLine($"\t\t\t\t<UVDegradationNoise:Detail>{RenderConfig.NoiseSize_Detail} </UVDegradationNoise:Detail>");
+						m_writer.WriteLine(FormattableString.Invariant($"\t\t\t\t<UVDegradationNoiseStrength:value>{RenderConfig.NoiseStrength} </UVDegradationNoiseStrength:value>"));
+						m_writer.WriteLine(FormattableString.Invariant($"\t\t\t\t<UVDegradationNoise:Scale>{RenderConfig.NoiseSize_Sacle} </UVDegradationNoise:Scale>"));
+						m_writer.WriteLine(FormattableString.Invariant($"\t\t\t\t<UVDegradationNoise:Detail>{RenderConfig.NoiseSize_Detail} </UVDegradationNoise:Detail>"));
 					}
 
 					if (RenderConfig.IsEnableScratch)
 					{
 						m_writer.WriteLine("\t\t\t\t<ScratchBump:enable> true </ScratchBump:enable>");
-						m_writer.WriteLine($"\t\t\t\t<MinScratchStrength:value> {RenderConfig.MinScratch} </MinScratchStrength:value>");
-						m_writer.WriteLine($"\t\t\t\t<MaxScratchStrength:value> {RenderConfig.MaxScratch} </MaxScratchStrength:value>");
+						m_writer.WriteLine(FormattableString.Invariant($"\t\t\t\t<MinScratchStrength:value> {RenderConfig.MinScratch} </MinScratchStrength:value>"));
+						m_writer.WriteLine(FormattableString.Invariant($"\t\t\t\t<MaxScratchStrength:value> {RenderConfig.MaxScratch} </MaxScratchStrength:value>"));
 					}
 
 					if (RenderConfig.IsEnableBigScratch)
@@ -795,7 +796,7 @@ namespace Script.UI_Script.Exporter
 
 					if (materialName.StartsWith("SPECKLE-"))
 					{
-						m_writer.WriteLine($"\t\t\t\t<SpeckleNoise:Scale> {RenderConfig.SpeckleNoiseSize} </SpeckleNoise:Scale>");
+						m_writer.WriteLine(FormattableString.Invariant($"\t\t\t\t<SpeckleNoise:Scale> {RenderConfig.SpeckleNoiseSize} </SpeckleNoise:Scale>"));
 					}
 				}
 				m_writer.WriteLine("\t\t\t</technique>");
@@ -848,12 +849,12 @@ namespace Script.UI_Script.Exporter
 			m_writer.WriteLine("\t\t\t<phong>");
 			m_writer.WriteLine("\t\t\t\t<emission><color sid=\"emission\"> 0 0 0 1</color></emission>");
 			m_writer.WriteLine("\t\t\t\t<ambient><color sid=\"ambient\"> 0 0 0 1</color></ambient>");
-			m_writer.WriteLine("\t\t\t\t<diffuse><color sid=\"diffuse\"> {0} {1} {2} 1 </color></diffuse>", r, g, b);
+			m_writer.WriteLine(string.Format(CultureInfo.InvariantCulture, "\t\t\t\t<diffuse><color sid=\"diffuse\"> {0} {1} {2} 1 </color></diffuse>", r, g, b));
 			m_writer.WriteLine("\t\t\t\t<specular><color sid=\"specular\"> 0.5 0.5 0.5 1 </color></specular>");
 			m_writer.WriteLine("\t\t\t\t<shininess><float sid=\"shininess\"> 16 </float></shininess>");
 			m_writer.WriteLine("\t\t\t\t<reflective><color sid=\"reflective\"> 0 0 0 1</color></reflective>");
 			m_writer.WriteLine("\t\t\t\t<transparent><color sid=\"transparent\"> 0 0 0 1</color></transparent>");
-			m_writer.WriteLine("\t\t\t\t<transparency><float sid=\"transparency\"> {0} </float></transparency>", a);
+			m_writer.WriteLine(string.Format(CultureInfo.InvariantCulture, "\t\t\t\t<transparency><float sid=\"transparency\"> {0} </float></transparency>", a));
 			m_writer.WriteLine("\t\t\t\t<index_of_refraction><float sid=\"index_of_refraction\"> 0 </float></index_of_refraction>");
 			m_writer.WriteLine("\t\t\t</phong>");
 			m_writer.WriteLine("\t\t</technique>");
@@ -1312,7 +1313,7 @@ namespace Script.UI_Script.Exporter
 				for (var index = 0; index < vectors.Count; index++)
 				{
 					var v = vectors[index];
-					m_writer.Write(v.x + " " + v.y + " " + v.z + " ");
+					m_writer.Write(FormattableString.Invariant($"{v.x} {v.y} {v.z} "));
 				}
 			} 
 			else
@@ -1320,7 +1321,7 @@ namespace Script.UI_Script.Exporter
 				for (var index = 0; index < vectors.Count; index++)
 				{
 					var v = vectors[index];
-					m_writer.Write(v.x + " " + v.z + " " + v.y + " ");
+					m_writer.Write(FormattableString.Invariant($"{v.x} {v.z} {v.y} "));
 				}
 			}
 			m_writer.WriteLine("\n\t\t\t\t</float_array>");
@@ -1344,7 +1345,7 @@ namespace Script.UI_Script.Exporter
 			for (var index = 0; index < vectors.Count; index++)
 			{
 				var v = vectors[index];
-				m_writer.Write(v.x + " " + (invert * vectors[index].y) + " ");
+				m_writer.Write(FormattableString.Invariant($"{v.x} {invert * vectors[index].y} "));
 			}
 			m_writer.WriteLine("\n\t\t\t\t</float_array>");
 			m_writer.WriteLine("\t\t\t\t<technique_common>");
@@ -2209,7 +2210,7 @@ namespace Script.UI_Script.Exporter
 				m_writer.WriteLine($"\t\t<source id=\"Anim-Visibility-input-{i}\">");
 				// Each step node switches from 0 to 1 at i times the interval, with STEP
 				// interpolation. Step 0 is visible from the start.
-				m_writer.WriteLine($"\t\t\t<float_array id=\"Anim-Visibility-input-array-{i}\" count=\"2\">0 {i * intervalPerStep}</float_array>");
+				m_writer.WriteLine(FormattableString.Invariant($"\t\t\t<float_array id=\"Anim-Visibility-input-array-{i}\" count=\"2\">0 {i * intervalPerStep}</float_array>"));
 				m_writer.WriteLine("\t\t\t<technique_common>");
 				m_writer.WriteLine($"\t\t\t\t<accessor source=\"#Anim-Visibility-input-array-{i}\" count=\"2\" stride=\"1\">");
 				m_writer.WriteLine("\t\t\t\t\t<param name=\"TIME\" type=\"float\"/>");
@@ -2236,7 +2237,7 @@ namespace Script.UI_Script.Exporter
 			int rotateAngle = RenderConfig.Anim_IsRotateCW ? -1 : 1;
 			m_writer.WriteLine("\t<animation id=\"Anim-RotationY\">");
 			m_writer.WriteLine("\t\t<source id=\"Anim-RotationY-input\">");
-			m_writer.WriteLine("\t\t\t<float_array id=\"Anim-RotationY-input-array\" count=\"2\">0 " + RenderConfig.Anim_Duration + "</float_array>");
+			m_writer.WriteLine("\t\t\t<float_array id=\"Anim-RotationY-input-array\" count=\"2\">0 " + RenderConfig.Anim_Duration.ToString(CultureInfo.InvariantCulture) + "</float_array>");
 			m_writer.WriteLine("\t\t\t<technique_common>");
 			m_writer.WriteLine("\t\t\t\t<accessor source=\"#Anim-RotationY-input-array\" count=\"2\" stride=\"1\">");
 			m_writer.WriteLine("\t\t\t\t\t<param name=\"TIME\" type=\"float\"/>");
@@ -2246,7 +2247,7 @@ namespace Script.UI_Script.Exporter
 			m_writer.WriteLine("\t\t<source id=\"Anim-RotationY-output\">");
 			// The turntable angle is the duration divided by the seconds per turn, times 360. For
 			// example, 10 s at 5 s per turn gives 720 degrees, negated for clockwise.
-			m_writer.WriteLine("\t\t\t<float_array id=\"Anim-RotationY-output-array\" count=\"2\">0 " + (rotateAngle * RenderConfig.Anim_Duration / RenderConfig.Anim_RotationSpeed * 360) + "</float_array>");
+			m_writer.WriteLine("\t\t\t<float_array id=\"Anim-RotationY-output-array\" count=\"2\">0 " + (rotateAngle * RenderConfig.Anim_Duration / RenderConfig.Anim_RotationSpeed * 360).ToString(CultureInfo.InvariantCulture) + "</float_array>");
 			m_writer.WriteLine("\t\t\t<technique_common>");
 			m_writer.WriteLine("\t\t\t\t<accessor source=\"#Anim-RotationY-output-array\" count=\"2\" stride=\"1\">");
 			m_writer.WriteLine("\t\t\t\t\t<param name=\"ANGLE\" type=\"float\"/>");
@@ -2284,7 +2285,7 @@ namespace Script.UI_Script.Exporter
 				var nodeId = ColladaExportJobUtility.GetIdForStepNode(GetIdForNode(LdrawFile.ActiveModel), i);
 
 				m_writer.WriteLine($"\t\t<source id=\"Anim-Scale-input-{i}\">");
-				m_writer.WriteLine($"\t\t\t<float_array id=\"Anim-Scale-input-array-{i}\" count=\"3\">{(i == 0 ? 0 : i * intervalPerStep - Mathf.Min(intervalPerStep * 0.1f, 0.05f))} {i * intervalPerStep} {RenderConfig.Anim_Duration}</float_array>");
+				m_writer.WriteLine(FormattableString.Invariant($"\t\t\t<float_array id=\"Anim-Scale-input-array-{i}\" count=\"3\">{(i == 0 ? 0 : i * intervalPerStep - Mathf.Min(intervalPerStep * 0.1f, 0.05f))} {i * intervalPerStep} {RenderConfig.Anim_Duration}</float_array>"));
 				m_writer.WriteLine("\t\t\t<technique_common>");
 				m_writer.WriteLine($"\t\t\t\t<accessor source=\"#Anim-Scale-input-array-{i}\" count=\"3\" stride=\"1\">");
 				m_writer.WriteLine("\t\t\t\t\t<param name=\"TIME\" type=\"float\"/>");
@@ -2317,7 +2318,7 @@ namespace Script.UI_Script.Exporter
 			
 			m_writer.WriteLine("\t<animation id=\"Anim-BrickFalling\">");
 			m_writer.WriteLine("\t\t<source id=\"Anim-BrickFalling-output\">");
-			m_writer.WriteLine($"\t\t\t<float_array id=\"Anim-BrickFalling-output-array\" count=\"3\">{-fallingDist} {-fltStep} 0</float_array>");
+			m_writer.WriteLine(FormattableString.Invariant($"\t\t\t<float_array id=\"Anim-BrickFalling-output-array\" count=\"3\">{-fallingDist} {-fltStep} 0</float_array>"));
 			m_writer.WriteLine($"\t\t\t<technique_common>\n\t\t\t\t<accessor source=\"#Anim-BrickFalling-output-array\" count=\"3\" stride=\"1\">\n\t\t\t\t\t<param name= \"Y\" type=\"float\"/>\n\t\t\t\t</accessor>\n\t\t\t</technique_common>\n\t\t</source>\n\t\t<source id=\"Anim-BrickFalling-interpolation\">\n\t\t\t<Name_array id=\"Anim-BrickFalling-interpolation-array\" count=\"3\">LINEAR LINEAR LINEAR</Name_array>\n\t\t\t<technique_common>\n\t\t\t\t<accessor source=\"#Anim-BrickFalling-interpolation-array\" count=\"3\" stride=\"1\">\n\t\t\t\t\t<param name=\"INTERPOLATION\" type=\"name\"/>\n\t\t\t\t</accessor>\n\t\t\t</technique_common>\n\t\t</source>");
 			var intervalPerStep = (int)(RenderConfig.Anim_Duration * RenderConfig.Anim_BuildingSeqRatio * 100) / 100f / (LdrawFile.ActiveModel.Steps.Count + m_brickFallingStepOverlap - 1);
 			for (var i = 0; i < LdrawFile.ActiveModel.Steps.Count; i++) 
@@ -2332,7 +2333,7 @@ namespace Script.UI_Script.Exporter
 				var firstStep = i * intervalPerStep;
 				var lastStep = (i + m_brickFallingStepOverlap) * intervalPerStep;
 				m_writer.WriteLine($"\t\t<source id=\"Anim-BrickFalling-input-{i}\">");
-				m_writer.WriteLine($"\t\t\t<float_array id=\"Anim-BrickFalling-input-array-{i}\" count=\"3\">{firstStep} {firstStep + (lastStep - firstStep) * 0.8f} {lastStep}</float_array>");
+				m_writer.WriteLine(FormattableString.Invariant($"\t\t\t<float_array id=\"Anim-BrickFalling-input-array-{i}\" count=\"3\">{firstStep} {firstStep + (lastStep - firstStep) * 0.8f} {lastStep}</float_array>"));
 				m_writer.WriteLine("\t\t\t<technique_common>");
 				m_writer.WriteLine($"\t\t\t\t<accessor source=\"#Anim-BrickFalling-input-array-{i}\" count=\"3\" stride=\"1\">");
 				m_writer.WriteLine("\t\t\t\t\t<param name=\"TIME\" type=\"float\"/>");

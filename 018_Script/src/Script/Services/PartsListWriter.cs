@@ -158,7 +158,7 @@ namespace Script.Services
             fileContents.AppendLine();
             fileContents.AppendLine(string.Join(delimiter, new[]
             {
-                totalQuantity.ToString(), totalWeight + (missingWeight ? " +a" : ""),
+                totalQuantity.ToString(), totalWeight.ToString(System.Globalization.CultureInfo.InvariantCulture) + (missingWeight ? " +a" : ""),
             }));
             WriteRepeat(fileContents, delimiter, s_HeaderNames.Length - 2);
             fileContents.AppendLine();
@@ -187,14 +187,14 @@ namespace Script.Services
                 var retrievedWeight = _brickMetaInfoService.GetWeight(part.Model.ModelName);
                 info = new PartColorInfo()
                 {
-                    Weight = retrievedWeight.ToString() ?? "",
+                    Weight = retrievedWeight.ToString(System.Globalization.CultureInfo.InvariantCulture) ?? "",
                 };
             }
 
             weight = 0;
             // A missing or unparsable weight leaves it at 0, and the caller treats that as
             // missing.
-            if (info.Weight != null && float.TryParse(info.Weight, out var resultWeight))
+            if (info.Weight != null && float.TryParse(info.Weight, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var resultWeight))
             {
                 weight = resultWeight;
             }

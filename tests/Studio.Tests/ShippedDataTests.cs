@@ -160,6 +160,23 @@ namespace Studio.Tests
         }
 
         [Fact]
+        public void PartsList_QuotesTheCommaInTheDescriptionOfAPartThatIsNoMarketplaceItem()
+        {
+            // A part file of the user's own beside the model, which the open makes the parts' current folder.
+            File.WriteAllLines(Path.Combine(_work, "wedge.dat"), new[] { "0 Wedge, Custom", "0 Name: wedge.dat", "3 16 0 0 0 20 0 0 0 0 20" });
+            _container.Resolve<LDrawPathLibrary>().CurrentOpenDirectoryPath = _work;
+            Open("custom.ldr", "1 4 0 0 0 1 0 0 0 1 0 0 0 1 wedge.dat");
+            _container.BindInterfacesTo<Script.Services.WantedLists.PartOutService>().AsSingle();
+            _container.Bind<Studio.Application.Services.Backend.IBrickMetaInfoService>().FromInstance(null);
+            _container.BindInterfacesTo<PartsListWriter>().AsSingle();
+            var csv = Path.Combine(_work, "custom.csv");
+
+            RunFramesUntilDone(_container.Resolve<IPartsListWriter>().WriteAsync(csv));
+
+            Assert.Contains(",,wedge.dat,\"Wedge, Custom\",,4,Red,Solid Colors,1,", File.ReadAllLines(csv));
+        }
+
+        [Fact]
         public void Split_KnowsThePlateThatSplitsIntoSmallerPlates()
         {
             var database = ScriptableObject.CreateInstance<SplitMergeDatabase>();

@@ -63,6 +63,20 @@ namespace Studio.Tests
         }
 
         [Fact]
+        public void Loader_EndsAStepAtARelativeRotationStep()
+        {
+            var model = Load(Write("turn.ldr",
+                "0 Turn",
+                "0 Name: turn.ldr",
+                "1 4 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat",
+                "0 ROTSTEP 0 90 0 REL",
+                "1 15 0 -24 0 1 0 0 0 1 0 0 0 1 3001.dat",
+                "0 STEP")).ActiveModel;
+
+            Assert.Equal(new[] { 4, 15 }, model.Steps.Select(step => step.SubPrimitives.OfType<LDrawPart>().Single().ColorCode));
+        }
+
+        [Fact]
         public void Writer_EndsEachStepWithStep_SoAWrittenModelReadsBackWithItsSteps()
         {
             var file = Load(Write("steps.ldr",

@@ -243,7 +243,7 @@ namespace Studio.Startup.MonoInstallers
         private bool IsMissingReference(object fieldReference, System.Type type, StringBuilder sb)
         {
             // Only null counts as missing here; empty paths pass.
-            if (fieldReference != null)
+            if (fieldReference is UnityEngine.Object unityObject ? unityObject != null : fieldReference != null)
                 return false;
 
             sb.Append($"{type.Name}, ");

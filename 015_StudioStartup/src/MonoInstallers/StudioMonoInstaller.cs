@@ -177,7 +177,7 @@ namespace Studio.Startup.MonoInstallers
         /// </summary>
         private bool IsMissingReference(object fieldReference, Type type, StringBuilder sb)
         {
-            if (fieldReference != null)
+            if (fieldReference is UnityEngine.Object unityObject ? unityObject != null : fieldReference != null)
             {
                 return false;
             }

@@ -117,7 +117,7 @@ namespace Studio.Startup.MonoInstallers
 
         private bool IsMissingReference(object fieldReference, System.Type type, StringBuilder sb)
         {
-            if (fieldReference != null)
+            if (fieldReference is UnityEngine.Object unityObject ? unityObject != null : fieldReference != null)
                 return false;
 
             sb.Append($"{type.Name}, ");

@@ -258,7 +258,7 @@ public class UIDragDropItem_BuildingPalette_Category_Item : MonoBehaviour
         var surface = UICamera.currentTouch.current;
         // Touching nothing but a root-level object stops auto-scroll.
         if (surface == this) return;
-        if (surface.transform.parent == null)
+        if (surface == null || surface.transform.parent == null)
         {
             BuildingPalette_Category.current.CheckAutoScrollMove(0f, true);
             return;

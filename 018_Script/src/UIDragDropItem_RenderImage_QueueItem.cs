@@ -277,6 +277,8 @@ public class UIDragDropItem_RenderImage_QueueItem : MonoBehaviour
         mTrans.localPosition += (Vector3)delta;
 
         GameObject target = UICamera.currentTouch.current;
+        if (target == null)
+            return;
 
         RenderImage_QueueItem target_parent = target.transform.GetComponentInParent<RenderImage_QueueItem>();
         if (target_parent != null)

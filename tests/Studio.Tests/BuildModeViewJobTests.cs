@@ -50,6 +50,24 @@ namespace Studio.Tests
         }
 
         /// <summary>
+        /// VW3: deleting the left of two viewports (turned to the top view) leaves the added right
+        /// one with its own free camera, not the removed one's orientation.
+        /// </summary>
+        [Fact]
+        public void DeletingTheFirstViewportKeepsTheOtherOnesOrientation()
+        {
+            _scene.OpenModel("block.ldr", "0 Name: block.ldr", "1 4 0 0 0 1 0 0 0 1 0 0 0 1 block2.ldr");
+            var layout = _preferences.ViewportsLayoutInfo;
+            MenuHandler.Current.HandleSetCameraOrientation("Top");
+            MenuHandler.Current.handleMenuSelection("Viewport\nAdd Viewport");
+
+            _scene.Container.Resolve<ViewportsManager>().RemoveViewport(0);
+
+            Assert.Equal(ViewportsLayoutInfo.ViewportLayoutT.Single, layout.Positions[0]);
+            Assert.Equal(Studio.Presentation.Camera.CameraOrientation.Free, layout.CameraOrientations[0]);
+        }
+
+        /// <summary>
         /// VW4: View > Hide Side Panel hides the side panel's contents (the start's right panel) and
         /// Show Side Panel brings them back.
         /// </summary>

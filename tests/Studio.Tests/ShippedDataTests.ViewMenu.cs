@@ -17,6 +17,23 @@ namespace Studio.Tests
 {
     public partial class ShippedDataTests
     {
+        /// <summary>StudioInstaller binds the palettes' factories and StudioForAllInstaller the replace manager.</summary>
+        private void BindReplaceManager()
+        {
+            _container.BindInterfacesAndSelfTo<SelectionManager>().AsSingle();
+            _container.Bind<Preferences>().FromInstance(new Preferences(null, null, null, null, null));
+            _container.BindFactory<Bucket, Bucket_Factory>().AsTransient();
+            _container.BindFactory<Bucket, BrickPaletteInitializationData, BrickPalette, BrickPalette_Factory>().AsTransient();
+            foreach (var service in new[] { typeof(Bucket), typeof(ReplaceManager) }.SelectMany(type => type.GetConstructors()[0].GetParameters()).Select(p => p.ParameterType).Distinct())
+            {
+                if (!_container.HasBinding(service))
+                {
+                    _container.Bind(service).FromInstance(null);
+                }
+            }
+            _container.BindInterfacesAndSelfTo<ReplaceManager>().AsSingle();
+        }
+
         /// <summary>
         /// E24: the replace tab suggests, for the selected part, the alternatives of the replacement
         /// data in the folder the replace manager reads (the local application data, where the start
@@ -31,19 +48,7 @@ namespace Studio.Tests
                 var folder = Directory.CreateDirectory(_container.Resolve<StudioPathInfoManager>().StudioReplaceInfoDirectory + "data").FullName;
                 File.Copy(Path.Combine(s_Data, "ReplaceInfo", "data", "brick2x2.dat"), Path.Combine(folder, "brick2x2.dat"));
                 var file = Open("parts.ldr", "1 4 0 0 0 1 0 0 0 1 0 0 0 1 brick2x2.dat");
-                // StudioInstaller binds the palettes' factories and StudioForAllInstaller the replace manager.
-                _container.BindInterfacesAndSelfTo<SelectionManager>().AsSingle();
-                _container.Bind<Preferences>().FromInstance(new Preferences(null, null, null, null, null));
-                _container.BindFactory<Bucket, Bucket_Factory>().AsTransient();
-                _container.BindFactory<Bucket, BrickPaletteInitializationData, BrickPalette, BrickPalette_Factory>().AsTransient();
-                foreach (var service in new[] { typeof(Bucket), typeof(ReplaceManager) }.SelectMany(type => type.GetConstructors()[0].GetParameters()).Select(p => p.ParameterType).Distinct())
-                {
-                    if (!_container.HasBinding(service))
-                    {
-                        _container.Bind(service).FromInstance(null);
-                    }
-                }
-                _container.BindInterfacesAndSelfTo<ReplaceManager>().AsSingle();
+                BindReplaceManager();
                 _container.Resolve<SelectionManager>().addToSelection(file.ActiveModel.SubLDrawPartsList[0]);
 
                 var replace = _container.Resolve<ReplaceManager>();
@@ -70,18 +75,7 @@ namespace Studio.Tests
             {
                 var file = Open("mixed.ldr", "0 FILE mixed.ldr", "1 4 0 0 0 1 0 0 0 1 0 0 0 1 brick2x2.dat", "1 4 40 0 0 1 0 0 0 1 0 0 0 1 plate2x2.dat",
                     "1 4 80 0 0 1 0 0 0 1 0 0 0 1 wall.ldr", "0 NOFILE", "0 FILE wall.ldr", "1 4 0 0 0 1 0 0 0 1 0 0 0 1 brick1x2.dat", "0 NOFILE");
-                _container.BindInterfacesAndSelfTo<SelectionManager>().AsSingle();
-                _container.Bind<Preferences>().FromInstance(new Preferences(null, null, null, null, null));
-                _container.BindFactory<Bucket, Bucket_Factory>().AsTransient();
-                _container.BindFactory<Bucket, BrickPaletteInitializationData, BrickPalette, BrickPalette_Factory>().AsTransient();
-                foreach (var service in new[] { typeof(Bucket), typeof(ReplaceManager) }.SelectMany(type => type.GetConstructors()[0].GetParameters()).Select(p => p.ParameterType).Distinct())
-                {
-                    if (!_container.HasBinding(service))
-                    {
-                        _container.Bind(service).FromInstance(null);
-                    }
-                }
-                _container.BindInterfacesAndSelfTo<ReplaceManager>().AsSingle();
+                BindReplaceManager();
                 // The two part types first, then the submodel.
                 foreach (var part in file.ActiveModel.SubLDrawPartsList)
                 {

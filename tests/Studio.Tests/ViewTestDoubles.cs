@@ -77,7 +77,7 @@ namespace Studio.Tests
         {
             for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
             {
-                var path = Path.Combine(dir.FullName, "003_StudioView", "src", "Dialogs", fileName);
+                var path = Path.Combine(dir.FullName, "src", "Studio", "View", "Dialogs", fileName);
                 if (File.Exists(path))
                 {
                     return path;

@@ -1,146 +1,76 @@
+using RelayServiceResponse = Script.Collaboration.RelayServiceResponse;
 using System;
 using System.Collections.Generic;
-using System.IO;
+using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Threading;
-using PriviNex.Studio.Common.Runtime.MessageSerialization;
+using System.Threading.Tasks;
 using Cysharp.Threading.Tasks;
-using Script.Collaboration.RelayServiceRequest;
-using Script.Collaboration.RelayServiceResponse;
-using Studio.Application.Services.DataManagement;
 using Newtonsoft.Json;
+using Script.Collaboration;
+using Studio.Application.Services.DataManagement;
 using UnityEngine;
-using Task = System.Threading.Tasks.Task;
 
-/// <summary>
-/// Replaces the socket with relay HTTP calls: sends go out as base64 frames through PUT and
-/// receives come from polling the host's action list.
-/// </summary>
-public class CollaborationWebClientHandler : CollaborationClientHandler
+public class
+    CollaborationWebClientHandler : CollaborationClientHandler
 {
-    private string _listMsgsUri;
-    private string _publishMsgsUri;
-    private DateTime _lastMsgDateTimeReceived;
-    private TimeSpan _serverClientDiff;
+    private readonly HttpClient _client = new HttpClient();
+    private readonly string _putActionUri;
+    private readonly string _listActionsURIFormat;
+    private DateTime _lastReceivedActionDateTime;
+    private bool _isReady;
+    private readonly HttpWebResponse _httpWebResponse;
 
-    public CollaborationWebClientHandler(string putActionUri, string listHostActionsUri, DateTime serverDateTime) : base(putActionUri)
+    public CollaborationWebClientHandler(string putActionUri, string listActionsUriFormat, DateTime serverDateTime)
     {
-        _publishMsgsUri = putActionUri;
-        _listMsgsUri = listHostActionsUri;
-        // Clock offset is server time minus local UTC at creation; received messages are later
-        // timestamped with it.
-        _lastMsgDateTimeReceived = DateTime.UtcNow;
-        _serverClientDiff = serverDateTime - _lastMsgDateTimeReceived;
-        
-        _receivingTimerTokenSource = new CancellationTokenSource();
-        
-        ReceivingTask();
-        SendingTask();
+        _putActionUri = putActionUri;
+        _listActionsURIFormat = listActionsUriFormat;
+        _lastReceivedActionDateTime = serverDateTime;
+
+        ReceivingTask().Forget();
+        SendingTask().Forget();
     }
 
-    /// <summary>
-    /// Hides the base SendImmediate rather than overriding it, so the chosen method depends on the
-    /// static type of the reference.
-    /// </summary>
-    async new public UniTask<bool> SendImmediate(List<Collaboration_MessageA> msgList)
+    public async UniTask<bool> SendImmediate(List<Collaboration_MessageA> msgList)
     {
-        if (msgList.Count == 0)
+        await UniTask.Yield(); // To make sure that it works properly when called by Thread
+        foreach (var v in msgList)
         {
-            await UniTask.Yield();
-            return true;
-        }
-
-        var msgSseList = new List<PutActionRequest.MsgSse>();
-        foreach(var msg in msgList)
-        {
-            if (msg.initiatorId == null)
-            {
-                msg.initiatorId = CollaborationManager.current.myId;
-            }
-
-            int payloadLen;
-            
-            // Building one message's frame is tried up to three times; a message that fails all
-            // three is left out of the request.
-            for (int attempt = 0; attempt < 3; attempt++)
-            {
-                try
-                {
-                    var msgBytes = Collaboration_MessageA.toBytes(msg);
-                    payloadLen = msgBytes.Length;
-                    _payloadLength[0] = (byte)(payloadLen >> 24 & 0xFF);
-                    _payloadLength[1] = (byte)(payloadLen >> 16 & 0xFF);
-                    _payloadLength[2] = (byte)(payloadLen >> 8 & 0xFF);
-                    _payloadLength[3] = (byte)(payloadLen & 0xFF);
-                    // Same layout as the TCP frame, gathered in one array so it can be
-                    // base64-encoded as a single string.
-                    byte[] sseArray = new byte[msgBytes.Length + _startBytes.Length + _endBytes.Length + _payloadLength.Length];
-                    System.Buffer.BlockCopy(_startBytes, 0, sseArray, 0 , _startBytes.Length);
-                    System.Buffer.BlockCopy(_payloadLength, 0, sseArray, _startBytes.Length, _payloadLength.Length);
-                    System.Buffer.BlockCopy(msgBytes, 0, sseArray, _startBytes.Length + _payloadLength.Length, msgBytes.Length);
-                    System.Buffer.BlockCopy(_endBytes, 0, sseArray, _startBytes.Length + msgBytes.Length + _payloadLength.Length, _endBytes.Length);
-                    var action = new PutActionRequest.MsgSse
-                    {
-                        MsgId = msg.timestamp.ToString(),
-                        MsgSequence = Convert.ToBase64String(sseArray)
-                    };
-
-                    msgSseList.Add(action);
-                    break;
-                }
-                catch (Exception e)
-                {
-                    Debug.LogException(e);
-                    await UniTask.Yield();
-                }
-            }
-        }
-
-        var putActionBody = new PutActionRequest
-        {
-            Messages = msgSseList
-        };
-
-        // The whole batch is put up to three times; false is returned only when every attempt
-        // fails or throws.
-        for (int attempt = 0; attempt < 3; attempt++)
-        {
+            if (v.initiatorId == null)
+                v.initiatorId = CollaborationManager.current.myId;
+            var data = Collaboration_MessageA.toBytes(v);
+            using var content = new MultipartFormDataContent();
+            content.Add(new ByteArrayContent(data), "payload", "payload");
             try
             {
-                var putActionRequestString = JsonConvert.SerializeObject(putActionBody);
-                var httpResult = await NativeWebRequest.PutAsync(_publishMsgsUri, putActionRequestString);
-                if (httpResult.requestSucceeded) return true;
+                var response = await _client.PostAsync(_putActionUri, content);
+
+                await response.Content.ReadAsStringAsync();
+                if (!response.IsSuccessStatusCode)
+                    return false;
             }
-            catch (Exception)
+            catch (Exception e)
             {
-                await UniTask.Yield();
+                Debug.LogException(e);
+                return false;
             }
         }
 
-        return false;
+        return true;
     }
 
-    private CancellationTokenSource _receivingTimerTokenSource;
-
-    /// <summary>
-    /// Unlike the TCP loop, after a failed send this waits 50 ms and then retries the pending batch.
-    /// </summary>
-    async protected new UniTask SendingTask()
+    private async UniTask SendingTask()
     {
         var msgList = new List<Collaboration_MessageA>();
-        var sendSuccess = true;
         while (!_isTerminated)
         {
-            if (!sendSuccess || (msgList.Count == 0 && _sendingQueue.Count == 0))
+            while (msgList.Count == 0 && _sendingQueue.Count == 0)
             {
                 await Task.Delay(50);
-                sendSuccess = true;
-                continue;
             }
-            
-            int count = 0;
-            // The pre-increment caps each pass at 99 dequeued messages.
-            while (_sendingQueue.Count > 0 && ++count < 100)
+
+            while (_sendingQueue.Count > 0)
             {
                 lock (this)
                 {
@@ -148,141 +78,75 @@ public class CollaborationWebClientHandler : CollaborationClientHandler
                 }
             }
 
-            sendSuccess = await SendImmediate(msgList);
-            if (sendSuccess)
+            var success = await SendImmediate(msgList);
+
+            if (!success)
+            {
+                _sendFailCount++;
+                if (_sendFailCount > 10 && OnFailToSendMsg != null)
+                    OnFailToSendMsg(this);
+
+                await Task.Delay(100);
+            }
+            else
             {
                 msgList.Clear();
                 _sendFailCount = 0;
             }
-            else
-            {
-                _sendFailCount++;
-                if (_sendFailCount > 10)
-                {
-                    OnFailToSendMsg?.Invoke(this);
-                }
-            }
         }
     }
 
-    async protected new UniTask ReceivingTask()
+    private async UniTask ReceivingTask()
     {
         while (!_isTerminated)
         {
             try
             {
-                OnReceiveActionRequest.MsgSse[] receivedMsgs;
-                // Repeats the request until the relay returns at least one message.
-                do
-                {
-                    // This request replaces the "normal" receiving process (Stream.ReadAsync()).
-                    var listActionsRequest = new ListHostActionRequest
-                    {
-                        cursorDateTime = _lastMsgDateTimeReceived,
-                    };
-                    var listActionsRequestString = JsonConvert.SerializeObject(listActionsRequest);
-                    
-                    // The token lets Terminate cancel a pending list request.
-                    var httpResult = await NativeWebRequest.PostAsync(_listMsgsUri, listActionsRequestString, null, "application/json", null, -1, _receivingTimerTokenSource.Token);
-                    var listActionsResponse = JsonConvert.DeserializeObject<OnReceiveActionRequest>(httpResult.returnValue);
-                    receivedMsgs = listActionsResponse.MsgsSse;
-                } while (receivedMsgs.Length == 0);
+                var fromTime = _lastReceivedActionDateTime.ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss.fff");
+                var api = _listActionsURIFormat + "&from=" + fromTime;
 
-                // Splits the messages into up to 20 slices of ceil(Length / 20) each, so every
-                // message is handled; with 45, slices of 3 cover all 45.
-                for(int i = 0; i < 20; i ++)
+                var responseContent = await NetworkFileService.Instance.GetStringFromURLAsync(api, CancellationToken.None, 10);
+                var responseDataList = JsonConvert.DeserializeObject<RelayServiceResponse.ActionResponse[]>(responseContent);
+
+                if (responseDataList.Length == 0)
                 {
-                    int slice = i;
-                    int sliceLen = (receivedMsgs.Length + 19) / 20;
-                    Task.Run(() => {
-                        int count = 0;
-                        while(count < sliceLen)
-                        {
-                            int index = slice * sliceLen + count;
-                            if(index >= receivedMsgs.Length)
-                            {
-                                break;
-                            }
-                            try
-                            {
-                                Collaboration_MessageA msg = ConvertBase64ToMessage(receivedMsgs[index].MsgSequence);
-                                var serverDateTime = DateTime.Parse(receivedMsgs[index].MsgTimestamp);
-                                  // The server DateTime is displaced some ms from the real DateTime.
-                                var nowDateTime = DateTime.UtcNow + _serverClientDiff;
-                                // Overwrites the sender's timestamp with local time moved onto the
-                                // server clock.
-                                msg.timestamp = nowDateTime.Ticks; 
-                                OnReceiveMsg(new Collaboration_MessageW(this, msg));
-                            }
-                            catch (Exception e)
-                            {
-                                Debug.LogException(e);
-                            }
-                            count++;
-                        }
-                    });
+                    await Task.Delay(100);
+                    continue;
                 }
 
-                _lastMsgDateTimeReceived = DateTime.Parse(receivedMsgs[receivedMsgs.Length - 1].MsgTimestamp);
-            }
-            catch (TimeoutException e)
-            {
-                Debug.Log(e.ToString());
-                // Ignore, server did not reply on time
+                foreach (var data in responseDataList)
+                {
+                    ParseBytesToMessage(Convert.FromBase64String(data.Payload));
+                }
+                _lastReceivedActionDateTime = responseDataList.Last().UpdatedAt;
             }
             catch (Exception e)
             {
                 Debug.LogException(e);
-                await UniTask.Yield();
+                _isTerminated = true;
+                OnDisconnected?.Invoke(this);
             }
+
+            await Task.Delay(100);
         }
     }
 
-    Collaboration_MessageA ConvertBase64ToMessage(string base64Msg)
+    private void ParseBytesToMessage(byte[] readBuffer)
     {
-        var readBuffer = Convert.FromBase64String(base64Msg);
-        Collaboration_MessageA msg;
-        
-        // Check for consistency
-        var payloadLen = (readBuffer[2] << 24) | (readBuffer[3] << 16) | (readBuffer[4] << 8) | readBuffer[5];
-        if (
-            !(readBuffer[0] == 0xfa && readBuffer[1] == 0xaf 
-            && (payloadLen + 8) == readBuffer.Length 
-            && readBuffer[payloadLen + 6] == 0xaf && readBuffer[payloadLen + 7] == 0xfa)
-            )
-        {
-            msg = null;
-            Debug.LogException(new ArgumentException("CollaborationWebClientHandler: Error when converting base64-encoded Collaboration_MessageA. Exception: Start or end bytes in SSE sequence do not match (maybe payload length)."));
-        }
-        else
-        {
-            var payload = new byte[payloadLen];
-            Array.Copy(readBuffer, 6, payload, 0, payloadLen);
-            try
-            {
-                msg = Collaboration_MessageA.toMessage(payload);
-            }
-            catch (Exception e)
-            {
-                Debug.LogException(new SerializationException("CollaborationWebClientHandler: Error when deserializing Collaboration_MessageA. Exception: ", e));
-                msg = null;
-            }
-        }
-        
-        return msg;
+        var msg = Collaboration_MessageA.toMessage(readBuffer);
+        if (OnReceiveMsg != null)
+            OnReceiveMsg(new Collaboration_MessageW(this, msg));
     }
-    
-    /// <summary>
-    /// Cancels the pending list request so the receive loop can end without waiting for a reply.
-    /// </summary>
+
     public override void Terminate()
     {
-        if (_receivingTimerTokenSource != null)
-        {
-            _receivingTimerTokenSource.Cancel();
-            Debug.Log("[CollaborationWebClientHandler] Cancelled web request for receiving actions!");   
-        }
-
         _isTerminated = true;
+        try
+        {
+            _httpWebResponse?.Close();
+        }
+        catch
+        {
+        }
     }
 }

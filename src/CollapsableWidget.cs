@@ -1,51 +1,158 @@
 using UnityEngine;
 
 /// <summary>
-/// Stores a widget's expanded height so it can be zeroed to collapse and restored on expand; a
-/// height measured while collapsed would be stored as zero.
+/// When collapsed, the section shrinks to its title's height and hides the container. When
+/// expanded, it is originalHeight tall.
 /// </summary>
 public class CollapsableWidget : MonoBehaviour
 {
-	#region Unity Functions
-	void Awake()
-	{
-		updateOriginalHeight();
-	}
-	#endregion
+    public delegate void VoidDelegator(bool state);
+    public VoidDelegator onFinishTween = null;
+	public int originalHeight = 0;
+	public GameObject goTitle = null;
+	public GameObject goContainer = null;
 
-	#region Public Functions
-	/// <summary>
-	/// Call after the content's size changes so expand() restores the new height, not a stale one.
-	/// </summary>
-	public void updateOriginalHeight()
-	{
-		// Must be read before the collapse below zeroes the height, otherwise the stored height
-		// would be zero.
-		height = widget.height;
+	public UISprite m_sprite = null;
+	public string m_SpriteCollapsedName;
+	public string m_SpriteExpandingName;
 
-		if (isCollapsed) {
-			widget.height = 0;
-		}
-	}
+	public UIEventListener eventListener = null;
 
-	public void collapse()
-	{
-		isCollapsed = true;
-		widget.height = 0;
-	}
+	public int Margin_Bottom;
 
-	public void expand()
-	{
-		isCollapsed = false;
-		widget.height = height;
-	}
-	#endregion
-	
-	#region Private properties
-	[SerializeField]
-	UIWidget widget = null;
-	[SerializeField]
 	public bool isCollapsed = false;
-	int height = 0;
-	#endregion
+
+
+	// Use this for initialization
+	void Start()
+    {
+		//address "collapsible" control
+        if (isCollapsed)
+        {
+            // The initial state comes from the inspector value, without toggling.
+            gameObject.GetComponent<UIWidget>().height = goTitle.transform.GetComponent<UIWidget>().height;
+            goContainer.SetActive(false);
+        }
+        else
+        {
+            gameObject.GetComponent<UIWidget>().height = originalHeight;
+                
+        }
+
+
+        if (null != eventListener)
+        {
+            eventListener.onClick += OnClickCollapseButton;
+        }
+
+    }
+
+
+
+
+    /// <summary>
+    /// onFinishTween receives the new isCollapsed value right after the toggle.
+    /// </summary>
+    public void OnClickCollapseButton(GameObject obj)
+    {
+        CollapseNExpansion();
+        if (onFinishTween != null)
+        {
+            onFinishTween(isCollapsed);
+        }
+            
+    }
+
+
+    public void CollapseNExpansion()
+    {
+        if (isCollapsed == false)
+        {
+            gameObject.GetComponent<UIWidget>().height = goTitle.transform.GetComponent<UIWidget>().height;
+            isCollapsed = true;
+            goContainer.SetActive(false);
+            if (null != m_sprite)
+            {
+                m_sprite.spriteName = m_SpriteCollapsedName;
+            }
+        }
+        else
+        {
+            gameObject.GetComponent<UIWidget>().height = originalHeight;
+            isCollapsed = false;
+            goContainer.SetActive(true);
+            if (null != m_sprite)
+            {
+                m_sprite.spriteName = m_SpriteExpandingName;
+            }
+            
+
+
+        }
+    }
+
+    public void updateOriginalHeight()
+    {
+        int val = 0;
+
+        // With a title of 30, a container of 120 and Margin_Bottom 10, the result is 160. A
+        // container without CollapsableWidget_Container adds 0.
+        val += goTitle.GetComponent<UIWidget>().height;
+
+        if (goContainer.GetComponent<CollapsableWidget_Container>() != null)
+        {
+            val += goContainer.GetComponent<CollapsableWidget_Container>().getHeight();
+        }
+        //else do nothing
+
+        ChangeOriginalHeight(val);
+        return;
+
+    }
+
+    /*the name of function must be ChangeOriginalHeight(int desiredValue) 
+    refer to  ClusterSBButton.cs
+ 	refer to   BuildPanelController.cs */
+    public void ChangeOriginalHeight(int desiredValue)
+    {
+        originalHeight = desiredValue + Margin_Bottom;
+        // While collapsed, the value is only stored; it applies on the next expand.
+        if (isCollapsed == false)
+        {
+            gameObject.GetComponent<UIWidget>().height = originalHeight;
+        }
+    }
+
+
+ 
+    /// <summary>
+    /// collapse and expand do nothing when already in that state, and neither fires onFinishTween.
+    /// </summary>
+    public void collapse()
+    {
+        if (isCollapsed == true)
+        {
+            //do nothing
+            return;
+        }
+        else
+        {
+            CollapseNExpansion();
+        }
+    }
+
+    public void expand()
+    {
+        if (isCollapsed == false)
+        {
+            //do nothing
+            return;
+        }
+        else
+        {
+            CollapseNExpansion();
+        }
+    }
+
+
 }

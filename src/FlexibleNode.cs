@@ -1,13 +1,12 @@
 using UnityEngine;
 
-public class FlexibleNode : MonoBehaviour
-{
+public class FlexibleNode : MonoBehaviour {
+
     private DrawableElement de;
 
-    // Use this for initialization.
-    private void Start ()
-    {
-        // Cached once at Start; null if there is no DrawableElement.
+    // Use this for initialization
+    void Start () {
+        // Caches the drawable element on the same object once at start.
         de = GetComponent<DrawableElement>();
     }
 }

@@ -1,249 +1,207 @@
 using System.Collections.Generic;
+using InstructionMaker;
 
 /// <summary>
-/// A step as reached through a chain of sub-model parts. The same LDrawStep can appear several
-/// times with different access paths, so equality and hashing use both the step and the path.
+/// A step as seen through a chain of submodel references, so the same LDrawStep reached by
+/// different paths counts as a different entry.
 /// </summary>
-public class Ins_SerializedLDrawStep
-{
-	public List<LDrawPart> AccessPath { get; set; }
-	public LDrawStep LDrawStep { get; set; }
-	public bool IsForSubModelPreview	{ get; set;	}
-	public int SubModelPreviewMultiplier { get; set; }
+public class Ins_SerializedLDrawStep {
+
+	public List<LDrawPart> AccessPath{get;set;}
+	public LDrawStep LDrawStep{get;set;}
+	public bool IsForSubModelPreview { get; set; } //this will be True for all steps of the main model if there is step views for inner submodels. For the submodel steps, it will be true if it's not the first viewing step of the submodel
+	public int SubModelPreviewMultiplier { get; set; } //the total number of preview step views that will be made available on this submodel, not counting the replaced steps.
+
 	public int Index { get; set; }
+
 	/// <summary>
-	/// Prev and Next read the manager's shared list, so Index must equal this step's position in
-	/// SerializedStepList.
+	/// Neighbours are looked up by Index in the shared serialized list, so Index must match this
+	/// entry's position there.
 	/// </summary>
 	public Ins_SerializedLDrawStep Prev
 	{
 		get
 		{
-			if(Index == 0)
+			if (Index == 0)
 			{
 				return null;
 			}
-			return Ins_StepItemDataManager.Instance.SerializedStepList[Index - 1];
+			return IStepItemDataService.Instance.SerializedStepList[Index  -1];
 		}
 	}
+
 	public Ins_SerializedLDrawStep Next
 	{
 		get
 		{
-			if (Index >= Ins_StepItemDataManager.Instance.SerializedStepList.Count - 1)
+			if (Index >= IStepItemDataService.Instance.SerializedStepList.Count - 1)
 			{
 				return null;
 			}
-			return Ins_StepItemDataManager.Instance.SerializedStepList[Index + 1];
+			return IStepItemDataService.Instance.SerializedStepList[Index + 1];
 		}
 	}
 
-	public Ins_SerializedLDrawStep(LDrawStep step, List<LDrawPart> accessPath = null, bool isForSubModelPreview = false)
-	{
-		LDrawStep = step;
-		AccessPath = accessPath;
+	public Ins_SerializedLDrawStep (LDrawStep step, List<LDrawPart> accessPath = null, bool isForSubModelPreview = false) {
+		this.LDrawStep = step;
+		this.AccessPath = accessPath;
 		IsForSubModelPreview = isForSubModelPreview;
 	}
 
-	public bool IsAccessPathSame(Ins_SerializedLDrawStep other)
-	{
+	/// <summary>
+	/// Paths match only when both are null, the same list, or equal element by element in the same
+	/// order.
+	/// </summary>
+	public bool IsAccessPathSame (Ins_SerializedLDrawStep other) {
 		return IsAccessPathSame(other.AccessPath);
 	}
 
-	/// <summary>
-	/// Two null paths are equal, but null never equals a non-null path. Otherwise the parts must
-	/// match one by one, in order.
-	/// </summary>
 	public bool IsAccessPathSame(List<LDrawPart> accessPath)
 	{
-		if (AccessPath == accessPath)
+		if (this.AccessPath == accessPath)
 		{
 			return true;
 		}
 
-		if (AccessPath == null || accessPath == null)
+		if (this.AccessPath == null || accessPath == null)
 		{
 			return false;
 		}
 
-		if (AccessPath.Count != accessPath.Count)
+		if (this.AccessPath.Count != accessPath.Count)
 		{
 			return false;
 		}
-
-		bool retValue = true;
-		for(int i =0; i < AccessPath.Count; i++)
-		{
-			if(AccessPath[i] != accessPath[i])
-			{
-				retValue = false;
+		bool isSame = true;
+		for (int i = 0; i < this.AccessPath.Count; i++) {
+			if (this.AccessPath[i] != accessPath[i]) {
+				isSame = false;
 				break;
 			}
 		}
-
-		return retValue;
+		return isSame;
 	}
-
-	public bool IsAccessPathContain(Ins_SerializedLDrawStep other)
-	{
-		return IsAccessPathContain(AccessPath, other.AccessPath);
-
+	public bool IsAccessPathContain(Ins_SerializedLDrawStep other) {
+		return IsAccessPathContain(this.AccessPath, other.AccessPath);
 	}
-
-	public bool IsAccessPathContainAndNotEq(Ins_SerializedLDrawStep other)
-	{
-		return IsAccessPathContainAndNotEq(AccessPath, other.AccessPath);
-
+	public bool IsAccessPathContainAndNotEq(Ins_SerializedLDrawStep other) {
+		return IsAccessPathContainAndNotEq(this.AccessPath, other.AccessPath);
 	}
-
 	/// <summary>
-	/// True when accessPath2 is a prefix of accessPath1, equal paths included. For example, [A, B]
-	/// contains [A] and [A, B]. A null accessPath2 matches only a null accessPath1.
+	/// True when accessPath2 is a prefix of accessPath1, e.g. [A,B,C] contains [A,B]. A null path
+	/// only contains another null path.
 	/// </summary>
-	public static bool IsAccessPathContain(List<LDrawPart> accessPath1, List<LDrawPart> accessPath2)
-	{
-		if (accessPath1 == null)
-		{
+	public static bool IsAccessPathContain(List<LDrawPart> accessPath1, List<LDrawPart> accessPath2) {
+		if (accessPath1 == null) {
 			return accessPath2 == null;
 		}
 
-		if (accessPath2 == null)
-		{
+		if (accessPath2 == null) {
+			return false;
+		}
+		if (accessPath1.Count < accessPath2.Count) {
 			return false;
 		}
 
-		if (accessPath1.Count < accessPath2.Count)
-		{
-			return false;
-		}
-
-		bool retValue = true;
-		for (int i = 0; i < accessPath2.Count; i++)
-		{
-			if (accessPath1[i] != accessPath2[i])
-			{
-				retValue = false;
+		bool isSame = true;
+		for (int i = 0; i < accessPath2.Count; i++) {
+			if (accessPath1[i] != accessPath2[i]) {
+				isSame = false;
 				break;
 			}
 		}
-
-		return retValue;
+		return isSame;
 	}
-
 	/// <summary>
-	/// Strict prefix: [A, B] against [A] is true, [A] against [A] is false. Unlike
-	/// IsAccessPathContain, a null accessPath2 counts as a prefix of any non-null path.
+	/// Like IsAccessPathContain but the paths must not be equal, so [A,B] does not count against
+	/// itself. Any non-null path counts as containing null.
 	/// </summary>
-	public static bool IsAccessPathContainAndNotEq(List<LDrawPart> accessPath1, List<LDrawPart> accessPath2)
-	{
-		if (accessPath1 == null)
-		{
+	public static bool IsAccessPathContainAndNotEq(List<LDrawPart> accessPath1, List<LDrawPart> accessPath2) {
+		if (accessPath1 == null) {
 			return false;
 		}
 
-		if (accessPath2 == null)
-		{
+		if (accessPath2 == null) {
 			return true;
 		}
-
-		if (accessPath1.Count <= accessPath2.Count)
-		{
+		if (accessPath1.Count <= accessPath2.Count) {
 			return false;
 		}
 
-		bool retValue = true;
-		for (int i = 0; i < accessPath2.Count; i++)
-		{
-			if (accessPath1[i] != accessPath2[i])
-			{
-				retValue = false;
+		bool isSame = true;
+		for (int i = 0; i < accessPath2.Count; i++) {
+			if (accessPath1[i] != accessPath2[i]) {
+				isSame = false;
 				break;
 			}
 		}
-
-		return retValue;
+		return isSame;
 	}
-
-	public static string GetStringForAccessPath(List<LDrawPart> accessPath)
-	{
-		if (accessPath == null)
-		{
+	/// <summary>
+	/// Builds a debug string such as "Car.Wheel." with a trailing dot, or "null".
+	/// </summary>
+	public static string GetStringForAccessPath(List<LDrawPart> accessPath) {
+		if (accessPath == null) {
 			return "null";
 		}
-
-		string retValue = "";
-		foreach (var part in accessPath)
-		{
-			// Every name is followed by a dot, so the result ends with one, e.g. "a.b.".
-			retValue += part.Model.ModelNameWOExt + ".";
+		string s = "";
+		foreach (var partInAccessPath in accessPath) {
+			s += partInAccessPath.Model.ModelNameWOExt + ".";
 		}
-		return retValue;
+		return s;
 	}
-
-	public static bool operator ==(Ins_SerializedLDrawStep a, Ins_SerializedLDrawStep b)
-	{
-		// Also covers both sides being null. The casts to object below keep this operator from
-		// calling itself.
-		if (ReferenceEquals(a, b))
+	/// <summary>
+	/// Equality uses the step and its path, not Index or preview flags, so the same step under two
+	/// paths stays distinct.
+	/// </summary>
+	public static bool operator == (Ins_SerializedLDrawStep a, Ins_SerializedLDrawStep b) {
+		// If both are null, or both are same instance, return true.
+		if (System.Object.ReferenceEquals(a, b))
 		{
 			return true;
 		}
 
+		// If one is null, but not both, return false.
 		if (((object)a == null) || ((object)b == null))
 		{
 			return false;
 		}
 
-		return (a.LDrawStep == b.LDrawStep) && (a.IsAccessPathSame(b));
+		return a.LDrawStep == b.LDrawStep && a.IsAccessPathSame(b);
 	}
-
-	public static bool operator !=(Ins_SerializedLDrawStep a, Ins_SerializedLDrawStep b)
-	{
+	public static bool operator != (Ins_SerializedLDrawStep a, Ins_SerializedLDrawStep b) {
 		return !(a == b);
 	}
-
-	public override bool Equals(object obj)
-	{
-		if (obj == null)
-		{
+	public override bool Equals (object obj) {
+		if (obj == null) {
 			return false;
 		}
-
-		Ins_SerializedLDrawStep p = obj as Ins_SerializedLDrawStep;
-		if ((object)p == null)
-		{
+		
+		Ins_SerializedLDrawStep item = obj as Ins_SerializedLDrawStep;
+		if ((object)item == null) {
 			return false;
 		}
-
-		return (LDrawStep == p.LDrawStep) && (IsAccessPathSame(p));
+		return LDrawStep == item.LDrawStep && this.IsAccessPathSame(item);
 	}
-
 	public bool Equals(Ins_SerializedLDrawStep p)
 	{
 		if ((object)p == null)
 		{
 			return false;
 		}
-
-		return (LDrawStep == p.LDrawStep) && (IsAccessPathSame(p));
+		return LDrawStep == p.LDrawStep && this.IsAccessPathSame(p);
 	}
-
 	/// <summary>
-	/// The sum ignores part order, which only adds collisions, since Equals checks order. LDrawStep
-	/// must be non-null here.
+	/// Summing element hashes ignores path order, which is fine because equal paths still give
+	/// equal hashes.
 	/// </summary>
-	public override int GetHashCode()
-	{
-		int retValue = LDrawStep.GetHashCode();
-
-		if(AccessPath != null)
-		{
-			for (int i = 0; i < AccessPath.Count; i++)
-			{
-				retValue += AccessPath[i].GetHashCode();
+	public override int GetHashCode() {
+		int hash = LDrawStep.GetHashCode();
+		if (this.AccessPath != null) {
+			for (int i = 0; i < this.AccessPath.Count; i++) {
+				hash += this.AccessPath[i].GetHashCode();
 			}
 		}
-
-		return retValue;
+		return hash;
 	}
 }

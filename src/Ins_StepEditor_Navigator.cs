@@ -1,143 +1,110 @@
-using System;
-using Script.Services;
+using System.Collections.Generic;
 using UnityEngine;
 
-/// <summary>
-/// Previous and next buttons move within the current step's parent model, and the edit button sets
-/// the step description.
-/// </summary>
+//This script is for the upper animation play bar
 public class Ins_StepEditor_Navigator : MonoBehaviour {
-
 	public SBButton m_PrevStep;
 	public SBButton m_NextStep;
 	public SBButton m_Edit;
+
 	public UILabel m_prevLabel;
 	public UILabel m_NextLabel;
 	public UILabel m_StepLabel;
 
-	void Start ()
-	{
+	/// <summary>
+	/// Previous and next move within the parent model of the current step only. They never cross
+	/// into other submodels.
+	/// </summary>
+	void Start () {
 		EventDelegate.Add(m_Edit.onClick, HandleEdit);
 		EventDelegate.Add(m_PrevStep.onClick, HandleGotoPrevStep);
 		EventDelegate.Add(m_NextStep.onClick, HandleGotoNextStep);
-
 		EventDelegate.Add(Ins_StepEditor.onCurrentStepChanged, HandleCurrentStepChanged);
-
 	}
 
-	void OnDestroy()
-	{
+	void OnDestroy() {
 		EventDelegate.Remove(m_Edit.onClick, HandleEdit);
 		EventDelegate.Remove(m_PrevStep.onClick, HandleGotoPrevStep);
 		EventDelegate.Remove(m_NextStep.onClick, HandleGotoNextStep);
-
 		EventDelegate.Remove(Ins_StepEditor.onCurrentStepChanged, HandleCurrentStepChanged);
 	}
 
-	void HandleEdit()
-	{
-
-		if (Ins_StepEditor.Current.CurrentStep == null)
-		{
-			return;
-		}
-
-		// Create step desc attr dialog
-		TextInputWindow.Instantiate("Description: ", "Step Desc.", Ins_StepEditor.Current.CurrentStep.Desc, 0).onSubmit += (text) =>
-		{
+	void HandleEdit() {
+		// Saving a description marks the file as modified so the change is kept.
+		TextInputWindow.Instantiate("Description: ", "Step Desc.", Ins_StepEditor.Current.CurrentStep.Desc).onSubmit += (string text) => {
 			Ins_StepEditor.Current.CurrentStep.Desc = text;
-			LoadedFileService.Instance.LoadedFile.IsModified = true;
+			Script.Services.LoadedFileService.Instance.LoadedFile.IsModified = true;
 			HandleUpdateStepText();
 		};
 	}
-
-	void HandleGotoPrevStep()
-	{
-		// Does nothing with no current step or at the first step. After a move, the selection is
-		// cleared.
-		LDrawStep step = Ins_StepEditor.Current.CurrentStep;
-
-		if (step != null)
-		{
-			int index = step.ParentModel.Steps.IndexOf(step);
-
-			if (index == 0)
-			{
+	void HandleGotoPrevStep() {
+		LDrawStep curStep = Ins_StepEditor.Current.CurrentStep;
+		if (curStep != null) {
+			int stepIndex = curStep.ParentModel.Steps.IndexOf(curStep);
+			// The first step has no previous step. The button is also disabled in this case.
+			if (stepIndex == 0) {
 				return;
 			}
 
-			LDrawStep prevStep = step.ParentModel.Steps[index - 1];
-			Ins_StepEditor.Current.CurrentStep = prevStep;
-			SelectionManager.Instance.clearSelection();
-		}		
-	}
-
-	void HandleGotoNextStep()
-	{
-		LDrawStep step = Ins_StepEditor.Current.CurrentStep;
-
-		if (step != null)
-		{
-			int index = step.ParentModel.Steps.IndexOf(step);
-
-			if (index == step.ParentModel.Steps.Count - 1)
-			{
-				return;
-			}
-
-			LDrawStep nextStep = step.ParentModel.Steps[index + 1];
-			Ins_StepEditor.Current.CurrentStep = nextStep;
-			SelectionManager.Instance.clearSelection();
+				LDrawStep piecedStep = curStep.ParentModel.Steps[stepIndex - 1];
+				Ins_StepEditor.Current.CurrentStep = piecedStep;
+				// The selection is cleared because selected parts belong to the step being left.
+				SelectionManager.Instance.clearSelection();
 		}
 	}
-
-	void HandleUpdateStepText()
-	{
+	void HandleGotoNextStep() {
 		LDrawStep curStep = Ins_StepEditor.Current.CurrentStep;
-		int curIndex = curStep.ParentModel.Steps.IndexOf(curStep);
-		// Step index 2 with the description "Wheels" gives "Step 3: Wheels". An empty description
-		// adds no suffix.
-		m_StepLabel.text = "Step " + (curIndex + 1).ToString() + (String.IsNullOrEmpty(curStep.Desc) ? "" : ": " + curStep.Desc);
+		if (curStep != null) {
+			int stepIndex = curStep.ParentModel.Steps.IndexOf(curStep);
+
+			if (stepIndex == curStep.ParentModel.Steps.Count - 1) {
+				return;
+			}
+
+				LDrawStep piecedStep = curStep.ParentModel.Steps[stepIndex + 1];
+				Ins_StepEditor.Current.CurrentStep = piecedStep;
+				SelectionManager.Instance.clearSelection();
+		}
+	}
+	void HandleUpdateStepText() {
+		LDrawStep curStep = Ins_StepEditor.Current.CurrentStep;
+		int stepIndex = curStep.ParentModel.Steps.IndexOf(curStep);
+		m_StepLabel.text = "Step " + (stepIndex + 1).ToString() + (string.IsNullOrEmpty(curStep.Desc) ? "" : ": " + curStep.Desc);
 	}
 
-	void HandleCurrentStepChanged()
-	{
+	/// <summary>
+	/// Both buttons are reset to enabled first, then the ones at either end are disabled. With a
+	/// single step, both end up disabled.
+	/// </summary>
+	void HandleCurrentStepChanged() {
 		LDrawStep curStep = Ins_StepEditor.Current.CurrentStep;
+		if (curStep != null && curStep.ParentModel != null) {
+			int stepIndex = curStep.ParentModel.Steps.IndexOf(curStep);
+			m_StepLabel.text = "Step " + (stepIndex + 1).ToString() + (string.IsNullOrEmpty(curStep.Desc) ? "" : ": " + curStep.Desc);
 
-		if (curStep != null && curStep.ParentModel != null)
-		{
-			int curIndex = curStep.ParentModel.Steps.IndexOf(curStep);
-
-			HandleUpdateStepText();
-
-			// Both buttons are first reset to enabled, then each end is disabled. With a single
-			// step, both end up disabled.
 			m_PrevStep.SetState(SBButtonColor.State.Normal, false);
 			m_NextStep.SetState(SBButtonColor.State.Normal, false);
 			m_PrevStep.GetComponent<BoxCollider>().enabled = true;
 			m_NextStep.GetComponent<BoxCollider>().enabled = true;
+			m_prevLabel.alpha = 1f;
+			m_NextLabel.alpha = 1f;
 
-			m_prevLabel.alpha = 1.0f;
-			m_NextLabel.alpha = 1.0f;
-
-			if (curIndex == 0)
-			{
+			if (stepIndex == 0) {
 				m_PrevStep.SetState(SBButtonColor.State.Disabled, true);
 				m_PrevStep.GetComponent<BoxCollider>().enabled = false;
 				m_prevLabel.alpha = 0.5f;
 			}
-
-			if (curIndex == curStep.ParentModel.Steps.Count - 1)
-			{
+			if (stepIndex == curStep.ParentModel.Steps.Count - 1) {
 				m_NextStep.SetState(SBButtonColor.State.Disabled, true);
 				m_NextStep.GetComponent<BoxCollider>().enabled = false;
 				m_NextLabel.alpha = 0.5f;
 			}
-
 		}
-		else
-		{
+		else {
 			m_StepLabel.text = "";
 		}
 	}
+
+
+	
 }

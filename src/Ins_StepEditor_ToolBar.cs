@@ -1,35 +1,24 @@
 using UnityEngine;
 
-/// <summary>
-/// Forwards the zoom buttons to the current step-editor viewport. The handlers are registered once,
-/// in Start.
-/// </summary>
+//This script is for the upper tool bar above the animation play control bar
 public class Ins_StepEditor_ToolBar : MonoBehaviour {
+	
+	[SerializeField] SBButton button_ZoomIn;
+	[SerializeField] SBButton button_ZoomOut;
 
-	[SerializeField]
-	private SBButton button_ZoomIn;
 
-	[SerializeField]
-	private SBButton button_ZoomOut;
-
-	void InitEventHandler()
-	{
-		EventDelegate.Add(button_ZoomIn.onClick, delegate ()
-		{
+	private void InitEventHandler() {
+		EventDelegate.Add(button_ZoomIn.onClick, () => {
+			// Zoom is forwarded to the current viewport, so one must exist when a button is
+			// clicked.
 			Ins_StepEditor_Viewport.Current.zoomIn();
 		});
-
-		EventDelegate.Add(button_ZoomOut.onClick, delegate ()
-		{
+		EventDelegate.Add(button_ZoomOut.onClick, () => {
 			Ins_StepEditor_Viewport.Current.zoomOut();
 		});
 	}
 
-	// Use this for initialization
 	void Start () {
-
 		InitEventHandler();
-
-	}
-	
+	}	
 }

@@ -20,7 +20,7 @@ namespace Studio.Tests
     public sealed partial class BackendJobTests
     {
         /// <summary>
-        /// OT3 / BK16: the about dialog as the installers build it opens the back end's own page of
+        /// The about dialog as the installers build it opens the back end's own page of
         /// each of its links (LDraw, POV-Ray, the renderer, the terms), from the back end's link list.
         /// Its views are scene objects, so it runs with the engine's tests.
         /// </summary>

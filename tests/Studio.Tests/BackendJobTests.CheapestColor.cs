@@ -15,7 +15,7 @@ namespace Studio.Tests
     public sealed partial class BackendJobTests
     {
         /// <summary>
-        /// E10: the colour finder's cheapest colour, on the prices the part meta data service loads
+        /// The colour finder's cheapest colour, on the prices the part meta data service loads
         /// from the back end, is the brick's cheapest colour there (marketplace colour 1 of sbrick2x2).
         /// </summary>
         [Fact]

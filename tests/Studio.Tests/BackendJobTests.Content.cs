@@ -34,7 +34,7 @@ namespace Studio.Tests
     /// </summary>
     public sealed partial class BackendJobTests
     {
-        /// <summary>BK13: the signed-in user's wanted list is kept by the back end at the address the program opens.</summary>
+        /// <summary>The signed-in user's wanted list is kept by the back end at the address the program opens.</summary>
         [Fact]
         public void SignedInUsersWantedListIsUploadedAndItsPageListsTheParts()
         {
@@ -51,7 +51,7 @@ namespace Studio.Tests
             Assert.Contains("{\"itemNumber\":\"sbrick2x2\",\"itemType\":\"Part\",\"colorId\":2,\"quantity\":3}", page);
         }
 
-        /// <summary>ST4: a deprecated API status shows the unsupported-version notice, which cannot be dismissed.</summary>
+        /// <summary>A deprecated API status shows the unsupported-version notice, which cannot be dismissed.</summary>
         [Fact]
         public void DeprecatedApiStatusShowsTheUnsupportedVersionNotice()
         {
@@ -75,7 +75,7 @@ namespace Studio.Tests
             Assert.False(notice.EnableDismiss);
         }
 
-        /// <summary>PL3: the active contest's palette is downloaded, one no longer active is removed.</summary>
+        /// <summary>The active contest's palette is downloaded, one no longer active is removed.</summary>
         [Fact]
         public void ActiveContestPaletteIsDownloadedAndAnEndedOneRemoved()
         {
@@ -97,7 +97,7 @@ namespace Studio.Tests
             Assert.Equal("~ Spring contest", File.ReadLines(Path.Combine(palettes, "Spring contest")).First());
         }
 
-        /// <summary>PL3: a contest list the server sends broken (an error page, not JSON) leaves the palettes already downloaded.</summary>
+        /// <summary>A contest list the server sends broken (an error page, not JSON) leaves the palettes already downloaded.</summary>
         [Fact]
         public void BrokenContestListLeavesTheDownloadedPalettes()
         {
@@ -123,7 +123,7 @@ namespace Studio.Tests
         }
 
         /// <summary>
-        /// BK17: the back end's feedback prompt for the palette search is ready to show once the search
+        /// The back end's feedback prompt for the palette search is ready to show once the search
         /// reaches its uses (one kept from an earlier session, one now).
         /// </summary>
         [Fact]
@@ -144,7 +144,7 @@ namespace Studio.Tests
             service.Dispose();
         }
 
-        /// <summary>PL2: a newer replacement-data version on the download server is fetched and unpacked.</summary>
+        /// <summary>A newer replacement-data version on the download server is fetched and unpacked.</summary>
         [Fact]
         public void NewerReplaceInfoIsDownloadedAndUnpacked()
         {
@@ -176,7 +176,7 @@ namespace Studio.Tests
             Assert.Equal((30, _url + "/pages/Survey?from=studio"), (config.HoldingBackTimeInDays, config.URLLogIn));
         }
 
-        /// <summary>ST5: the back end's critical notice is shown until it is dismissed, then no more.</summary>
+        /// <summary>The back end's critical notice is shown until it is dismissed, then no more.</summary>
         [Fact]
         public void DismissedCriticalNoticeIsNotShownAgain()
         {
@@ -190,7 +190,7 @@ namespace Studio.Tests
             Assert.Empty(WaitFor(() => service.LoadCriticalNotificationsAsync()));
         }
 
-        /// <summary>BK18: the launch is tracked through the program's analytics installer and reaches the back end's collector.</summary>
+        /// <summary>The launch is tracked through the program's analytics installer and reaches the back end's collector.</summary>
         [Fact]
         public void LaunchIsTrackedAtTheBackEndsCollector()
         {
@@ -217,7 +217,7 @@ namespace Studio.Tests
             Assert.Contains("\"event\": \"collector/com.snowplowanalytics.snowplow/tp2\"", File.ReadAllText(events));
         }
 
-        /// <summary>BK14: a part's weight, colours and price come from the back end in the price guide's currency.</summary>
+        /// <summary>A part's weight, colours and price come from the back end in the price guide's currency.</summary>
         [Fact]
         public void PartMetaInfoAndPriceAreLoadedFromTheBackEnd()
         {

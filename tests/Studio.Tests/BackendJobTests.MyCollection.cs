@@ -17,7 +17,7 @@ namespace Studio.Tests
     public sealed partial class BackendJobTests
     {
         /// <summary>
-        /// BP6: the sync the My Collection palette's label starts (the service's UpdatePaletteAsync)
+        /// The sync the My Collection palette's label starts (the service's UpdatePaletteAsync)
         /// fetches the signed-in user's parts from the back end and fills the palette with them in
         /// their colours and quantities, telling the label of the new sync.
         /// </summary>

@@ -127,7 +127,7 @@ namespace Studio.Tests
         }
 
         /// <summary>
-        /// BK4 and BK8: a model the program's own writer put in a project archive is uploaded, listed
+        /// A model the program's own writer put in a project archive is uploaded, listed
         /// in My Studio, downloaded where the details tab caches it and opened with its parts.
         /// </summary>
         [Fact]

@@ -43,7 +43,7 @@ namespace Studio.Tests
         }
 
         /// <summary>
-        /// BK13: the chosen parts option is handed on and remembered; when it is not on offer the next
+        /// The chosen parts option is handed on and remembered; when it is not on offer the next
         /// time (nothing selected), the dialog proceeds with all parts.
         /// </summary>
         [Fact]
@@ -64,7 +64,7 @@ namespace Studio.Tests
         }
 
         /// <summary>
-        /// PR1: a general preference's box flips the program's setting at once; closing the window and
+        /// A general preference's box flips the program's setting at once; closing the window and
         /// answering Don't Save puts the setting back.
         /// </summary>
         [Fact]

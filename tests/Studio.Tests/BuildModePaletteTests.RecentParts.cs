@@ -11,7 +11,7 @@ namespace Studio.Tests
     public partial class BuildModePaletteTests
     {
         /// <summary>
-        /// BP7: a recent part pinned as its pin's click pins it (IsPin, then the recent parts'
+        /// A recent part pinned as its pin's click pins it (IsPin, then the recent parts'
         /// UpdatePinInfo) goes first and stays first when more parts are used; the recent parts' file
         /// reads back with it pinned and the others not, as the next session loads it.
         /// </summary>
@@ -36,7 +36,7 @@ namespace Studio.Tests
         }
 
         /// <summary>
-        /// BP7: after a pinned recent part is removed, a newly used part goes right after the pins
+        /// After a pinned recent part is removed, a newly used part goes right after the pins
         /// that are left, not one place further down.
         /// </summary>
         [Fact]

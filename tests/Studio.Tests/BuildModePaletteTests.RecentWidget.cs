@@ -18,7 +18,7 @@ namespace Studio.Tests
     public partial class BuildModePaletteTests
     {
         /// <summary>
-        /// E1: after a part is placed and one pasted (each then joins the recent parts as
+        /// After a part is placed and one pasted (each then joins the recent parts as
         /// DragDropBrick and the paste join them), the start's recent-parts window keeps a cell for
         /// each of its grid's places, the newest parts first, and its frames throw nothing.
         /// </summary>

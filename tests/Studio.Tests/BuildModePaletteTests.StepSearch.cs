@@ -14,7 +14,7 @@ namespace Studio.Tests
     public partial class BuildModePaletteTests
     {
         /// <summary>
-        /// E22 filter: "wing" typed in the step list's search box, as the start builds the step list,
+        /// Filter: "wing" typed in the step list's search box, as the start builds the step list,
         /// leaves the step that holds the wing and the wing's row; the cleared box lists every step again, the wing opened by the search staying open.
         /// </summary>
         [Fact]

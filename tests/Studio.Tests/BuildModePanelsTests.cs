@@ -25,7 +25,7 @@ namespace Studio.Tests
         public void Dispose() => _scene.Dispose();
 
         /// <summary>
-        /// VW2: a click on the middle of the unturned orientation cube hits the face its camera sees
+        /// A click on the middle of the unturned orientation cube hits the face its camera sees
         /// (its back) and selects the opposite view; the cube is the start's prefab, joined by the
         /// program's installer, and the click goes through NGUI's camera as the mouse's.
         /// </summary>
@@ -75,7 +75,7 @@ namespace Studio.Tests
         }
 
         /// <summary>
-        /// E21: two submodels whose parts stand apart differently are linked only after the link
+        /// Two submodels whose parts stand apart differently are linked only after the link
         /// window (the start's prefab) is answered with Okay; both parts then name the kept model.
         /// </summary>
         [Fact]

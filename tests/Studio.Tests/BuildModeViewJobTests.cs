@@ -26,7 +26,7 @@ namespace Studio.Tests
         public void Dispose() => _scene.Dispose();
 
         /// <summary>
-        /// VW3: the menu's Add Viewport splits the single viewport in two and fires the layout
+        /// The menu's Add Viewport splits the single viewport in two and fires the layout
         /// signal the viewports panel rebuilds on; deleting the added one leaves one again.
         /// </summary>
         [Fact]
@@ -50,7 +50,7 @@ namespace Studio.Tests
         }
 
         /// <summary>
-        /// VW3: deleting the left of two viewports (turned to the top view) leaves the added right
+        /// Deleting the left of two viewports (turned to the top view) leaves the added right
         /// one with its own free camera, not the removed one's orientation.
         /// </summary>
         [Fact]
@@ -68,7 +68,7 @@ namespace Studio.Tests
         }
 
         /// <summary>
-        /// VW4: View > Hide Side Panel hides the side panel's contents (the start's right panel) and
+        /// View > Hide Side Panel hides the side panel's contents (the start's right panel) and
         /// Show Side Panel brings them back.
         /// </summary>
         [Fact]

@@ -17,7 +17,7 @@ namespace Studio.Tests
         public void Dispose() => _scene.Dispose();
 
         /// <summary>
-        /// VW5: the ground of the build-mode preferences installer, as the start configures it, starts
+        /// The ground of the build-mode preferences installer, as the start configures it, starts
         /// sized to the model (32 x 32 studs when chosen by hand), and the ground key's handlers
         /// (Ctrl+B) hide and show it.
         /// </summary>

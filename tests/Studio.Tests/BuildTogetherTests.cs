@@ -34,7 +34,7 @@ namespace Studio.Tests
             _scene.Dispose();
         }
 
-        /// <summary>CO2: a host that answered the discovery is joined with its password only; an unknown host id is no session.</summary>
+        /// <summary>A host that answered the discovery is joined with its password only; an unknown host id is no session.</summary>
         [Fact]
         public void VerifyHost_TakesTheAdvertisedHostsPasswordAndRefusesAWrongOneOrAnUnknownHost()
         {
@@ -46,7 +46,7 @@ namespace Studio.Tests
             Assert.Equal(-1, _manager.VerifyHost("2", "pw"));
         }
 
-        /// <summary>CO3, CO4: an edit from the joiner reaches the host and the host's chat line the joiner, over the session's connection.</summary>
+        /// <summary>An edit from the joiner reaches the host and the host's chat line the joiner, over the session's connection.</summary>
         [Fact]
         public void Messages_CrossTheSessionsConnectionBothWays()
         {
@@ -86,7 +86,7 @@ namespace Studio.Tests
         }
 
         /// <summary>
-        /// CO3: when the session's connection is gone, a message the host sends fails without
+        /// When the session's connection is gone, a message the host sends fails without
         /// ending its send loop, which goes on retrying and reports the failure to send.
         /// </summary>
         [Fact]
@@ -119,7 +119,7 @@ namespace Studio.Tests
             }
         }
 
-        /// <summary>CO5: in a session, Build Together shows the session's dialog; Disconnect and its confirmation close the session.</summary>
+        /// <summary>In a session, Build Together shows the session's dialog; Disconnect and its confirmation close the session.</summary>
         [Fact]
         public void BuildTogether_InASession_DisconnectAndItsConfirmationCloseTheSession()
         {

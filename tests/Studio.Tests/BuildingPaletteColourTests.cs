@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Studio.Tests
 {
-    /// <summary>E9, the building palette's own colour, on the palette the start builds.</summary>
+    /// <summary>The building palette's own colour, on the palette the start builds.</summary>
     [Collection("Engine")]
     public class BuildingPaletteColourTests : IDisposable
     {

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Studio.Tests
 {
-    /// <summary>Build mode's camera (VW1), on the program's orbit control as a viewport's rig holds it.</summary>
+    /// <summary>Build mode's camera, on the program's orbit control as a viewport's rig holds it.</summary>
     [Collection("Engine")]
     public class CameraViewTests : IDisposable
     {
@@ -13,7 +13,7 @@ namespace Studio.Tests
         public void Dispose() => _scene.Dispose();
 
         /// <summary>
-        /// VW1: a pan of 30 (the arrow keys' and the hand tool's step) at the default distance moves
+        /// A pan of 30 (the arrow keys' and the hand tool's step) at the default distance moves
         /// the point the camera orbits 7.5 across the view, and the camera keeps its distance to it.
         /// </summary>
         [Fact]

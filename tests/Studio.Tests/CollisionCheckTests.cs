@@ -6,7 +6,7 @@ using Xunit;
 namespace Studio.Tests
 {
     /// <summary>
-    /// E12: the collision check's contacts. A part's box triggers (the program's Part_BoxCollider relay
+    /// The collision check's contacts. A part's box triggers (the program's Part_BoxCollider relay
     /// under the start's Part prefab) hear the other part's mesh collider when the player loop's fixed
     /// step finds them overlapping, and hear it leave.
     /// </summary>

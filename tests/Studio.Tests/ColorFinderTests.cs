@@ -29,7 +29,7 @@ namespace Studio.Tests
         }
 
         /// <summary>
-        /// PR5: the build-mode installer, as the start fills it, binds the scene's colour finder; the
+        /// The build-mode installer, as the start fills it, binds the scene's colour finder; the
         /// finder's filter button opens the filter dialog on the filter settings the installer binds,
         /// and the dialog's On button turns the filter on.
         /// </summary>

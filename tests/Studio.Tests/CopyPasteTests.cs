@@ -7,7 +7,7 @@ using Xunit;
 namespace Studio.Tests
 {
     /// <summary>
-    /// E7: Edit > Copy and Paste through MenuHandler.Current, on a model opened through the loader
+    /// Edit > Copy and Paste through MenuHandler.Current, on a model opened through the loader
     /// chain, with the build mode's copy-and-paste service bound as its installer binds it.
     /// </summary>
     [Collection("Engine")]
@@ -57,7 +57,7 @@ namespace Studio.Tests
             Assert.Equal(2, file.ActiveModel.SubLDrawPartsList.Count);
         }
 
-        /// <summary>E7: with no viewport open, Paste still selects the pasted copy.</summary>
+        /// <summary>With no viewport open, Paste still selects the pasted copy.</summary>
         [Fact]
         public void PasteWithNoViewport_SelectsTheCopy()
         {

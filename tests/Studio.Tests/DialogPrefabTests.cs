@@ -55,7 +55,7 @@ namespace Studio.Tests
             Assert.Empty(UICamera.filterEventNotifyByTag);
         }
 
-        /// <summary>F6: closing a modified file asks Save, Don't Save or Cancel; Don't Save answers false.</summary>
+        /// <summary>Closing a modified file asks Save, Don't Save or Cancel; Don't Save answers false.</summary>
         [Fact]
         public void SaveNoCancelMessageDialog_DontSaveSubmitsFalse()
         {

@@ -9,7 +9,7 @@ using Xunit;
 namespace Studio.Tests
 {
     /// <summary>
-    /// E17: a hose being edited, its manipulator on the hose part's object as FlexibleBrickManager
+    /// A hose being edited, its manipulator on the hose part's object as FlexibleBrickManager
     /// adds it, over the tips and segments the game world draws for the part (as hose.dat holds them).
     /// </summary>
     [Collection("Engine")]

@@ -20,7 +20,7 @@ using Zenject;
 
 namespace Studio.Tests
 {
-    /// <summary>The home screen's lists (#29: BK6, BK10) as its installers build them from the layouts the start ships.</summary>
+    /// <summary>The home screen's lists as its installers build them from the layouts the start ships.</summary>
     [Collection("Engine")]
     public class HomeScreenListTests : IDisposable
     {
@@ -57,7 +57,7 @@ namespace Studio.Tests
             return (HomeScreenView)container.Resolve<IHomeScreenView.Factory>().Create();
         }
 
-        /// <summary>BK6: a page of gallery models shows every card, not just the first (the list is as wide and high as its layout).</summary>
+        /// <summary>A page of gallery models shows every card, not just the first (the list is as wide and high as its layout).</summary>
         [Fact]
         public void GalleryListShowsEachModelOfThePage()
         {
@@ -82,7 +82,7 @@ namespace Studio.Tests
             Assert.Equal(270f, itemSize.x, 3);
         }
 
-        /// <summary>BK10: a click on a featured card shown on the desktop opens its link; a survey card opens its form and is dismissed.</summary>
+        /// <summary>A click on a featured card shown on the desktop opens its link; a survey card opens its form and is dismissed.</summary>
         [Fact]
         public void FeaturedCardClickOpensItsLinkAndTheSurveyIsDismissed()
         {

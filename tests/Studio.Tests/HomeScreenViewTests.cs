@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Studio.Tests
 {
-    /// <summary>The home screen (ST10, OT1) as its installers build it from the layouts the start ships.</summary>
+    /// <summary>The home screen as its installers build it from the layouts the start ships.</summary>
     [Collection("Engine")]
     public class HomeScreenViewTests : IDisposable
     {

@@ -14,7 +14,7 @@ namespace Studio.Tests
 {
     public partial class InitializationSequenceTests
     {
-        /// <summary>OT4: Troubleshoot, then Yes in the start's troubleshooting window, backs the cached data up.</summary>
+        /// <summary>Troubleshoot, then Yes in the start's troubleshooting window, backs the cached data up.</summary>
         [Fact]
         public void TroubleshootAfterAFailedCriticalStepMovesTheCachedDataIntoABackupFolder()
         {

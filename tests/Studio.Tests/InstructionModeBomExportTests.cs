@@ -9,7 +9,7 @@ namespace Studio.Tests
     /// <summary>Instruction mode's export dialog (the start's prefab) writing the parts list of the pages, on a model of the shipped parts.</summary>
     public partial class ShippedDataTests
     {
-        /// <summary>IM20: with a page range that shows its warning, the dialog's Export refuses instead of exporting the earlier valid range.</summary>
+        /// <summary>With a page range that shows its warning, the dialog's Export refuses instead of exporting the earlier valid range.</summary>
         [Fact]
         public void ExportWithAnInvalidPageRangeIsRefused()
         {
@@ -38,7 +38,7 @@ namespace Studio.Tests
             }
         }
 
-        /// <summary>IM20: the dialog's BOM button, answered by the save dialog, writes the CSV with a row for each step's part.</summary>
+        /// <summary>The dialog's BOM button, answered by the save dialog, writes the CSV with a row for each step's part.</summary>
         [Fact]
         public void ExportBomWritesACsvRowForEachStepsPart()
         {

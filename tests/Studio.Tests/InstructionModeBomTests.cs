@@ -9,7 +9,7 @@ namespace Studio.Tests
     /// <summary>Page design's bill of materials on a model of the shipped parts, laid out by the program's BOMManager.</summary>
     public partial class ShippedDataTests
     {
-        /// <summary>IM16: a bill of materials on a page lists the model's parts, the submodel's taken apart, with their counts.</summary>
+        /// <summary>A bill of materials on a page lists the model's parts, the submodel's taken apart, with their counts.</summary>
         [Fact]
         public void BillOfMaterials_ListsTheModelsPartsWithCounts()
         {

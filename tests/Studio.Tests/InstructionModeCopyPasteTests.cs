@@ -10,7 +10,7 @@ namespace Studio.Tests
 {
     public partial class InstructionModePageJobTests
     {
-        /// <summary>IM14: a text item added to a step, copied and pasted by instruction mode's copy service, leaves two text items on the step, the pasted one offset.</summary>
+        /// <summary>A text item added to a step, copied and pasted by instruction mode's copy service, leaves two text items on the step, the pasted one offset.</summary>
         [Fact]
         public void TextItemCopiedAndPasted_LeavesTwoTextItemsOnTheStep()
         {

@@ -10,7 +10,7 @@ namespace Studio.Tests
     /// <summary>Page design's items on a model of the shipped parts, through the program's BelleMexWrapper as the page view calls it.</summary>
     public partial class ShippedDataTests
     {
-        /// <summary>IM13: Convert to callout on the submodel's first step makes a callout holding the submodel's two steps.</summary>
+        /// <summary>Convert to callout on the submodel's first step makes a callout holding the submodel's two steps.</summary>
         [Fact]
         public void ConvertToCallout_PutsTheSubmodelsStepsInACallout()
         {
@@ -26,7 +26,7 @@ namespace Studio.Tests
             Ins_PageDesign_PageView.Current = null;
         }
 
-        /// <summary>IM15: the size guide made from the parts ticked in its selection dialog lists each part once on its step.</summary>
+        /// <summary>The size guide made from the parts ticked in its selection dialog lists each part once on its step.</summary>
         [Fact]
         public void SizeGuideOfTheTickedParts_ListsThemOnTheStep()
         {

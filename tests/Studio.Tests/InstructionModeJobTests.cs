@@ -20,7 +20,7 @@ namespace Studio.Tests
             Ins_StepEditor.Current = null;
         }
 
-        /// <summary>IM3: a number typed in the left panel goes to that step (past the last, the last); the navigator goes back one.</summary>
+        /// <summary>A number typed in the left panel goes to that step (past the last, the last); the navigator goes back one.</summary>
         [Fact]
         public void StepNumberGoesToThatStepAndPreviousGoesBack()
         {
@@ -51,7 +51,7 @@ namespace Studio.Tests
             Assert.Equal("Step 2", navigator.m_StepLabel.text);
         }
 
-        /// <summary>IM18: Edit > Reset, answered Yes, drops the model's instruction customizations.</summary>
+        /// <summary>Edit > Reset, answered Yes, drops the model's instruction customizations.</summary>
         [Fact]
         public void ResetAnsweredYesDropsTheInstructionData()
         {
@@ -75,7 +75,7 @@ namespace Studio.Tests
             Assert.False(file.TryGetInsData(out _));
         }
 
-        /// <summary>IM9: page setup margins saved with decimal commas (a comma-decimal system's file) are read at their size, as the instruction data reads its PageSetup element.</summary>
+        /// <summary>Page setup margins saved with decimal commas (a comma-decimal system's file) are read at their size, as the instruction data reads its PageSetup element.</summary>
         [Fact]
         public void PageSetupMarginsWithDecimalCommasAreReadAtTheirSize()
         {
@@ -87,7 +87,7 @@ namespace Studio.Tests
             Assert.Equal(new Vector4(12.5f, 12.5f, 10f, 7.5f), pageSetup.Margins);
         }
 
-        /// <summary>IM9: the page setup dialog (the start's prefab, through its factory) turns the page to portrait on Apply.</summary>
+        /// <summary>The page setup dialog (the start's prefab, through its factory) turns the page to portrait on Apply.</summary>
         [Fact]
         public void PageSetupSwitchAndApplyTurnThePage()
         {

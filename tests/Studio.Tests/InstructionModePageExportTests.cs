@@ -13,7 +13,7 @@ namespace Studio.Tests
     /// <summary>Instruction mode's export of the pages, through the render world and page prefab as the start builds them, on a model of the shipped parts.</summary>
     public partial class ShippedDataTests
     {
-        /// <summary>IM19: a PNG export into a folder that is gone fails, and leaves the render world's edge thickness and the hidden page as they were.</summary>
+        /// <summary>A PNG export into a folder that is gone fails, and leaves the render world's edge thickness and the hidden page as they were.</summary>
         [Fact]
         public void ExportAsPngIntoAMissingFolder_LeavesTheEdgeThicknessAndPageAsBefore()
         {
@@ -37,7 +37,7 @@ namespace Studio.Tests
             }
         }
 
-        /// <summary>IM19: all pages exported as PDF give a PDF page each at the page setup's paper size; pages 2-3 as PNG give a file each, named by page and scale.</summary>
+        /// <summary>All pages exported as PDF give a PDF page each at the page setup's paper size; pages 2-3 as PNG give a file each, named by page and scale.</summary>
         [Fact]
         public void ExportAsPdfWritesAPageEachAndAsPngAFileForEachPageOfTheRange()
         {

@@ -36,7 +36,7 @@ namespace Studio.Tests
             Ins_PageDesign_PageView.Current = null;
         }
 
-        /// <summary>IM1: Instruction Maker, confirmed with Okay, asks the scene loading service for instruction mode.</summary>
+        /// <summary>Instruction Maker, confirmed with Okay, asks the scene loading service for instruction mode.</summary>
         [Fact]
         public void InstructionMakerOkayLoadsInstructionMode()
         {
@@ -51,7 +51,7 @@ namespace Studio.Tests
             Assert.Equal(SceneLoadingService.InstructionModeSceneIndex, _loadedScene);
         }
 
-        /// <summary>IM2: Exit in instruction mode drops its worlds and goes back to build mode.</summary>
+        /// <summary>Exit in instruction mode drops its worlds and goes back to build mode.</summary>
         [Fact]
         public void ExitInstructionMakerLoadsBuildMode()
         {
@@ -67,7 +67,7 @@ namespace Studio.Tests
             Assert.Equal(SceneLoadingService.BuildModeSceneIndex, _loadedScene);
         }
 
-        /// <summary>IM10: the 1x2 template applied to the following pages puts two steps on each page.</summary>
+        /// <summary>The 1x2 template applied to the following pages puts two steps on each page.</summary>
         [Fact]
         public void TemplateAppliedToFollowingPagesPutsTwoStepsOnAPage()
         {
@@ -107,7 +107,7 @@ namespace Studio.Tests
                 $"fitted {picture.width * picture.transform.localScale.x} x {picture.height * picture.transform.localScale.y}");
         }
 
-        /// <summary>IM11: an empty page added after the first, locked, then deleted as the page card list's trash deletes it.</summary>
+        /// <summary>An empty page added after the first, locked, then deleted as the page card list's trash deletes it.</summary>
         [Fact]
         public void EmptyPageAddedLockedAndDeleted()
         {

@@ -10,7 +10,7 @@ namespace Studio.Tests
     /// <summary>Page design's styles on a model of the shipped parts, through the program's BelleMexWrapper as the properties panels call it.</summary>
     public partial class ShippedDataTests
     {
-        /// <summary>IM12: the global style's new-part highlight is on, and its On button keeps it on.</summary>
+        /// <summary>The global style's new-part highlight is on, and its On button keeps it on.</summary>
         [Fact]
         public void NewPartHighlightOnButtonKeepsHighlightingOn()
         {
@@ -25,7 +25,7 @@ namespace Studio.Tests
             Ins_PageDesign_PageView.Current = null;
         }
 
-        /// <summary>IM12: the global page border thickness, shown as "8px", edited to "5px" in its field, is committed as 5 when the field loses focus.</summary>
+        /// <summary>The global page border thickness, shown as "8px", edited to "5px" in its field, is committed as 5 when the field loses focus.</summary>
         [Fact]
         public void PageBorderThicknessTypedBeforeItsPxSuffixIsCommitted()
         {
@@ -42,7 +42,7 @@ namespace Studio.Tests
             Ins_PageDesign_PageView.Current = null;
         }
 
-        /// <summary>IM12: the model's style, under a name no stored custom style has, edited and saved with the Save button, is stored under that name.</summary>
+        /// <summary>The model's style, under a name no stored custom style has, edited and saved with the Save button, is stored under that name.</summary>
         [Fact]
         public void EditedStyleOfANewName_IsSavedByTheSaveButton()
         {
@@ -65,7 +65,7 @@ namespace Studio.Tests
             Ins_PageDesign_PageView.Current = null;
         }
 
-        /// <summary>IM12: a step's own parts-list border made the global one (its Update Global button), then undone, stays the step's own.</summary>
+        /// <summary>A step's own parts-list border made the global one (its Update Global button), then undone, stays the step's own.</summary>
         [Fact]
         public void PartsListStyleOfAStepMadeGlobal_IsUndoneWithTheStepKeepingItsOwnLook()
         {
@@ -108,7 +108,7 @@ namespace Studio.Tests
             return panel;
         }
 
-        /// <summary>IM12: a step's own step-number size and the global one, as the properties panels set them; undo takes both back.</summary>
+        /// <summary>A step's own step-number size and the global one, as the properties panels set them; undo takes both back.</summary>
         [Fact]
         public void StepNumberSizeOfAStepAndOfTheGlobalStyle_IsUndone()
         {

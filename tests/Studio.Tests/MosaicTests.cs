@@ -11,7 +11,7 @@ namespace Studio.Tests
     public partial class ShippedDataTests
     {
         /// <summary>
-        /// MO1: the mosaic window waits until every part its tables offer has meta data and prices,
+        /// The mosaic window waits until every part its tables offer has meta data and prices,
         /// so each maps (shipped part definitions, with the back end's new-parts updates applied
         /// over them) to an item the back end's catalog prices; so does each baseplate it places.
         /// </summary>
@@ -69,7 +69,7 @@ namespace Studio.Tests
             Directory.Delete(_folder, true);
         }
 
-        /// <summary>MO2: a picture's settings saved with the recent list come back when the list is read at the next start.</summary>
+        /// <summary>A picture's settings saved with the recent list come back when the list is read at the next start.</summary>
         [Fact]
         public void RecentPictureComesBackWithItsSettings()
         {
@@ -85,7 +85,7 @@ namespace Studio.Tests
             Assert.Equal((6, 6, MosaicConfig.BrickTypeT.Tile, false), (settings.Width, settings.Height, settings.BrickType, settings.GenerateABase));
         }
 
-        /// <summary>MO3: the viewport's picture, deleted when the mosaic is cleared, leaves the recent list; other pictures stay.</summary>
+        /// <summary>The viewport's picture, deleted when the mosaic is cleared, leaves the recent list; other pictures stay.</summary>
         [Fact]
         public void ClearedViewportPictureLeavesTheRecentList()
         {

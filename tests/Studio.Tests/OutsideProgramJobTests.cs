@@ -33,7 +33,7 @@ namespace Studio.Tests
             Directory.Delete(_folder, true);
         }
 
-        /// <summary>ST2 "Update now": the Windows player starts the patcher with the runas verb, which the start's desktop shell lets run here.</summary>
+        /// <summary>"Update now": the Windows player starts the patcher with the runas verb, which the start's desktop shell lets run here.</summary>
         [Fact]
         public void UpdateNowStartsThePatcherInItsFolderWithForceUpdate()
         {
@@ -53,7 +53,7 @@ namespace Studio.Tests
             Assert.StartsWith(_folder + " -forceUpdate", File.ReadAllText(started));
         }
 
-        /// <summary>EX9: the sign-in and upload against the site's stand-in in the back end keep the exported file there.</summary>
+        /// <summary>The sign-in and upload against the site's stand-in in the back end keep the exported file there.</summary>
         [Fact]
         public void ASignedInUploadIsKeptByTheSharingSite()
         {

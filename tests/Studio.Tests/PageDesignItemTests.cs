@@ -21,7 +21,7 @@ namespace Studio.Tests
         }
 
         /// <summary>
-        /// IM8: a one-slot page's step picture lies over the page's middle, where a click picks the
+        /// A one-slot page's step picture lies over the page's middle, where a click picks the
         /// step's part (the slot, step and picture fill their parents from the bottom-left corner).
         /// </summary>
         [Fact]
@@ -43,7 +43,7 @@ namespace Studio.Tests
             Assert.InRange(centre.y, -1f, 1f);
         }
 
-        /// <summary>IM17: Send to Back puts a step's number behind the step's other parts, and the step's data keeps its depth.</summary>
+        /// <summary>Send to Back puts a step's number behind the step's other parts, and the step's data keeps its depth.</summary>
         [Fact]
         public void SendToBackPutsTheStepNumberBehindTheStepsOtherParts()
         {

@@ -40,7 +40,7 @@ namespace Studio.Tests
         }
 
         /// <summary>
-        /// IM12: the global style's callout fill checkbox turns the fill over, and undo takes the
+        /// The global style's callout fill checkbox turns the fill over, and undo takes the
         /// change back.
         /// </summary>
         [Fact]
@@ -76,7 +76,7 @@ namespace Studio.Tests
         }
 
         /// <summary>
-        /// IM7: with a step selected on the page, the panel shows the step's page with its view
+        /// With a step selected on the page, the panel shows the step's page with its view
         /// setup (camera angle, scale, model orientation), and hides the page's own properties.
         /// </summary>
         [Fact]

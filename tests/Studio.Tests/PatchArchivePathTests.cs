@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Studio.Tests
 {
-    // ST3: entries of a patch or palette archive must land inside the folder they are unpacked to.
+    // Entries of a patch or palette archive must land inside the folder they are unpacked to.
     public class PatchArchivePathTests
     {
         [Fact]

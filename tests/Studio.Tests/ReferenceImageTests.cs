@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Studio.Tests
 {
-    /// <summary>E27: a reference image kept in an .io as the save writes it comes back when the loader opens the file.</summary>
+    /// <summary>A reference image kept in an .io as the save writes it comes back when the loader opens the file.</summary>
     public class ReferenceImageTests
     {
         [Fact]

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Studio.Tests
 {
-    /// <summary>E4: the rotate keys are reachable from a first start's configuration.</summary>
+    /// <summary>The rotate keys are reachable from a first start's configuration.</summary>
     public class RotateKeysTests
     {
         /// <summary>

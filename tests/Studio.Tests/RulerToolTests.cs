@@ -7,7 +7,7 @@ using Object = UnityEngine.Object;
 
 namespace Studio.Tests
 {
-    /// <summary>E16: the ruler, made from the prefabs the start builds for the paths it loads them by.</summary>
+    /// <summary>The ruler, made from the prefabs the start builds for the paths it loads them by.</summary>
     [Collection("Engine")]
     public class RulerToolTests : IDisposable
     {

@@ -14,7 +14,7 @@ namespace Studio.Tests
     public partial class ShippedDataTests
     {
         /// <summary>
-        /// E18: with hingeassy.dat placed 80 along z and edited (the assembly palette's button), the
+        /// With hingeassy.dat placed 80 along z and edited (the assembly palette's button), the
         /// arrow key's turn of its top about the pointed spot (the top's own place) leaves the top
         /// where it is in the assembly, as it does at the origin.
         /// </summary>
@@ -43,7 +43,7 @@ namespace Studio.Tests
         }
 
         /// <summary>
-        /// E8: X 40 typed into the move tool (opened as its key opens it, from the start's prefab) moves
+        /// X 40 typed into the move tool (opened as its key opens it, from the start's prefab) moves
         /// the selected brick there, and one undo puts it back.
         /// </summary>
         [Fact]

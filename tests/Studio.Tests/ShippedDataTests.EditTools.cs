@@ -17,7 +17,7 @@ namespace Studio.Tests
     public partial class ShippedDataTests
     {
         /// <summary>
-        /// E9: once the model is fully loaded, the colour service StudioForAllInstaller binds lists the
+        /// Once the model is fully loaded, the colour service StudioForAllInstaller binds lists the
         /// model's colours at its late tick, and "colour used in the model no. 2", chosen as its key
         /// does with nothing selected, becomes the current colour.
         /// </summary>
@@ -41,7 +41,7 @@ namespace Studio.Tests
         }
 
         /// <summary>
-        /// E13: the viewport menu's Align > Bottom, through the key manager's align handler, puts the
+        /// The viewport menu's Align > Bottom, through the key manager's align handler, puts the
         /// selected parts' bottoms level with the lowest one.
         /// </summary>
         [Fact]
@@ -61,7 +61,7 @@ namespace Studio.Tests
         }
 
         /// <summary>
-        /// E11: with the shipped connectivity, the connect tool moves the selected brick so that the
+        /// With the shipped connectivity, the connect tool moves the selected brick so that the
         /// connection picked on it first (an anti-stud) joins the one picked on the other brick (a stud):
         /// the first brick then sits on the second.
         /// </summary>

@@ -17,7 +17,7 @@ namespace Studio.Tests
     public partial class ShippedDataTests
     {
         /// <summary>
-        /// EX2: File > Export As LXF asks for the version in the build-mode popup its installer binds;
+        /// File > Export As LXF asks for the version in the build-mode popup its installer binds;
         /// the legacy choice writes version 5, and the start's result window lists each part left out.
         /// </summary>
         [Fact]

@@ -9,7 +9,7 @@ namespace Studio.Tests
 {
     public partial class ShippedDataTests
     {
-        /// <summary>IM5: generate steps divides a one-step stack of the shipped bricks bottom-up, by their connections.</summary>
+        /// <summary>Generate steps divides a one-step stack of the shipped bricks bottom-up, by their connections.</summary>
         [Fact]
         public void GenerateSteps_DividesAOneStepStackBottomUp()
         {

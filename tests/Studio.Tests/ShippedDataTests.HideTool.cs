@@ -9,7 +9,7 @@ namespace Studio.Tests
     public partial class ShippedDataTests
     {
         /// <summary>
-        /// E15: the start's toolbar's Hide tool, chosen and used on a part as a viewport click in its
+        /// The start's toolbar's Hide tool, chosen and used on a part as a viewport click in its
         /// mode uses it, hides that part (BelleMexWrapper.hideBricks) and leaves the other shown.
         /// </summary>
         [Fact]

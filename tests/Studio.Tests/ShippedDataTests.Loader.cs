@@ -18,7 +18,7 @@ namespace Studio.Tests
     public partial class ShippedDataTests
     {
         /// <summary>
-        /// F2: a corrupt .io opened over a model (GameWorld shows its progress box on the load's signal)
+        /// A corrupt .io opened over a model (GameWorld shows its progress box on the load's signal)
         /// closes the box and tells the user; the model stays open and, the message answered, the keys
         /// go through again.
         /// </summary>
@@ -44,7 +44,7 @@ namespace Studio.Tests
             Assert.Empty(UICamera.filterEventNotifyByTag);
         }
 
-        /// <summary>PL7: the loader, with the service StudioInstaller binds beside it, opens the outdated brick under its current name.</summary>
+        /// <summary>The loader, with the service StudioInstaller binds beside it, opens the outdated brick under its current name.</summary>
         [Fact]
         public void OpenModel_GivesAnOutdatedPartItsCurrentName()
         {
@@ -57,7 +57,7 @@ namespace Studio.Tests
             Assert.Equal("Brick 1 x 2", part.Model.Description);
         }
 
-        /// <summary>F2: a part file kept beside the model, in no library, is loaded from the model's folder.</summary>
+        /// <summary>A part file kept beside the model, in no library, is loaded from the model's folder.</summary>
         [Fact]
         public void OpenModel_LoadsAPartFileKeptBesideTheModel()
         {
@@ -70,7 +70,7 @@ namespace Studio.Tests
             Assert.Equal("My part", part.Model.Description);
         }
 
-        /// <summary>PL1: once an update is downloaded, the next start's check finds it in the local history and offers nothing.</summary>
+        /// <summary>Once an update is downloaded, the next start's check finds it in the local history and offers nothing.</summary>
         [Fact]
         public void PartsUpdate_ASecondCheckOffersNoUpdateAlreadyDownloaded()
         {

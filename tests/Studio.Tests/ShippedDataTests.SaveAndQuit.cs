@@ -10,7 +10,7 @@ namespace Studio.Tests
 {
     public partial class ShippedDataTests
     {
-        /// <summary>F4: the .io's model.lxfml of a file that places a submodel twice and was never opened in instruction mode.</summary>
+        /// <summary>The .io's model.lxfml of a file that places a submodel twice and was never opened in instruction mode.</summary>
         [Fact]
         public void SaveAsIo_WritesTheLxfmlOfASubmodelPlacedTwiceWithNoInstructionData()
         {
@@ -28,7 +28,7 @@ namespace Studio.Tests
             Assert.Equal(2, document.SelectNodes("//Brick[@designID='90001']").Count);
         }
 
-        /// <summary>F4: the v9.0 LXFML of a file that places a submodel twice gives each placed brick one instruction step.</summary>
+        /// <summary>The v9.0 LXFML of a file that places a submodel twice gives each placed brick one instruction step.</summary>
         [Fact]
         public void ExportLxfmlV9_GivesEachBrickOfASubmodelPlacedTwiceOneInstructionStep()
         {
@@ -39,7 +39,7 @@ namespace Studio.Tests
             Assert.Equal(2, ins.Count);
         }
 
-        /// <summary>F4: an LXFML whose building instructions hold sub-builds, with no outliner groups, opens with their bricks in the model.</summary>
+        /// <summary>An LXFML whose building instructions hold sub-builds, with no outliner groups, opens with their bricks in the model.</summary>
         [Fact]
         public void OpenLxfmlV9_KeepsTheBricksOfItsSubBuildsWhenItHasNoOutlinerGroups()
         {
@@ -71,7 +71,7 @@ namespace Studio.Tests
             return _container.Resolve<LDrawConverter_V90>().ConvertLDrawToLXFML(file, file.ActiveModel.ModelName);
         }
 
-        /// <summary>ST12: at quit the model library stops its loader thread, and what the quit does next still runs.</summary>
+        /// <summary>At quit the model library stops its loader thread, and what the quit does next still runs.</summary>
         [Fact]
         public void Quit_StopsTheModelLibrarysLoaderThreadWithoutThrowing()
         {

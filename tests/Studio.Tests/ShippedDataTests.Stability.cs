@@ -11,7 +11,7 @@ namespace Studio.Tests
     public partial class ShippedDataTests
     {
         /// <summary>
-        /// E26: the stability test's result panel, as the start builds it, shows once the toolbar's
+        /// The stability test's result panel, as the start builds it, shows once the toolbar's
         /// test runs; its second tab runs the detached-sections check (MenuHandler.RunStabilityTest),
         /// which counts a plate standing apart from a stack of two bricks as one detached section and
         /// marks it, leaving the stack as the main build; its Close ends the test and hides it.

@@ -13,7 +13,7 @@ namespace Studio.Tests
     public partial class ShippedDataTests
     {
         /// <summary>
-        /// BP3: a part tile's menu, as the start builds the tile and its menu, hides the part from the
+        /// A part tile's menu, as the start builds the tile and its menu, hides the part from the
         /// Main palette (with the hide alert) and, in the Hidden Parts palette, restores it.
         /// </summary>
         [Fact]
@@ -39,7 +39,7 @@ namespace Studio.Tests
         }
 
         /// <summary>
-        /// BP3: a custom palette's row, as the start builds it, shows its Delete under the pointer; its
+        /// A custom palette's row, as the start builds it, shows its Delete under the pointer; its
         /// confirmation's Delete removes the palette.
         /// </summary>
         [Fact]
@@ -61,7 +61,7 @@ namespace Studio.Tests
         }
 
         /// <summary>
-        /// BP3: a category tab's "Reset to default" reads the category definition's default order
+        /// A category tab's "Reset to default" reads the category definition's default order
         /// again; a category the definition gives no XP order (a new parts update's file) is passed
         /// over and the BL order is still reset.
         /// </summary>
@@ -82,7 +82,7 @@ namespace Studio.Tests
         }
 
         /// <summary>
-        /// BP10: a tile menu's Thumbnail angle opens the start's angle window; a custom X angle typed
+        /// A tile menu's Thumbnail angle opens the start's angle window; a custom X angle typed
         /// in and saved is kept as the part's render rotation (the fields show it on a base of 52.5).
         /// </summary>
         [Fact]

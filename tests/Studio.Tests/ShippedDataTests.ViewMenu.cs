@@ -35,7 +35,7 @@ namespace Studio.Tests
         }
 
         /// <summary>
-        /// E24: the replace tab suggests, for the selected part, the alternatives of the replacement
+        /// The replace tab suggests, for the selected part, the alternatives of the replacement
         /// data in the folder the replace manager reads (the local application data, where the start
         /// points the update step's folder), each as the palette item its tile swaps the part for.
         /// </summary>
@@ -64,7 +64,7 @@ namespace Studio.Tests
         }
 
         /// <summary>
-        /// E24: a selection of two part types and, after them, a submodel gets no suggestions, as a
+        /// A selection of two part types and, after them, a submodel gets no suggestions, as a
         /// submodel alone does, and the replace tab does not throw.
         /// </summary>
         [Fact]
@@ -94,7 +94,7 @@ namespace Studio.Tests
         }
 
         /// <summary>
-        /// E25: the colour validator flags a part in a colour it is not made in and suggests one of
+        /// The colour validator flags a part in a colour it is not made in and suggests one of
         /// the colours it is made in, of the same colour category; a part in a colour it is made in
         /// is no issue.
         /// </summary>
@@ -112,7 +112,7 @@ namespace Studio.Tests
             Assert.False(validator.Evaluate(parts[1], out _));
         }
 
-        /// <summary>E25: splitting the issue that groups two parts of one colour gives each part its own issue.</summary>
+        /// <summary>Splitting the issue that groups two parts of one colour gives each part its own issue.</summary>
         [Fact]
         public void ColorValidator_SplitsAGroupedIssueIntoOneIssueAPart()
         {

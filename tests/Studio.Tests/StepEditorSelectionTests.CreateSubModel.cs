@@ -8,7 +8,7 @@ namespace Studio.Tests
 {
     public partial class StepEditorSelectionTests
     {
-        /// <summary>IM6: with two parts selected, the step editor's CreateSubModel button (the start's ViewportUI) shows and, named in its window, makes them a submodel.</summary>
+        /// <summary>With two parts selected, the step editor's CreateSubModel button (the start's ViewportUI) shows and, named in its window, makes them a submodel.</summary>
         [Fact]
         public void CreateSubModelButtonMakesTheSelectedPartsASubmodel()
         {

@@ -24,7 +24,7 @@ namespace Studio.Tests
             Ins_StepEditor.Current = null;
         }
 
-        /// <summary>IM6: the instruction maker's menu handler adds a step to the model.</summary>
+        /// <summary>The instruction maker's menu handler adds a step to the model.</summary>
         [Fact]
         public void MenuAddsAStep()
         {
@@ -42,7 +42,7 @@ namespace Studio.Tests
             Assert.Equal(3, model.Steps.Count);
         }
 
-        /// <summary>IM4: the selected part of step 1 goes to step 2, and the last step's part to a new step after it.</summary>
+        /// <summary>The selected part of step 1 goes to step 2, and the last step's part to a new step after it.</summary>
         [Fact]
         public void SelectedPartsMoveToTheNextStepOrANewStep()
         {

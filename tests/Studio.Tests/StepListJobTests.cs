@@ -5,7 +5,7 @@ using Xunit;
 namespace Studio.Tests
 {
     /// <summary>
-    /// The step list's jobs (E22, E23: steps reordered, parts moved between steps, the model shown up
+    /// The step list's jobs (steps reordered, parts moved between steps, the model shown up
     /// to a step) through the wrapper as the step list calls it, on a model of three steps.
     /// </summary>
     [Collection("Engine")]
@@ -56,7 +56,7 @@ namespace Studio.Tests
             Assert.All(parts, part => Assert.False(part.IsHided));
         }
 
-        /// <summary>E22 reorder: the first step dropped below the last ends last; an undo puts it back.</summary>
+        /// <summary>Reorder: the first step dropped below the last ends last; an undo puts it back.</summary>
         [Fact]
         public void FirstStepDroppedAfterTheLast_EndsLastAndUndoPutsItBack()
         {
@@ -70,7 +70,7 @@ namespace Studio.Tests
             Assert.Equal(steps, _file.ActiveModel.Steps);
         }
 
-        /// <summary>E22 remove: the second and first steps, selected in that order, removed together (MenuHandler.HandleRemoveStep); an undo puts both back in place.</summary>
+        /// <summary>Remove: the second and first steps, selected in that order, removed together (MenuHandler.HandleRemoveStep); an undo puts both back in place.</summary>
         [Fact]
         public void StepsSelectedLastFirstAndRemoved_UndoPutsThemBackInPlace()
         {

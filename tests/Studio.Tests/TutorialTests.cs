@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Studio.Tests
 {
-    /// <summary>OT2, the interactive tutorial, on the building palette the start builds.</summary>
+    /// <summary>The interactive tutorial, on the building palette the start builds.</summary>
     [Collection("Engine")]
     public class TutorialTests : IDisposable
     {

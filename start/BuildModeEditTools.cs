@@ -1,6 +1,6 @@
-// The start's stand-in for the build-mode scene's connect-tool world (E11), the connection-point
+// The start's stand-in for the build-mode scene's connect-tool world, the connection-point
 // marker prefabs ControlInfoPoint loads by path, and the viewport menu's Align and Orientation
-// submenus (E13): the scene and prefab files are not shipped, so each is made here with just the
+// submenus: the scene and prefab files are not shipped, so each is made here with just the
 // children and components the scripts look up.
 using UnityEngine;
 

@@ -229,9 +229,6 @@ public class Ins_StepEditor_Viewport_BrickControl : MonoBehaviour
                 // Parts with no drawable element in the step editor world are ignored.
                 if (!Ins_GameWorldForStepEditor.Current.LDrawPartToDrawableElementDic.ContainsKey(part))
                 {
-                    ///
-                    /// issue # M-5450
-                    ///
                     return;
                 }
 

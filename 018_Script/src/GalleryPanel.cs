@@ -277,7 +277,7 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 			}
 			else
 			{
-				int num2 = 0;
+				int categoryCellCount = 0;
 				foreach (KeyValuePair<BucketItem, List<BucketItem>> groupedBucketItem in item.GroupedBucketItemList)
 				{
 					// The delegate is assigned rather than added, so rebuilding never stacks
@@ -286,9 +286,9 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 					{
 						OnBucketUpdated();
 					};
-					indexToBucketItemMap.Add(num + num2, groupedBucketItem.Key);
-					indexToYOffsetMap.Add(num + num2, i);
-					num2++;
+					indexToBucketItemMap.Add(num + categoryCellCount, groupedBucketItem.Key);
+					indexToYOffsetMap.Add(num + categoryCellCount, i);
+					categoryCellCount++;
 					// A collapsed group takes up only its key cell. An expanded one also lists its
 					// children right after it.
 					if (!groupedBucketItem.Key.IsExpanding)
@@ -297,12 +297,12 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 					}
 					for (int k = 0; k < groupedBucketItem.Value.Count; k++)
 					{
-						indexToBucketItemMap.Add(num + num2, groupedBucketItem.Value[k]);
-						indexToYOffsetMap.Add(num + num2, i);
-						num2++;
+						indexToBucketItemMap.Add(num + categoryCellCount, groupedBucketItem.Value[k]);
+						indexToYOffsetMap.Add(num + categoryCellCount, i);
+						categoryCellCount++;
 					}
 				}
-				num += Mathf.CeilToInt((float)num2 * 1f / (float)numOfColumn) * numOfColumn;
+				num += Mathf.CeilToInt((float)categoryCellCount * 1f / (float)numOfColumn) * numOfColumn;
 			}
 			m_LastOffset = i;
 			i += 24;
@@ -342,28 +342,28 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 			}
 			else
 			{
-				int num4 = 0;
+				int categoryCellCount = 0;
 				foreach (KeyValuePair<BucketItem, List<BucketItem>> groupedBucketItem2 in item2.GroupedBucketItemList)
 				{
 					groupedBucketItem2.Key.onCollapsingStateChanged = delegate
 					{
 						OnBucketUpdated();
 					};
-					indexToBucketItemMap.Add(num + num4, groupedBucketItem2.Key);
-					indexToYOffsetMap.Add(num + num4, i);
-					num4++;
+					indexToBucketItemMap.Add(num + categoryCellCount, groupedBucketItem2.Key);
+					indexToYOffsetMap.Add(num + categoryCellCount, i);
+					categoryCellCount++;
 					if (!groupedBucketItem2.Key.IsExpanding)
 					{
 						continue;
 					}
 					for (int l = 0; l < groupedBucketItem2.Value.Count; l++)
 					{
-						indexToBucketItemMap.Add(num + num4, groupedBucketItem2.Value[l]);
-						indexToYOffsetMap.Add(num + num4, i);
-						num4++;
+						indexToBucketItemMap.Add(num + categoryCellCount, groupedBucketItem2.Value[l]);
+						indexToYOffsetMap.Add(num + categoryCellCount, i);
+						categoryCellCount++;
 					}
 				}
-				num += Mathf.CeilToInt((float)num4 * 1f / (float)numOfColumn) * numOfColumn;
+				num += Mathf.CeilToInt((float)categoryCellCount * 1f / (float)numOfColumn) * numOfColumn;
 			}
 			m_LastOffset = i;
 			i += 24;
@@ -456,33 +456,33 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 			return;
 		}
 		int numOfColumn = getNumOfColumn();
-		int num = Mathf.CeilToInt((float)scrollViewWidget.height * 1f / (float)ItemWidth);
-		if (num < 1)
+		int visibleRowCount = Mathf.CeilToInt((float)scrollViewWidget.height * 1f / (float)ItemWidth);
+		if (visibleRowCount < 1)
 		{
-			num = 1;
+			visibleRowCount = 1;
 		}
 		// Enough cells are made for the visible rows plus two spare rows, so the recycled cells
 		// cover partly visible rows at both edges. The count is capped at numOfItem.
-		int num2 = (num + 2) * numOfColumn;
-		num2 = Mathf.Min(num2, numOfItem);
+		int cellCount = (visibleRowCount + 2) * numOfColumn;
+		cellCount = Mathf.Min(cellCount, numOfItem);
 		prevStartIndex = -1;
 		prevEndIndex = -1;
-		if (numOfImage == num2)
+		if (numOfImage == cellCount)
 		{
 			return;
 		}
 		// The cached child list has to be rebuilt after cells are added or removed.
 		isNeedToUpdateChildOfGridForBrickTexture = true;
-		if (numOfImage > num2)
+		if (numOfImage > cellCount)
 		{
-			// The removal always happens at index num2: each removal shifts the later entries
+			// The removal always happens at index cellCount: each removal shifts the later entries
 			// down, so the same index hits the next surplus cell. DestroyImmediate is used so that
-			// GetChild(num2) sees the list after the removal.
-			for (int i = num2; i < numOfImage; i++)
+			// GetChild(cellCount) sees the list after the removal.
+			for (int i = cellCount; i < numOfImage; i++)
 			{
-				UnityEngine.Object.Destroy(texture2dList[num2]);
-				texture2dList.RemoveAt(num2);
-				UnityEngine.Object.DestroyImmediate(uiGridForBrickTexture.GetChild(num2).gameObject);
+				UnityEngine.Object.Destroy(texture2dList[cellCount]);
+				texture2dList.RemoveAt(cellCount);
+				UnityEngine.Object.DestroyImmediate(uiGridForBrickTexture.GetChild(cellCount).gameObject);
 			}
 		}
 		else
@@ -491,7 +491,7 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 			{
 				TexturePrefab = Resources.Load("Texture_Collapsable") as GameObject;
 			}
-			for (int j = numOfImage; j < num2; j++)
+			for (int j = numOfImage; j < cellCount; j++)
 			{
 				GameObject gameObject = _container.InstantiatePrefab(TexturePrefab);
 				gameObject.transform.SetParent(uiGridForBrickTexture.transform);
@@ -510,14 +510,14 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 				{
 					gameObject.transform.Find("Desc").gameObject.SetActive(true);
 				}
-				UIWidget component2 = component.GetComponent<UIWidget>();
-				component2.width = ItemWidth;
-				component2.height = ItemWidth;
-				component2.UpdateAnchors();
+				UIWidget widget = component.GetComponent<UIWidget>();
+				widget.width = ItemWidth;
+				widget.height = ItemWidth;
+				widget.UpdateAnchors();
 				texture2dList.Add(new Texture2D(ItemWidth, ItemWidth));
 			}
 		}
-		numOfImage = num2;
+		numOfImage = cellCount;
 	}
 
 	private void repositionTextures()
@@ -527,21 +527,21 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 			return;
 		}
 		int numOfColumn = getNumOfColumn();
-		int num = Mathf.CeilToInt((float)scrollViewWidget.height * 1f / (float)ItemWidth);
+		int visibleRowCount = Mathf.CeilToInt((float)scrollViewWidget.height * 1f / (float)ItemWidth);
 		if (numOfColumn < 1)
 		{
 			numOfColumn = 1;
 		}
 		// The last padded index may have no item, so the offset of the last header is used
 		// instead.
-		if (!indexToYOffsetMap.TryGetValue(numOfItem - 1, out var value))
+		if (!indexToYOffsetMap.TryGetValue(numOfItem - 1, out var lastHeaderOffset))
 		{
-			value = m_LastOffset;
+			lastHeaderOffset = m_LastOffset;
 		}
 		// The total height is the number of item rows plus the header pixels accumulated up to the
 		// last item. numOfItem is already padded to whole rows for each category, so the division
 		// is exact.
-		mTotalHeight = (float)numOfItem * 1f / (float)numOfColumn * (float)ItemWidth + (float)value;
+		mTotalHeight = (float)numOfItem * 1f / (float)numOfColumn * (float)ItemWidth + (float)lastHeaderOffset;
 		// The bar size has a floor of 0.05 so the scroll thumb stays grabbable when the list is
 		// very long.
 		verticalScrollBar.barSize = Mathf.Max((float)scrollViewWidget.height / mTotalHeight, 0.05f);
@@ -560,13 +560,13 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 		vector = ((Component)uiGridForCategoryTitles).transform.localPosition;
 		vector.y = scrollViewWidget.height / 2;
 		((Component)uiGridForCategoryTitles).transform.localPosition = vector;
-		int value2 = 0;
-		int value3 = 0;
+		int startIndex = 0;
+		int endIndex = 0;
 		if (numOfItem == 0)
 		{
 			return;
 		}
-		int value4 = 0;
+		int headerOffset = 0;
 		// The first index and the header offset depend on each other: the index needs the total
 		// header height above it, and that height comes from the index. Two passes let the guess
 		// settle before the final value below. With no headers, one pass would do.
@@ -575,87 +575,87 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 			// Integer division by ItemWidth gives a whole row, and multiplying by the column count
 			// turns it into the first item index of that row. With a scroll of 300, a header
 			// offset of 48, a width of 64 and 4 columns, that is 252 / 64 = 3 rows, so index 12.
-			value2 = (int)(0f - uiPanel.clipOffset.y - (float)value4) / ItemWidth * numOfColumn;
-			value2 = Mathf.Max(value2, 0);
-			if (!indexToYOffsetMap.TryGetValue(value2, out value4))
+			startIndex = (int)(0f - uiPanel.clipOffset.y - (float)headerOffset) / ItemWidth * numOfColumn;
+			startIndex = Mathf.Max(startIndex, 0);
+			if (!indexToYOffsetMap.TryGetValue(startIndex, out headerOffset))
 			{
-				value4 = m_LastOffset;
+				headerOffset = m_LastOffset;
 			}
 		}
-		value2 = (int)(0f - uiPanel.clipOffset.y - (float)value4) / ItemWidth * numOfColumn;
-		value2 = Mathf.Max(value2, 0);
-		value3 = value2 + num * numOfColumn - 1;
+		startIndex = (int)(0f - uiPanel.clipOffset.y - (float)headerOffset) / ItemWidth * numOfColumn;
+		startIndex = Mathf.Max(startIndex, 0);
+		endIndex = startIndex + visibleRowCount * numOfColumn - 1;
 		// The end index is capped by the last item and by the pool size, so the range never covers
 		// more items than there are cells to show them.
-		value3 = Mathf.Min(new int[3]
+		endIndex = Mathf.Min(new int[3]
 		{
-			value3,
+			endIndex,
 			numOfItem - 1,
-			value2 + numOfImage - 1
+			startIndex + numOfImage - 1
 		});
 		// The layout is skipped when the visible range hasn't changed. prepareTextures resets both
 		// values to -1, which forces a full relayout after the pool changes.
-		if (prevStartIndex == value2 && prevEndIndex == value3)
+		if (prevStartIndex == startIndex && prevEndIndex == endIndex)
 		{
 			return;
 		}
-		prevStartIndex = value2;
-		prevEndIndex = value3;
+		prevStartIndex = startIndex;
+		prevEndIndex = endIndex;
 		// Cells are recycled as a ring of numOfImage slots: the base is the start index rounded
 		// down to a multiple of numOfImage, and each child keeps a fixed slot within that block.
 		// With 30 cells and a start of 47, the base is 30, so child 5 shows item 35 before the
 		// wrap check below moves it.
-		int num3 = value2 / numOfImage * numOfImage;
-		int num4 = 4;
-		value4 = -4;
+		int ringBase = startIndex / numOfImage * numOfImage;
+		int margin = 4;
+		headerOffset = -4;
 		List<Transform> childListOfGridForBrickTexture = ChildListOfGridForBrickTexture;
-		for (int num5 = numOfImage - 1; num5 >= 0; num5--)
+		for (int slot = numOfImage - 1; slot >= 0; slot--)
 		{
-			UITexture component = childListOfGridForBrickTexture[num5].GetComponent<UITexture>();
-			IBrickTexture component2 = component.GetComponent<IBrickTexture>();
-			int num6 = 0;
-			int num7 = 0;
-			BucketItem value5 = null;
-			int num8 = num3 + num5;
+			UITexture component = childListOfGridForBrickTexture[slot].GetComponent<UITexture>();
+			IBrickTexture brickTexture = component.GetComponent<IBrickTexture>();
+			int row = 0;
+			int column = 0;
+			BucketItem bucketItem = null;
+			int itemIndex = ringBase + slot;
 			// Shifts a slot by one whole ring so it lands inside the visible range plus one spare
 			// row either side. With 30 cells, start 47 and base 30, slot 5 holds item 35, which is
 			// more than a row above 47, so it becomes item 65 as long as that index exists.
-			if (num8 < value2 - numOfColumn && num8 + numOfImage < numOfItem)
+			if (itemIndex < startIndex - numOfColumn && itemIndex + numOfImage < numOfItem)
 			{
-				num8 += numOfImage;
+				itemIndex += numOfImage;
 			}
-			else if (num8 > value3 + numOfColumn && num8 - numOfImage >= 0)
+			else if (itemIndex > endIndex + numOfColumn && itemIndex - numOfImage >= 0)
 			{
-				num8 -= numOfImage;
+				itemIndex -= numOfImage;
 			}
-			num6 = num8 / numOfColumn;
-			num7 = num8 % numOfColumn;
-			if (indexToYOffsetMap.TryGetValue(num8, out var value6))
+			row = itemIndex / numOfColumn;
+			column = itemIndex % numOfColumn;
+			if (indexToYOffsetMap.TryGetValue(itemIndex, out var yOffset))
 			{
-				value4 = -value6 - 4;
+				headerOffset = -yOffset - 4;
 			}
 			else
 			{
-				value4 = -m_LastOffset - 4;
+				headerOffset = -m_LastOffset - 4;
 			}
-			if (indexToBucketItemMap.TryGetValue(num8, out value5))
+			if (indexToBucketItemMap.TryGetValue(itemIndex, out bucketItem))
 			{
 				((Component)component).gameObject.SetActive(true);
-				component2.CurrentPalette = CurrentPalette;
-				component2.BucketItem = value5;
+				brickTexture.CurrentPalette = CurrentPalette;
+				brickTexture.BucketItem = bucketItem;
 			}
 			else
 			{
-				component2.BucketItem = null;
+				brickTexture.BucketItem = null;
 				((Component)component).gameObject.SetActive(false);
 			}
 			// NGUI y grows upward, so rows go down from the grid top. The header offset of this
 			// item's category is subtracted, and there is a margin of 4 pixels on the left and
 			// top.
-			component.SetRect(num7 * ItemWidth + num4, -num6 * ItemWidth - ItemWidth + value4, ItemWidth, ItemWidth);
-			if (component2.BucketItem != null)
+			component.SetRect(column * ItemWidth + margin, -row * ItemWidth - ItemWidth + headerOffset, ItemWidth, ItemWidth);
+			if (brickTexture.BucketItem != null)
 			{
-				_flatteningService.RequestAndCheckModelFlattening(component2.BucketItem.ModelFileName);
+				_flatteningService.RequestAndCheckModelFlattening(brickTexture.BucketItem.ModelFileName);
 			}
 		}
 		if (mTotalHeight < (float)scrollViewWidget.height)
@@ -680,18 +680,18 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 		{
 			return;
 		}
-		int num = int.MaxValue;
+		int closestDistance = int.MaxValue;
 		// The same 24 pixels are added back here, so a category scrolled to by ScrollToCategory is
 		// found again as the current one.
-		int num2 = Mathf.CeilToInt(verticalScrollBar.value * (mTotalHeight - (float)scrollViewWidget.height)) + 24;
+		int viewTop = Mathf.CeilToInt(verticalScrollBar.value * (mTotalHeight - (float)scrollViewWidget.height)) + 24;
 		foreach (KeyValuePair<Bucket, int> item in categoryYOffsetForTitleMap)
 		{
 			// The winner is the closest header at or above the top of the view.
-			int num3 = num2 - item.Value;
-			if (num3 >= 0 && num3 < num)
+			int distance = viewTop - item.Value;
+			if (distance >= 0 && distance < closestDistance)
 			{
 				_lastVisitCategory = item.Key;
-				num = num3;
+				closestDistance = distance;
 			}
 		}
 	}

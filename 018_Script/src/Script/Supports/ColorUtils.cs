@@ -165,105 +165,105 @@ namespace Script.Supports
 		{
 			float z;
 			float y;
-			var num = c.R / 255f;
-			var num2 = c.G / 255f;
-			var num3 = c.B / 255f;
+			var red = c.R / 255f;
+			var green = c.G / 255f;
+			var blue = c.B / 255f;
 			// 0.04045 is the sRGB linear segment boundary; channels below it are divided by 12.92.
-			if (num > 0.04045)
+			if (red > 0.04045)
 			{
-				num = Mathf.Pow((num + 0.055f) / 1.055f, 2.4f);
+				red = Mathf.Pow((red + 0.055f) / 1.055f, 2.4f);
 			}
 			else
 			{
-				num /= 12.92f;
+				red /= 12.92f;
 			}
-			if (num2 > 0.04045)
+			if (green > 0.04045)
 			{
-				num2 = Mathf.Pow((num2 + 0.055f) / 1.055f, 2.4f);
+				green = Mathf.Pow((green + 0.055f) / 1.055f, 2.4f);
 			}
 			else
 			{
-				num2 /= 12.92f;
+				green /= 12.92f;
 			}
-			if (num3 > 0.04045)
+			if (blue > 0.04045)
 			{
-				num3 = Mathf.Pow((num3 + 0.055f) / 1.055f, 2.4f);
+				blue = Mathf.Pow((blue + 0.055f) / 1.055f, 2.4f);
 			}
 			else
 			{
-				num3 /= 12.92f;
+				blue /= 12.92f;
 			}
-			num *= 100f;
-			num2 *= 100f;
-			num3 *= 100f;
-			float x = num * 0.4124f + num2 * 0.3576f + num3 * 0.1805f;
-			y = num * 0.2126f + num2 * 0.7152f + num3 * 0.0722f;
-			z = num * 0.0193f + num2 * 0.1192f + num3 * 0.9505f;
+			red *= 100f;
+			green *= 100f;
+			blue *= 100f;
+			float x = red * 0.4124f + green * 0.3576f + blue * 0.1805f;
+			y = red * 0.2126f + green * 0.7152f + blue * 0.0722f;
+			z = red * 0.0193f + green * 0.1192f + blue * 0.9505f;
 			return new XYZColor(x, y, z);
 		}
 
 		public static CIELABColorSpace xyzToCIELAB(XYZColor c)
 		{
 			// Divisors are the D65 white point, so white maps to L=100.
-			float num = c.x / 95.047f;
-			float num2 = c.y / 100f;
-			float num3 = c.z / 108.883f;
-			if (num > 0.008856f)
+			float fx = c.x / 95.047f;
+			float fy = c.y / 100f;
+			float fz = c.z / 108.883f;
+			if (fx > 0.008856f)
 			{
-				num = Mathf.Pow(num, 1f / 3f);
+				fx = Mathf.Pow(fx, 1f / 3f);
 			}
 			else
 			{
 				// 0.13793103 is 16/116, which keeps the linear segment continuous with the cube
 				// root.
-				num = 7.787f * num + 0.13793103f;
+				fx = 7.787f * fx + 0.13793103f;
 			}
-			if (num2 > 0.008856f)
+			if (fy > 0.008856f)
 			{
-				num2 = Mathf.Pow(num2, 1f / 3f);
+				fy = Mathf.Pow(fy, 1f / 3f);
 			}
 			else
 			{
-				num2 = 7.787f * num2 + 0.13793103f;
+				fy = 7.787f * fy + 0.13793103f;
 			}
-			if (num3 > 0.008856f)
+			if (fz > 0.008856f)
 			{
-				num3 = Mathf.Pow(num3, 1f / 3f);
+				fz = Mathf.Pow(fz, 1f / 3f);
 			}
 			else
 			{
-				num3 = 7.787f * num3 + 0.13793103f;
+				fz = 7.787f * fz + 0.13793103f;
 			}
-			float l = 116f * num2 - 16f;
-			float a = 500f * (num - num2);
-			float b = 200f * (num2 - num3);
+			float l = 116f * fy - 16f;
+			float a = 500f * (fx - fy);
+			float b = 200f * (fy - fz);
 			return new CIELABColorSpace(l, a, b);
 		}
 
 		public static void RGBToHSV(float r, float g, float b, out float h, out float s, out float v)
 		{
-			float num = Mathf.Max(r, g, b);
-			float num2 = Mathf.Min(r, g, b);
-			v = num;
+			float max = Mathf.Max(r, g, b);
+			float min = Mathf.Min(r, g, b);
+			v = max;
 			// Grey or black gives s=0 and hue 0.
-			s = (!object.Equals(num, 0f)) ? ((num - num2) / num) : 0f;
+			s = (!object.Equals(max, 0f)) ? ((max - min) / max) : 0f;
 			if (object.Equals(s, 0f))
 			{
 				h = 0f;
 				return;
 			}
-			float num3 = num - num2;
-			if (r == num)
+			float delta = max - min;
+			if (r == max)
 			{
-				h = (g - b) / num3;
+				h = (g - b) / delta;
 			}
-			else if (g == num)
+			else if (g == max)
 			{
-				h = 2f + (b - r) / num3;
+				h = 2f + (b - r) / delta;
 			}
 			else
 			{
-				h = 4f + (r - g) / num3;
+				h = 4f + (r - g) / delta;
 			}
 			h *= 60f;
 			if (h < 0f)
@@ -287,47 +287,47 @@ namespace Script.Supports
 				h = 0f;
 			}
 			h /= 60f;
-			int num = 0;
-			num = (int)h;
-			var num2 = h - (float)num;
-			var num3 = v * (1f - s);
-			var num4 = v * (1f - s * num2);
-			var num5 = v * (1f - s * (1f - num2));
-			if (num == 0)
+			int sector = 0;
+			sector = (int)h;
+			var fraction = h - (float)sector;
+			var p = v * (1f - s);
+			var q = v * (1f - s * fraction);
+			var t = v * (1f - s * (1f - fraction));
+			if (sector == 0)
 			{
 				r = v;
-				g = num5;
-				b = num3;
+				g = t;
+				b = p;
 			}
-			else if (num == 1)
+			else if (sector == 1)
 			{
-				r = num4;
+				r = q;
 				g = v;
-				b = num3;
+				b = p;
 			}
-			else if (num == 2)
+			else if (sector == 2)
 			{
-				r = num3;
+				r = p;
 				g = v;
-				b = num5;
+				b = t;
 			}
-			else if (num == 3)
+			else if (sector == 3)
 			{
-				r = num3;
-				g = num4;
+				r = p;
+				g = q;
 				b = v;
 			}
-			else if (num == 4)
+			else if (sector == 4)
 			{
-				r = num5;
-				g = num3;
+				r = t;
+				g = p;
 				b = v;
 			}
-			else if (num == 5)
+			else if (sector == 5)
 			{
 				r = v;
-				g = num3;
-				b = num4;
+				g = p;
+				b = q;
 			}
 		}
 

@@ -149,10 +149,10 @@ namespace Script.Supports
 			{
 				// Same formula as ColorUtils.ConvertCMYKToRGB: C=0.2, K=0.5 gives red
 				// (1-0.2)*(1-0.5)=0.4.
-				var num = (1f - studioColorForLDrawCode.InsCMYKValue[0]) * (1f - studioColorForLDrawCode.InsCMYKValue[3]);
-				var num2 = (1f - studioColorForLDrawCode.InsCMYKValue[1]) * (1f - studioColorForLDrawCode.InsCMYKValue[3]);
-				var num3 = (1f - studioColorForLDrawCode.InsCMYKValue[2]) * (1f - studioColorForLDrawCode.InsCMYKValue[3]);
-				value = new Color(num, num2, num3, studioColorForLDrawCode.Alpha);
+				var red = (1f - studioColorForLDrawCode.InsCMYKValue[0]) * (1f - studioColorForLDrawCode.InsCMYKValue[3]);
+				var green = (1f - studioColorForLDrawCode.InsCMYKValue[1]) * (1f - studioColorForLDrawCode.InsCMYKValue[3]);
+				var blue = (1f - studioColorForLDrawCode.InsCMYKValue[2]) * (1f - studioColorForLDrawCode.InsCMYKValue[3]);
+				value = new Color(red, green, blue, studioColorForLDrawCode.Alpha);
 			}
 			else
 			{
@@ -337,8 +337,8 @@ namespace Script.Supports
 		/// </summary>
 		public int GetSimilarColorCodeForColor_YUV(Color color)
 		{
-			var num = 15;
-			var num2 = float.MaxValue;
+			var bestColorCode = 15;
+			var bestDistance = float.MaxValue;
 			var vector = yuvTransformMatrix.MultiplyPoint(new Vector3(color.r, color.g, color.b) * 255f);
 			foreach (var value in m_ldrawColorTableByCode.Values)
 			{
@@ -347,45 +347,45 @@ namespace Script.Supports
 				if (value.YUVValue == null)
 				{
 					value.YUVValue = new float[3];
-					var vector2 = yuvTransformMatrix.MultiplyPoint(new Vector3(value.RGBValue[0], value.RGBValue[1], value.RGBValue[2]) * 255f);
-					value.YUVValue[0] = vector2.x;
-					value.YUVValue[1] = vector2.y;
-					value.YUVValue[2] = vector2.z;
+					var valueYuv = yuvTransformMatrix.MultiplyPoint(new Vector3(value.RGBValue[0], value.RGBValue[1], value.RGBValue[2]) * 255f);
+					value.YUVValue[0] = valueYuv.x;
+					value.YUVValue[1] = valueYuv.y;
+					value.YUVValue[2] = valueYuv.z;
 				}
-				float num3 = Mathf.Pow(value.YUVValue[0] - vector[0], 2f) + Mathf.Pow(value.YUVValue[1] - vector[1], 2f) + Mathf.Pow(value.YUVValue[2] - vector[2], 2f);
-				if (num3 < num2)
+				float distance = Mathf.Pow(value.YUVValue[0] - vector[0], 2f) + Mathf.Pow(value.YUVValue[1] - vector[1], 2f) + Mathf.Pow(value.YUVValue[2] - vector[2], 2f);
+				if (distance < bestDistance)
 				{
-					num2 = num3;
-					num = value.LDrawColorCode;
+					bestDistance = distance;
+					bestColorCode = value.LDrawColorCode;
 				}
 			}
-			return num;
+			return bestColorCode;
 		}
 
 		public int GetSimilarColorCodeForColor_RGB(Color color)
 		{
-			var num = 15;
-			var num2 = float.MaxValue;
+			var bestColorCode = 15;
+			var bestDistance = float.MaxValue;
 			foreach (var value in m_ldrawColorTableByCode.Values)
 			{
 				// Codes 16 and 24 are skipped here, unlike the YUV and CIE searches.
 				if (value.LDrawColorCode != 16 && value.LDrawColorCode != 24 && value.CategoryName == "Solid Colors")
 				{
-					float num3 = Mathf.Pow(value.RGBValue[0] - color[0], 2f) + Mathf.Pow(value.RGBValue[1] - color[1], 2f) + Mathf.Pow(value.RGBValue[2] - color[2], 2f);
-					if (num3 < num2)
+					float distance = Mathf.Pow(value.RGBValue[0] - color[0], 2f) + Mathf.Pow(value.RGBValue[1] - color[1], 2f) + Mathf.Pow(value.RGBValue[2] - color[2], 2f);
+					if (distance < bestDistance)
 					{
-						num2 = num3;
-						num = value.LDrawColorCode;
+						bestDistance = distance;
+						bestColorCode = value.LDrawColorCode;
 					}
 				}
 			}
-			return num;
+			return bestColorCode;
 		}
 
 		public int GetSimilarColorCodeForColor_CIE(Color color, bool onlyUseGrayColor = false, List<int> majorColorCodeList = null, float threshold = 0f)
 		{
-			var num = 15;
-			var num2 = float.MaxValue;
+			var bestColorCode = 15;
+			var bestDeltaE = float.MaxValue;
 			var c = new RGBColor(color.r, color.g, color.b);
 			// With a major list and a positive threshold, a major color within threshold*100 delta
 			// E wins first. Threshold 0.05 allows delta E below 5. Only when none qualifies does
@@ -398,14 +398,14 @@ namespace Script.Supports
 					if (studioColorForLDrawCode.RGBColor == null)
 						studioColorForLDrawCode.RGBColor = new RGBColor(studioColorForLDrawCode.RGBValue[0], studioColorForLDrawCode.RGBValue[1], studioColorForLDrawCode.RGBValue[2]);
 					float colorDeltaE = ColorUtils.GetColorDeltaE(c, studioColorForLDrawCode.RGBColor);
-					if (colorDeltaE < threshold * 100f && colorDeltaE < num2)
+					if (colorDeltaE < threshold * 100f && colorDeltaE < bestDeltaE)
 					{
-						num2 = colorDeltaE;
-						num = studioColorForLDrawCode.LDrawColorCode;
+						bestDeltaE = colorDeltaE;
+						bestColorCode = studioColorForLDrawCode.LDrawColorCode;
 					}
 				}
-				if (!Mathf.Approximately(num2, float.MaxValue))
-					return num;
+				if (!Mathf.Approximately(bestDeltaE, float.MaxValue))
+					return bestColorCode;
 			}
 			ICollection<StudioColor> collection = m_ldrawColorTableByCode.Values;
 			// Reads the Achromatic family, so GenerateColorFamily must have run first or the
@@ -419,13 +419,13 @@ namespace Script.Supports
 				if (item2.RGBColor == null)
 					item2.RGBColor = new RGBColor(item2.RGBValue[0], item2.RGBValue[1], item2.RGBValue[2]);
 				float colorDeltaE2 = ColorUtils.GetColorDeltaE(c, item2.RGBColor);
-				if (colorDeltaE2 < num2)
+				if (colorDeltaE2 < bestDeltaE)
 				{
-					num2 = colorDeltaE2;
-					num = item2.LDrawColorCode;
+					bestDeltaE = colorDeltaE2;
+					bestColorCode = item2.LDrawColorCode;
 				}
 			}
-			return num;
+			return bestColorCode;
 		}
 
 		/// <summary>

@@ -620,11 +620,11 @@ public class PovHelper
         {
             return value;
         }
-        int num = (int)value;
+        int integerPart = (int)value;
         // Because the int casts truncate towards zero, negative fractions round toward zero at the
         // midpoint. With epsilon 0.01, -2.345 gives -2.34.
-        int num2 = (int)((value - (float)num + epsilon / 2f) * invEpsilon);
-        return (float)num + (float)((float)num2 / invEpsilon);
+        int fractionSteps = (int)((value - (float)integerPart + epsilon / 2f) * invEpsilon);
+        return (float)integerPart + (float)((float)fractionSteps / invEpsilon);
     }
     public static Vector3 epRound(Vector3 value, float epsilon, float invEpsilon)
     {
@@ -738,30 +738,30 @@ public class PovHelper
             {
                 using (StreamReader streamReader = new StreamReader(povRayIniFilePath))
                 {
-                    string text = string.Empty;
-                    string text2 = "";
-                    string text3 = "";
-                    while ((text = streamReader.ReadLine()) != null)
+                    string line = string.Empty;
+                    string pendingMessage = "";
+                    string pendingKey = "";
+                    while ((line = streamReader.ReadLine()) != null)
                     {
                         // Trim's result is discarded, so leading spaces stay in the line. An
                         // indented ';' line is therefore not treated as a comment.
-                        text.Trim();
-                        if (text.Length != 0 && text[0] != ';')
+                        line.Trim();
+                        if (line.Length != 0 && line[0] != ';')
                         {
-                            int num = text.IndexOf('=');
+                            int equalsIndex = line.IndexOf('=');
                             // Lines with no '=', an '=' in first place, or an '=' in last place
                             // are ignored.
-                            if (num > 0 && num != text.Length - 1)
+                            if (equalsIndex > 0 && equalsIndex != line.Length - 1)
                             {
-                                string text4 = text.Substring(0, num);
-                                string value = text.Substring(num + 1, text.Length - text4.Length - 1);
-                                text4 = text4.Trim();
-                                if (text4.Length != 0 && value.Length != 0)
+                                string key = line.Substring(0, equalsIndex);
+                                string value = line.Substring(equalsIndex + 1, line.Length - key.Length - 1);
+                                key = key.Trim();
+                                if (key.Length != 0 && value.Length != 0)
                                 {
                                     int i;
-                                    for (i = 0; i < text4.Length; i++)
+                                    for (i = 0; i < key.Length; i++)
                                     {
-                                        if (!char.IsDigit(text4[text4.Length - (i + 1)]))
+                                        if (!char.IsDigit(key[key.Length - (i + 1)]))
                                         {
                                             break;
                                         }
@@ -769,34 +769,34 @@ public class PovHelper
                                     bool flag = i > 0;
                                     if (flag)
                                     {
-                                        text4 = text4.Substring(0, text4.Length - i).Trim();
-                                        if (text4.Length == 0)
+                                        key = key.Substring(0, key.Length - i).Trim();
+                                        if (key.Length == 0)
                                         {
                                             // A key made only of digits is dropped.
                                             continue;
                                         }
                                     }
-                                    if (text2.Length > 0)
+                                    if (pendingMessage.Length > 0)
                                     {
-                                        if (text3.Equals(text4))
+                                        if (pendingKey.Equals(key))
                                         {
-                                            text2 += value;
+                                            pendingMessage += value;
                                         }
                                         else
                                         {
                                             // A new key ends the pending group, which is stored
                                             // before the new line is handled.
-                                            PovHelper.exportMessages[text3] = text2;
+                                            PovHelper.exportMessages[pendingKey] = pendingMessage;
                                             if (flag)
                                             {
-                                                text3 = text4;
-                                                text2 = value;
+                                                pendingKey = key;
+                                                pendingMessage = value;
                                             }
                                             else
                                             {
-                                                text3 = "";
-                                                text2 = "";
-                                                PovHelper.exportMessages[text4] = value;
+                                                pendingKey = "";
+                                                pendingMessage = "";
+                                                PovHelper.exportMessages[key] = value;
                                             }
                                         }
                                     }
@@ -804,12 +804,12 @@ public class PovHelper
                                     {
                                         if (flag)
                                         {
-                                            text3 = text4;
-                                            text2 = value;
+                                            pendingKey = key;
+                                            pendingMessage = value;
                                         }
                                         else
                                         {
-                                            PovHelper.exportMessages[text4] = value;
+                                            PovHelper.exportMessages[key] = value;
                                         }
                                     }
                                 }
@@ -817,9 +817,9 @@ public class PovHelper
                         }
                     }
                     // Stores the last group if the file ends during a group.
-                    if (text3.Length > 0)
+                    if (pendingKey.Length > 0)
                     {
-                        PovHelper.exportMessages[text3] = text2;
+                        PovHelper.exportMessages[pendingKey] = pendingMessage;
                     }
                 }
                 result = true;
@@ -1059,41 +1059,41 @@ public class PovHelper
         return false;
     }
     /// <summary>
-    /// size is read from the digits that follow the ring name. num is the offset where those digits
+    /// size is read from the digits that follow the ring name. digitsOffset is where those digits
     /// start. For old rings it is 4, after "ring". For "d-dring" it is 7. For rin, ri and r forms
     /// it is the fraction length plus the prefix length. Another 3 is added when a 48 prefix was
     /// found.
     /// </summary>
     public static bool isRing(string filename, ref int size, ref bool hasStartingFraction, ref bool is48, bool checkIs48 = true)
     {
-        int num = -1;
-        int num2 = -1;
+        int digitsOffset = -1;
+        int rinLen = -1;
         hasStartingFraction = true;
         if (PovHelper.isOldRing(filename, ref is48, checkIs48))
         {
             hasStartingFraction = false;
-            num = 4;
+            digitsOffset = 4;
         }
         else if (PovHelper.isRing(filename, ref is48, checkIs48))
         {
-            num = 7;
+            digitsOffset = 7;
         }
-        else if (PovHelper.isRin(filename, ref num2, ref is48, checkIs48))
+        else if (PovHelper.isRin(filename, ref rinLen, ref is48, checkIs48))
         {
-            int num3 = 0;
+            int fractionStart = 0;
             if (is48)
             {
-                num3 = 3;
+                fractionStart = 3;
             }
-            num = PovHelper.getStartingFractionLength(filename.Substring(num3)) + num2;
+            digitsOffset = PovHelper.getStartingFractionLength(filename.Substring(fractionStart)) + rinLen;
         }
-        if (num >= 0)
+        if (digitsOffset >= 0)
         {
             if (is48)
             {
-                num += 3;
+                digitsOffset += 3;
             }
-            string str = filename.Substring(num);
+            string str = filename.Substring(digitsOffset);
             size = PovHelper.startingInt(str);
             return true;
         }
@@ -1219,12 +1219,12 @@ public class PovHelper
     }
     public static void transformPoint(Vector3 point, Matrix4x4 matrix, ref float tx, ref float ty)
     {
-        float num = point[0];
-        float num2 = point[1];
-        float num3 = point[2];
+        float x = point[0];
+        float y = point[1];
+        float z = point[2];
         // Perspective divide by the homogeneous w. If w is 0, the result is infinite or NaN.
-        float num4 = 1f / (matrix[3] * num + matrix[7] * num2 + matrix[11] * num3 + matrix[15]);
-        tx = (matrix[0] * num + matrix[4] * num2 + matrix[8] * num3 + matrix[12]) * num4;
-        ty = (matrix[1] * num + matrix[5] * num2 + matrix[9] * num3 + matrix[13]) * num4;
+        float invW = 1f / (matrix[3] * x + matrix[7] * y + matrix[11] * z + matrix[15]);
+        tx = (matrix[0] * x + matrix[4] * y + matrix[8] * z + matrix[12]) * invW;
+        ty = (matrix[1] * x + matrix[5] * y + matrix[9] * z + matrix[13]) * invW;
     }
 }

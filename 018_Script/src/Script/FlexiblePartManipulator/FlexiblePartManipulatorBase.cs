@@ -336,24 +336,24 @@ namespace Script.FlexiblePartManipulator
         /// </summary>
         public static Vector3 Interp(Vector3[] positions, float t)
         {
-            var num = positions.Length - 3;
+            var segmentCount = positions.Length - 3;
             // Clamping to the last segment lets t = 1 fall at the end of that segment instead of
             // reading past the array.
-            var num2 = Mathf.Min(Mathf.FloorToInt(t * num), num - 1);
-            var num3 = t * num - num2;
-            var a = positions[num2];
-            var a2 = positions[num2 + 1];
-            var a3 = positions[num2 + 2];
-            var a4 = positions[num2 + 3];
-            return 0.5f * ((-a + 3f * a2 - 3f * a3 + a4) * (num3 * num3 * num3) +
-                           (2.0f * a - 5.0f * a2 + 4f * a3 - a4) * (num3 * num3) + (-a + a3) * num3 + 2f * a2);
+            var segment = Mathf.Min(Mathf.FloorToInt(t * segmentCount), segmentCount - 1);
+            var localT = t * segmentCount - segment;
+            var p0 = positions[segment];
+            var p1 = positions[segment + 1];
+            var p2 = positions[segment + 2];
+            var p3 = positions[segment + 3];
+            return 0.5f * ((-p0 + 3f * p1 - 3f * p2 + p3) * (localT * localT * localT) +
+                           (2.0f * p0 - 5.0f * p1 + 4f * p2 - p3) * (localT * localT) + (-p0 + p2) * localT + 2f * p1);
         }
 
         public int GetCurrentPoint(float t)
         {
-            var num = MassesPos.Length - 3;
-            var num2 = Mathf.Min(Mathf.FloorToInt(t * num), num - 1);
-            return num2;
+            var segmentCount = MassesPos.Length - 3;
+            var segment = Mathf.Min(Mathf.FloorToInt(t * segmentCount), segmentCount - 1);
+            return segment;
         }
 
 
@@ -362,15 +362,15 @@ namespace Script.FlexiblePartManipulator
         /// </summary>
         public Vector3 Velocity(float t)
         {
-            var num = MassesPos.Length - 3;
-            var num2 = Mathf.Min(Mathf.FloorToInt(t * num), num - 1);
-            var num3 = t * num - num2;
-            var vector = MassesPos[num2];
-            var vector2 = MassesPos[num2 + 1];
-            var vector3 = MassesPos[num2 + 2];
-            var vector4 = MassesPos[num2 + 3];
-            return 1.5f * (-vector + 3f * vector2 - 3f * vector3 + vector4) * (num3 * num3) +
-                   (2f * vector - 5f * vector2 + 4f * vector3 - vector4) * num3 + 0.5f * vector3 - 0.5f * vector;
+            var segmentCount = MassesPos.Length - 3;
+            var segment = Mathf.Min(Mathf.FloorToInt(t * segmentCount), segmentCount - 1);
+            var localT = t * segmentCount - segment;
+            var p0 = MassesPos[segment];
+            var p1 = MassesPos[segment + 1];
+            var p2 = MassesPos[segment + 2];
+            var p3 = MassesPos[segment + 3];
+            return 1.5f * (-p0 + 3f * p1 - 3f * p2 + p3) * (localT * localT) +
+                   (2f * p0 - 5f * p1 + 4f * p2 - p3) * localT + 0.5f * p2 - 0.5f * p0;
         }
 
         private void DrawSpline(int steps, float t)
@@ -383,11 +383,11 @@ namespace Script.FlexiblePartManipulator
             {
                 // Segments alternate white and black so the step spacing is visible.
                 Gizmos.color = ((i & 1) == 1) ? Color.white : Color.black;
-                var num2 = i / (float)steps;
-                var num3 = Interp(num2);
-                Gizmos.DrawLine(transform.position + transform.rotation * num3,
+                var stepT = i / (float)steps;
+                var point = Interp(stepT);
+                Gizmos.DrawLine(transform.position + transform.rotation * point,
                     transform.position + transform.rotation * current);
-                current = num3;
+                current = point;
             }
 
             Gizmos.color = Color.blue;

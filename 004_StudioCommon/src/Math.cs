@@ -195,28 +195,28 @@ namespace Studio.Common
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static bool Vector4IsApproximate(Vector4 lhs, Vector4 rhs, float precision = k_FloatEpsilon)
         {
-            var val1 = lhs.x - rhs.x;
-            var val2 = lhs.y - rhs.y;
-            var val3 = lhs.z - rhs.z;
-            var val4 = lhs.w - rhs.w;
-            return ((double)val1 * val1 + (double)val2 * val2 + (double)val3 * val3 + (double)val4 * val4) < (double)precision * precision;
+            var dx = lhs.x - rhs.x;
+            var dy = lhs.y - rhs.y;
+            var dz = lhs.z - rhs.z;
+            var dw = lhs.w - rhs.w;
+            return ((double)dx * dx + (double)dy * dy + (double)dz * dz + (double)dw * dw) < (double)precision * precision;
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static bool Vector3IsApproximate(Vector3 lhs, Vector3 rhs, float precision = k_FloatEpsilon)
         {
-            var val1 = lhs.x - rhs.x;
-            var val2 = lhs.y - rhs.y;
-            var val3 = lhs.z - rhs.z;
-            return ((double)val1 * val1 + (double)val2 * val2 + (double)val3 * val3) < (double)precision * precision;
+            var dx = lhs.x - rhs.x;
+            var dy = lhs.y - rhs.y;
+            var dz = lhs.z - rhs.z;
+            return ((double)dx * dx + (double)dy * dy + (double)dz * dz) < (double)precision * precision;
         }
         
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static bool Vector2IsApproximate(Vector2 lhs, Vector2 rhs, float precision = k_FloatEpsilon)
         {
-            var val1 = lhs.x - rhs.x;
-            var val2 = lhs.y - rhs.y;
-            return ((double)val1 * val1 + (double)val2 * val2) < (double)precision * precision;
+            var dx = lhs.x - rhs.x;
+            var dy = lhs.y - rhs.y;
+            return ((double)dx * dx + (double)dy * dy) < (double)precision * precision;
         }
 
         /// <summary>

@@ -233,10 +233,10 @@ public class PaletteDataBase : IDisposable, IPaletteDatabase
             LoadContestPalette();
         }
         LoadMyPartsPaletteIfExist();
-        string text = _studioPathInfoManager.BucketFolderDirectory + "Folders/";
-        if (!Directory.Exists(text))
+        string foldersDirectory = _studioPathInfoManager.BucketFolderDirectory + "Folders/";
+        if (!Directory.Exists(foldersDirectory))
         {
-            Directory.CreateDirectory(text);
+            Directory.CreateDirectory(foldersDirectory);
             // The custom-parts palette is loaded on both branches. It is built from custom part
             // files, not from the Folders directory.
             LoadCustomPartsPalette();
@@ -244,14 +244,14 @@ public class PaletteDataBase : IDisposable, IPaletteDatabase
         else
         {
             LoadCustomPartsPalette();
-            string[] files = Directory.GetFiles(text);
-            foreach (string text2 in files)
+            string[] files = Directory.GetFiles(foldersDirectory);
+            foreach (string filePath in files)
             {
                 // Splits on '/', so this assumes the path uses forward slashes.
                 // BucketFolderDirectory is joined with "Folders/" here.
-                string text3 = text2.Substring(text2.LastIndexOf("/") + 1).Trim();
+                string paletteName = filePath.Substring(filePath.LastIndexOf("/") + 1).Trim();
                 // Files whose names start with "My Favorites" are never loaded as palettes.
-                if (text3.StartsWith("My Favorites"))
+                if (paletteName.StartsWith("My Favorites"))
                 {
                     continue;
                 }
@@ -259,12 +259,12 @@ public class PaletteDataBase : IDisposable, IPaletteDatabase
                 // The duplicate check uses the file name, but the key added below is
                 // bucket.BucketName. The two can differ, and Dictionary.Add throws on a duplicate
                 // key.
-                if (bucket.CheckFileIsValid(text2) && !loadedPaletteMap.ContainsKey(text3.ToLower()))
+                if (bucket.CheckFileIsValid(filePath) && !loadedPaletteMap.ContainsKey(paletteName.ToLower()))
                 {
                     BrickPalette brickPalette = _brickPaletteFactory.Create(bucket, new BrickPaletteInitializationData
                     {
-                        PaletteName = text3,
-                        PaletteFilePath = text2,
+                        PaletteName = paletteName,
+                        PaletteFilePath = filePath,
                         EnableBrickColors = bucket.IsHavingColoredBricks,
                         EnableGrouping = bucket.IsUsingGroupedBrick,
                         EnableBrickCounting = bucket.IsUsingBrickCounting,
@@ -298,24 +298,24 @@ public class PaletteDataBase : IDisposable, IPaletteDatabase
 
     private void LoadContestPalette()
     {
-        string text = _contestPalettesDirectoryPath;
-        if (!Directory.Exists(text))
+        string contestDirectory = _contestPalettesDirectoryPath;
+        if (!Directory.Exists(contestDirectory))
         {
             return;
         }
-        string[] array = Directory.GetFiles(text);
-        foreach (string text2 in array)
+        string[] array = Directory.GetFiles(contestDirectory);
+        foreach (string filePath in array)
         {
             // Unlike the Folders scan, this splits on the platform separator character.
-            string text3 = text2.Substring(text2.LastIndexOf(Path.DirectorySeparatorChar) + 1).Trim();
+            string paletteName = filePath.Substring(filePath.LastIndexOf(Path.DirectorySeparatorChar) + 1).Trim();
             Bucket bucket = _bucketFactory.Create();
-            if (bucket.CheckFileIsValid(text2) && !loadedPaletteMap.ContainsKey(text3.ToLower()))
+            if (bucket.CheckFileIsValid(filePath) && !loadedPaletteMap.ContainsKey(paletteName.ToLower()))
             {
                 BrickPalette brickPalette = _brickPaletteFactory.Create(bucket, new BrickPaletteInitializationData
                 {
-                    PaletteName = text3,
+                    PaletteName = paletteName,
                     IsAContestPalette = true,
-                    PaletteFilePath = text2,
+                    PaletteFilePath = filePath,
                     EnableBrickColors = bucket.IsHavingColoredBricks,
                     EnableGrouping = bucket.IsUsingGroupedBrick,
                     EnableBrickCounting = bucket.IsUsingBrickCounting
@@ -354,10 +354,10 @@ public class PaletteDataBase : IDisposable, IPaletteDatabase
 
     public void WriteFolderToLocal()
     {
-        string text = _studioPathInfoManager.BucketFolderDirectory + "Folders/";
-        if (!Directory.Exists(text))
+        string foldersDirectory = _studioPathInfoManager.BucketFolderDirectory + "Folders/";
+        if (!Directory.Exists(foldersDirectory))
         {
-            Directory.CreateDirectory(text);
+            Directory.CreateDirectory(foldersDirectory);
         }
         foreach (BrickPalette palette in Palettes)
         {
@@ -366,14 +366,14 @@ public class PaletteDataBase : IDisposable, IPaletteDatabase
             if (palette.RootBucket.IsChanged && !palette.RootBucket.IsCategory && palette != CustomParts && !palette.RootBucket.IsAContestPalette && !palette.IsMyCollectionPalette)
             {
                 FileSystemUtility.SanitizeFileName(palette.Name, out var fileName, '&');
-                string text2 = text + fileName;
+                string filePath = foldersDirectory + fileName;
                 try
                 {
-                    _fileSystemService.WriteAllText(text2, palette.WriteToString());
+                    _fileSystemService.WriteAllText(filePath, palette.WriteToString());
                 }
                 catch (Exception exception2)
                 {
-                    Debug.LogError("Failed to write palette: " + palette.Name + " at path: " + text2);
+                    Debug.LogError("Failed to write palette: " + palette.Name + " at path: " + filePath);
                     Debug.LogException(exception2);
                 }
             }
@@ -672,7 +672,7 @@ public class PaletteDataBase : IDisposable, IPaletteDatabase
 
     private void LoadOfficialPartsPalette()
     {
-        bool flag = false;
+        bool hadParts = false;
         if (OfficialParts == null)
         {
             Bucket bucket = _bucketFactory.Create();
@@ -690,7 +690,7 @@ public class PaletteDataBase : IDisposable, IPaletteDatabase
         {
             // Records whether the palette already held parts, so a cache rebuild can be skipped
             // when that does not change.
-            flag = OfficialParts.RootBucket.AllBucketItemList.Count > 0;
+            hadParts = OfficialParts.RootBucket.AllBucketItemList.Count > 0;
         }
         // This flag was already checked by the caller, so here the official palette always
         // replaces Main. The old Main is removed from the list, the map and any same-named file
@@ -701,7 +701,7 @@ public class PaletteDataBase : IDisposable, IPaletteDatabase
             MainPalette = OfficialParts;
             RemovePalette(mainPalette);
         }
-        bool flag2 = false;
+        bool hasParts = false;
         string officialPartsManifestFile = _officialPartsService.GetOfficialPartsManifestFile();
         if (!string.IsNullOrEmpty(officialPartsManifestFile))
         {
@@ -722,7 +722,7 @@ public class PaletteDataBase : IDisposable, IPaletteDatabase
                     };
                     bucket2.AddItem(item, false, true);
                 }
-                flag2 = true;
+                hasParts = true;
             }
             else
             {
@@ -735,7 +735,7 @@ public class PaletteDataBase : IDisposable, IPaletteDatabase
         }
         // The cache is rebuilt only when the palette goes from empty to filled or back. A refill
         // that leaves it non-empty keeps the old cache.
-        if (flag != flag2)
+        if (hadParts != hasParts)
         {
             OfficialParts.UpdateCache();
         }
@@ -744,7 +744,7 @@ public class PaletteDataBase : IDisposable, IPaletteDatabase
 
     public void LoadRedDataPartsPalette()
     {
-        bool flag = false;
+        bool hadParts = false;
         if (RedDataParts == null)
         {
             Bucket bucket = _bucketFactory.Create();
@@ -760,9 +760,9 @@ public class PaletteDataBase : IDisposable, IPaletteDatabase
         }
         else
         {
-            flag = RedDataParts.RootBucket.AllBucketItemList.Count > 0;
+            hadParts = RedDataParts.RootBucket.AllBucketItemList.Count > 0;
         }
-        bool flag2 = false;
+        bool hasParts = false;
         // The name list is only a non-empty check; the items come from the path list.
         if (_redDataPartsService != null && _redDataPartsService.GetRedDataPartsNameList().Count != 0)
         {
@@ -779,11 +779,11 @@ public class PaletteDataBase : IDisposable, IPaletteDatabase
                 };
                 rootBucket.AddItem(item, false, true);
             }
-            flag2 = true;
+            hasParts = true;
         }
         // Same rule as the official palette: UpdateCache runs only when the palette changes
         // between empty and non-empty.
-        if (flag != flag2)
+        if (hadParts != hasParts)
         {
             RedDataParts.UpdateCache();
         }

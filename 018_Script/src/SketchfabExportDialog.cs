@@ -217,53 +217,53 @@ public class SketchfabExporterDialog : MonoBehaviour
     /// </summary>
     private void OnDescCursorMove(int targetIndex)
     {
-        float num = m_descPanel.GetViewSize().y;
+        float viewHeight = m_descPanel.GetViewSize().y;
         // Lines before the caret are counted by newlines only, so wrapped lines are not counted.
-        string text = m_desc.value.Substring(0, targetIndex);
-        int num2 = 1;
-        string text2 = text;
-        foreach (char c in text2)
+        string textBeforeCaret = m_desc.value.Substring(0, targetIndex);
+        int caretLine = 1;
+        string countedText = textBeforeCaret;
+        foreach (char c in countedText)
         {
             if (c == '\n')
             {
-                num2++;
+                caretLine++;
             }
         }
         float y = m_descPanel.clipOffset.y;
-        float num3 = (float)m_descLabel.fontSize + m_descLabel.effectiveSpacingY;
-        float num4 = (float)num2 * num3;
+        float lineHeight = (float)m_descLabel.fontSize + m_descLabel.effectiveSpacingY;
+        float caretBottom = (float)caretLine * lineHeight;
         // With the caret at the end and the text shorter than the view, the scroll simply resets
         // to the top.
-        if (targetIndex == m_descLabel.text.Length && (float)m_descLabel.height < num)
+        if (targetIndex == m_descLabel.text.Length && (float)m_descLabel.height < viewHeight)
         {
             m_descScrollView.ResetPosition();
             return;
         }
-        int num5 = 1;
-        text2 = m_descLabel.text;
-        foreach (char c2 in text2)
+        int lineCount = 1;
+        countedText = m_descLabel.text;
+        foreach (char c2 in countedText)
         {
             if (c2 == '\n')
             {
-                num5++;
+                lineCount++;
             }
         }
-        float num6 = (float)num5 * num3;
+        float contentHeight = (float)lineCount * lineHeight;
         // If the content bottom sits above the view bottom, it is moved back down first.
-        if (y + num6 < num)
+        if (y + contentHeight < viewHeight)
         {
-            m_descScrollView.MoveRelative(new Vector3(0f, y + num6 - num, 0f));
+            m_descScrollView.MoveRelative(new Vector3(0f, y + contentHeight - viewHeight, 0f));
             return;
         }
-        if (y + num4 > num)
+        if (y + caretBottom > viewHeight)
         {
-            m_descScrollView.MoveRelative(new Vector3(0f, y + num4 - num, 0f));
+            m_descScrollView.MoveRelative(new Vector3(0f, y + caretBottom - viewHeight, 0f));
             return;
         }
         // Caret line above the top of the view: scroll up until that line is fully shown.
-        if (y + num4 < num3)
+        if (y + caretBottom < lineHeight)
         {
-            m_descScrollView.MoveRelative(new Vector3(0f, y + num4 - num3, 0f));
+            m_descScrollView.MoveRelative(new Vector3(0f, y + caretBottom - lineHeight, 0f));
         }
     }
     void Update()

@@ -84,15 +84,15 @@ public class InsPageDesignPropertyPartList : Base_PageDesign_Property
             // overwrites both for the preview.
             this.prevBoolValue = currentStyleData.IsPartsListUseBgColor;
             Color prevColor = currentStyleData.PartsListBgColor;
-            var component3 = Ins_ColorPickerDialog.Instantiate(this.m_Button_Colors_Fill_Tile.GetComponent<UIWidget>(), currentStyleData.PartsListBgColor, true);
+            var bgColorPicker = Ins_ColorPickerDialog.Instantiate(this.m_Button_Colors_Fill_Tile.GetComponent<UIWidget>(), currentStyleData.PartsListBgColor, true);
             // The picked colour is written straight into the style data so the page previews it.
             // Turning the fill flag on makes the preview visible even when fill was off.
-            component3.onColorChange = delegate (Color newColor)
+            bgColorPicker.onColorChange = delegate (Color newColor)
             {
                 currentStyleData.PartsListBgColor = newColor;
                 currentStyleData.IsPartsListUseBgColor = true;
             };
-            component3.onClose = delegate
+            bgColorPicker.onClose = delegate
             {
                 // The previewed colour is read first, then the pre-picker state is put back. The
                 // commit call therefore receives the old state in the style data and the new
@@ -113,15 +113,15 @@ public class InsPageDesignPropertyPartList : Base_PageDesign_Property
             // flag and colour.
             this.prevBoolValue = currentStyleData.IsPartsListUseBorder;
             Color prevColor = currentStyleData.PartsListBorderColor;
-            var component4 = Ins_ColorPickerDialog.Instantiate(this.m_Button_Colors_Border_Tile.GetComponent<UIWidget>(), currentStyleData.PartsListBorderColor, true);
-            component4.onColorChange = delegate (Color newColor)
+            var borderColorPicker = Ins_ColorPickerDialog.Instantiate(this.m_Button_Colors_Border_Tile.GetComponent<UIWidget>(), currentStyleData.PartsListBorderColor, true);
+            borderColorPicker.onColorChange = delegate (Color newColor)
             {
                 currentStyleData.PartsListBorderColor = newColor;
                 currentStyleData.IsPartsListUseBorder = true;
             };
             // The picked border colour is read out before restoring, then committed with the
             // border turned on.
-            component4.onClose = delegate
+            borderColorPicker.onClose = delegate
             {
                 Color prevBorderColor = currentStyleData.PartsListBorderColor;
                 currentStyleData.PartsListBorderColor = prevColor;
@@ -273,12 +273,12 @@ public class InsPageDesignPropertyPartList : Base_PageDesign_Property
             // The font colour is saved so the live preview can be undone before the commit on
             // close.
             Color prevColor = currentStyleData.PartsListFontColor;
-            var component12 = Ins_ColorPickerDialog.Instantiate(this.m_Button_Color.GetComponent<UIWidget>(), currentStyleData.PartsListFontColor, true);
-            component12.onColorChange = delegate (Color newColor)
+            var fontColorPicker = Ins_ColorPickerDialog.Instantiate(this.m_Button_Color.GetComponent<UIWidget>(), currentStyleData.PartsListFontColor, true);
+            fontColorPicker.onColorChange = delegate (Color newColor)
             {
                 currentStyleData.PartsListFontColor = newColor;
             };
-            component12.onClose = delegate
+            fontColorPicker.onClose = delegate
             {
                 // Reads the previewed colour, restores the saved one, then commits the previewed
                 // colour.

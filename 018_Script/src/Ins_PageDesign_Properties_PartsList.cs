@@ -260,7 +260,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
             obj.onClose = delegate
             {
                 // Read before restoring, because the restore overwrites the previewed color.
-                Color color2 = _currentStepItemData.PartsListBorderColor;
+                Color pickedBorderColor = _currentStepItemData.PartsListBorderColor;
                 _currentStepItemData.PartsListBorderColor = prevBorderColor;
                 _currentStepItemData.IsPartsListUseBorder = prevUseBorderFlag;
                 _currentStepItemData.IsPartsListUseGlobalStyle = prevUseGlobalStyle;
@@ -269,7 +269,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
                 _currentStepItemData.IsPartsListUseBackground,
                 _currentStepItemData.PartsListBgColor,
                 newUseBorder: true,
-                color2,
+                pickedBorderColor,
                 _currentStepItemData.PartsListBorderThickness,
                 _currentStepItemData.PartsListBorderRadius,
                 _currentStepItemData.PartsListPartScale,
@@ -668,7 +668,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
             obj.onClose = delegate
             {
                 // Read before restoring, because the restore overwrites the previewed color.
-                Color color3 = _currentStepItemData.PartsListFontColor;
+                Color pickedFontColor = _currentStepItemData.PartsListFontColor;
                 _currentStepItemData.IsPartsListUseGlobalStyle = prevUseStyleData2;
                 _currentStepItemData.PartsListFontColor = prevFontColor;
                 _belleMexWrapper.Ins_PageDesign_StepItem_ChangePartsList(_currentStepItemData,
@@ -683,7 +683,7 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
                 _currentStepItemData.PartsListFontFamily,
                 _currentStepItemData.PartsListFontStyle,
                 _currentStepItemData.PartsListFontSize,
-                color3,
+                pickedFontColor,
                 _currentStepItemData.PartsListFontOffsetInMili,
                 _currentStepItemData.PartsListPaddingInMili,
                 _currentStepItemData.PartsListSpacingInMili,
@@ -697,18 +697,18 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
         // guard.
         EventDelegate.Add(m_Input_FontOffsetX.onChange, delegate
         {
-            float num9 = 0f;
+            float fontOffsetX = 0f;
             try
             {
-                num9 = float.Parse(m_Input_FontOffsetX.value);
+                fontOffsetX = float.Parse(m_Input_FontOffsetX.value);
             }
             catch
             {
             }
 
             // Only x is replaced. y is kept from the stored value.
-            num9 = Ins_StyleHelper.LengthUnit.ConvertUnits(num9, _currentStepItemData.PaddingUnit, Ins_StyleHelper.LengthUnitT.Millimeters);
-            _currentStepItemData.PartsListFontOffsetInMili = new Vector2(num9, _currentStepItemData.PartsListFontOffsetInMili.y);
+            fontOffsetX = Ins_StyleHelper.LengthUnit.ConvertUnits(fontOffsetX, _currentStepItemData.PaddingUnit, Ins_StyleHelper.LengthUnitT.Millimeters);
+            _currentStepItemData.PartsListFontOffsetInMili = new Vector2(fontOffsetX, _currentStepItemData.PartsListFontOffsetInMili.y);
         });
 
         EventDelegate.Add(m_Input_FontOffsetX.onSelected, delegate
@@ -747,17 +747,17 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
         // Same as the X offset, but only y is replaced.
         EventDelegate.Add(m_Input_FontOffsetY.onChange, delegate
         {
-            float num8 = 0f;
+            float fontOffsetY = 0f;
             try
             {
-                num8 = float.Parse(m_Input_FontOffsetY.value);
+                fontOffsetY = float.Parse(m_Input_FontOffsetY.value);
             }
             catch
             {
             }
 
-            num8 = Ins_StyleHelper.LengthUnit.ConvertUnits(num8, _currentStepItemData.PaddingUnit, Ins_StyleHelper.LengthUnitT.Millimeters);
-            _currentStepItemData.PartsListFontOffsetInMili = new Vector2(_currentStepItemData.PartsListFontOffsetInMili.x, num8);
+            fontOffsetY = Ins_StyleHelper.LengthUnit.ConvertUnits(fontOffsetY, _currentStepItemData.PaddingUnit, Ins_StyleHelper.LengthUnitT.Millimeters);
+            _currentStepItemData.PartsListFontOffsetInMili = new Vector2(_currentStepItemData.PartsListFontOffsetInMili.x, fontOffsetY);
         });
 
         EventDelegate.Add(m_Input_FontOffsetY.onSelected, delegate
@@ -821,18 +821,18 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
         // field replaces only its own component.
         EventDelegate.Add(m_Input_PaddingLeft.onChange, delegate
         {
-            float num6 = 0f;
+            float paddingLeft = 0f;
             try
             {
-                num6 = float.Parse(m_Input_PaddingLeft.value);
+                paddingLeft = float.Parse(m_Input_PaddingLeft.value);
             }
             catch
             {
             }
 
             // Converts from the displayed unit to millimetres before storing.
-            num6 = Ins_StyleHelper.LengthUnit.ConvertUnits(num6, _currentStepItemData.PaddingUnit, Ins_StyleHelper.LengthUnitT.Millimeters);
-            _currentStepItemData.PartsListPaddingInMili = new Vector4(num6, _currentStepItemData.PartsListPaddingInMili.y, _currentStepItemData.PartsListPaddingInMili.z, _currentStepItemData.PartsListPaddingInMili.w);
+            paddingLeft = Ins_StyleHelper.LengthUnit.ConvertUnits(paddingLeft, _currentStepItemData.PaddingUnit, Ins_StyleHelper.LengthUnitT.Millimeters);
+            _currentStepItemData.PartsListPaddingInMili = new Vector4(paddingLeft, _currentStepItemData.PartsListPaddingInMili.y, _currentStepItemData.PartsListPaddingInMili.z, _currentStepItemData.PartsListPaddingInMili.w);
         });
 
         EventDelegate.Add(m_Input_PaddingLeft.onSelected, delegate
@@ -871,17 +871,17 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
         // The right padding is component y.
         EventDelegate.Add(m_Input_PaddingRight.onChange, delegate
         {
-            float num5 = 0f;
+            float paddingRight = 0f;
             try
             {
-                 num5 = float.Parse(m_Input_PaddingRight.value);
+                 paddingRight = float.Parse(m_Input_PaddingRight.value);
             }
             catch
             {
             }
 
-            num5 = Ins_StyleHelper.LengthUnit.ConvertUnits(num5, _currentStepItemData.PaddingUnit, Ins_StyleHelper.LengthUnitT.Millimeters);
-            _currentStepItemData.PartsListPaddingInMili = new Vector4(_currentStepItemData.PartsListPaddingInMili.x, num5, _currentStepItemData.PartsListPaddingInMili.z, _currentStepItemData.PartsListPaddingInMili.w);
+            paddingRight = Ins_StyleHelper.LengthUnit.ConvertUnits(paddingRight, _currentStepItemData.PaddingUnit, Ins_StyleHelper.LengthUnitT.Millimeters);
+            _currentStepItemData.PartsListPaddingInMili = new Vector4(_currentStepItemData.PartsListPaddingInMili.x, paddingRight, _currentStepItemData.PartsListPaddingInMili.z, _currentStepItemData.PartsListPaddingInMili.w);
         });
 
         EventDelegate.Add(m_Input_PaddingRight.onSelected, delegate
@@ -920,16 +920,16 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
         // The bottom padding is component z.
         EventDelegate.Add(m_Input_PaddingBottom.onChange, delegate
         {
-            float num4 = 0f;
+            float paddingBottom = 0f;
             try
             {
-                num4 = float.Parse(m_Input_PaddingBottom.value);
+                paddingBottom = float.Parse(m_Input_PaddingBottom.value);
             }
             catch
             {
             }
-            num4 = Ins_StyleHelper.LengthUnit.ConvertUnits(num4, _currentStepItemData.PaddingUnit, Ins_StyleHelper.LengthUnitT.Millimeters);
-            _currentStepItemData.PartsListPaddingInMili = new Vector4(_currentStepItemData.PartsListPaddingInMili.x, _currentStepItemData.PartsListPaddingInMili.y, num4, _currentStepItemData.PartsListPaddingInMili.w);
+            paddingBottom = Ins_StyleHelper.LengthUnit.ConvertUnits(paddingBottom, _currentStepItemData.PaddingUnit, Ins_StyleHelper.LengthUnitT.Millimeters);
+            _currentStepItemData.PartsListPaddingInMili = new Vector4(_currentStepItemData.PartsListPaddingInMili.x, _currentStepItemData.PartsListPaddingInMili.y, paddingBottom, _currentStepItemData.PartsListPaddingInMili.w);
         });
 
         EventDelegate.Add(m_Input_PaddingBottom.onSelected, delegate
@@ -968,17 +968,17 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
         // The top padding is component w.
         EventDelegate.Add(m_Input_PaddingTop.onChange, delegate
         {
-            float num3 = 0f;
+            float paddingTop = 0f;
             try
             {
-                num3 = float.Parse(m_Input_PaddingTop.value);
+                paddingTop = float.Parse(m_Input_PaddingTop.value);
             }
             catch
             {
             }
 
-            num3 = Ins_StyleHelper.LengthUnit.ConvertUnits(num3, _currentStepItemData.PaddingUnit, Ins_StyleHelper.LengthUnitT.Millimeters);
-            _currentStepItemData.PartsListPaddingInMili = new Vector4(_currentStepItemData.PartsListPaddingInMili.x, _currentStepItemData.PartsListPaddingInMili.y, _currentStepItemData.PartsListPaddingInMili.z, num3);
+            paddingTop = Ins_StyleHelper.LengthUnit.ConvertUnits(paddingTop, _currentStepItemData.PaddingUnit, Ins_StyleHelper.LengthUnitT.Millimeters);
+            _currentStepItemData.PartsListPaddingInMili = new Vector4(_currentStepItemData.PartsListPaddingInMili.x, _currentStepItemData.PartsListPaddingInMili.y, _currentStepItemData.PartsListPaddingInMili.z, paddingTop);
         });
 
         EventDelegate.Add(m_Input_PaddingTop.onSelected, delegate
@@ -1041,16 +1041,16 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
         // Spacing is stored in millimetres as x and y. Each field replaces only its own component.
         EventDelegate.Add(m_Input_SpacingX.onChange, delegate
         {
-            float num2 = 0f;
+            float spacingX = 0f;
             try
             {
-                num2 = float.Parse(m_Input_SpacingX.value);
+                spacingX = float.Parse(m_Input_SpacingX.value);
             }
             catch
             {
             }
-            num2 = Ins_StyleHelper.LengthUnit.ConvertUnits(num2, _currentStepItemData.PaddingUnit, Ins_StyleHelper.LengthUnitT.Millimeters);
-            _currentStepItemData.PartsListSpacingInMili = new Vector2(num2, _currentStepItemData.PartsListSpacingInMili.y);
+            spacingX = Ins_StyleHelper.LengthUnit.ConvertUnits(spacingX, _currentStepItemData.PaddingUnit, Ins_StyleHelper.LengthUnitT.Millimeters);
+            _currentStepItemData.PartsListSpacingInMili = new Vector2(spacingX, _currentStepItemData.PartsListSpacingInMili.y);
         });
 
         EventDelegate.Add(m_Input_SpacingX.onSelected, delegate
@@ -1089,16 +1089,16 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
         // Same as SpacingX, but only y is replaced.
         EventDelegate.Add(m_Input_SpacingY.onChange, delegate
         {
-            float num = 0f;
+            float spacingY = 0f;
             try
             {
-                num = float.Parse(m_Input_SpacingY.value);
+                spacingY = float.Parse(m_Input_SpacingY.value);
             }
             catch
             {
             }
-            num = Ins_StyleHelper.LengthUnit.ConvertUnits(num, _currentStepItemData.PaddingUnit, Ins_StyleHelper.LengthUnitT.Millimeters);
-            _currentStepItemData.PartsListSpacingInMili = new Vector2(_currentStepItemData.PartsListSpacingInMili.x, num);
+            spacingY = Ins_StyleHelper.LengthUnit.ConvertUnits(spacingY, _currentStepItemData.PaddingUnit, Ins_StyleHelper.LengthUnitT.Millimeters);
+            _currentStepItemData.PartsListSpacingInMili = new Vector2(_currentStepItemData.PartsListSpacingInMili.x, spacingY);
         });
 
         EventDelegate.Add(m_Input_SpacingY.onSelected, delegate

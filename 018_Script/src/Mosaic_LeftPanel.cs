@@ -260,15 +260,15 @@ public class Mosaic_LeftPanel : MonoBehaviour
             // Fits the thumbnail inside the square widget while keeping its aspect. For example, a
             // 400 by 200 texture in a 100-wide widget gives 100 by 50, with an inset of 25 above
             // and below.
-            float num = Mathf.Max(cachedResizedTexture.width, cachedResizedTexture.height);
-            int num2 = (int)((float)cachedResizedTexture.width / num * (float)componentInChildren.width);
-            int num3 = (int)((float)cachedResizedTexture.height / num * (float)componentInChildren.height);
-            componentInChildren.leftAnchor.absolute = (componentInChildren.width - num2) / 2;
-            componentInChildren.rightAnchor.absolute = -(componentInChildren.width - num2) / 2;
+            float longestSide = Mathf.Max(cachedResizedTexture.width, cachedResizedTexture.height);
+            int fittedWidth = (int)((float)cachedResizedTexture.width / longestSide * (float)componentInChildren.width);
+            int fittedHeight = (int)((float)cachedResizedTexture.height / longestSide * (float)componentInChildren.height);
+            componentInChildren.leftAnchor.absolute = (componentInChildren.width - fittedWidth) / 2;
+            componentInChildren.rightAnchor.absolute = -(componentInChildren.width - fittedWidth) / 2;
             // The vertical insets use the width as well, so this assumes a square widget. The
             // extra 20 moves the image up, presumably to leave space for the label.
-            componentInChildren.topAnchor.absolute = -(componentInChildren.width - num3) / 2 - 20;
-            componentInChildren.bottomAnchor.absolute = (componentInChildren.width - num3) / 2 + 20;
+            componentInChildren.topAnchor.absolute = -(componentInChildren.width - fittedHeight) / 2 - 20;
+            componentInChildren.bottomAnchor.absolute = (componentInChildren.width - fittedHeight) / 2 + 20;
             gameObject2.GetComponent<UIEventListener>().onClick += new UIEventListener.VoidDelegate(this.OnClickRecentImage);
             gameObject2.GetComponent<SBPopupListRoot>().onSelectMenuItem += new SBPopupListRoot.SBMenuItemDelegate(delegate (SBMenuItem menuItem)
             {

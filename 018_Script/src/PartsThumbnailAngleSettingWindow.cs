@@ -173,24 +173,24 @@ public class PartsThumbnailAngleSettingWindow : MonoBehaviour
 
 	private void OnClickFlipButton(int index)
 	{
-		float num = 0f;
-		float num2 = 0f;
-		float num3 = 0f;
+		float flipX = 0f;
+		float flipY = 0f;
+		float flipZ = 0f;
 		switch (index)
 		{
 		case 0:
-			num += 180f;
+			flipX += 180f;
 			break;
 		case 1:
-			num2 += 180f;
+			flipY += 180f;
 			break;
 		case 2:
-			num3 += 180f;
+			flipZ += 180f;
 			break;
 		}
 		// Flipping adds 180 degrees to one axis and wraps with %, so 270 flipped on X becomes 450
 		// % 360 = 90.
-		_selectedPartInfo.RenderAngleOffset = new Vector3((_selectedPartInfo.RenderAngleOffset.x + num) % 360f, (_selectedPartInfo.RenderAngleOffset.y + num2) % 360f, (_selectedPartInfo.RenderAngleOffset.z + num3) % 360f);
+		_selectedPartInfo.RenderAngleOffset = new Vector3((_selectedPartInfo.RenderAngleOffset.x + flipX) % 360f, (_selectedPartInfo.RenderAngleOffset.y + flipY) % 360f, (_selectedPartInfo.RenderAngleOffset.z + flipZ) % 360f);
 		UpdateContents();
 	}
 
@@ -213,27 +213,27 @@ public class PartsThumbnailAngleSettingWindow : MonoBehaviour
 
 	private void OnInputFieldChanged()
 	{
-		float result = 0f;
-		float result2 = 0f;
-		float result3 = 0f;
-		if (!float.TryParse(InputTextX.value, out result))
+		float angleX = 0f;
+		float angleY = 0f;
+		float angleZ = 0f;
+		if (!float.TryParse(InputTextX.value, out angleX))
 		{
-			result = 0f;
+			angleX = 0f;
 		}
-		if (!float.TryParse(InputTextY.value, out result2))
+		if (!float.TryParse(InputTextY.value, out angleY))
 		{
-			result2 = 0f;
+			angleY = 0f;
 		}
-		if (!float.TryParse(InputTextZ.value, out result3))
+		if (!float.TryParse(InputTextZ.value, out angleZ))
 		{
-			result3 = 0f;
+			angleZ = 0f;
 		}
 		if (_selectedPartInfo != null)
 		{
 			// The fields show the angle plus a fixed base of 52.5 on X and 37.5 on Y, so that base
 			// is taken off again before storing. Typing X = 52.5 stores an offset of 0. Text that
 			// does not parse counts as 0.
-			_selectedPartInfo.RenderAngleOffset = new Vector3(result - 52.5f, result2 - 37.5f, result3);
+			_selectedPartInfo.RenderAngleOffset = new Vector3(angleX - 52.5f, angleY - 37.5f, angleZ);
 		}
 		UpdateContents();
 	}

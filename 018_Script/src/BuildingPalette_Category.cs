@@ -141,17 +141,17 @@ public class BuildingPalette_Category : MonoBehaviour, IBucketLibraryInstance
 		// units in from the right edge and is drawn at depth 7.
 		if (num != 0)
 		{
-			GameObject gameObject2 = UnityEngine.Object.Instantiate<GameObject>((GameObject)Resources.Load("UI Elements/PopUpList/Separator_Primary"));
-			gameObject2.transform.SetParent(this.flowlayout.transform);
-			gameObject2.transform.localScale = Vector3.one;
-			gameObject2.transform.localPosition = Vector3.zero;
-			UIWidget component2 = gameObject2.GetComponent<UIWidget>();
-			component2.leftAnchor.target = this.uiPanel.transform;
-			component2.leftAnchor.relative = 0f;
-			component2.rightAnchor.target = this.uiPanel.transform;
-			component2.rightAnchor.relative = 1f;
-			component2.rightAnchor.absolute = -4;
-			gameObject2.GetComponent<UIWidget>().depth = 7;
+			GameObject separator = UnityEngine.Object.Instantiate<GameObject>((GameObject)Resources.Load("UI Elements/PopUpList/Separator_Primary"));
+			separator.transform.SetParent(this.flowlayout.transform);
+			separator.transform.localScale = Vector3.one;
+			separator.transform.localPosition = Vector3.zero;
+			UIWidget separatorWidget = separator.GetComponent<UIWidget>();
+			separatorWidget.leftAnchor.target = this.uiPanel.transform;
+			separatorWidget.leftAnchor.relative = 0f;
+			separatorWidget.rightAnchor.target = this.uiPanel.transform;
+			separatorWidget.rightAnchor.relative = 1f;
+			separatorWidget.rightAnchor.absolute = -4;
+			separator.GetComponent<UIWidget>().depth = 7;
 		}
 		// Groups the main list by Index. A bucket with SubIndex 0 is the header of its group, and
 		// only the first header per Index is registered. A bucket with SubIndex below 0 is added
@@ -297,17 +297,17 @@ public class BuildingPalette_Category : MonoBehaviour, IBucketLibraryInstance
 		}
 		if (num != 0)
 		{
-			GameObject gameObject2 = UnityEngine.Object.Instantiate<GameObject>((GameObject)Resources.Load("UI Elements/PopUpList/Separator_Primary"));
-			gameObject2.transform.SetParent(this.flowlayout.transform);
-			gameObject2.transform.localScale = Vector3.one;
-			gameObject2.transform.localPosition = Vector3.zero;
-			UIWidget component2 = gameObject2.GetComponent<UIWidget>();
-			component2.leftAnchor.target = this.uiPanel.transform;
-			component2.leftAnchor.relative = 0f;
-			component2.rightAnchor.target = this.uiPanel.transform;
-			component2.rightAnchor.relative = 1f;
-			component2.rightAnchor.absolute = -4;
-			gameObject2.GetComponent<UIWidget>().depth = 7;
+			GameObject separator = UnityEngine.Object.Instantiate<GameObject>((GameObject)Resources.Load("UI Elements/PopUpList/Separator_Primary"));
+			separator.transform.SetParent(this.flowlayout.transform);
+			separator.transform.localScale = Vector3.one;
+			separator.transform.localPosition = Vector3.zero;
+			UIWidget separatorWidget = separator.GetComponent<UIWidget>();
+			separatorWidget.leftAnchor.target = this.uiPanel.transform;
+			separatorWidget.leftAnchor.relative = 0f;
+			separatorWidget.rightAnchor.target = this.uiPanel.transform;
+			separatorWidget.rightAnchor.relative = 1f;
+			separatorWidget.rightAnchor.absolute = -4;
+			separator.GetComponent<UIWidget>().depth = 7;
 		}
 		Dictionary<int, BuildingPalette_CategoryItem> dictionary = new Dictionary<int, BuildingPalette_CategoryItem>();
 		foreach (Bucket bucket2 in this.BrickPaletteInstance.CategoriesForXPMode)
@@ -440,17 +440,17 @@ public class BuildingPalette_Category : MonoBehaviour, IBucketLibraryInstance
 		}
 		if (num != 0)
 		{
-			GameObject gameObject2 = UnityEngine.Object.Instantiate<GameObject>((GameObject)Resources.Load("UI Elements/PopUpList/Separator_Primary"));
-			gameObject2.transform.SetParent(this.flowlayout.transform);
-			gameObject2.transform.localScale = Vector3.one;
-			gameObject2.transform.localPosition = Vector3.zero;
-			UIWidget component2 = gameObject2.GetComponent<UIWidget>();
-			component2.leftAnchor.target = this.uiPanel.transform;
-			component2.leftAnchor.relative = 0f;
-			component2.rightAnchor.target = this.uiPanel.transform;
-			component2.rightAnchor.relative = 1f;
-			component2.rightAnchor.absolute = -4;
-			gameObject2.GetComponent<UIWidget>().depth = 7;
+			GameObject separator = UnityEngine.Object.Instantiate<GameObject>((GameObject)Resources.Load("UI Elements/PopUpList/Separator_Primary"));
+			separator.transform.SetParent(this.flowlayout.transform);
+			separator.transform.localScale = Vector3.one;
+			separator.transform.localPosition = Vector3.zero;
+			UIWidget separatorWidget = separator.GetComponent<UIWidget>();
+			separatorWidget.leftAnchor.target = this.uiPanel.transform;
+			separatorWidget.leftAnchor.relative = 0f;
+			separatorWidget.rightAnchor.target = this.uiPanel.transform;
+			separatorWidget.rightAnchor.relative = 1f;
+			separatorWidget.rightAnchor.absolute = -4;
+			separator.GetComponent<UIWidget>().depth = 7;
 		}
 		foreach (Bucket bucket2 in this.BrickPaletteInstance.CategoriesForColorMode)
 		{
@@ -496,17 +496,17 @@ public class BuildingPalette_Category : MonoBehaviour, IBucketLibraryInstance
 		// nested children are re-anchored too.
 		if (Preferences.Instance.BelleMexConfig.BuildingPaletteMode == BuildingPaletteMode.BLCategory || Preferences.Instance.BelleMexConfig.BuildingPaletteMode == BuildingPaletteMode.Shape)
 		{
-			foreach (Transform transform2 in childList)
+			foreach (Transform categoryTransform in childList)
 			{
-				BuildingPalette_CategoryItem component2 = transform2.GetComponent<BuildingPalette_CategoryItem>();
-				if (!(component2 == null))
+				BuildingPalette_CategoryItem categoryItem = categoryTransform.GetComponent<BuildingPalette_CategoryItem>();
+				if (!(categoryItem == null))
 				{
-					foreach (Transform transform3 in component2.flowLayout.GetChildList())
+					foreach (Transform subTransform in categoryItem.flowLayout.GetChildList())
 					{
-						UIWidget component3 = transform3.GetComponent<UIWidget>();
-						if (!(component3 == null))
+						UIWidget subWidget = subTransform.GetComponent<UIWidget>();
+						if (!(subWidget == null))
 						{
-							component3.BroadcastMessage("UpdateAnchors", SendMessageOptions.DontRequireReceiver);
+							subWidget.BroadcastMessage("UpdateAnchors", SendMessageOptions.DontRequireReceiver);
 						}
 					}
 				}
@@ -545,16 +545,16 @@ public class BuildingPalette_Category : MonoBehaviour, IBucketLibraryInstance
 		// 16, and |16 - 26| = 10 < 42, so the direction is 1 (up). With y -260 the shifted y is
 		// -274, the bottom edge is -284, and the distance is 10, so the direction is -1.
 		y -= 14f;
-		float num = this.uiPanel.clipOffset.y + 16f;
-		float num2 = num - this.uiPanel.height;
+		float topEdge = this.uiPanel.clipOffset.y + 16f;
+		float bottomEdge = topEdge - this.uiPanel.height;
 		// Half-height of the zone at each edge that triggers auto scrolling while dragging.
-		float num3 = 42f;
-		if (Mathf.Abs(num - y) < num3)
+		float edgeZone = 42f;
+		if (Mathf.Abs(topEdge - y) < edgeZone)
 		{
 			this.m_autoScrollDirection = 1;
 			return;
 		}
-		if (Mathf.Abs(num2 - y) < num3)
+		if (Mathf.Abs(bottomEdge - y) < edgeZone)
 		{
 			this.m_autoScrollDirection = -1;
 			return;

@@ -177,22 +177,22 @@ public class Preference_General : MonoBehaviour
         {
             this.preferencesWindow = base.GetComponentInParent<PreferencesWindow>();
         }
-        Transform transform = base.transform.Find("Scroll View").Find("flowLayout");
-        this.currency_DropDownMenu_Tr = transform.Find("Currency").Find("PanelforDropDownMenu").Find("DropDownMenuForCurrency");
-        Transform transform2 = transform.Find("PriceGuide");
-        this.priceGuide_new_Tr = transform2.Find("New");
-        this.priceGuide_used_Tr = transform2.Find("Used");
-        this.priceGuide_currentRadio_Tr = transform2.Find("Current");
-        this.priceGuide_lastSixMonthsRadio_Tr = transform2.Find("LastSixMonths");
-        Transform transform3 = transform.Find("Baseplate");
-        this.baseplate_autoResizeOnRadio_Tr = transform3.Find("AutoResize");
-        this.baseplate_autoResizeChooseSizeRadio_Tr = transform3.Find("ChooseSize");
-        this.baseplate_Size_Tr = transform3.Find("Size");
+        Transform flowLayout = base.transform.Find("Scroll View").Find("flowLayout");
+        this.currency_DropDownMenu_Tr = flowLayout.Find("Currency").Find("PanelforDropDownMenu").Find("DropDownMenuForCurrency");
+        Transform priceGuide = flowLayout.Find("PriceGuide");
+        this.priceGuide_new_Tr = priceGuide.Find("New");
+        this.priceGuide_used_Tr = priceGuide.Find("Used");
+        this.priceGuide_currentRadio_Tr = priceGuide.Find("Current");
+        this.priceGuide_lastSixMonthsRadio_Tr = priceGuide.Find("LastSixMonths");
+        Transform baseplate = flowLayout.Find("Baseplate");
+        this.baseplate_autoResizeOnRadio_Tr = baseplate.Find("AutoResize");
+        this.baseplate_autoResizeChooseSizeRadio_Tr = baseplate.Find("ChooseSize");
+        this.baseplate_Size_Tr = baseplate.Find("Size");
         this.baseplate_SizeXInput = this.baseplate_Size_Tr.Find("XValue").GetComponent<UIInput>();
         this.baseplate_SizeZInput = this.baseplate_Size_Tr.Find("ZValue").GetComponent<UIInput>();
-        this.groundElevation_CheckBox = transform.Find("Auto Ground Elevation").Find("CheckBox").GetComponent<SBButton>();
-        this.brickInserting_CheckBox = transform.Find("Brick Inserting").Find("CheckBox").GetComponent<SBButton>();
-        this.autoRecovoery_CheckBox = transform.Find("Auto Recovery").Find("CheckBox").GetComponent<SBButton>();
+        this.groundElevation_CheckBox = flowLayout.Find("Auto Ground Elevation").Find("CheckBox").GetComponent<SBButton>();
+        this.brickInserting_CheckBox = flowLayout.Find("Brick Inserting").Find("CheckBox").GetComponent<SBButton>();
+        this.autoRecovoery_CheckBox = flowLayout.Find("Auto Recovery").Find("CheckBox").GetComponent<SBButton>();
     }
 
     /// <summary>

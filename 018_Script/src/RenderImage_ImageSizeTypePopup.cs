@@ -60,11 +60,11 @@ public class RenderImage_ImageSizeTypePopup : MonoBehaviour
             menuItem = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("UI Elements/PopUpList/MenuItem_Style1"));
             SBMenuItem_Style1 item = menuItem.GetComponent<SBMenuItem_Style1>();
 
-            string disabledSize = option;
+            string optionText = option;
 
-            item.OriginalText = disabledSize;
-            menuItem.name = disabledSize;
-            menuItem.transform.Find("name").GetComponent<UILabel>().text = disabledSize;
+            item.OriginalText = optionText;
+            menuItem.name = optionText;
+            menuItem.transform.Find("name").GetComponent<UILabel>().text = optionText;
             if (option.Equals(selectedValue))
             {
                 item.showIcon(true, "checkmark_white");

@@ -2114,20 +2114,20 @@ public class Ins_PageDesign_CallOutProperties : Base_PageDesign_Property
     private void OnChangeUnit()
     {
         //Set value
-        float num = Ins_StyleHelper.LengthUnit.ConvertUnits(_currentCallOutItemData.PaddingInMili.x, Ins_StyleHelper.LengthUnitT.Millimeters, _currentCallOutItemData.PaddingUnit, 3);
+        float paddingLeft = Ins_StyleHelper.LengthUnit.ConvertUnits(_currentCallOutItemData.PaddingInMili.x, Ins_StyleHelper.LengthUnitT.Millimeters, _currentCallOutItemData.PaddingUnit, 3);
         // Each value is converted from millimetres into the newly chosen unit. The stored
         // millimetre values are not changed by a unit switch.
-        float num2 = Ins_StyleHelper.LengthUnit.ConvertUnits(_currentCallOutItemData.PaddingInMili.y, Ins_StyleHelper.LengthUnitT.Millimeters, _currentCallOutItemData.PaddingUnit, 3);
-        float num3 = Ins_StyleHelper.LengthUnit.ConvertUnits(_currentCallOutItemData.PaddingInMili.z, Ins_StyleHelper.LengthUnitT.Millimeters, _currentCallOutItemData.PaddingUnit, 3);
-        float num4 = Ins_StyleHelper.LengthUnit.ConvertUnits(_currentCallOutItemData.PaddingInMili.w, Ins_StyleHelper.LengthUnitT.Millimeters, _currentCallOutItemData.PaddingUnit, 3);
+        float paddingRight = Ins_StyleHelper.LengthUnit.ConvertUnits(_currentCallOutItemData.PaddingInMili.y, Ins_StyleHelper.LengthUnitT.Millimeters, _currentCallOutItemData.PaddingUnit, 3);
+        float paddingBottom = Ins_StyleHelper.LengthUnit.ConvertUnits(_currentCallOutItemData.PaddingInMili.z, Ins_StyleHelper.LengthUnitT.Millimeters, _currentCallOutItemData.PaddingUnit, 3);
+        float paddingTop = Ins_StyleHelper.LengthUnit.ConvertUnits(_currentCallOutItemData.PaddingInMili.w, Ins_StyleHelper.LengthUnitT.Millimeters, _currentCallOutItemData.PaddingUnit, 3);
 
         //Set text
-        m_Input_PaddingLeft.Set(num.ToString(), false);
+        m_Input_PaddingLeft.Set(paddingLeft.ToString(), false);
         // These fields are written even when focused. A unit change comes from a popup, so none of
         // the inputs should be mid-edit.
-        m_Input_PaddingRight.Set(num2.ToString(), false);
-        m_Input_PaddingBottom.Set(num3.ToString(), false);
-        m_Input_PaddingTop.Set(num4.ToString(), false);
+        m_Input_PaddingRight.Set(paddingRight.ToString(), false);
+        m_Input_PaddingBottom.Set(paddingBottom.ToString(), false);
+        m_Input_PaddingTop.Set(paddingTop.ToString(), false);
         m_PopUpRoot_PaddingUnit.valueLabel.text = $"" + _currentCallOutItemData.PaddingUnit;
 
         //Set value

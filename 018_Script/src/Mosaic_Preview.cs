@@ -32,19 +32,19 @@ public class Mosaic_Preview : MonoBehaviour
     /// </summary>
     public static Vector2Int GetAdjutedTetureSize(Texture cachedTexture)
     {
-        float num = 1f * (float)cachedTexture.width / (float)cachedTexture.height;
+        float aspect = 1f * (float)cachedTexture.width / (float)cachedTexture.height;
         // This threshold must match the one in UpdateTexture, or scrolling would be set for images
         // that do not overflow.
-        if (num >= 2f || num <= 0.5f)
+        if (aspect >= 2f || aspect <= 0.5f)
         {
-            float num2 = (float)Mathf.Min(cachedTexture.width, cachedTexture.height);
-            int x = (int)((float)cachedTexture.width / num2 * 390f);
-            int y = (int)((float)cachedTexture.height / num2 * 390f);
+            float shortSide = (float)Mathf.Min(cachedTexture.width, cachedTexture.height);
+            int x = (int)((float)cachedTexture.width / shortSide * 390f);
+            int y = (int)((float)cachedTexture.height / shortSide * 390f);
             return new Vector2Int(x, y);
         }
-        float num3 = (float)Mathf.Max(cachedTexture.width, cachedTexture.height);
-        int x2 = (int)((float)cachedTexture.width / num3 * 390f);
-        int y2 = (int)((float)cachedTexture.height / num3 * 390f);
+        float longSide = (float)Mathf.Max(cachedTexture.width, cachedTexture.height);
+        int x2 = (int)((float)cachedTexture.width / longSide * 390f);
+        int y2 = (int)((float)cachedTexture.height / longSide * 390f);
         return new Vector2Int(x2, y2);
     }
 

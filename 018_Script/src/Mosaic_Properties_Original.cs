@@ -50,17 +50,17 @@ public class Mosaic_Properties_Original : MonoBehaviour
                 if (this.m_LastConfig.CropRect == Vector4.zero)
                 {
                     Vector2Int adjutedTetureSize = Mosaic_Preview.GetAdjutedTetureSize(texture);
-                    int num = Mathf.Min(adjutedTetureSize.x, adjutedTetureSize.y);
-                    this.m_LastConfig.CropRect = new Vector4(0f, 0f, (float)num, (float)num);
+                    int cropSize = Mathf.Min(adjutedTetureSize.x, adjutedTetureSize.y);
+                    this.m_LastConfig.CropRect = new Vector4(0f, 0f, (float)cropSize, (float)cropSize);
                 }
                 Mosaic_Preview.Current.mosaic_CropRect.gameObject.SetActive(true);
                 Mosaic_Preview.Current.mosaic_CropRect.UpdatePositionAndSize(this.m_LastConfig);
                 // CropRect holds x, y, width and height, so this value is width/height. For
                 // example 600x400 gives 1.5, which selects landscape "3:2".
-                float num2 = 1f * this.m_LastConfig.CropRect[2] / this.m_LastConfig.CropRect[3];
+                float aspectRatio = 1f * this.m_LastConfig.CropRect[2] / this.m_LastConfig.CropRect[3];
                 // Ratios within the 0.01 tolerance of 1, or above it, count as landscape, so a
                 // square crop shows landscape choices with "1:1".
-                if (Vertex.FastCompare(num2, 1f, 0.01f) >= 0)
+                if (Vertex.FastCompare(aspectRatio, 1f, 0.01f) >= 0)
                 {
                     this.m_PopUpListRoot_AreaRatio.subItems.Clear();
                     this.m_PopUpListRoot_AreaRatio.subItems.Add("1:1");
@@ -74,19 +74,19 @@ public class Mosaic_Properties_Original : MonoBehaviour
                     {
                         this.m_DropDown_AreaRatio.SetText("Custom");
                     }
-                    else if (Vertex.FastApproximately(num2, 1f, 0.01f))
+                    else if (Vertex.FastApproximately(aspectRatio, 1f, 0.01f))
                     {
                         this.m_DropDown_AreaRatio.SetText("1:1");
                     }
-                    else if (Vertex.FastApproximately(num2, 1.5f, 0.01f))
+                    else if (Vertex.FastApproximately(aspectRatio, 1.5f, 0.01f))
                     {
                         this.m_DropDown_AreaRatio.SetText("3:2");
                     }
-                    else if (Vertex.FastApproximately(num2, 1.3333334f, 0.01f))
+                    else if (Vertex.FastApproximately(aspectRatio, 1.3333334f, 0.01f))
                     {
                         this.m_DropDown_AreaRatio.SetText("4:3");
                     }
-                    else if (Vertex.FastApproximately(num2, 1.7777778f, 0.01f))
+                    else if (Vertex.FastApproximately(aspectRatio, 1.7777778f, 0.01f))
                     {
                         this.m_DropDown_AreaRatio.SetText("16:9");
                     }
@@ -108,19 +108,19 @@ public class Mosaic_Properties_Original : MonoBehaviour
                     {
                         this.m_DropDown_AreaRatio.SetText("Custom");
                     }
-                    else if (Vertex.FastApproximately(num2, 1f, 0.01f))
+                    else if (Vertex.FastApproximately(aspectRatio, 1f, 0.01f))
                     {
                         this.m_DropDown_AreaRatio.SetText("1:1");
                     }
-                    else if (Vertex.FastApproximately(num2, 0.6666667f, 0.01f))
+                    else if (Vertex.FastApproximately(aspectRatio, 0.6666667f, 0.01f))
                     {
                         this.m_DropDown_AreaRatio.SetText("2:3");
                     }
-                    else if (Vertex.FastApproximately(num2, 0.75f, 0.01f))
+                    else if (Vertex.FastApproximately(aspectRatio, 0.75f, 0.01f))
                     {
                         this.m_DropDown_AreaRatio.SetText("3:4");
                     }
-                    else if (Vertex.FastApproximately(num2, 0.5625f, 0.01f))
+                    else if (Vertex.FastApproximately(aspectRatio, 0.5625f, 0.01f))
                     {
                         this.m_DropDown_AreaRatio.SetText("9:16");
                     }

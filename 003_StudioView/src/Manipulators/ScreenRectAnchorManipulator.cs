@@ -174,14 +174,14 @@ namespace Studio.View.Manipulators
                 Vector2 size = rect.size;
                 // Corner = rect origin + anchor × size + offset. With a 400-wide rect at x 50 and
                 // an x anchor of 0.5, the corner is at 250.
-                Vector2 vector = rect.position + Vector2.Scale(_anchorMin, size) + _anchorOffsetMin;
-                Vector2 vector2 = rect.position + Vector2.Scale(_anchorMax, size) + _anchorOffsetMax;
-                base.target.style.left = vector.x;
+                Vector2 minCorner = rect.position + Vector2.Scale(_anchorMin, size) + _anchorOffsetMin;
+                Vector2 maxCorner = rect.position + Vector2.Scale(_anchorMax, size) + _anchorOffsetMax;
+                base.target.style.left = minCorner.x;
                 // Right and bottom are distances from the screen edges, so this assumes the panel
                 // covers the whole screen at 1:1 pixel scale.
-                base.target.style.right = Screen.width - vector2.x;
-                base.target.style.top = vector.y;
-                base.target.style.bottom = Screen.height - vector2.y;
+                base.target.style.right = Screen.width - maxCorner.x;
+                base.target.style.top = minCorner.y;
+                base.target.style.bottom = Screen.height - maxCorner.y;
             }
         }
     }

@@ -14,7 +14,7 @@ public class AdminWindow : MonoBehaviour
 	public static AdminWindow Instantiate()
 	{
 		GameObject prefObj = (GameObject)Resources.Load("AdminWindow");
-		GameObject obj = (GameObject)GameObject.Instantiate(prefObj);
+		GameObject obj = GameObject.Instantiate(prefObj);
 		
 		// Throws if PanelForOverlay is not in the scene.
 		obj.transform.SetParent(GameObject.Find("PanelForOverlay").transform);

@@ -51,7 +51,7 @@ public class BuildingPalette_Config : MonoBehaviour
     public static BuildingPalette_Config Instantiate()
     {
         GameObject original = Resources.Load("PreferencesWindowForBuildingPalette") as GameObject;
-        return ((GameObject)Object.Instantiate(original)).GetComponent<BuildingPalette_Config>();
+        return Object.Instantiate(original).GetComponent<BuildingPalette_Config>();
     }
 
     public UIFlow flowlayout;

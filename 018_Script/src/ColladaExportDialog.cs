@@ -48,7 +48,7 @@ public class ColladaExportDialog : MonoBehaviour
             _prefab = Resources.Load(_defaultPrefabPath) as GameObject;
         }
 
-        GameObject tmp = GameObject.Instantiate(_prefab, Vector3.zero, Quaternion.identity, overlayObj.transform) as GameObject;
+        GameObject tmp = GameObject.Instantiate(_prefab, Vector3.zero, Quaternion.identity, overlayObj.transform);
         tmp.transform.localScale = Vector3.one;
 
         var dialog = tmp.GetComponent<ColladaExportDialog>();

@@ -22,7 +22,7 @@ public class ColorPickerDialog : MonoBehaviour
 	public static ColorPickerDialog Instantiate (Color color)
 	{
 		GameObject prefObj = (GameObject)Resources.Load ("UI Elements/ColorPickerDialog");
-		GameObject obj = (GameObject)Instantiate (prefObj);
+		GameObject obj = Instantiate (prefObj);
 		obj.transform.SetParent(GameObject.Find("PanelForOverlay").transform);
 		obj.transform.localScale = Vector3.one;
 		obj.transform.localPosition = Vector3.zero;

@@ -68,7 +68,7 @@ public class ControlInfoPoint : MonoBehaviour
 
         // The instance is placed in world space after reparenting, so the parent's transform does
         // not shift it.
-        var newGo = (GameObject)Instantiate(CubePrefab);
+        var newGo = Instantiate(CubePrefab);
         var pt = newGo.GetComponent<ControlInfoPoint>();
         newGo.transform.SetParent(ConnectToolInfoWorld.Current.transform);
         newGo.transform.position = position;
@@ -91,7 +91,7 @@ public class ControlInfoPoint : MonoBehaviour
             SpherePrefab = Resources.Load(k_ControlPointSpherePath) as GameObject;
         }
 
-        var newGo = (GameObject)Instantiate(SpherePrefab);
+        var newGo = Instantiate(SpherePrefab);
         var pt = newGo.GetComponent<ControlInfoPoint>();
         newGo.transform.SetParent(ConnectToolInfoWorld.Current.transform);
         newGo.transform.position = position;

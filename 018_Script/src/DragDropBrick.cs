@@ -404,7 +404,7 @@ public class DragDropBrick : MonoBehaviour
 					return;
 				}
 
-				var obj3d = partGO.GetComponent<DrawableElement>().LDrawPart as LDrawPart;
+				var obj3d = partGO.GetComponent<DrawableElement>().LDrawPart;
 				if (ignoreCollisionCheck == false && Preferences.Instance.BelleMexConfig.UseCollisionCheck
 					&& GameWorld.Current.LDrawPartToDrawableElementDic.ContainsKey(obj3d)
 					&& GameWorld.Current.LDrawPartToDrawableElementDic[obj3d].State == DrawableElementState.Red)
@@ -634,7 +634,7 @@ public class DragDropBrick : MonoBehaviour
 
 			SelectionManager.Instance.clearSelection();
 			// Create a copy of this object and move it to the front
-			GameObject go = GameObject.Instantiate(gameObject) as GameObject;
+			GameObject go = GameObject.Instantiate(gameObject);
 			if (go.GetComponent<BrickTexture>() != null)
 			{
 				(go.GetComponent<BrickTexture>()).IsBlinking = false;
@@ -715,7 +715,7 @@ public class DragDropBrick : MonoBehaviour
 			mPressed = false;
 
 			// Create a copy of this object and move it to the front
-			GameObject go = GameObject.Instantiate(gameObject) as GameObject;
+			GameObject go = GameObject.Instantiate(gameObject);
 
 			SelectionManager.Instance.clearSelection();
 
@@ -805,7 +805,7 @@ public class DragDropBrick : MonoBehaviour
 		// With collision checking on, dropping a part in the Red state cancels the placement.
 		if (partGO != null)
 		{
-			LDrawPart partInfo = partGO.GetComponent<DrawableElement>().LDrawPart as LDrawPart;
+			LDrawPart partInfo = partGO.GetComponent<DrawableElement>().LDrawPart;
 
 			if (Preferences.Instance.BelleMexConfig.UseCollisionCheck
 								&& GameWorld.Current.LDrawPartToDrawableElementDic.ContainsKey(partInfo) 

@@ -1218,7 +1218,7 @@ public partial class DrawableElement : DrawableElementBase
                 // Primitive box colliders come only from the physics database, and only for
                 // unmodified library parts that are not user-level submodels.
                 if (!part.Model.IsUserLevelSubModel &&
-                    ((IPhysicsDatabaseService)ColliderDatabaseService.Instance).IsPhysicsForModelLoaded(part.PartName) &&
+                    ColliderDatabaseService.Instance.IsPhysicsForModelLoaded(part.PartName) &&
                     !part.Model.IsModifiedFlexibleOrAssemblyBrick)
                 {
                     lePrimitiveCollider =

@@ -548,18 +548,18 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 		verticalScrollBar.value = 0f - uiPanel.clipOffset.y / (mTotalHeight - (float)scrollViewWidget.height);
 		if (verticalScrollBar.barSize > 0.9999999f)
 		{
-			((Component)verticalScrollBar).gameObject.SetActive(false);
+			verticalScrollBar.gameObject.SetActive(false);
 		}
 		else
 		{
-			((Component)verticalScrollBar).gameObject.SetActive(true);
+			verticalScrollBar.gameObject.SetActive(true);
 		}
-		Vector2 vector = ((Component)uiGridForBrickTexture).transform.localPosition;
+		Vector2 vector = uiGridForBrickTexture.transform.localPosition;
 		vector.y = scrollViewWidget.height / 2;
-		((Component)uiGridForBrickTexture).transform.localPosition = vector;
-		vector = ((Component)uiGridForCategoryTitles).transform.localPosition;
+		uiGridForBrickTexture.transform.localPosition = vector;
+		vector = uiGridForCategoryTitles.transform.localPosition;
 		vector.y = scrollViewWidget.height / 2;
-		((Component)uiGridForCategoryTitles).transform.localPosition = vector;
+		uiGridForCategoryTitles.transform.localPosition = vector;
 		int value2 = 0;
 		int value3 = 0;
 		if (numOfItem == 0)
@@ -640,14 +640,14 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 			}
 			if (indexToBucketItemMap.TryGetValue(num8, out value5))
 			{
-				((Component)component).gameObject.SetActive(true);
+				component.gameObject.SetActive(true);
 				component2.CurrentPalette = CurrentPalette;
 				component2.BucketItem = value5;
 			}
 			else
 			{
 				component2.BucketItem = null;
-				((Component)component).gameObject.SetActive(false);
+				component.gameObject.SetActive(false);
 			}
 			// NGUI y grows upward, so rows go down from the grid top. The header offset of this
 			// item's category is subtracted, and there is a margin of 4 pixels on the left and
@@ -707,8 +707,8 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 		{
 			return;
 		}
-		((Component)uiGridForBrickTexture).transform.localPosition = new Vector2((0f - uiPanel.width) / 2f, uiPanel.height / 2f);
-		((Component)uiGridForCategoryTitles).transform.localPosition = new Vector2((0f - uiPanel.width) / 2f, uiPanel.height / 2f);
+		uiGridForBrickTexture.transform.localPosition = new Vector2((0f - uiPanel.width) / 2f, uiPanel.height / 2f);
+		uiGridForCategoryTitles.transform.localPosition = new Vector2((0f - uiPanel.width) / 2f, uiPanel.height / 2f);
 		isNeedReposition = true;
 		_isNeedScrollToLastCategory = true;
 	}
@@ -997,11 +997,11 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 			UITexture component = childListOfGridForBrickTexture[i].GetComponent<UITexture>();
 			if (ItemWidth < 96)
 			{
-				((Component)component).transform.Find("Desc").gameObject.SetActive(false);
+				component.transform.Find("Desc").gameObject.SetActive(false);
 			}
 			else
 			{
-				((Component)component).transform.Find("Desc").gameObject.SetActive(true);
+				component.transform.Find("Desc").gameObject.SetActive(true);
 			}
 			UIWidget component2 = component.GetComponent<UIWidget>();
 			component2.width = ItemWidth;
@@ -1062,7 +1062,7 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 			uiDescriptionArea.UpdateAnchors();
 			value = true;
 		}
-		((Component)uiDescriptionArea).gameObject.SetActive(value);
+		uiDescriptionArea.gameObject.SetActive(value);
 	}
 
 	private void Update()

@@ -144,7 +144,7 @@ public class InsPageDesignPropertyColorGuide : Base_PageDesign_Property
 		});
 		// Choosing a preset thickness also turns the border on. The menu item's text must parse as
 		// an integer.
-		m_PopUpRoot_Colors_Border.onSelectMenuItem += (SBPopupListRoot.SBMenuItemDelegate)delegate(SBMenuItem item)
+		m_PopUpRoot_Colors_Border.onSelectMenuItem += delegate(SBMenuItem item)
 		{
 			base._belleMexWrapper.Ins_PageDesign_Style_PartColorGuide(CurrentStyleData, null, CurrentStyleData.IsPartColorGuideUseBgColor, CurrentStyleData.PartColorGuideBgColor, true, CurrentStyleData.PartColorGuideBorderColor, int.Parse(item.OriginalText), CurrentStyleData.PartColorGuideBorderRadius, CurrentStyleData.PartColorGuideFontFamily, CurrentStyleData.PartColorGuideFontStyle, CurrentStyleData.PartColorGuideFontSize, CurrentStyleData.PartColorGuideFontColor, CurrentStyleData.PartColorGuidePaddingInMili, CurrentStyleData.PartColorGuideAssemblyMarginInMili, CurrentStyleData.PaddingUnit, useUndo: true);
 		};
@@ -179,7 +179,7 @@ public class InsPageDesignPropertyColorGuide : Base_PageDesign_Property
 		});
 		// Choosing a preset radius leaves the border flag as it is, unlike a preset thickness. The
 		// item text must parse as an integer.
-		m_PopUpRoot_Colors_Border_Radius.onSelectMenuItem += (SBPopupListRoot.SBMenuItemDelegate)delegate(SBMenuItem item)
+		m_PopUpRoot_Colors_Border_Radius.onSelectMenuItem += delegate(SBMenuItem item)
 		{
 			base._belleMexWrapper.Ins_PageDesign_Style_PartColorGuide(CurrentStyleData, null, CurrentStyleData.IsPartColorGuideUseBgColor, CurrentStyleData.PartColorGuideBgColor, CurrentStyleData.IsPartColorGuideUseBorder, CurrentStyleData.PartColorGuideBorderColor, CurrentStyleData.PartColorGuideBorderThickness, int.Parse(item.OriginalText), CurrentStyleData.PartColorGuideFontFamily, CurrentStyleData.PartColorGuideFontStyle, CurrentStyleData.PartColorGuideFontSize, CurrentStyleData.PartColorGuideFontColor, CurrentStyleData.PartColorGuidePaddingInMili, CurrentStyleData.PartColorGuideAssemblyMarginInMili, CurrentStyleData.PaddingUnit, useUndo: true);
 		};
@@ -220,18 +220,18 @@ public class InsPageDesignPropertyColorGuide : Base_PageDesign_Property
 			CurrentStyleData.IsVisiblePartColorGuideColorName = true;
 		});
 		// The item text is passed as the font family unchanged.
-		m_PopUpRoot_FontTypeface.onSelectMenuItem += (SBPopupListRoot.SBMenuItemDelegate)delegate(SBMenuItem item)
+		m_PopUpRoot_FontTypeface.onSelectMenuItem += delegate(SBMenuItem item)
 		{
 			base._belleMexWrapper.Ins_PageDesign_Style_PartColorGuide(CurrentStyleData, null, CurrentStyleData.IsPartColorGuideUseBgColor, CurrentStyleData.PartColorGuideBgColor, CurrentStyleData.IsPartColorGuideUseBorder, CurrentStyleData.PartColorGuideBorderColor, CurrentStyleData.PartColorGuideBorderThickness, CurrentStyleData.PartColorGuideBorderRadius, item.OriginalText, CurrentStyleData.PartColorGuideFontStyle, CurrentStyleData.PartColorGuideFontSize, CurrentStyleData.PartColorGuideFontColor, CurrentStyleData.PartColorGuidePaddingInMili, CurrentStyleData.PartColorGuideAssemblyMarginInMili, CurrentStyleData.PaddingUnit, useUndo: true);
 		};
 		// The item text must match a FontStyle member name exactly, because Enum.Parse is case
 		// sensitive here. InitComponents fills the label with FontStyle.ToString(), so the two use
 		// the same names.
-		m_PopUpRoot_FontWeight.onSelectMenuItem += (SBPopupListRoot.SBMenuItemDelegate)delegate(SBMenuItem item)
+		m_PopUpRoot_FontWeight.onSelectMenuItem += delegate(SBMenuItem item)
 		{
 			base._belleMexWrapper.Ins_PageDesign_Style_PartColorGuide(CurrentStyleData, null, CurrentStyleData.IsPartColorGuideUseBgColor, CurrentStyleData.PartColorGuideBgColor, CurrentStyleData.IsPartColorGuideUseBorder, CurrentStyleData.PartColorGuideBorderColor, CurrentStyleData.PartColorGuideBorderThickness, CurrentStyleData.PartColorGuideBorderRadius, CurrentStyleData.PartColorGuideFontFamily, (FontStyle)Enum.Parse(typeof(FontStyle), item.OriginalText), CurrentStyleData.PartColorGuideFontSize, CurrentStyleData.PartColorGuideFontColor, CurrentStyleData.PartColorGuidePaddingInMili, CurrentStyleData.PartColorGuideAssemblyMarginInMili, CurrentStyleData.PaddingUnit, useUndo: true);
 		};
-		m_PopUpRoot_FontSize.onSelectMenuItem += (SBPopupListRoot.SBMenuItemDelegate)delegate(SBMenuItem item)
+		m_PopUpRoot_FontSize.onSelectMenuItem += delegate(SBMenuItem item)
 		{
 			base._belleMexWrapper.Ins_PageDesign_Style_PartColorGuide(CurrentStyleData, null, CurrentStyleData.IsPartColorGuideUseBgColor, CurrentStyleData.PartColorGuideBgColor, CurrentStyleData.IsPartColorGuideUseBorder, CurrentStyleData.PartColorGuideBorderColor, CurrentStyleData.PartColorGuideBorderThickness, CurrentStyleData.PartColorGuideBorderRadius, CurrentStyleData.PartColorGuideFontFamily, CurrentStyleData.PartColorGuideFontStyle, int.Parse(item.OriginalText), CurrentStyleData.PartColorGuideFontColor, CurrentStyleData.PartColorGuidePaddingInMili, CurrentStyleData.PartColorGuideAssemblyMarginInMili, CurrentStyleData.PaddingUnit, useUndo: true);
 		};
@@ -374,7 +374,7 @@ public class InsPageDesignPropertyColorGuide : Base_PageDesign_Property
 		// The unit change is sent first. OnChangeUnit then redraws every length field from the
 		// stored millimetre values in the new unit. The stored values do not change, only their
 		// display does.
-		m_PopUpRoot_PaddingUnit.onSelectMenuItem += (SBPopupListRoot.SBMenuItemDelegate)delegate(SBMenuItem item)
+		m_PopUpRoot_PaddingUnit.onSelectMenuItem += delegate(SBMenuItem item)
 		{
 			base._belleMexWrapper.Ins_PageDesign_Style_PartColorGuide(CurrentStyleData, null, CurrentStyleData.IsPartColorGuideUseBgColor, CurrentStyleData.PartColorGuideBgColor, CurrentStyleData.IsPartColorGuideUseBorder, CurrentStyleData.PartColorGuideBorderColor, CurrentStyleData.PartColorGuideBorderThickness, CurrentStyleData.PartColorGuideBorderRadius, CurrentStyleData.PartColorGuideFontFamily, CurrentStyleData.PartColorGuideFontStyle, CurrentStyleData.PartColorGuideFontSize, CurrentStyleData.PartColorGuideFontColor, CurrentStyleData.PartColorGuidePaddingInMili, CurrentStyleData.PartColorGuideAssemblyMarginInMili, (Ins_StyleHelper.LengthUnitT)Enum.Parse(typeof(Ins_StyleHelper.LengthUnitT), item.OriginalText), useUndo: true);
 			OnChangeUnit();
@@ -432,7 +432,7 @@ public class InsPageDesignPropertyColorGuide : Base_PageDesign_Property
 		});
 		// The spacing unit menu writes the same PaddingUnit as the padding unit menu. Choosing a
 		// unit in either menu changes both groups of fields and both labels.
-		m_PopUpRoot_SpacingUnit.onSelectMenuItem += (SBPopupListRoot.SBMenuItemDelegate)delegate(SBMenuItem item)
+		m_PopUpRoot_SpacingUnit.onSelectMenuItem += delegate(SBMenuItem item)
 		{
 			base._belleMexWrapper.Ins_PageDesign_Style_PartColorGuide(CurrentStyleData, null, CurrentStyleData.IsPartColorGuideUseBgColor, CurrentStyleData.PartColorGuideBgColor, CurrentStyleData.IsPartColorGuideUseBorder, CurrentStyleData.PartColorGuideBorderColor, CurrentStyleData.PartColorGuideBorderThickness, CurrentStyleData.PartColorGuideBorderRadius, CurrentStyleData.PartColorGuideFontFamily, CurrentStyleData.PartColorGuideFontStyle, CurrentStyleData.PartColorGuideFontSize, CurrentStyleData.PartColorGuideFontColor, CurrentStyleData.PartColorGuidePaddingInMili, CurrentStyleData.PartColorGuideAssemblyMarginInMili, (Ins_StyleHelper.LengthUnitT)Enum.Parse(typeof(Ins_StyleHelper.LengthUnitT), item.OriginalText), useUndo: true);
 			OnChangeUnit();

@@ -102,7 +102,7 @@ public class Ins_GameWorldForStepEditor : MonoBehaviour
             part.Model = new LDrawModel();
             part.Model.IsParsed = true;
         }
-        GameObject go = GameObject.Instantiate(partPrefab) as GameObject;
+        GameObject go = GameObject.Instantiate(partPrefab);
         go.name = part.PartName + "_" + part.ColorCode;
         go.transform.SetParent(transform);
         Ins_DrawableElement de = go.GetComponent(typeof(Ins_DrawableElement)) as Ins_DrawableElement;

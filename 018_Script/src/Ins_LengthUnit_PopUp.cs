@@ -69,7 +69,7 @@ public class Ins_LengthUnit_PopUp : MonoBehaviour {
 		{
 			// m_menuItemPrefab must be assigned in the inspector and carry
 			// Ins_FontFamily_MenuItem_Style.
-			item = (GameObject)Instantiate(m_menuItemPrefab);
+			item = Instantiate(m_menuItemPrefab);
 			var menuItem = item.GetComponent<Ins_FontFamily_MenuItem_Style>();
 
 			string strUnit = Ins_StyleHelper.LengthUnit.GetUnitString(units[i]);

@@ -437,7 +437,7 @@ public class Ins_PageDesign_ArrowItem : MonoBehaviour, Script.InstructionMaker.I
 
             // Only the first segment draws the start cap; the end cap is drawn only by the end
             // segment.
-            Ins_StyleHelper.ArrowStyleT startStyleT = (idx == 0) ? (Ins_StyleHelper.ArrowStyleT)itemData.StartStyle : Ins_StyleHelper.ArrowStyleT.NONE;
+            Ins_StyleHelper.ArrowStyleT startStyleT = (idx == 0) ? itemData.StartStyle : Ins_StyleHelper.ArrowStyleT.NONE;
 
             if (idx < m_SegmentList.Count - 1)
             {
@@ -445,7 +445,7 @@ public class Ins_PageDesign_ArrowItem : MonoBehaviour, Script.InstructionMaker.I
             }
             else
             {
-                m_EndSegment.Redraw(pointStart * ComponentScale, pointEnd * ComponentScale, itemData.Color, itemData.Thickness * ComponentScale, startStyleT, (Ins_StyleHelper.ArrowStyleT)itemData.EndStyle);
+                m_EndSegment.Redraw(pointStart * ComponentScale, pointEnd * ComponentScale, itemData.Color, itemData.Thickness * ComponentScale, startStyleT, itemData.EndStyle);
                 int idx_2 = idx + 1;
                 m_EndSegment.m_EventListener_Controller2.onClick = (GameObject go) =>
                 {

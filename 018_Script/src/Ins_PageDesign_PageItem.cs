@@ -841,7 +841,7 @@ public class Ins_PageDesign_PageItem : MonoBehaviour
 
     private void AddResizeBar(bool isVertical, int x, int y, int width, int height, int resizeBarIndex)
     {
-        GameObject attachObj = (GameObject)Instantiate(_resizeBarPrefab);
+        GameObject attachObj = Instantiate(_resizeBarPrefab);
         Transform attachTransform = attachObj.transform;
         attachTransform.SetParent(_resizeBarContainer.transform);
         attachTransform.localScale = Vector3.one;

@@ -288,8 +288,8 @@ public class Ins_PageDesign_Properties_BufferExchange : Base_PageDesign_Property
 		if (CurrentBufferExchangeDataList != null){
 	        for (int i = 0; i < CurrentBufferExchangeDataList.Count; i++)
 	        {
-	            ((BufferExchangeItemData)CurrentBufferExchangeDataList[i]).OnDataChanged -= UpdateContents;
-	        	((BufferExchangeItemData)CurrentBufferExchangeDataList[i]).ArrowItemData.onDataChanged -= UpdateContents;
+	            CurrentBufferExchangeDataList[i].OnDataChanged -= UpdateContents;
+	        	CurrentBufferExchangeDataList[i].ArrowItemData.onDataChanged -= UpdateContents;
 	        }
 		}
     }
@@ -378,8 +378,8 @@ public class Ins_PageDesign_Properties_BufferExchange : Base_PageDesign_Property
         {
             for (int i = 0; i < CurrentBufferExchangeDataList.Count; i++)
             {
-                ((BufferExchangeItemData)CurrentBufferExchangeDataList[i]).OnDataChanged -= UpdateContents;
-                ((BufferExchangeItemData)CurrentBufferExchangeDataList[i]).ArrowItemData.onDataChanged -= UpdateContents;
+                CurrentBufferExchangeDataList[i].OnDataChanged -= UpdateContents;
+                CurrentBufferExchangeDataList[i].ArrowItemData.onDataChanged -= UpdateContents;
             }
         }
 
@@ -391,8 +391,8 @@ public class Ins_PageDesign_Properties_BufferExchange : Base_PageDesign_Property
         {
             for (int i = 0; i < CurrentBufferExchangeDataList.Count; i++)
             {
-                ((BufferExchangeItemData)CurrentBufferExchangeDataList[i]).OnDataChanged += UpdateContents;
-                ((BufferExchangeItemData)CurrentBufferExchangeDataList[i]).ArrowItemData.onDataChanged += UpdateContents;
+                CurrentBufferExchangeDataList[i].OnDataChanged += UpdateContents;
+                CurrentBufferExchangeDataList[i].ArrowItemData.onDataChanged += UpdateContents;
             }
         }
     }
@@ -423,34 +423,34 @@ public class Ins_PageDesign_Properties_BufferExchange : Base_PageDesign_Property
 
         for (int i = 0; i < CurrentBufferExchangeDataList.Count; i++)
         {
-            if (((BufferExchangeItemData)CurrentBufferExchangeDataList[i]).IsActivated)
+            if (CurrentBufferExchangeDataList[i].IsActivated)
             {
                 // Stays true once any item is active, so the button shows "Cancel" when at least
                 // one item in the selection is active.
-                isExchanged_enough = ((BufferExchangeItemData)CurrentBufferExchangeDataList[i]).IsActivated;
+                isExchanged_enough = CurrentBufferExchangeDataList[i].IsActivated;
             }
 
             // Styles, thickness and colour come from the first item only; only the displacement is
             // compared across the whole selection.
             if (i == 0)
             {
-                displacement_x = ((BufferExchangeItemData)CurrentBufferExchangeDataList[i]).DisplacementX;
-                displacement_y = ((BufferExchangeItemData)CurrentBufferExchangeDataList[i]).DisplacementY;
-                displacement_z = ((BufferExchangeItemData)CurrentBufferExchangeDataList[i]).DisplacementZ;
-                startStyle = ((BufferExchangeItemData)CurrentBufferExchangeDataList[i]).ArrowItemData.StartStyle;
-                endStyle = ((BufferExchangeItemData)CurrentBufferExchangeDataList[i]).ArrowItemData.EndStyle;
-                thickness = ((BufferExchangeItemData)CurrentBufferExchangeDataList[i]).ArrowItemData.Thickness;
-                color = ((BufferExchangeItemData)CurrentBufferExchangeDataList[i]).ArrowItemData.Color;
+                displacement_x = CurrentBufferExchangeDataList[i].DisplacementX;
+                displacement_y = CurrentBufferExchangeDataList[i].DisplacementY;
+                displacement_z = CurrentBufferExchangeDataList[i].DisplacementZ;
+                startStyle = CurrentBufferExchangeDataList[i].ArrowItemData.StartStyle;
+                endStyle = CurrentBufferExchangeDataList[i].ArrowItemData.EndStyle;
+                thickness = CurrentBufferExchangeDataList[i].ArrowItemData.Thickness;
+                color = CurrentBufferExchangeDataList[i].ArrowItemData.Color;
             }
             else
             {
-                if (displacement_x != ((BufferExchangeItemData)CurrentBufferExchangeDataList[i]).DisplacementX || displacement_y != ((BufferExchangeItemData)CurrentBufferExchangeDataList[i]).DisplacementY || displacement_z != ((BufferExchangeItemData)CurrentBufferExchangeDataList[i]).DisplacementZ)
+                if (displacement_x != CurrentBufferExchangeDataList[i].DisplacementX || displacement_y != CurrentBufferExchangeDataList[i].DisplacementY || displacement_z != CurrentBufferExchangeDataList[i].DisplacementZ)
                 {
                     isDisplacementSame = false;
                 }
             }
 
-            if (((BufferExchangeItemData)CurrentBufferExchangeDataList[i]).IsShowArrow)
+            if (CurrentBufferExchangeDataList[i].IsShowArrow)
             {
                 isArrowVisible = true;
             }

@@ -205,7 +205,7 @@ public class Ins_PageDesign_TextItem : MonoBehaviour, IDepthSetter {
             Vector3 npos = UICamera.currentCamera.WorldToScreenPoint(m_Rect.worldCenter);
             npos.z = 0;
             Quaternion rotation = Quaternion.FromToRotation(Vector3.up,  Input.mousePosition - npos);
-            ((Component)m_Rect).transform.rotation = rotation;
+            m_Rect.transform.rotation = rotation;
             ItemMeta.ItemData.Rotation = rotation.eulerAngles.z;
         };
 
@@ -466,7 +466,7 @@ public class Ins_PageDesign_TextItem : MonoBehaviour, IDepthSetter {
         m_Input.caretColor = itemData.FontColor;
         labelInput.spacingX = itemData.LetterSpacing;
         labelInput.spacingY = itemData.LineHeight;
-        ((Component)m_Rect).transform.rotation = Quaternion.Euler(new Vector3(0, 0, itemData.Rotation));
+        m_Rect.transform.rotation = Quaternion.Euler(new Vector3(0, 0, itemData.Rotation));
 
         if (ItemMeta.IsEditing && !PanelForOverlay.IsShowingShadow) {
             m_Input.isSelected = true;

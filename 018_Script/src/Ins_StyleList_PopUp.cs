@@ -81,7 +81,7 @@ public class Ins_StyleList_PopUp : MonoBehaviour
 		// listed until the popup is rebuilt.
 		foreach (var custompair in Preferences.Instance.InstructionMakerPref.CustomStyleIdToName)
 		{
-			go = (GameObject)Instantiate(m_menuItemPrefab);
+			go = Instantiate(m_menuItemPrefab);
 			Ins_MenuItem_Style menuItem = go.GetComponent<Ins_MenuItem_Style>();
 			string id = custompair.Key;
 			string stringNumber = custompair.Value;

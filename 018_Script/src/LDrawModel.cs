@@ -1185,7 +1185,7 @@ public class LDrawModel : IDisposable
             bool firstTime = true;
             foreach (var part in SubLDrawPartsList)
             {
-                subVertices = (part as LDrawPart).GetBoundsVertices();
+                subVertices = part.GetBoundsVertices();
                 if (subVertices != null)
                 {
                     // The first corner only seeds min and max and is not compared; it already

@@ -447,14 +447,14 @@ public class LDrawPart : LDrawPrimitive, ICollapsable, Studio.Common.ITransforma
 
 	public Vector3[] GetBoundsVerticesOfVisibleOnly(Matrix4x4 newTransform) {
 		if (this.Model == null) {
-			return (Vector3[]) null;
+			return null;
 		}
         if (!this.Model.IsFullyLoaded) {
-            return (Vector3[]) null;
+            return null;
         }
 
         if (!this.Model.IsRenderedAsSubModel && !this.Model.IsFlattened) {
-            return (Vector3[]) null;
+            return null;
         }
 
         Vector3[] vertDataOrg = this.ModelWithoutCacheReval.GetBoundVerticesOfVisibleOnly();
@@ -468,14 +468,14 @@ public class LDrawPart : LDrawPrimitive, ICollapsable, Studio.Common.ITransforma
 
     public Vector3[] GetBoundsVertices(Matrix4x4 newTransform) {
         if (this.Model == null) {
-            return (Vector3[]) null;
+            return null;
         }
         if (!this.Model.IsFullyLoaded) {
-            return (Vector3[]) null;
+            return null;
         }
         
         if (!this.Model.IsRenderedAsSubModel && !this.Model.IsFlattened) {
-            return (Vector3[]) null;
+            return null;
         }
 
         Vector3[] vertDataOrg = this.ModelWithoutCacheReval.GetBoundsVertices();

@@ -132,7 +132,7 @@ public partial class LDrawTextureInfo
 
                 // For example, a UV of (0.5, 0.5) with min (0.1, 0.2) and diff (0.2, 0.2) becomes
                 // (0.2, 0.3).
-                vertex.UV = Vector2.Scale(vertex.UV, (Vector2)_atlasDiffUV) + _atlasMinUV;
+                vertex.UV = Vector2.Scale(vertex.UV, _atlasDiffUV) + _atlasMinUV;
                 meshInfo.VertexList[i] = vertex;
             }
 
@@ -197,9 +197,9 @@ public partial class LDrawTextureInfo
             if (p0.UV.x > 0 || p1.UV.x > 0 || p2.UV.x > 0)
                 continue;
 
-            var localP0 = (Vector3)inverseMatrix.MultiplyPoint3x4(p0.Position.xyz);
-            var localP1 = (Vector3)inverseMatrix.MultiplyPoint3x4(p1.Position.xyz);
-            var localP2 = (Vector3)inverseMatrix.MultiplyPoint3x4(p2.Position.xyz);
+            var localP0 = inverseMatrix.MultiplyPoint3x4(p0.Position.xyz);
+            var localP1 = inverseMatrix.MultiplyPoint3x4(p1.Position.xyz);
+            var localP2 = inverseMatrix.MultiplyPoint3x4(p2.Position.xyz);
 
             var normal = Studio.Common.Math.GetNormal(localP0, localP1, localP2);
             if (Vector3.Dot(normal, s_TextureNormal) < k_Epsilon)

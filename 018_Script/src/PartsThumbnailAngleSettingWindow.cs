@@ -93,12 +93,12 @@ public class PartsThumbnailAngleSettingWindow : MonoBehaviour
 		// The dropdown is only clickable when there is more than one part to pick from.
 		if (_PartInfoList.Count > 1)
 		{
-			((Collider)((Component)DropDownList_Parts).GetComponent<BoxCollider>()).enabled = true;
+			DropDownList_Parts.GetComponent<BoxCollider>().enabled = true;
 			ButtonColor_DropDownList_Parts.SetState(SBButtonColor.State.Normal, false);
 		}
 		else
 		{
-			((Collider)((Component)DropDownList_Parts).GetComponent<BoxCollider>()).enabled = false;
+			DropDownList_Parts.GetComponent<BoxCollider>().enabled = false;
 			ButtonColor_DropDownList_Parts.SetState(SBButtonColor.State.Disabled, false);
 		}
 		// With an empty list nothing is selected, so the fields show placeholder dashes and no
@@ -106,7 +106,7 @@ public class PartsThumbnailAngleSettingWindow : MonoBehaviour
 		if (_PartInfoList.Count == 0)
 		{
 			DropDownList_Parts.SetText("--");
-			((Behaviour)DropDownList_Parts).enabled = false;
+			DropDownList_Parts.enabled = false;
 			InputTextX.Set("-");
 			InputTextY.Set("-");
 			InputTextZ.Set("-");
@@ -265,24 +265,24 @@ public class PartsThumbnailAngleSettingWindow : MonoBehaviour
 			InputTextX.defaultColor = (InputTextX.activeTextColor = Color.white);
 			InputTextY.defaultColor = (InputTextY.activeTextColor = Color.white);
 			InputTextZ.defaultColor = (InputTextZ.activeTextColor = Color.white);
-			((Collider)InputTextXCollider).enabled = true;
-			((Collider)InputTextYCollider).enabled = true;
-			((Collider)InputTextZCollider).enabled = true;
-			((Behaviour)FlipButtonX).enabled = true;
-			((Behaviour)FlipButtonY).enabled = true;
-			((Behaviour)FlipButtonZ).enabled = true;
+			InputTextXCollider.enabled = true;
+			InputTextYCollider.enabled = true;
+			InputTextZCollider.enabled = true;
+			FlipButtonX.enabled = true;
+			FlipButtonY.enabled = true;
+			FlipButtonZ.enabled = true;
 			FlipButtonX.SetState(SBButtonColor.State.Normal, false);
 			FlipButtonY.SetState(SBButtonColor.State.Normal, false);
 			FlipButtonZ.SetState(SBButtonColor.State.Normal, false);
 		}
 		else
 		{
-			((Collider)InputTextXCollider).enabled = false;
-			((Collider)InputTextYCollider).enabled = false;
-			((Collider)InputTextZCollider).enabled = false;
-			((Behaviour)FlipButtonX).enabled = false;
-			((Behaviour)FlipButtonY).enabled = false;
-			((Behaviour)FlipButtonZ).enabled = false;
+			InputTextXCollider.enabled = false;
+			InputTextYCollider.enabled = false;
+			InputTextZCollider.enabled = false;
+			FlipButtonX.enabled = false;
+			FlipButtonY.enabled = false;
+			FlipButtonZ.enabled = false;
 			FlipButtonX.SetState(SBButtonColor.State.Disabled, false);
 			FlipButtonY.SetState(SBButtonColor.State.Disabled, false);
 			FlipButtonZ.SetState(SBButtonColor.State.Disabled, false);

@@ -259,7 +259,7 @@ public class Preference_General : MonoBehaviour
         // lookup.
         this.currency_DropDownMenu_Tr.GetComponent<Preference_Currency>().onChange = delegate(SBMenuItem menuItem)
         {
-            ICurrencyInfoService.Instance.DefaultCurrency = ICurrencyInfoService.Instance.GetCurrencyInfoByName((menuItem as UnityEngine.Object).name);
+            ICurrencyInfoService.Instance.DefaultCurrency = ICurrencyInfoService.Instance.GetCurrencyInfoByName(menuItem.name);
             if (this.preferencesWindow != null)
             {
                 this.preferencesWindow.IsChanged = true;
@@ -435,7 +435,7 @@ public class Preference_General : MonoBehaviour
         // false.
         this.expandAll_DropDown.onChange = delegate(SBMenuItem menuItem)
         {
-            Preferences.Instance.BelleMexConfig.ExpandAll = ((menuItem as UnityEngine.Object).name == "Expand all");
+            Preferences.Instance.BelleMexConfig.ExpandAll = (menuItem.name == "Expand all");
             if (this.preferencesWindow != null)
             {
                 this.preferencesWindow.IsChanged = true;

@@ -163,7 +163,7 @@ public class Preferences_Input : MonoBehaviour
 #if UNITY_STANDALONE_OSX
         GameObject newHeader = GameObject.Instantiate(Resources.Load("UI Elements/KeyboardShortcut/KeyboardShortcutHeaderItemOSX") as GameObject) as GameObject;
 #else
-        GameObject newHeader = GameObject.Instantiate(Resources.Load("UI Elements/KeyboardShortcut/KeyboardShortcutHeaderItem") as GameObject) as GameObject;
+        GameObject newHeader = GameObject.Instantiate(Resources.Load("UI Elements/KeyboardShortcut/KeyboardShortcutHeaderItem") as GameObject);
 #endif
         newHeader.transform.SetParent(m_flowlayoutTr);
         newHeader.transform.localScale = Vector3.one;

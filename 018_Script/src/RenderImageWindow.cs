@@ -1001,7 +1001,7 @@ public class RenderImageWindow : MonoBehaviour
             {
                 var name = RenderImage_ImageSize.getStringFromImageSize(RenderPref.Instance.ImageWidth, RenderPref.Instance.ImageHeight);
 
-                ((UILabel)(m_ImageSize.transform.Find("name").GetComponent<UILabel>())).text = name;
+                m_ImageSize.transform.Find("name").GetComponent<UILabel>().text = name;
 
                 m_Orientation.SetActiveTab((RenderPref.Instance.IsPortrait ? 1 : 0), false);
                 m_preview.OnChangeImageSize(RenderPref.Instance.ImageWidth, RenderPref.Instance.ImageHeight, false);

@@ -59,7 +59,7 @@ public class RenderImage_CameraConfig_PopUp : MonoBehaviour
 
         foreach (var keyValue in RenderManager.Instance.m_RendererConfigDic_Camera)
         {
-            go = GameObject.Instantiate(m_menuItemPrefab) as GameObject;
+            go = GameObject.Instantiate(m_menuItemPrefab);
 
             var menuItem = go.GetComponent<Ins_MenuItem_Style>();
 

@@ -62,7 +62,7 @@ public class RenderImage_LightConfig_PopUp : MonoBehaviour
 		GameObject go = null;
 
 		foreach (var i in RenderManager.Instance.m_RendererConfigDic_Light) {
-			go = (GameObject)GameObject.Instantiate (m_menuItemPrefab);
+			go = GameObject.Instantiate (m_menuItemPrefab);
 			Ins_MenuItem_Style menuItem 	= go.GetComponent<Ins_MenuItem_Style> ();
 
 			string strConfigName = i.Key;

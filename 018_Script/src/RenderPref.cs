@@ -564,7 +564,7 @@ public class RenderPref : KeyValuePreferences
         // stored value, including an HDRI type or an out-of-range number, falls back to Building.
         LightT_Eyesight value = (LightT_Eyesight)GetPlayerPrefInt(EyesightPrefT.ES_LightType.ToString(), ((int)LightT_Eyesight.Building));
         if (value == LightT_Eyesight.Building || value == LightT_Eyesight.Mechanic)
-            m_Eyesight_LightType = (LightT_Eyesight)value;
+            m_Eyesight_LightType = value;
         else
             m_Eyesight_LightType = LightT_Eyesight.Building;
 

@@ -170,7 +170,7 @@ public class SBCircle : MonoBehaviour {
                     continue;
                 }
                 bool isInBorder = isInBorderX || (y < borderSize || !(y < texHeight - borderSize));
-                tex.SetPixel(x, y, isInBorder ? (Color)m_adjustedBorderColor : m_adjustedBgColor);
+                tex.SetPixel(x, y, isInBorder ? m_adjustedBorderColor : m_adjustedBgColor);
             }
         }
 

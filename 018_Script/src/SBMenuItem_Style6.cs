@@ -188,7 +188,7 @@ public class SBMenuItem_Style6 : SBMenuItem
                     }
                     else
                     {
-                        clone = (GameObject)Instantiate(subItemPrefab);
+                        clone = Instantiate(subItemPrefab);
                     }
                     clone.transform.Find("Text").GetComponent<UILabel>().text = item.Text;
                     clone.name = item.Text;

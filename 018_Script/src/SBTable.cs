@@ -551,7 +551,7 @@ public class SBTable : MonoBehaviour
 		if( cellHeader.CellType == CellType.Number ) {
 			// Number columns compare ValueForSorting, not the text. Both branches give descending
 			// order when isSortedIncr is false and ascending when it is true.
-			rowDataList.Sort((System.Comparison<List<SBTable_CellData>> )delegate( List<SBTable_CellData> x, List<SBTable_CellData> y ) {
+			rowDataList.Sort(delegate( List<SBTable_CellData> x, List<SBTable_CellData> y ) {
 				double xValue = x[ index ].ValueForSorting;
 				double yValue = y[ index ].ValueForSorting;
 				if( xValue > yValue ) {
@@ -567,7 +567,7 @@ public class SBTable : MonoBehaviour
 			});
 		}
 		else {
-			rowDataList.Sort((System.Comparison<List<SBTable_CellData>> )delegate( List<SBTable_CellData> x, List<SBTable_CellData> y ) {
+			rowDataList.Sort(delegate( List<SBTable_CellData> x, List<SBTable_CellData> y ) {
 				return (isSortedIncr == true ? 1 : -1 ) * String.Compare( x[ index ].Text, y[ index ].Text );
 				});
 		}

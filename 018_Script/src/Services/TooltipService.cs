@@ -53,7 +53,7 @@ namespace Services
 
         public void Dispose()
         {
-            ((Studio.UI.IView)_tooltipPanel).Close();
+            _tooltipPanel.Close();
             Instance = null;
             UICamera.onHover -= HandleUICameraOnHover;
         }

@@ -69,7 +69,7 @@ namespace UI_Script {
                 // The handler is detached first so the overlay's OnDestroy does not call back into
                 // the root. The list is emptied once, after the loop.
                 panel.Closed -= HandlePanelClosed;
-                ((IDisposable)panel).Dispose();
+                panel.Dispose();
             }
 
             _activeShadowPanels.Clear();

@@ -90,7 +90,7 @@ namespace PriviNex.UI
 				return;
 			// Copies the texture so each thumbnail renders into its own target and not into the
 			// shared asset.
-			thumbnailImage.texture = Instantiate(thumbnailImage.texture) as Texture;
+			thumbnailImage.texture = Instantiate(thumbnailImage.texture);
 		}
 	}
 }

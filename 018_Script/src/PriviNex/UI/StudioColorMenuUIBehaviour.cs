@@ -69,7 +69,7 @@ namespace PriviNex.UI
 					continue;
 				}
 
-				goColorFamily = UnityEngine.Object.Instantiate(ColorFamilyPrefab) as GameObject;
+				goColorFamily = UnityEngine.Object.Instantiate(ColorFamilyPrefab);
 				goColorFamily.transform.SetParent(flowLayout_colorFamilies.transform);
 				goColorFamily.transform.localScale = Vector3.one;
 				// Copies this menu's tag so the new button can be told apart by tag like the menu.

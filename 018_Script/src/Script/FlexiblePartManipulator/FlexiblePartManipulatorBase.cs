@@ -437,12 +437,12 @@ namespace Script.FlexiblePartManipulator
                         continue;
                     }
 
-                    while (!((IPhysicsDatabaseService)ConnectivityDatabaseService.Instance).IsPhysicsForModelLoaded(ldrawPart.PartName))
+                    while (!ConnectivityDatabaseService.Instance.IsPhysicsForModelLoaded(ldrawPart.PartName))
                     {
                         await UniTask.Yield();
                     }
 
-                    while (!((IPhysicsDatabaseService)ColliderDatabaseService.Instance).IsPhysicsForModelLoaded(ldrawPart.PartName))
+                    while (!ColliderDatabaseService.Instance.IsPhysicsForModelLoaded(ldrawPart.PartName))
                     {
                         await UniTask.Yield();
                     }

@@ -292,7 +292,7 @@ namespace Script.FlexiblePartManipulator
         public static void GenerateConnectivity(LDrawModel model)
         {
             // Build connectivity list
-            var subPart = ((LDrawStep)model.Steps[0]).SubPrimitives[2] as LDrawPart;
+            var subPart = model.Steps[0].SubPrimitives[2] as LDrawPart;
 
             // Returns without connectivity when the third primitive of step 0 is not an LDrawPart.
             // Fewer than three primitives throws instead.

@@ -45,8 +45,8 @@ namespace Studio.Presentation.UI.Presenters.HomeScreen
             _viewComponent.TabView.CurrentTab = null;
             // The casts assume the factory-created presenters also implement ITabListener;
             // otherwise this throws InvalidCastException.
-            _viewComponent.TabView.SetListenerForTab((ITabListener)_myStudioTabPresenter, HomeScreenMyStudioAndMyLikesTab.MyStudio);
-            _viewComponent.TabView.SetListenerForTab((ITabListener)_myLikesTabPresenter, HomeScreenMyStudioAndMyLikesTab.MyLikes);
+            _viewComponent.TabView.SetListenerForTab(_myStudioTabPresenter, HomeScreenMyStudioAndMyLikesTab.MyStudio);
+            _viewComponent.TabView.SetListenerForTab(_myLikesTabPresenter, HomeScreenMyStudioAndMyLikesTab.MyLikes);
 
             viewComponent.LoginButtonPressed += HandleViewComponentLoginButtonPressed;
         }

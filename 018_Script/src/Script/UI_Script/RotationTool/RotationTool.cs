@@ -354,7 +354,7 @@ namespace Script.UI_Script.RotationTool {
 		private float CalculateAngleOfRotationOnCurrentAxis()
 		{
 			var refRotation = TargetConn.ParentTransformable.TransformMatrix.rotation;
-			var connRotation = ((IPhysics)TargetConn).TransformMatrix.rotation * rotationAxisQuaternionList[_rotationAxisIndex];
+			var connRotation = TargetConn.TransformMatrix.rotation * rotationAxisQuaternionList[_rotationAxisIndex];
 
 			var connLocalVector = connRotation * Vector3.up;
 			var connWordVector = refRotation * connLocalVector;
@@ -873,7 +873,7 @@ namespace Script.UI_Script.RotationTool {
 					}
 				}
 				else {
-					refTransform = TargetConnParentPart.TransformMatrix * ((IPhysics)_targetConn).TransformMatrix;
+					refTransform = TargetConnParentPart.TransformMatrix * _targetConn.TransformMatrix;
 					submodelMatrix *= refTransform;
 					_targetRotation = Matrix4x4Utility.GetQuaternionFromTransformMatrix(submodelMatrix);
 				}

@@ -546,7 +546,7 @@ namespace Script.UI_Script.Viewport
         /// </summary>
         public void reConfigureBackgroundColor()
         {
-            ViewportCameraRig.BackgroundCamera.backgroundColor = ((IPreferences<AppearancePreferencesData>)Preferences.Instance.Appearance).Data.BackGroundColor;
+            ViewportCameraRig.BackgroundCamera.backgroundColor = Preferences.Instance.Appearance.Data.BackGroundColor;
         }
 
         /// <summary>

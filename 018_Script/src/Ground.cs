@@ -236,7 +236,7 @@ public class Ground : MonoBehaviour
    if (maxLDrawPartHeight == float.MinValue) maxLDrawPartHeight = 0;
    // The plate always spans at least five GridE units each way from the origin, even for a tiny or
    // empty model.
-   var groundEndEndRange = (int) GridType.GridE.UnitValueXZ() * 5;
+   var groundEndEndRange = GridType.GridE.UnitValueXZ() * 5;
    if (boundsMin.x > -groundEndEndRange) boundsMin.x = -groundEndEndRange;
    if (boundsMin.z > -groundEndEndRange) boundsMin.z = -groundEndEndRange;
    if (boundsMax.x < groundEndEndRange) boundsMax.x = groundEndEndRange;
@@ -272,7 +272,7 @@ public class Ground : MonoBehaviour
   {
     // The stud size is halved in integer division before scaling, so an odd size loses one stud.
     // For example, 7 becomes 3, giving 6 studs across.
-    boundsMin = new Vector3((int) (-_basePlatePreferences.ManualStudSizeX.Value /2 * GridType.LDraw.UnitValueXZ()), 0, (int) (-_basePlatePreferences.ManualStudSizeZ.Value / 2* GridType.LDraw.UnitValueXZ()));
+    boundsMin = new Vector3(-_basePlatePreferences.ManualStudSizeX.Value /2 * GridType.LDraw.UnitValueXZ(), 0, -_basePlatePreferences.ManualStudSizeZ.Value / 2* GridType.LDraw.UnitValueXZ());
     boundsMax = -boundsMin;
 
     boundsSizeForMesh = boundsMin * 1f;

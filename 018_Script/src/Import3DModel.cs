@@ -631,7 +631,7 @@ public class Import3DModel {
                         }
                         if (texture2D != null)
                         {
-                            textureColor = texture2D.GetPixel((int)Mathf.RoundToInt(texture2D.width * textureVector2.x), (int)Mathf.RoundToInt(texture2D.height - texture2D.height * textureVector2.y));
+                            textureColor = texture2D.GetPixel(Mathf.RoundToInt(texture2D.width * textureVector2.x), Mathf.RoundToInt(texture2D.height - texture2D.height * textureVector2.y));
                         }
                     }
 

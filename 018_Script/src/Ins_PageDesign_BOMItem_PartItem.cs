@@ -155,8 +155,8 @@ public class Ins_PageDesign_BOMItem_PartItem : MonoBehaviour
 		Vector2 size = NGUIText.CalculatePrintedSize(m_count.text, false);
 		// Width and height are rounded up so the printed text is never clipped, e.g. 41.2 by 33.6
 		// becomes 42 by 34.
-		m_count.width = (int)Mathf.CeilToInt(size.x);
-		m_count.height = (int)Mathf.CeilToInt(size.y);
+		m_count.width = Mathf.CeilToInt(size.x);
+		m_count.height = Mathf.CeilToInt(size.y);
 	}
 
 

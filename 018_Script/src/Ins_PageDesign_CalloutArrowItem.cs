@@ -691,8 +691,8 @@ public class Ins_PageDesign_CalloutArrowItem : MonoBehaviour
         }
         // Splits thickness across the centre line: 5 gives 3 on the left and 2 on the right, so
         // odd widths keep whole pixels.
-        var outLeftAbs = (int)Mathf.CeilToInt(thickness / 2f);
-        var outRightAbs = (int)Mathf.FloorToInt(thickness / 2f);
+        var outLeftAbs = Mathf.CeilToInt(thickness / 2f);
+        var outRightAbs = Mathf.FloorToInt(thickness / 2f);
 
         var startPosition = m_StartPoint.transform.localPosition;
         var endPosition = m_EndPoint.transform.localPosition;

@@ -447,7 +447,7 @@ public class Ins_PageDesign_StepItem_StepPreview : MonoBehaviour, Script.Instruc
             // keep their shifted positions.
             SetBufferExchangeDisplacementToPart(true);
             var cameraControlInfo = Ins_RenderTextureWorldExtension.GetCameraControlInfo(
-                StepItemMeta.CachedStepItemData.SerializedStep, (int) m_texture.width, (int) m_texture.height,
+                StepItemMeta.CachedStepItemData.SerializedStep, m_texture.width, m_texture.height,
                 ComponentScale, !StepItemMeta.CachedStepItemData.IsForcedTargetPosOffset);
             cameraControlInfo = new Studio.DataModel.Camera.CameraControlInfo(cameraControlInfo);
             var tranPosForWidget = StepItemMeta.CachedStepItemData.TargetPosOffset;
@@ -640,8 +640,8 @@ public class Ins_PageDesign_StepItem_StepPreview : MonoBehaviour, Script.Instruc
 
             var cameraControlInfo =
                 Ins_RenderTextureWorldExtension.GetCameraControlInfo(prevStepData.SerializedStep,
-                    (int) m_texture.width,
-                    (int) m_texture.height, scale, !prevStepData.IsForcedTargetPosOffset);
+                    m_texture.width,
+                    m_texture.height, scale, !prevStepData.IsForcedTargetPosOffset);
             cameraControlInfo = new Studio.DataModel.Camera.CameraControlInfo(cameraControlInfo);
             var tranPosForWidget = prevStepData.TargetPosOffset;
             if (tranPosForWidget.magnitude > 0.1f)

@@ -339,8 +339,8 @@ public class Ins_StepEditor_StepCardList : MonoBehaviour {
 					// the view height. For example, index 2 with a 600-pixel view gets a bottom
 					// edge of -400 - 200 + 300 = -300.
 					itemTransform.GetComponent<UIWidget>().SetRect(
-						(int)(-scrollViewWidget.width / 2),
-						(int)(-posY - height + halfScrollViewHeight),
+						-scrollViewWidget.width / 2,
+						-posY - height + halfScrollViewHeight,
 						scrollViewWidget.width,
 						height
 					);

@@ -923,8 +923,8 @@ public class RenderImageWindow : MonoBehaviour
                 var tmp = w;
                 w = h;
                 h = tmp;
-                pref.CustomWidth = (int)w;
-                pref.CustomHeight = (int)h;
+                pref.CustomWidth = w;
+                pref.CustomHeight = h;
             }
         }
         else
@@ -937,8 +937,8 @@ public class RenderImageWindow : MonoBehaviour
                 var tmp = w;
                 w = h;
                 h = tmp;
-                pref.ImageWidth = (int)w;
-                pref.ImageHeight = (int)h;
+                pref.ImageWidth = w;
+                pref.ImageHeight = h;
             }
         }
 

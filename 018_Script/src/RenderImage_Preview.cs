@@ -266,7 +266,7 @@ public class RenderImage_Preview : MonoBehaviour {
 
 		if (aspect == 1.0f) {
 			// Sizes are rounded down to even numbers, e.g. a widget width of 501 gives 500.
-			m_texture.width = m_texture.height = (int)(m_widget.width/2)*2;
+			m_texture.width = m_texture.height = (m_widget.width/2)*2;
 		} else if (aspect > 1.0f) {
 			m_texture.width = m_widget.width;
 			// Landscape fills the widget width, e.g. a 400 widget with a 1920x1080 image gives a

@@ -244,7 +244,7 @@ public class RenderImage_QueueItem : MonoBehaviour
                         while (System.IO.Directory.Exists(basePath) || 
                                RenderManager.Instance.IsDupPathWithRendersInProgress(basePath))
                         {
-                            basePath = Path.Combine(parentDir, "anim_" + ((int)dupNum++).ToString());
+                            basePath = Path.Combine(parentDir, "anim_" + (dupNum++).ToString());
                         }
                         newPath = basePath;
                     }
@@ -259,7 +259,7 @@ public class RenderImage_QueueItem : MonoBehaviour
                         newPath = Path.Combine(parentDir, nameWithoutExt + newExtension);
                         while (System.IO.File.Exists(newPath) || RenderManager.Instance.IsDupPathWithRendersInProgress(newPath))
                         {
-                            newPath = Path.Combine(parentDir, nameWithoutExt + "_" + ((int)dupNum++).ToString() + newExtension);
+                            newPath = Path.Combine(parentDir, nameWithoutExt + "_" + (dupNum++).ToString() + newExtension);
                         }
                     }
                     else
@@ -323,7 +323,7 @@ public class RenderImage_QueueItem : MonoBehaviour
                     while (System.IO.Directory.Exists(basePath) ||
                            RenderManager.Instance.IsDupPathWithRendersInProgress(basePath, imagePath))
                     {
-                        basePath = Path.Combine(folder, "anim_" + ((int)dupNum++).ToString());
+                        basePath = Path.Combine(folder, "anim_" + (dupNum++).ToString());
                     }
 
                     RenderManager.Instance.TargetFileNames.Remove(imagePath);

@@ -86,7 +86,7 @@ public class SBMenuItem_Style4 : SBMenuItem
             popUpList.mWidth = width;
 
             // newpanel 구조일 때 판넬깊이 제대로 이해못하겠으니.. 전부 1 씩 올려버리자.
-            int offsetDepth = (int)(this.GetComponent<UIWidget>().depth / 100);
+            int offsetDepth = this.GetComponent<UIWidget>().depth / 100;
             
             // panel depth 변경. (새로 생성되는 depth에는 자식들의 depth영향을 주지 않으니..이건 어쩔 수 없다.: newpanel 구조일 때)
             var panels = mChild.GetComponentsInChildren<UISprite>();

@@ -64,7 +64,7 @@ public class SBRoundedRect : MonoBehaviour
                 //填充矩形外侧的边角
                 outterRoundSize = -1;
                 //填充矩形内侧的边角半径
-                int texRoundInnerSize = (int)(texBaseWidth / 2) - borderSize;
+                int texRoundInnerSize = texBaseWidth / 2 - borderSize;
                 // The inner radius may not exceed half the short side minus the border. Example: a
                 // 60-pixel short side with border 4 allows at most 26.
                 texRoundSize = Mathf.Min(roundSize, texRoundInnerSize);
@@ -77,7 +77,7 @@ public class SBRoundedRect : MonoBehaviour
                 if (roundSize > 0)
                 {
                     //外部圆角的半径最大不超过中线
-                    int texRoundExSize = (int) (texBaseWidth / 2) + borderExSize;
+                    int texRoundExSize = texBaseWidth / 2 + borderExSize;
                     // The outer radius is capped at half the short side plus the outer border
                     // part, and is at least MIN_ROUND_SIZE even when roundSize is small.
                     outterRoundSize = Mathf.Max(Mathf.Min(roundSize, texRoundExSize), MIN_ROUND_SIZE);
@@ -120,7 +120,7 @@ public class SBRoundedRect : MonoBehaviour
 
             if (roundSize > 0)
             {
-                int texWidth = (int)(Mathf.Min(width, height) / 2);
+                int texWidth = Mathf.Min(width, height) / 2;
                 // Without a border, the radius is clamped to between 2 and half the short side.
                 // Inner and outer radius are then equal, so FillCorner draws only a single
                 // anti-aliased edge.

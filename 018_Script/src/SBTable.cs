@@ -448,7 +448,7 @@ public class SBTable : MonoBehaviour
 			{
 				// Every column except the last adds its width here, giving the left edge of the
 				// last column. The field is cleared by resetTable before the table is rebuilt.
-				mLastColumnLeftAnchorOffset += (int)listColumnWidth[i];
+				mLastColumnLeftAnchorOffset += listColumnWidth[i];
 			}
 			headerDataList.Add(headerData);
 		}

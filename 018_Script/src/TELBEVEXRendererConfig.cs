@@ -1163,7 +1163,7 @@ public class TELBEVEXRendererConfig : Attribute
     /// </summary>
     public int Anim_FrameEnd()
     {
-        return (int)(Mathf.CeilToInt(Anim_Duration * Anim_FPS) - 1);
+        return Mathf.CeilToInt(Anim_Duration * Anim_FPS) - 1;
     }
 
     /// <summary>

@@ -119,7 +119,7 @@ public class AlertWindowWithCheckBox : MonoBehaviour
         // The height grows 14 per line, with about 45 characters per line, on top of a 140 base.
         // For example, a 100-character message gives 3 lines and a height of 182. Only the message
         // length counts, even when this is called for the checkbox text.
-        base.GetComponent<UIWidget>().height = 140 + (int)Mathf.Ceil((float)this.uiMessage.text.Length / 45f) * 14;
+        base.GetComponent<UIWidget>().height = 140 + (int)Mathf.Ceil(this.uiMessage.text.Length / 45f) * 14;
     }
 
     private void OnClickOkay()

@@ -148,7 +148,7 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 			{
 				// Submodel palettes use cells 1.5 times as large. With a width of 64, that gives
 				// 96.
-				return (int)((float)mItemWidth * 1.5f);
+				return (int)(mItemWidth * 1.5f);
 			}
 			return mItemWidth;
 		}
@@ -216,7 +216,7 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 		// The scroll value is normalized over the scrollable range, which is the total height
 		// minus the viewport height. Subtracting 24 puts the header itself in view rather than the
 		// first row under it.
-		verticalScrollBar.value = (float)value * 1f / (mTotalHeight - (float)scrollViewWidget.height);
+		verticalScrollBar.value = value * 1f / (mTotalHeight - scrollViewWidget.height);
 		_lastVisitCategory = bucket;
 	}
 
@@ -273,7 +273,7 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 				// Each category starts on a new row: the item index is rounded up to a whole row.
 				// With 4 columns and 5 items it advances 8, and the 3 padding indexes have no
 				// item, so those cells are hidden.
-				num += Mathf.CeilToInt((float)cachedBucketItemList.Count * 1f / (float)numOfColumn) * numOfColumn;
+				num += Mathf.CeilToInt(cachedBucketItemList.Count * 1f / numOfColumn) * numOfColumn;
 			}
 			else
 			{
@@ -302,7 +302,7 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 						num2++;
 					}
 				}
-				num += Mathf.CeilToInt((float)num2 * 1f / (float)numOfColumn) * numOfColumn;
+				num += Mathf.CeilToInt(num2 * 1f / numOfColumn) * numOfColumn;
 			}
 			m_LastOffset = i;
 			i += 24;
@@ -338,7 +338,7 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 					indexToBucketItemMap.Add(num + num3, cachedBucketItemList2[num3]);
 					indexToYOffsetMap.Add(num + num3, i);
 				}
-				num += Mathf.CeilToInt((float)cachedBucketItemList2.Count * 1f / (float)numOfColumn) * numOfColumn;
+				num += Mathf.CeilToInt(cachedBucketItemList2.Count * 1f / numOfColumn) * numOfColumn;
 			}
 			else
 			{
@@ -363,7 +363,7 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 						num4++;
 					}
 				}
-				num += Mathf.CeilToInt((float)num4 * 1f / (float)numOfColumn) * numOfColumn;
+				num += Mathf.CeilToInt(num4 * 1f / numOfColumn) * numOfColumn;
 			}
 			m_LastOffset = i;
 			i += 24;
@@ -381,7 +381,7 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 					indexToBucketItemMap.Add(num + m, cachedBucketItemList3[m]);
 					indexToYOffsetMap.Add(num + m, i);
 				}
-				num += Mathf.CeilToInt((float)cachedBucketItemList3.Count * 1f / (float)numOfColumn) * numOfColumn;
+				num += Mathf.CeilToInt(cachedBucketItemList3.Count * 1f / numOfColumn) * numOfColumn;
 				m_LastOffset = i;
 				i += 24;
 			}
@@ -399,7 +399,7 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 					indexToBucketItemMap.Add(num + n, cachedBucketItemList4[n]);
 					indexToYOffsetMap.Add(num + n, i);
 				}
-				num += Mathf.CeilToInt((float)cachedBucketItemList4.Count * 1f / (float)numOfColumn) * numOfColumn;
+				num += Mathf.CeilToInt(cachedBucketItemList4.Count * 1f / numOfColumn) * numOfColumn;
 				m_LastOffset = i;
 				i += 24;
 			}
@@ -413,7 +413,7 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 				indexToBucketItemMap.Add(num + num5, CurrentPalette.RootBucket.CachedBucketItemList[num5]);
 				indexToYOffsetMap.Add(num + num5, i);
 			}
-			num += Mathf.CeilToInt((float)CurrentPalette.RootBucket.CachedBucketItemList.Count * 1f / (float)numOfColumn) * numOfColumn;
+			num += Mathf.CeilToInt(CurrentPalette.RootBucket.CachedBucketItemList.Count * 1f / numOfColumn) * numOfColumn;
 			m_LastOffset = i;
 			i += 24;
 		}
@@ -456,7 +456,7 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 			return;
 		}
 		int numOfColumn = getNumOfColumn();
-		int num = Mathf.CeilToInt((float)scrollViewWidget.height * 1f / (float)ItemWidth);
+		int num = Mathf.CeilToInt(scrollViewWidget.height * 1f / ItemWidth);
 		if (num < 1)
 		{
 			num = 1;
@@ -527,7 +527,7 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 			return;
 		}
 		int numOfColumn = getNumOfColumn();
-		int num = Mathf.CeilToInt((float)scrollViewWidget.height * 1f / (float)ItemWidth);
+		int num = Mathf.CeilToInt(scrollViewWidget.height * 1f / ItemWidth);
 		if (numOfColumn < 1)
 		{
 			numOfColumn = 1;
@@ -541,11 +541,11 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 		// The total height is the number of item rows plus the header pixels accumulated up to the
 		// last item. numOfItem is already padded to whole rows for each category, so the division
 		// is exact.
-		mTotalHeight = (float)numOfItem * 1f / (float)numOfColumn * (float)ItemWidth + (float)value;
+		mTotalHeight = numOfItem * 1f / numOfColumn * ItemWidth + value;
 		// The bar size has a floor of 0.05 so the scroll thumb stays grabbable when the list is
 		// very long.
-		verticalScrollBar.barSize = Mathf.Max((float)scrollViewWidget.height / mTotalHeight, 0.05f);
-		verticalScrollBar.value = 0f - uiPanel.clipOffset.y / (mTotalHeight - (float)scrollViewWidget.height);
+		verticalScrollBar.barSize = Mathf.Max(scrollViewWidget.height / mTotalHeight, 0.05f);
+		verticalScrollBar.value = 0f - uiPanel.clipOffset.y / (mTotalHeight - scrollViewWidget.height);
 		if (verticalScrollBar.barSize > 0.9999999f)
 		{
 			verticalScrollBar.gameObject.SetActive(false);
@@ -575,14 +575,14 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 			// Integer division by ItemWidth gives a whole row, and multiplying by the column count
 			// turns it into the first item index of that row. With a scroll of 300, a header
 			// offset of 48, a width of 64 and 4 columns, that is 252 / 64 = 3 rows, so index 12.
-			value2 = (int)(0f - uiPanel.clipOffset.y - (float)value4) / ItemWidth * numOfColumn;
+			value2 = (int)(0f - uiPanel.clipOffset.y - value4) / ItemWidth * numOfColumn;
 			value2 = Mathf.Max(value2, 0);
 			if (!indexToYOffsetMap.TryGetValue(value2, out value4))
 			{
 				value4 = m_LastOffset;
 			}
 		}
-		value2 = (int)(0f - uiPanel.clipOffset.y - (float)value4) / ItemWidth * numOfColumn;
+		value2 = (int)(0f - uiPanel.clipOffset.y - value4) / ItemWidth * numOfColumn;
 		value2 = Mathf.Max(value2, 0);
 		value3 = value2 + num * numOfColumn - 1;
 		// The end index is capped by the last item and by the pool size, so the range never covers
@@ -658,7 +658,7 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 				_flatteningService.RequestAndCheckModelFlattening(component2.BucketItem.ModelFileName);
 			}
 		}
-		if (mTotalHeight < (float)scrollViewWidget.height)
+		if (mTotalHeight < scrollViewWidget.height)
 		{
 			uiPanel.clipOffset = Vector2.zero;
 			uiPanel.transform.localPosition = Vector3.zero;
@@ -683,7 +683,7 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 		int num = int.MaxValue;
 		// The same 24 pixels are added back here, so a category scrolled to by ScrollToCategory is
 		// found again as the current one.
-		int num2 = Mathf.CeilToInt(verticalScrollBar.value * (mTotalHeight - (float)scrollViewWidget.height)) + 24;
+		int num2 = Mathf.CeilToInt(verticalScrollBar.value * (mTotalHeight - scrollViewWidget.height)) + 24;
 		foreach (KeyValuePair<Bucket, int> item in categoryYOffsetForTitleMap)
 		{
 			// The winner is the closest header at or above the top of the view.
@@ -1226,7 +1226,7 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 	{
 		// The clip offset and the panel position move in opposite directions, so the content
 		// scrolls while the clip stays fixed on screen.
-		uiPanel.clipOffset = new Vector2(0f, (0f - verticalScrollBar.value) * (mTotalHeight - (float)scrollViewWidget.height));
+		uiPanel.clipOffset = new Vector2(0f, (0f - verticalScrollBar.value) * (mTotalHeight - scrollViewWidget.height));
 		uiPanel.transform.localPosition = new Vector3(0f, 0f - uiPanel.clipOffset.y, 0f);
 		isNeedReposition = true;
 	}

@@ -56,10 +56,10 @@ public class Mosaic_CropRect : MonoBehaviour
     {
         if (!config.IsCustomRatio)
         {
-            this.m_widget.height = Mathf.RoundToInt((float)this.m_widget.width / config.CropRect[2] * config.CropRect[3]);
+            this.m_widget.height = Mathf.RoundToInt(this.m_widget.width / config.CropRect[2] * config.CropRect[3]);
         }
         // This overwrites CropRect, so the ratio used above must be read before this line.
-        config.CropRect = new Vector4(this.m_widget.transform.localPosition.x, this.m_widget.transform.localPosition.y, (float)this.m_widget.width, (float)this.m_widget.height);
+        config.CropRect = new Vector4(this.m_widget.transform.localPosition.x, this.m_widget.transform.localPosition.y, this.m_widget.width, this.m_widget.height);
     }
 
     /// <summary>

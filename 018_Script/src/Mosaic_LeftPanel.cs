@@ -261,8 +261,8 @@ public class Mosaic_LeftPanel : MonoBehaviour
             // 400 by 200 texture in a 100-wide widget gives 100 by 50, with an inset of 25 above
             // and below.
             float num = Mathf.Max(cachedResizedTexture.width, cachedResizedTexture.height);
-            int num2 = (int)((float)cachedResizedTexture.width / num * (float)componentInChildren.width);
-            int num3 = (int)((float)cachedResizedTexture.height / num * (float)componentInChildren.height);
+            int num2 = (int)(cachedResizedTexture.width / num * componentInChildren.width);
+            int num3 = (int)(cachedResizedTexture.height / num * componentInChildren.height);
             componentInChildren.leftAnchor.absolute = (componentInChildren.width - num2) / 2;
             componentInChildren.rightAnchor.absolute = -(componentInChildren.width - num2) / 2;
             // The vertical insets use the width as well, so this assumes a square widget. The

@@ -32,19 +32,19 @@ public class Mosaic_Preview : MonoBehaviour
     /// </summary>
     public static Vector2Int GetAdjutedTetureSize(Texture cachedTexture)
     {
-        float num = 1f * (float)cachedTexture.width / (float)cachedTexture.height;
+        float num = 1f * cachedTexture.width / cachedTexture.height;
         // This threshold must match the one in UpdateTexture, or scrolling would be set for images
         // that do not overflow.
         if (num >= 2f || num <= 0.5f)
         {
-            float num2 = (float)Mathf.Min(cachedTexture.width, cachedTexture.height);
-            int x = (int)((float)cachedTexture.width / num2 * 390f);
-            int y = (int)((float)cachedTexture.height / num2 * 390f);
+            float num2 = Mathf.Min(cachedTexture.width, cachedTexture.height);
+            int x = (int)(cachedTexture.width / num2 * 390f);
+            int y = (int)(cachedTexture.height / num2 * 390f);
             return new Vector2Int(x, y);
         }
-        float num3 = (float)Mathf.Max(cachedTexture.width, cachedTexture.height);
-        int x2 = (int)((float)cachedTexture.width / num3 * 390f);
-        int y2 = (int)((float)cachedTexture.height / num3 * 390f);
+        float num3 = Mathf.Max(cachedTexture.width, cachedTexture.height);
+        int x2 = (int)(cachedTexture.width / num3 * 390f);
+        int y2 = (int)(cachedTexture.height / num3 * 390f);
         return new Vector2Int(x2, y2);
     }
 
@@ -64,7 +64,7 @@ public class Mosaic_Preview : MonoBehaviour
             return;
         }
         Vector2Int adjutedTetureSize = Mosaic_Preview.GetAdjutedTetureSize(cachedTexture);
-        float num = 1f * (float)cachedTexture.width / (float)cachedTexture.height;
+        float num = 1f * cachedTexture.width / cachedTexture.height;
         if (num >= 2f || num <= 0.5f)
         {
             if ((double)num > 1.0)

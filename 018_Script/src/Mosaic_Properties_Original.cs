@@ -51,7 +51,7 @@ public class Mosaic_Properties_Original : MonoBehaviour
                 {
                     Vector2Int adjutedTetureSize = Mosaic_Preview.GetAdjutedTetureSize(texture);
                     int num = Mathf.Min(adjutedTetureSize.x, adjutedTetureSize.y);
-                    this.m_LastConfig.CropRect = new Vector4(0f, 0f, (float)num, (float)num);
+                    this.m_LastConfig.CropRect = new Vector4(0f, 0f, num, num);
                 }
                 Mosaic_Preview.Current.mosaic_CropRect.gameObject.SetActive(true);
                 Mosaic_Preview.Current.mosaic_CropRect.UpdatePositionAndSize(this.m_LastConfig);
@@ -161,22 +161,22 @@ public class Mosaic_Properties_Original : MonoBehaviour
                     this.m_LastConfig.CropRect = new Vector4(this.m_LastConfig.CropRect[0], this.m_LastConfig.CropRect[1], this.m_LastConfig.CropRect[2], this.m_LastConfig.CropRect[2]);
                     break;
                 case "3:2":
-                    this.m_LastConfig.CropRect = new Vector4(this.m_LastConfig.CropRect[0], this.m_LastConfig.CropRect[1], this.m_LastConfig.CropRect[2], (float)Mathf.RoundToInt(this.m_LastConfig.CropRect[2] * 2f / 3f));
+                    this.m_LastConfig.CropRect = new Vector4(this.m_LastConfig.CropRect[0], this.m_LastConfig.CropRect[1], this.m_LastConfig.CropRect[2], Mathf.RoundToInt(this.m_LastConfig.CropRect[2] * 2f / 3f));
                     break;
                 case "4:3":
-                    this.m_LastConfig.CropRect = new Vector4(this.m_LastConfig.CropRect[0], this.m_LastConfig.CropRect[1], this.m_LastConfig.CropRect[2], (float)Mathf.RoundToInt(this.m_LastConfig.CropRect[2] * 3f / 4f));
+                    this.m_LastConfig.CropRect = new Vector4(this.m_LastConfig.CropRect[0], this.m_LastConfig.CropRect[1], this.m_LastConfig.CropRect[2], Mathf.RoundToInt(this.m_LastConfig.CropRect[2] * 3f / 4f));
                     break;
                 case "16:9":
-                    this.m_LastConfig.CropRect = new Vector4(this.m_LastConfig.CropRect[0], this.m_LastConfig.CropRect[1], this.m_LastConfig.CropRect[2], (float)Mathf.RoundToInt(this.m_LastConfig.CropRect[2] * 9f / 16f));
+                    this.m_LastConfig.CropRect = new Vector4(this.m_LastConfig.CropRect[0], this.m_LastConfig.CropRect[1], this.m_LastConfig.CropRect[2], Mathf.RoundToInt(this.m_LastConfig.CropRect[2] * 9f / 16f));
                     break;
                 case "2:3":
-                    this.m_LastConfig.CropRect = new Vector4(this.m_LastConfig.CropRect[0], this.m_LastConfig.CropRect[1], (float)Mathf.RoundToInt(this.m_LastConfig.CropRect[3] * 2f / 3f), this.m_LastConfig.CropRect[3]);
+                    this.m_LastConfig.CropRect = new Vector4(this.m_LastConfig.CropRect[0], this.m_LastConfig.CropRect[1], Mathf.RoundToInt(this.m_LastConfig.CropRect[3] * 2f / 3f), this.m_LastConfig.CropRect[3]);
                     break;
                 case "3:4":
-                    this.m_LastConfig.CropRect = new Vector4(this.m_LastConfig.CropRect[0], this.m_LastConfig.CropRect[1], (float)Mathf.RoundToInt(this.m_LastConfig.CropRect[3] * 3f / 4f), this.m_LastConfig.CropRect[3]);
+                    this.m_LastConfig.CropRect = new Vector4(this.m_LastConfig.CropRect[0], this.m_LastConfig.CropRect[1], Mathf.RoundToInt(this.m_LastConfig.CropRect[3] * 3f / 4f), this.m_LastConfig.CropRect[3]);
                     break;
                 case "9:16":
-                    this.m_LastConfig.CropRect = new Vector4(this.m_LastConfig.CropRect[0], this.m_LastConfig.CropRect[1], (float)Mathf.RoundToInt(this.m_LastConfig.CropRect[3] * 9f / 16f), this.m_LastConfig.CropRect[3]);
+                    this.m_LastConfig.CropRect = new Vector4(this.m_LastConfig.CropRect[0], this.m_LastConfig.CropRect[1], Mathf.RoundToInt(this.m_LastConfig.CropRect[3] * 9f / 16f), this.m_LastConfig.CropRect[3]);
                     break;
                 // "Custom" and any unknown label leave the rectangle unchanged and only set the
                 // custom flag.

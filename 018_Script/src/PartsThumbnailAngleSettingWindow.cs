@@ -292,8 +292,8 @@ public class PartsThumbnailAngleSettingWindow : MonoBehaviour
 		}
 		// Adds the same base used in OnInputFieldChanged. The offset 0 shows as 52.5, and an
 		// offset of 330 shows as 382.5 % 360 = 22.5.
-		InputTextX.Set($"{(52.5 + (double)_selectedPartInfo.RenderAngleOffset.x) % 360.0:0.##}");
-		InputTextY.Set($"{(37.5 + (double)_selectedPartInfo.RenderAngleOffset.y) % 360.0:0.##}");
+		InputTextX.Set($"{(52.5 + _selectedPartInfo.RenderAngleOffset.x) % 360.0:0.##}");
+		InputTextY.Set($"{(37.5 + _selectedPartInfo.RenderAngleOffset.y) % 360.0:0.##}");
 		InputTextZ.Set($"{_selectedPartInfo.RenderAngleOffset.z % 360f:0.##}");
 		CameraControlInfo cameraControlInfo = new CameraControlInfo();
 		// The camera takes radians: 180 degrees becomes about 3.1416.

@@ -230,11 +230,11 @@ public class SketchfabExporterDialog : MonoBehaviour
             }
         }
         float y = m_descPanel.clipOffset.y;
-        float num3 = (float)m_descLabel.fontSize + m_descLabel.effectiveSpacingY;
-        float num4 = (float)num2 * num3;
+        float num3 = m_descLabel.fontSize + m_descLabel.effectiveSpacingY;
+        float num4 = num2 * num3;
         // With the caret at the end and the text shorter than the view, the scroll simply resets
         // to the top.
-        if (targetIndex == m_descLabel.text.Length && (float)m_descLabel.height < num)
+        if (targetIndex == m_descLabel.text.Length && m_descLabel.height < num)
         {
             m_descScrollView.ResetPosition();
             return;
@@ -248,7 +248,7 @@ public class SketchfabExporterDialog : MonoBehaviour
                 num5++;
             }
         }
-        float num6 = (float)num5 * num3;
+        float num6 = num5 * num3;
         // If the content bottom sits above the view bottom, it is moved back down first.
         if (y + num6 < num)
         {

@@ -289,7 +289,7 @@ namespace Script.Supports
 			h /= 60f;
 			int num = 0;
 			num = (int)h;
-			var num2 = h - (float)num;
+			var num2 = h - num;
 			var num3 = v * (1f - s);
 			var num4 = v * (1f - s * num2);
 			var num5 = v * (1f - s * (1f - num2));

@@ -111,8 +111,8 @@ namespace Zenject
             try
             {
                 clone = position.HasValue
-                    ? (GameObject)Object.Instantiate(prefabObject, position.Value, rotation ?? Quaternion.identity, parentTransform)
-                    : (GameObject)Object.Instantiate(prefabObject, parentTransform);
+                    ? Object.Instantiate(prefabObject, position.Value, rotation ?? Quaternion.identity, parentTransform)
+                    : Object.Instantiate(prefabObject, parentTransform);
             }
             finally
             {

@@ -1326,8 +1326,7 @@ public class LDrawModel : IDisposable
         Vector3 center = (minVector + maxVector) / 2.0f;
         Vector3 size = maxVector - minVector;
 
-        Bounds cachedBounds = new Bounds(center, size);
-        return cachedBounds;
+        return new Bounds(center, size);
     }
 
     /// <summary>

@@ -412,7 +412,6 @@ public class ToolBar_SnapTool : MonoBehaviour
 			}
 		}
 		
-		var ret = dic.Keys;
-		return ret;
+		return dic.Keys;
 	}
 }

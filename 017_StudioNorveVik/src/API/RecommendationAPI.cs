@@ -37,8 +37,7 @@ namespace Studio.NorveVik.API
                 UserId = _sessionSettings.LoggedInUser?.UserNumber ?? 0
             };
             var response = await PriviNexRequestUtility.SendRESTAPIRequestAsync<List<CatalogItemWithColor>>(url, data, _sharedSettings.AppToken);
-            var result = response.Result;
-            return result;
+            return response.Result;
         }
     }
 }

@@ -29,8 +29,7 @@ namespace UnityEngine.UIElements
         /// <summary>Reads the .uxml file at <paramref name="path"/> (how the start and Resources.Load create the asset).</summary>
         public static VisualTreeAsset LoadFromFile(string path)
         {
-            var asset = FromUxml(File.ReadAllText(path), path);
-            return asset;
+            return FromUxml(File.ReadAllText(path), path);
         }
 
         /// <summary>An asset for UXML text; <paramref name="sourcePath"/> resolves relative template paths.</summary>

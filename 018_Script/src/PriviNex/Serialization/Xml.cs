@@ -25,8 +25,7 @@ namespace PriviNex.Serialization
 
 		private static Byte[] StringToUTF8ByteArray(string pXmlString)
 		{
-			Byte[] byteArray = s_Encoding.GetBytes(pXmlString);
-			return byteArray;
+			return s_Encoding.GetBytes(pXmlString);
 		}
 
 		/// <summary>

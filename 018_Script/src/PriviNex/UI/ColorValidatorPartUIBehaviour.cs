@@ -496,8 +496,7 @@ namespace PriviNex.UI
                 return null;
 
             go.transform.localScale = Vector3.one;
-            var partUI = go.GetComponent<ColorValidatorPartUIBehaviour>();
-            return partUI;
+            return go.GetComponent<ColorValidatorPartUIBehaviour>();
         }
     }
 }

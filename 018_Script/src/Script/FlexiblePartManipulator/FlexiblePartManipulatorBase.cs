@@ -352,8 +352,7 @@ namespace Script.FlexiblePartManipulator
         public int GetCurrentPoint(float t)
         {
             var num = MassesPos.Length - 3;
-            var num2 = Mathf.Min(Mathf.FloorToInt(t * num), num - 1);
-            return num2;
+            return Mathf.Min(Mathf.FloorToInt(t * num), num - 1);
         }
 
 

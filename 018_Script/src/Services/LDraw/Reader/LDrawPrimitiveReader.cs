@@ -34,8 +34,7 @@ namespace Services.LDraw.Reader
             // reader.
             if (lineSpan.StartsWith("1"))
             {
-                var part = _partReader.Read(line, invert, options);
-                return part;
+                return _partReader.Read(line, invert, options);
             }
             else if (lineSpan.StartsWith("2"))
             {

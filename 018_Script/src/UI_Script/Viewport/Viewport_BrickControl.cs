@@ -2219,11 +2219,11 @@ namespace UI_Script.Viewport
 
                             {
                                 var moveDiff = newPosition - _flexibleBrickManager.DraggingMass.Pos;
-                                // A snapped move shorter than one XZ unit of GridType 7 places the
+                                // A snapped move shorter than one XZ unit of GridType.MediumFine places the
                                 // mass directly. Longer or unsnapped moves pull it with a force
                                 // instead.
                                 if (shouldUpdateDragTransform &&
-                                    moveDiff.magnitude < ((GridType) 7).UnitValueXZ())
+                                    moveDiff.magnitude < GridType.MediumFine.UnitValueXZ())
                                 {
                                     _flexibleBrickManager.TranslateAFlexibleMass(_flexibleBrickManager.DraggingMass,
                                         newPosition);

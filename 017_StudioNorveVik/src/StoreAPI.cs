@@ -71,7 +71,7 @@ namespace Studio.NorveVik
             {
                 webRequest.Headers.Add("Authorization", headerValue);
                 var responseData = await webRequest.SendRequestForJsonAsync<GenericJsonResponse<T>>();
-                if ((int)responseData.Data.Meta.Code != 200)
+                if (responseData.Data.Meta.Code != System.Net.HttpStatusCode.OK)
                 {
                     return default;
                 }

@@ -207,7 +207,7 @@ namespace Studio.Application.Services.Backend
             var response = await _contentAPI.GetFeedbackNotificationsAsync(appType, version, osType, osVersion, "en");
             // Any status other than 200 yields an empty list rather than an error, so
             // initialization still completes with nothing to show.
-            if ((int)response.StatusCode != 200)
+            if (response.StatusCode != System.Net.HttpStatusCode.OK)
             {
                 UnityEngine.Debug.LogError($"Failed to load feedback notifications: {response.StatusCode} ({response.ErrorText})");
                 return new List<FeedbackNotificationDTO>();

@@ -168,7 +168,7 @@ namespace Script.Services.Tracking
                 await _analyticsAPI.GetAnalyticsConfigurationAsync(appType, appVersion, osType.Value, osVersion, cancellationToken);
 
             // Any status other than exactly 200, including other 2xx codes, counts as failure.
-            if ((int)result.StatusCode != 200)
+            if (result.StatusCode != System.Net.HttpStatusCode.OK)
                 throw new StudioWebServiceException(FailedAnalyticsConfigurationMessage, result.StatusCode, result.ErrorText);
 
             return result.Data.MapToDataModel();

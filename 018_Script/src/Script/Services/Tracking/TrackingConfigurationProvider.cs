@@ -74,7 +74,7 @@ namespace Script.Services.Tracking
                 await _analyticsAPI.GetAnalyticsConfigurationAsync(appType, appVersion, osType.Value, osVersion);
 
             // Any status other than exactly 200 is treated as failure.
-            if ((int)result.StatusCode != 200)
+            if (result.StatusCode != System.Net.HttpStatusCode.OK)
                 throw new StudioWebServiceException(SnowplowDetailsErrorMessage, result.StatusCode, result.ErrorText);
 
             var trackerConfig = result.Data.SnowplowTrackerConfiguration.MapToDataModel();

@@ -1185,7 +1185,7 @@ public class LDrawModel : IDisposable
             bool firstTime = true;
             foreach (var part in SubLDrawPartsList)
             {
-                subVertices = (part as LDrawPart).GetBoundsVertices();
+                subVertices = part.GetBoundsVertices();
                 if (subVertices != null)
                 {
                     // The first corner only seeds min and max and is not compared; it already
@@ -1326,8 +1326,7 @@ public class LDrawModel : IDisposable
         Vector3 center = (minVector + maxVector) / 2.0f;
         Vector3 size = maxVector - minVector;
 
-        Bounds cachedBounds = new Bounds(center, size);
-        return cachedBounds;
+        return new Bounds(center, size);
     }
 
     /// <summary>

@@ -261,8 +261,8 @@ public class Mosaic_LeftPanel : MonoBehaviour
             // 400 by 200 texture in a 100-wide widget gives 100 by 50, with an inset of 25 above
             // and below.
             float longestSide = Mathf.Max(cachedResizedTexture.width, cachedResizedTexture.height);
-            int fittedWidth = (int)((float)cachedResizedTexture.width / longestSide * (float)componentInChildren.width);
-            int fittedHeight = (int)((float)cachedResizedTexture.height / longestSide * (float)componentInChildren.height);
+            int fittedWidth = (int)(cachedResizedTexture.width / longestSide * componentInChildren.width);
+            int fittedHeight = (int)(cachedResizedTexture.height / longestSide * componentInChildren.height);
             componentInChildren.leftAnchor.absolute = (componentInChildren.width - fittedWidth) / 2;
             componentInChildren.rightAnchor.absolute = -(componentInChildren.width - fittedWidth) / 2;
             // The vertical insets use the width as well, so this assumes a square widget. The

@@ -32,19 +32,19 @@ public class Mosaic_Preview : MonoBehaviour
     /// </summary>
     public static Vector2Int GetAdjutedTetureSize(Texture cachedTexture)
     {
-        float aspect = 1f * (float)cachedTexture.width / (float)cachedTexture.height;
+        float aspect = 1f * cachedTexture.width / cachedTexture.height;
         // This threshold must match the one in UpdateTexture, or scrolling would be set for images
         // that do not overflow.
         if (aspect >= 2f || aspect <= 0.5f)
         {
-            float shortSide = (float)Mathf.Min(cachedTexture.width, cachedTexture.height);
-            int x = (int)((float)cachedTexture.width / shortSide * 390f);
-            int y = (int)((float)cachedTexture.height / shortSide * 390f);
+            float shortSide = Mathf.Min(cachedTexture.width, cachedTexture.height);
+            int x = (int)(cachedTexture.width / shortSide * 390f);
+            int y = (int)(cachedTexture.height / shortSide * 390f);
             return new Vector2Int(x, y);
         }
-        float longSide = (float)Mathf.Max(cachedTexture.width, cachedTexture.height);
-        int x2 = (int)((float)cachedTexture.width / longSide * 390f);
-        int y2 = (int)((float)cachedTexture.height / longSide * 390f);
+        float longSide = Mathf.Max(cachedTexture.width, cachedTexture.height);
+        int x2 = (int)(cachedTexture.width / longSide * 390f);
+        int y2 = (int)(cachedTexture.height / longSide * 390f);
         return new Vector2Int(x2, y2);
     }
 
@@ -64,7 +64,7 @@ public class Mosaic_Preview : MonoBehaviour
             return;
         }
         Vector2Int adjutedTetureSize = Mosaic_Preview.GetAdjutedTetureSize(cachedTexture);
-        float num = 1f * (float)cachedTexture.width / (float)cachedTexture.height;
+        float num = 1f * cachedTexture.width / cachedTexture.height;
         if (num >= 2f || num <= 0.5f)
         {
             if ((double)num > 1.0)

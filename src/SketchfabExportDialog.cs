@@ -230,11 +230,11 @@ public class SketchfabExporterDialog : MonoBehaviour
             }
         }
         float y = m_descPanel.clipOffset.y;
-        float lineHeight = (float)m_descLabel.fontSize + m_descLabel.effectiveSpacingY;
-        float caretBottom = (float)caretLine * lineHeight;
+        float lineHeight = m_descLabel.fontSize + m_descLabel.effectiveSpacingY;
+        float caretBottom = caretLine * lineHeight;
         // With the caret at the end and the text shorter than the view, the scroll simply resets
         // to the top.
-        if (targetIndex == m_descLabel.text.Length && (float)m_descLabel.height < viewHeight)
+        if (targetIndex == m_descLabel.text.Length && m_descLabel.height < viewHeight)
         {
             m_descScrollView.ResetPosition();
             return;
@@ -248,7 +248,7 @@ public class SketchfabExporterDialog : MonoBehaviour
                 lineCount++;
             }
         }
-        float contentHeight = (float)lineCount * lineHeight;
+        float contentHeight = lineCount * lineHeight;
         // If the content bottom sits above the view bottom, it is moved back down first.
         if (y + contentHeight < viewHeight)
         {

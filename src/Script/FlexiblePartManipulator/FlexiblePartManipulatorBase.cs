@@ -352,8 +352,7 @@ namespace Script.FlexiblePartManipulator
         public int GetCurrentPoint(float t)
         {
             var segmentCount = MassesPos.Length - 3;
-            var segment = Mathf.Min(Mathf.FloorToInt(t * segmentCount), segmentCount - 1);
-            return segment;
+            return Mathf.Min(Mathf.FloorToInt(t * segmentCount), segmentCount - 1);
         }
 
 
@@ -437,12 +436,12 @@ namespace Script.FlexiblePartManipulator
                         continue;
                     }
 
-                    while (!((IPhysicsDatabaseService)ConnectivityDatabaseService.Instance).IsPhysicsForModelLoaded(ldrawPart.PartName))
+                    while (!ConnectivityDatabaseService.Instance.IsPhysicsForModelLoaded(ldrawPart.PartName))
                     {
                         await UniTask.Yield();
                     }
 
-                    while (!((IPhysicsDatabaseService)ColliderDatabaseService.Instance).IsPhysicsForModelLoaded(ldrawPart.PartName))
+                    while (!ColliderDatabaseService.Instance.IsPhysicsForModelLoaded(ldrawPart.PartName))
                     {
                         await UniTask.Yield();
                     }

@@ -289,7 +289,7 @@ namespace Script.Supports
 			h /= 60f;
 			int sector = 0;
 			sector = (int)h;
-			var fraction = h - (float)sector;
+			var fraction = h - sector;
 			var p = v * (1f - s);
 			var q = v * (1f - s * fraction);
 			var t = v * (1f - s * (1f - fraction));

@@ -1143,10 +1143,10 @@ public class CallOutItemData : Ins_IContentItemData
         #endregion
 
         #region Child Data Nodes
-        XmlNodeList list = xmlElement.SelectNodes("CallOutStepItemData");
-        for (int i = 0; i < list.Count; i++)
+        XmlNodeList stepNodes = xmlElement.SelectNodes("CallOutStepItemData");
+        for (int i = 0; i < stepNodes.Count; i++)
         {
-            var calloutStepData = new Ins_CalloutStepItemData(insData, list.Item(i) as XmlElement);
+            var calloutStepData = new Ins_CalloutStepItemData(insData, stepNodes.Item(i) as XmlElement);
             calloutStepData.ParentCalloutItemData = this;
             _calloutStepDataList.Add(calloutStepData);
             // Keeps _calloutSteps in step with the wrapper list so that step-based members work
@@ -1154,10 +1154,10 @@ public class CallOutItemData : Ins_IContentItemData
             _calloutSteps.Add(calloutStepData.StepItemData);
         }
 
-        XmlNodeList list2 = xmlElement.SelectNodes("CallOutArrowItemData");
-        for (int j = 0; j < list2.Count; j++)
+        XmlNodeList arrowNodes = xmlElement.SelectNodes("CallOutArrowItemData");
+        for (int j = 0; j < arrowNodes.Count; j++)
         {
-            var calloutArrowData = new Ins_CalloutArrowItemData(insData, list2.Item(j) as XmlElement);
+            var calloutArrowData = new Ins_CalloutArrowItemData(insData, arrowNodes.Item(j) as XmlElement);
             calloutArrowData.ParentCalloutItemData = this;
             _calloutArrowDataList.Add(calloutArrowData);
         }

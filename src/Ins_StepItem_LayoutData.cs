@@ -171,14 +171,14 @@ public class Ins_StepItem_LayoutData
         var types = Enum.GetValues(typeof(Ins_StepItem_CornerT));
         foreach (Ins_StepItem_CornerT cornerType in types)
         {
-            XmlNodeList list = xmlElem.SelectNodes(cornerType.ToString());
+            XmlNodeList cornerNodes = xmlElem.SelectNodes(cornerType.ToString());
             // A corner element that appears zero times or more than once is skipped entirely, so
             // that corner keeps whatever list it already had.
-            if (list.Count == 1)
+            if (cornerNodes.Count == 1)
             {
-                XmlElement cornerXMLElem = list.Item(0) as XmlElement;
-                XmlNodeList list2 = cornerXMLElem.SelectNodes("StepCompLayoutElem");
-                foreach (object layoutElemNode in list2)
+                XmlElement cornerXMLElem = cornerNodes.Item(0) as XmlElement;
+                XmlNodeList layoutElemNodes = cornerXMLElem.SelectNodes("StepCompLayoutElem");
+                foreach (object layoutElemNode in layoutElemNodes)
                 {
                     Ins_StepItem_LayoutElemData elemData = new Ins_StepItem_LayoutElemData(layoutElemNode as XmlElement, cornerType);
                     m_elemListPerCorner[cornerType].Add(elemData);

@@ -112,8 +112,8 @@ public class Ins_PageSetupData
             nodeList = xmlElement.SelectNodes("CustomSize");
             if (nodeList.Count == 1)
             {
-                var text2 = nodeList.Item(0).InnerText;
-                var items = text2.Split(' ');
+                var sizeText = nodeList.Item(0).InnerText;
+                var items = sizeText.Split(' ');
                 if (items.Length == 2)
                 {
                     try
@@ -155,8 +155,8 @@ public class Ins_PageSetupData
         nodeList = xmlElement.SelectNodes("Margins");
         if (nodeList.Count == 1)
         {
-            var text2 = nodeList.Item(0).InnerText;
-            var items = text2.Split(' ');
+            var marginsText = nodeList.Item(0).InnerText;
+            var items = marginsText.Split(' ');
             // Margins need exactly four space-separated values; anything else or a parse failure
             // keeps the defaults.
             if (items.Length == 4)

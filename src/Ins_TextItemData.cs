@@ -364,12 +364,12 @@ public class Ins_TextItemData : ContentItemDataBase
     {
         base.InitWithXml(xmlElement);
 
-        int num;
-        float num2;
+        int parsedInt;
+        float parsedFloat;
 
-        if (Int32.TryParse(xmlElement.GetAttribute(k_DepthAttributeName), out num))
+        if (Int32.TryParse(xmlElement.GetAttribute(k_DepthAttributeName), out parsedInt))
         {
-            this.Depth = num;
+            this.Depth = parsedInt;
         }
 
 
@@ -384,9 +384,9 @@ public class Ins_TextItemData : ContentItemDataBase
         }
 
         if (float.TryParse(xmlElement.GetAttribute(k_RotationAttributeName),
-                NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out num2))
+                NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out parsedFloat))
         {
-            this._rotation = num2;
+            this._rotation = parsedFloat;
         }
 
 
@@ -416,9 +416,9 @@ public class Ins_TextItemData : ContentItemDataBase
         }
 
 
-        if (Int32.TryParse(xmlElement.GetAttribute(k_FontSizeAttributeName), out num))
+        if (Int32.TryParse(xmlElement.GetAttribute(k_FontSizeAttributeName), out parsedInt))
         {
-            this._fontSize = num;
+            this._fontSize = parsedInt;
         }
 
         // Only RGB is stored, so alpha comes back as 1 from the Color constructor. For example, "0
@@ -432,14 +432,14 @@ public class Ins_TextItemData : ContentItemDataBase
                 float.Parse(colorValues[2], CultureInfo.InvariantCulture));
         }
 
-        if (Int32.TryParse(xmlElement.GetAttribute(k_LetterSpacingAttributeName), out num))
+        if (Int32.TryParse(xmlElement.GetAttribute(k_LetterSpacingAttributeName), out parsedInt))
         {
-            this._letterSpacing = num;
+            this._letterSpacing = parsedInt;
         }
 
-        if (Int32.TryParse(xmlElement.GetAttribute(k_LineHeightAttributeName), out num))
+        if (Int32.TryParse(xmlElement.GetAttribute(k_LineHeightAttributeName), out parsedInt))
         {
-            this._lineHeight = num;
+            this._lineHeight = parsedInt;
         }
 
 
@@ -470,9 +470,9 @@ public class Ins_TextItemData : ContentItemDataBase
 
         // A missing thickness resets to 2 instead of keeping the current value, so re-initialising
         // an existing item still yields the default.
-        if (Int32.TryParse(xmlElement.GetAttribute(k_BorderThicknessAttributeName), out num))
+        if (Int32.TryParse(xmlElement.GetAttribute(k_BorderThicknessAttributeName), out parsedInt))
         {
-            this._borderThickness = num;
+            this._borderThickness = parsedInt;
         }
         else
         {
@@ -480,9 +480,9 @@ public class Ins_TextItemData : ContentItemDataBase
             this._borderThickness = 2;
         }
 
-        if (Int32.TryParse(xmlElement.GetAttribute(k_BorderRadiusAttributeName), out num))
+        if (Int32.TryParse(xmlElement.GetAttribute(k_BorderRadiusAttributeName), out parsedInt))
         {
-            this._borderRadius = num;
+            this._borderRadius = parsedInt;
         }
         else
         {

@@ -19,16 +19,16 @@ public class Change_Ins_PageDesign_PageItems_StyleAction : Ins_PageDesign_UndoAc
         m_newParamsDic = paramsDic;
         // old
         m_oldParamsDic = new Dictionary<Ins_PageItemData, Dictionary<string, object>>();
-        foreach (var item in pageDataList)
+        foreach (var pageData in pageDataList)
         {
             var saveDic = new Dictionary<string, object>();
-            m_oldParamsDic.Add(item, saveDic);
-            foreach (var item2 in paramsDic)
+            m_oldParamsDic.Add(pageData, saveDic);
+            foreach (var param in paramsDic)
             {
                 // Every key must be a readable property on each item's runtime type; otherwise
                 // GetProperty returns null and this line throws.
-                var oldValue = item.GetType().GetProperty(item2.Key).GetValue(item, new object[0]);
-                saveDic[item2.Key] = oldValue;
+                var oldValue = pageData.GetType().GetProperty(param.Key).GetValue(pageData, new object[0]);
+                saveDic[param.Key] = oldValue;
             }
         }
     }

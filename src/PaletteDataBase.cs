@@ -654,16 +654,16 @@ public class PaletteDataBase : IDisposable, IPaletteDatabase
         if (customPartsPathList.Count != 0)
         {
             Bucket rootBucket = CustomParts.RootBucket;
-            foreach (string item in customPartsPathList)
+            foreach (string customPartPath in customPartsPathList)
             {
-                LDrawModelHeader lDrawModelHeader = _ldrawModelHeaderService.ReadModelHeader(item);
-                BucketItem item2 = new BucketItem
+                LDrawModelHeader lDrawModelHeader = _ldrawModelHeaderService.ReadModelHeader(customPartPath);
+                BucketItem bucketItem = new BucketItem
                 {
                     ModelName = lDrawModelHeader.ModelName,
                     Description = lDrawModelHeader.Description,
-                    ModelFileName = Path.GetFileName(item)
+                    ModelFileName = Path.GetFileName(customPartPath)
                 };
-                rootBucket.AddItem(item2, false, true);
+                rootBucket.AddItem(bucketItem, false, true);
             }
         }
         CustomParts.ReloadPalette();

@@ -63,16 +63,16 @@ public class Resizebar : MonoBehaviour
 		if (isResizeTopBottom && thickness != 0 && isUseColumns)
 		{
 			m_GameObject_VerticalSprite.SetActive(true);
-			int num = thickness / 2;
-			m_GameObject_VerticalSprite.GetComponent<UIWidget>().leftAnchor.absolute = -num;
-			m_GameObject_VerticalSprite.GetComponent<UIWidget>().rightAnchor.absolute = thickness - num;
+			int halfThickness = thickness / 2;
+			m_GameObject_VerticalSprite.GetComponent<UIWidget>().leftAnchor.absolute = -halfThickness;
+			m_GameObject_VerticalSprite.GetComponent<UIWidget>().rightAnchor.absolute = thickness - halfThickness;
 		}
 		else if (!isResizeTopBottom && thickness != 0 && isUseRows)
 		{
 			m_GameObject_HorizontalSprite.SetActive(true);
-			int num2 = thickness / 2;
-			m_GameObject_HorizontalSprite.GetComponent<UIWidget>().bottomAnchor.absolute = -num2;
-			m_GameObject_HorizontalSprite.GetComponent<UIWidget>().topAnchor.absolute = thickness - num2;
+			int halfThickness = thickness / 2;
+			m_GameObject_HorizontalSprite.GetComponent<UIWidget>().bottomAnchor.absolute = -halfThickness;
+			m_GameObject_HorizontalSprite.GetComponent<UIWidget>().topAnchor.absolute = thickness - halfThickness;
 		}
 		else
 		{

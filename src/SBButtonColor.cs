@@ -176,19 +176,19 @@ public class SBButtonColor : UIWidgetContainer
         }
         if (tweenTarget != null)
         {
-            Renderer component = tweenTarget.GetComponent<Renderer>();
-            if (component != null)
+            Renderer renderer = tweenTarget.GetComponent<Renderer>();
+            if (renderer != null)
             {
                 // Outside play mode the shared material is read, so the edit-mode preview does not
                 // create a material instance.
-                mDefaultColor = (Application.isPlaying ? component.material.color : component.sharedMaterial.color);
+                mDefaultColor = (Application.isPlaying ? renderer.material.color : renderer.sharedMaterial.color);
                 mStartingColor = mDefaultColor;
                 return;
             }
-            Light component2 = tweenTarget.GetComponent<Light>();
-            if (component2 != null)
+            Light light = tweenTarget.GetComponent<Light>();
+            if (light != null)
             {
-                mDefaultColor = component2.color;
+                mDefaultColor = light.color;
                 mStartingColor = mDefaultColor;
                 return;
             }

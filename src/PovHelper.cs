@@ -660,11 +660,11 @@ public class PovHelper
         {
             for (int j = 0; j < 3; j++)
             {
-                float num = PovHelper.epRound(point1[j], epsilon, invEpsilon);
-                float num2 = PovHelper.epRound(point2[j], epsilon, invEpsilon);
-                if (num != num2)
+                float rounded1 = PovHelper.epRound(point1[j], epsilon, invEpsilon);
+                float rounded2 = PovHelper.epRound(point2[j], epsilon, invEpsilon);
+                if (rounded1 != rounded2)
                 {
-                    result = ((num < num2) ? -1 : 1);
+                    result = ((rounded1 < rounded2) ? -1 : 1);
                     break;
                 }
             }

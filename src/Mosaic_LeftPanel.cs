@@ -239,10 +239,10 @@ public class Mosaic_LeftPanel : MonoBehaviour
         {
             UnityEngine.Object.DestroyImmediate(transform.gameObject);
         }
-        GameObject gameObject = UnityEngine.Object.Instantiate(this.PreFab_New);
-        gameObject.transform.SetParent(this.m_flowLayout.transform);
-        gameObject.transform.localScale = Vector3.one;
-        gameObject.GetComponent<UIEventListener>().onClick += new UIEventListener.VoidDelegate(this.OnClickNew);
+        GameObject newTile = UnityEngine.Object.Instantiate(this.PreFab_New);
+        newTile.transform.SetParent(this.m_flowLayout.transform);
+        newTile.transform.localScale = Vector3.one;
+        newTile.GetComponent<UIEventListener>().onClick += new UIEventListener.VoidDelegate(this.OnClickNew);
         this.m_GameObjToPathDic.Clear();
         List<string> recentlyOpenedMosaicPathList = Preferences.Instance.RecentlyOpenedMosaics.RecentlyOpenedMosaicPathList;
         // The loop runs backwards so the most recently added path appears first, right after the
@@ -250,34 +250,34 @@ public class Mosaic_LeftPanel : MonoBehaviour
         for (int i = recentlyOpenedMosaicPathList.Count - 1; i >= 0; i--)
         {
             string item = recentlyOpenedMosaicPathList[i];
-            GameObject gameObject2 = UnityEngine.Object.Instantiate(this.PreFab_Image);
-            gameObject2.transform.SetParent(this.m_flowLayout.transform);
-            gameObject2.transform.localScale = Vector3.one;
+            GameObject imageTile = UnityEngine.Object.Instantiate(this.PreFab_Image);
+            imageTile.transform.SetParent(this.m_flowLayout.transform);
+            imageTile.transform.localScale = Vector3.one;
             Texture2D cachedResizedTexture = this.GetCachedResizedTexture(item);
-            gameObject2.GetComponentInChildren<UILabel>().text = Path.GetFileNameWithoutExtension(item);
-            UITexture componentInChildren = gameObject2.GetComponentInChildren<UITexture>();
-            componentInChildren.mainTexture = cachedResizedTexture;
+            imageTile.GetComponentInChildren<UILabel>().text = Path.GetFileNameWithoutExtension(item);
+            UITexture thumbnailWidget = imageTile.GetComponentInChildren<UITexture>();
+            thumbnailWidget.mainTexture = cachedResizedTexture;
             // Fits the thumbnail inside the square widget while keeping its aspect. For example, a
             // 400 by 200 texture in a 100-wide widget gives 100 by 50, with an inset of 25 above
             // and below.
             float longestSide = Mathf.Max(cachedResizedTexture.width, cachedResizedTexture.height);
-            int fittedWidth = (int)(cachedResizedTexture.width / longestSide * componentInChildren.width);
-            int fittedHeight = (int)(cachedResizedTexture.height / longestSide * componentInChildren.height);
-            componentInChildren.leftAnchor.absolute = (componentInChildren.width - fittedWidth) / 2;
-            componentInChildren.rightAnchor.absolute = -(componentInChildren.width - fittedWidth) / 2;
+            int fittedWidth = (int)(cachedResizedTexture.width / longestSide * thumbnailWidget.width);
+            int fittedHeight = (int)(cachedResizedTexture.height / longestSide * thumbnailWidget.height);
+            thumbnailWidget.leftAnchor.absolute = (thumbnailWidget.width - fittedWidth) / 2;
+            thumbnailWidget.rightAnchor.absolute = -(thumbnailWidget.width - fittedWidth) / 2;
             // The vertical insets use the width as well, so this assumes a square widget. The
             // extra 20 moves the image up, presumably to leave space for the label.
-            componentInChildren.topAnchor.absolute = -(componentInChildren.width - fittedHeight) / 2 - 20;
-            componentInChildren.bottomAnchor.absolute = (componentInChildren.width - fittedHeight) / 2 + 20;
-            gameObject2.GetComponent<UIEventListener>().onClick += new UIEventListener.VoidDelegate(this.OnClickRecentImage);
-            gameObject2.GetComponent<SBPopupListRoot>().onSelectMenuItem += new SBPopupListRoot.SBMenuItemDelegate(delegate (SBMenuItem menuItem)
+            thumbnailWidget.topAnchor.absolute = -(thumbnailWidget.width - fittedHeight) / 2 - 20;
+            thumbnailWidget.bottomAnchor.absolute = (thumbnailWidget.width - fittedHeight) / 2 + 20;
+            imageTile.GetComponent<UIEventListener>().onClick += new UIEventListener.VoidDelegate(this.OnClickRecentImage);
+            imageTile.GetComponent<SBPopupListRoot>().onSelectMenuItem += new SBPopupListRoot.SBMenuItemDelegate(delegate (SBMenuItem menuItem)
             {
                 Preferences.Instance.RecentlyOpenedMosaics.RemoveModel(item);
                 // Removing an entry rebuilds the whole list. Cached textures for the removed path
                 // are kept.
                 this.InitComponentsAndEventHandler();
             });
-            this.m_GameObjToPathDic.Add(gameObject2, item);
+            this.m_GameObjToPathDic.Add(imageTile, item);
             // Entries that are already cached win over the stored config, so unsaved edits made in
             // this session survive a rebuild.
             if (!Mosaic_LeftPanel.cachedMosaicConfigDic.ContainsKey(item))
@@ -286,7 +286,7 @@ public class Mosaic_LeftPanel : MonoBehaviour
             }
             if (this.currentOpendImagePath == item)
             {
-                gameObject2.GetComponent<Mosaic_LeftPanel_ImageItem>().SetHighlight(true);
+                imageTile.GetComponent<Mosaic_LeftPanel_ImageItem>().SetHighlight(true);
             }
         }
         this.m_flowLayout.Reposition();

@@ -180,32 +180,32 @@ namespace Script.Supports
 		/// </summary>
 		public StudioColor GetStudioColor(int studioColorCode)
 		{
-			StudioColor value;
-			if (m_colorMappingMapFromStudio.TryGetValue(studioColorCode, out var value2))
+			StudioColor studioColor;
+			if (m_colorMappingMapFromStudio.TryGetValue(studioColorCode, out var mapping))
 			{
-				if (m_ldrawColorTableByCode.TryGetValue(value2.ldrawColorCode, out value))
-					return value;
-				m_ldrawColorTableByCode.TryGetValue(0, out value);
+				if (m_ldrawColorTableByCode.TryGetValue(mapping.ldrawColorCode, out studioColor))
+					return studioColor;
+				m_ldrawColorTableByCode.TryGetValue(0, out studioColor);
 			}
 			else
 			{
 				switch (studioColorCode)
 				{
 					case -10:
-						m_ldrawColorTableByCode.TryGetValue(256, out value);
+						m_ldrawColorTableByCode.TryGetValue(256, out studioColor);
 						break;
 					case -11:
-						m_ldrawColorTableByCode.TryGetValue(80, out value);
+						m_ldrawColorTableByCode.TryGetValue(80, out studioColor);
 						break;
 					case -12:
-						m_ldrawColorTableByCode.TryGetValue(82, out value);
+						m_ldrawColorTableByCode.TryGetValue(82, out studioColor);
 						break;
 					default:
-						m_ldrawColorTableByCode.TryGetValue(0, out value);
+						m_ldrawColorTableByCode.TryGetValue(0, out studioColor);
 						break;
 				}
 			}
-			return value;
+			return studioColor;
 		}
 
 		public Color GetColorForLDrawCode(int code)
@@ -261,49 +261,49 @@ namespace Script.Supports
 		/// </summary>
 		protected void GenerateColorFamily()
 		{
-			var list = new List<StudioColorFamily>();
-			list.Add(StudioColorFamily.Achromatic);
-			list.Add(StudioColorFamily.White);
-			list.Add(StudioColorFamily.Red);
-			list.Add(StudioColorFamily.Orange);
-			list.Add(StudioColorFamily.Yellow);
-			list.Add(StudioColorFamily.Green);
-			list.Add(StudioColorFamily.Cyan);
-			list.Add(StudioColorFamily.Blue);
-			list.Add(StudioColorFamily.Purple);
-			List<StudioColor> list2 = m_ldrawColorTableByCode.Values.Where(c => c.IsShowOnColorPalette).ToList();
+			var families = new List<StudioColorFamily>();
+			families.Add(StudioColorFamily.Achromatic);
+			families.Add(StudioColorFamily.White);
+			families.Add(StudioColorFamily.Red);
+			families.Add(StudioColorFamily.Orange);
+			families.Add(StudioColorFamily.Yellow);
+			families.Add(StudioColorFamily.Green);
+			families.Add(StudioColorFamily.Cyan);
+			families.Add(StudioColorFamily.Blue);
+			families.Add(StudioColorFamily.Purple);
+			List<StudioColor> familyColors = m_ldrawColorTableByCode.Values.Where(c => c.IsShowOnColorPalette).ToList();
 			// The ByLDrawColors list orders by category, then by name ignoring case.
-			list2.Sort((x, y) =>
+			familyColors.Sort((x, y) =>
 			{
-				int num = CompareCategories(x, y);
-				if (num != 0)
-					return num;
+				int categoryOrder = CompareCategories(x, y);
+				if (categoryOrder != 0)
+					return categoryOrder;
 				return string.Compare(x.ColorName, y.ColorName, StringComparison.OrdinalIgnoreCase);
 			});
-			ColorFamilyDic.Add(StudioColorFamily.ByLDrawColors, list2);
-			foreach (StudioColorFamily item in list)
+			ColorFamilyDic.Add(StudioColorFamily.ByLDrawColors, familyColors);
+			foreach (StudioColorFamily family in families)
 			{
-				list2 = new List<StudioColor>();
-				ColorFamilyDic.Add(item, list2);
-				foreach (StudioColor value in m_ldrawColorTableByCode.Values)
+				familyColors = new List<StudioColor>();
+				ColorFamilyDic.Add(family, familyColors);
+				foreach (StudioColor studioColor in m_ldrawColorTableByCode.Values)
 				{
-					if (value.IsShowOnColorPalette && value.IsInColorFamily(item))
+					if (studioColor.IsShowOnColorPalette && studioColor.IsInColorFamily(family))
 					{
-						list2.Add(value);
+						familyColors.Add(studioColor);
 					}
 				}
 				// Family lists order by category, then darkest first; near-equal brightness counts
 				// as a tie.
-				list2.Sort((x, y) =>
+				familyColors.Sort((x, y) =>
 				{
-					int num = CompareCategories(x, y);
-					if (num != 0)
-						return num;
-					float brightness = x.Brightness;
-					float brightness2 = y.Brightness;
-					if (Mathf.Approximately(brightness, brightness2))
+					int categoryOrder = CompareCategories(x, y);
+					if (categoryOrder != 0)
+						return categoryOrder;
+					float xBrightness = x.Brightness;
+					float yBrightness = y.Brightness;
+					if (Mathf.Approximately(xBrightness, yBrightness))
 						return 0;
-					if (brightness > brightness2)
+					if (xBrightness > yBrightness)
 						return 1;
 					return -1;
 				});
@@ -392,9 +392,9 @@ namespace Script.Supports
 			// the full search run.
 			if (majorColorCodeList != null && threshold > 0f)
 			{
-				foreach (var item in majorColorCodeList)
+				foreach (var majorColorCode in majorColorCodeList)
 				{
-					var studioColorForLDrawCode = GetStudioColorForLDrawCode(item);
+					var studioColorForLDrawCode = GetStudioColorForLDrawCode(majorColorCode);
 					if (studioColorForLDrawCode.RGBColor == null)
 						studioColorForLDrawCode.RGBColor = new RGBColor(studioColorForLDrawCode.RGBValue[0], studioColorForLDrawCode.RGBValue[1], studioColorForLDrawCode.RGBValue[2]);
 					float colorDeltaE = ColorUtils.GetColorDeltaE(c, studioColorForLDrawCode.RGBColor);
@@ -412,17 +412,17 @@ namespace Script.Supports
 			// indexer throws.
 			if (onlyUseGrayColor)
 				collection = ColorFamilyDic[StudioColorFamily.Achromatic];
-			foreach (var item2 in collection)
+			foreach (var studioColor in collection)
 			{
-				if (item2.CategoryName != "Solid Colors")
+				if (studioColor.CategoryName != "Solid Colors")
 					continue;
-				if (item2.RGBColor == null)
-					item2.RGBColor = new RGBColor(item2.RGBValue[0], item2.RGBValue[1], item2.RGBValue[2]);
-				float colorDeltaE2 = ColorUtils.GetColorDeltaE(c, item2.RGBColor);
-				if (colorDeltaE2 < bestDeltaE)
+				if (studioColor.RGBColor == null)
+					studioColor.RGBColor = new RGBColor(studioColor.RGBValue[0], studioColor.RGBValue[1], studioColor.RGBValue[2]);
+				float colorDeltaE = ColorUtils.GetColorDeltaE(c, studioColor.RGBColor);
+				if (colorDeltaE < bestDeltaE)
 				{
-					bestDeltaE = colorDeltaE2;
-					bestColorCode = item2.LDrawColorCode;
+					bestDeltaE = colorDeltaE;
+					bestColorCode = studioColor.LDrawColorCode;
 				}
 			}
 			return bestColorCode;

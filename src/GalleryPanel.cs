@@ -232,7 +232,7 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 		categoryList.Clear();
 		m_LastOffset = 0;
 		int numOfColumn = getNumOfColumn();
-		int num = 0;
+		int itemCount = 0;
 		// i is the running total of header heights, with 24 pixels for each category header. Items
 		// store the i of their own category in indexToYOffsetMap.
 		int i = 24;
@@ -251,34 +251,34 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 		}
 		// readOnlyList stays null if the mode is none of the three, and the foreach would then
 		// throw.
-		foreach (Bucket item in readOnlyList)
+		foreach (Bucket favoriteCategory in readOnlyList)
 		{
-			List<BucketItem> cachedBucketItemList = item.CachedBucketItemList;
-			if (cachedBucketItemList.Count == 0 || item.IsMetaCategory)
+			List<BucketItem> cachedBucketItemList = favoriteCategory.CachedBucketItemList;
+			if (cachedBucketItemList.Count == 0 || favoriteCategory.IsMetaCategory)
 			{
 				continue;
 			}
-			categoryList.Add(item);
+			categoryList.Add(favoriteCategory);
 			// Each header's y is 24 pixels for every earlier header, plus the item rows above it.
-			// Before the first category, i = 24 and num = 0, so y = 24.
-			categoryYOffsetForTitleMap.Add(item, i + num / numOfColumn * ItemWidth);
+			// Before the first category, i = 24 and itemCount = 0, so y = 24.
+			categoryYOffsetForTitleMap.Add(favoriteCategory, i + itemCount / numOfColumn * ItemWidth);
 			// Grouped layout is skipped in Color mode: there items are always listed flat.
 			if (!CurrentPalette.IsUsingGroupedBrick || Preferences.Instance.BelleMexConfig.BuildingPaletteMode == BuildingPaletteMode.Color)
 			{
 				for (int j = 0; j < cachedBucketItemList.Count; j++)
 				{
-					indexToBucketItemMap.Add(num + j, cachedBucketItemList[j]);
-					indexToYOffsetMap.Add(num + j, i);
+					indexToBucketItemMap.Add(itemCount + j, cachedBucketItemList[j]);
+					indexToYOffsetMap.Add(itemCount + j, i);
 				}
 				// Each category starts on a new row: the item index is rounded up to a whole row.
 				// With 4 columns and 5 items it advances 8, and the 3 padding indexes have no
 				// item, so those cells are hidden.
-				num += Mathf.CeilToInt(cachedBucketItemList.Count * 1f / numOfColumn) * numOfColumn;
+				itemCount += Mathf.CeilToInt(cachedBucketItemList.Count * 1f / numOfColumn) * numOfColumn;
 			}
 			else
 			{
 				int categoryCellCount = 0;
-				foreach (KeyValuePair<BucketItem, List<BucketItem>> groupedBucketItem in item.GroupedBucketItemList)
+				foreach (KeyValuePair<BucketItem, List<BucketItem>> groupedBucketItem in favoriteCategory.GroupedBucketItemList)
 				{
 					// The delegate is assigned rather than added, so rebuilding never stacks
 					// handlers on the same key. Toggling a group rebuilds the map.
@@ -286,8 +286,8 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 					{
 						OnBucketUpdated();
 					};
-					indexToBucketItemMap.Add(num + categoryCellCount, groupedBucketItem.Key);
-					indexToYOffsetMap.Add(num + categoryCellCount, i);
+					indexToBucketItemMap.Add(itemCount + categoryCellCount, groupedBucketItem.Key);
+					indexToYOffsetMap.Add(itemCount + categoryCellCount, i);
 					categoryCellCount++;
 					// A collapsed group takes up only its key cell. An expanded one also lists its
 					// children right after it.
@@ -297,12 +297,12 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 					}
 					for (int k = 0; k < groupedBucketItem.Value.Count; k++)
 					{
-						indexToBucketItemMap.Add(num + categoryCellCount, groupedBucketItem.Value[k]);
-						indexToYOffsetMap.Add(num + categoryCellCount, i);
+						indexToBucketItemMap.Add(itemCount + categoryCellCount, groupedBucketItem.Value[k]);
+						indexToYOffsetMap.Add(itemCount + categoryCellCount, i);
 						categoryCellCount++;
 					}
 				}
-				num += Mathf.CeilToInt(categoryCellCount * 1f / numOfColumn) * numOfColumn;
+				itemCount += Mathf.CeilToInt(categoryCellCount * 1f / numOfColumn) * numOfColumn;
 			}
 			m_LastOffset = i;
 			i += 24;
@@ -319,51 +319,51 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 		{
 			readOnlyList = CurrentPalette.CategoriesForColorMode;
 		}
-		foreach (Bucket item2 in readOnlyList)
+		foreach (Bucket modeCategory in readOnlyList)
 		{
-			List<BucketItem> cachedBucketItemList2 = item2.CachedBucketItemList;
+			List<BucketItem> cachedBucketItemList = modeCategory.CachedBucketItemList;
 			// A category that is already placed from the favorites list is skipped. The favorites
 			// stay on top and are not shown twice, which also stops Add from throwing on a
 			// duplicate key.
-			if (cachedBucketItemList2.Count == 0 || item2.IsMetaCategory || categoryYOffsetForTitleMap.ContainsKey(item2))
+			if (cachedBucketItemList.Count == 0 || modeCategory.IsMetaCategory || categoryYOffsetForTitleMap.ContainsKey(modeCategory))
 			{
 				continue;
 			}
-			categoryList.Add(item2);
-			categoryYOffsetForTitleMap.Add(item2, i + num / numOfColumn * ItemWidth);
+			categoryList.Add(modeCategory);
+			categoryYOffsetForTitleMap.Add(modeCategory, i + itemCount / numOfColumn * ItemWidth);
 			if (!CurrentPalette.IsUsingGroupedBrick || Preferences.Instance.BelleMexConfig.BuildingPaletteMode == BuildingPaletteMode.Color)
 			{
-				for (int num3 = 0; num3 < cachedBucketItemList2.Count; num3++)
+				for (int j = 0; j < cachedBucketItemList.Count; j++)
 				{
-					indexToBucketItemMap.Add(num + num3, cachedBucketItemList2[num3]);
-					indexToYOffsetMap.Add(num + num3, i);
+					indexToBucketItemMap.Add(itemCount + j, cachedBucketItemList[j]);
+					indexToYOffsetMap.Add(itemCount + j, i);
 				}
-				num += Mathf.CeilToInt(cachedBucketItemList2.Count * 1f / numOfColumn) * numOfColumn;
+				itemCount += Mathf.CeilToInt(cachedBucketItemList.Count * 1f / numOfColumn) * numOfColumn;
 			}
 			else
 			{
 				int categoryCellCount = 0;
-				foreach (KeyValuePair<BucketItem, List<BucketItem>> groupedBucketItem2 in item2.GroupedBucketItemList)
+				foreach (KeyValuePair<BucketItem, List<BucketItem>> groupedBucketItem in modeCategory.GroupedBucketItemList)
 				{
-					groupedBucketItem2.Key.onCollapsingStateChanged = delegate
+					groupedBucketItem.Key.onCollapsingStateChanged = delegate
 					{
 						OnBucketUpdated();
 					};
-					indexToBucketItemMap.Add(num + categoryCellCount, groupedBucketItem2.Key);
-					indexToYOffsetMap.Add(num + categoryCellCount, i);
+					indexToBucketItemMap.Add(itemCount + categoryCellCount, groupedBucketItem.Key);
+					indexToYOffsetMap.Add(itemCount + categoryCellCount, i);
 					categoryCellCount++;
-					if (!groupedBucketItem2.Key.IsExpanding)
+					if (!groupedBucketItem.Key.IsExpanding)
 					{
 						continue;
 					}
-					for (int l = 0; l < groupedBucketItem2.Value.Count; l++)
+					for (int l = 0; l < groupedBucketItem.Value.Count; l++)
 					{
-						indexToBucketItemMap.Add(num + categoryCellCount, groupedBucketItem2.Value[l]);
-						indexToYOffsetMap.Add(num + categoryCellCount, i);
+						indexToBucketItemMap.Add(itemCount + categoryCellCount, groupedBucketItem.Value[l]);
+						indexToYOffsetMap.Add(itemCount + categoryCellCount, i);
 						categoryCellCount++;
 					}
 				}
-				num += Mathf.CeilToInt(categoryCellCount * 1f / numOfColumn) * numOfColumn;
+				itemCount += Mathf.CeilToInt(categoryCellCount * 1f / numOfColumn) * numOfColumn;
 			}
 			m_LastOffset = i;
 			i += 24;
@@ -371,17 +371,17 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 		if (CurrentPalette.HasCustomParts && !CurrentPalette.IsASubmodelPalette)
 		{
 			Bucket customPartsBucket = CurrentPalette.CustomPartsBucket;
-			List<BucketItem> cachedBucketItemList3 = customPartsBucket.CachedBucketItemList;
-			if (cachedBucketItemList3.Count > 0)
+			List<BucketItem> customPartItems = customPartsBucket.CachedBucketItemList;
+			if (customPartItems.Count > 0)
 			{
 				categoryList.Add(customPartsBucket);
-				categoryYOffsetForTitleMap.Add(customPartsBucket, i + num / numOfColumn * ItemWidth);
-				for (int m = 0; m < cachedBucketItemList3.Count; m++)
+				categoryYOffsetForTitleMap.Add(customPartsBucket, i + itemCount / numOfColumn * ItemWidth);
+				for (int m = 0; m < customPartItems.Count; m++)
 				{
-					indexToBucketItemMap.Add(num + m, cachedBucketItemList3[m]);
-					indexToYOffsetMap.Add(num + m, i);
+					indexToBucketItemMap.Add(itemCount + m, customPartItems[m]);
+					indexToYOffsetMap.Add(itemCount + m, i);
 				}
-				num += Mathf.CeilToInt(cachedBucketItemList3.Count * 1f / numOfColumn) * numOfColumn;
+				itemCount += Mathf.CeilToInt(customPartItems.Count * 1f / numOfColumn) * numOfColumn;
 				m_LastOffset = i;
 				i += 24;
 			}
@@ -389,17 +389,17 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 		if (CurrentPalette.UncategorizedPartsBucket != null)
 		{
 			Bucket uncategorizedPartsBucket = CurrentPalette.UncategorizedPartsBucket;
-			List<BucketItem> cachedBucketItemList4 = uncategorizedPartsBucket.CachedBucketItemList;
-			if (cachedBucketItemList4.Count > 0)
+			List<BucketItem> uncategorizedItems = uncategorizedPartsBucket.CachedBucketItemList;
+			if (uncategorizedItems.Count > 0)
 			{
 				categoryList.Add(uncategorizedPartsBucket);
-				categoryYOffsetForTitleMap.Add(uncategorizedPartsBucket, i + num / numOfColumn * ItemWidth);
-				for (int n = 0; n < cachedBucketItemList4.Count; n++)
+				categoryYOffsetForTitleMap.Add(uncategorizedPartsBucket, i + itemCount / numOfColumn * ItemWidth);
+				for (int n = 0; n < uncategorizedItems.Count; n++)
 				{
-					indexToBucketItemMap.Add(num + n, cachedBucketItemList4[n]);
-					indexToYOffsetMap.Add(num + n, i);
+					indexToBucketItemMap.Add(itemCount + n, uncategorizedItems[n]);
+					indexToYOffsetMap.Add(itemCount + n, i);
 				}
-				num += Mathf.CeilToInt(cachedBucketItemList4.Count * 1f / numOfColumn) * numOfColumn;
+				itemCount += Mathf.CeilToInt(uncategorizedItems.Count * 1f / numOfColumn) * numOfColumn;
 				m_LastOffset = i;
 				i += 24;
 			}
@@ -407,17 +407,17 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 		if (CurrentPalette.IsASubmodelPalette)
 		{
 			categoryList.Add(CurrentPalette.RootBucket);
-			categoryYOffsetForTitleMap.Add(CurrentPalette.RootBucket, i + num / numOfColumn * ItemWidth);
-			for (int num5 = 0; num5 < CurrentPalette.RootBucket.CachedBucketItemList.Count; num5++)
+			categoryYOffsetForTitleMap.Add(CurrentPalette.RootBucket, i + itemCount / numOfColumn * ItemWidth);
+			for (int j = 0; j < CurrentPalette.RootBucket.CachedBucketItemList.Count; j++)
 			{
-				indexToBucketItemMap.Add(num + num5, CurrentPalette.RootBucket.CachedBucketItemList[num5]);
-				indexToYOffsetMap.Add(num + num5, i);
+				indexToBucketItemMap.Add(itemCount + j, CurrentPalette.RootBucket.CachedBucketItemList[j]);
+				indexToYOffsetMap.Add(itemCount + j, i);
 			}
-			num += Mathf.CeilToInt(CurrentPalette.RootBucket.CachedBucketItemList.Count * 1f / numOfColumn) * numOfColumn;
+			itemCount += Mathf.CeilToInt(CurrentPalette.RootBucket.CachedBucketItemList.Count * 1f / numOfColumn) * numOfColumn;
 			m_LastOffset = i;
 			i += 24;
 		}
-		numOfItem = num;
+		numOfItem = itemCount;
 		// Destroy is deferred, so the old titles stay in the child list until the end of the
 		// frame.
 		foreach (Transform child in uiGridForCategoryTitles.GetChildList())
@@ -994,21 +994,21 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 		List<Transform> childListOfGridForBrickTexture = ChildListOfGridForBrickTexture;
 		for (int i = 0; i < numOfImage; i++)
 		{
-			UITexture component = childListOfGridForBrickTexture[i].GetComponent<UITexture>();
+			UITexture cellTexture = childListOfGridForBrickTexture[i].GetComponent<UITexture>();
 			if (ItemWidth < 96)
 			{
-				component.transform.Find("Desc").gameObject.SetActive(false);
+				cellTexture.transform.Find("Desc").gameObject.SetActive(false);
 			}
 			else
 			{
-				component.transform.Find("Desc").gameObject.SetActive(true);
+				cellTexture.transform.Find("Desc").gameObject.SetActive(true);
 			}
-			UIWidget component2 = component.GetComponent<UIWidget>();
-			component2.width = ItemWidth;
-			component2.height = ItemWidth;
-			component.GetComponent<IBrickTexture>().UpdateSize();
-			component2.ResizeCollider();
-			component.mainTexture = null;
+			UIWidget cellWidget = cellTexture.GetComponent<UIWidget>();
+			cellWidget.width = ItemWidth;
+			cellWidget.height = ItemWidth;
+			cellTexture.GetComponent<IBrickTexture>().UpdateSize();
+			cellWidget.ResizeCollider();
+			cellTexture.mainTexture = null;
 			texture2dList.Add(new Texture2D(ItemWidth, ItemWidth));
 		}
 	}
@@ -1087,11 +1087,11 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 			uiPanel.transform.localPosition = Vector3.zero;
 			verticalScrollBar.barSize = 1f;
 			verticalScrollBar.Set(0f, notify: false);
-			foreach (CameraControlInfo value2 in cameraTransformMap.Values)
+			foreach (CameraControlInfo cameraInfo in cameraTransformMap.Values)
 			{
-				if (value2 != null)
+				if (cameraInfo != null)
 				{
-					value2.IsChanged = true;
+					cameraInfo.IsChanged = true;
 				}
 			}
 			if (CurrentPalette.IsPaletteReady)
@@ -1139,50 +1139,50 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 
 	private void UpdateBrickTextures()
 	{
-		GameObject gameObject = null;
+		GameObject cellObject = null;
 		CameraControlInfo controlInfo = null;
 		List<Transform> childListOfGridForBrickTexture = ChildListOfGridForBrickTexture;
 		bool needsAlphaPass = true;
 		for (int i = 0; i < numOfImage; i++)
 		{
 			controlInfo = null;
-			gameObject = childListOfGridForBrickTexture[i].gameObject;
-			IBrickTexture component = gameObject.GetComponent<IBrickTexture>();
-			UITexture component2 = gameObject.GetComponent<UITexture>();
-			BucketItem bucketItem = component.BucketItem;
-			DragDropBrick component3 = gameObject.GetComponent<DragDropBrick>();
+			cellObject = childListOfGridForBrickTexture[i].gameObject;
+			IBrickTexture brickTexture = cellObject.GetComponent<IBrickTexture>();
+			UITexture cellTexture = cellObject.GetComponent<UITexture>();
+			BucketItem bucketItem = brickTexture.BucketItem;
+			DragDropBrick dragDropBrick = cellObject.GetComponent<DragDropBrick>();
 			if (bucketItem == null)
 			{
-				component2.mainTexture = null;
-				if (component3 != null)
+				cellTexture.mainTexture = null;
+				if (dragDropBrick != null)
 				{
-					component3.BucketItem = null;
+					dragDropBrick.BucketItem = null;
 				}
 				continue;
 			}
 			// A reset request skips the saved camera, so the render below creates a fresh view and
 			// stores it.
-			if (!component.IsNeedResetPreviewAngle)
+			if (!brickTexture.IsNeedResetPreviewAngle)
 			{
 				cameraTransformMap.TryGetValue(bucketItem, out controlInfo);
 			}
 			// A thumbnail is rendered again only when it has no camera info, when its settings
 			// changed, or when the cell asks for a redraw. Otherwise the previous texture is kept.
-			if (controlInfo != null && !controlInfo.IsChanged && !component.IsNeedReDraw)
+			if (controlInfo != null && !controlInfo.IsChanged && !brickTexture.IsNeedReDraw)
 			{
 				continue;
 			}
 			// Dragging is turned off until the thumbnail is rendered, and then turned on again
 			// with the item.
-			if (component3 != null)
+			if (dragDropBrick != null)
 			{
-				component3.BucketItem = null;
+				dragDropBrick.BucketItem = null;
 			}
 			// The model has to be flattened first. Until then the cell shows the loading texture
 			// and is tried again on the next frame.
 			if (!_flatteningService.RequestAndCheckModelFlattening(bucketItem.ModelFileName))
 			{
-				component2.mainTexture = defaultTextureForLoading;
+				cellTexture.mainTexture = defaultTextureForLoading;
 				continue;
 			}
 			Texture2D texture2D = texture2dList[i];
@@ -1209,16 +1209,16 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 			{
 				RenderTextureWorld.Current.RenderPartToTextureInWorld(lDrawPart, controlInfo, texture2D, needsAlphaPass, false, 1.4f);
 			}
-			component2.mainTexture = texture2D;
-			gameObject.name = bucketItem.ModelFileName;
-			if (component3 != null)
+			cellTexture.mainTexture = texture2D;
+			cellObject.name = bucketItem.ModelFileName;
+			if (dragDropBrick != null)
 			{
-				component3.BucketItem = bucketItem;
+				dragDropBrick.BucketItem = bucketItem;
 			}
-			component.CurrentPalette = CurrentPalette;
-			component.BucketItem = bucketItem;
-			component.IsNeedReDraw = false;
-			component.IsNeedResetPreviewAngle = false;
+			brickTexture.CurrentPalette = CurrentPalette;
+			brickTexture.BucketItem = bucketItem;
+			brickTexture.IsNeedReDraw = false;
+			brickTexture.IsNeedResetPreviewAngle = false;
 		}
 	}
 

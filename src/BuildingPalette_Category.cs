@@ -111,35 +111,35 @@ public class BuildingPalette_Category : MonoBehaviour, IBucketLibraryInstance
 	private void updateCateogories_BLCategory()
 	{
 		string text = null;
-		int num = 0;
+		int favoriteCount = 0;
 		Mathf.Max((int)base.GetComponent<UIPanel>().width, Preferences.Instance.LayoutInfo.LeftWidth);
-		foreach (Bucket bucket in this.BrickPaletteInstance.FavoriteCategories_BL)
+		foreach (Bucket favoriteBucket in this.BrickPaletteInstance.FavoriteCategories_BL)
 		{
-			if (bucket.CachedBucketItemList.Count != 0)
+			if (favoriteBucket.CachedBucketItemList.Count != 0)
 			{
-				num++;
-				BuildingPalette_CategoryItem buildingPalette_CategoryItem = BuildingPalette_CategoryItem.Instantiate(this.BrickPaletteInstance);
-				buildingPalette_CategoryItem.onClick = new BuildingPalette_CategoryItem.BucketDelegate(this.HandleOnClickCategoryItem);
-				GameObject gameObject = buildingPalette_CategoryItem.gameObject;
-				gameObject.name = bucket.BucketName;
-				gameObject.transform.SetParent(this.flowlayout.transform);
-				gameObject.transform.localScale = Vector3.one;
-				gameObject.transform.localPosition = Vector3.zero;
-				UIWidget component = gameObject.GetComponent<UIWidget>();
-				component.leftAnchor.target = this.uiPanel.transform;
-				component.leftAnchor.relative = 0f;
-				component.rightAnchor.target = this.uiPanel.transform;
-				component.rightAnchor.relative = 1f;
+				favoriteCount++;
+				BuildingPalette_CategoryItem favoriteItem = BuildingPalette_CategoryItem.Instantiate(this.BrickPaletteInstance);
+				favoriteItem.onClick = new BuildingPalette_CategoryItem.BucketDelegate(this.HandleOnClickCategoryItem);
+				GameObject favoriteObject = favoriteItem.gameObject;
+				favoriteObject.name = favoriteBucket.BucketName;
+				favoriteObject.transform.SetParent(this.flowlayout.transform);
+				favoriteObject.transform.localScale = Vector3.one;
+				favoriteObject.transform.localPosition = Vector3.zero;
+				UIWidget favoriteWidget = favoriteObject.GetComponent<UIWidget>();
+				favoriteWidget.leftAnchor.target = this.uiPanel.transform;
+				favoriteWidget.leftAnchor.relative = 0f;
+				favoriteWidget.rightAnchor.target = this.uiPanel.transform;
+				favoriteWidget.rightAnchor.relative = 1f;
 				// Favourite entries cannot be dragged: the drag-drop component is removed from
 				// each copy. Their Text is left null.
-				UnityEngine.Object.Destroy(gameObject.GetComponent<UIDragDropItem_BuildingPalette_Category_Item>());
-				buildingPalette_CategoryItem.Text = text;
-				buildingPalette_CategoryItem.Bucket = bucket;
+				UnityEngine.Object.Destroy(favoriteObject.GetComponent<UIDragDropItem_BuildingPalette_Category_Item>());
+				favoriteItem.Text = text;
+				favoriteItem.Bucket = favoriteBucket;
 			}
 		}
 		// The separator is added only when at least one non-empty favourite was shown. It sits 4
 		// units in from the right edge and is drawn at depth 7.
-		if (num != 0)
+		if (favoriteCount != 0)
 		{
 			GameObject separator = UnityEngine.Object.Instantiate<GameObject>((GameObject)Resources.Load("UI Elements/PopUpList/Separator_Primary"));
 			separator.transform.SetParent(this.flowlayout.transform);
@@ -158,47 +158,47 @@ public class BuildingPalette_Category : MonoBehaviour, IBucketLibraryInstance
 		// at the top level but never becomes a header. A bucket with SubIndex above 0 is nested
 		// under the header with the same Index, so that header must come earlier in the list.
 		// Otherwise the lookup throws, the exception is logged, and that bucket alone is skipped.
-		Dictionary<int, BuildingPalette_CategoryItem> dictionary = new Dictionary<int, BuildingPalette_CategoryItem>();
-		foreach (Bucket bucket2 in this.BrickPaletteInstance.CategoriesForBLMode)
+		Dictionary<int, BuildingPalette_CategoryItem> headersByIndex = new Dictionary<int, BuildingPalette_CategoryItem>();
+		foreach (Bucket categoryBucket in this.BrickPaletteInstance.CategoriesForBLMode)
 		{
 			try
 			{
 				// Meta categories are kept even without items of their own, since their content
 				// lives in their sub-categories.
-				if (bucket2.IsMetaCategory || bucket2.CachedBucketItemList.Count != 0)
+				if (categoryBucket.IsMetaCategory || categoryBucket.CachedBucketItemList.Count != 0)
 				{
-					BuildingPalette_CategoryItem buildingPalette_CategoryItem2 = BuildingPalette_CategoryItem.Instantiate(this.BrickPaletteInstance);
-					buildingPalette_CategoryItem2.onClick = new BuildingPalette_CategoryItem.BucketDelegate(this.HandleOnClickCategoryItem);
-					buildingPalette_CategoryItem2.Text = bucket2.BucketName;
-					buildingPalette_CategoryItem2.Bucket = bucket2;
-					if (bucket2.SubIndex <= 0)
+					BuildingPalette_CategoryItem categoryItem = BuildingPalette_CategoryItem.Instantiate(this.BrickPaletteInstance);
+					categoryItem.onClick = new BuildingPalette_CategoryItem.BucketDelegate(this.HandleOnClickCategoryItem);
+					categoryItem.Text = categoryBucket.BucketName;
+					categoryItem.Bucket = categoryBucket;
+					if (categoryBucket.SubIndex <= 0)
 					{
-						GameObject gameObject3 = buildingPalette_CategoryItem2.gameObject;
-						gameObject3.name = bucket2.BucketName;
-						gameObject3.transform.SetParent(this.flowlayout.transform);
-						gameObject3.transform.localScale = Vector3.one;
-						gameObject3.transform.localPosition = Vector3.zero;
-						UIWidget component3 = gameObject3.GetComponent<UIWidget>();
-						component3.leftAnchor.target = this.uiPanel.transform;
-						component3.leftAnchor.relative = 0f;
-						component3.rightAnchor.target = this.uiPanel.transform;
-						component3.rightAnchor.relative = 1f;
-						if (bucket2.SubIndex == 0 && !dictionary.ContainsKey(bucket2.Index))
+						GameObject categoryObject = categoryItem.gameObject;
+						categoryObject.name = categoryBucket.BucketName;
+						categoryObject.transform.SetParent(this.flowlayout.transform);
+						categoryObject.transform.localScale = Vector3.one;
+						categoryObject.transform.localPosition = Vector3.zero;
+						UIWidget categoryWidget = categoryObject.GetComponent<UIWidget>();
+						categoryWidget.leftAnchor.target = this.uiPanel.transform;
+						categoryWidget.leftAnchor.relative = 0f;
+						categoryWidget.rightAnchor.target = this.uiPanel.transform;
+						categoryWidget.rightAnchor.relative = 1f;
+						if (categoryBucket.SubIndex == 0 && !headersByIndex.ContainsKey(categoryBucket.Index))
 						{
-							dictionary.Add(bucket2.Index, buildingPalette_CategoryItem2);
+							headersByIndex.Add(categoryBucket.Index, categoryItem);
 							// Headers report size changes, such as collapsing or expanding, so
 							// that the outer list is repositioned.
-							buildingPalette_CategoryItem2.onUpdateSize = new BuildingPalette_CategoryItem.VoidDelegate(this.OnUpdateChildSize);
+							categoryItem.onUpdateSize = new BuildingPalette_CategoryItem.VoidDelegate(this.OnUpdateChildSize);
 						}
 					}
 					else
 					{
-						dictionary[bucket2.Index].addSubCategory(buildingPalette_CategoryItem2);
-						UIWidget component4 = buildingPalette_CategoryItem2.gameObject.GetComponent<UIWidget>();
-						component4.leftAnchor.target = this.uiPanel.transform;
-						component4.leftAnchor.relative = 0f;
-						component4.rightAnchor.target = this.uiPanel.transform;
-						component4.rightAnchor.relative = 1f;
+						headersByIndex[categoryBucket.Index].addSubCategory(categoryItem);
+						UIWidget subCategoryWidget = categoryItem.gameObject.GetComponent<UIWidget>();
+						subCategoryWidget.leftAnchor.target = this.uiPanel.transform;
+						subCategoryWidget.leftAnchor.relative = 0f;
+						subCategoryWidget.rightAnchor.target = this.uiPanel.transform;
+						subCategoryWidget.rightAnchor.relative = 1f;
 					}
 				}
 			}
@@ -209,19 +209,19 @@ public class BuildingPalette_Category : MonoBehaviour, IBucketLibraryInstance
 		}
 		// Headers that ended up with no sub-categories are removed right away. Meta headers take
 		// their collapsed state from the bucket's IsExpanding flag before the layout runs.
-		foreach (BuildingPalette_CategoryItem buildingPalette_CategoryItem3 in dictionary.Values)
+		foreach (BuildingPalette_CategoryItem headerItem in headersByIndex.Values)
 		{
-			if (buildingPalette_CategoryItem3.SubCategoryCount == 0)
+			if (headerItem.SubCategoryCount == 0)
 			{
-				UnityEngine.Object.DestroyImmediate(buildingPalette_CategoryItem3.gameObject);
+				UnityEngine.Object.DestroyImmediate(headerItem.gameObject);
 			}
 			else
 			{
-				if (buildingPalette_CategoryItem3.Bucket.IsMetaCategory)
+				if (headerItem.Bucket.IsMetaCategory)
 				{
-					buildingPalette_CategoryItem3.GetComponent<CollapsableWidget>().isCollapsed = !buildingPalette_CategoryItem3.Bucket.IsExpanding;
+					headerItem.GetComponent<CollapsableWidget>().isCollapsed = !headerItem.Bucket.IsExpanding;
 				}
-				buildingPalette_CategoryItem3.updateLayout(false);
+				headerItem.updateLayout(false);
 			}
 		}
 		// The root bucket appears as its own entry only when the custom parts palette is the
@@ -231,20 +231,20 @@ public class BuildingPalette_Category : MonoBehaviour, IBucketLibraryInstance
 			Bucket rootBucket = this.BrickPaletteInstance.RootBucket;
 			if (rootBucket.CachedBucketItemList.Count > 0)
 			{
-				BuildingPalette_CategoryItem buildingPalette_CategoryItem4 = BuildingPalette_CategoryItem.Instantiate(this.BrickPaletteInstance);
-				buildingPalette_CategoryItem4.onClick = new BuildingPalette_CategoryItem.BucketDelegate(this.HandleOnClickCategoryItem);
-				buildingPalette_CategoryItem4.Text = rootBucket.BucketName;
-				buildingPalette_CategoryItem4.Bucket = rootBucket;
-				GameObject gameObject4 = buildingPalette_CategoryItem4.gameObject;
-				gameObject4.name = rootBucket.BucketName;
-				gameObject4.transform.SetParent(this.flowlayout.transform);
-				gameObject4.transform.localScale = Vector3.one;
-				gameObject4.transform.localPosition = Vector3.zero;
-				UIWidget component5 = gameObject4.GetComponent<UIWidget>();
-				component5.leftAnchor.target = this.uiPanel.transform;
-				component5.leftAnchor.relative = 0f;
-				component5.rightAnchor.target = this.uiPanel.transform;
-				component5.rightAnchor.relative = 1f;
+				BuildingPalette_CategoryItem rootItem = BuildingPalette_CategoryItem.Instantiate(this.BrickPaletteInstance);
+				rootItem.onClick = new BuildingPalette_CategoryItem.BucketDelegate(this.HandleOnClickCategoryItem);
+				rootItem.Text = rootBucket.BucketName;
+				rootItem.Bucket = rootBucket;
+				GameObject rootObject = rootItem.gameObject;
+				rootObject.name = rootBucket.BucketName;
+				rootObject.transform.SetParent(this.flowlayout.transform);
+				rootObject.transform.localScale = Vector3.one;
+				rootObject.transform.localPosition = Vector3.zero;
+				UIWidget rootWidget = rootObject.GetComponent<UIWidget>();
+				rootWidget.leftAnchor.target = this.uiPanel.transform;
+				rootWidget.leftAnchor.relative = 0f;
+				rootWidget.rightAnchor.target = this.uiPanel.transform;
+				rootWidget.rightAnchor.relative = 1f;
 			}
 		}
 	}
@@ -271,31 +271,31 @@ public class BuildingPalette_Category : MonoBehaviour, IBucketLibraryInstance
 	private void updateCateogories_XPCategory()
 	{
 		string text = null;
-		int num = 0;
+		int favoriteCount = 0;
 		Mathf.Max((int)base.GetComponent<UIPanel>().width, Preferences.Instance.LayoutInfo.LeftWidth);
-		foreach (Bucket bucket in this.BrickPaletteInstance.FavoriteCategories_XP)
+		foreach (Bucket favoriteBucket in this.BrickPaletteInstance.FavoriteCategories_XP)
 		{
-			if (bucket.CachedBucketItemList.Count != 0)
+			if (favoriteBucket.CachedBucketItemList.Count != 0)
 			{
-				num++;
-				BuildingPalette_CategoryItem buildingPalette_CategoryItem = BuildingPalette_CategoryItem.Instantiate(this.BrickPaletteInstance);
-				buildingPalette_CategoryItem.onClick = new BuildingPalette_CategoryItem.BucketDelegate(this.HandleOnClickCategoryItem);
-				GameObject gameObject = buildingPalette_CategoryItem.gameObject;
-				gameObject.name = bucket.BucketName;
-				gameObject.transform.SetParent(this.flowlayout.transform);
-				gameObject.transform.localScale = Vector3.one;
-				gameObject.transform.localPosition = Vector3.zero;
-				UIWidget component = gameObject.GetComponent<UIWidget>();
-				component.leftAnchor.target = this.uiPanel.transform;
-				component.leftAnchor.relative = 0f;
-				component.rightAnchor.target = this.uiPanel.transform;
-				component.rightAnchor.relative = 1f;
-				UnityEngine.Object.Destroy(gameObject.GetComponent<UIDragDropItem_BuildingPalette_Category_Item>());
-				buildingPalette_CategoryItem.Text = text;
-				buildingPalette_CategoryItem.Bucket = bucket;
+				favoriteCount++;
+				BuildingPalette_CategoryItem favoriteItem = BuildingPalette_CategoryItem.Instantiate(this.BrickPaletteInstance);
+				favoriteItem.onClick = new BuildingPalette_CategoryItem.BucketDelegate(this.HandleOnClickCategoryItem);
+				GameObject favoriteObject = favoriteItem.gameObject;
+				favoriteObject.name = favoriteBucket.BucketName;
+				favoriteObject.transform.SetParent(this.flowlayout.transform);
+				favoriteObject.transform.localScale = Vector3.one;
+				favoriteObject.transform.localPosition = Vector3.zero;
+				UIWidget favoriteWidget = favoriteObject.GetComponent<UIWidget>();
+				favoriteWidget.leftAnchor.target = this.uiPanel.transform;
+				favoriteWidget.leftAnchor.relative = 0f;
+				favoriteWidget.rightAnchor.target = this.uiPanel.transform;
+				favoriteWidget.rightAnchor.relative = 1f;
+				UnityEngine.Object.Destroy(favoriteObject.GetComponent<UIDragDropItem_BuildingPalette_Category_Item>());
+				favoriteItem.Text = text;
+				favoriteItem.Bucket = favoriteBucket;
 			}
 		}
-		if (num != 0)
+		if (favoriteCount != 0)
 		{
 			GameObject separator = UnityEngine.Object.Instantiate<GameObject>((GameObject)Resources.Load("UI Elements/PopUpList/Separator_Primary"));
 			separator.transform.SetParent(this.flowlayout.transform);
@@ -309,43 +309,43 @@ public class BuildingPalette_Category : MonoBehaviour, IBucketLibraryInstance
 			separatorWidget.rightAnchor.absolute = -4;
 			separator.GetComponent<UIWidget>().depth = 7;
 		}
-		Dictionary<int, BuildingPalette_CategoryItem> dictionary = new Dictionary<int, BuildingPalette_CategoryItem>();
-		foreach (Bucket bucket2 in this.BrickPaletteInstance.CategoriesForXPMode)
+		Dictionary<int, BuildingPalette_CategoryItem> headersByIndex = new Dictionary<int, BuildingPalette_CategoryItem>();
+		foreach (Bucket categoryBucket in this.BrickPaletteInstance.CategoriesForXPMode)
 		{
 			try
 			{
-				if (bucket2.IsMetaCategory || bucket2.CachedBucketItemList.Count != 0)
+				if (categoryBucket.IsMetaCategory || categoryBucket.CachedBucketItemList.Count != 0)
 				{
-					BuildingPalette_CategoryItem buildingPalette_CategoryItem2 = BuildingPalette_CategoryItem.Instantiate(this.BrickPaletteInstance);
-					buildingPalette_CategoryItem2.onClick = new BuildingPalette_CategoryItem.BucketDelegate(this.HandleOnClickCategoryItem);
-					buildingPalette_CategoryItem2.Text = bucket2.BucketName;
-					buildingPalette_CategoryItem2.Bucket = bucket2;
-					if (bucket2.SubIndex <= 0)
+					BuildingPalette_CategoryItem categoryItem = BuildingPalette_CategoryItem.Instantiate(this.BrickPaletteInstance);
+					categoryItem.onClick = new BuildingPalette_CategoryItem.BucketDelegate(this.HandleOnClickCategoryItem);
+					categoryItem.Text = categoryBucket.BucketName;
+					categoryItem.Bucket = categoryBucket;
+					if (categoryBucket.SubIndex <= 0)
 					{
-						GameObject gameObject3 = buildingPalette_CategoryItem2.gameObject;
-						gameObject3.name = bucket2.BucketName;
-						gameObject3.transform.SetParent(this.flowlayout.transform);
-						gameObject3.transform.localScale = Vector3.one;
-						gameObject3.transform.localPosition = Vector3.zero;
-						UIWidget component3 = gameObject3.GetComponent<UIWidget>();
-						component3.leftAnchor.target = this.uiPanel.transform;
-						component3.leftAnchor.relative = 0f;
-						component3.rightAnchor.target = this.uiPanel.transform;
-						component3.rightAnchor.relative = 1f;
-						if (bucket2.SubIndex == 0 && !dictionary.ContainsKey(bucket2.Index))
+						GameObject categoryObject = categoryItem.gameObject;
+						categoryObject.name = categoryBucket.BucketName;
+						categoryObject.transform.SetParent(this.flowlayout.transform);
+						categoryObject.transform.localScale = Vector3.one;
+						categoryObject.transform.localPosition = Vector3.zero;
+						UIWidget categoryWidget = categoryObject.GetComponent<UIWidget>();
+						categoryWidget.leftAnchor.target = this.uiPanel.transform;
+						categoryWidget.leftAnchor.relative = 0f;
+						categoryWidget.rightAnchor.target = this.uiPanel.transform;
+						categoryWidget.rightAnchor.relative = 1f;
+						if (categoryBucket.SubIndex == 0 && !headersByIndex.ContainsKey(categoryBucket.Index))
 						{
-							dictionary.Add(bucket2.Index, buildingPalette_CategoryItem2);
-							buildingPalette_CategoryItem2.onUpdateSize = new BuildingPalette_CategoryItem.VoidDelegate(this.OnUpdateChildSize);
+							headersByIndex.Add(categoryBucket.Index, categoryItem);
+							categoryItem.onUpdateSize = new BuildingPalette_CategoryItem.VoidDelegate(this.OnUpdateChildSize);
 						}
 					}
 					else
 					{
-						dictionary[bucket2.Index].addSubCategory(buildingPalette_CategoryItem2);
-						UIWidget component4 = buildingPalette_CategoryItem2.gameObject.GetComponent<UIWidget>();
-						component4.leftAnchor.target = this.uiPanel.transform;
-						component4.leftAnchor.relative = 0f;
-						component4.rightAnchor.target = this.uiPanel.transform;
-						component4.rightAnchor.relative = 1f;
+						headersByIndex[categoryBucket.Index].addSubCategory(categoryItem);
+						UIWidget subCategoryWidget = categoryItem.gameObject.GetComponent<UIWidget>();
+						subCategoryWidget.leftAnchor.target = this.uiPanel.transform;
+						subCategoryWidget.leftAnchor.relative = 0f;
+						subCategoryWidget.rightAnchor.target = this.uiPanel.transform;
+						subCategoryWidget.rightAnchor.relative = 1f;
 					}
 				}
 			}
@@ -354,19 +354,19 @@ public class BuildingPalette_Category : MonoBehaviour, IBucketLibraryInstance
 				Debug.LogException(exception);
 			}
 		}
-		foreach (BuildingPalette_CategoryItem buildingPalette_CategoryItem3 in dictionary.Values)
+		foreach (BuildingPalette_CategoryItem headerItem in headersByIndex.Values)
 		{
-			if (buildingPalette_CategoryItem3.SubCategoryCount == 0)
+			if (headerItem.SubCategoryCount == 0)
 			{
-				UnityEngine.Object.DestroyImmediate(buildingPalette_CategoryItem3.gameObject);
+				UnityEngine.Object.DestroyImmediate(headerItem.gameObject);
 			}
 			else
 			{
-				if (buildingPalette_CategoryItem3.Bucket.IsMetaCategory)
+				if (headerItem.Bucket.IsMetaCategory)
 				{
-					buildingPalette_CategoryItem3.GetComponent<CollapsableWidget>().isCollapsed = !buildingPalette_CategoryItem3.Bucket.IsExpanding;
+					headerItem.GetComponent<CollapsableWidget>().isCollapsed = !headerItem.Bucket.IsExpanding;
 				}
-				buildingPalette_CategoryItem3.updateLayout(false);
+				headerItem.updateLayout(false);
 			}
 		}
 		// In shape mode, the custom and uncategorized buckets come after the grouped categories.
@@ -406,39 +406,39 @@ public class BuildingPalette_Category : MonoBehaviour, IBucketLibraryInstance
 
 	private void updateCateogories_colorMode()
 	{
-		int num = 0;
+		int favoriteCount = 0;
 		Mathf.Max((int)base.GetComponent<UIPanel>().width, Preferences.Instance.LayoutInfo.LeftWidth);
-		foreach (Bucket bucket in this.BrickPaletteInstance.FavoriteCategories_Color)
+		foreach (Bucket favoriteBucket in this.BrickPaletteInstance.FavoriteCategories_Color)
 		{
 			// Colour favourites are filtered on DefaultBucketItemList, while the main colour list
 			// below is filtered on CachedBucketItemList.
-			if (bucket.DefaultBucketItemList.Count != 0)
+			if (favoriteBucket.DefaultBucketItemList.Count != 0)
 			{
-				num++;
+				favoriteCount++;
 				// A bucket without a StudioColor is looked up with LDraw code 0.
 				int ldrawColorId = 0;
-				if (bucket.StudioColor != null)
+				if (favoriteBucket.StudioColor != null)
 				{
-					ldrawColorId = bucket.StudioColor.LDrawColorCode;
+					ldrawColorId = favoriteBucket.StudioColor.LDrawColorCode;
 				}
-				BuildingPalette_CategoryItem_ByColor buildingPalette_CategoryItem_ByColor = BuildingPalette_CategoryItem_ByColor.Instantiate(this.BrickPaletteInstance);
-				buildingPalette_CategoryItem_ByColor.onClick = new BuildingPalette_CategoryItem_ByColor.BucketDelegate(this.HandleOnClickCategoryItem);
-				GameObject gameObject = buildingPalette_CategoryItem_ByColor.gameObject;
-				gameObject.name = bucket.BucketName;
-				gameObject.transform.SetParent(this.flowlayout.transform);
-				gameObject.transform.localScale = Vector3.one;
-				gameObject.transform.localPosition = Vector3.zero;
-				UIWidget component = gameObject.GetComponent<UIWidget>();
-				component.leftAnchor.target = this.uiPanel.transform;
-				component.leftAnchor.relative = 0f;
-				component.rightAnchor.target = this.uiPanel.transform;
-				component.rightAnchor.relative = 1f;
-				buildingPalette_CategoryItem_ByColor.Text = bucket.BucketName;
-				buildingPalette_CategoryItem_ByColor.Bucket = bucket;
-				buildingPalette_CategoryItem_ByColor.Color = IColorLibrary.Instance.GetColorForLDrawCode(ldrawColorId);
+				BuildingPalette_CategoryItem_ByColor favoriteItem = BuildingPalette_CategoryItem_ByColor.Instantiate(this.BrickPaletteInstance);
+				favoriteItem.onClick = new BuildingPalette_CategoryItem_ByColor.BucketDelegate(this.HandleOnClickCategoryItem);
+				GameObject favoriteObject = favoriteItem.gameObject;
+				favoriteObject.name = favoriteBucket.BucketName;
+				favoriteObject.transform.SetParent(this.flowlayout.transform);
+				favoriteObject.transform.localScale = Vector3.one;
+				favoriteObject.transform.localPosition = Vector3.zero;
+				UIWidget favoriteWidget = favoriteObject.GetComponent<UIWidget>();
+				favoriteWidget.leftAnchor.target = this.uiPanel.transform;
+				favoriteWidget.leftAnchor.relative = 0f;
+				favoriteWidget.rightAnchor.target = this.uiPanel.transform;
+				favoriteWidget.rightAnchor.relative = 1f;
+				favoriteItem.Text = favoriteBucket.BucketName;
+				favoriteItem.Bucket = favoriteBucket;
+				favoriteItem.Color = IColorLibrary.Instance.GetColorForLDrawCode(ldrawColorId);
 			}
 		}
-		if (num != 0)
+		if (favoriteCount != 0)
 		{
 			GameObject separator = UnityEngine.Object.Instantiate<GameObject>((GameObject)Resources.Load("UI Elements/PopUpList/Separator_Primary"));
 			separator.transform.SetParent(this.flowlayout.transform);
@@ -452,30 +452,30 @@ public class BuildingPalette_Category : MonoBehaviour, IBucketLibraryInstance
 			separatorWidget.rightAnchor.absolute = -4;
 			separator.GetComponent<UIWidget>().depth = 7;
 		}
-		foreach (Bucket bucket2 in this.BrickPaletteInstance.CategoriesForColorMode)
+		foreach (Bucket categoryBucket in this.BrickPaletteInstance.CategoriesForColorMode)
 		{
-			if (bucket2.CachedBucketItemList.Count != 0)
+			if (categoryBucket.CachedBucketItemList.Count != 0)
 			{
-				int ldrawColorId2 = 0;
-				if (bucket2.StudioColor != null)
+				int ldrawColorId = 0;
+				if (categoryBucket.StudioColor != null)
 				{
-					ldrawColorId2 = bucket2.StudioColor.LDrawColorCode;
+					ldrawColorId = categoryBucket.StudioColor.LDrawColorCode;
 				}
-				BuildingPalette_CategoryItem_ByColor buildingPalette_CategoryItem_ByColor2 = BuildingPalette_CategoryItem_ByColor.Instantiate(this.BrickPaletteInstance);
-				buildingPalette_CategoryItem_ByColor2.onClick = new BuildingPalette_CategoryItem_ByColor.BucketDelegate(this.HandleOnClickCategoryItem);
-				GameObject gameObject3 = buildingPalette_CategoryItem_ByColor2.gameObject;
-				gameObject3.name = bucket2.BucketName;
-				gameObject3.transform.SetParent(this.flowlayout.transform);
-				gameObject3.transform.localScale = Vector3.one;
-				gameObject3.transform.localPosition = Vector3.zero;
-				UIWidget component3 = gameObject3.GetComponent<UIWidget>();
-				component3.leftAnchor.target = this.uiPanel.transform;
-				component3.leftAnchor.relative = 0f;
-				component3.rightAnchor.target = this.uiPanel.transform;
-				component3.rightAnchor.relative = 1f;
-				buildingPalette_CategoryItem_ByColor2.Text = bucket2.BucketName;
-				buildingPalette_CategoryItem_ByColor2.Bucket = bucket2;
-				buildingPalette_CategoryItem_ByColor2.Color = IColorLibrary.Instance.GetColorForLDrawCode(ldrawColorId2);
+				BuildingPalette_CategoryItem_ByColor categoryItem = BuildingPalette_CategoryItem_ByColor.Instantiate(this.BrickPaletteInstance);
+				categoryItem.onClick = new BuildingPalette_CategoryItem_ByColor.BucketDelegate(this.HandleOnClickCategoryItem);
+				GameObject categoryObject = categoryItem.gameObject;
+				categoryObject.name = categoryBucket.BucketName;
+				categoryObject.transform.SetParent(this.flowlayout.transform);
+				categoryObject.transform.localScale = Vector3.one;
+				categoryObject.transform.localPosition = Vector3.zero;
+				UIWidget categoryWidget = categoryObject.GetComponent<UIWidget>();
+				categoryWidget.leftAnchor.target = this.uiPanel.transform;
+				categoryWidget.leftAnchor.relative = 0f;
+				categoryWidget.rightAnchor.target = this.uiPanel.transform;
+				categoryWidget.rightAnchor.relative = 1f;
+				categoryItem.Text = categoryBucket.BucketName;
+				categoryItem.Bucket = categoryBucket;
+				categoryItem.Color = IColorLibrary.Instance.GetColorForLDrawCode(ldrawColorId);
 			}
 		}
 	}

@@ -79,14 +79,14 @@ public class BrickTexture_Recent : MonoBehaviour
                     {
                         // A negative price or a missing price entry falls back to the plain name
                         // and description.
-                        double num = brickPriceInfo?.GetPriceWithConfig(_priceGuidePreferences) ?? -1.0;
-                        if (num >= 0.0)
+                        double price = brickPriceInfo?.GetPriceWithConfig(_priceGuidePreferences) ?? -1.0;
+                        if (price >= 0.0)
                         {
                             CurrencyInfo defaultCurrency = _currencyInfoService.DefaultCurrency;
                             // The price is multiplied by the default currency's ExRate. For
                             // example 0.1 at a rate of 1.2 shows as 0.12.
                             _tooltipService.ShowTooltip(bucketItem.ModelName + ": " + bucketItem.Description + ", " +
-                                                        $"Price: {num * defaultCurrency.ExRate:0.###}" + " " +
+                                                        $"Price: {price * defaultCurrency.ExRate:0.###}" + " " +
                                                         defaultCurrency.Code);
                             return;
                         }
@@ -220,10 +220,10 @@ public class BrickTexture_Recent : MonoBehaviour
     private void HandleCreateNewCustomPalette(NewCustomPaletteCreatedCallback callback)
     {
         string name = "Custom Palette 1";
-        int num;
-        for (num = 2; !_paletteDataBase.IsNewPaletteName(name); num++)
+        int paletteNumber;
+        for (paletteNumber = 2; !_paletteDataBase.IsNewPaletteName(name); paletteNumber++)
         {
-            name = "Custom Palette " + num;
+            name = "Custom Palette " + paletteNumber;
         }
 
         CreateNewPaletteWindow createNewPaletteWindow =

@@ -1044,8 +1044,8 @@ public class GameWorld : MonoBehaviour
             {
                 for (int i = 0; i < tempList.Count; i++)
                 {
-                    var gameObject = addPart(tempList[i]);
-                    if (gameObject != null)
+                    var addedPart = addPart(tempList[i]);
+                    if (addedPart != null)
                     {
                         if (ProgressBox.current != null)
                         {

@@ -152,8 +152,8 @@ public class Part
 		}
 
 		if (node.Attributes.GetNamedItem("decoration") != null) {
-			string text = node.Attributes.GetNamedItem ("decoration").InnerText;
-			decoration = text;
+			string decorationText = node.Attributes.GetNamedItem ("decoration").InnerText;
+			decoration = decorationText;
 			// Every space is removed, so "a b c" becomes "abc".
 			while( decoration.Contains(" ") )
 			{

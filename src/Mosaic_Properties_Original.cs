@@ -198,8 +198,8 @@ public class Mosaic_Properties_Original : MonoBehaviour
         if (this.m_LastConfig != null)
         {
             string lastConfigData = this.m_LastConfig.WriteToString();
-            float num = 1f * this.m_LastConfig.CropRect[2] / this.m_LastConfig.CropRect[3];
-            if (num >= 1f && index == 1 || num < 1f && index == 0)
+            float aspectRatio = 1f * this.m_LastConfig.CropRect[2] / this.m_LastConfig.CropRect[3];
+            if (aspectRatio >= 1f && index == 1 || aspectRatio < 1f && index == 0)
             {
                 this.m_LastConfig.CropRect = new Vector4(this.m_LastConfig.CropRect[0], this.m_LastConfig.CropRect[1], this.m_LastConfig.CropRect[3], this.m_LastConfig.CropRect[2]);
             }

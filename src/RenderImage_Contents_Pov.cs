@@ -72,8 +72,8 @@ public class RenderImage_Contents_Pov : MonoBehaviour
         this.UpdateFloorColor();
 
         // lightposition
-        string val = RenderImage_LightPositionPopup.GetStringByLightPositionType(this.povPref.LightPositionType);
-        this.m_LightPositionPopupRoot.valueLabel.text = val;
+        string lightPositionText = RenderImage_LightPositionPopup.GetStringByLightPositionType(this.povPref.LightPositionType);
+        this.m_LightPositionPopupRoot.valueLabel.text = lightPositionText;
     }
 
     private void initEventListener()
@@ -168,8 +168,8 @@ public class RenderImage_Contents_Pov : MonoBehaviour
             // is not a LightPositionT member.
             PovrayPref.LightPositionT lightPositionType = (PovrayPref.LightPositionT)System.Enum.Parse(typeof(PovrayPref.LightPositionT), menuItem.mValue, true);
             this.povPref.LightPositionType = lightPositionType;
-            string val = RenderImage_LightPositionPopup.GetStringByLightPositionType(lightPositionType);
-            this.m_LightPositionPopupRoot.valueLabel.text = val;
+            string lightPositionText = RenderImage_LightPositionPopup.GetStringByLightPositionType(lightPositionType);
+            this.m_LightPositionPopupRoot.valueLabel.text = lightPositionText;
         };
 
         // After any section finishes collapsing or expanding, the flow is laid out again and the

@@ -232,11 +232,11 @@ public class SBButtonColor : UIWidgetContainer
             // Reset instantly and stop any running tween so the button comes back untinted when
             // re-enabled.
             SetState(State.Normal, true);
-            TweenColor component = tweenTarget.GetComponent<TweenColor>();
-            if (component != null)
+            TweenColor tweenColor = tweenTarget.GetComponent<TweenColor>();
+            if (tweenColor != null)
             {
-                component.value = mDefaultColor;
-                component.enabled = false;
+                tweenColor.value = mDefaultColor;
+                tweenColor.enabled = false;
             }
         }
     }

@@ -14,18 +14,18 @@ public class AdminWindow : MonoBehaviour
 	public static AdminWindow Instantiate()
 	{
 		GameObject prefObj = (GameObject)Resources.Load("AdminWindow");
-		GameObject obj = GameObject.Instantiate(prefObj);
+		GameObject windowObject = GameObject.Instantiate(prefObj);
 		
 		// Throws if PanelForOverlay is not in the scene.
-		obj.transform.SetParent(GameObject.Find("PanelForOverlay").transform);
-		obj.transform.localScale = Vector3.one;
-		obj.transform.localPosition = Vector3.zero;
-		UIDragObject uiDragObject = obj.transform.Find ("Title").GetComponent<UIDragObject>();
+		windowObject.transform.SetParent(GameObject.Find("PanelForOverlay").transform);
+		windowObject.transform.localScale = Vector3.one;
+		windowObject.transform.localPosition = Vector3.zero;
+		UIDragObject uiDragObject = windowObject.transform.Find ("Title").GetComponent<UIDragObject>();
 		uiDragObject.restrictWithinPanel = true;
-		uiDragObject.contentRect = obj.GetComponent<UIWidget>();
+		uiDragObject.contentRect = windowObject.GetComponent<UIWidget>();
 		uiDragObject.panelRegion = UIRoot.list[0].GetComponent<UIPanel>();
 		
-		return obj.GetComponent<AdminWindow>();
+		return windowObject.GetComponent<AdminWindow>();
 	}
 
 	void OnHandleClickUpdateBrickMetaInfo (GameObject obj)

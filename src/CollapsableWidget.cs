@@ -93,19 +93,19 @@ public class CollapsableWidget : MonoBehaviour
 
     public void updateOriginalHeight()
     {
-        int val = 0;
+        int totalHeight = 0;
 
         // With a title of 30, a container of 120 and Margin_Bottom 10, the result is 160. A
         // container without CollapsableWidget_Container adds 0.
-        val += goTitle.GetComponent<UIWidget>().height;
+        totalHeight += goTitle.GetComponent<UIWidget>().height;
 
         if (goContainer.GetComponent<CollapsableWidget_Container>() != null)
         {
-            val += goContainer.GetComponent<CollapsableWidget_Container>().getHeight();
+            totalHeight += goContainer.GetComponent<CollapsableWidget_Container>().getHeight();
         }
         //else do nothing
 
-        ChangeOriginalHeight(val);
+        ChangeOriginalHeight(totalHeight);
         return;
 
     }

@@ -463,41 +463,41 @@ public class Ins_PageDesign_BOMItem : MonoBehaviour, IDepthSetter
 			if (i < m_Container.childCount)
 				item_trans = m_Container.GetChild(i);
 
-			Ins_PageDesign_BOMItem_PartItem obj;
+			Ins_PageDesign_BOMItem_PartItem partItem;
 
 			if (item_trans == null)
 			{
-				obj = _bomItemPartItemPrefabFactory.Create(bomItemPartItemPrefab);
-				GameObject go = obj.gameObject;
+				partItem = _bomItemPartItemPrefabFactory.Create(bomItemPartItemPrefab);
+				GameObject go = partItem.gameObject;
 				go.SetActive(true);
 				go.transform.SetParent(m_Container);
 				go.transform.localScale = Vector3.one;
 
-				obj.IsForRendering = IsForRendering;
+				partItem.IsForRendering = IsForRendering;
 			}
 			else
 			{
-				obj = item_trans.GetComponent<Ins_PageDesign_BOMItem_PartItem>();
+				partItem = item_trans.GetComponent<Ins_PageDesign_BOMItem_PartItem>();
 			}
 
-			obj.TextureWidth = partTexture[i].width;
-			obj.TextureHeight = partTexture[i].height;
-			obj.m_texture.mainTexture = partTexture[i];
-			obj.GetComponent<UIWidget>().SetRect(rect.x, rect.y, rect.width, rect.height);
+			partItem.TextureWidth = partTexture[i].width;
+			partItem.TextureHeight = partTexture[i].height;
+			partItem.m_texture.mainTexture = partTexture[i];
+			partItem.GetComponent<UIWidget>().SetRect(rect.x, rect.y, rect.width, rect.height);
 
-			obj.SetFontStyle(itemData.FontFamilty, itemData.FontStyle, itemData.FontSize, itemData.FontColor);
+			partItem.SetFontStyle(itemData.FontFamilty, itemData.FontStyle, itemData.FontSize, itemData.FontColor);
 
-			obj.SetComponentScale(ComponentScale);
-			obj.UpdateLayout();
+			partItem.SetComponentScale(ComponentScale);
+			partItem.UpdateLayout();
 
-			obj.IdStyle = m_ItemMeta.ItemData.IdStyle;
-			obj.Count = partList[i].Quantity;
-			obj.Part = part;
-			obj.BomData = itemData;
-			obj.IsNeedUpdateAll = true;
-			obj.UpdateAll();
+			partItem.IdStyle = m_ItemMeta.ItemData.IdStyle;
+			partItem.Count = partList[i].Quantity;
+			partItem.Part = part;
+			partItem.BomData = itemData;
+			partItem.IsNeedUpdateAll = true;
+			partItem.UpdateAll();
 			// This is set after UpdateAll, so the line limit is in place when the label shows.
-			obj.m_count.maxLineCount = padding_text;
+			partItem.m_count.maxLineCount = padding_text;
 
 			count++;
 		}

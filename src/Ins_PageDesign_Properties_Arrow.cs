@@ -71,10 +71,10 @@ public class Ins_PageDesign_Properties_Arrow : Base_PageDesign_Property
         {
             // The preview value is rolled back before the wrapper call, so the change is recorded
             // from the old value to the new one; the result is at least 2.
-            int val = Mathf.Max(this._currentItemData.Thickness, 2);
+            int thickness = Mathf.Max(this._currentItemData.Thickness, 2);
             this._currentItemData.Thickness = this.prevIntValue;
-            this._belleMexWrapper.Ins_PageDesign_ChangeArrowItem(this._currentItemData, this._currentItemData.ContentRect, this._currentItemData.Rotation, this._currentItemData.StartStyle, this._currentItemData.EndStyle, val, this._currentItemData.Color, this._currentItemData.PointList, true);
-            this.m_Input_Thickness.Set(val.ToString(), false);
+            this._belleMexWrapper.Ins_PageDesign_ChangeArrowItem(this._currentItemData, this._currentItemData.ContentRect, this._currentItemData.Rotation, this._currentItemData.StartStyle, this._currentItemData.EndStyle, thickness, this._currentItemData.Color, this._currentItemData.PointList, true);
+            this.m_Input_Thickness.Set(thickness.ToString(), false);
         });
 
         EventDelegate.Add(this.m_Button_Color.onClick, delegate ()

@@ -115,8 +115,8 @@ public class Ins_PageDesign_Properties_Image : Base_PageDesign_Property
             try
             {
                 // Rotation takes any float the parser accepts; no range clamp is applied here.
-                float val = float.Parse(m_Input_Rotation.value);
-                _currentItemData.Rotation = val;
+                float rotation = float.Parse(m_Input_Rotation.value);
+                _currentItemData.Rotation = rotation;
             }
             catch
             {

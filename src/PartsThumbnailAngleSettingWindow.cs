@@ -82,10 +82,10 @@ public class PartsThumbnailAngleSettingWindow : MonoBehaviour
 	/// </summary>
 	public static PartsThumbnailAngleSettingWindow Instantiate(List<PartInfo> partInfoList, ModelLibrary modelLibrary)
 	{
-		PartsThumbnailAngleSettingWindow component = ((GameObject)Object.Instantiate(Resources.Load("SetPartPreviewAngleWindow"))).GetComponent<PartsThumbnailAngleSettingWindow>();
-		component._PartInfoList = partInfoList;
-		component._modelLibrary = modelLibrary;
-		return component;
+		PartsThumbnailAngleSettingWindow window = ((GameObject)Object.Instantiate(Resources.Load("SetPartPreviewAngleWindow"))).GetComponent<PartsThumbnailAngleSettingWindow>();
+		window._PartInfoList = partInfoList;
+		window._modelLibrary = modelLibrary;
+		return window;
 	}
 
 	private void Start()

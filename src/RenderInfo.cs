@@ -18,19 +18,19 @@ public class RenderInfo
     /// </summary>
     public RenderInfo(string contents)
     {
-        var obj = JToken.Parse(contents);
+        var json = JToken.Parse(contents);
 
-        config = new TELBEVEXRendererConfig(obj["config"].ToString());
-        this.CameraInformation = new CameraInformation(obj["cameraInfo"].ToString());
+        config = new TELBEVEXRendererConfig(json["config"].ToString());
+        this.CameraInformation = new CameraInformation(json["cameraInfo"].ToString());
 
         // Round-trips through text, so the stored boolean must read as "True" or "False".
-        this.shouldTurnOffGround = bool.Parse(obj["shouldTurnOffGround"].ToString());
-        this.daeFile = (obj["daeFile"]).ToString();
-        this.targetFile = obj["targetFile"].ToString();
-        this.numParts = int.Parse(obj["numParts"].ToString());
+        this.shouldTurnOffGround = bool.Parse(json["shouldTurnOffGround"].ToString());
+        this.daeFile = (json["daeFile"]).ToString();
+        this.targetFile = json["targetFile"].ToString();
+        this.numParts = int.Parse(json["numParts"].ToString());
 
-        status = (RenderStatus)Enum.Parse(typeof(RenderStatus), obj["status"].ToString());
-        errorCode = (RenderErrorCode)Enum.Parse(typeof(RenderErrorCode), obj["errorCode"].ToString());
+        status = (RenderStatus)Enum.Parse(typeof(RenderStatus), json["status"].ToString());
+        errorCode = (RenderErrorCode)Enum.Parse(typeof(RenderErrorCode), json["errorCode"].ToString());
 
         // Rebuilds the report fields from the loaded config, since those are kept only in memory
         // and not in the JSON.

@@ -173,11 +173,11 @@ public class SBMenuItem_Style8 : SBMenuItem
 
     public override void init()
     {
-        var text = this.transform.Find("name").GetComponent<UILabel>();
+        var nameLabel = this.transform.Find("name").GetComponent<UILabel>();
 
         if (originalText == null)
         {
-            originalText = text.text;
+            originalText = nameLabel.text;
         }
 
         // Only items without children get the "..." suffix for opening a dialog.
@@ -189,8 +189,8 @@ public class SBMenuItem_Style8 : SBMenuItem
         {
             if (isOpenDialog == true)
             {
-                text = this.transform.Find("name").GetComponent<UILabel>();
-                text.text = originalText + "...";
+                nameLabel = this.transform.Find("name").GetComponent<UILabel>();
+                nameLabel.text = originalText + "...";
             }
         }
 

@@ -441,9 +441,9 @@ namespace PriviNex.UI
                     var colorTile = colorTileGO.transform.Find("Tile").GetComponent<UISprite>();
                     colorTile.depth = 2;
 
-                    var text = colorTileGO.transform.Find("Text").GetComponent<UILabel>();
-                    text.text = liveColor.ColorName;
-                    text.depth = 3;
+                    var colorNameLabel = colorTileGO.transform.Find("Text").GetComponent<UILabel>();
+                    colorNameLabel.text = liveColor.ColorName;
+                    colorNameLabel.depth = 3;
 
                     var colorTileObj = colorTileGO.GetComponent<ColorTile>();
                     colorTileObj.LDrawColorCode = liveColor.LDrawColorCode;

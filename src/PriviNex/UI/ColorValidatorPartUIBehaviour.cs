@@ -72,8 +72,8 @@ namespace PriviNex.UI
 
         private void OnChangeSearchText(GameObject label_go)
         {
-            var text = label_go.GetComponent<UILabel>().text;
-            colorPickerUI.SearchString = text;
+            var searchText = label_go.GetComponent<UILabel>().text;
+            colorPickerUI.SearchString = searchText;
         }
 
         /// <summary>

@@ -235,10 +235,10 @@ public class StepList_StepItemMeta : StepList_ItemMeta
         {
             // Every old entry is destroyed and unregistered before being rebuilt, but any part
             // still left in the invalid set is handled again below.
-            foreach (var val in m_partToItemMetaDic)
+            foreach (var entry in m_partToItemMetaDic)
             {
-                ParentModelItemMeta.m_partToItemMap.Remove(val.Key);
-                val.Value.OnDestroy();
+                ParentModelItemMeta.m_partToItemMap.Remove(entry.Key);
+                entry.Value.OnDestroy();
             }
             m_partToItemMetaDic.Clear();
 

@@ -583,10 +583,10 @@ public class PaletteDataBase : IDisposable, IPaletteDatabase
                 list.Reverse();
                 foreach (string item in list)
                 {
-                    string text = Path.Combine(item, "newparts.txt");
-                    if (_fileSystemService.FileExists(text))
+                    string newPartsFile = Path.Combine(item, "newparts.txt");
+                    if (_fileSystemService.FileExists(newPartsFile))
                     {
-                        filePath = text;
+                        filePath = newPartsFile;
                         break;
                     }
                 }
@@ -826,7 +826,7 @@ public class PaletteDataBase : IDisposable, IPaletteDatabase
     {
         // Captured before adding, so the database change event below fires only on the move from
         // empty to non-empty.
-        bool flag = HiddenParts.RootBucket.AllBucketItemList.Count == 0;
+        bool wasHiddenPartsEmpty = HiddenParts.RootBucket.AllBucketItemList.Count == 0;
         List<BucketItem> list = new List<BucketItem>();
         // SubIndex 0 marks a top-level category, so items are gathered from all its subcategories
         // rather than from the bucket itself.
@@ -853,7 +853,7 @@ public class PaletteDataBase : IDisposable, IPaletteDatabase
         bucket.NotifyOnChanged();
         HiddenParts.NotifyChanged();
         MainPalette.NotifyChanged();
-        if (HiddenParts.RootBucket.AllBucketItemList.Count > 0 & flag)
+        if (HiddenParts.RootBucket.AllBucketItemList.Count > 0 & wasHiddenPartsEmpty)
         {
             palette.NotifyCategoryChanged();
             NotifyPaletteDataBaseChanged();

@@ -339,7 +339,7 @@ public class Ins_StepEditor_Viewport_PartList : MonoBehaviour
         int base_x = (int)(scrollViewWidget.width * 0.5f);
 
         List<Transform> childList = flowlayout.GetChildList();
-        Transform obj = null;
+        Transform itemTransform = null;
 
         // 모델이 표시되면 안되는 것들은 먼저 인스턴스 없앰
         for(int index = maxVisibleItemIndex - minVisibleItemIndex; index < childList.Count; index ++)
@@ -349,7 +349,7 @@ public class Ins_StepEditor_Viewport_PartList : MonoBehaviour
 
         for (int index = minVisibleItemIndex; index < maxVisibleItemIndex; index ++)
         {
-            obj = null;
+            itemTransform = null;
 
             int x_pos = 0;
             int y_pos = 0;
@@ -357,7 +357,7 @@ public class Ins_StepEditor_Viewport_PartList : MonoBehaviour
             // Reuse the existing child in the same slot instead of instantiating a new tile.
             if ((index - minVisibleItemIndex) < childList.Count)
             {
-                obj = childList[index - minVisibleItemIndex];
+                itemTransform = childList[index - minVisibleItemIndex];
             }
 
             y_pos = index / numOfItemsOneLine;
@@ -378,37 +378,37 @@ public class Ins_StepEditor_Viewport_PartList : MonoBehaviour
                 int y = m_indexToYPosDic[index];
                 if (meta.MetaType == MetaTypeT.PartItem)
                 {
-                    if (obj == null)
+                    if (itemTransform == null)
                     {
-                        obj = GameObject.Instantiate(StepEditItemPrefab).transform;
-                        obj.gameObject.SetActive(true);
-                        obj.SetParent(flowlayout.transform);
-                        obj.localScale = Vector3.one;
+                        itemTransform = GameObject.Instantiate(StepEditItemPrefab).transform;
+                        itemTransform.gameObject.SetActive(true);
+                        itemTransform.SetParent(flowlayout.transform);
+                        itemTransform.localScale = Vector3.one;
                     }
 
-                    obj.GetComponent<Ins_StepEditor_PartItem>().PartItemMeta = meta;
-                    obj.GetComponent<Ins_StepEditor_PartItem>().IsSelected = SelectionManager.Instance.isAlreadySelecting(meta.Part);
+                    itemTransform.GetComponent<Ins_StepEditor_PartItem>().PartItemMeta = meta;
+                    itemTransform.GetComponent<Ins_StepEditor_PartItem>().IsSelected = SelectionManager.Instance.isAlreadySelecting(meta.Part);
                 }
 
-                if (obj != null)
+                if (itemTransform != null)
                 {
                     // Keeps the hierarchy order in step with list order for the flow layout.
-                    obj.SetSiblingIndex(index);
+                    itemTransform.SetSiblingIndex(index);
 
                     currentVisibleMeta.Add(meta);
-                    currentVisibleItem.Add(obj);
+                    currentVisibleItem.Add(itemTransform);
 
                     // base_x가 scrollViewWidget.width * 0.5 인 이유는 numOfItemsOneLine * PartItemImageSize가 scrollViewWidget.width보다 항상 큰데,
                     // 아이템의 개수에 따라 아이템이 왼쪽 정렬이 될수도, 오른쪽 정렬이 될수도 있기 때문.
-                    obj.GetComponent<UIWidget>().SetRect(((PartItemImageSize * x_pos) - base_x), ((-y_pos) * PartItemImageSize) + base_y, PartItemImageSize, PartItemImageSize);
+                    itemTransform.GetComponent<UIWidget>().SetRect(((PartItemImageSize * x_pos) - base_x), ((-y_pos) * PartItemImageSize) + base_y, PartItemImageSize, PartItemImageSize);
                 }
             }
 
             // A slot with no part behind it loses its tile.
-            if (meta == null && obj != null)
+            if (meta == null && itemTransform != null)
             {
-                UnityEngine.Object.DestroyImmediate(obj.gameObject);
-                obj = null;
+                UnityEngine.Object.DestroyImmediate(itemTransform.gameObject);
+                itemTransform = null;
             }
         }
 

@@ -23,15 +23,15 @@ public class Ins_PreferencesWindow : MonoBehaviour
 	/// </summary>
 	public static Ins_PreferencesWindow Instantiate()
 	{
-		GameObject obj = (GameObject)Object.Instantiate(Resources.Load("InstructionMaker/Ins_PreferencesWindow"));
-		obj.transform.SetParent(GameObject.Find("PanelForOverlay").transform);
-		obj.transform.localScale = Vector3.one;
-		obj.transform.localPosition = Vector3.zero;
-		UIDragObject component = obj.transform.Find("Title").GetComponent<UIDragObject>();
-		component.restrictWithinPanel = true;
-		component.contentRect = obj.GetComponent<UIWidget>();
-		component.panelRegion = UIRoot.list[0].GetComponent<UIPanel>();
-		return obj.GetComponent<Ins_PreferencesWindow>();
+		GameObject windowObject = (GameObject)Object.Instantiate(Resources.Load("InstructionMaker/Ins_PreferencesWindow"));
+		windowObject.transform.SetParent(GameObject.Find("PanelForOverlay").transform);
+		windowObject.transform.localScale = Vector3.one;
+		windowObject.transform.localPosition = Vector3.zero;
+		UIDragObject uiDragObject = windowObject.transform.Find("Title").GetComponent<UIDragObject>();
+		uiDragObject.restrictWithinPanel = true;
+		uiDragObject.contentRect = windowObject.GetComponent<UIWidget>();
+		uiDragObject.panelRegion = UIRoot.list[0].GetComponent<UIPanel>();
+		return windowObject.GetComponent<Ins_PreferencesWindow>();
 	}
 
 	public void OnHandleOkay()

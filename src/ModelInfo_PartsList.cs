@@ -115,9 +115,9 @@ public class ModelInfo_PartsList : MonoBehaviour
                 }
             }
         }
-        foreach ( int val in dictForPartQty.Values )
+        foreach ( int quantity in dictForPartQty.Values )
         {
-            qty += val;
+            qty += quantity;
         }
         lots = dictForPartQty.Count;
         updateBricksInfo(qty, lots, price);
@@ -171,9 +171,9 @@ public class ModelInfo_PartsList : MonoBehaviour
 				}
             }
         }
-        foreach (int val in dictForPartQty.Values)
+        foreach (int quantity in dictForPartQty.Values)
         {
-            qty += val;
+            qty += quantity;
         }
         lots = dictForPartQty.Count;
         updateBricksInfo(qty, lots, price);

@@ -847,10 +847,10 @@ public class RenderImage_Contents_Eyesight : MonoBehaviour
 
 	public void UpdateDevice()
 	{
-		string text = SystemInfo.graphicsDeviceName;
+		string graphicsDeviceName = SystemInfo.graphicsDeviceName;
 		// GPU rendering is offered only on Windows with an adapter whose name contains "nvidia",
 		// ignoring case. Elsewhere the stored choice is forced back to CPU.
-		if (Studio.Application.Services.Info.SystemInfoServiceExtension.IsWindows(Studio.Application.Services.Info.ISystemInfoService.Instance) && text.ToLower().Contains("nvidia"))
+		if (Studio.Application.Services.Info.SystemInfoServiceExtension.IsWindows(Studio.Application.Services.Info.ISystemInfoService.Instance) && graphicsDeviceName.ToLower().Contains("nvidia"))
 		{
 			m_settings_Device.gameObject.SetActive(value: true);
 			m_DeviceShadow.gameObject.SetActive(value: false);
@@ -1285,15 +1285,15 @@ public class RenderImage_Contents_Eyesight : MonoBehaviour
 
 	private void initComponents_LightPreset()
 	{
-		string text = RenderPref.Instance.Eyesight_Light_PresetName;
-		RenderManager.Instance.m_RendererConfigDic_Light.TryGetValue(text, out var value);
+		string presetName = RenderPref.Instance.Eyesight_Light_PresetName;
+		RenderManager.Instance.m_RendererConfigDic_Light.TryGetValue(presetName, out var value);
 		// An unknown stored name is shown as the default name, but the preference itself keeps the
 		// unknown name.
 		if (value == null)
 		{
-			text = RenderPref.Eyesight_DefaultPresetName;
+			presetName = RenderPref.Eyesight_DefaultPresetName;
 		}
-		m_Input_Light_CustomPreset.Set(text, doNotify: false);
+		m_Input_Light_CustomPreset.Set(presetName, doNotify: false);
 		m_Label_Light_CustomPreset_ModifiedMark.gameObject.SetActive(IsModifiedLightSetting);
 		if (IsModifiedLightSetting)
 		{
@@ -1314,13 +1314,13 @@ public class RenderImage_Contents_Eyesight : MonoBehaviour
 
 	private void initComponents_CameraPreset()
 	{
-		string text = RenderPref.Instance.Eyesight_Camera_PresetName;
-		RenderManager.Instance.m_RendererConfigDic_Camera.TryGetValue(text, out var value);
+		string presetName = RenderPref.Instance.Eyesight_Camera_PresetName;
+		RenderManager.Instance.m_RendererConfigDic_Camera.TryGetValue(presetName, out var value);
 		if (value == null)
 		{
-			text = RenderPref.Eyesight_DefaultPresetName;
+			presetName = RenderPref.Eyesight_DefaultPresetName;
 		}
-		m_Input_Camera_CustomPreset.Set(text, doNotify: false);
+		m_Input_Camera_CustomPreset.Set(presetName, doNotify: false);
 		m_Label_Camera_CustomPreset_ModifiedMark.gameObject.SetActive(IsModifiedCameraSetting);
 		if (IsModifiedCameraSetting)
 		{

@@ -22,15 +22,15 @@ public class ColorPickerDialog : MonoBehaviour
 	public static ColorPickerDialog Instantiate (Color color)
 	{
 		GameObject prefObj = (GameObject)Resources.Load ("UI Elements/ColorPickerDialog");
-		GameObject obj = Instantiate (prefObj);
-		obj.transform.SetParent(GameObject.Find("PanelForOverlay").transform);
-		obj.transform.localScale = Vector3.one;
-		obj.transform.localPosition = Vector3.zero;
-		UIDragObject uiDragObject = obj.transform.GetComponent<UIDragObject>();
+		GameObject dialogObject = Instantiate (prefObj);
+		dialogObject.transform.SetParent(GameObject.Find("PanelForOverlay").transform);
+		dialogObject.transform.localScale = Vector3.one;
+		dialogObject.transform.localPosition = Vector3.zero;
+		UIDragObject uiDragObject = dialogObject.transform.GetComponent<UIDragObject>();
 		uiDragObject.restrictWithinPanel = true;
-		uiDragObject.contentRect = obj.GetComponent<UIWidget>();
+		uiDragObject.contentRect = dialogObject.GetComponent<UIWidget>();
 		uiDragObject.panelRegion = UIRoot.list [0].GetComponent<UIPanel>();
-		ColorPickerDialog dialog = obj.GetComponent<ColorPickerDialog>();
+		ColorPickerDialog dialog = dialogObject.GetComponent<ColorPickerDialog>();
 		// Sets the stored color before Start, so initComponents shows the color that was passed
 		// in.
 		dialog.m_color = dialog.ColorPicker.Color = color;

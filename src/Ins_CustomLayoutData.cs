@@ -114,8 +114,8 @@ public class Ins_CustomLayoutData
             XmlElement nodeRect = xmlDoc.CreateElement("Rect");
             // Values are truncated to integers to match the integer parse on read. For example,
             // 12.7 is saved as 12.
-            string val = string.Format("{0} {1} {2} {3}", (int)rect.x, (int)rect.y, (int)rect.z, (int)rect.w);
-            nodeRect.InnerText = val;
+            string rectText = string.Format("{0} {1} {2} {3}", (int)rect.x, (int)rect.y, (int)rect.z, (int)rect.w);
+            nodeRect.InnerText = rectText;
             nodeRects.AppendChild(nodeRect);
         }
     }

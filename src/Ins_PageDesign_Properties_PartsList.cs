@@ -186,13 +186,13 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
             // Picking a background color turns the background on, both during the preview and in
             // the final call.
             _currentStepItemData.IsPartsListUseBackground = true;
-            Ins_ColorPickerDialog obj = Ins_ColorPickerDialog.Instantiate(m_Button_Colors_Fill_Tile.GetComponent<UIWidget>(), _currentStepItemData.PartsListBgColor, useAlpha: true);
-            obj.onColorChange = delegate (Color newColor)
+            Ins_ColorPickerDialog dialog = Ins_ColorPickerDialog.Instantiate(m_Button_Colors_Fill_Tile.GetComponent<UIWidget>(), _currentStepItemData.PartsListBgColor, useAlpha: true);
+            dialog.onColorChange = delegate (Color newColor)
             {
                 _currentStepItemData.PartsListBgColor = newColor;
                 _currentStepItemData.IsPartsListUseBackground = true;
             };
-            obj.onClose = delegate
+            dialog.onClose = delegate
             {
                 // Read before restoring, because the restore overwrites the previewed color.
                 Color color = _currentStepItemData.PartsListBgColor;
@@ -251,13 +251,13 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
             bool prevUseBorderFlag = _currentStepItemData.IsPartsListUseBorder;
             bool prevUseGlobalStyle = _currentStepItemData.IsPartsListUseGlobalStyle;
             _currentStepItemData.IsPartsListUseBorder = true;
-            Ins_ColorPickerDialog obj = Ins_ColorPickerDialog.Instantiate(m_Button_Colors_Border_Tile.GetComponent<UIWidget>(), _currentStepItemData.PartsListBorderColor, useAlpha: true);
-            obj.onColorChange = delegate (Color newColor)
+            Ins_ColorPickerDialog dialog = Ins_ColorPickerDialog.Instantiate(m_Button_Colors_Border_Tile.GetComponent<UIWidget>(), _currentStepItemData.PartsListBorderColor, useAlpha: true);
+            dialog.onColorChange = delegate (Color newColor)
             {
                 _currentStepItemData.PartsListBorderColor = newColor;
                 _currentStepItemData.IsPartsListUseBorder = true;
             };
-            obj.onClose = delegate
+            dialog.onClose = delegate
             {
                 // Read before restoring, because the restore overwrites the previewed color.
                 Color pickedBorderColor = _currentStepItemData.PartsListBorderColor;
@@ -489,12 +489,12 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
             {
                 return;
             }
-            string text = m_Input_Scale.value.Trim();
-            if (text.EndsWith("%"))
+            string scaleText = m_Input_Scale.value.Trim();
+            if (scaleText.EndsWith("%"))
             {
-                text = text.TrimEnd('%');
+                scaleText = scaleText.TrimEnd('%');
             }
-            if (float.TryParse(text, out float result))
+            if (float.TryParse(scaleText, out float result))
             {
                 // Caps the scale at 10, which is 1000%. There is no lower bound here.
                 _currentStepItemData.PartsListPartScale = Mathf.Min(result / 100f, 10f);
@@ -660,12 +660,12 @@ public class Ins_PageDesign_Properties_PartsList : Base_PageDesign_Property
         {
             Color prevFontColor = _currentStepItemData.PartsListFontColor;
             bool prevUseStyleData2 = _currentStepItemData.IsPartsListUseGlobalStyle;
-            Ins_ColorPickerDialog obj = Ins_ColorPickerDialog.Instantiate(m_Button_Color.GetComponent<UIWidget>(), _currentStepItemData.PartsListFontColor, useAlpha: true);
-            obj.onColorChange = delegate (Color newColor)
+            Ins_ColorPickerDialog dialog = Ins_ColorPickerDialog.Instantiate(m_Button_Color.GetComponent<UIWidget>(), _currentStepItemData.PartsListFontColor, useAlpha: true);
+            dialog.onColorChange = delegate (Color newColor)
             {
                 _currentStepItemData.PartsListFontColor = newColor;
             };
-            obj.onClose = delegate
+            dialog.onClose = delegate
             {
                 // Read before restoring, because the restore overwrites the previewed color.
                 Color pickedFontColor = _currentStepItemData.PartsListFontColor;

@@ -553,15 +553,15 @@ public class Ins_PageDesign_StepItem : MonoBehaviour {
 
     private void SetSelectedSnappableComponent(ComponentLayoutItem layout)
     {
-        UIWidget component = layout.widget;
+        UIWidget widget = layout.widget;
 
-        m_selectedSnappableStepComponent = component;
+        m_selectedSnappableStepComponent = widget;
         m_snapInTarget = null;
         m_snapInCorner = Ins_StepItem_CornerT.None;
 
-        if (component != null)
+        if (widget != null)
         {
-            m_dragStartPosition = component.transform.localPosition;
+            m_dragStartPosition = widget.transform.localPosition;
         }
     }
 
@@ -1650,9 +1650,9 @@ public class Ins_PageDesign_StepItem : MonoBehaviour {
     /// </summary>
     private void DestroyContentItems()
     {
-        foreach (var gameObject in _insertedContentItemsGameObjectSet)
+        foreach (var contentItemObject in _insertedContentItemsGameObjectSet)
         {
-            Destroy(gameObject);
+            Destroy(contentItemObject);
         }
         _insertedContentItemsGameObjectSet.Clear();
     }
@@ -1999,25 +1999,25 @@ public class Ins_PageDesign_StepItem : MonoBehaviour {
 
     void _UpdateStepNoSize(Ins_StepItemData stepData)
     {
-        int num = stepData.StepNumber;
+        int stepNumber = stepData.StepNumber;
 
         m_StepNoLabel.Update();
-        if (num < 0)
+        if (stepNumber < 0)
         {
             // A negative step number shows an empty label, but the size below is still measured
-            // from num + 1.
+            // from stepNumber + 1.
             m_StepNoLabel.text = "";
         }
         else
         {
-            m_StepNoLabel.text = (num + 1).ToString();
+            m_StepNoLabel.text = (stepNumber + 1).ToString();
         }
 
         m_StepNoLabel.UpdateNGUIText();
         // A very large region width stops the number from wrapping while it is measured.
         NGUIText.regionWidth = 1000000;
         Vector2 numberSize = 
-            NGUIText.CalculatePrintedSize((num + 1).ToString());
+            NGUIText.CalculatePrintedSize((stepNumber + 1).ToString());
 
         //if textsize is odd number it cant be directly use as widget sizse else it will make the suffle
         //so need to check whether the size is odd number and add 1

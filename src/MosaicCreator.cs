@@ -427,11 +427,11 @@ public class MosaicCreator
 
 					foreach (BrickColorInfo colorInfo in brickInfo.AvailableColors)
 					{
-						double val = colorInfo.PriceInfo.GetPriceWithConfig(priceGuidePreferences);
+						double price = colorInfo.PriceInfo.GetPriceWithConfig(priceGuidePreferences);
 						// Stores the price per stud, so parts of different sizes can be compared.
 						// For example, a part costing 0.40 with a Size of 8 is stored as 0.05 for
 						// that colour.
-						mosaicInfo.UnitPrice[IColorLibrary.Instance.GetLDrawColorCodeFromBLId(colorInfo.ColorId)] = val / mosaicInfo.Size;
+						mosaicInfo.UnitPrice[IColorLibrary.Instance.GetLDrawColorCodeFromBLId(colorInfo.ColorId)] = price / mosaicInfo.Size;
 					}
 				}
 			}

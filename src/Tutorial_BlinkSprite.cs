@@ -13,8 +13,8 @@ public class Tutorial_BlinkSprite : MonoBehaviour
 	private static readonly List<GameObject> objectList = new List<GameObject>();
     public static Tutorial_BlinkSprite Instantiate(UIWidget targetWidget)
     {
-        GameObject obj = Object.Instantiate(Resources.Load("Tutorial/Tutorial_BlinkSprite")) as GameObject;
-		Tutorial_BlinkSprite s = obj.GetComponent<Tutorial_BlinkSprite>();
+        GameObject spriteObject = Object.Instantiate(Resources.Load("Tutorial/Tutorial_BlinkSprite")) as GameObject;
+		Tutorial_BlinkSprite s = spriteObject.GetComponent<Tutorial_BlinkSprite>();
 		
 		// The sprite copies the target's size and draws one depth above it, so it covers the
 		// widget exactly and renders on top.
@@ -24,10 +24,10 @@ public class Tutorial_BlinkSprite : MonoBehaviour
 		
         // Parenting to the target means the overlay is destroyed along with the widget and follows
         // its transform.
-        obj.transform.SetParent(targetWidget.transform);
-        obj.transform.localScale = Vector3.one;
-        obj.transform.position = targetWidget.transform.position;
-		objectList.Add(obj);
+        spriteObject.transform.SetParent(targetWidget.transform);
+        spriteObject.transform.localScale = Vector3.one;
+        spriteObject.transform.position = targetWidget.transform.position;
+		objectList.Add(spriteObject);
         return s;
     }
 	
@@ -38,11 +38,11 @@ public class Tutorial_BlinkSprite : MonoBehaviour
 	
 	public static void DestroyAll()
 	{
-		foreach(var obj in objectList)
+		foreach(var spriteObject in objectList)
 		{
 			// Destroy is deferred to the end of the frame, so OnDestroy does not remove items from
 			// the list while this loop is running over it.
-			Destroy(obj);
+			Destroy(spriteObject);
 		}
 	}
 }

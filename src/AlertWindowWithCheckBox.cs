@@ -58,34 +58,34 @@ public class AlertWindowWithCheckBox : MonoBehaviour
     /// </summary>
     public static AlertWindowWithCheckBox Instantiate(string msg = "", string title = "", string checkBoxMsg = "", bool checkBoxValue = false)
     {
-        GameObject gameObject = Instantiate(Resources.Load("UI Elements/AlertWindowWithCheckBox")) as GameObject;
-        AlertWindowWithCheckBox component = gameObject.GetComponent<AlertWindowWithCheckBox>();
+        GameObject windowObject = Instantiate(Resources.Load("UI Elements/AlertWindowWithCheckBox")) as GameObject;
+        AlertWindowWithCheckBox alertWindow = windowObject.GetComponent<AlertWindowWithCheckBox>();
         if (!string.IsNullOrEmpty(msg))
         {
             // Setting the text already resizes the window, because Awake has run during
             // Instantiate and the labels are resolved.
-            component.setMessage(msg);
+            alertWindow.setMessage(msg);
         }
         if (!string.IsNullOrEmpty(title))
         {
-            component.setTitle(title);
+            alertWindow.setTitle(title);
         }
         if (!string.IsNullOrEmpty(checkBoxMsg))
         {
-            component.setCheckBoxMessage(checkBoxMsg);
+            alertWindow.setCheckBoxMessage(checkBoxMsg);
         }
-        component.setCheckBoxValue(checkBoxValue);
+        alertWindow.setCheckBoxValue(checkBoxValue);
 
         GameObject panelForOverlay = GameObject.Find("PanelForOverlay");
         if (panelForOverlay != null)
         {
-            gameObject.transform.SetParent(panelForOverlay.transform);
+            windowObject.transform.SetParent(panelForOverlay.transform);
         }
 
-        gameObject.transform.localScale = Vector3.one;
-        gameObject.transform.localPosition = Vector3.zero;
+        windowObject.transform.localScale = Vector3.one;
+        windowObject.transform.localPosition = Vector3.zero;
 
-        return component;
+        return alertWindow;
     }
 
     private void getChildComponents()

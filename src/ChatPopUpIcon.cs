@@ -17,10 +17,10 @@ public class ChatPopUpIcon : MonoBehaviour
     #region Static Function
     public static ChatPopUpIcon Instantiate()
     {
-        GameObject obj = Instantiate(Resources.Load("UI Elements/ChatIcon")) as GameObject;
-        ChatPopUpIcon script = obj.GetComponent<ChatPopUpIcon>();
+        GameObject iconObject = Instantiate(Resources.Load("UI Elements/ChatIcon")) as GameObject;
+        ChatPopUpIcon script = iconObject.GetComponent<ChatPopUpIcon>();
 
-        obj.transform.localScale = Vector3.one;
+        iconObject.transform.localScale = Vector3.one;
 
         return script;
     }

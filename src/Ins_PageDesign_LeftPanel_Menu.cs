@@ -46,22 +46,22 @@ public class Ins_PageDesign_LeftPanel_Menu : MonoBehaviour
     private void HandlePageDataChanged()
     {
         // With no page card list yet the label shows "/ 0 Pages" instead of throwing.
-        string text = (Ins_PageDesign_PageCardList.Current != null) ? Ins_PageDesign_PageCardList.Current.PageItemMetaList.Count.ToString() : "0";
-        this.m_UILabel_numOfPages.text = "/ " + text + " Pages";
+        string pageCount = (Ins_PageDesign_PageCardList.Current != null) ? Ins_PageDesign_PageCardList.Current.PageItemMetaList.Count.ToString() : "0";
+        this.m_UILabel_numOfPages.text = "/ " + pageCount + " Pages";
     }
 
     private void HandleCurrentPageChanged()
     {
-        int num = 0;
+        int currentPageIndex = 0;
         if (Ins_PageDesign_PageCardList.Current.CurrentPageCardMeta != null)
         {
             // Shows the one-based position of the current card, for example index 2 becomes "3";
             // with no current card it shows "1".
-            num = Ins_PageDesign_PageCardList.Current.m_pageCardMetaList.IndexOf(Ins_PageDesign_PageCardList.Current.CurrentPageCardMeta);
+            currentPageIndex = Ins_PageDesign_PageCardList.Current.m_pageCardMetaList.IndexOf(Ins_PageDesign_PageCardList.Current.CurrentPageCardMeta);
         }
         // Set is called with false, the same as every other Set here, so that filling the field in
         // code is kept apart from typing.
-        this.m_UIInput_currentPage.Set((num + 1).ToString() ?? "", false);
+        this.m_UIInput_currentPage.Set((currentPageIndex + 1).ToString() ?? "", false);
     }
 
     /// <summary>
@@ -69,23 +69,23 @@ public class Ins_PageDesign_LeftPanel_Menu : MonoBehaviour
     /// </summary>
     private void HandleCurrentPageInputFieldChanged()
     {
-        int num = 0;
+        int pageNumber = 0;
         // Text that is not a number falls back to the current page, so the field settles on the
         // page already open.
-        if (!int.TryParse(this.m_UIInput_currentPage.value, out num))
+        if (!int.TryParse(this.m_UIInput_currentPage.value, out pageNumber))
         {
-            num = Ins_PageDesign_PageCardList.Current.m_pageCardMetaList.IndexOf(Ins_PageDesign_PageCardList.Current.CurrentPageCardMeta) + 1;
+            pageNumber = Ins_PageDesign_PageCardList.Current.m_pageCardMetaList.IndexOf(Ins_PageDesign_PageCardList.Current.CurrentPageCardMeta) + 1;
         }
         // Clamps to the range 1 to Count, for example 0 becomes 1 and 99 on a 10-page list becomes
         // 10. An empty list still leaves 0 and indexing at -1 throws.
-        if (num < 1)
+        if (pageNumber < 1)
         {
-            num = 1;
+            pageNumber = 1;
         }
-        if (num > Ins_PageDesign_PageCardList.Current.m_pageCardMetaList.Count)
+        if (pageNumber > Ins_PageDesign_PageCardList.Current.m_pageCardMetaList.Count)
         {
-            num = Ins_PageDesign_PageCardList.Current.m_pageCardMetaList.Count;
+            pageNumber = Ins_PageDesign_PageCardList.Current.m_pageCardMetaList.Count;
         }
-        Ins_PageDesign_PageCardList.Current.HandleOnClick(Ins_PageDesign_PageCardList.Current.m_pageCardMetaList[num - 1]);
+        Ins_PageDesign_PageCardList.Current.HandleOnClick(Ins_PageDesign_PageCardList.Current.m_pageCardMetaList[pageNumber - 1]);
     }
 }

@@ -54,7 +54,7 @@ public class Ins_PageDesign_SizeGuideSelectionDialog : MonoBehaviour
     public static Ins_PageDesign_SizeGuideSelectionDialog Instantiate()
     {
         var go = Instantiate(Resources.Load<GameObject>("InstructionMaker/PageDesign/Ins_PageDesign_SizeGuideSelectionDialog"));
-        var component = go.GetComponent<Ins_PageDesign_SizeGuideSelectionDialog>();
+        var dialog = go.GetComponent<Ins_PageDesign_SizeGuideSelectionDialog>();
 
         var panel4Overlay = GameObject.Find("PanelForOverlay");
         if (panel4Overlay != null)
@@ -74,7 +74,7 @@ public class Ins_PageDesign_SizeGuideSelectionDialog : MonoBehaviour
         restrict.contentRect = widget;
         restrict.panelRegion = UIRoot.list[0].GetComponent<UIPanel>();
 
-        return component;
+        return dialog;
     }
 
     private void Start()

@@ -11,7 +11,7 @@ public class NPSSurveyInvitationWindow : MonoBehaviour
 	public static NPSSurveyInvitationWindow Instantiate(int overlayIndex = 0)
 	{
 		GameObject window = UnityEngine.Object.Instantiate(Resources.Load("Dialogs/NPSInvitationWindow")) as GameObject;
-		NPSSurveyInvitationWindow component = window.GetComponent<NPSSurveyInvitationWindow>();
+		NPSSurveyInvitationWindow invitationWindow = window.GetComponent<NPSSurveyInvitationWindow>();
 		GameObject overlay = null;
 		if (overlayIndex == 0)
 		{
@@ -34,7 +34,7 @@ public class NPSSurveyInvitationWindow : MonoBehaviour
 		// The panel is drawn two depths above the overlay. This line reads the overlay without
 		// checking that it was found, so the named panel must exist.
 		window.transform.Find("Panel").GetComponent<UIPanel>().depth = overlay.GetComponent<UIPanel>().depth + 2;
-		return component;
+		return invitationWindow;
 	}
 
 	private void OnClickOkay()

@@ -74,13 +74,13 @@ public class PartnerColorLibrary : BaseColorLibrary, IInitializable
         if (!_fileSystemService.FileExists(filePath))
             return;
 
-        string text = _fileSystemService.ReadAllText(filePath);
-        if (string.IsNullOrEmpty(text))
+        string jsonText = _fileSystemService.ReadAllText(filePath);
+        if (string.IsNullOrEmpty(jsonText))
             return;
 
         // Parse throws on malformed JSON, and nothing here catches it, so the exception leaves
         // Initialize.
-        var json = JObject.Parse(text);
+        var json = JObject.Parse(jsonText);
         var response = json["response"];
         if (response == null)
             return;

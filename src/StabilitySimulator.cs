@@ -261,9 +261,9 @@ public class StabilitySimulator
     {
         IsSimulationOn = false;
 
-        foreach (var obj in gameObjectListForCenterOfMassTest)
+        foreach (var centerOfMassObject in gameObjectListForCenterOfMassTest)
         {
-            GameObject.Destroy(obj);
+            GameObject.Destroy(centerOfMassObject);
         }
         gameObjectListForCenterOfMassTest.Clear();
     }
@@ -273,9 +273,9 @@ public class StabilitySimulator
     {
         IsSimulationOn = false;
 
-        foreach (var obj in gameObjectListForCenterOfMassTest)
+        foreach (var centerOfMassObject in gameObjectListForCenterOfMassTest)
         {
-            GameObject.Destroy(obj);
+            GameObject.Destroy(centerOfMassObject);
         }
         gameObjectListForCenterOfMassTest.Clear();
 
@@ -304,11 +304,11 @@ public class StabilitySimulator
             entries.Value.UpdateEnableState(DrawableElementState.Normal);
         }
 
-        foreach (var obj in gameObjectListForCenterOfMassTest)
+        foreach (var centerOfMassObject in gameObjectListForCenterOfMassTest)
         {
             // DestroyImmediate removes the planes in this same frame, before a new run creates its
             // own. The load handlers use the deferred Destroy instead.
-            GameObject.DestroyImmediate(obj);
+            GameObject.DestroyImmediate(centerOfMassObject);
         }
         gameObjectListForCenterOfMassTest.Clear();
 

@@ -21,22 +21,22 @@ public class StepListControlPanel : MonoBehaviour {
             return;
         }
         SBMenuItem menuItem = itemHistory[0];
-        string text = "";
+        string searchKeyword = "";
         switch (menuItem.OriginalText) {
             case "unavailable color":
-                text = "=warning()";
+                searchKeyword = "=warning()";
                 break;
             case "not available from selected palette":
-                text = "=!CurrentBuildingPalette()";
+                searchKeyword = "=!CurrentBuildingPalette()";
                 break;
         }
         // Searching again for the keyword already in the box is skipped.
-        if (StepList_SearchBox.SearchKeyword == text)
+        if (StepList_SearchBox.SearchKeyword == searchKeyword)
         {
             return;
         }
         if (StepList_SearchBox.Current != null) {
-            StepList_SearchBox.Current.Search(text);
+            StepList_SearchBox.Current.Search(searchKeyword);
         }
     }
 

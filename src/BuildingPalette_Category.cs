@@ -253,17 +253,17 @@ public class BuildingPalette_Category : MonoBehaviour, IBucketLibraryInstance
 	{
 		if (bucket != null)
 		{
-			IGalleryPanel component = this.GalleryPanel_Mono.GetComponent<IGalleryPanel>();
-			if (component != null)
+			IGalleryPanel galleryPanel = this.GalleryPanel_Mono.GetComponent<IGalleryPanel>();
+			if (galleryPanel != null)
 			{
 				// A meta category has no items of its own, so the gallery scrolls to its first
 				// non-empty sub-category.
 				if (bucket.IsMetaCategory)
 				{
-					component.ScrollToCategory(this.BrickPaletteInstance.GetFirstNonEmptySubCategory(bucket.Index));
+					galleryPanel.ScrollToCategory(this.BrickPaletteInstance.GetFirstNonEmptySubCategory(bucket.Index));
 					return;
 				}
-				component.ScrollToCategory(bucket);
+				galleryPanel.ScrollToCategory(bucket);
 			}
 		}
 	}
@@ -392,16 +392,16 @@ public class BuildingPalette_Category : MonoBehaviour, IBucketLibraryInstance
 		buildingPalette_CategoryItem.onClick = this.HandleOnClickCategoryItem;
 		buildingPalette_CategoryItem.Text = originBucket.BucketName;
 		buildingPalette_CategoryItem.Bucket = originBucket;
-		GameObject gameObject = buildingPalette_CategoryItem.gameObject;
-		gameObject.name = originBucket.BucketName;
-		gameObject.transform.SetParent(this.flowlayout.transform);
-		gameObject.transform.localScale = Vector3.one;
-		gameObject.transform.localPosition = Vector3.zero;
-		UIWidget component = gameObject.GetComponent<UIWidget>();
-		component.leftAnchor.target = this.uiPanel.transform;
-		component.leftAnchor.relative = 0f;
-		component.rightAnchor.target = this.uiPanel.transform;
-		component.rightAnchor.relative = 1f;
+		GameObject categoryObject = buildingPalette_CategoryItem.gameObject;
+		categoryObject.name = originBucket.BucketName;
+		categoryObject.transform.SetParent(this.flowlayout.transform);
+		categoryObject.transform.localScale = Vector3.one;
+		categoryObject.transform.localPosition = Vector3.zero;
+		UIWidget categoryWidget = categoryObject.GetComponent<UIWidget>();
+		categoryWidget.leftAnchor.target = this.uiPanel.transform;
+		categoryWidget.leftAnchor.relative = 0f;
+		categoryWidget.rightAnchor.target = this.uiPanel.transform;
+		categoryWidget.rightAnchor.relative = 1f;
 	}
 
 	private void updateCateogories_colorMode()
@@ -486,10 +486,10 @@ public class BuildingPalette_Category : MonoBehaviour, IBucketLibraryInstance
 		List<Transform> childList = this.flowlayout.GetChildList();
 		foreach (Transform transform in childList)
 		{
-			UIWidget component = transform.GetComponent<UIWidget>();
-			if (!(component == null))
+			UIWidget widget = transform.GetComponent<UIWidget>();
+			if (!(widget == null))
 			{
-				component.BroadcastMessage("UpdateAnchors", SendMessageOptions.DontRequireReceiver);
+				widget.BroadcastMessage("UpdateAnchors", SendMessageOptions.DontRequireReceiver);
 			}
 		}
 		// Only the shape and catalogue modes nest sub-categories inside items, so only there the
@@ -726,10 +726,10 @@ public class BuildingPalette_Category : MonoBehaviour, IBucketLibraryInstance
 		// the panel is wide enough.
 		base.GetComponent<UIPanel>().onUpdateParentAnchors += new UIRect.VoidDelegate(this.HandleNeedUpdateChildWidth);
 		this.dragDropHighlightItemList.Clear();
-		int num = 3;
+		int highlightTypeCount = 3;
 		// Fills the list in DragDropHighlightType order, because highlightItem indexes it by the
 		// enum value. All three markers start hidden.
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < highlightTypeCount; i++)
 		{
 			UISprite uisprite = null;
 			switch (i)

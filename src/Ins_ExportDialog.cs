@@ -39,21 +39,21 @@ public class Ins_ExportDialog : MonoBehaviour {
         // loading another.
         if(current != null) return current;
 
-        GameObject obj = Instantiate(Resources.Load("InstructionMaker/PageDesign/Ins_ExportDialog")) as GameObject;
-        Ins_ExportDialog script = obj.GetComponent<Ins_ExportDialog>();
+        GameObject dialogObject = Instantiate(Resources.Load("InstructionMaker/PageDesign/Ins_ExportDialog")) as GameObject;
+        Ins_ExportDialog script = dialogObject.GetComponent<Ins_ExportDialog>();
         GameObject toParent = GameObject.Find("PanelForOverlayDepth1");
 
         if(toParent != null)
         {
-            obj.transform.SetParent(toParent.transform);
+            dialogObject.transform.SetParent(toParent.transform);
         }
 
-        obj.transform.localScale = Vector3.one;
-        obj.transform.localPosition = Vector3.zero;
+        dialogObject.transform.localScale = Vector3.one;
+        dialogObject.transform.localPosition = Vector3.zero;
 
-        UIDragObject dragObject = obj.GetComponent<UIDragObject>();
+        UIDragObject dragObject = dialogObject.GetComponent<UIDragObject>();
         dragObject.restrictWithinPanel = true;
-        dragObject.contentRect = obj.GetComponent<UIWidget>();
+        dragObject.contentRect = dialogObject.GetComponent<UIWidget>();
         // Dragging is clamped to the first UI root's panel, so the dialog can't be dragged off
         // screen.
         dragObject.panelRegion = UIRoot.list[0].GetComponent<UIPanel>();
@@ -456,20 +456,20 @@ public class Ins_ExportDialog : MonoBehaviour {
 			List<int> range = new List<int>();
 			foreach (var split in splits)
 			{
-				int num;
-				if (!int.TryParse(split, out num))
+				int pageNumber;
+				if (!int.TryParse(split, out pageNumber))
 				{
 					return PageRangeWarning.Invalid;
 				}
 				
 				// Pages must lie in 1..page count; zero or negative numbers count as out of
 				// bounds, not invalid.
-				if (num <= 0 || num > maxBound)
+				if (pageNumber <= 0 || pageNumber > maxBound)
 				{
 					return PageRangeWarning.OutOfBounds;
 				}
 
-				range.Add(num);
+				range.Add(pageNumber);
 			}
 
 			// A reversed pair like "5-3" is Invalid; "3-3" is accepted.

@@ -159,18 +159,18 @@ public class Ins_PageDesign_Properties_BufferExchange : Base_PageDesign_Property
 
             EventDelegate.Add(m_Input_Thickness.onChange, delegate ()
               {
-                  int val;
+                  int thickness;
 
                   // Live typing applies only values of 2 or more, and passes false as the third
                   // argument, unlike the committed changes; the undoable change is made on
                   // deselect.
-                  if (!int.TryParse(m_Input_Thickness.value, out val) || val < 2)
+                  if (!int.TryParse(m_Input_Thickness.value, out thickness) || thickness < 2)
                   {
                       return;
                   }
 
                   Dictionary<string, object> newDataModel = new Dictionary<string, object>();
-                  newDataModel.Add("Thickness", val);
+                  newDataModel.Add("Thickness", thickness);
 
                   _belleMexWrapper.Ins_PageDesign_ChangeBufferExchangeArrows(CurrentBufferExchangeDataList, newDataModel, false);
           });
@@ -191,10 +191,10 @@ public class Ins_PageDesign_Properties_BufferExchange : Base_PageDesign_Property
 
             EventDelegate.Add(m_Input_Thickness.onDeselected, delegate ()
             {
-                int val = 0;
+                int thickness = 0;
                 try
                 {
-                    val = int.Parse(m_Input_Thickness.value);
+                    thickness = int.Parse(m_Input_Thickness.value);
                 }
                 catch
                 {
@@ -203,7 +203,7 @@ public class Ins_PageDesign_Properties_BufferExchange : Base_PageDesign_Property
 
                 // Empty or unparsable text becomes 0, which this clamps to 2. For example "1"
                 // becomes 2 and "abc" becomes 2.
-                val = Mathf.Max(val, 2);
+                thickness = Mathf.Max(thickness, 2);
 
                 // Restores the pre-edit thickness before the single tracked change, so the change
                 // captures the original values rather than the live-typed ones.
@@ -213,13 +213,13 @@ public class Ins_PageDesign_Properties_BufferExchange : Base_PageDesign_Property
                 }
 
                 Dictionary<string, object> newDataModel = new Dictionary<string, object>();
-                newDataModel.Add("Thickness", val);
+                newDataModel.Add("Thickness", thickness);
 
                 _belleMexWrapper.Ins_PageDesign_ChangeBufferExchangeArrows(CurrentBufferExchangeDataList, newDataModel, true);
 
                 // Rewrites the field with the clamped value; the false argument is passed so the
                 // change handler is not fired again.
-                m_Input_Thickness.Set(val.ToString(), false);
+                m_Input_Thickness.Set(thickness.ToString(), false);
             });
         }
 

@@ -21,23 +21,23 @@ public class Ins_PageDesign_ApplyToRangeDialog : MonoBehaviour
 
     public static Ins_PageDesign_ApplyToRangeDialog Instantiate()
     {
-        GameObject obj = Instantiate(Resources.Load("InstructionMaker/PageLayout/Ins_PageDesign_ApplyToRangeDialog")) as GameObject;
+        GameObject dialogObject = Instantiate(Resources.Load("InstructionMaker/PageLayout/Ins_PageDesign_ApplyToRangeDialog")) as GameObject;
 
 
-        Ins_PageDesign_ApplyToRangeDialog script = obj.GetComponent<Ins_PageDesign_ApplyToRangeDialog>();
+        Ins_PageDesign_ApplyToRangeDialog script = dialogObject.GetComponent<Ins_PageDesign_ApplyToRangeDialog>();
         GameObject toParent = GameObject.Find("PanelForOverlay");
 
         if (toParent != null)
         {
-            obj.transform.SetParent(toParent.transform);
+            dialogObject.transform.SetParent(toParent.transform);
         }
 
-        obj.transform.localScale = Vector3.one;
-        obj.transform.localPosition = Vector3.zero;
+        dialogObject.transform.localScale = Vector3.one;
+        dialogObject.transform.localPosition = Vector3.zero;
 
-        UIDragObject dragObject = obj.GetComponent<UIDragObject>();
+        UIDragObject dragObject = dialogObject.GetComponent<UIDragObject>();
         dragObject.restrictWithinPanel = true;
-        dragObject.contentRect = obj.GetComponent<UIWidget>();
+        dragObject.contentRect = dialogObject.GetComponent<UIWidget>();
         dragObject.panelRegion = UIRoot.list[0].GetComponent<UIPanel>();
 
 

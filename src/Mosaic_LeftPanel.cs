@@ -201,14 +201,14 @@ public class Mosaic_LeftPanel : MonoBehaviour
         {
             return;
         }
-        string text = null;
-        if (this.m_GameObjToPathDic.TryGetValue(obj, out text))
+        string imagePath = null;
+        if (this.m_GameObjToPathDic.TryGetValue(obj, out imagePath))
         {
-            this.NotifyOpenImage(true, text);
+            this.NotifyOpenImage(true, imagePath);
             return;
         }
         // An item without a mapped path reports a failure with a null path.
-        this.NotifyOpenImage(false, text);
+        this.NotifyOpenImage(false, imagePath);
     }
 
     /// <summary>

@@ -40,7 +40,7 @@ public class Tutorial_PrepareTutorial : MonoBehaviour {
     void Update() {
         // The list is polled again every frame. count is the index of the first part that is not
         // ready, which is used as the progress value.
-        bool flag = true;
+        bool allPartsReady = true;
         int count = 0;
         for (int i = 0; i < partsNameListForTutorial.Count; ++i) {
             IAsyncLDrawModelFlatteningService ldrawModelFlatteningService = Services.LDraw.IAsyncLDrawModelFlatteningService.Instance;
@@ -48,7 +48,7 @@ public class Tutorial_PrepareTutorial : MonoBehaviour {
 
             if (!ldrawModelFlatteningService.RequestAndCheckModelFlattening(partName))
             {
-                flag = false;
+                allPartsReady = false;
                 count = i;
                 break;
             }
@@ -56,7 +56,7 @@ public class Tutorial_PrepareTutorial : MonoBehaviour {
 
         ProgressBox.current.setProgressInfo(count, partsNameListForTutorial.Count);
 
-        if (flag) {
+        if (allPartsReady) {
             ProgressBox.current.Complete();
             // The object is destroyed before onComplete runs, so this Update cannot run again and
             // fire the callback a second time.

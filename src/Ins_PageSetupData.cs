@@ -86,7 +86,7 @@ public class Ins_PageSetupData
 
     void InitWithXml(XmlElement xmlElement)
     {
-        string text;
+        string nodeText;
 
         // Paper type
         XmlNodeList nodeList = xmlElement.SelectNodes("PaperType");
@@ -94,16 +94,16 @@ public class Ins_PageSetupData
         // name.
         if (nodeList.Count == 1)
         {
-            text = nodeList.Item(0).InnerText;
-            PaperType = (PaperT)Enum.Parse(typeof(PaperT), text);
+            nodeText = nodeList.Item(0).InnerText;
+            PaperType = (PaperT)Enum.Parse(typeof(PaperT), nodeText);
         }
 
         // Length Unit
         nodeList = xmlElement.SelectNodes("LengthUnit");
         if (nodeList.Count == 1)
         {
-            text = nodeList.Item(0).InnerText;
-            LengthUnit = (Ins_StyleHelper.LengthUnitT)Enum.Parse(typeof(Ins_StyleHelper.LengthUnitT), text);
+            nodeText = nodeList.Item(0).InnerText;
+            LengthUnit = (Ins_StyleHelper.LengthUnitT)Enum.Parse(typeof(Ins_StyleHelper.LengthUnitT), nodeText);
         }
 
         // Custom Size
@@ -142,10 +142,10 @@ public class Ins_PageSetupData
         nodeList = xmlElement.SelectNodes("IsPortrait");
         if (nodeList.Count == 1)
         {
-            text = nodeList.Item(0).InnerText;
+            nodeText = nodeList.Item(0).InnerText;
             bool parsedBoolValue;
 
-            if (bool.TryParse(text, out parsedBoolValue))
+            if (bool.TryParse(nodeText, out parsedBoolValue))
             {
                 this.IsPortrait = parsedBoolValue;
             }
@@ -180,10 +180,10 @@ public class Ins_PageSetupData
         nodeList = xmlElement.SelectNodes("UseCMYKColorTable");
         if (nodeList.Count == 1)
         {
-            text = nodeList.Item(0).InnerText;
+            nodeText = nodeList.Item(0).InnerText;
             bool parsedBoolValue;
 
-            if (bool.TryParse(text, out parsedBoolValue))
+            if (bool.TryParse(nodeText, out parsedBoolValue))
             {
                 this.UseCMYKColorTable = parsedBoolValue;
             }

@@ -9,12 +9,12 @@ namespace Studio.PreferencesFramework
     {
         public string Read(string key)
         {
-            var val = PlayerPrefs.GetString(key);
+            var storedValue = PlayerPrefs.GetString(key);
             // A missing key and an empty stored string are both reported as null, so callers see
             // one "nothing stored" case.
-            if(string.IsNullOrEmpty(val))
+            if(string.IsNullOrEmpty(storedValue))
                 return null;
-            return val;
+            return storedValue;
         }
 
         public void Write(string key, string contents)

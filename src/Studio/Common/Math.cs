@@ -94,15 +94,15 @@ namespace Studio.Common
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static bool IsApproximate(float lhs, float rhs)
         {
-            var val = lhs - rhs;
-            return (double)val * val < k_SquaredFloatEpsilon;
+            var difference = lhs - rhs;
+            return (double)difference * difference < k_SquaredFloatEpsilon;
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static bool IsApproximate(float lhs, float rhs, float precision)
         {
-            var val = lhs - rhs;
-            return (double)val * val < (double)precision * precision;
+            var difference = lhs - rhs;
+            return (double)difference * difference < (double)precision * precision;
         }
 
         /// <summary>

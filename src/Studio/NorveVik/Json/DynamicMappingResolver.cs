@@ -31,7 +31,7 @@ namespace Studio.NorveVik.Json
                 var declaringAssembly = typeof(WebRequest).Assembly;
                 var mapperType = typeof(IDynamicMapper);
                 var dynamicMapperTypes = declaringAssembly.GetTypes().Where(t => mapperType.IsAssignableFrom(t) && t.IsClass && !t.IsAbstract);
-                var dictionary = new Dictionary<Type, Dictionary<string, string>>();
+                var mappedPropertiesByType = new Dictionary<Type, Dictionary<string, string>>();
                 
                 foreach (var type in dynamicMapperTypes)
                 {
@@ -43,7 +43,7 @@ namespace Studio.NorveVik.Json
                         {
                             // A later mapper for the same type replaces an earlier one rather than
                             // merging.
-                            dictionary[mapper.ForType] = mapper.MappedProperties;
+                            mappedPropertiesByType[mapper.ForType] = mapper.MappedProperties;
                         }
                         catch (Exception ex)
                         {
@@ -54,7 +54,7 @@ namespace Studio.NorveVik.Json
                     }
                 }
 
-                return new DynamicMappingResolver(dictionary);
+                return new DynamicMappingResolver(mappedPropertiesByType);
             }
             catch
             {

@@ -36,10 +36,10 @@ namespace Studio.View.SubComponents.HomeScreen.Items
             base.UpdateUI();
             // The badge and the label prefix both follow IsPublished, so they always agree.
             PublishedBadgeElement.style.display = ((!base.Data.IsPublished) ? DisplayStyle.None : DisplayStyle.Flex);
-            string text = FormattingUtility.FormatDate(base.Data.ModifiedDate);
+            string modifiedDate = FormattingUtility.FormatDate(base.Data.ModifiedDate);
             // The same ModifiedDate is shown under "Published" or "Uploaded", depending on the
             // flag.
-            ModifiedDateLabel.text = (base.Data.IsPublished ? string.Format("Published: {0}", text) : string.Format("Uploaded: {0}", text));
+            ModifiedDateLabel.text = (base.Data.IsPublished ? string.Format("Published: {0}", modifiedDate) : string.Format("Uploaded: {0}", modifiedDate));
         }
     }
 }

@@ -86,17 +86,17 @@ namespace Studio.View.SubComponents.HomeScreen.Items
             // 100% width and 50% height; a 1.2 ratio image gets 50% width and 100% height.
             if ((bool)Data.Thumbnail)
             {
-                float num = (float)Data.Thumbnail.width / (float)Data.Thumbnail.height;
+                float aspectRatio = (float)Data.Thumbnail.width / (float)Data.Thumbnail.height;
                 // Growth is turned off so the percentage sizes below are the ones applied.
                 PartImage.style.flexGrow = new StyleFloat(0f);
-                if (num > 2.4f)
+                if (aspectRatio > 2.4f)
                 {
                     PartImage.style.width = new StyleLength(Length.Percent(100f));
-                    PartImage.style.height = new StyleLength(Length.Percent(100f * 2.4f / num));
+                    PartImage.style.height = new StyleLength(Length.Percent(100f * 2.4f / aspectRatio));
                 }
                 else
                 {
-                    PartImage.style.width = new StyleLength(Length.Percent(100f * num / 2.4f));
+                    PartImage.style.width = new StyleLength(Length.Percent(100f * aspectRatio / 2.4f));
                     PartImage.style.height = new StyleLength(Length.Percent(100f));
                 }
             }

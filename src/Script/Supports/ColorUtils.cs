@@ -333,22 +333,22 @@ namespace Script.Supports
 
 		public static int ParseColorCodeFromString(string colorString)
 		{
-			var num = 16;
+			var colorCode = 16;
 			// "0x2..." strips two characters and "#..." one; the remainder becomes a custom color
 			// code. Anything else must be a plain integer or int.Parse throws.
 			if (colorString.Contains("0x2"))
 			{
-				num = IColorLibrary.Instance.GetLDrawColorCodeForCustomColor(colorString.Substring(2));
+				colorCode = IColorLibrary.Instance.GetLDrawColorCodeForCustomColor(colorString.Substring(2));
 			}
 			else if (colorString.Contains("#"))
 			{
-				num = IColorLibrary.Instance.GetLDrawColorCodeForCustomColor(colorString.Substring(1));
+				colorCode = IColorLibrary.Instance.GetLDrawColorCodeForCustomColor(colorString.Substring(1));
 			}
 			else
 			{
-				num = int.Parse(colorString);
+				colorCode = int.Parse(colorString);
 			}
-			return num;
+			return colorCode;
 		}
 	}
 }

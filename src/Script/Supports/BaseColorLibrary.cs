@@ -316,18 +316,18 @@ namespace Script.Supports
 		/// </summary>
 		public static int CompareCategories(StudioColor x, StudioColor y)
 		{
-			int num = ColorUtils.IndexOfCategoryNameForSort(x.CategoryName) - ColorUtils.IndexOfCategoryNameForSort(y.CategoryName);
-			if (num < 0)
+			int comparison = ColorUtils.IndexOfCategoryNameForSort(x.CategoryName) - ColorUtils.IndexOfCategoryNameForSort(y.CategoryName);
+			if (comparison < 0)
 				return -1;
-			if (num > 0)
+			if (comparison > 0)
 				return 1;
 			if (string.IsNullOrEmpty(x.CategoryNickName) && !string.IsNullOrEmpty(y.CategoryNickName))
 				return -1;
 			if (string.IsNullOrEmpty(y.CategoryNickName) && !string.IsNullOrEmpty(x.CategoryNickName))
 				return 1;
-			num = string.Compare(x.CategoryNickName, y.CategoryNickName, StringComparison.OrdinalIgnoreCase);
-			if (num != 0)
-				return num;
+			comparison = string.Compare(x.CategoryNickName, y.CategoryNickName, StringComparison.OrdinalIgnoreCase);
+			if (comparison != 0)
+				return comparison;
 			return (int)x.ColorType - (int)y.ColorType;
 		}
 
@@ -339,7 +339,7 @@ namespace Script.Supports
 		{
 			var bestColorCode = 15;
 			var bestDistance = float.MaxValue;
-			var vector = yuvTransformMatrix.MultiplyPoint(new Vector3(color.r, color.g, color.b) * 255f);
+			var colorYuv = yuvTransformMatrix.MultiplyPoint(new Vector3(color.r, color.g, color.b) * 255f);
 			foreach (var value in m_ldrawColorTableByCode.Values)
 			{
 				if (value.CategoryName != "Solid Colors")
@@ -352,7 +352,7 @@ namespace Script.Supports
 					value.YUVValue[1] = valueYuv.y;
 					value.YUVValue[2] = valueYuv.z;
 				}
-				float distance = Mathf.Pow(value.YUVValue[0] - vector[0], 2f) + Mathf.Pow(value.YUVValue[1] - vector[1], 2f) + Mathf.Pow(value.YUVValue[2] - vector[2], 2f);
+				float distance = Mathf.Pow(value.YUVValue[0] - colorYuv[0], 2f) + Mathf.Pow(value.YUVValue[1] - colorYuv[1], 2f) + Mathf.Pow(value.YUVValue[2] - colorYuv[2], 2f);
 				if (distance < bestDistance)
 				{
 					bestDistance = distance;

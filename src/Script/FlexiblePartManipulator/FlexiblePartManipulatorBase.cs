@@ -390,9 +390,9 @@ namespace Script.FlexiblePartManipulator
             }
 
             Gizmos.color = Color.blue;
-            var vector = Interp(t);
+            var curvePoint = Interp(t);
             // Unlike the spline above, this tangent line is drawn without the object's transform.
-            Gizmos.DrawLine(vector, vector + Velocity(t));
+            Gizmos.DrawLine(curvePoint, curvePoint + Velocity(t));
         }
 
 
@@ -400,11 +400,11 @@ namespace Script.FlexiblePartManipulator
         {
             var deforMat = Matrix4x4.identity;
             var t = percent;
-            var vector = Interp(t);
-            // vector + Velocity(t) - vector reduces to the tangent, so the frame looks along the
-            // curve.
-            var q = Quaternion.LookRotation(vector + Velocity(t) - vector, RopeUp);
-            deforMat.SetTRS(vector, q, Vector3.one);
+            var curvePoint = Interp(t);
+            // curvePoint + Velocity(t) - curvePoint reduces to the tangent, so the frame looks along
+            // the curve.
+            var q = Quaternion.LookRotation(curvePoint + Velocity(t) - curvePoint, RopeUp);
+            deforMat.SetTRS(curvePoint, q, Vector3.one);
             return deforMat;
         }
 

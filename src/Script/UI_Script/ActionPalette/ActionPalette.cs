@@ -339,12 +339,12 @@ namespace Script.UI_Script.ActionPalette
         private Vector3 getWorldPositionOnPlane(Vector3 screenPosition, float z)
         {
             var ray = _targetCamera.ScreenPointToRay(screenPosition);
-            // The plane faces the camera and passes through depth z. If the ray misses it, num
+            // The plane faces the camera and passes through depth z. If the ray misses it, distance
             // stays 0 and the ray origin is returned.
             var plane = new Plane(_targetCamera.transform.forward, new Vector3(0.0f, 0.0f, z));
-            float num;
-            plane.Raycast(ray, out num);
-            return ray.GetPoint(num);
+            float distance;
+            plane.Raycast(ray, out distance);
+            return ray.GetPoint(distance);
         }
 
         private void UpdateReferenceTransform()

@@ -1060,10 +1060,10 @@ namespace Script.UI_Script.RotationTool {
 
 		private void InitChildComponents() {
 
-			var obj = Instantiate(_rotationToolControlPrefab, null);
-			obj.transform.position = Vector3.one;
+			var rotationToolControl = Instantiate(_rotationToolControlPrefab, null);
+			rotationToolControl.transform.position = Vector3.one;
 
-			_rotationToolControlTr = obj.transform;
+			_rotationToolControlTr = rotationToolControl.transform;
 
 			_parentViewport = _viewportsManager.CurrentViewport;
 			_uiCamera = UICamera.list.buffer[0].GetComponent<UnityEngine.Camera>();

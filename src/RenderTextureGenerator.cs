@@ -160,16 +160,16 @@ public class RenderTextureGenerator
         height = height + height % 2;
         Vector2 res;
         long key1 = GenerateKeyForResolution(width, height);
-        Dictionary<long, Vector2> dictionary;
+        Dictionary<long, Vector2> pointByResolution;
         string key = part.generateKey();
         // This cache is keyed only by part and rounded resolution. Whatever point is computed
         // first is returned later, whatever crop, scale or camera values are passed.
-        if (!ldrawPartToNonEmptyPointDicForLeftAlign.TryGetValue(key,out dictionary))
+        if (!ldrawPartToNonEmptyPointDicForLeftAlign.TryGetValue(key,out pointByResolution))
         {
-            dictionary = new Dictionary<long, Vector2>();
-            ldrawPartToNonEmptyPointDicForLeftAlign.Add(key,dictionary);
+            pointByResolution = new Dictionary<long, Vector2>();
+            ldrawPartToNonEmptyPointDicForLeftAlign.Add(key,pointByResolution);
         }
-        if (!dictionary.TryGetValue(key1,out res))
+        if (!pointByResolution.TryGetValue(key1,out res))
         {
             width = image.width;
             height = image.height;
@@ -201,7 +201,7 @@ public class RenderTextureGenerator
                     break;
             }
 
-            dictionary[key1] = res;
+            pointByResolution[key1] = res;
         }
 
         return res;

@@ -328,43 +328,43 @@ public class RenderImage_Queue : MonoBehaviour {
 		m_scrollViewHeight = scrollViewWidget.height;
 
 		// Two extra rows beyond the number that fit cover partly visible rows at both edges. For
-		// example, view 200 and item 50 give minVisible 4 and a pool of num 6.
+		// example, view 200 and item 50 give minVisible 4 and a poolSize of 6.
 		int minVisible = Mathf.FloorToInt( m_scrollViewHeight * 1.0f / m_itemHeight );//min visible is height integer ppart.
-		int num = Mathf.CeilToInt( m_scrollViewHeight * 1.0f / m_itemHeight );//max shiwing num = ceiling
-		if ( num < 1 ) {
-			num = 1;
+		int poolSize = Mathf.CeilToInt( m_scrollViewHeight * 1.0f / m_itemHeight );//max shiwing num = ceiling
+		if ( poolSize < 1 ) {
+			poolSize = 1;
 		}
 
-		num += 2;
+		poolSize += 2;
 
 		int firstIndex = 0;	
 		int lastIndex = 0;	
 		
-		//numOfItems > num のときはscrollがある.
+		//numOfItems > poolSize のときはscrollがある.
 			
 		firstIndex = (int)(-uiPanel.clipOffset.y)/m_itemHeight - 1;
 		firstIndex = Mathf.Max( firstIndex , 0 ) ;
 		lastIndex = firstIndex + m_numOfItems -1 ;
-		lastIndex = Mathf.Min(new[] {lastIndex, m_numOfItems - 1, firstIndex + num - 1});
+		lastIndex = Mathf.Min(new[] {lastIndex, m_numOfItems - 1, firstIndex + poolSize - 1});
 			
-		// Slot i always shows a job whose index is congruent to i modulo num. Rows that scroll out
+		// Slot i always shows a job whose index is congruent to i modulo poolSize. Rows that scroll out
 		// are then rebound to the job entering on the other side, and the rows still on screen
-		// keep their jobs. For example, with num 6 and firstIndex 4, base 0 gives slots 0..5.
+		// keep their jobs. For example, with poolSize 6 and firstIndex 4, base 0 gives slots 0..5.
 		// Slots 0..3 fall below 4 and move up to jobs 6..9.
-		int lowerLimitIndex = firstIndex / num * num;
+		int lowerLimitIndex = firstIndex / poolSize * poolSize;
 		float scrollViewHalfHeights = m_scrollViewHeight / 2;
 
 		var childTransforms = flowlayout.GetChildList();
 		Transform tr = null;
-		for (int i = 0; i <= num - 1; i++)
+		for (int i = 0; i <= poolSize - 1; i++)
 		{
 			int queueMetaIndex = lowerLimitIndex + i;
 			// The index is wrapped forward or back by one pool length when it falls outside
 			// [firstIndex, lastIndex]. It is wrapped only while the result stays inside the list.
-			if (queueMetaIndex < firstIndex && queueMetaIndex + num < m_numOfItems) {
-				queueMetaIndex += num;
-			} else if (queueMetaIndex > lastIndex && queueMetaIndex - num >= 0) {
-				queueMetaIndex -= num;
+			if (queueMetaIndex < firstIndex && queueMetaIndex + poolSize < m_numOfItems) {
+				queueMetaIndex += poolSize;
+			} else if (queueMetaIndex > lastIndex && queueMetaIndex - poolSize >= 0) {
+				queueMetaIndex -= poolSize;
 			}
 
 			if (i >= childTransforms.Count) {
@@ -415,7 +415,7 @@ public class RenderImage_Queue : MonoBehaviour {
 		}
 
 		//hide unused item
-		for ( int i = num ; i < childTransforms.Count ; i ++ ) {
+		for ( int i = poolSize ; i < childTransforms.Count ; i ++ ) {
 			childTransforms[i].gameObject.SetActive( false );
 		}
 

@@ -1241,11 +1241,11 @@ public class Ins_PageDesign_CallOutProperties : Base_PageDesign_Property
         m_PopUpRoot_NumArrows.onSelectMenuItem += (item) =>
         {
             //Set value
-            if (int.TryParse(item.OriginalText, out int num))
+            if (int.TryParse(item.OriginalText, out int arrowCount))
             {
                 // Non-numeric item text is ignored instead of throwing, because TryParse guards
                 // this call.
-                _belleMexWrapper.Ins_PageDesign_ChangeNumOfCalloutArrow(_currentCallOutItemData, num, true);
+                _belleMexWrapper.Ins_PageDesign_ChangeNumOfCalloutArrow(_currentCallOutItemData, arrowCount, true);
             }
         };
 
@@ -1326,10 +1326,10 @@ public class Ins_PageDesign_CallOutProperties : Base_PageDesign_Property
         EventDelegate.Add(m_Input_ArrowThickness.onChange, () =>
         {
             //Find value
-            int num = int.Parse(m_Input_ArrowThickness.value);
+            int thickness = int.Parse(m_Input_ArrowThickness.value);
 
             //Check minimum value
-            if (num < 2)
+            if (thickness < 2)
             {
                 // Values below 2 are not applied while typing, so the preview keeps the last valid
                 // thickness.
@@ -1337,7 +1337,7 @@ public class Ins_PageDesign_CallOutProperties : Base_PageDesign_Property
             }
 
             //Set value
-            _currentCallOutItemData.ArrowThickness = num;
+            _currentCallOutItemData.ArrowThickness = thickness;
         });
 
         // Snapshot of the shared prevIntValue and the global flag.
@@ -1448,24 +1448,24 @@ public class Ins_PageDesign_CallOutProperties : Base_PageDesign_Property
         EventDelegate.Add(m_Input_PaddingLeft.onChange, () =>
         {
             //Parse value
-            float num = 0;
-            // Unparseable text, including an empty field, leaves num at 0, so clearing a padding
+            float padding = 0;
+            // Unparseable text, including an empty field, leaves padding at 0, so clearing a padding
             // field previews zero padding.
             try
             {
                 // The field shows the value in PaddingUnit, so the parsed number is converted to
                 // millimetres before storing.
-                num = float.Parse(m_Input_PaddingLeft.value);
+                padding = float.Parse(m_Input_PaddingLeft.value);
             }
             catch
             {
             }
 
             //To mili
-            num = Ins_StyleHelper.LengthUnit.ConvertUnits(num, _currentCallOutItemData.PaddingUnit, Ins_StyleHelper.LengthUnitT.Millimeters, -1);
+            padding = Ins_StyleHelper.LengthUnit.ConvertUnits(padding, _currentCallOutItemData.PaddingUnit, Ins_StyleHelper.LengthUnitT.Millimeters, -1);
             // x is the left padding. The other three components are copied from the current
             // vector.
-            _currentCallOutItemData.PaddingInMili = new Vector4(num, _currentCallOutItemData.PaddingInMili.y, _currentCallOutItemData.PaddingInMili.z, _currentCallOutItemData.PaddingInMili.w);
+            _currentCallOutItemData.PaddingInMili = new Vector4(padding, _currentCallOutItemData.PaddingInMili.y, _currentCallOutItemData.PaddingInMili.z, _currentCallOutItemData.PaddingInMili.w);
         });
 
         // The whole padding vector is snapshotted, because onChange rebuilds it. prevVector is
@@ -1515,21 +1515,21 @@ public class Ins_PageDesign_CallOutProperties : Base_PageDesign_Property
         EventDelegate.Add(m_Input_PaddingRight.onChange, () =>
         {
             //Parse value
-            float num = 0;
+            float padding = 0;
             // Unparseable text leaves the value at 0.
             try
             {
                 // The typed value is in PaddingUnit.
-                num = float.Parse(m_Input_PaddingRight.value);
+                padding = float.Parse(m_Input_PaddingRight.value);
             }
             catch
             {
             }
 
             //To mili
-            num = Ins_StyleHelper.LengthUnit.ConvertUnits(num, _currentCallOutItemData.PaddingUnit, Ins_StyleHelper.LengthUnitT.Millimeters, -1);
+            padding = Ins_StyleHelper.LengthUnit.ConvertUnits(padding, _currentCallOutItemData.PaddingUnit, Ins_StyleHelper.LengthUnitT.Millimeters, -1);
             // Only y is replaced. Example: a typed 5 in millimetres gives (x, 5, z, w).
-            _currentCallOutItemData.PaddingInMili = new Vector4(_currentCallOutItemData.PaddingInMili.x, num, _currentCallOutItemData.PaddingInMili.z, _currentCallOutItemData.PaddingInMili.w);
+            _currentCallOutItemData.PaddingInMili = new Vector4(_currentCallOutItemData.PaddingInMili.x, padding, _currentCallOutItemData.PaddingInMili.z, _currentCallOutItemData.PaddingInMili.w);
         });
 
         // The whole padding vector is snapshotted.
@@ -1581,21 +1581,21 @@ public class Ins_PageDesign_CallOutProperties : Base_PageDesign_Property
         EventDelegate.Add(m_Input_PaddingBottom.onChange, () =>
         {
             //Parse value
-            float num = 0;
+            float padding = 0;
             // Unparseable text leaves the value at 0.
             try
             {
                 // The typed value is in PaddingUnit.
-                num = float.Parse(m_Input_PaddingBottom.value);
+                padding = float.Parse(m_Input_PaddingBottom.value);
             }
             catch
             {
             }
 
             //To mili
-            num = Ins_StyleHelper.LengthUnit.ConvertUnits(num, _currentCallOutItemData.PaddingUnit, Ins_StyleHelper.LengthUnitT.Millimeters, -1);
+            padding = Ins_StyleHelper.LengthUnit.ConvertUnits(padding, _currentCallOutItemData.PaddingUnit, Ins_StyleHelper.LengthUnitT.Millimeters, -1);
             // Only z is replaced, matching the bottom field.
-            _currentCallOutItemData.PaddingInMili = new Vector4(_currentCallOutItemData.PaddingInMili.x, _currentCallOutItemData.PaddingInMili.y, num, _currentCallOutItemData.PaddingInMili.w);
+            _currentCallOutItemData.PaddingInMili = new Vector4(_currentCallOutItemData.PaddingInMili.x, _currentCallOutItemData.PaddingInMili.y, padding, _currentCallOutItemData.PaddingInMili.w);
         });
 
         // Vector snapshot.
@@ -1647,21 +1647,21 @@ public class Ins_PageDesign_CallOutProperties : Base_PageDesign_Property
         EventDelegate.Add(m_Input_PaddingTop.onChange, () =>
         {
             //Parse value
-            float num = 0;
+            float padding = 0;
             // Unparseable text leaves the value at 0.
             try
             {
                 // The typed value is in PaddingUnit.
-                num = float.Parse(m_Input_PaddingTop.value);
+                padding = float.Parse(m_Input_PaddingTop.value);
             }
             catch
             {
             }
 
             //To mili
-            num = Ins_StyleHelper.LengthUnit.ConvertUnits(num, _currentCallOutItemData.PaddingUnit, Ins_StyleHelper.LengthUnitT.Millimeters, -1);
+            padding = Ins_StyleHelper.LengthUnit.ConvertUnits(padding, _currentCallOutItemData.PaddingUnit, Ins_StyleHelper.LengthUnitT.Millimeters, -1);
             // Only w is replaced, matching the top field.
-            _currentCallOutItemData.PaddingInMili = new Vector4(_currentCallOutItemData.PaddingInMili.x, _currentCallOutItemData.PaddingInMili.y, _currentCallOutItemData.PaddingInMili.z, num);
+            _currentCallOutItemData.PaddingInMili = new Vector4(_currentCallOutItemData.PaddingInMili.x, _currentCallOutItemData.PaddingInMili.y, _currentCallOutItemData.PaddingInMili.z, padding);
         });
 
         // Vector snapshot.
@@ -1746,21 +1746,21 @@ public class Ins_PageDesign_CallOutProperties : Base_PageDesign_Property
         EventDelegate.Add(m_Input_MarginX.onChange, () =>
         {
             //Parse value
-            float num = 0;
+            float margin = 0;
             // Unparseable text leaves the value at 0.
             try
             {
                 // The typed value is in PaddingUnit.
-                num = float.Parse(m_Input_MarginX.value);
+                margin = float.Parse(m_Input_MarginX.value);
             }
             catch
             {
             }
 
             //To mili
-            num = Ins_StyleHelper.LengthUnit.ConvertUnits(num, _currentCallOutItemData.PaddingUnit, Ins_StyleHelper.LengthUnitT.Millimeters, -1);
+            margin = Ins_StyleHelper.LengthUnit.ConvertUnits(margin, _currentCallOutItemData.PaddingUnit, Ins_StyleHelper.LengthUnitT.Millimeters, -1);
             // x is the horizontal margin. y is kept.
-            _currentCallOutItemData.MarginInMili = new Vector2(num, _currentCallOutItemData.MarginInMili.y);
+            _currentCallOutItemData.MarginInMili = new Vector2(margin, _currentCallOutItemData.MarginInMili.y);
         });
 
         // prevVector is a Vector4. The Vector2 margin is widened on save and narrowed back on
@@ -1813,21 +1813,21 @@ public class Ins_PageDesign_CallOutProperties : Base_PageDesign_Property
         EventDelegate.Add(m_Input_MarginY.onChange, () =>
         {
             //Parse value
-            float num = 0;
+            float margin = 0;
             // Unparseable text leaves the value at 0.
             try
             {
                 // The typed value is in PaddingUnit.
-                num = float.Parse(m_Input_MarginY.value);
+                margin = float.Parse(m_Input_MarginY.value);
             }
             catch
             {
             }
 
             //To mili
-            num = Ins_StyleHelper.LengthUnit.ConvertUnits(num, _currentCallOutItemData.PaddingUnit, Ins_StyleHelper.LengthUnitT.Millimeters, -1);
+            margin = Ins_StyleHelper.LengthUnit.ConvertUnits(margin, _currentCallOutItemData.PaddingUnit, Ins_StyleHelper.LengthUnitT.Millimeters, -1);
             // Only y is replaced.
-            _currentCallOutItemData.MarginInMili = new Vector2(_currentCallOutItemData.MarginInMili.x, num);
+            _currentCallOutItemData.MarginInMili = new Vector2(_currentCallOutItemData.MarginInMili.x, margin);
         });
 
         // Margin snapshot, stored in the shared prevVector.

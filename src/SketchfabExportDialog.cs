@@ -146,10 +146,10 @@ public class SketchfabExporterDialog : MonoBehaviour
         NGUIText.rectWidth = 1000000;
         NGUIText.regionWidth = 1000000;
         NGUIText.Update();
-        float num = NGUIText.CalculatePrintedSize(m_loggedInMessage.text).x;
+        float textWidth = NGUIText.CalculatePrintedSize(m_loggedInMessage.text).x;
         // The left anchor is set from the right anchor minus the text width, so the label grows to
         // the left from a fixed right edge.
-        m_loggedInMessage.leftAnchor.absolute = m_loggedInMessage.rightAnchor.absolute - (int)num;
+        m_loggedInMessage.leftAnchor.absolute = m_loggedInMessage.rightAnchor.absolute - (int)textWidth;
         m_loggedInMessage.UpdateAnchors();
         m_descDraggingOut = false;
         m_descDraggingNext = 0f;

@@ -184,10 +184,10 @@ public class BucketItem
     {
         int count;
 
-        foreach (var num in numCountMap.Keys)
-            if (NumberCountMap.TryGetValue(num, out count))
+        foreach (var number in numCountMap.Keys)
+            if (NumberCountMap.TryGetValue(number, out count))
             {
-                if (numCountMap[num] > count) return false;
+                if (numCountMap[number] > count) return false;
             }
             else
             {
@@ -226,8 +226,8 @@ public class BucketItem
             // The three-part form is tried first, so "2 x 3 x 4" yields 2, 3 and 4.
             var matches = Regex.Matches(Description, @"\d+ x \d+ x \d+|\d+ x \d+");
             foreach (Match m in matches)
-            foreach (var num in m.Value.Split('x'))
-                numberList.Add(int.Parse(num.Trim()));
+            foreach (var number in m.Value.Split('x'))
+                numberList.Add(int.Parse(number.Trim()));
         }
     }
 

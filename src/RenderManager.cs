@@ -526,10 +526,10 @@ public class RenderManager : IInitializable, System.IDisposable {
             int slash = path.LastIndexOf("/");
             string fileName = path.Substring(slash + 1);
             if (fileName.StartsWith(prefix) && fileName.EndsWith(ext)) {
-                int num;
-                if (int.TryParse(fileName.Substring(prefix.Length, fileName.Length - prefix.Length - ext.Length), out num)) {
-                    if (num > currentSettingsNum) {
-                        currentSettingsNum = num;
+                int settingsNumber;
+                if (int.TryParse(fileName.Substring(prefix.Length, fileName.Length - prefix.Length - ext.Length), out settingsNumber)) {
+                    if (settingsNumber > currentSettingsNum) {
+                        currentSettingsNum = settingsNumber;
                         result = fileName;
                     }
                 }

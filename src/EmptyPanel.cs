@@ -13,19 +13,19 @@ public class EmptyPanel : MonoBehaviour {
 			_prefab = Resources.Load("UI Elements/EmptyPanel") as GameObject;
 		}
 
-		GameObject obj = GameObject.Instantiate(_prefab);
+		GameObject emptyPanel = GameObject.Instantiate(_prefab);
 
 
 		//add to the panel for overlay on the canvas.
 		GameObject panel = null;
 		panel = GameObject.Find("PanelForOverlay");
 		if (panel != null) {
-			obj.transform.SetParent(panel.transform);
+			emptyPanel.transform.SetParent(panel.transform);
 		}
-		obj.transform.localScale = Vector3.one;
-		obj.transform.localPosition = Vector3.zero;
-		obj.GetComponent<UIPanel>().depth = depth;
-		return obj;
+		emptyPanel.transform.localScale = Vector3.one;
+		emptyPanel.transform.localPosition = Vector3.zero;
+		emptyPanel.GetComponent<UIPanel>().depth = depth;
+		return emptyPanel;
 	}
 
 

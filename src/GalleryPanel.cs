@@ -426,25 +426,25 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 		}
 		foreach (Bucket category in categoryList)
 		{
-			GameObject gameObject = UnityEngine.Object.Instantiate(Resources.Load("CategoryTitle")) as GameObject;
-			gameObject.transform.SetParent(uiGridForCategoryTitles.transform);
-			gameObject.transform.localScale = Vector3.one;
-			gameObject.transform.position = Vector3.zero;
-			gameObject.transform.Find("Label").GetComponent<UILabel>().text = category.BucketName + " (" + category.CachedBucketItemList.Count + ")";
-			UIWidget component = gameObject.GetComponent<UIWidget>();
-			component.topAnchor.target = uiGridForCategoryTitles.transform;
-			component.bottomAnchor.target = uiGridForCategoryTitles.transform;
-			component.leftAnchor.target = uiGridForCategoryTitles.transform;
-			component.rightAnchor.target = uiGridForCategoryTitles.transform;
+			GameObject titleObject = UnityEngine.Object.Instantiate(Resources.Load("CategoryTitle")) as GameObject;
+			titleObject.transform.SetParent(uiGridForCategoryTitles.transform);
+			titleObject.transform.localScale = Vector3.one;
+			titleObject.transform.position = Vector3.zero;
+			titleObject.transform.Find("Label").GetComponent<UILabel>().text = category.BucketName + " (" + category.CachedBucketItemList.Count + ")";
+			UIWidget titleWidget = titleObject.GetComponent<UIWidget>();
+			titleWidget.topAnchor.target = uiGridForCategoryTitles.transform;
+			titleWidget.bottomAnchor.target = uiGridForCategoryTitles.transform;
+			titleWidget.leftAnchor.target = uiGridForCategoryTitles.transform;
+			titleWidget.rightAnchor.target = uiGridForCategoryTitles.transform;
 			// The title spans from 20 pixels above its y offset to 4 pixels below it, 24 pixels in
 			// all, which matches the header step.
-			component.topAnchor.absolute = -categoryYOffsetForTitleMap[category] + 20;
-			component.bottomAnchor.absolute = -categoryYOffsetForTitleMap[category] - 4;
-			component.leftAnchor.absolute = 0;
-			component.rightAnchor.absolute = 0;
+			titleWidget.topAnchor.absolute = -categoryYOffsetForTitleMap[category] + 20;
+			titleWidget.bottomAnchor.absolute = -categoryYOffsetForTitleMap[category] - 4;
+			titleWidget.leftAnchor.absolute = 0;
+			titleWidget.rightAnchor.absolute = 0;
 			// The anchors are resolved once on start, because the titles are rebuilt whenever the
 			// layout changes.
-			component.updateAnchors = UIRect.AnchorUpdate.OnStart;
+			titleWidget.updateAnchors = UIRect.AnchorUpdate.OnStart;
 		}
 		isNeedRedrawCategoryTitles = false;
 	}
@@ -493,24 +493,24 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 			}
 			for (int j = numOfImage; j < cellCount; j++)
 			{
-				GameObject gameObject = _container.InstantiatePrefab(TexturePrefab);
-				gameObject.transform.SetParent(uiGridForBrickTexture.transform);
-				gameObject.name = j.ToString();
-				UITexture component = gameObject.GetComponent<UITexture>();
-				component.mainTexture = null;
-				gameObject.transform.localScale = Vector3.one;
-				gameObject.transform.position = Vector3.zero;
-				component.depth = 1;
+				GameObject cellObject = _container.InstantiatePrefab(TexturePrefab);
+				cellObject.transform.SetParent(uiGridForBrickTexture.transform);
+				cellObject.name = j.ToString();
+				UITexture cellTexture = cellObject.GetComponent<UITexture>();
+				cellTexture.mainTexture = null;
+				cellObject.transform.localScale = Vector3.one;
+				cellObject.transform.position = Vector3.zero;
+				cellTexture.depth = 1;
 				// The description label is shown only on cells that are at least 96 pixels wide.
 				if (ItemWidth < 96)
 				{
-					gameObject.transform.Find("Desc").gameObject.SetActive(false);
+					cellObject.transform.Find("Desc").gameObject.SetActive(false);
 				}
 				else
 				{
-					gameObject.transform.Find("Desc").gameObject.SetActive(true);
+					cellObject.transform.Find("Desc").gameObject.SetActive(true);
 				}
-				UIWidget widget = component.GetComponent<UIWidget>();
+				UIWidget widget = cellTexture.GetComponent<UIWidget>();
 				widget.width = ItemWidth;
 				widget.height = ItemWidth;
 				widget.UpdateAnchors();
@@ -554,12 +554,12 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 		{
 			verticalScrollBar.gameObject.SetActive(true);
 		}
-		Vector2 vector = uiGridForBrickTexture.transform.localPosition;
-		vector.y = scrollViewWidget.height / 2;
-		uiGridForBrickTexture.transform.localPosition = vector;
-		vector = uiGridForCategoryTitles.transform.localPosition;
-		vector.y = scrollViewWidget.height / 2;
-		uiGridForCategoryTitles.transform.localPosition = vector;
+		Vector2 gridPosition = uiGridForBrickTexture.transform.localPosition;
+		gridPosition.y = scrollViewWidget.height / 2;
+		uiGridForBrickTexture.transform.localPosition = gridPosition;
+		gridPosition = uiGridForCategoryTitles.transform.localPosition;
+		gridPosition.y = scrollViewWidget.height / 2;
+		uiGridForCategoryTitles.transform.localPosition = gridPosition;
 		int startIndex = 0;
 		int endIndex = 0;
 		if (numOfItem == 0)
@@ -611,8 +611,8 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 		List<Transform> childListOfGridForBrickTexture = ChildListOfGridForBrickTexture;
 		for (int slot = numOfImage - 1; slot >= 0; slot--)
 		{
-			UITexture component = childListOfGridForBrickTexture[slot].GetComponent<UITexture>();
-			IBrickTexture brickTexture = component.GetComponent<IBrickTexture>();
+			UITexture cellTexture = childListOfGridForBrickTexture[slot].GetComponent<UITexture>();
+			IBrickTexture brickTexture = cellTexture.GetComponent<IBrickTexture>();
 			int row = 0;
 			int column = 0;
 			BucketItem bucketItem = null;
@@ -640,19 +640,19 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 			}
 			if (indexToBucketItemMap.TryGetValue(itemIndex, out bucketItem))
 			{
-				component.gameObject.SetActive(true);
+				cellTexture.gameObject.SetActive(true);
 				brickTexture.CurrentPalette = CurrentPalette;
 				brickTexture.BucketItem = bucketItem;
 			}
 			else
 			{
 				brickTexture.BucketItem = null;
-				component.gameObject.SetActive(false);
+				cellTexture.gameObject.SetActive(false);
 			}
 			// NGUI y grows upward, so rows go down from the grid top. The header offset of this
 			// item's category is subtracted, and there is a margin of 4 pixels on the left and
 			// top.
-			component.SetRect(column * ItemWidth + margin, -row * ItemWidth - ItemWidth + headerOffset, ItemWidth, ItemWidth);
+			cellTexture.SetRect(column * ItemWidth + margin, -row * ItemWidth - ItemWidth + headerOffset, ItemWidth, ItemWidth);
 			if (brickTexture.BucketItem != null)
 			{
 				_flatteningService.RequestAndCheckModelFlattening(brickTexture.BucketItem.ModelFileName);
@@ -778,12 +778,12 @@ public class GalleryPanel : MonoBehaviour, IGalleryPanel
 	{
 		// 24 pixels are kept back for the scroll bar, and there is always at least one column.
 		// With a width of 280 and items of 64, that gives 4 columns.
-		int num = (scrollViewWidget.width - 24) / ItemWidth;
-		if (num < 1)
+		int columnCount = (scrollViewWidget.width - 24) / ItemWidth;
+		if (columnCount < 1)
 		{
-			num = 1;
+			columnCount = 1;
 		}
-		return num;
+		return columnCount;
 	}
 
 	private void Start()

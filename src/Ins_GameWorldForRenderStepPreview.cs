@@ -185,10 +185,10 @@ public class Ins_GameWorldForRenderStepPreview : MonoBehaviour
             partPrefab = Resources.Load("Part") as GameObject;
         }
 
-        var gameObject = Instantiate(partPrefab);
-        gameObject.transform.name = part.PartName + "_" + part.ColorCode;
-        gameObject.transform.SetParent(transform);
-        var DrawableElement = gameObject.GetComponent(typeof(Ins_DrawableElement)) as Ins_DrawableElement;
+        var partObject = Instantiate(partPrefab);
+        partObject.transform.name = part.PartName + "_" + part.ColorCode;
+        partObject.transform.SetParent(transform);
+        var DrawableElement = partObject.GetComponent(typeof(Ins_DrawableElement)) as Ins_DrawableElement;
         DrawableElement.IsForStepEditor = false;
         DrawableElement.Draw(part);
         DrawableElement.UpdateFromPartTransform();
@@ -224,7 +224,7 @@ public class Ins_GameWorldForRenderStepPreview : MonoBehaviour
             m_modelBounds.Encapsulate(b3d);
         }
 
-        return gameObject;
+        return partObject;
     }
 
     private void HandlePrepareOpenLDrawFile()
@@ -455,10 +455,10 @@ public class Ins_GameWorldForRenderStepPreview : MonoBehaviour
             Socket workingSocket = socket.EndAccept(ar);
 
             // when a client connects
-            AsyncObject obj = new AsyncObject(1024);
-            obj.WorkingSocket = workingSocket;
-            workingSocket.BeginReceive(obj.Buffer, 0, obj.Buffer.Length, 0,
-                new System.AsyncCallback(callback_ReceiveFileOpenMessage), obj);
+            AsyncObject receiveState = new AsyncObject(1024);
+            receiveState.WorkingSocket = workingSocket;
+            workingSocket.BeginReceive(receiveState.Buffer, 0, receiveState.Buffer.Length, 0,
+                new System.AsyncCallback(callback_ReceiveFileOpenMessage), receiveState);
         }
         catch (ObjectDisposedException)
         {
@@ -519,10 +519,10 @@ public class Ins_GameWorldForRenderStepPreview : MonoBehaviour
     /// </summary>
     void callback_ReceiveFileOpenMessage(System.IAsyncResult ar)
     {
-        AsyncObject obj = (AsyncObject)ar.AsyncState;
-        if (obj.WorkingSocket.EndReceive(ar) > 0)
+        AsyncObject receiveState = (AsyncObject)ar.AsyncState;
+        if (receiveState.WorkingSocket.EndReceive(ar) > 0)
         {
-            List<string> filesPath = splitFileOpenMessage(obj.Buffer);
+            List<string> filesPath = splitFileOpenMessage(receiveState.Buffer);
 
             // We have received a message.
             foreach (var filePath in filesPath)

@@ -34,8 +34,8 @@ public class Ins_CustomLayoutSaveDialog : MonoBehaviour
 
     public static Ins_CustomLayoutSaveDialog Instantiate(string layoutName)
     {
-        GameObject obj = Instantiate(Resources.Load("UI Elements/InstructionMaker/Ins_CustomLayoutSaveDialog")) as GameObject;
-        Ins_CustomLayoutSaveDialog dialog = obj.GetComponent<Ins_CustomLayoutSaveDialog>();
+        GameObject dialogObject = Instantiate(Resources.Load("UI Elements/InstructionMaker/Ins_CustomLayoutSaveDialog")) as GameObject;
+        Ins_CustomLayoutSaveDialog dialog = dialogObject.GetComponent<Ins_CustomLayoutSaveDialog>();
         // Runs after Awake has resolved the child widgets, since Instantiate calls Awake before
         // returning; calling it earlier would hit null references.
         dialog.setCheckBoxValue(Preferences.Instance.InstructionMakerPref.IsSaveCompPositionWithCustomLayout);
@@ -43,11 +43,11 @@ public class Ins_CustomLayoutSaveDialog : MonoBehaviour
         GameObject toParent = GameObject.Find("PanelForOverlay");
         if(toParent != null)
         {
-            obj.transform.SetParent(toParent.transform);
+            dialogObject.transform.SetParent(toParent.transform);
         }
         
-        obj.transform.localScale = Vector3.one;
-        obj.transform.localPosition = Vector3.zero;
+        dialogObject.transform.localScale = Vector3.one;
+        dialogObject.transform.localPosition = Vector3.zero;
 
         return dialog;
     }

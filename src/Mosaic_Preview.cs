@@ -64,10 +64,10 @@ public class Mosaic_Preview : MonoBehaviour
             return;
         }
         Vector2Int adjutedTetureSize = Mosaic_Preview.GetAdjutedTetureSize(cachedTexture);
-        float num = 1f * cachedTexture.width / cachedTexture.height;
-        if (num >= 2f || num <= 0.5f)
+        float aspectRatio = 1f * cachedTexture.width / cachedTexture.height;
+        if (aspectRatio >= 2f || aspectRatio <= 0.5f)
         {
-            if ((double)num > 1.0)
+            if ((double)aspectRatio > 1.0)
             {
                 this.m_scrollView.movement = UIScrollView.Movement.Horizontal;
             }

@@ -9,19 +9,19 @@ public class CollapsableWidget_Container : MonoBehaviour
     /// </summary>
     public int getHeight()
     {
-        int val = 0;
+        int totalHeight = 0;
         for (int i = 0; i < gameObject.transform.childCount; ++i)
         {
             if (gameObject.transform.GetChild(i).GetComponent<UIFlow>() != null)
             {
                 gameObject.transform.GetChild(i).GetComponent<UIFlow>().Reposition();
-                val += gameObject.transform.GetChild(i).GetComponent<UIFlow>().height;
+                totalHeight += gameObject.transform.GetChild(i).GetComponent<UIFlow>().height;
             }
             else
             {
                 if (gameObject.transform.GetChild(i).GetComponent<UIWidget>() != null)
                 {
-                    val += gameObject.transform.GetChild(i).GetComponent<UIWidget>().height;
+                    totalHeight += gameObject.transform.GetChild(i).GetComponent<UIWidget>().height;
                 }
                 else
                 {
@@ -31,7 +31,7 @@ public class CollapsableWidget_Container : MonoBehaviour
             }
         }
 
-        return val;
+        return totalHeight;
     }
 
 

@@ -506,10 +506,10 @@ public class MosaicWindow : MonoBehaviour
 
 				// Negative prices are treated as unknown and skipped. The baseplate keeps colour
 				// 15 if no colour has a price of zero or more.
-				var val = priceInfo.GetPriceWithConfig(_priceGuidePreferences);
-				if (val >= 0 && val < minVal)
+				var price = priceInfo.GetPriceWithConfig(_priceGuidePreferences);
+				if (price >= 0 && price < minVal)
 				{
-					minVal = val;
+					minVal = price;
 					l.ColorCode = _colorLibrary.GetLDrawColorCodeFromBLId(color.ColorId);
 				}
 			}

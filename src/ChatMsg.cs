@@ -7,11 +7,11 @@ public class ChatMsg : MonoBehaviour
 
     public static ChatMsg Instantiate()
     {
-        GameObject obj = Instantiate(Resources.Load("UI Elements/ChatMsg")) as GameObject;
-        ChatMsg script = obj.GetComponent<ChatMsg>();
+        GameObject messageObject = Instantiate(Resources.Load("UI Elements/ChatMsg")) as GameObject;
+        ChatMsg script = messageObject.GetComponent<ChatMsg>();
 
-        obj.transform.localScale = Vector3.one;
-        obj.transform.localPosition = Vector3.zero;
+        messageObject.transform.localScale = Vector3.one;
+        messageObject.transform.localPosition = Vector3.zero;
 
         return script;
     }

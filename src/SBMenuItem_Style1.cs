@@ -191,11 +191,11 @@ public class SBMenuItem_Style1 : SBMenuItem
     public override void init()
     {
         // The first label text seen becomes the stored text, unless a text was already assigned.
-        var text = this.transform.Find("name").GetComponent<UILabel>();
+        var nameLabel = this.transform.Find("name").GetComponent<UILabel>();
 
         if (originalText == null)
         {
-            originalText = text.text;
+            originalText = nameLabel.text;
         }
 
         // An item with children is flagged as having a child. Only an item without children gets
@@ -208,8 +208,8 @@ public class SBMenuItem_Style1 : SBMenuItem
         {
             if (isOpenDialog == true)
             {
-                text = this.transform.Find("name").GetComponent<UILabel>();
-                text.text = originalText + "...";
+                nameLabel = this.transform.Find("name").GetComponent<UILabel>();
+                nameLabel.text = originalText + "...";
             }
         }
 

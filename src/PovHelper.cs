@@ -122,17 +122,17 @@ public class PovHelper
     /// </summary>
     public static string floatToString(double value, int fractionalDigits = 6)
     {
-        string text;
+        string result;
         try
         {
             string formatted = PovHelper.floatToString((decimal)value, fractionalDigits);
-            text = formatted;
+            result = formatted;
         }
         catch (Exception)
         {
-            text = "0";
+            result = "0";
         }
-        return text;
+        return result;
     }
     /// <summary>
     /// Math.Round throws for fractionalDigits outside 0..28; the catch keeps the value unrounded.
@@ -159,11 +159,11 @@ public class PovHelper
         // 333, so the result is 3/9 + 2 = 2.333. For -2500 it is 2.5.
         if (size < 0)
         {
-            int num = -size % 1000;
+            int lastThreeDigits = -size % 1000;
             size = -size;
             for (int i = 0; i < 10; i++)
             {
-                if (num == i + i * 10 + i * 100)
+                if (lastThreeDigits == i + i * 10 + i * 100)
                 {
                     return ((float)i) / 9f + ((float)(size / 1000));
                 }
@@ -186,16 +186,16 @@ public class PovHelper
     public static bool shouldSmooth(Vector3 normal1, Vector3 normal2)
     {
         Vector3 normalized = normal2.normalized;
-        float num;
+        float dot;
         if (PovHelper.shouldFlipNormal(normal1, normalized))
         {
-            num = Vector3.Dot(normalized, -normal1);
+            dot = Vector3.Dot(normalized, -normal1);
         }
         else
         {
-            num = Vector3.Dot(normalized, normal1);
+            dot = Vector3.Dot(normalized, normal1);
         }
-        return num > 0.9063078f;
+        return dot > 0.9063078f;
     }
     public static bool shouldFlipNormal(Vector3 normal1, Vector3 normal2)
     {
@@ -205,10 +205,10 @@ public class PovHelper
             return false;
         }
 
-        float num = Vector3.Dot(normal1, normal2);
+        float dot = Vector3.Dot(normal1, normal2);
         // A dot product within 0.0001 of zero, which means near perpendicular, is not treated as
         // opposite.
-        return !PovHelper.fEq(num, 0f) && (double)num < 0.0;
+        return !PovHelper.fEq(dot, 0f) && (double)dot < 0.0;
     }
     /// <summary>
     /// Determinant of the upper-left 3x3 block, indexed in Unity's column-major order. A negative
@@ -224,8 +224,8 @@ public class PovHelper
         PovExporter.log(PovExporter.LogType.SmoothCalc, "p0 = " + point.ToString() + ", p1 = " + p1.ToString() + ", p2 = " + p2.ToString());
         // |(p2-p1)×(p2-p0)| / |p2-p1| is the distance from p0 to the infinite line through p1 and
         // p2. If p1 equals p2 this divides by zero.
-        Vector3 vector = Vector3.Cross(p2 - p1, p2 - point);
-        float magnitude = vector.magnitude;
+        Vector3 cross = Vector3.Cross(p2 - p1, p2 - point);
+        float magnitude = cross.magnitude;
         float magnitude2 = (p2 - p1).magnitude;
         if (bSegment)
         {
@@ -406,11 +406,11 @@ public class PovHelper
         }
         else
         {
-            string text = model.FileName.ToLower().Replace("\\", "/").Trim();
-            text = LDrawPathUtility.ExtractFileNameFromPath(text);
+            string normalizedName = model.FileName.ToLower().Replace("\\", "/").Trim();
+            normalizedName = LDrawPathUtility.ExtractFileNameFromPath(normalizedName);
 
             LDrawModel value;
-            if (PovHelper.m_modelForRender.TryGetValue(text, out value))
+            if (PovHelper.m_modelForRender.TryGetValue(normalizedName, out value))
             {
                 result = value;
             }
@@ -426,13 +426,13 @@ public class PovHelper
     {
         LDrawModel result;
 
-        string text = fileName.ToLower().Replace("\\", "/").Trim();
-        text = LDrawPathUtility.ExtractFileNameFromPath(text);
+        string normalizedName = fileName.ToLower().Replace("\\", "/").Trim();
+        normalizedName = LDrawPathUtility.ExtractFileNameFromPath(normalizedName);
 
         LDrawModel value;
         // Only uses the cache when a render path exists for the name; otherwise the part is
         // reloaded from the library.
-        if (LDrawPathLibrary.Instance.GetPartPathForRender(text) != null && PovHelper.m_modelForRender.TryGetValue(text, out value))
+        if (LDrawPathLibrary.Instance.GetPartPathForRender(normalizedName) != null && PovHelper.m_modelForRender.TryGetValue(normalizedName, out value))
         {
             result = value;
         }
@@ -478,18 +478,18 @@ public class PovHelper
         {
             return false;
         }
-        int num = 0;
+        int index = 0;
         foreach (char current in prefix)
         {
-            if (char.ToLower(current) != char.ToLower(str[num]))
+            if (char.ToLower(current) != char.ToLower(str[index]))
             {
                 return false;
             }
-            num++;
+            index++;
         }
         // Always true when reached, because the length check means every prefix character has been
         // compared.
-        return num == prefix.Length;
+        return index == prefix.Length;
     }
 
     public static bool stringHasCaseInsensitiveSuffix(string str, string suffix)
@@ -686,9 +686,9 @@ public class PovHelper
     {
         for (int i = 0; i < 3; i++)
         {
-            Vector3 vector;
+            Vector3 vertex;
             // Vertex indices that are missing from points are skipped, not treated as errors.
-            if (points.TryGetValue(triangle.vertexIndices[i], out vector) && PovHelper.vEq(vector, point, epsilon, invEpsilon))
+            if (points.TryGetValue(triangle.vertexIndices[i], out vertex) && PovHelper.vEq(vertex, point, epsilon, invEpsilon))
             {
                 return i;
             }
@@ -711,18 +711,18 @@ public class PovHelper
         {
             return "";
         }
-        string text;
-        if (!PovHelper.exportMessages.TryGetValue(key, out text))
+        string message;
+        if (!PovHelper.exportMessages.TryGetValue(key, out message))
         {
-            text = "ERROR_EXPORT_MESSAGE_NO_SUCH_KEY";
+            message = "ERROR_EXPORT_MESSAGE_NO_SUCH_KEY";
         }
         // The %s replacement and the \n unescaping happen only when arg is given. Without arg the
         // raw text is returned, and any braces in the text would make string.Format throw.
         if (arg != null)
         {
-            text = string.Format(text.Replace("%s", "{0}").Replace("\\n", "\n"), arg);
+            message = string.Format(message.Replace("%s", "{0}").Replace("\\n", "\n"), arg);
         }
-        return text;
+        return message;
     }
     /// <summary>
     /// Reads key=value lines and skips ';' comments. Keys that end in digits are continuation
@@ -766,8 +766,8 @@ public class PovHelper
                                             break;
                                         }
                                     }
-                                    bool flag = i > 0;
-                                    if (flag)
+                                    bool hasDigitSuffix = i > 0;
+                                    if (hasDigitSuffix)
                                     {
                                         key = key.Substring(0, key.Length - i).Trim();
                                         if (key.Length == 0)
@@ -787,7 +787,7 @@ public class PovHelper
                                             // A new key ends the pending group, which is stored
                                             // before the new line is handled.
                                             PovHelper.exportMessages[pendingKey] = pendingMessage;
-                                            if (flag)
+                                            if (hasDigitSuffix)
                                             {
                                                 pendingKey = key;
                                                 pendingMessage = value;
@@ -802,7 +802,7 @@ public class PovHelper
                                     }
                                     else
                                     {
-                                        if (flag)
+                                        if (hasDigitSuffix)
                                         {
                                             pendingKey = key;
                                             pendingMessage = value;
@@ -852,14 +852,14 @@ public class PovHelper
         }
         PovExporter.log(PovExporter.LogType.PrimSub, "filename: " + filename);
         filenameNumerator = PovHelper.startingInt(filename);
-        int num = 1;
+        int dashIndex = 1;
         // Scans for the first '-' from index 1; a name with no '-' there runs off the end and
         // throws.
-        while (!filename[num].Equals('-'))
+        while (!filename[dashIndex].Equals('-'))
         {
-            num++;
+            dashIndex++;
         }
-        string str = filename.Substring(num + 1);
+        string str = filename.Substring(dashIndex + 1);
         PovExporter.log(PovExporter.LogType.PrimSub, "filename next: " + str);
         filenameDenom = PovHelper.startingInt(str);
         PovExporter.log(PovExporter.LogType.PrimSub, string.Concat(new string[]
@@ -890,25 +890,25 @@ public class PovHelper
     /// </summary>
     private static int getStartingFractionLength(string filename)
     {
-        int num = filename.Length;
+        int filenameLength = filename.Length;
         int i;
-        for (i = 0; i < num; i++)
+        for (i = 0; i < filenameLength; i++)
         {
             if (!char.IsDigit(filename[i]))
             {
                 break;
             }
-            if (i + 1 == num)
+            if (i + 1 == filenameLength)
             {
                 break;
             }
         }
-        if (i == num || !filename[i].Equals('-'))
+        if (i == filenameLength || !filename[i].Equals('-'))
         {
             return 0;
         }
         i++;
-        if (i == num || !char.IsDigit(filename[i]))
+        if (i == filenameLength || !char.IsDigit(filename[i]))
         {
             return 0;
         }
@@ -1150,13 +1150,13 @@ public class PovHelper
             }
             if (rinLen > 0)
             {
-                int num = startingFractionLength + rinLen;
-                while (char.IsDigit(filename[num]))
+                int digitEnd = startingFractionLength + rinLen;
+                while (char.IsDigit(filename[digitEnd]))
                 {
-                    num++;
+                    digitEnd++;
                 }
                 // The digits must run right up to ".dat", and there must be at least one.
-                if (num > startingFractionLength + rinLen && num == length - 4)
+                if (digitEnd > startingFractionLength + rinLen && digitEnd == length - 4)
                 {
                     return true;
                 }
@@ -1206,12 +1206,12 @@ public class PovHelper
     /// </summary>
     public static int turnVector(float vx1, float vy1, float vx2, float vy2)
     {
-        float num = vx1 * vy2 - vy1 * vx2;
-        if ((double)num > 0.0)
+        float cross = vx1 * vy2 - vy1 * vx2;
+        if ((double)cross > 0.0)
         {
             return 1;
         }
-        if ((double)num < 0.0)
+        if ((double)cross < 0.0)
         {
             return -1;
         }

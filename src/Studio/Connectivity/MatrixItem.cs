@@ -35,7 +35,7 @@ namespace Studio.Connectivity
 		public IConnectivity OriginalConnectivity { get { return this; } set { } }
 
 		public ITransformable ParentTransformable {
-			get { return ParentConnectivity.ParentTransformable; }
+			get { return ParentConnectivity?.ParentTransformable; }
 			set { }
 		}
 

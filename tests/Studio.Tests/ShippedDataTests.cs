@@ -226,6 +226,28 @@ namespace Studio.Tests
             Assert.Equal(new[] { parts[4] }, manager.getConnectedPartsForRotation(hinge));
         }
 
+        /// <summary>
+        /// The palette's "=compatible(...)" search, with no coupled-items file in the data folder but one in a
+        /// new parts update, lists the parts the update couples to the brick's hole.
+        /// </summary>
+        [Fact]
+        public void CompatibleSearch_ListsThePartsANewPartsUpdateCouplesWithoutAFileInTheDataFolder()
+        {
+            var update = Directory.CreateDirectory(Path.Combine(_work, "Updates", "1")).FullName;
+            File.WriteAllLines(Path.Combine(update, CoupledBrickService.CoupledBrickFileName), new[] { "hole_65\tplate2x2.dat" });
+            BindConnectivity();
+            var brick = Open("brick.ldr", "1 4 0 0 0 1 0 0 0 1 0 0 0 1 brick2x2.dat").ActiveModel.SubLDrawPartsList.Single();
+            var database = _container.Resolve<Studio.Application.Services.Physics.IConnectivityDatabaseService>();
+            database.Initialize();
+            EngineScene.RunFramesUntil(() => database.IsPhysicsForModelLoaded(brick.PartName), 20);
+            _container.BindInterfacesAndSelfTo<CoupledBrickService>().AsSingle();
+            var main = InstallPalettes().MainPalette;
+
+            main.updateCachedSearchResult("=compatible(sbrick2x2)");
+
+            Assert.Equal(new[] { "plate2x2.dat" }, main.Buckets.SelectMany(category => category.CachedBucketItemList).Select(item => item.ModelFileName).Distinct());
+        }
+
         [Fact]
         public void OutdatedPartNames_TheOldBrickNameIsReplacedByTheCurrentOne()
         {

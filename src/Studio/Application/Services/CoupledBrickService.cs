@@ -94,12 +94,11 @@ namespace Studio.Application.Services
             if (!_fileSystemService.FileExists(mappingFilePath))
             {
                 Debug.Log("No Mapping File Exist");
-                return;
             }
 
             _mappingMap = new Dictionary<string, List<string>>();
 
-            var mappingFile = _fileSystemService.ReadAllLines(mappingFilePath);
+            var mappingFile = _fileSystemService.FileExists(mappingFilePath) ? _fileSystemService.ReadAllLines(mappingFilePath) : new string[0];
             for (var i = 0; i < mappingFile.Length; i++)
             {
                 var splitDataToken = mappingFile[i].ToLower().Split('\t');
@@ -215,13 +214,12 @@ namespace Studio.Application.Services
             if (!_fileSystemService.FileExists(mappingFilePath))
             {
                 Debug.Log("No Mapping File Exist");
-                return;
             }
 
             _additionalMappingMap = new Dictionary<string, List<string>>();
             _excludingMappingMap = new Dictionary<string, List<string>>();
 
-            var mappingFile = _fileSystemService.ReadAllLines(mappingFilePath);
+            var mappingFile = _fileSystemService.FileExists(mappingFilePath) ? _fileSystemService.ReadAllLines(mappingFilePath) : new string[0];
             foreach (var line in mappingFile)
             {
                 var splitDataToken = line.ToLower().Split('\t');

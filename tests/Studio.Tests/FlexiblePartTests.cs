@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Cysharp.Threading.Tasks;
 using Script.FlexiblePartManipulator;
 using UI_Script.World;
@@ -41,6 +42,32 @@ namespace Studio.Tests
             child.transform.localPosition = new Vector3(0, y, 0);
             var part = new LDrawPart(name) { TransformMatrix = Matrix4x4.Translate(child.transform.localPosition) };
             typeof(DrawableElementBase).GetProperty("LDrawPart").SetValue(child.AddComponent<DrawableElement>(), part);
+        }
+
+        /// <summary>
+        /// A hose with tabs, its 51 tubes laid as the rebuilt interior lays them (the centre tube at 24, the tubes
+        /// from 25 on flipped): a frame turns tube 25 as the flipped half, like tube 26.
+        /// </summary>
+        [Fact]
+        public void HoseWithTab_AFrameTurnsTube25AsTheFlippedHalf()
+        {
+            var hose = new GameObject("hose.dat");
+            Element(hose, "750.dat", 0);
+            Element(hose, "755.dat", 0);
+            for (var i = 0; i < 51; i++)
+            {
+                Element(hose, i == 24 ? "756.dat" : "754.dat", -2.56f * (i + 1));
+            }
+            Element(hose, "755.dat", -2.56f * 52);
+            Element(hose, "750.dat", -2.56f * 52);
+            var manipulator = hose.AddComponent<HoseWithTabManipulator>();
+            manipulator.Init(null, new Preferences(null, null, null, null, null));
+            manipulator.InitializeAsync(new LDrawPart("hose.dat") { Model = new LDrawModel() }, hose.transform).Forget();
+
+            EngineLoop.RunFrame(0.02f);
+
+            var tubes = manipulator.LinkTransformList.Select(tube => tube.GetComponent<DrawableElement>().LDrawPart.Rotation).ToList();
+            Assert.True(Quaternion.Angle(tubes[25], tubes[26]) < 90);
         }
 
         /// <summary>Editing the hose again configures the same manipulator again: still one torque spring at each end.</summary>

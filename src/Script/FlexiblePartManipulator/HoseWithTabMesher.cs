@@ -37,9 +37,9 @@ namespace Script.FlexiblePartManipulator
         
                 prevParam = param;
                 
-                // Segment orientation flips after index 25, which follows the split used when the
+                // Segment orientation flips from index 25 on, which follows the split used when the
                 // interior was rebuilt.
-                if (i <= 25)
+                if (i < 25)
                     rotationQuat = rotationQuat * dummyRotQuat ;
                 else
                     rotationQuat = rotationQuat * dummyRotQuat1 ;

@@ -70,6 +70,27 @@ namespace Studio.Tests
             Assert.True(Quaternion.Angle(tubes[25], tubes[26]) < 90);
         }
 
+        /// <summary>A 57539 hose, its end sub-parts among its links: its total length is what its springs rest at, 13.4 at each end.</summary>
+        [Fact]
+        public void Hose57539_TotalLengthIsTheSpringsRestLengths()
+        {
+            var hose = new GameObject("57539.dat");
+            Element(hose, "57539k01.dat", 0);
+            Element(hose, "57539k02.dat", -13.4f);
+            for (var i = 1; i <= 3; i++)
+            {
+                Element(hose, "57539a.dat", -13.4f - 5.2444f * i);
+            }
+            Element(hose, "57539k02.dat", -13.4f - 5.2444f * 4);
+            Element(hose, "57539k01.dat", -26.8f - 5.2444f * 4);
+            var manipulator = hose.AddComponent<Hose8mmRibbed57539Manipulator>();
+            manipulator.Init(null, new Preferences(null, null, null, null, null));
+
+            manipulator.InitializeAsync(new LDrawPart("57539.dat") { Model = new LDrawModel() }, hose.transform).Forget();
+
+            Assert.Equal(manipulator.Springs.Sum(spring => spring.MapToNative().RestLen), manipulator.TotalLength, 3);
+        }
+
         /// <summary>Editing the hose again configures the same manipulator again: still one torque spring at each end.</summary>
         [Fact]
         public void EditedAgain_TheHoseKeepsOneEndTorqueSpringAtEachEnd()

@@ -97,8 +97,9 @@ namespace Script.FlexiblePartManipulator
                 }
             }
             
-            // Example: 20 links at 5.2444 give a total length of 104.888.
-            TotalLength = (LinkTransformList.Count * LinkLength);
+            // As the springs below rest: 13.4 at each end and LinkLength between the links.
+            // Example: 20 links give 2 * 13.4 + 19 * 5.2444 ≈ 126.44.
+            TotalLength = (LinkTransformList.Count - 1) * LinkLength + 2 * k_HeadAndTailSubPositionOffset.magnitude;
 
             var headMass = new Mass(_mass, headMassPosition, true);
             var tailMass = new Mass(_mass, tailMassPosition, true);

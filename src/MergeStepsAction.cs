@@ -62,11 +62,7 @@ public class MergeStepsAction : UndoAction
     {
         // Restore to the selecting editing part before the action.
         setEditingPart();
-        // mergeSteps receives the whole list on each pass, so the merge runs once for every step
-        // in the list.
-        foreach (LDrawStep step in stepList)
-        {
-            BelleMexWrapper.Instance.mergeSteps(stepList, false);
-        }
+        // mergeSteps receives the whole list and merges it in one call, as the merge itself did.
+        BelleMexWrapper.Instance.mergeSteps(stepList, false);
     }
 }

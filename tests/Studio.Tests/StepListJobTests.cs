@@ -82,5 +82,22 @@ namespace Studio.Tests
             _container.Resolve<IUndoRedoService>().Undo();
             Assert.Equal(steps, _file.ActiveModel.Steps);
         }
+
+        /// <summary>Merge: the three steps merged (Ins_MenuHandler.HandleMergeStep), undone and redone, are one step again, and a second undo splits them again.</summary>
+        [Fact]
+        public void ThreeStepsMergedUndoneAndRedone_CanBeUndoneAgain()
+        {
+            var steps = _file.ActiveModel.Steps.ToList();
+            var undoRedo = _container.Resolve<IUndoRedoService>();
+            BelleMexWrapper.Instance.mergeSteps(steps);
+            undoRedo.Undo();
+
+            undoRedo.Redo();
+
+            Assert.Equal(new[] { steps[0] }, _file.ActiveModel.Steps);
+            Assert.Equal(3, steps[0].SubParts.Count);
+            undoRedo.Undo();
+            Assert.Equal(steps, _file.ActiveModel.Steps);
+        }
     }
 }

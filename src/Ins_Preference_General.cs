@@ -65,6 +65,9 @@ public class Ins_Preference_General : MonoBehaviour {
 			Preferences.Instance.InstructionMakerPref.IsAddFlipSymbolUponChangingOrientation = ! Preferences.Instance.InstructionMakerPref.IsAddFlipSymbolUponChangingOrientation;
 			// Update the UI with the preference's value.
 			updateAutoFlipSymbolOption();
+			// Mark it as changed so closing the window asks, and a cancel rolls it back.
+			if( Ins_PreferencesWindow.Current != null )
+				Ins_PreferencesWindow.Current.IsChanged = true;
 		});
 
 

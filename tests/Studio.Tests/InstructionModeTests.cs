@@ -39,5 +39,31 @@ namespace Studio.Tests
             Assert.False(window);
             pref.IsAddFlipSymbolUponChangingOrientation = before;
         }
+
+        /// <summary>The flip-symbol box toggled, then the window closed by its title's button and the question answered Don't Save, takes the toggle back.</summary>
+        [Fact]
+        public void PreferencesWindow_TheFlipSymbolBoxClosedWithoutSaving_IsTakenBack()
+        {
+            if (Studio.Application.Configuration.Path.StudioPath.CachedApplicationDataDirectory.Instance == null)
+            {
+                new Studio.Application.Configuration.Path.StudioPath.CachedApplicationDataDirectory(System.IO.Path.GetTempPath());
+            }
+            var pref = (Preferences.Instance ?? new Preferences(null, null, null, null, null)).InstructionMakerPref;
+            var before = pref.IsAddFlipSymbolUponChangingOrientation;
+            var window = Ins_PreferencesWindow.Instantiate();
+            EngineLoop.RunFrame(0.02f);
+
+            UICamera.Click(window.transform.Find("Contents/AutoFlipSymbol").gameObject);
+            UICamera.Click(window.transform.Find("Title/CloseButton").gameObject);
+            EngineLoop.RunFrame(0.02f);
+            var question = GameObject.Find("SaveNoCancelMessageDialog(Clone)");
+            Assert.NotNull(question);
+            UICamera.Click(question.transform.Find("Don't Save").gameObject);
+            EngineLoop.RunFrame(0.02f);
+
+            Assert.Equal(before, pref.IsAddFlipSymbolUponChangingOrientation);
+            Assert.False(window);
+            pref.IsAddFlipSymbolUponChangingOrientation = before;
+        }
     }
 }

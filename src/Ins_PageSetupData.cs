@@ -125,9 +125,11 @@ public class Ins_PageSetupData
                         x = Ins_StyleHelper.LengthUnit.ConvertUnits(Mathf.Min(Ins_StyleHelper.LengthUnit.ConvertUnits(x, this.LengthUnit, Ins_StyleHelper.LengthUnitT.Pixels), Ins_PageSetupData.MaxPageSizeInPixel), Ins_StyleHelper.LengthUnitT.Pixels, this.LengthUnit);
                         y = Ins_StyleHelper.LengthUnit.ConvertUnits(Mathf.Min(Ins_StyleHelper.LengthUnit.ConvertUnits(y, this.LengthUnit, Ins_StyleHelper.LengthUnitT.Pixels), Ins_PageSetupData.MaxPageSizeInPixel), Ins_StyleHelper.LengthUnitT.Pixels, this.LengthUnit);
 
-                        CustomSize = new Vector2(x, y);
-                        // Orientation is first inferred from the size; an IsPortrait element read
-                        // below overrides it.
+                        // Orientation is first inferred from the size, a wide pair being kept in
+                        // the portrait order that GetPageSize swaps back for landscape; with an
+                        // IsPortrait element, read below, the pair stays as written and the
+                        // element gives the orientation.
+                        CustomSize = x < y || xmlElement.SelectNodes("IsPortrait").Count == 1 ? new Vector2(x, y) : new Vector2(y, x);
                         IsPortrait = x < y;
                     }
                     catch

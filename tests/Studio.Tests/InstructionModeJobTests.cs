@@ -87,6 +87,19 @@ namespace Studio.Tests
             Assert.Equal(new Vector4(12.5f, 12.5f, 10f, 7.5f), pageSetup.Margins);
         }
 
+        /// <summary>A custom page setup wider than tall, with no IsPortrait element, is read as a landscape page of that size.</summary>
+        [Fact]
+        public void PageSetupCustomSizeWiderThanTallIsReadAsThatLandscapePage()
+        {
+            var doc = new System.Xml.XmlDocument();
+            doc.LoadXml("<PageSetup><PaperType>Custom</PaperType><LengthUnit>Pixels</LengthUnit><CustomSize>842 595</CustomSize></PageSetup>");
+
+            var pageSetup = new Ins_PageSetupData(doc.DocumentElement);
+
+            Assert.False(pageSetup.IsPortrait);
+            Assert.Equal(new Vector2(842, 595), pageSetup.GetPaperSize());
+        }
+
         /// <summary>The page setup dialog (the start's prefab, through its factory) turns the page to portrait on Apply.</summary>
         [Fact]
         public void PageSetupSwitchAndApplyTurnThePage()

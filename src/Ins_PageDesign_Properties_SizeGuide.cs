@@ -1263,6 +1263,12 @@ public class Ins_PageDesign_Properties_SizeGuide
             && _currentSizeGuideItemData == Ins_PageDesign_PageView.Current.SelectingSizeGuideItemMeta.ItemData)
             return;
 
+        // If the selection is a size guide with no meta, the old item stays in
+        // _currentSizeGuideItemData, still attached, so reselecting it later needs no resubscribe.
+        // Edits in the panel still act on it.
+        if (Ins_PageDesign_PageView.Current.SelectingSizeGuideItemMeta == null)
+            return;
+
         // Detach from the previous item before switching. Otherwise edits to an item that is no
         // longer shown would keep refreshing this panel.
         if (_currentSizeGuideItemData != null)
@@ -1270,11 +1276,6 @@ public class Ins_PageDesign_Properties_SizeGuide
             _currentSizeGuideItemData.DataChanged -= InitComponents;
             _currentSizeGuideItemData.StyleChanged -= InitComponents;
         }
-
-        // If the selection is a size guide with no meta, the old item is already detached but
-        // stays in _currentSizeGuideItemData. Edits in the panel still act on it.
-        if (Ins_PageDesign_PageView.Current.SelectingSizeGuideItemMeta == null)
-            return;
 
         _currentSizeGuideItemData = Ins_PageDesign_PageView.Current.SelectingSizeGuideItemMeta.ItemData;
         if (_currentSizeGuideItemData != null)

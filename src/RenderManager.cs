@@ -314,7 +314,7 @@ public class RenderManager : IInitializable, System.IDisposable {
                     renderInfo.errorCode = RenderErrorCode.RendererError;
                     renderInfo.status = RenderStatus.Canceled;
                 }
-            } catch (System.Threading.ThreadAbortException e) {
+            } catch (System.Exception e) {
                 if (renderInfo.isThreadAbortedByUser) {
                     renderInfo.errorCode = RenderErrorCode.None;
                     renderInfo.status = RenderStatus.None;

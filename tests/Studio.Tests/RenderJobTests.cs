@@ -74,6 +74,35 @@ namespace Studio.Tests
             Assert.Equal(0f, image.GetPixel(0, 0).a);
         }
 
+        /// <summary>A render whose target name a folder already holds ends as a failed render, not as one still running.</summary>
+        [Fact]
+        public void ARenderWhoseTargetNameAFolderHoldsEndsAsAFailedRender()
+        {
+            Directory.CreateDirectory(Path.Combine(_folder, "out", "model.png"));
+            typeof(Preferences).GetProperty(nameof(Preferences.Instance)).SetValue(null, RuntimeHelpers.GetUninitializedObject(typeof(Preferences)));
+            var pov = new PovRayApplicationPaths();
+            SceneBuilder.FillSerializedFields(pov, new DataFolders(_folder, "http://127.0.0.1:9"));
+            var systemInfo = new SystemInfoService();
+            var paths = new StudioPathInfoManager(new StudioPath.AppDirectory(_folder), new StudioPath.CurrentDirectory(_folder),
+                new StudioPath.CachedApplicationDataDirectory(_folder), new StudioPath.CustomPartsDirectory(_folder), pov, systemInfo);
+            var manager = new RenderManager(_folder, _folder, paths, null, new StudioPath.PhotorealisticRendererDirectory(_folder + "/"),
+                new StudioPath.PhotorealisticRendererBinary(StandIn("PhotorealisticRenderer")), new StudioPath.CustomColorSettings(Path.Combine(_folder, "colors")),
+                pov, null, new FeatureFlags(), systemInfo, null, null);
+            var scene = Path.Combine(_folder, "model.dae");
+            File.WriteAllText(scene, "<COLLADA/>");
+            var render = new RenderInfo
+            {
+                config = new TELBEVEXRendererConfig { ImageWidth = 64, ImageHeight = 48, IsQueueItem = true },
+                CameraInformation = new CameraInformation(),
+                daeFile = scene,
+                targetFile = Path.Combine(_folder, "out", "model.png"),
+            };
+
+            manager.RunThread(render, false);
+
+            Assert.Equal((RenderStatus.Canceled, RenderErrorCode.RendererError), (render.status, render.errorCode));
+        }
+
         /// <summary>The ray-trace settings' Custom details outlast a preset chosen after them and the save at exit.</summary>
         [Fact]
         public void RayTraceCustomDetailsOutlastAPresetAndTheSaveAtExit()

@@ -415,6 +415,10 @@ public class MouseCursorManager : MonoBehaviour, Studio.UI.Handler.ICursorHandle
 
 	void HandleOnOver(GameObject obj, bool isOver)
 	{
+		// A link label's pointer is picked in UpdateCursor, not by the state, so entering or
+		// leaving one queues a redraw even when the state stays the same.
+		if (obj != null && obj.GetComponent<UILabel>() != null && obj.GetComponent<UILabel>().mIsALink)
+			_isNeedUpdateCursor = true;
 		UpdateState();
 	}
 

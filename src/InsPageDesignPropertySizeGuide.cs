@@ -754,13 +754,13 @@ public class InsPageDesignPropertySizeGuide : Base_PageDesign_Property
         // the new visibility.
         EventDelegate.Add(this.m_Button_Visible_On.onClick, new EventDelegate.Callback(() =>
         {
-            this.m_TabControl_Visible.SetActiveTab(1, true);
+            this.m_TabControl_Visible.SetActiveTab(0, true);
         }));
 
-        // Selects tab 0, which through onActived submits the indicator as shown.
+        // Selects tab 1, which through onActived submits the indicator as hidden.
         EventDelegate.Add(this.m_Button_Visible_Off.onClick, new EventDelegate.Callback(() =>
         {
-            this.m_TabControl_Visible.SetActiveTab(0, true);
+            this.m_TabControl_Visible.SetActiveTab(1, true);
         }));
 
         // Every length-indicator edit submits the indicator as shown, whatever its current state.

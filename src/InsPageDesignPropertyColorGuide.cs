@@ -213,11 +213,11 @@ public class InsPageDesignPropertyColorGuide : Base_PageDesign_Property
 		// flag to tab 0 when it is true and to tab 1 when it is false.
 		EventDelegate.Add(m_Button_FontVisibility_On.onClick, delegate
 		{
-			CurrentStyleData.IsVisiblePartColorGuideColorName = false;
+			CurrentStyleData.IsVisiblePartColorGuideColorName = true;
 		});
 		EventDelegate.Add(m_Button_FontVisibility_Off.onClick, delegate
 		{
-			CurrentStyleData.IsVisiblePartColorGuideColorName = true;
+			CurrentStyleData.IsVisiblePartColorGuideColorName = false;
 		});
 		// The item text is passed as the font family unchanged.
 		m_PopUpRoot_FontTypeface.onSelectMenuItem += delegate(SBMenuItem item)

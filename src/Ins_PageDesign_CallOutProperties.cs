@@ -978,7 +978,7 @@ public class Ins_PageDesign_CallOutProperties : Base_PageDesign_Property
         /*Multiplier*/
         EventDelegate.Add(m_Button_Multiplier_Visiblity_On.onClick, () =>
         {
-            // The On button passes false for the multiplier flag.
+            // The On button passes true for the multiplier flag.
             _belleMexWrapper.Ins_PageDesign_StepItem_ChangeCallOutItem(
                 _currentCallOutItemData,
                 //Global
@@ -994,7 +994,7 @@ public class Ins_PageDesign_CallOutProperties : Base_PageDesign_Property
                 //Step number
                 _currentCallOutItemData.CallOutFontFamily, _currentCallOutItemData.CallOutFontStyle, _currentCallOutItemData.CallOutFontSize, _currentCallOutItemData.CallOutFontColor,
                 //Multiplier
-                false, _currentCallOutItemData.MultiplierPos, _currentCallOutItemData.MultiplierFontFamily, _currentCallOutItemData.MultiplierFontStyle, _currentCallOutItemData.MultiplierFontSize, _currentCallOutItemData.MultiplierFontColor,
+                true, _currentCallOutItemData.MultiplierPos, _currentCallOutItemData.MultiplierFontFamily, _currentCallOutItemData.MultiplierFontStyle, _currentCallOutItemData.MultiplierFontSize, _currentCallOutItemData.MultiplierFontColor,
                 //Arrrows
                 _currentCallOutItemData.ArrowStyle, _currentCallOutItemData.ArrowThickness, _currentCallOutItemData.ArrowColor,
                 //Padding
@@ -1004,7 +1004,7 @@ public class Ins_PageDesign_CallOutProperties : Base_PageDesign_Property
             );
         });
 
-        // The Off button passes true for the multiplier flag.
+        // The Off button passes false for the multiplier flag.
         EventDelegate.Add(m_Button_Multiplier_Visiblity_Off.onClick, () =>
         {
             _belleMexWrapper.Ins_PageDesign_StepItem_ChangeCallOutItem(
@@ -1022,7 +1022,7 @@ public class Ins_PageDesign_CallOutProperties : Base_PageDesign_Property
                 //Step number
                 _currentCallOutItemData.CallOutFontFamily, _currentCallOutItemData.CallOutFontStyle, _currentCallOutItemData.CallOutFontSize, _currentCallOutItemData.CallOutFontColor,
                 //Multiplier
-                true, _currentCallOutItemData.MultiplierPos, _currentCallOutItemData.MultiplierFontFamily, _currentCallOutItemData.MultiplierFontStyle, _currentCallOutItemData.MultiplierFontSize, _currentCallOutItemData.MultiplierFontColor,
+                false, _currentCallOutItemData.MultiplierPos, _currentCallOutItemData.MultiplierFontFamily, _currentCallOutItemData.MultiplierFontStyle, _currentCallOutItemData.MultiplierFontSize, _currentCallOutItemData.MultiplierFontColor,
                 //Arrrows
                 _currentCallOutItemData.ArrowStyle, _currentCallOutItemData.ArrowThickness, _currentCallOutItemData.ArrowColor,
                 //Padding

@@ -44,6 +44,33 @@ namespace Studio.Tests
             Ins_PageDesign_PageView.Current = null;
         }
 
+        /// <summary>A callout's multiplier is shown, and the multiplier On button of the callout's properties keeps it shown.</summary>
+        [Fact]
+        public void CalloutMultiplierOnButtonKeepsItShown()
+        {
+            var insData = OpenWithInsData();
+            var steps = insData.PageDataList.SelectMany(p => p.SlotDataList).Select(s => s.StepItemData).ToList();
+            BelleMexWrapper.Instance.Ins_PageDesign_ConvertSubModelStepsIntoCallOut(steps[1]);
+            var callout = Assert.Single(insData.CallOutCollectionData.AllCallOutItemData);
+            var panel = ShowItemProperties(new Ins_PageDesign_CallOutItemMeta(callout)).GetComponentInChildren<Ins_PageDesign_CallOutProperties>();
+            Assert.True(callout.IsShowMultiplier);
+
+            EventDelegate.Execute(panel.m_Button_Multiplier_Visiblity_On.onClick);
+
+            Assert.True(callout.IsShowMultiplier);
+            Ins_PageDesign_PageCardList.Current = null;
+            Ins_PageDesign_PageView.Current = null;
+        }
+
+        /// <summary>The properties panel as the start builds it, joined by the program's services, showing the page of the item the page view selects.</summary>
+        private GameObject ShowItemProperties(Ins_IPageDesign_ContentItemMeta item, Ins_PageDesign_PageView.SelectingComponentT component = Ins_PageDesign_PageView.SelectingComponentT.None)
+        {
+            var panel = ShowGlobalStyle();
+            Ins_PageDesign_PageView.Current.SetSelectedComponent(item, component);
+            EngineLoop.RunFrame(0.02f);
+            return panel;
+        }
+
         /// <summary>A model of a brick and a two-step submodel, opened with the editing services and its instruction data made as instruction mode makes it.</summary>
         private Ins_InsData OpenWithInsData()
         {

@@ -62,6 +62,23 @@ namespace Studio.Tests
             Ins_PageDesign_PageView.Current = null;
         }
 
+        /// <summary>A colour guide shows its colour names, and the font On button of its properties keeps them shown.</summary>
+        [Fact]
+        public void ColorGuideFontOnButtonKeepsColourNamesShown()
+        {
+            var insData = OpenWithInsData();
+            var guide = new Ins_ColorGuideItemData();
+            insData.PageDataList[0].SlotDataList[0].AddContentData(guide);
+            var panel = ShowItemProperties(new Ins_PageDesign_ColorGuideItemMeta(guide)).GetComponentInChildren<Ins_PageDesign_Properties_ColorGuide>();
+            Assert.True(guide.IsShowColorName);
+
+            EventDelegate.Execute(panel.m_Button_FontVisibility_On.onClick);
+
+            Assert.True(guide.IsShowColorName);
+            Ins_PageDesign_PageCardList.Current = null;
+            Ins_PageDesign_PageView.Current = null;
+        }
+
         /// <summary>The properties panel as the start builds it, joined by the program's services, showing the page of the item the page view selects.</summary>
         private GameObject ShowItemProperties(Ins_IPageDesign_ContentItemMeta item, Ins_PageDesign_PageView.SelectingComponentT component = Ins_PageDesign_PageView.SelectingComponentT.None)
         {

@@ -79,6 +79,23 @@ namespace Studio.Tests
             Ins_PageDesign_PageView.Current = null;
         }
 
+        /// <summary>A step's submodel preview shows its multiplier, and the visibility On button of the preview's properties keeps it shown.</summary>
+        [Fact]
+        public void SubmodelPreviewMultiplierOnButtonKeepsItShown()
+        {
+            var insData = OpenWithInsData();
+            var step = insData.PageDataList.SelectMany(p => p.SlotDataList).Last().StepItemData;
+            var panel = ShowItemProperties(new Ins_PageDesign_StepItemMeta(step), Ins_PageDesign_PageView.SelectingComponentT.SubmodelPreview)
+                .GetComponentInChildren<Ins_PageDesign_StepProperties_SubModel_Style>();
+            Assert.True(step.IsShowSubmodelPreviewMultiplier);
+
+            EventDelegate.Execute(panel.m_Button_Visiblity_On.onClick);
+
+            Assert.True(step.IsShowSubmodelPreviewMultiplier);
+            Ins_PageDesign_PageCardList.Current = null;
+            Ins_PageDesign_PageView.Current = null;
+        }
+
         /// <summary>The properties panel as the start builds it, joined by the program's services, showing the page of the item the page view selects.</summary>
         private GameObject ShowItemProperties(Ins_IPageDesign_ContentItemMeta item, Ins_PageDesign_PageView.SelectingComponentT component = Ins_PageDesign_PageView.SelectingComponentT.None)
         {

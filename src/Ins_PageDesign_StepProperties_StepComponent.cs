@@ -63,12 +63,12 @@ public class Ins_PageDesign_StepProperties_StepComponent : Base_PageDesign_Prope
 
         EventDelegate.Add(this.m_Button_StepNumberVisible_On.onClick, delegate ()
         {
-            _belleMexWrapper.Ins_PageDesign_StepItem_ChangeComponentVisibility(this._currentStepItemData, false, false, this._currentStepItemData.IsShow_PartList, this._currentStepItemData.IsShowSubmodelPreview, this._currentStepItemData.ParentSlotItemData.StepItem_LayoutData, true);
+            _belleMexWrapper.Ins_PageDesign_StepItem_ChangeComponentVisibility(this._currentStepItemData, false, true, this._currentStepItemData.IsShow_PartList, this._currentStepItemData.IsShowSubmodelPreview, this._currentStepItemData.ParentSlotItemData.StepItem_LayoutData, true);
         });
 
         EventDelegate.Add(this.m_Button_StepNumberVisible_Off.onClick, delegate ()
         {
-            _belleMexWrapper.Ins_PageDesign_StepItem_ChangeComponentVisibility(this._currentStepItemData, false, true, this._currentStepItemData.IsShow_PartList, this._currentStepItemData.IsShowSubmodelPreview, this._currentStepItemData.ParentSlotItemData.StepItem_LayoutData, true);
+            _belleMexWrapper.Ins_PageDesign_StepItem_ChangeComponentVisibility(this._currentStepItemData, false, false, this._currentStepItemData.IsShow_PartList, this._currentStepItemData.IsShowSubmodelPreview, this._currentStepItemData.ParentSlotItemData.StepItem_LayoutData, true);
         });
 
 
@@ -81,12 +81,12 @@ public class Ins_PageDesign_StepProperties_StepComponent : Base_PageDesign_Prope
 
         EventDelegate.Add(this.m_Button_PartsListVisible_On.onClick, delegate ()
         {
-            _belleMexWrapper.Ins_PageDesign_StepItem_ChangeComponentVisibility(this._currentStepItemData, false, this._currentStepItemData.IsShowStepNumber, false, this._currentStepItemData.IsShowSubmodelPreview, this._currentStepItemData.ParentSlotItemData.StepItem_LayoutData, true);
+            _belleMexWrapper.Ins_PageDesign_StepItem_ChangeComponentVisibility(this._currentStepItemData, false, this._currentStepItemData.IsShowStepNumber, true, this._currentStepItemData.IsShowSubmodelPreview, this._currentStepItemData.ParentSlotItemData.StepItem_LayoutData, true);
         });      
 
         EventDelegate.Add(this.m_Button_PartsListVisible_Off.onClick, delegate ()
         {
-            _belleMexWrapper.Ins_PageDesign_StepItem_ChangeComponentVisibility(this._currentStepItemData, false, this._currentStepItemData.IsShowStepNumber, true, this._currentStepItemData.IsShowSubmodelPreview, this._currentStepItemData.ParentSlotItemData.StepItem_LayoutData, true);
+            _belleMexWrapper.Ins_PageDesign_StepItem_ChangeComponentVisibility(this._currentStepItemData, false, this._currentStepItemData.IsShowStepNumber, false, this._currentStepItemData.IsShowSubmodelPreview, this._currentStepItemData.ParentSlotItemData.StepItem_LayoutData, true);
         });
 
         EventDelegate.Add(this.m_Button_PartsListConfig.onClick, delegate ()
@@ -96,12 +96,12 @@ public class Ins_PageDesign_StepProperties_StepComponent : Base_PageDesign_Prope
 
         EventDelegate.Add(this.m_Button_SubModelVisible_On.onClick, delegate ()
         {
-            _belleMexWrapper.Ins_PageDesign_StepItem_ChangeComponentVisibility(this._currentStepItemData, false, this._currentStepItemData.IsShowStepNumber, this._currentStepItemData.IsShow_PartList, false, this._currentStepItemData.ParentSlotItemData.StepItem_LayoutData, true);
+            _belleMexWrapper.Ins_PageDesign_StepItem_ChangeComponentVisibility(this._currentStepItemData, false, this._currentStepItemData.IsShowStepNumber, this._currentStepItemData.IsShow_PartList, true, this._currentStepItemData.ParentSlotItemData.StepItem_LayoutData, true);
         });
 
         EventDelegate.Add(this.m_Button_SubModelVisible_Off.onClick, delegate ()
         {
-            _belleMexWrapper.Ins_PageDesign_StepItem_ChangeComponentVisibility(this._currentStepItemData, false, this._currentStepItemData.IsShowStepNumber, this._currentStepItemData.IsShow_PartList, true, this._currentStepItemData.ParentSlotItemData.StepItem_LayoutData, true);
+            _belleMexWrapper.Ins_PageDesign_StepItem_ChangeComponentVisibility(this._currentStepItemData, false, this._currentStepItemData.IsShowStepNumber, this._currentStepItemData.IsShow_PartList, false, this._currentStepItemData.ParentSlotItemData.StepItem_LayoutData, true);
         });
 
         EventDelegate.Add(this.m_Button_SubModelConfig.onClick, delegate ()

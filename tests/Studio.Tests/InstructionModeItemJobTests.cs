@@ -96,6 +96,23 @@ namespace Studio.Tests
             Ins_PageDesign_PageView.Current = null;
         }
 
+        /// <summary>A step shows its step number, and the step number On button of the step's properties keeps it shown.</summary>
+        [Fact]
+        public void StepNumberOnButtonOfAStepKeepsItShown()
+        {
+            var insData = OpenWithInsData();
+            var step = insData.PageDataList.SelectMany(p => p.SlotDataList).Last().StepItemData;
+            var panel = ShowItemProperties(new Ins_PageDesign_StepItemMeta(step), Ins_PageDesign_PageView.SelectingComponentT.StepPrview)
+                .GetComponentInChildren<Ins_PageDesign_StepProperties_StepComponent>();
+            Assert.True(step.IsShowStepNumber);
+
+            EventDelegate.Execute(panel.m_Button_StepNumberVisible_On.onClick);
+
+            Assert.True(step.IsShowStepNumber);
+            Ins_PageDesign_PageCardList.Current = null;
+            Ins_PageDesign_PageView.Current = null;
+        }
+
         /// <summary>The properties panel as the start builds it, joined by the program's services, showing the page of the item the page view selects.</summary>
         private GameObject ShowItemProperties(Ins_IPageDesign_ContentItemMeta item, Ins_PageDesign_PageView.SelectingComponentT component = Ins_PageDesign_PageView.SelectingComponentT.None)
         {

@@ -100,14 +100,13 @@ public class Ins_PageDesign_Properties_BufferExchange : Base_PageDesign_Property
 
         // Arrow
         {
-            // The On button writes IsShowArrow = false and the Off button writes true, so each
-            // button sets the opposite of its own name. Keep this pairing in line with the tab
-            // order chosen in UpdateContents.
+            // The On button writes IsShowArrow = true and the Off button writes false. Keep this
+            // pairing in line with the tab order chosen in UpdateContents.
             EventDelegate.Add(m_Button_ArrowVisible_On.onClick, () =>
                 {
 
                     Dictionary<string, object> newDataModel = new Dictionary<string, object>();
-                    newDataModel.Add("IsShowArrow", false);
+                    newDataModel.Add("IsShowArrow", true);
 
                     _belleMexWrapper.Ins_PageDesign_ChangeBufferExchanges(CurrentBufferExchangeDataList, newDataModel, true, useUndo: true);
 
@@ -118,7 +117,7 @@ public class Ins_PageDesign_Properties_BufferExchange : Base_PageDesign_Property
                 {
 
                     Dictionary<string, object> newDataModel = new Dictionary<string, object>();
-                    newDataModel.Add("IsShowArrow", true);
+                    newDataModel.Add("IsShowArrow", false);
 
                     _belleMexWrapper.Ins_PageDesign_ChangeBufferExchanges(CurrentBufferExchangeDataList, newDataModel, true, useUndo: true);
 

@@ -113,6 +113,27 @@ namespace Studio.Tests
             Ins_PageDesign_PageView.Current = null;
         }
 
+        /// <summary>A part's buffer exchange shows its arrow, and the arrow On button of the buffer exchange's properties keeps it shown.</summary>
+        [Fact]
+        public void BufferExchangeArrowOnButtonKeepsItShown()
+        {
+            var insData = OpenWithInsData();
+            var step = insData.PageDataList[0].SlotDataList[0].StepItemData;
+            // As the step preview makes it for a part clicked in buffer exchange mode (HandleSelectingBufferExchangeItems).
+            var exchange = new BufferExchangeItemData(insData, step.SerializedStep.LDrawStep.SubParts[0], step);
+            step.AddBufferExchange(exchange);
+            Ins_PageDesign_PageView.Current.SelectingBufferExchangeItemDataList.Add(exchange);
+            var panel = ShowItemProperties(new Ins_PageDesign_StepItemMeta(step), Ins_PageDesign_PageView.SelectingComponentT.BufferExchange)
+                .GetComponentInChildren<Ins_PageDesign_Properties_BufferExchange>();
+            Assert.True(exchange.IsShowArrow);
+
+            EventDelegate.Execute(panel.m_Button_ArrowVisible_On.onClick);
+
+            Assert.True(exchange.IsShowArrow);
+            Ins_PageDesign_PageCardList.Current = null;
+            Ins_PageDesign_PageView.Current = null;
+        }
+
         /// <summary>The properties panel as the start builds it, joined by the program's services, showing the page of the item the page view selects.</summary>
         private GameObject ShowItemProperties(Ins_IPageDesign_ContentItemMeta item, Ins_PageDesign_PageView.SelectingComponentT component = Ins_PageDesign_PageView.SelectingComponentT.None)
         {

@@ -874,13 +874,13 @@ public class Ins_PageDesign_Properties_SizeGuide
         EventDelegate.Add(m_Button_Visible_On.onClick,
             () =>
             {
-                // The On button selects tab 1 and the Off button selects tab 0.
-                m_TabControl_Visible.SetActiveTab(1);
+                // The On button selects tab 0 and the Off button selects tab 1.
+                m_TabControl_Visible.SetActiveTab(0);
             });
         EventDelegate.Add(m_Button_Visible_Off.onClick,
             () =>
             {
-                m_TabControl_Visible.SetActiveTab(0);
+                m_TabControl_Visible.SetActiveTab(1);
             });
 
         EventDelegate.Add(m_Button_Length_Fill_CheckBox.onClick,

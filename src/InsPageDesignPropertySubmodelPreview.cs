@@ -167,16 +167,16 @@ public class InsPageDesignPropertySubmodelPreview : Base_PageDesign_Property
 		});
 
 
-		// The multiplier flag is set inversely to the button names: "On" stores false and "Off"
-		// stores true. InitComponents maps true to tab 0.
+		// The multiplier flag follows the button names: "On" stores true and "Off" stores false.
+		// InitComponents maps true to tab 0.
 		EventDelegate.Add(m_Button_Visiblity_On.onClick, () =>
 		{
-			CurrentStyleData.IsVisibleSubmodelPreviewMultiplier = false;
+			CurrentStyleData.IsVisibleSubmodelPreviewMultiplier = true;
 		});
 
 		EventDelegate.Add(m_Button_Visiblity_Off.onClick, () =>
 		{
-			CurrentStyleData.IsVisibleSubmodelPreviewMultiplier = true;
+			CurrentStyleData.IsVisibleSubmodelPreviewMultiplier = false;
 		});
 
 		m_PopUpRoot_Typeface.onSelectMenuItem += (item) =>

@@ -25,6 +25,21 @@ namespace Studio.Tests
             Ins_PageDesign_PageView.Current = null;
         }
 
+        /// <summary>The global style's submodel preview multiplier is shown, and its On button keeps it shown.</summary>
+        [Fact]
+        public void SubmodelPreviewMultiplierOnButtonOfTheGlobalStyleKeepsItShown()
+        {
+            var insData = OpenWithInsData();
+            var panel = ShowGlobalStyle().GetComponentInChildren<InsPageDesignPropertySubmodelPreview>();
+            Assert.True(insData.StyleData.IsVisibleSubmodelPreviewMultiplier);
+
+            EventDelegate.Execute(panel.m_Button_Visiblity_On.onClick);
+
+            Assert.True(insData.StyleData.IsVisibleSubmodelPreviewMultiplier);
+            Ins_PageDesign_PageCardList.Current = null;
+            Ins_PageDesign_PageView.Current = null;
+        }
+
         /// <summary>The global page border thickness, shown as "8px", edited to "5px" in its field, is committed as 5 when the field loses focus.</summary>
         [Fact]
         public void PageBorderThicknessTypedBeforeItsPxSuffixIsCommitted()

@@ -44,6 +44,105 @@ namespace Studio.Tests
             Ins_PageDesign_PageView.Current = null;
         }
 
+        /// <summary>A callout's multiplier is shown, and the multiplier On button of the callout's properties keeps it shown.</summary>
+        [Fact]
+        public void CalloutMultiplierOnButtonKeepsItShown()
+        {
+            var insData = OpenWithInsData();
+            var steps = insData.PageDataList.SelectMany(p => p.SlotDataList).Select(s => s.StepItemData).ToList();
+            BelleMexWrapper.Instance.Ins_PageDesign_ConvertSubModelStepsIntoCallOut(steps[1]);
+            var callout = Assert.Single(insData.CallOutCollectionData.AllCallOutItemData);
+            var panel = ShowItemProperties(new Ins_PageDesign_CallOutItemMeta(callout)).GetComponentInChildren<Ins_PageDesign_CallOutProperties>();
+            Assert.True(callout.IsShowMultiplier);
+
+            EventDelegate.Execute(panel.m_Button_Multiplier_Visiblity_On.onClick);
+
+            Assert.True(callout.IsShowMultiplier);
+            Ins_PageDesign_PageCardList.Current = null;
+            Ins_PageDesign_PageView.Current = null;
+        }
+
+        /// <summary>A colour guide shows its colour names, and the font On button of its properties keeps them shown.</summary>
+        [Fact]
+        public void ColorGuideFontOnButtonKeepsColourNamesShown()
+        {
+            var insData = OpenWithInsData();
+            var guide = new Ins_ColorGuideItemData();
+            insData.PageDataList[0].SlotDataList[0].AddContentData(guide);
+            var panel = ShowItemProperties(new Ins_PageDesign_ColorGuideItemMeta(guide)).GetComponentInChildren<Ins_PageDesign_Properties_ColorGuide>();
+            Assert.True(guide.IsShowColorName);
+
+            EventDelegate.Execute(panel.m_Button_FontVisibility_On.onClick);
+
+            Assert.True(guide.IsShowColorName);
+            Ins_PageDesign_PageCardList.Current = null;
+            Ins_PageDesign_PageView.Current = null;
+        }
+
+        /// <summary>A step's submodel preview shows its multiplier, and the visibility On button of the preview's properties keeps it shown.</summary>
+        [Fact]
+        public void SubmodelPreviewMultiplierOnButtonKeepsItShown()
+        {
+            var insData = OpenWithInsData();
+            var step = insData.PageDataList.SelectMany(p => p.SlotDataList).Last().StepItemData;
+            var panel = ShowItemProperties(new Ins_PageDesign_StepItemMeta(step), Ins_PageDesign_PageView.SelectingComponentT.SubmodelPreview)
+                .GetComponentInChildren<Ins_PageDesign_StepProperties_SubModel_Style>();
+            Assert.True(step.IsShowSubmodelPreviewMultiplier);
+
+            EventDelegate.Execute(panel.m_Button_Visiblity_On.onClick);
+
+            Assert.True(step.IsShowSubmodelPreviewMultiplier);
+            Ins_PageDesign_PageCardList.Current = null;
+            Ins_PageDesign_PageView.Current = null;
+        }
+
+        /// <summary>A step shows its step number, and the step number On button of the step's properties keeps it shown.</summary>
+        [Fact]
+        public void StepNumberOnButtonOfAStepKeepsItShown()
+        {
+            var insData = OpenWithInsData();
+            var step = insData.PageDataList.SelectMany(p => p.SlotDataList).Last().StepItemData;
+            var panel = ShowItemProperties(new Ins_PageDesign_StepItemMeta(step), Ins_PageDesign_PageView.SelectingComponentT.StepPrview)
+                .GetComponentInChildren<Ins_PageDesign_StepProperties_StepComponent>();
+            Assert.True(step.IsShowStepNumber);
+
+            EventDelegate.Execute(panel.m_Button_StepNumberVisible_On.onClick);
+
+            Assert.True(step.IsShowStepNumber);
+            Ins_PageDesign_PageCardList.Current = null;
+            Ins_PageDesign_PageView.Current = null;
+        }
+
+        /// <summary>A part's buffer exchange shows its arrow, and the arrow On button of the buffer exchange's properties keeps it shown.</summary>
+        [Fact]
+        public void BufferExchangeArrowOnButtonKeepsItShown()
+        {
+            var insData = OpenWithInsData();
+            var step = insData.PageDataList[0].SlotDataList[0].StepItemData;
+            // As the step preview makes it for a part clicked in buffer exchange mode (HandleSelectingBufferExchangeItems).
+            var exchange = new BufferExchangeItemData(insData, step.SerializedStep.LDrawStep.SubParts[0], step);
+            step.AddBufferExchange(exchange);
+            Ins_PageDesign_PageView.Current.SelectingBufferExchangeItemDataList.Add(exchange);
+            var panel = ShowItemProperties(new Ins_PageDesign_StepItemMeta(step), Ins_PageDesign_PageView.SelectingComponentT.BufferExchange)
+                .GetComponentInChildren<Ins_PageDesign_Properties_BufferExchange>();
+            Assert.True(exchange.IsShowArrow);
+
+            EventDelegate.Execute(panel.m_Button_ArrowVisible_On.onClick);
+
+            Assert.True(exchange.IsShowArrow);
+            Ins_PageDesign_PageCardList.Current = null;
+            Ins_PageDesign_PageView.Current = null;
+        }
+
+        /// <summary>The properties panel as the start builds it, joined by the program's services, showing the page of the item the page view selects.</summary>
+        private GameObject ShowItemProperties(Ins_IPageDesign_ContentItemMeta item, Ins_PageDesign_PageView.SelectingComponentT component = Ins_PageDesign_PageView.SelectingComponentT.None)
+        {
+            var panel = ShowGlobalStyle();
+            Ins_PageDesign_PageView.Current.SetSelectedComponent(item, component);
+            EngineLoop.RunFrame(0.02f);
+            return panel;
+        }
+
         /// <summary>A model of a brick and a two-step submodel, opened with the editing services and its instruction data made as instruction mode makes it.</summary>
         private Ins_InsData OpenWithInsData()
         {

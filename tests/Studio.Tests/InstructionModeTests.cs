@@ -18,20 +18,27 @@ namespace Studio.Tests
 
         public void Dispose() => _scene.Dispose();
 
-        [Fact]
-        public void PreferencesWindow_TheFlipSymbolBoxTogglesThePreferenceAndOkayKeepsIt()
+        /// <summary>The preferences window opened and its flip-symbol box clicked; the preference's value before the click.</summary>
+        private static Ins_PreferencesWindow OpenPreferencesAndTickFlipSymbol(out InstructionMakerPref pref, out bool before)
         {
             // The program's preferences, as its installer makes them (their stores are not reached here).
             if (Studio.Application.Configuration.Path.StudioPath.CachedApplicationDataDirectory.Instance == null)
             {
                 new Studio.Application.Configuration.Path.StudioPath.CachedApplicationDataDirectory(System.IO.Path.GetTempPath());
             }
-            var pref = (Preferences.Instance ?? new Preferences(null, null, null, null, null)).InstructionMakerPref;
-            var before = pref.IsAddFlipSymbolUponChangingOrientation;
+            pref = (Preferences.Instance ?? new Preferences(null, null, null, null, null)).InstructionMakerPref;
+            before = pref.IsAddFlipSymbolUponChangingOrientation;
             var window = Ins_PreferencesWindow.Instantiate();
             EngineLoop.RunFrame(0.02f);
 
             UICamera.Click(window.transform.Find("Contents/AutoFlipSymbol").gameObject);
+            return window;
+        }
+
+        [Fact]
+        public void PreferencesWindow_TheFlipSymbolBoxTogglesThePreferenceAndOkayKeepsIt()
+        {
+            var window = OpenPreferencesAndTickFlipSymbol(out var pref, out var before);
             UICamera.Click(window.transform.Find("Contents/Okay").gameObject);
             EngineLoop.RunFrame(0.02f);
 
@@ -44,16 +51,7 @@ namespace Studio.Tests
         [Fact]
         public void PreferencesWindow_TheFlipSymbolBoxClosedWithoutSaving_IsTakenBack()
         {
-            if (Studio.Application.Configuration.Path.StudioPath.CachedApplicationDataDirectory.Instance == null)
-            {
-                new Studio.Application.Configuration.Path.StudioPath.CachedApplicationDataDirectory(System.IO.Path.GetTempPath());
-            }
-            var pref = (Preferences.Instance ?? new Preferences(null, null, null, null, null)).InstructionMakerPref;
-            var before = pref.IsAddFlipSymbolUponChangingOrientation;
-            var window = Ins_PreferencesWindow.Instantiate();
-            EngineLoop.RunFrame(0.02f);
-
-            UICamera.Click(window.transform.Find("Contents/AutoFlipSymbol").gameObject);
+            var window = OpenPreferencesAndTickFlipSymbol(out var pref, out var before);
             UICamera.Click(window.transform.Find("Title/CloseButton").gameObject);
             EngineLoop.RunFrame(0.02f);
             var question = GameObject.Find("SaveNoCancelMessageDialog(Clone)");

@@ -40,10 +40,9 @@ namespace Studio.Tests
             return Path.Combine(testFolder.Parent.Parent.Parent.Parent.Parent.FullName, "stubs", name, "bin", testFolder.Parent.Name, testFolder.Name, name);
         }
 
-        [Fact]
-        public void APhotorealisticRenderLeavesATransparentImageOfTheAskedSizeAtItsTarget()
+        /// <summary>A render manager on the renderer stand-in, and a scene file for it to render.</summary>
+        private RenderManager NewRenderManagerWithAScene(out string scene)
         {
-            Directory.CreateDirectory(_folder);
             // The program's preferences, for the render settings alone (the screen part needs the native window).
             typeof(Preferences).GetProperty(nameof(Preferences.Instance)).SetValue(null, RuntimeHelpers.GetUninitializedObject(typeof(Preferences)));
             // The renderers' path settings as the start fills them.
@@ -52,11 +51,18 @@ namespace Studio.Tests
             var systemInfo = new SystemInfoService();
             var paths = new StudioPathInfoManager(new StudioPath.AppDirectory(_folder), new StudioPath.CurrentDirectory(_folder),
                 new StudioPath.CachedApplicationDataDirectory(_folder), new StudioPath.CustomPartsDirectory(_folder), pov, systemInfo);
-            var manager = new RenderManager(_folder, _folder, paths, null, new StudioPath.PhotorealisticRendererDirectory(_folder + "/"),
+            scene = Path.Combine(_folder, "model.dae");
+            File.WriteAllText(scene, "<COLLADA/>");
+            return new RenderManager(_folder, _folder, paths, null, new StudioPath.PhotorealisticRendererDirectory(_folder + "/"),
                 new StudioPath.PhotorealisticRendererBinary(StandIn("PhotorealisticRenderer")), new StudioPath.CustomColorSettings(Path.Combine(_folder, "colors")),
                 pov, null, new FeatureFlags(), systemInfo, null, null);
-            var scene = Path.Combine(_folder, "model.dae");
-            File.WriteAllText(scene, "<COLLADA/>");
+        }
+
+        [Fact]
+        public void APhotorealisticRenderLeavesATransparentImageOfTheAskedSizeAtItsTarget()
+        {
+            Directory.CreateDirectory(_folder);
+            var manager = NewRenderManagerWithAScene(out var scene);
             var render = new RenderInfo
             {
                 config = new TELBEVEXRendererConfig { ImageWidth = 64, ImageHeight = 48, IsTransBg = true, IsQueueItem = true },
@@ -79,17 +85,7 @@ namespace Studio.Tests
         public void ARenderWhoseTargetNameAFolderHoldsEndsAsAFailedRender()
         {
             Directory.CreateDirectory(Path.Combine(_folder, "out", "model.png"));
-            typeof(Preferences).GetProperty(nameof(Preferences.Instance)).SetValue(null, RuntimeHelpers.GetUninitializedObject(typeof(Preferences)));
-            var pov = new PovRayApplicationPaths();
-            SceneBuilder.FillSerializedFields(pov, new DataFolders(_folder, "http://127.0.0.1:9"));
-            var systemInfo = new SystemInfoService();
-            var paths = new StudioPathInfoManager(new StudioPath.AppDirectory(_folder), new StudioPath.CurrentDirectory(_folder),
-                new StudioPath.CachedApplicationDataDirectory(_folder), new StudioPath.CustomPartsDirectory(_folder), pov, systemInfo);
-            var manager = new RenderManager(_folder, _folder, paths, null, new StudioPath.PhotorealisticRendererDirectory(_folder + "/"),
-                new StudioPath.PhotorealisticRendererBinary(StandIn("PhotorealisticRenderer")), new StudioPath.CustomColorSettings(Path.Combine(_folder, "colors")),
-                pov, null, new FeatureFlags(), systemInfo, null, null);
-            var scene = Path.Combine(_folder, "model.dae");
-            File.WriteAllText(scene, "<COLLADA/>");
+            var manager = NewRenderManagerWithAScene(out var scene);
             var render = new RenderInfo
             {
                 config = new TELBEVEXRendererConfig { ImageWidth = 64, ImageHeight = 48, IsQueueItem = true },

@@ -417,7 +417,8 @@ public class MouseCursorManager : MonoBehaviour, Studio.UI.Handler.ICursorHandle
 	{
 		// A link label's pointer is picked in UpdateCursor, not by the state, so entering or
 		// leaving one queues a redraw even when the state stays the same.
-		if (obj != null && obj.GetComponent<UILabel>() != null && obj.GetComponent<UILabel>().mIsALink)
+		var label = obj != null ? obj.GetComponent<UILabel>() : null;
+		if (label != null && label.mIsALink)
 			_isNeedUpdateCursor = true;
 		UpdateState();
 	}

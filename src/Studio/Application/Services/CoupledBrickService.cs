@@ -91,14 +91,15 @@ namespace Studio.Application.Services
                                                         line + "\n in file: " + invalidRelativePath));
             }
 
-            if (!_fileSystemService.FileExists(mappingFilePath))
+            var mappingFileExists = _fileSystemService.FileExists(mappingFilePath);
+            if (!mappingFileExists)
             {
                 Debug.Log("No Mapping File Exist");
             }
 
             _mappingMap = new Dictionary<string, List<string>>();
 
-            var mappingFile = _fileSystemService.FileExists(mappingFilePath) ? _fileSystemService.ReadAllLines(mappingFilePath) : new string[0];
+            var mappingFile = mappingFileExists ? _fileSystemService.ReadAllLines(mappingFilePath) : new string[0];
             for (var i = 0; i < mappingFile.Length; i++)
             {
                 var splitDataToken = mappingFile[i].ToLower().Split('\t');
@@ -211,7 +212,8 @@ namespace Studio.Application.Services
             var mappingFilePath = Path.Combine(StudioPathInfoManager.Instance.ApplicationDataDirectory,
                 AdditionalCoupledBrickFileName);
 
-            if (!_fileSystemService.FileExists(mappingFilePath))
+            var mappingFileExists = _fileSystemService.FileExists(mappingFilePath);
+            if (!mappingFileExists)
             {
                 Debug.Log("No Mapping File Exist");
             }
@@ -219,7 +221,7 @@ namespace Studio.Application.Services
             _additionalMappingMap = new Dictionary<string, List<string>>();
             _excludingMappingMap = new Dictionary<string, List<string>>();
 
-            var mappingFile = _fileSystemService.FileExists(mappingFilePath) ? _fileSystemService.ReadAllLines(mappingFilePath) : new string[0];
+            var mappingFile = mappingFileExists ? _fileSystemService.ReadAllLines(mappingFilePath) : new string[0];
             foreach (var line in mappingFile)
             {
                 var splitDataToken = line.ToLower().Split('\t');

@@ -110,10 +110,8 @@ public class Change_Ins_PageDesign_CallOutStyleAction : Ins_PageDesign_UndoActio
         m_oldIsShowMultiplier = styleData.IsVisibleCallOutMultiplier;
         m_oldMultiplierFontFamily = styleData.CallOutMultiplierFontFamily;
         m_oldMultiplierFontStyle = styleData.CallOutMultiplierFontStyle;
-        // The old multiplier size and color are read from the step-number font fields, since no
-        // separate multiplier fields are read here.
-        m_oldMultiplierFontSize = styleData.CallOutFontSize;
-        m_oldMultiplierFontColor = styleData.CallOutFontColor;
+        m_oldMultiplierFontSize = styleData.CallOutMultiplierFontSize;
+        m_oldMultiplierFontColor = styleData.CallOutMultiplierFontColor;
 
         m_oldArrowStyle = styleData.CalloutArrowStyle;
         m_oldArrowThickness = styleData.CalloutArrowThickness;
@@ -203,10 +201,8 @@ public class Change_Ins_PageDesign_CallOutStyleAction : Ins_PageDesign_UndoActio
         m_styleData.IsVisibleCallOutMultiplier = m_oldIsShowMultiplier;
         m_styleData.CallOutMultiplierFontFamily = m_oldMultiplierFontFamily;
         m_styleData.CallOutMultiplierFontStyle = m_oldMultiplierFontStyle;
-        // This writes CallOutFontSize and CallOutFontColor a second time, so the multiplier values
-        // overwrite the step-number values set just above.
-        m_styleData.CallOutFontSize = m_oldMultiplierFontSize;
-        m_styleData.CallOutFontColor = m_oldMultiplierFontColor;
+        m_styleData.CallOutMultiplierFontSize = m_oldMultiplierFontSize;
+        m_styleData.CallOutMultiplierFontColor = m_oldMultiplierFontColor;
 
         m_styleData.CalloutArrowStyle = m_oldArrowStyle;
         m_styleData.CalloutArrowThickness = m_oldArrowThickness;
@@ -292,9 +288,8 @@ public class Change_Ins_PageDesign_CallOutStyleAction : Ins_PageDesign_UndoActio
         m_styleData.IsVisibleCallOutMultiplier = m_newIsShowMultiplier;
         m_styleData.CallOutMultiplierFontFamily = m_newMultiplierFontFamily;
         m_styleData.CallOutMultiplierFontStyle = m_newMultiplierFontStyle;
-        // As in undo, the multiplier values overwrite the step-number font size and color.
-        m_styleData.CallOutFontSize = m_newMultiplierFontSize;
-        m_styleData.CallOutFontColor = m_newMultiplierFontColor;
+        m_styleData.CallOutMultiplierFontSize = m_newMultiplierFontSize;
+        m_styleData.CallOutMultiplierFontColor = m_newMultiplierFontColor;
 
         m_styleData.CalloutArrowStyle = m_newArrowStyle;
         m_styleData.CalloutArrowThickness = m_newArrowThickness;

@@ -57,6 +57,28 @@ namespace Studio.Tests
             Ins_PageDesign_PageView.Current = null;
         }
 
+        /// <summary>The global callout step-number size typed in its field, undone and redone, is the typed size again, and the multiplier keeps its own size.</summary>
+        [Fact]
+        public void CalloutStepNumberSizeOfTheGlobalStyle_IsRedoneWithoutTakingTheMultiplierSize()
+        {
+            var insData = OpenWithInsData();
+            var style = insData.StyleData;
+            var input = ShowGlobalStyle().GetComponentInChildren<InsPageDesignPropertyCallOut>().m_Input_Size;
+            var multiplierSize = style.CallOutMultiplierFontSize;
+
+            input.isSelected = true;
+            input.value = (multiplierSize + 12).ToString();
+            input.isSelected = false;
+            var undo = _container.Resolve<IUndoRedoService>();
+            undo.Undo();
+            undo.Redo();
+
+            Assert.Equal(multiplierSize + 12, style.CallOutFontSize);
+            Assert.Equal(multiplierSize, style.CallOutMultiplierFontSize);
+            Ins_PageDesign_PageCardList.Current = null;
+            Ins_PageDesign_PageView.Current = null;
+        }
+
         /// <summary>The model's style, under a name no stored custom style has, edited and saved with the Save button, is stored under that name.</summary>
         [Fact]
         public void EditedStyleOfANewName_IsSavedByTheSaveButton()

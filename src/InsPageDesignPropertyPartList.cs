@@ -252,10 +252,17 @@ public class InsPageDesignPropertyPartList : Base_PageDesign_Property
             // The menu item's text must parse as an integer.
             this._belleMexWrapper.Ins_PageDesign_Style_PartsList(currentStyleData, null, currentStyleData.IsVisiblePartsList, currentStyleData.IsPartsListUseBgColor, currentStyleData.PartsListBgColor, currentStyleData.IsPartsListUseBorder, currentStyleData.PartsListBorderColor, currentStyleData.PartsListBorderThickness, currentStyleData.PartsListBorderRadius, currentStyleData.PartsListPartScale, currentStyleData.PartsListFontFamily, currentStyleData.PartsListFontStyle, int.Parse(item.OriginalText), currentStyleData.PartsListFontColor, currentStyleData.PartsListFontOffsetInMili, currentStyleData.PartsListPaddingInMili, currentStyleData.PartsListSpacingInMili, currentStyleData.PaddingUnit, true);
         };
-        // Live font-size preview. Unlike the other inputs, this parse has no fallback.
+        // Live font-size preview. Unlike the other inputs, text that does not parse keeps the
+        // previous size instead of 0.
         EventDelegate.Add(this.m_Input_Size.onChange, () =>
         {
-            currentStyleData.PartsListFontSize = int.Parse(this.m_Input_Size.value);
+            try
+            {
+                currentStyleData.PartsListFontSize = int.Parse(this.m_Input_Size.value);
+            }
+            catch
+            {
+            }
         });
         EventDelegate.Add(this.m_Input_Size.onSelected, () =>
         {

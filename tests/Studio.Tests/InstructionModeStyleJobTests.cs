@@ -57,6 +57,24 @@ namespace Studio.Tests
             Ins_PageDesign_PageView.Current = null;
         }
 
+        /// <summary>The global parts-list font size, its field cleared and 17 typed, previews 17 while typing and is committed as 17 when the field loses focus.</summary>
+        [Fact]
+        public void PartsListFontSizeTypedIntoItsClearedFieldIsCommitted()
+        {
+            var insData = OpenWithInsData();
+            var input = ShowGlobalStyle().GetComponentInChildren<InsPageDesignPropertyPartList>().m_Input_Size;
+
+            input.isSelected = true;
+            input.value = "";
+            input.value = "17";
+            Assert.Equal(17, insData.StyleData.PartsListFontSize);
+            input.isSelected = false;
+
+            Assert.Equal(17, insData.StyleData.PartsListFontSize);
+            Ins_PageDesign_PageCardList.Current = null;
+            Ins_PageDesign_PageView.Current = null;
+        }
+
         /// <summary>The global callout step-number size typed in its field, undone and redone, is the typed size again, and the multiplier keeps its own size.</summary>
         [Fact]
         public void CalloutStepNumberSizeOfTheGlobalStyle_IsRedoneWithoutTakingTheMultiplierSize()

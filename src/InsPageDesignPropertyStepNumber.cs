@@ -124,10 +124,10 @@ public class InsPageDesignPropertyStepNumber : Base_PageDesign_Property
 
 		EventDelegate.Add(m_Input_Size.onChange, () =>
 		{
-			// int.Parse throws on empty or non-numeric text, so clearing the field or typing a
-			// partial value leaves the size unchanged. This differs from the padding fields, which
-			// fall back to zero.
-			CurrentStyleData.StepNumberFontSize = int.Parse(m_Input_Size.value);
+			// Empty or non-numeric text does not parse, so clearing the field or typing a partial
+			// value leaves the size unchanged. This differs from the padding fields, which fall
+			// back to zero.
+			try { CurrentStyleData.StepNumberFontSize = int.Parse(m_Input_Size.value); } catch { }
 		});
 
 		// Stores the font size at the moment the field gains focus, so the value on deselect can

@@ -197,9 +197,14 @@ public class InsPageDesignPropertySubmodelPreview : Base_PageDesign_Property
 
 		EventDelegate.Add(m_Input_Size.onChange, () =>
 		{
-			// Unguarded int.Parse, so empty or non-numeric text throws and the font size keeps its
-			// previous value.
-			CurrentStyleData.SubModelPreviewFontSize = int.Parse(m_Input_Size.value);
+			// Empty or non-numeric text does not parse, and the font size keeps its previous value.
+			try
+			{
+				CurrentStyleData.SubModelPreviewFontSize = int.Parse(m_Input_Size.value);
+			}
+			catch
+			{
+			}
 		});
 
 		EventDelegate.Add(m_Button_Color.onClick, () =>

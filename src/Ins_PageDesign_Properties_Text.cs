@@ -247,9 +247,11 @@ public class Ins_PageDesign_Properties_Text : Base_PageDesign_Property {
 		};
 
 		EventDelegate.Add(this.m_Input_Size.onChange, delegate() {
-			// This parse has no catch, so text that is not an integer throws inside the change
-			// handler and no preview is written.
-			this._currentItemData.FontSize = int.Parse(this.m_Input_Size.value);
+			// Text that is not an integer is ignored, and the last valid preview stays.
+			try{
+				this._currentItemData.FontSize = int.Parse(this.m_Input_Size.value);
+			}catch{
+			}
 		});
 
 		EventDelegate.Add(this.m_Input_Size.onSelected,  delegate() {
@@ -326,7 +328,10 @@ public class Ins_PageDesign_Properties_Text : Base_PageDesign_Property {
 		});
 
 		EventDelegate.Add(this.m_Input_LetterSpacing.onChange, delegate() {
-			this._currentItemData.LetterSpacing = int.Parse(this.m_Input_LetterSpacing.value);
+			try{
+				this._currentItemData.LetterSpacing = int.Parse(this.m_Input_LetterSpacing.value);
+			}catch{
+			}
 		});
 
 		EventDelegate.Add(this.m_Input_LetterSpacing.onSelected,  delegate() {
@@ -360,7 +365,10 @@ public class Ins_PageDesign_Properties_Text : Base_PageDesign_Property {
 		});
 
 		EventDelegate.Add(this.m_Input_LineHeight.onChange, delegate() {
-			this._currentItemData.LineHeight = int.Parse(this.m_Input_LineHeight.value);
+			try{
+				this._currentItemData.LineHeight = int.Parse(this.m_Input_LineHeight.value);
+			}catch{
+			}
 		});
 
 		EventDelegate.Add(this.m_Input_LineHeight.onSelected,  delegate() {

@@ -645,12 +645,18 @@ public class Ins_PageDesign_Properties_ColorGuide : Base_PageDesign_Property
             );
         };
         // Live preview of the font size; the isSelected check ignores values written by code.
-        // Unlike the other inputs there is no try/catch here, so text that int.Parse rejects
-        // throws from inside this handler.
+        // Unlike the other inputs, text that int.Parse rejects keeps the previous size instead
+        // of 0.
         EventDelegate.Add(m_Input_FontSize.onChange, delegate
         {
             if (!m_Input_FontSize.isSelected) return;
-            _currentColorGuideItemData.PartColorGuideFontSize = int.Parse(m_Input_FontSize.value);
+            try
+            {
+                _currentColorGuideItemData.PartColorGuideFontSize = int.Parse(m_Input_FontSize.value);
+            }
+            catch
+            {
+            }
         });
         EventDelegate.Add(m_Input_FontSize.onSelected, delegate
         {

@@ -494,9 +494,15 @@ public class Ins_PageDesign_Properties_SizeGuide
                 if (m_Input_Size.isSelected == false)
                     return;
 
-                // There is no try/catch here. A value int.Parse rejects, such as an empty field,
-                // throws out of this handler, and the item keeps the last valid size.
-                _currentSizeGuideItemData.PartSizeGuideFontSize = int.Parse(m_Input_Size.value);
+                // A value int.Parse rejects, such as an empty field, is ignored, and the item keeps
+                // the last valid size.
+                try
+                {
+                    _currentSizeGuideItemData.PartSizeGuideFontSize = int.Parse(m_Input_Size.value);
+                }
+                catch
+                {
+                }
             });
 
         EventDelegate.Add(m_Input_Size.onSelected,

@@ -575,7 +575,11 @@ public class Ins_PageDesign_StepProperties_SubModel_Style : Base_PageDesign_Prop
         // Live preview of the font size, committed in onDeselected.
         EventDelegate.Add(m_Input_Size.onChange, delegate ()
         {
-            _currentStepItemData.SubModelPreviewFontSize = Int32.Parse(m_Input_Size.value);
+            try
+            {
+                _currentStepItemData.SubModelPreviewFontSize = Int32.Parse(m_Input_Size.value);
+            }
+            catch { }
         });
 
         EventDelegate.Add(m_Input_Size.onSelected, delegate ()

@@ -871,8 +871,14 @@ public class Ins_PageDesign_CallOutProperties : Base_PageDesign_Property
         // Typing writes the size into the model for a live preview.
         EventDelegate.Add(m_Input_StepNumber_Size.onChange, () =>
         {
-            //Set value
-            _currentCallOutItemData.CallOutFontSize = int.Parse(m_Input_StepNumber_Size.value);
+            //Set value; text that does not parse keeps the last valid size
+            try
+            {
+                _currentCallOutItemData.CallOutFontSize = int.Parse(m_Input_StepNumber_Size.value);
+            }
+            catch
+            {
+            }
         });
 
         // Snapshot of the shared prevIntValue and the global flag.
@@ -1122,8 +1128,14 @@ public class Ins_PageDesign_CallOutProperties : Base_PageDesign_Property
         // This is a live preview of the multiplier size.
         EventDelegate.Add(m_Input_Multiplier_Size.onChange, () =>
         {
-            //Set value
-            _currentCallOutItemData.MultiplierFontSize = int.Parse(m_Input_Multiplier_Size.value);
+            //Set value; text that does not parse keeps the last valid size
+            try
+            {
+                _currentCallOutItemData.MultiplierFontSize = int.Parse(m_Input_Multiplier_Size.value);
+            }
+            catch
+            {
+            }
         });
 
         // Snapshot of the shared prevIntValue and the global flag.
@@ -1326,13 +1338,20 @@ public class Ins_PageDesign_CallOutProperties : Base_PageDesign_Property
         EventDelegate.Add(m_Input_ArrowThickness.onChange, () =>
         {
             //Find value
-            int thickness = int.Parse(m_Input_ArrowThickness.value);
+            int thickness = 0;
+            try
+            {
+                thickness = int.Parse(m_Input_ArrowThickness.value);
+            }
+            catch
+            {
+            }
 
             //Check minimum value
             if (thickness < 2)
             {
-                // Values below 2 are not applied while typing, so the preview keeps the last valid
-                // thickness.
+                // Values below 2, and text that does not parse, are not applied while typing, so
+                // the preview keeps the last valid thickness.
                 return;
             }
 

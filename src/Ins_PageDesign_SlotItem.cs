@@ -347,6 +347,24 @@ public class Ins_PageDesign_SlotItem : MonoBehaviour
             m_insertedItemSet.Add(ret);
             ret.GetComponent<DepthController>().DepthControlRoot = this.ParentPageItem.DepthRoot;
         }
+        else if (meta is Ins_PageDesign_ArrowItemMeta)
+        {
+            // A callout step's buffer-exchange arrow, made as a step makes its own: it covers the
+            // whole slot, so it can reach outside the callout.
+            var arrowItemMeta = meta as Ins_PageDesign_ArrowItemMeta;
+            ret = this._arrowItemPrefabFactory.Create(_arrowItemPrefab).gameObject;
+            ret.transform.SetParent(m_Container.transform);
+            ret.transform.localScale = Vector3.one;
+            ret.SetActive(true);
+            (ret.GetComponent<UIWidget>()).SetRect(0, 0, SlotWidth, SlotHeight);
+
+            var arrowItem = ret.GetComponent<Ins_PageDesign_ArrowItem>();
+            arrowItem.ItemMeta = arrowItemMeta;
+            arrowItem.IsForRendering = this.IsForRendering;
+            arrowItem.ComponentScale = this.ComponentScale;
+            arrowItemMeta.ParentPageMeta = this.ParentPageItem.ItemMeta;
+            ret.GetComponent<DepthController>().DepthControlRoot = this.ParentPageItem.DepthRoot;
+        }
 
         return ret;
     }
@@ -441,6 +459,7 @@ public class Ins_PageDesign_SlotItem : MonoBehaviour
     Ins_PageDesign_StepItem_Factory _stepItemPrefabFactory;
     Ins_PageDesign_ColorGuideItem_Factory _colorGuideItemPrefabFactory;
     Ins_PageDesign_BOMItem_Factory _bomItemPrefabFactory;
+    Ins_PageDesign_ArrowItem_Factory _arrowItemPrefabFactory;
     BelleMexWrapper _belleMexWrapper;
 
     /// <summary>
@@ -450,12 +469,14 @@ public class Ins_PageDesign_SlotItem : MonoBehaviour
     public void Init(Ins_PageDesign_StepItem_Factory stepItemPrefabFactory, 
         Ins_PageDesign_ColorGuideItem_Factory colorGuideItemPrefabFactory, 
         Ins_PageDesign_BOMItem_Factory bomItemPrefabFactory, 
+        Ins_PageDesign_ArrowItem_Factory arrowItemPrefabFactory, 
         BelleMexWrapper belleMexWrapper)
 
     {
         _stepItemPrefabFactory = stepItemPrefabFactory;
         _colorGuideItemPrefabFactory = colorGuideItemPrefabFactory;
         _bomItemPrefabFactory = bomItemPrefabFactory;
+        _arrowItemPrefabFactory = arrowItemPrefabFactory;
         _belleMexWrapper = belleMexWrapper;
     }
 

@@ -70,6 +70,37 @@ namespace Studio.Tests
             }
         }
 
+        /// <summary>A page drawn for export shows the arrow of a buffer exchange turned on in a step of its callout.</summary>
+        [Fact]
+        public void AnExportedPageShowsTheArrowOfABufferExchangeInItsCallout()
+        {
+            var (cardList, _, pageItem) = OpenForExport();
+            try
+            {
+                var insData = Ins_InsData.Current;
+                var steps = insData.PageDataList.SelectMany(p => p.SlotDataList).Select(s => s.StepItemData).ToList();
+                BelleMexWrapper.Instance.Ins_PageDesign_ConvertSubModelStepsIntoCallOut(steps[1]);
+                var callout = Assert.Single(insData.CallOutCollectionData.AllCallOutItemData);
+                var calloutStep = callout.GetCalloutStepDataList()[0].StepItemData;
+                // As the callout step's preview makes it for a part clicked in buffer exchange mode, then turned on.
+                var exchange = new BufferExchangeItemData(insData, calloutStep.SerializedStep.LDrawStep.SubParts[0], calloutStep);
+                calloutStep.AddBufferExchange(exchange);
+                exchange.IsActivated = true;
+                cardList.UpdatePageMetaList(true);
+
+                pageItem.ItemMeta = cardList.PageItemMetaList.First(page => page.PageItemData.SlotDataList.Any(slot => slot.StepItemData?.GetCallouts().Contains(callout) == true));
+                pageItem.ForceToDraw();
+
+                var arrow = Assert.Single(pageItem.GetComponentsInChildren<Ins_PageDesign_ArrowItem>(true));
+                Assert.Same(exchange.ArrowItemData, arrow.ItemMeta.ItemData);
+            }
+            finally
+            {
+                Ins_PageDesign_PageCardList.Current = null;
+                Ins_PageDesign_PageView.Current = null;
+            }
+        }
+
         /// <summary>
         /// The model with its instruction data, page design's page list injected as its scene's context does, the
         /// render world as the start builds it, and the hidden page the export renders on.

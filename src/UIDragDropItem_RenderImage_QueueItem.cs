@@ -299,8 +299,8 @@ public class UIDragDropItem_RenderImage_QueueItem : MonoBehaviour
 
         bool isItem = CheckTouchedItem(target.transform, out touched_item, out isScrollViewArea);
 
-        // Auto-scroll runs on every move. A negative result with no row hit counts as the scroll
-        // area, as though the pointer were above the rows.
+        // Auto-scroll runs on every move. A negative result (near the bottom edge) with no row hit
+        // counts as the scroll area, as though the pointer were below the rows.
         if(isItem)
             RenderImage_Queue.Current.CheckAutoScrollMove(mPos.y);
         else if (RenderImage_Queue.Current.CheckAutoScrollMove(mPos.y) < 0)
@@ -318,8 +318,8 @@ public class UIDragDropItem_RenderImage_QueueItem : MonoBehaviour
             if (touched_item.ItemMeta == null)
                 return;
 
-            // Compares against the last highlight position: a row above the previous spot means
-            // the drop goes above it.
+            // Compares against the last highlight position (y grows upward): a row above the
+            // previous spot, reached moving up, means the drop goes below it.
             dropToUpper = m_lastTouchedItemPositionY < draggedItem_y;
         }
         else if (isScrollViewArea)  // in area but not in item then select first child
@@ -343,7 +343,7 @@ public class UIDragDropItem_RenderImage_QueueItem : MonoBehaviour
         else
         {
             // Outside the list the highlight falls back to the topmost Ready row, and the drop
-            // goes below it. If no row is Ready, touched_item stays null and this move is skipped.
+            // goes above it. If no row is Ready, touched_item stays null and this move is skipped.
             List<Transform> currentItemList = RenderImage_Queue.Current.currentVisibleTransformList;
 
             for(int i = 0; i < currentItemList.Count; i++)
@@ -370,8 +370,8 @@ public class UIDragDropItem_RenderImage_QueueItem : MonoBehaviour
 
         if(dropToUpper)
         {
-            // A drop above the row moves the highlight down by one row height. Example: row y
-            // -120, height 60 gives -180.
+            // A drop below the row moves the highlight down by one row height, to its lower edge.
+            // Example: row y -120, height 60 gives -180.
             draggedItem_y -= touchedTransform.GetComponent<UIWidget>().height;
         }
 
@@ -423,9 +423,9 @@ public class UIDragDropItem_RenderImage_QueueItem : MonoBehaviour
             RenderImage_QueueItemMeta targetMeta = m_touchedItem.ItemMeta;
             float targetItemHeight = m_touchedItem.transform.localPosition.y;
 
-            // A highlight at or above the row's own y means a drop below it. Otherwise the target
-            // becomes the entry at index - 1, or null at index 0, which OnMoveItems gets as "no
-            // predecessor".
+            // A highlight at or above the row's own y (its upper edge; y grows upward) means a
+            // drop above it: the target becomes the entry at index - 1, or null at index 0, which
+            // OnMoveItems gets as "no predecessor". Otherwise the drop goes below the row.
             if (m_lastTouchedItemPositionY >= targetItemHeight)
             {
                 int nextTargetIndex = RenderImage_Queue.Current.GetQueueItemIndex(targetMeta);

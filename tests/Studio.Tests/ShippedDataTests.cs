@@ -188,6 +188,15 @@ namespace Studio.Tests
         }
 
         [Fact]
+        public void ConnectivityAsText_TheShippedHingeReadsBackAsWritten()
+        {
+            var (hinge, read) = ShippedConnectivityReadBackAsText<Studio.Connectivity.Hinge>("hingetop.dat");
+
+            Assert.Equal((hinge.SubType, hinge.LimitMax, hinge.LimitMin, hinge.Tag), (read.SubType, read.LimitMax, read.LimitMin, read.Tag));
+            Assert.Equal("hingetop.dat", read.FileName);
+        }
+
+        [Fact]
         public void Connectivity_StackedPartsAreJoinedAndADraggedPlateSnapsOntoThem()
         {
             BindConnectivity();
@@ -342,6 +351,26 @@ namespace Studio.Tests
         {
             EngineScene.RunFramesUntil(() => step.Status != UniTaskStatus.Pending, 20);
             Assert.Equal(UniTaskStatus.Succeeded, step.Status);
+        }
+
+        /// <summary>
+        /// A part's first shipped connection point of a kind, saved as text as Build Together sends
+        /// a custom part's (CollaborationManager), and the one read back from that text as it reads it.
+        /// </summary>
+        private (T, T) ShippedConnectivityReadBackAsText<T>(string part) where T : Studio.Connectivity.Connectivity
+        {
+            BindConnectivity();
+            var database = _container.Resolve<Studio.Application.Services.Physics.IConnectivityDatabaseService>();
+            database.Initialize();
+            EngineScene.RunFramesUntil(() => database.IsPhysicsForModelLoaded(part), 20);
+            var written = database.GetPhysicsListForModel(part).OfType<T>().First();
+            var text = new System.Text.StringBuilder();
+            // The build-mode scene makes the writers' map first (BelleMex takes it), which then takes the file writers.
+            _container.Resolve<Studio.Connectivity.PhysicsWriterMap>();
+            _container.Resolve<Studio.Connectivity.ConnectivityFileWriter>().WriteToString(new Studio.Connectivity.ConnectivityFile { ConnectivityList = new List<Studio.Connectivity.IConnectivity> { written } }, text);
+            var lines = text.ToString().Split('\n').Select(line => line.Trim()).ToArray();
+            Assert.True(_container.Resolve<Studio.Connectivity.ConnectivityFileReader>().TryReadFile(new Studio.Connectivity.StringReaderData(1, lines), out var file));
+            return (written, Assert.IsType<T>(Assert.Single(((Studio.Connectivity.ConnectivityFile)file).ConnectivityList)));
         }
 
         /// <summary>The connectivity services and the connection map, bound as the installers bind them.</summary>

@@ -16,17 +16,18 @@ namespace Studio.Connectivity
         {
             if (!(physicsObject is Connectivity connectivity))
                 return;
-            // No separators are appended between these fields in this method.
-            sb.Append((int)connectivity.ConnectivityType);
-            sb.Append(connectivity.SubType); //Write HoleType or FixedType etc.
+            // The fields are separated by spaces, as the readers split the line on whitespace.
+            sb.Append((int)connectivity.ConnectivityType).Append(' ');
+            sb.Append(connectivity.SubType).Append(' '); //Write HoleType or FixedType etc.
             base.WriteToString(physicsObject, sb);
+            sb.Append(' ');
             WriteToString(connectivity, sb);
 
             var hasFileName = !string.IsNullOrEmpty(connectivity.FileName);
             // The boolean is appended as "True" or "False" text, not as 0 or 1.
-            sb.Append(hasFileName);
+            sb.Append(' ').Append(hasFileName);
             if (hasFileName)
-                sb.Append(connectivity.FileName);
+                sb.Append(' ').Append(connectivity.FileName);
             sb.AppendLine();
         }
 

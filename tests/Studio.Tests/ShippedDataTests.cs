@@ -197,6 +197,16 @@ namespace Studio.Tests
         }
 
         [Fact]
+        public void ConnectivityAsText_TheShippedStudGridReadsBackAsWritten()
+        {
+            var (stud, read) = ShippedConnectivityReadBackAsText<Studio.Connectivity.Stud>("brick2x2.dat");
+
+            // Its cells without studs have an occupied area of 0.
+            Assert.Equal(stud.MatrixItems.Cast<Studio.Connectivity.MatrixItem>().Select(item => (item.Altitude, item.OccupiedArea)),
+                read.MatrixItems.Cast<Studio.Connectivity.MatrixItem>().Select(item => (item.Altitude, item.OccupiedArea)));
+        }
+
+        [Fact]
         public void Connectivity_StackedPartsAreJoinedAndADraggedPlateSnapsOntoThem()
         {
             BindConnectivity();

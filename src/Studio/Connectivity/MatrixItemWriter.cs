@@ -74,8 +74,8 @@ namespace Studio.Connectivity
         }
 
         /// <summary>
-        /// A null item writes "0:0". An item whose occupied area is zero writes nothing, which
-        /// leaves an empty entry between commas.
+        /// A null item writes "0:0"; every other item writes its altitude and area, as the binary
+        /// form does, an area of zero included.
         /// </summary>
         public static void WriteItemToString(MatrixItem item, StringBuilder sb)
         {
@@ -85,12 +85,9 @@ namespace Studio.Connectivity
                 return;
             }
 
-            if (item.OriginalOccupiedArea != 0)
-            {
-                sb.AppendFormat("{0}:{1}", 
-                    item.Altitude.ToString(), 
-                    item.OriginalOccupiedArea.ToString());
-            }
+            sb.AppendFormat("{0}:{1}", 
+                item.Altitude.ToString(), 
+                item.OriginalOccupiedArea.ToString());
         }
 
         /// <summary>

@@ -188,6 +188,17 @@ namespace Studio.Tests
         }
 
         [Fact]
+        public void PartGridCompare_WithoutArgs_MatchesAnEqualGridUnturned()
+        {
+            // The shipped split of plate2x4.dat: two plate2x2.dat cells side by side, no masks.
+            var units = new List<string> { "plate2x2.dat" };
+            var grid = new PartGrid("", "", 2, 1, 1, units, new Vector3(40, 8, 40));
+
+            Assert.True(grid.CompareTo(new PartGrid("", "", 2, 1, 1, units, new Vector3(40, 8, 40)), out var degree));
+            Assert.Equal(0, degree);
+        }
+
+        [Fact]
         public void ConnectivityAsText_TheShippedHingeReadsBackAsWritten()
         {
             var (hinge, read) = ShippedConnectivityReadBackAsText<Studio.Connectivity.Hinge>("hingetop.dat");

@@ -277,9 +277,9 @@ namespace PriviNex.PartUtils
 		/// <summary>
 		/// Tries rotations of 0, 90, 180 and 270 degrees about Y in that order. The first match
 		/// wins and degree reports that angle. args must not be null, because IsValidRotation calls
-		/// Contains on it.
+		/// Contains on it; left out, it is empty.
 		/// </summary>
-		public bool CompareTo(PartGrid other, out int degree, string args = null)
+		public bool CompareTo(PartGrid other, out int degree, string args = "")
 		{
 			bool match = false;
 			degree = 0;

@@ -69,6 +69,32 @@ namespace Studio.Tests
         }
 
         /// <summary>
+        /// A brick held by the four studs of the brick under it (the shipped connectivity) gets
+        /// no rotation tool when selected: the pivot logic offers none, and no free turn either.
+        /// </summary>
+        [Fact]
+        public void RotationToolOnABrickHeldByTheStudsOfAnUnselectedOne_OffersNoFreeTurn()
+        {
+            BindConnectivity();
+            var file = Open("stack.ldr", "1 4 0 0 0 1 0 0 0 1 0 0 0 1 brick2x2.dat", "1 1 0 -24 0 1 0 0 0 1 0 0 0 1 brick2x2.dat");
+            var parts = file.ActiveModel.SubLDrawPartsList.ToList();
+            var database = _container.Resolve<Studio.Application.Services.Physics.IConnectivityDatabaseService>();
+            database.Initialize();
+            EngineScene.RunFramesUntil(() => parts.All(part => database.IsPhysicsForModelLoaded(part.PartName)), 20);
+            _container.Resolve<GlobalConnectivityManager>().Initialize();
+            _container.Resolve<SignalBus>().Fire<Studio.Application.Signals.FileState.FileFullyLoadedSignal>();
+            // The start's rotation tool prefab; the scene makes the flexible parts' manager at its start.
+            BuildModeRotation.Build();
+            BindBuildModeTools(file).Resolve<FlexibleBrickManager>();
+            _container.Resolve<SelectionManager>().addToSelection(parts[1]);
+
+            var palettes = _container.Resolve<IActionPaletteService>();
+            palettes.ActivateRotationTool();
+
+            Assert.False(palettes.IsRotationToolActive);
+        }
+
+        /// <summary>
         /// The editing services (BindEditing), the action palette's tools as the start fills their
         /// installer, and a viewport of the start's prefab with NGUI's camera over it.
         /// </summary>

@@ -590,7 +590,8 @@ namespace Script.UI_Script.ActionPalette
                 {
                     ShowRotationTool(true, rotationPoints, isForHinge);
                 }
-                else
+                // A selection held by a rigid link to an unselected brick gets no pivot.
+                else if (!HasConnectivityConnectedWithNonSelectedBricks())
                 {
                     List<IConnectivity> createVirtualConnList = CreateVirtualConnListForIsolateBricksRotation();
                     ShowRotationTool(true, createVirtualConnList, false);

@@ -212,7 +212,8 @@ namespace Studio.Connectivity
 				return false;
 			}
 			// One side must sit on a Stud and the other must not. Stud to stud and non-stud to
-			// Hole are both rejected.
+			// Hole are both rejected. Despite the names, structureType ends up holding the Stud
+			// side's item and stud the other side's, from either caller.
 			MatrixItem structureType = null;
 			MatrixItem stud = null;
 			if (ParentConnectivity is Stud)
@@ -234,14 +235,15 @@ namespace Studio.Connectivity
 				stud = this;
 			}
 
-			// The non-stud side needs at least 4 occupied area before any altitude rule applies.
+			// The Stud side needs at least 4 occupied area before any altitude rule applies.
 			if (structureType.OccupiedArea < 4)
 			{
 				return false;
 			}
 			var matrixType = structureType.Altitude;
-			// Altitude -2 on the receiving side accepts any stud altitude. Every value not listed
-			// below rejects the connection.
+			// The Stud side's altitude (StudMatrixItemType) picks the rule, as in
+			// CreateMatrixItemTestCasesJob: -2 accepts any altitude on the other side. Every value
+			// not listed below rejects the connection.
 			if (matrixType == -2)
 			{
 				return true;

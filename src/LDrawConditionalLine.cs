@@ -3,12 +3,12 @@ using Studio.DataModel.LDraw;
 using UnityEngine.Rendering;
 
 /// <summary>
-/// Starts with room for two vertices; inverting it does nothing.
+/// Holds the line's two end points and its two control points; inverting it does nothing.
 /// </summary>
 public class LDrawConditionalLine : LDrawPrimitive {
 	
 	public LDrawConditionalLine() : base() {
-		this.vertices = new Vector3[2];
+		this.vertices = new Vector3[4];
 	}
 
 	public LDrawConditionalLine(LDrawConditionalLine original) : base(original) {

@@ -100,6 +100,24 @@ namespace Studio.Tests
         }
 
         [Fact]
+        public void Writer_KeepsTheControlPointsOfAConditionalLine()
+        {
+            var file = Load(Write("edge.ldr",
+                "0 Edge",
+                "0 Name: edge.ldr",
+                "5 24 1 2 3 4 5 6 7 8 9 10 11 12"));
+            var container = new DiContainer();
+            LDrawWriterInstaller.Install(container);
+            container.Bind<IColorLibrary>().FromInstance(null);
+            container.Bind<Services.LDraw.ILDrawEmbeddingService>().FromInstance(null);
+            var text = new StringWriter();
+
+            container.Resolve<Services.LDraw.Writer.ILDrawMpdFileWriter>().Write(file, text);
+
+            Assert.Contains("5 24 1.000 2.000 3.000 4.000 5.000 6.000 7.000 8.000 9.000 10.000 11.000 12.000\r\n", text.ToString());
+        }
+
+        [Fact]
         public void Loader_LinksAnMpdSubModelReferencedWithItsMixedCaseName()
         {
             var path = Write("car.mpd",

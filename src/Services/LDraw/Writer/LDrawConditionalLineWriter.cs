@@ -25,17 +25,23 @@ namespace Services.LDraw.Writer
             if (options.WriteWithPriviNexIds)
                 colorCode = _colorLibrary.GetBLColorIdFromLDrawId(conditionalLine.ColorCode);
 
-            // Only two points are written, and z is negated to flip the handedness back to the
-            // file's axes.
+            // The two end points and the two control points are written, and z is negated to flip
+            // the handedness back to the file's axes.
             writer.Write(
-                "5 {0} {1:f3} {2:f3} {3:f3} {4:f3} {5:f3} {6:f3}\r\n",
+                "5 {0} {1:f3} {2:f3} {3:f3} {4:f3} {5:f3} {6:f3} {7:f3} {8:f3} {9:f3} {10:f3} {11:f3} {12:f3}\r\n",
                 colorCode,
                 conditionalLine.Vertices[0].x,
                 conditionalLine.Vertices[0].y,
                 -conditionalLine.Vertices[0].z,
                 conditionalLine.Vertices[1].x,
                 conditionalLine.Vertices[1].y,
-                -conditionalLine.Vertices[1].z
+                -conditionalLine.Vertices[1].z,
+                conditionalLine.Vertices[2].x,
+                conditionalLine.Vertices[2].y,
+                -conditionalLine.Vertices[2].z,
+                conditionalLine.Vertices[3].x,
+                conditionalLine.Vertices[3].y,
+                -conditionalLine.Vertices[3].z
             );
         }
     }

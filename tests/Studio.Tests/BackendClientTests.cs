@@ -88,6 +88,25 @@ namespace Studio.Tests
             }
         }
 
+        [Fact]
+        public void CancelledCallsGiveTheirSlotBackSoLaterCallsStillGo()
+        {
+            using var server = new LocalServer(200, "{}");
+            using var requestClient = new DefaultRequestClient();
+            var api = new StatusAPI(new APIClient(requestClient), BffConfiguration.Create(server.BaseUrl, null));
+
+            // As many calls cancelled before they send as the client has slots: a slot kept by one
+            // would hold the next call back for good.
+            for (var i = 0; i < 4; i++)
+            {
+                var cancelled = api.GetAPIStatusAsync(new CancellationToken(true)).AsTask();
+                Assert.True(Task.WhenAny(cancelled, Task.Delay(TimeSpan.FromSeconds(10))).Result == cancelled, $"Call {i + 1} did not finish.");
+                Assert.True(cancelled.IsCanceled);
+            }
+
+            Assert.True(WaitFor(() => api.GetAPIStatusAsync(), 10).StatusCodeIsOk);
+        }
+
         /// <summary>
         /// One-request HTTP server on 127.0.0.1 that records the request and sends a fixed answer.
         /// </summary>

@@ -190,16 +190,16 @@ namespace Studio.Common.Client.Default
 
                 await _client.WaitUntilNextFreeSpotAsync();
 
-                linkedToken.ThrowIfCancellationRequested();
-
-                // switch to thread pool,
-                // because it will shorten the time we spend on synchronized context by a lot
-                await UniTask.SwitchToThreadPool();
-
-                linkedToken.ThrowIfCancellationRequested();
-
                 try
                 {
+                    linkedToken.ThrowIfCancellationRequested();
+
+                    // switch to thread pool,
+                    // because it will shorten the time we spend on synchronized context by a lot
+                    await UniTask.SwitchToThreadPool();
+
+                    linkedToken.ThrowIfCancellationRequested();
+
                     try
                     {
                         // Host remapping changes the request URI in place just before sending.

@@ -254,6 +254,29 @@ namespace Studio.Tests
             Assert.Equal((currencies.DefaultCurrency.Code, 0.10, 0.05), (price.Currency, price.AveragePriceNewAvailable, price.AveragePriceUsedSold));
         }
 
+        /// <summary>An empty cache file of all parts' meta info (a write cut short) counts as no cache: the load gets them from the back end.</summary>
+        [Fact]
+        public void AllPartsMetaInfoIsLoadedFromTheBackEndOverAnEmptyCacheFile()
+        {
+            var cache = Directory.CreateDirectory(Path.Combine(_folder, "cache", BrickMetaInfoService.BLBrickMetaInfoFolderName)).FullName;
+            File.WriteAllText(Path.Combine(cache, BrickMetaInfoService.AllBLBrickMetaInfoFileName), "");
+            var currencies = new CurrencyInfoService(_container.Resolve<IFileSystemService>(), null, new StudioPath.AppDataDirectory(Path.Combine(Studio.Start.DataFolders.AppFolder, "data")));
+            var status = new ThirdPartyServicesStatusService(_container.Resolve<IThirdPartyServicesStatusAPI>());
+            var service = new BrickMetaInfoService(new StudioPath.CachedApplicationDataDirectory(Path.Combine(_folder, "cache")), new KnownParts(), _container.Resolve<IPriceGuideAPI>(),
+                _container.Resolve<IItemInfoAPI>(), currencies, status, _container.Resolve<IFileSystemService>(), _container.Resolve<SignalBus>());
+            service.Initialize();
+
+            WaitFor(async () =>
+            {
+                await service.LoadAllMetaInfoAsync();
+                return 0;
+            });
+            service.Dispose();
+
+            Assert.False(service.IsLoadingAllMetaInfo);
+            Assert.Equal(2.1, service.GetWeight("sbrick2x2"));
+        }
+
         /// <summary>The shipped currencies' exchange rates are read the same where numbers are written with a decimal comma.</summary>
         [Fact]
         public void CurrencyRatesAreReadTheSameWhereNumbersUseADecimalComma()

@@ -334,6 +334,10 @@ namespace Studio.Application.Services.Backend
                 return false;
             }
 
+            // An empty file or a JSON null gives no dictionary, read as no cache at all.
+            if (deserializedMetaInfo == null)
+                return false;
+
             // Entries already in memory win over cached ones because TryAdd does not overwrite. A
             // null entry is logged and skipped.
             foreach (var (blItemNo, metaInfo) in deserializedMetaInfo)

@@ -248,7 +248,8 @@ namespace Studio.Application.Services
                     {
                         if (method.Equals("include"))
                         {
-                            var listValue = new List<string>();
+                            // A key that an earlier line named as a value already lists that line's key.
+                            var listValue = _additionalMappingMap.TryGetValue(key, out var keyList) ? keyList : new List<string>();
 
                             foreach (var value in list)
                             {
@@ -268,11 +269,12 @@ namespace Studio.Application.Services
                                 }
                             }
 
-                            _additionalMappingMap.Add(key, listValue);
+                            _additionalMappingMap[key] = listValue;
                         }
                         else if (method.Equals("exclude"))
                         {
-                            var listValue = new List<string>();
+                            // A key that an earlier line named as a value already lists that line's key.
+                            var listValue = _excludingMappingMap.TryGetValue(key, out var keyList) ? keyList : new List<string>();
 
                             foreach (var value in list)
                             {
@@ -292,7 +294,7 @@ namespace Studio.Application.Services
                                 }
                             }
 
-                            _excludingMappingMap.Add(key, listValue);
+                            _excludingMappingMap[key] = listValue;
                         }
                     }
                     catch (System.Exception ex)
@@ -352,7 +354,8 @@ namespace Studio.Application.Services
                         {
                             if (method.Equals("include"))
                             {
-                                var listValue = new List<string>();
+                                // A key that an earlier line named as a value already lists that line's key.
+                                var listValue = _additionalMappingMap.TryGetValue(key, out var keyList) ? keyList : new List<string>();
 
                                 foreach (var value in list)
                                 {
@@ -373,11 +376,12 @@ namespace Studio.Application.Services
                                     }
                                 }
 
-                                _additionalMappingMap.Add(key, listValue);
+                                _additionalMappingMap[key] = listValue;
                             }
                             else if (method.Equals("exclude"))
                             {
-                                var listValue = new List<string>();
+                                // A key that an earlier line named as a value already lists that line's key.
+                                var listValue = _excludingMappingMap.TryGetValue(key, out var keyList) ? keyList : new List<string>();
 
                                 foreach (var value in list)
                                 {
@@ -398,7 +402,7 @@ namespace Studio.Application.Services
                                     }
                                 }
 
-                                _excludingMappingMap.Add(key, listValue);
+                                _excludingMappingMap[key] = listValue;
                             }
                         }
                         catch

@@ -239,15 +239,15 @@ namespace Script.UI_Script.Toolkit.Controllers
                 return;
             }
 
-            // Started before the placeholder is assigned, so the download cannot complete first
-            // and then be replaced by the avatar-less placeholder.
-            UpdateAvatarAsync(loggedInUser.AvatarUrl, loggedInUser.Username, cts).Forget();
-
             _homeScreenView.SignedInUser = new IHomeScreenView.AccountInfo
             {
                 Username = loggedInUser.Username,
                 Avatar = null
             };
+
+            // Started after the placeholder is assigned, so an avatar already cached, which
+            // completes at once, is not replaced by the avatar-less placeholder.
+            UpdateAvatarAsync(loggedInUser.AvatarUrl, loggedInUser.Username, cts).Forget();
         }
 
         private async UniTask UpdateAvatarAsync(string avatarURL, string username, CancellationTokenSource cts)

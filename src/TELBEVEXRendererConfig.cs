@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 
 
@@ -148,8 +149,9 @@ public class TELBEVEXRendererConfig : Attribute
 
             if (tokens.Length > count)
             {
-                // int.Parse and float.Parse use the current culture, the same culture ToString
-                // formats with.
+                // int.Parse uses the current culture, the same culture ToString formats with;
+                // float.Parse uses the invariant culture, as ToString does, so a decimal comma
+                // never splits a value into two tokens.
                 ImageWidth = int.Parse(tokens[count]);
                 count++;
             }
@@ -162,7 +164,7 @@ public class TELBEVEXRendererConfig : Attribute
 
             if (tokens.Length > count)
             {
-                LensLength = float.Parse(tokens[count]);
+                LensLength = float.Parse(tokens[count], CultureInfo.InvariantCulture);
                 count++;
             }
 
@@ -174,37 +176,37 @@ public class TELBEVEXRendererConfig : Attribute
 
             if (tokens.Length > count)
             {
-                FisheyeLensLength = float.Parse(tokens[count]);
+                FisheyeLensLength = float.Parse(tokens[count], CultureInfo.InvariantCulture);
                 count++;
             }
 
             if (tokens.Length > count)
             {
-                FisheyeFov = float.Parse(tokens[count]);
+                FisheyeFov = float.Parse(tokens[count], CultureInfo.InvariantCulture);
                 count++;
             }
 
             if (tokens.Length > count)
             {
-                PanoLatMin = float.Parse(tokens[count]);
+                PanoLatMin = float.Parse(tokens[count], CultureInfo.InvariantCulture);
                 count++;
             }
 
             if (tokens.Length > count)
             {
-                PanoLatMax = float.Parse(tokens[count]);
+                PanoLatMax = float.Parse(tokens[count], CultureInfo.InvariantCulture);
                 count++;
             }
 
             if (tokens.Length > count)
             {
-                PanoLongMin = float.Parse(tokens[count]);
+                PanoLongMin = float.Parse(tokens[count], CultureInfo.InvariantCulture);
                 count++;
             }
 
             if (tokens.Length > count)
             {
-                PanoLongMax = float.Parse(tokens[count]);
+                PanoLongMax = float.Parse(tokens[count], CultureInfo.InvariantCulture);
                 count++;
             }
 
@@ -218,19 +220,19 @@ public class TELBEVEXRendererConfig : Attribute
 
             if (tokens.Length > count)
             {
-                DOF_Fstop = float.Parse(tokens[count]);
+                DOF_Fstop = float.Parse(tokens[count], CultureInfo.InvariantCulture);
                 count++;
             }
 
             if (tokens.Length > count)
             {
-                DOF_Radius = float.Parse(tokens[count]);
+                DOF_Radius = float.Parse(tokens[count], CultureInfo.InvariantCulture);
                 count++;
             }
 
             if (tokens.Length > count)
             {
-                DOF_Distance = float.Parse(tokens[count]);
+                DOF_Distance = float.Parse(tokens[count], CultureInfo.InvariantCulture);
                 count++;
             }
 
@@ -242,13 +244,13 @@ public class TELBEVEXRendererConfig : Attribute
 
             if (tokens.Length > count)
             {
-                DOF_Rotation = float.Parse(tokens[count]);
+                DOF_Rotation = float.Parse(tokens[count], CultureInfo.InvariantCulture);
                 count++;
             }
 
             if (tokens.Length > count)
             {
-                DOF_Ratio = float.Parse(tokens[count]);
+                DOF_Ratio = float.Parse(tokens[count], CultureInfo.InvariantCulture);
                 count++;
             }
 
@@ -266,19 +268,19 @@ public class TELBEVEXRendererConfig : Attribute
 
             if (tokens.Length > count)
             {
-                LightRotX = float.Parse(tokens[count]);
+                LightRotX = float.Parse(tokens[count], CultureInfo.InvariantCulture);
                 count++;
             }
 
             if (tokens.Length > count)
             {
-                LightRotY = float.Parse(tokens[count]);
+                LightRotY = float.Parse(tokens[count], CultureInfo.InvariantCulture);
                 count++;
             }
 
             if (tokens.Length > count)
             {
-                LightIntensity = float.Parse(tokens[count]);
+                LightIntensity = float.Parse(tokens[count], CultureInfo.InvariantCulture);
                 count++;
             }
 
@@ -302,10 +304,13 @@ public class TELBEVEXRendererConfig : Attribute
 
             if (tokens.Length > count)
             {
-                // The colour token is whatever StudioColorUtility.ColorToString produced in
-                // ToString. It must not itself contain a comma, or the positions after it would
-                // shift.
-                GroundColor = Studio.Application.Utility.StudioColorUtility.ParseStringToColor(tokens[count]);
+                // The colour token is the "r:g:b:a" text ToString writes. It must not itself contain
+                // a comma, or the positions after it would shift, so its floats are in the invariant culture.
+                string[] ground = tokens[count].Split(':');
+                GroundColor = ground.Length == 4
+                    ? new Color(float.Parse(ground[0], CultureInfo.InvariantCulture), float.Parse(ground[1], CultureInfo.InvariantCulture),
+                        float.Parse(ground[2], CultureInfo.InvariantCulture), float.Parse(ground[3], CultureInfo.InvariantCulture))
+                    : Color.white;
                 count++;
             }
 
@@ -323,13 +328,13 @@ public class TELBEVEXRendererConfig : Attribute
 
             if (tokens.Length > count)
             {
-                HdrIntensity = float.Parse(tokens[count]);
+                HdrIntensity = float.Parse(tokens[count], CultureInfo.InvariantCulture);
                 count++;
             }
 
             if (tokens.Length > count)
             {
-                HdrEffect = float.Parse(tokens[count]);
+                HdrEffect = float.Parse(tokens[count], CultureInfo.InvariantCulture);
                 count++;
             }
 
@@ -360,13 +365,13 @@ public class TELBEVEXRendererConfig : Attribute
 
             if (tokens.Length > count)
             {
-                RoundingEdge = float.Parse(tokens[count]);
+                RoundingEdge = float.Parse(tokens[count], CultureInfo.InvariantCulture);
                 count++;
             }
 
             if (tokens.Length > count)
             {
-                SlopeBump = float.Parse(tokens[count]);
+                SlopeBump = float.Parse(tokens[count], CultureInfo.InvariantCulture);
                 count++;
             }
 
@@ -378,13 +383,13 @@ public class TELBEVEXRendererConfig : Attribute
 
             if (tokens.Length > count)
             {
-                UV_MinColorRatio = float.Parse(tokens[count]);
+                UV_MinColorRatio = float.Parse(tokens[count], CultureInfo.InvariantCulture);
                 count++;
             }
 
             if (tokens.Length > count)
             {
-                UV_MaxColorRatio = float.Parse(tokens[count]);
+                UV_MaxColorRatio = float.Parse(tokens[count], CultureInfo.InvariantCulture);
                 count++;
             }
 
@@ -505,19 +510,19 @@ public class TELBEVEXRendererConfig : Attribute
             // roughness tokens.
             if (tokens.Length > count)
             {
-                NoiseStrength = float.Parse(tokens[count]);
+                NoiseStrength = float.Parse(tokens[count], CultureInfo.InvariantCulture);
                 count++;
             }
 
             if (tokens.Length > count)
             {
-                NoiseSize_Sacle = float.Parse(tokens[count]);
+                NoiseSize_Sacle = float.Parse(tokens[count], CultureInfo.InvariantCulture);
                 count++;
             }
 
             if (tokens.Length > count)
             {
-                NoiseSize_Detail = float.Parse(tokens[count]);
+                NoiseSize_Detail = float.Parse(tokens[count], CultureInfo.InvariantCulture);
                 count++;
             }
 
@@ -529,13 +534,13 @@ public class TELBEVEXRendererConfig : Attribute
 
             if (tokens.Length > count)
             {
-                MinScratch = float.Parse(tokens[count]);
+                MinScratch = float.Parse(tokens[count], CultureInfo.InvariantCulture);
                 count++;
             }
 
             if (tokens.Length > count)
             {
-                MaxScratch = float.Parse(tokens[count]);
+                MaxScratch = float.Parse(tokens[count], CultureInfo.InvariantCulture);
                 count++;
             }
 
@@ -559,7 +564,7 @@ public class TELBEVEXRendererConfig : Attribute
 
             if (tokens.Length > count)
             {
-                SpeckleNoiseSize = float.Parse(tokens[count]);
+                SpeckleNoiseSize = float.Parse(tokens[count], CultureInfo.InvariantCulture);
                 count++;
             }
 
@@ -588,13 +593,13 @@ public class TELBEVEXRendererConfig : Attribute
 
             if (tokens.Length > count)
             {
-                Anim_FPS = float.Parse(tokens[count]);
+                Anim_FPS = float.Parse(tokens[count], CultureInfo.InvariantCulture);
                 count++;
             }
 
             if (tokens.Length > count)
             {
-                Anim_Duration = float.Parse(tokens[count]);
+                Anim_Duration = float.Parse(tokens[count], CultureInfo.InvariantCulture);
                 count++;
             }
 
@@ -612,7 +617,7 @@ public class TELBEVEXRendererConfig : Attribute
 
             if (tokens.Length > count)
             {
-                Anim_BuildingSeqRatio = float.Parse(tokens[count]);
+                Anim_BuildingSeqRatio = float.Parse(tokens[count], CultureInfo.InvariantCulture);
                 count++;
             }
 
@@ -630,7 +635,7 @@ public class TELBEVEXRendererConfig : Attribute
 
             if (tokens.Length > count)
             {
-                Anim_RotationSpeed = float.Parse(tokens[count]);
+                Anim_RotationSpeed = float.Parse(tokens[count], CultureInfo.InvariantCulture);
                 count++;
             }
 
@@ -1180,37 +1185,37 @@ public class TELBEVEXRendererConfig : Attribute
             + "," + ImageFormat.ToString()
             + "," + ImageWidth.ToString()
             + "," + ImageHeight.ToString()
-            + "," + LensLength.ToString()
+            + "," + LensLength.ToString(CultureInfo.InvariantCulture)
             + "," + LensType.ToString()
-            + "," + FisheyeLensLength.ToString()
-            + "," + FisheyeFov.ToString()
-            + "," + PanoLatMin.ToString()
-            + "," + PanoLatMax.ToString()
-            + "," + PanoLongMin.ToString()
-            + "," + PanoLongMax.ToString()
+            + "," + FisheyeLensLength.ToString(CultureInfo.InvariantCulture)
+            + "," + FisheyeFov.ToString(CultureInfo.InvariantCulture)
+            + "," + PanoLatMin.ToString(CultureInfo.InvariantCulture)
+            + "," + PanoLatMax.ToString(CultureInfo.InvariantCulture)
+            + "," + PanoLongMin.ToString(CultureInfo.InvariantCulture)
+            + "," + PanoLongMax.ToString(CultureInfo.InvariantCulture)
             + "," + IsUsingDOF.ToString()
-            + "," + DOF_Fstop.ToString()
-            + "," + DOF_Radius.ToString()
-            + "," + DOF_Distance.ToString()
+            + "," + DOF_Fstop.ToString(CultureInfo.InvariantCulture)
+            + "," + DOF_Radius.ToString(CultureInfo.InvariantCulture)
+            + "," + DOF_Distance.ToString(CultureInfo.InvariantCulture)
             + "," + DOF_Blades.ToString()
-            + "," + DOF_Rotation.ToString()
-            + "," + DOF_Ratio.ToString()
+            + "," + DOF_Rotation.ToString(CultureInfo.InvariantCulture)
+            + "," + DOF_Ratio.ToString(CultureInfo.InvariantCulture)
             ;
 
         contents = contents
             + "," + IsUsingDefaultLight.ToString()
             + "," + DefaultLightPreset.ToString()
-            + "," + LightRotX.ToString()
-            + "," + LightRotY.ToString()
-            + "," + LightIntensity.ToString()
+            + "," + LightRotX.ToString(CultureInfo.InvariantCulture)
+            + "," + LightRotY.ToString(CultureInfo.InvariantCulture)
+            + "," + LightIntensity.ToString(CultureInfo.InvariantCulture)
             + "," + IsUsingLegoLogoOnStud.ToString()
             + "," + IsShowLensFlare.ToString()
             + "," + IsShowGround.ToString()
-            + "," + Studio.Application.Utility.StudioColorUtility.ColorToString(GroundColor)
+            + "," + FormattableString.Invariant($"{GroundColor.r}:{GroundColor.g}:{GroundColor.b}:{GroundColor.a}")
             + "," + IsTransBg.ToString()
             + "," + IsUsingHdr.ToString()
-            + "," + HdrIntensity.ToString()
-            + "," + HdrEffect.ToString()
+            + "," + HdrIntensity.ToString(CultureInfo.InvariantCulture)
+            + "," + HdrEffect.ToString(CultureInfo.InvariantCulture)
             + "," + HdrName
             + "," + HdrOption
             + "," + Samples.ToString()
@@ -1220,56 +1225,56 @@ public class TELBEVEXRendererConfig : Attribute
         // gives the same "True"/"False" text.
         contents = contents
             + "," + IsEnableRoundingEdge.ToString()
-            + "," + RoundingEdge.ToString()
-            + "," + SlopeBump.ToString()
+            + "," + RoundingEdge.ToString(CultureInfo.InvariantCulture)
+            + "," + SlopeBump.ToString(CultureInfo.InvariantCulture)
             + "," + IsEnableUVDegradation
-            + "," + UV_MinColorRatio.ToString()
-            + "," + UV_MaxColorRatio.ToString()
-            + "," + UV_Solid_Min_Roughness.ToString()
-            + "," + UV_Solid_Max_Roughness.ToString()
-            + "," + UV_Trans_Min_Roughness.ToString()
-            + "," + UV_Trans_Max_Roughness.ToString()
-            + "," + UV_Glitter_Min_Roughness.ToString()
-            + "," + UV_Glitter_Max_Roughness.ToString()
-            + "," + UV_Chrome_Min_Roughness.ToString()
-            + "," + UV_Chrome_Max_Roughness.ToString()
-            + "," + UV_Metal_Min_Roughness.ToString()
-            + "," + UV_Metal_Max_Roughness.ToString()
-            + "," + UV_Pearl_Min_Roughness.ToString()
-            + "," + UV_Pearl_Max_Roughness.ToString()
-            + "," + UV_Milky_Min_Roughness.ToString()
-            + "," + UV_Milky_Max_Roughness.ToString()
-            + "," + UV_Speckle_Min_Roughness.ToString()
-            + "," + UV_Speckle_Max_Roughness.ToString()
-            + "," + UV_Rubber_Min_Roughness.ToString()
-            + "," + UV_Rubber_Max_Roughness.ToString()
+            + "," + UV_MinColorRatio.ToString(CultureInfo.InvariantCulture)
+            + "," + UV_MaxColorRatio.ToString(CultureInfo.InvariantCulture)
+            + "," + UV_Solid_Min_Roughness.ToString(CultureInfo.InvariantCulture)
+            + "," + UV_Solid_Max_Roughness.ToString(CultureInfo.InvariantCulture)
+            + "," + UV_Trans_Min_Roughness.ToString(CultureInfo.InvariantCulture)
+            + "," + UV_Trans_Max_Roughness.ToString(CultureInfo.InvariantCulture)
+            + "," + UV_Glitter_Min_Roughness.ToString(CultureInfo.InvariantCulture)
+            + "," + UV_Glitter_Max_Roughness.ToString(CultureInfo.InvariantCulture)
+            + "," + UV_Chrome_Min_Roughness.ToString(CultureInfo.InvariantCulture)
+            + "," + UV_Chrome_Max_Roughness.ToString(CultureInfo.InvariantCulture)
+            + "," + UV_Metal_Min_Roughness.ToString(CultureInfo.InvariantCulture)
+            + "," + UV_Metal_Max_Roughness.ToString(CultureInfo.InvariantCulture)
+            + "," + UV_Pearl_Min_Roughness.ToString(CultureInfo.InvariantCulture)
+            + "," + UV_Pearl_Max_Roughness.ToString(CultureInfo.InvariantCulture)
+            + "," + UV_Milky_Min_Roughness.ToString(CultureInfo.InvariantCulture)
+            + "," + UV_Milky_Max_Roughness.ToString(CultureInfo.InvariantCulture)
+            + "," + UV_Speckle_Min_Roughness.ToString(CultureInfo.InvariantCulture)
+            + "," + UV_Speckle_Max_Roughness.ToString(CultureInfo.InvariantCulture)
+            + "," + UV_Rubber_Min_Roughness.ToString(CultureInfo.InvariantCulture)
+            + "," + UV_Rubber_Max_Roughness.ToString(CultureInfo.InvariantCulture)
             ;
 
         contents = contents
-            + "," + NoiseStrength.ToString()
-            + "," + NoiseSize_Sacle.ToString()
-            + "," + NoiseSize_Detail.ToString()
+            + "," + NoiseStrength.ToString(CultureInfo.InvariantCulture)
+            + "," + NoiseSize_Sacle.ToString(CultureInfo.InvariantCulture)
+            + "," + NoiseSize_Detail.ToString(CultureInfo.InvariantCulture)
             + "," + IsEnableScratch.ToString()
-            + "," + MinScratch.ToString()
-            + "," + MaxScratch.ToString()
+            + "," + MinScratch.ToString(CultureInfo.InvariantCulture)
+            + "," + MaxScratch.ToString(CultureInfo.InvariantCulture)
             + "," + IsEnableBigScratch.ToString()
             + "," + IsEnableSmallScratch.ToString()
             + "," + IsEnableScratchWithDirt.ToString()
-            + "," + SpeckleNoiseSize.ToString()
+            + "," + SpeckleNoiseSize.ToString(CultureInfo.InvariantCulture)
             + "," + IsShowShadowGround.ToString()
             + "," + IsUsingGPU.ToString()
             ;
 
         contents = contents
             + "," + IsAnim.ToString()
-            + "," + Anim_FPS.ToString()
-            + "," + Anim_Duration.ToString()
+            + "," + Anim_FPS.ToString(CultureInfo.InvariantCulture)
+            + "," + Anim_Duration.ToString(CultureInfo.InvariantCulture)
             + "," + Anim_IsShowBuildingSeq.ToString()
             + "," + Anim_BuildingSeqType.ToString()
-            + "," + Anim_BuildingSeqRatio.ToString()
+            + "," + Anim_BuildingSeqRatio.ToString(CultureInfo.InvariantCulture)
             + "," + Anim_BuildingSeqBrickFalling.ToString()
             + "," + Anim_IsShowRotation.ToString()
-            + "," + Anim_RotationSpeed.ToString()
+            + "," + Anim_RotationSpeed.ToString(CultureInfo.InvariantCulture)
             + "," + Anim_IsRotateCW.ToString()
             + "," + IsQueueItem.ToString()
             + "," + IOPath

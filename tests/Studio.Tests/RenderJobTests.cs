@@ -126,6 +126,30 @@ namespace Studio.Tests
             }
         }
 
+        /// <summary>The photorealistic render settings saved at exit on a machine whose culture writes decimal commas load back as saved.</summary>
+        [Fact]
+        public void RenderSettingsSavedWithDecimalCommasLoadBackAsSaved()
+        {
+            Directory.CreateDirectory(_folder);
+            Environment.SetEnvironmentVariable("UNITYENGINE_PLAYERPREFS_PATH", Path.Combine(_folder, "PlayerPrefs.json"));
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                // What SaveAll does at exit.
+                ((Preferences)RuntimeHelpers.GetUninitializedObject(typeof(Preferences))).TELBEVEXRendererConfig =
+                    new TELBEVEXRendererConfig { LensLength = 12.5f, Samples = 20, IsQueueItem = true };
+
+                var again = ((Preferences)RuntimeHelpers.GetUninitializedObject(typeof(Preferences))).TELBEVEXRendererConfig;
+                Assert.Equal((12.5f, Color.gray, 20, true), (again.LensLength, again.GroundColor, again.Samples, again.IsQueueItem));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+                Environment.SetEnvironmentVariable("UNITYENGINE_PLAYERPREFS_PATH", null);
+            }
+        }
+
         /// <summary>A light and a camera preset saved on a machine whose culture writes decimal commas load back as saved.</summary>
         [Fact]
         public void RenderPresetsSavedWithDecimalCommasLoadBackAsSaved()

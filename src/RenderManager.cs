@@ -694,6 +694,7 @@ public class RenderManager : IInitializable, System.IDisposable {
             if (rendererProcess != null) {
                 if (!rendererProcess.HasExited) {
                     rendererProcess.CloseMainWindow();
+                    rendererProcess.Kill();
                     rendererProcess.Close();
                 }
             }

@@ -41,7 +41,7 @@ namespace Studio.Tests
         }
 
         /// <summary>A render manager on the renderer stand-in, and a scene file for it to render.</summary>
-        private RenderManager NewRenderManagerWithAScene(out string scene)
+        private RenderManager NewRenderManagerWithAScene(out string scene, string renderer = null)
         {
             // The program's preferences, for the render settings alone (the screen part needs the native window).
             typeof(Preferences).GetProperty(nameof(Preferences.Instance)).SetValue(null, RuntimeHelpers.GetUninitializedObject(typeof(Preferences)));
@@ -54,7 +54,7 @@ namespace Studio.Tests
             scene = Path.Combine(_folder, "model.dae");
             File.WriteAllText(scene, "<COLLADA/>");
             return new RenderManager(_folder, _folder, paths, null, new StudioPath.PhotorealisticRendererDirectory(_folder + "/"),
-                new StudioPath.PhotorealisticRendererBinary(StandIn("PhotorealisticRenderer")), new StudioPath.CustomColorSettings(Path.Combine(_folder, "colors")),
+                new StudioPath.PhotorealisticRendererBinary(renderer ?? StandIn("PhotorealisticRenderer")), new StudioPath.CustomColorSettings(Path.Combine(_folder, "colors")),
                 pov, null, new FeatureFlags(), systemInfo, null, null);
         }
 
@@ -78,6 +78,34 @@ namespace Studio.Tests
             Assert.True(image.LoadImage(File.ReadAllBytes(render.targetFile)));
             Assert.Equal((64, 48), (image.width, image.height));
             Assert.Equal(0f, image.GetPixel(0, 0).a);
+        }
+
+        /// <summary>A render cancelled while the renderer still works stops the renderer: it writes no image after the cancel.</summary>
+        [Fact]
+        public void ARenderCancelledWhileTheRendererWorksWritesNoImageAfterTheCancel()
+        {
+            Directory.CreateDirectory(_folder);
+            // A renderer that works two seconds before it writes its image.
+            var renderer = Path.Combine(_folder, "eyesight");
+            var image = Path.Combine(_folder, "rendered.png");
+            File.WriteAllText(renderer, $"#!/bin/sh\nsleep 2\necho image > \"{image}\"\n");
+            File.SetUnixFileMode(renderer, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+            var manager = NewRenderManagerWithAScene(out var scene, renderer);
+            var render = new RenderInfo
+            {
+                config = new TELBEVEXRendererConfig { ImageWidth = 64, ImageHeight = 48, IsQueueItem = true },
+                CameraInformation = new CameraInformation(),
+                daeFile = scene,
+                targetFile = Path.Combine(_folder, "out", "model.png"),
+            };
+            manager.DoRender(render, false);
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => { try { return render.rendererProcess.Id > 0; } catch (Exception) { return false; } }, 10000));
+
+            // What the queue's cancel does.
+            manager.FinalizeRender(render, false);
+
+            System.Threading.Thread.Sleep(3000);
+            Assert.False(File.Exists(image));
         }
 
         /// <summary>A render whose target name a folder already holds ends as a failed render, not as one still running.</summary>

@@ -1,4 +1,5 @@
 using System;
+using Cysharp.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 using Zenject;
@@ -44,5 +45,31 @@ namespace Studio.Tests
             Assert.True(asked);
             EngineScene.RunFramesUntil(() => !dialog);
         }
+
+        /// <summary>A Collada export that fails on an output path no file can be written to closes its progress box.</summary>
+        [Fact]
+        public void AColladaExportThatFailsOnItsOutputPathClosesItsProgressBox()
+        {
+            var file = _scene.OpenModel("block.ldr", "0 Name: block.ldr");
+            // The export service and its job factory, as the scene's installer binds them (the build-mode services above left them empty).
+            _scene.Container.Unbind<Script.Services.ColladaExport.IColladaExportService>();
+            _scene.Container.Unbind<Script.UI_Script.Exporter.IColladaExportJobFactory>();
+            var installer = ScriptableObject.CreateInstance<Studio.Startup.ScriptableObjectInstallers.ColladaExporterPathsScriptableObjectInstaller>();
+            Studio.Start.SceneBuilder.FillSerializedFields(installer, new Studio.Start.DataFolders(_scene.Folder, "http://127.0.0.1:9"));
+            _scene.Container.Inject(installer);
+            installer.InstallBindings();
+            _scene.Container.Rebind<Script.Services.WantedLists.IPartOutService>().To<Script.Services.WantedLists.PartOutService>().AsSingle();
+            MenuHandlerTests.BindNothingForTheOtherServicesOf(_scene.Container, typeof(Script.UI_Script.Exporter.ColladaExportJobFactory));
+            var service = _scene.Container.Resolve<Script.Services.ColladaExport.IColladaExportService>();
+
+            // A file of the model's name stands where the output's folder should be.
+            var export = service.ExportColladaAsync(System.IO.Path.Combine(_scene.Folder, "block.ldr", "block.dae"), file, new CameraInformation());
+            EngineScene.RunFramesUntil(() => export.Status != UniTaskStatus.Pending);
+            Assert.Throws<System.IO.DirectoryNotFoundException>(() => export.GetAwaiter().GetResult());
+
+            // The box closes, as after an export that succeeds.
+            EngineScene.RunFramesUntil(() => !ProgressBox.current);
+        }
+
     }
 }

@@ -59,12 +59,17 @@ namespace Script.Services.ColladaExport
                 config, 
                 progress);
             
-            // If the export throws, HideProgressBox is skipped and the box stays open.
+            // The box is hidden in finally, so an export that throws does not leave it open.
             ShowProgressBox();
 
-            await DoExportAsync(exportJob);
-
-            HideProgressBox();
+            try
+            {
+                await DoExportAsync(exportJob);
+            }
+            finally
+            {
+                HideProgressBox();
+            }
         }
         
         public async UniTask ExportColladaForRenderAsync
@@ -99,11 +104,16 @@ namespace Script.Services.ColladaExport
                 config, 
                 progress);
 
-            await DoExportAsync(exportJob);
-
-            if (reportProgress)
+            try
             {
-                HideProgressBox();
+                await DoExportAsync(exportJob);
+            }
+            finally
+            {
+                if (reportProgress)
+                {
+                    HideProgressBox();
+                }
             }
         }
 

@@ -296,7 +296,9 @@ public class RenderTextureWorld : MonoBehaviour
         RenderTexture.active = prev;
         Camera.enabled = false;
 
-        return result.EncodeToPNG();
+        var png = result.EncodeToPNG();
+        DestroyImmediate(result);
+        return png;
     }
 
     /// <summary>

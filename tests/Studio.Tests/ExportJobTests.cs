@@ -71,5 +71,32 @@ namespace Studio.Tests
             EngineScene.RunFramesUntil(() => !ProgressBox.current);
         }
 
+        /// <summary>The model's thumbnail, which each save of an .io and each upload renders to a PNG, leaves no texture behind.</summary>
+        [Fact]
+        public void TheThumbnailASaveRendersLeavesNoTextureBehind()
+        {
+            var file = _scene.OpenModel("block.ldr", "0 Name: block.ldr", "1 4 0 0 0 1 0 0 0 1 0 0 0 1 block2.ldr");
+            // The world the thumbnail is drawn in, as the start builds it (the view it draws needs no part materials or meshes).
+            MenuHandlerTests.BindNothingForTheOtherServicesOf(_scene.Container, typeof(RenderTextureWorld));
+            var world = new GameObject("RenderTextureWorld");
+            world.SetActive(false);
+            var camera = new GameObject("Camera").AddComponent<Camera>();
+            camera.transform.SetParent(world.transform, false);
+            Studio.Start.SceneBuilder.Set(world.AddComponent<RenderTextureWorld>(), "_camera", camera);
+            _scene.Container.InjectGameObject(world);
+            world.SetActive(true);
+            EngineLoop.RunFrame(0.02f);
+            var textures = Resources.FindObjectsOfTypeAll<Texture2D>().Length;
+
+            // As a save does it: the view of the viewport's camera drawn into a render texture of the screen's size, encoded to PNG.
+            var viewportCamera = new GameObject("RaycastCamera").AddComponent<Camera>();
+            var renderTexture = RenderTextureGenerator.generateRenderTexture(Screen.width, Screen.height, 8, 24, FilterMode.Trilinear);
+            var png = RenderTextureWorld.Current.RenderToTextureAndEncodeToPng(file.ActiveModel, renderTexture, false, new Studio.DataModel.Camera.CameraControlInfo(), viewportCamera);
+            renderTexture.Release();
+            EngineLoop.RunFrame(0.02f);
+
+            Assert.NotEmpty(png);
+            Assert.Equal(textures, Resources.FindObjectsOfTypeAll<Texture2D>().Length);
+        }
     }
 }

@@ -407,9 +407,8 @@ namespace Studio.NorveVik
 
             for (var i = 0; i < modelCount; i++)
             {
-                // A missing or non-boolean data value makes Boolean.Parse throw, because the
-                // fallback is an empty string; flags set before that point stay changed.
-                modelArray[i].IsModelLiked = Boolean.Parse(reader["models"]?[i]?["data"]?.ToString() ?? string.Empty);
+                // A missing or null data value reads as not liked.
+                modelArray[i].IsModelLiked = (bool?)reader["models"]?[i]?["data"] ?? false;
             }
 
             return true;

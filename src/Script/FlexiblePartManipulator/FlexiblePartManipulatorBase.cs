@@ -101,7 +101,7 @@ namespace Script.FlexiblePartManipulator
             _flexiblePartManipulatorSolver = new FlexiblePartManipulatorSolver(gameObject, preferences.BelleMexConfig);
         }
 
-        [Tooltip("Reinitialize the hose's parameters")]
+        [ContextMenu("Reinitialize the hose's parameters")]
         public void ReInitialize()
         {
             var part = FlexibleBrickManager.Instance.ActiveFlexibleBrick;

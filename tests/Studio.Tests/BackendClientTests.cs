@@ -89,6 +89,28 @@ namespace Studio.Tests
         }
 
         [Fact]
+        public void FileDownloadWithErrorStatusKeepsThePreviousFile()
+        {
+            using var server = new LocalServer(404, "{\"message\":\"not found\"}");
+            var outputPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "model.io");
+            Directory.CreateDirectory(Path.GetDirectoryName(outputPath));
+            File.WriteAllText(outputPath, "previous model");
+            try
+            {
+                using var request = Studio.DRAVILIX.Request.WebRequest.GetRequest(server.BaseUrl + "/file", Studio.NorveVik.RequestClient.AlternateClient);
+
+                var response = WaitFor(() => request.SendRequestForFileAsync(outputPath));
+
+                Assert.False(response.HadSuccessCode);
+                Assert.Equal("previous model", File.ReadAllText(outputPath));
+            }
+            finally
+            {
+                Directory.Delete(Path.GetDirectoryName(outputPath), true);
+            }
+        }
+
+        [Fact]
         public void CancelledCallsGiveTheirSlotBackSoLaterCallsStillGo()
         {
             using var server = new LocalServer(200, "{}");

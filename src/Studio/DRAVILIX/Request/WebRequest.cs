@@ -246,11 +246,6 @@ namespace Studio.DRAVILIX.Request
         /// <returns>Async operation that can wait until the response is received W/ file data read and saved.</returns>
         public async UniTask<WebResponse> SendRequestForFileAsync(string outputPath, IProgress<float> progress = null)
         {
-            // Any old file is deleted first, so File.Move at the end does not fail on an existing
-            // target.
-            if (File.Exists(outputPath))
-                File.Delete(outputPath);
-
             // For a bare file name GetDirectoryName returns an empty string, and Directory.Exists
             // is false for that.
             string directory = Path.GetDirectoryName(outputPath) ?? string.Empty;
@@ -303,9 +298,17 @@ namespace Studio.DRAVILIX.Request
                     writeStream.Close();
                     readStream.Close();
                     
-                    // The file is moved even for a non-success status, so an error body can end up at
-                    // outputPath.
-                    File.Move(tempPath, outputPath);
+                    // Only a success status replaces the file at outputPath: the old file is deleted so
+                    // File.Move does not fail on an existing target. An error body stays in the temp file,
+                    // which is deleted, and the old file is kept.
+                    if (response.IsSuccessStatusCode)
+                    {
+                        if (File.Exists(outputPath))
+                            File.Delete(outputPath);
+                        File.Move(tempPath, outputPath);
+                    }
+                    else
+                        File.Delete(tempPath);
                 }
             }
             finally

@@ -422,11 +422,12 @@ public class RenderManager : IInitializable, System.IDisposable {
                 lightIntensity *= 0.7f;
             }
 
-            // This adds into telbevexConfig.LightRotY itself, so the config is changed, and each call
-            // for the same config adds the camera yaw again.
+            // The camera yaw is taken off a copy of telbevexConfig.LightRotY, so the config is left
+            // unchanged and each call for the same config passes the same rotation.
+            float lightRotY = telbevexConfig.LightRotY;
             if (telbevexConfig.LightFollowsCamera) {
                 Vector3 cameraEuler = (toEulerAngleXZY(cameraFwd)) * Mathf.Rad2Deg;
-                telbevexConfig.LightRotY += -cameraEuler.y;
+                lightRotY += -cameraEuler.y;
             }
 
             // Rotations within 0.001 of zero are omitted so the renderer keeps its defaults. The
@@ -435,8 +436,8 @@ public class RenderManager : IInitializable, System.IDisposable {
                 sb.Append(" --light-rotx " + telbevexConfig.LightRotX);
             }
 
-            if (!Vertex.FastApproximately(telbevexConfig.LightRotY, 0, 0.001f)) {
-                sb.Append(" --light-rotz " + telbevexConfig.LightRotY);
+            if (!Vertex.FastApproximately(lightRotY, 0, 0.001f)) {
+                sb.Append(" --light-rotz " + lightRotY);
             }
 
             sb.Append(" --light-intensity " + lightIntensity);

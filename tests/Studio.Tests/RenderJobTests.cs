@@ -108,6 +108,26 @@ namespace Studio.Tests
             Assert.False(File.Exists(image));
         }
 
+        /// <summary>A job rendered again with a default light that follows a turned camera passes the same light rotation both times.</summary>
+        [Fact]
+        public void AJobRenderedAgainWithTheLightFollowingATurnedCameraPassesTheSameLightRotation()
+        {
+            Directory.CreateDirectory(_folder);
+            var manager = NewRenderManagerWithAScene(out var scene);
+            var render = new RenderInfo
+            {
+                config = new TELBEVEXRendererConfig { ImageWidth = 64, ImageHeight = 48, IsUsingDefaultLight = true, LightRotY = 10, LightFollowsCamera = true, IsQueueItem = true },
+                CameraInformation = new CameraInformation { rotation = Quaternion.Euler(0, 30, 0) },
+                daeFile = scene,
+                targetFile = Path.Combine(_folder, "out", "model.png"),
+            };
+            var image = Path.Combine(_folder, "rendered.png");
+
+            var first = manager.CreateArgumentsString(render, scene, image);
+
+            Assert.Equal(first, manager.CreateArgumentsString(render, scene, image));
+        }
+
         /// <summary>A render whose target name a folder already holds ends as a failed render, not as one still running.</summary>
         [Fact]
         public void ARenderWhoseTargetNameAFolderHoldsEndsAsAFailedRender()

@@ -161,7 +161,7 @@ public class BrickInfo_AssemblySelectionView : MonoBehaviour
             if (priceInfo != null)
 			{
 				if(price >= 0)
-					strBricksInfo += "    Price: " + string.Format("{0:0.###}",price)+" "+currencyInfo.Code;
+					strBricksInfo += "    Price: " + string.Format("{0:0.###}",price*currencyInfo.ExRate)+" "+currencyInfo.Code;
 			}
 			else
 			{

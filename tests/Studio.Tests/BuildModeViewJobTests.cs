@@ -1,9 +1,17 @@
 using System;
+using System.IO;
+using Cysharp.Threading.Tasks;
+using Studio.Application.Preferences;
+using Studio.Application.Services;
+using Studio.Application.Services.Backend;
 using Studio.Application.Signals;
+using Studio.DataModel.BackendData;
+using Studio.DataModel.Info;
 using Studio.Start;
 using UnityEngine;
 using Xunit;
 using Zenject;
+using StudioPath = Studio.Application.Configuration.Path.StudioPath;
 
 namespace Studio.Tests
 {
@@ -106,6 +114,60 @@ namespace Studio.Tests
             Assert.False(flow.activeSelf);
             MenuHandler.Current.handleMenuSelection("View\nShow Side Panel");
             Assert.True(flow.activeSelf);
+        }
+
+        /// <summary>
+        /// One selected catalog assembly shows its price at the default currency's rate, as the
+        /// panel of several parts does: the back end's 0.18 at the euro's 0.9 is 0.162 EUR.
+        /// </summary>
+        [Fact]
+        public void OneSelectedCatalogAssemblysPriceIsShownAtTheDefaultCurrencysRate()
+        {
+            var file = _scene.OpenModel("hinge.mpd", "0 FILE hinge.ldr", "0 Name: hinge.ldr", "1 0 0 0 0 1 0 0 0 1 0 0 0 1 hingeassy.dat",
+                "0 NOFILE", "0 FILE hingeassy.dat", "0 Hinge 1 x 2 Assembly", "0 Name: hingeassy.dat", "0 BL_Item_No shingeassy", "0 NOFILE");
+            var priceGuide = ScriptableObject.CreateInstance<PriceGuidePreferences>();
+            SceneBuilder.FillSerializedFields(priceGuide, new DataFolders(_scene.Folder, "http://127.0.0.1:1"));
+            priceGuide.Initialize();
+            new CurrencyInfoService(new FileSystemService(), priceGuide, new StudioPath.AppDataDirectory(Path.Combine(DataFolders.AppFolder, "data")));
+            ICurrencyInfoService.Instance.DefaultCurrency = ICurrencyInfoService.Instance.GetCurrencyInfoByName("Euro");
+            var colors = new StudioColorLibrary(new StudioPath.CustomColorDirectory(Path.Combine(_scene.Folder, "colors")), new StudioPath.AppDirectory(DataFolders.AppFolder),
+                new StudioPath.CachedApplicationDataDirectory(_scene.Folder), new FileSystemService());
+            colors.Initialize();
+            // The start's view, its labels and buttons its own children.
+            var viewObject = new GameObject("BrickInfo_AssemblySelectionView");
+            viewObject.SetActive(false);
+            var view = viewObject.AddComponent<BrickInfo_AssemblySelectionView>();
+            SceneBuilder.FillSerializedFields(view, null);
+            view.Init(colors, null);
+            var instance = typeof(IBrickMetaInfoService).GetProperty(nameof(IBrickMetaInfoService.Instance));
+            instance.SetValue(null, new Priced());
+            try
+            {
+                SelectionManager.Instance.addToSelection(file.ActiveModel.SubLDrawPartsList[0]);
+                view.changeInfo();
+            }
+            finally
+            {
+                instance.SetValue(null, null);
+                priceGuide.Dispose();
+            }
+
+            Assert.Contains("Price: 0.162 EUR", view.labelBrickInfo.text);
+        }
+
+        /// <summary>Part meta data as the back end gives it in the default currency: shingeassy in black (marketplace colour 1).</summary>
+        private sealed class Priced : IBrickMetaInfoService
+        {
+            public bool IsLoadingAllMetaInfo => false;
+            public BasicProgressData LoadAllMetaInfoProgressData => null;
+            public UniTask LoadAllMetaInfoAsync() => UniTask.CompletedTask;
+            public bool AllMetaInfoAreLoaded(out int loadedCount, out int totalCount) => (loadedCount = totalCount = 0) == 0;
+            public bool IsBrickMetaInfoLoaded(string blItemNo) => true;
+            public BrickMetaInfo GetMetaInfo(string blItemNo) => null;
+            public double GetWeight(string blItemNo) => 0;
+            public BrickColorInfo GetColorInfo(string blItemNo, int colorId) => null;
+            public BrickPriceInfo GetBLBrickPriceInfo(string blItemNo, int colorId) =>
+                blItemNo == "shingeassy" && colorId == 1 ? new BrickPriceInfo("EUR", 0.15, 0.18, 0.1, 0.12) : null;
         }
     }
 }

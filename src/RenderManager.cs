@@ -153,6 +153,7 @@ public class RenderManager : IInitializable, System.IDisposable {
 
     public void DoRender(RenderInfo renderInfo, bool openRenderedResult = true) {
         renderInfo.status = RenderStatus.RenderStarted;
+        renderInfo.errorCode = RenderErrorCode.None;
         renderInfo.isThreadAbortedByUser = false;
 
         m_renderInfos.Add(renderInfo);

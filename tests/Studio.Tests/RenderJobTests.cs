@@ -147,6 +147,28 @@ namespace Studio.Tests
             Assert.Equal((RenderStatus.Canceled, RenderErrorCode.RendererError), (render.status, render.errorCode));
         }
 
+        /// <summary>A queued render that failed and is rendered again once its target is free ends finished, without the old error.</summary>
+        [Fact]
+        public void AFailedRenderRenderedAgainEndsWithoutItsOldError()
+        {
+            Directory.CreateDirectory(Path.Combine(_folder, "out", "model.png"));
+            var manager = NewRenderManagerWithAScene(out var scene);
+            var render = new RenderInfo
+            {
+                config = new TELBEVEXRendererConfig { ImageWidth = 64, ImageHeight = 48, IsQueueItem = true },
+                CameraInformation = new CameraInformation(),
+                daeFile = scene,
+                targetFile = Path.Combine(_folder, "out", "model.png"),
+            };
+            manager.RunThread(render, false);
+            Directory.Delete(render.targetFile);
+
+            manager.DoRender(render, false);
+            render.thread.Join();
+
+            Assert.Equal((RenderStatus.Finished, RenderErrorCode.None), (render.status, render.errorCode));
+        }
+
         /// <summary>The ray-trace settings' Custom details outlast a preset chosen after them and the save at exit.</summary>
         [Fact]
         public void RayTraceCustomDetailsOutlastAPresetAndTheSaveAtExit()

@@ -128,7 +128,7 @@ namespace Studio.Tests
             Assert.Equal(first, manager.CreateArgumentsString(render, scene, image));
         }
 
-        /// <summary>A render whose target name a folder already holds ends as a failed render, not as one still running.</summary>
+        /// <summary>A render whose target name a folder already holds ends as a failed render, not as one still running; rendered again once the target is free, it ends finished.</summary>
         [Fact]
         public void ARenderWhoseTargetNameAFolderHoldsEndsAsAFailedRender()
         {
@@ -145,27 +145,11 @@ namespace Studio.Tests
             manager.RunThread(render, false);
 
             Assert.Equal((RenderStatus.Canceled, RenderErrorCode.RendererError), (render.status, render.errorCode));
-        }
 
-        /// <summary>A queued render that failed and is rendered again once its target is free ends finished, without the old error.</summary>
-        [Fact]
-        public void AFailedRenderRenderedAgainEndsWithoutItsOldError()
-        {
-            Directory.CreateDirectory(Path.Combine(_folder, "out", "model.png"));
-            var manager = NewRenderManagerWithAScene(out var scene);
-            var render = new RenderInfo
-            {
-                config = new TELBEVEXRendererConfig { ImageWidth = 64, ImageHeight = 48, IsQueueItem = true },
-                CameraInformation = new CameraInformation(),
-                daeFile = scene,
-                targetFile = Path.Combine(_folder, "out", "model.png"),
-            };
-            manager.RunThread(render, false);
+            // Rendered again once the target is free, it ends finished, without the old error.
             Directory.Delete(render.targetFile);
-
             manager.DoRender(render, false);
             render.thread.Join();
-
             Assert.Equal((RenderStatus.Finished, RenderErrorCode.None), (render.status, render.errorCode));
         }
 

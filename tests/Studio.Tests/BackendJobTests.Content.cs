@@ -262,6 +262,8 @@ namespace Studio.Tests
             File.WriteAllText(Path.Combine(cache, BrickMetaInfoService.AllBLBrickMetaInfoFileName), "");
             var currencies = new CurrencyInfoService(_container.Resolve<IFileSystemService>(), null, new StudioPath.AppDataDirectory(Path.Combine(Studio.Start.DataFolders.AppFolder, "data")));
             var status = new ThirdPartyServicesStatusService(_container.Resolve<IThirdPartyServicesStatusAPI>());
+            // The status is asked first, so the update loop's own check can't leave the load a status still unanswered.
+            Assert.True(WaitFor(() => status.IsPriviNexServiceAvailableAsync()));
             var service = new BrickMetaInfoService(new StudioPath.CachedApplicationDataDirectory(Path.Combine(_folder, "cache")), new KnownParts(), _container.Resolve<IPriceGuideAPI>(),
                 _container.Resolve<IItemInfoAPI>(), currencies, status, _container.Resolve<IFileSystemService>(), _container.Resolve<SignalBus>());
             service.Initialize();

@@ -86,16 +86,9 @@ namespace Studio.Tests
                 "0 STEP",
                 "1 15 0 -24 0 1 0 0 0 1 0 0 0 1 3001.dat",
                 "0 STEP"));
-            var container = new DiContainer();
-            LDrawWriterInstaller.Install(container);
-            // Only ids of the partner's format and colours by value reach these; this file has neither.
-            container.Bind<IColorLibrary>().FromInstance(null);
-            container.Bind<Services.LDraw.ILDrawEmbeddingService>().FromInstance(null);
-            var text = new StringWriter();
+            var text = WrittenByTheInstalledWriter(file);
 
-            container.Resolve<Services.LDraw.Writer.ILDrawMpdFileWriter>().Write(file, text);
-
-            var model = Load(Write("written.ldr", text.ToString())).ActiveModel;
+            var model = Load(Write("written.ldr", text)).ActiveModel;
             Assert.Equal(new[] { 4, 15 }, model.Steps.Select(step => step.SubPrimitives.OfType<LDrawPart>().Single().ColorCode));
         }
 
@@ -106,15 +99,22 @@ namespace Studio.Tests
                 "0 Edge",
                 "0 Name: edge.ldr",
                 "5 24 1 2 3 4 5 6 7 8 9 10 11 12"));
+            var text = WrittenByTheInstalledWriter(file);
+
+            Assert.Contains("5 24 1.000 2.000 3.000 4.000 5.000 6.000 7.000 8.000 9.000 10.000 11.000 12.000\r\n", text);
+        }
+
+        /// <summary>The file as the program's installed .mpd writer writes it.</summary>
+        private static string WrittenByTheInstalledWriter(LDrawFile file)
+        {
             var container = new DiContainer();
             LDrawWriterInstaller.Install(container);
+            // Only ids of the partner's format and colours by value reach these; the tests' files have neither.
             container.Bind<IColorLibrary>().FromInstance(null);
             container.Bind<Services.LDraw.ILDrawEmbeddingService>().FromInstance(null);
             var text = new StringWriter();
-
             container.Resolve<Services.LDraw.Writer.ILDrawMpdFileWriter>().Write(file, text);
-
-            Assert.Contains("5 24 1.000 2.000 3.000 4.000 5.000 6.000 7.000 8.000 9.000 10.000 11.000 12.000\r\n", text.ToString());
+            return text.ToString();
         }
 
         [Fact]

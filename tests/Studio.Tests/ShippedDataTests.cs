@@ -265,15 +265,7 @@ namespace Studio.Tests
         {
             var update = Directory.CreateDirectory(Path.Combine(_work, "Updates", "1")).FullName;
             File.WriteAllLines(Path.Combine(update, CoupledBrickService.CoupledBrickFileName), new[] { "hole_65\tplate2x2.dat" });
-            BindConnectivity();
-            var brick = Open("brick.ldr", "1 4 0 0 0 1 0 0 0 1 0 0 0 1 brick2x2.dat").ActiveModel.SubLDrawPartsList.Single();
-            var database = _container.Resolve<Studio.Application.Services.Physics.IConnectivityDatabaseService>();
-            database.Initialize();
-            EngineScene.RunFramesUntil(() => database.IsPhysicsForModelLoaded(brick.PartName), 20);
-            _container.BindInterfacesAndSelfTo<CoupledBrickService>().AsSingle();
-            var main = InstallPalettes().MainPalette;
-
-            main.updateCachedSearchResult("=compatible(sbrick2x2)");
+            var main = CompatibleSearchOfABrick2x2();
 
             Assert.Equal(new[] { "plate2x2.dat" }, main.Buckets.SelectMany(category => category.CachedBucketItemList).Select(item => item.ModelFileName).Distinct());
         }
@@ -288,6 +280,14 @@ namespace Studio.Tests
             var update = Directory.CreateDirectory(Path.Combine(_work, "Updates", "1")).FullName;
             File.WriteAllLines(Path.Combine(update, CoupledBrickService.CoupledBrickFileName), new[] { "hole_65\tplate2x2.dat" });
             File.WriteAllLines(Path.Combine(update, CoupledBrickService.AdditionalCoupledBrickFileName), new[] { "plate2x4.dat\tbrick2x2.dat", "brick2x2.dat\tbrick1x2.dat" });
+            var main = CompatibleSearchOfABrick2x2();
+
+            Assert.Equal(new[] { "brick1x2.dat", "plate2x2.dat", "plate2x4.dat" }, main.Buckets.SelectMany(category => category.CachedBucketItemList).Select(item => item.ModelFileName).Distinct().OrderBy(name => name));
+        }
+
+        /// <summary>The main palette after a compatible search of a placed 2 x 2 brick, the coupling data read as the program reads it.</summary>
+        private BrickPalette CompatibleSearchOfABrick2x2()
+        {
             BindConnectivity();
             var brick = Open("brick.ldr", "1 4 0 0 0 1 0 0 0 1 0 0 0 1 brick2x2.dat").ActiveModel.SubLDrawPartsList.Single();
             var database = _container.Resolve<Studio.Application.Services.Physics.IConnectivityDatabaseService>();
@@ -297,8 +297,7 @@ namespace Studio.Tests
             var main = InstallPalettes().MainPalette;
 
             main.updateCachedSearchResult("=compatible(sbrick2x2)");
-
-            Assert.Equal(new[] { "brick1x2.dat", "plate2x2.dat", "plate2x4.dat" }, main.Buckets.SelectMany(category => category.CachedBucketItemList).Select(item => item.ModelFileName).Distinct().OrderBy(name => name));
+            return main;
         }
 
         [Fact]
